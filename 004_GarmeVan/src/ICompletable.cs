@@ -1,0 +1,5 @@
+internal interface ICompletable
+
+{
+    void Complete();
+}

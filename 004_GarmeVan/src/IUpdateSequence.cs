@@ -1,0 +1,5 @@
+internal interface IUpdateSequence<T> : IUpdateSource
+
+{
+    IUpdateStep<T> GetEnumerator();
+}

@@ -1,0 +1,4 @@
+internal interface IUpdateSource
+{
+    IUpdateTask GetStep();
+}

@@ -1,0 +1,9 @@
+internal interface IUpdateTask
+{
+    bool CheckPending();
+
+    object Payload { get; }
+
+    void ResetState();
+
+}

@@ -1,0 +1,21 @@
+using Microsoft.Win32;
+using GarmeVan.SiteRemote;
+
+sealed class RegistryPortResolver : IRemoteClientPortResolver
+{
+	public int Port
+	{
+		get
+		{
+			using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\GarmeVan\\Server\\Client"))
+			{
+				object obj = registryKey?.GetValue("Port", 5900);
+				if (!(obj is int))
+				{
+					return 5900;
+				}
+				return (int)obj;
+			}
+		}
+	}
+}

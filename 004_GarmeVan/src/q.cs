@@ -1,0 +1,4 @@
+/// <summary>
+/// Provides a handler to a state of a pending update.
+/// </summary>
+internal delegate void UpdateStateHandler(UpdateState state);

@@ -1,0 +1,25 @@
+using System.Diagnostics;
+using GarmeVan.Modules.Contracts.Browsers;
+using GarmeVan.Modules.Contracts.WebFilter;
+using static GarmeVan.Modules.Contracts.WebFilter.WebsiteClassification;
+
+internal sealed class BlockedSiteNotification : NotificationBase
+{
+    private readonly ISiteClassificator siteClassificator;
+
+    private readonly Classification classification;
+
+    public BlockedSiteNotification(ISiteClassificator classificator, Classification classification, IBrowserHelper browserHelper, string url, bool trimScheme,
+        bool flag, ITab tab)
+        : base(browserHelper, url, trimScheme, flag, tab, StringResolver.GetString(-1889615380))
+    {
+        siteClassificator = classificator;
+        this.classification = classification;
+    }
+
+    public override void FireNotification()
+    {
+        Trace.WriteLine(string.Format(StringResolver.GetString(-1889614300), blockedUrl, classification));
+        siteClassificator.FireSiteBlocked(blockedUrl, classification, tab);
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Vanara.PInvoke;
+
+namespace GarmeVan.Modules.Areas
+{
+    public class AppBar : IDisposable
+    {
+        private readonly HWND hwnd;
+        private readonly uint CallbackMessageUint;
+        private readonly MessageWindow nativeAppBarWindow;
+        private AppBarPositionOrSizeChangedEventHandler AppBarPositionOrSizeChangedEvent;
+
+        public AppBar()
+        {
+            this.nativeAppBarWindow = new MessageWindow(this);
+            this.hwnd = (HWND)this.nativeAppBarWindow.Handle;
+            this.CallbackMessageUint = this.RegisterCallbackMessageAndAddAppBar();
+        }
+
+        public event AppBarPositionOrSizeChangedEventHandler AppBarPositionOrSizeChanged
+        {
+            add
+            {
+                AppBarPositionOrSizeChangedEventHandler positionOrSizeChangedEventHandler = this.AppBarPositionOrSizeChangedEvent;
+                AppBarPositionOrSizeChangedEventHandler comparand;
+
+                do
+                {
+                    comparand = positionOrSizeChangedEventHandler;
+                    AppBarPositionOrSizeChangedEventHandler value2;
+
+                    value2 = (AppBarPositionOrSizeChangedEventHandler)Delegate.Combine(comparand, value);
+                    positionOrSizeChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref AppBarPositionOrSizeChangedEvent, value2, comparand);
+                } while (positionOrSizeChangedEventHandler != comparand);
+            }
+            remove
+            {
+                AppBarPositionOrSizeChangedEventHandler positionOrSizeChangedEventHandler = this.AppBarPositionOrSizeChangedEvent;
+                AppBarPositionOrSizeChangedEventHandler comparand;
+
+                do
+                {
+                    comparand = positionOrSizeChangedEventHandler;
+                    AppBarPositionOrSizeChangedEventHandler value2;
+                    value2 = (AppBarPositionOrSizeChangedEventHandler)Delegate.Remove(comparand, value);
+                    positionOrSizeChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref AppBarPositionOrSizeChangedEvent, value2, comparand);
+                }
+                while (positionOrSizeChangedEventHandler != comparand);
+            }
+        }
+
+        public void HandleWindowMessage(int message, IntPtr wParam)
+        {
+            if ((long)message != this.CallbackMessageUint || wParam != (IntPtr)1)
+            {
+                return;
+            }
+
+            this.AppBarPositionOrSizeChangedEvent?.Invoke();
+        }
+
+        private uint RegisterCallbackMessageAndAddAppBar()
+        {
+            Shell32.APPBARDATA abd = default;
+            abd.cbSize = (uint)Marshal.SizeOf(abd);
+            abd.hWnd = this.hwnd;
+            uint num = User32.RegisterWindowMessage($"APPBAR_MESSAGE_CALLBACK_{new Guid()}");
+            abd.uCallbackMessage = num;
+            Shell32.SHAppBarMessage(Shell32.ABM.ABM_NEW, ref abd);
+            return num;
+        }
+
+        private void RemoveAppBar()
+        {
+            Shell32.APPBARDATA abd = default;
+            abd.cbSize = (uint)Marshal.SizeOf(abd);
+            abd.hWnd = this.hwnd;
+            Shell32.SHAppBarMessage(Shell32.ABM.ABM_REMOVE, ref abd);
+        }
+        public void Dispose()
+        {
+            this.nativeAppBarWindow?.DestroyHandle();
+            this.RemoveAppBar();
+        }
+
+        public enum ABNotify
+        {
+            ABN_STATECHANGE,
+            ABN_POSCHANGED,
+            ABN_FULLSCREENAPP,
+            ABN_WINDOWARRANGE,
+        }
+
+        private sealed class MessageWindow : NativeWindow
+        {
+            private readonly AppBar appBar;
+
+            public MessageWindow(AppBar appBar)
+            {
+                this.appBar = appBar;
+                this.CreateHandle(new CreateParams());
+            }
+
+            protected override void WndProc(ref Message windowMessage)
+            {
+                this.appBar?.HandleWindowMessage(windowMessage.Msg, windowMessage.WParam);
+                base.WndProc(ref windowMessage);
+            }
+        }
+    }
+}

@@ -1,0 +1,328 @@
+using JsonRPC;
+using GarmeVan.Configuration;
+using GarmeVan.Modules.Contracts.Areas;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace GarmeVan.Modules.Areas
+{
+    public class Area : RPCLifeTimeAwareInstance, IArea
+    {
+        protected readonly Areas areas;
+        private readonly object _lock = new object();
+        private readonly List<Area> _children = new List<Area>();
+        private Area parent;
+        private Rectangle bounds;
+        private Unit1D _size;
+        private int _priority;
+        private AreaDockType _dockType = AreaDockType.None;
+        private RawArea _rawArea;
+        protected bool disposed;
+        private AreaChangedEventHandler _areaChanged;
+        private readonly string _name;
+
+        public Area(Areas areas, AreaConfig config)
+        {
+            this.areas = areas;
+
+            _name = config.Name;
+
+            if (config.RawArea != null)
+            {
+                this.RawArea = (config.RawArea);
+            }
+
+            if (config.DockType != null)
+            {
+                this.DockType = config.DockType.Value;
+            }
+
+            if (config.Priority != null)
+            {
+                this.Priority = (int)config.Priority;
+            }
+
+            if (config.Size != null)
+            {
+                this.Size = config.Size;
+            }
+
+            if (!string.IsNullOrEmpty(config.ParentName))
+            {
+                this.Parent = areas.Get(config.ParentName);
+            }
+
+            if (config.Aliases == null)
+            {
+                return;
+            }
+
+            foreach (string str in config.Aliases)
+            {
+                CreateAlias(str);
+            }
+        }
+
+        public IArea[] Children => _children.ToArray();
+
+        public IArea Root
+        {
+            get
+            {
+                IArea area;
+                for (area = this; area.Parent != null; area = area.Parent) { }
+                return area;
+            }
+        }
+
+        public IArea Parent
+        {
+            get => this.parent;
+            set
+            {
+                if (this.parent == value)
+                {
+                    return;
+                }
+
+                IArea root = Root;
+                Area area = this.parent;
+                this.parent = (Area)value;
+                if (area != null)
+                {
+                    area._children.Remove(this);
+                }
+
+                this.parent?._children.Add(this);
+
+                Area comparand = (Area)Root;
+                if (root != comparand && (object)root != this)
+                {
+                    ((Area)root).UpdateAreaInfo();
+                }
+
+                comparand.UpdateAreaInfo();
+            }
+        }
+
+        public event AreaChangedEventHandler AreaChanged
+        {
+            add
+            {
+                AreaChangedEventHandler changedEventHandler = this._areaChanged;
+                AreaChangedEventHandler comparand;
+                do
+                {
+                    comparand = changedEventHandler;
+                    AreaChangedEventHandler value2 = (AreaChangedEventHandler)Delegate.Combine(comparand, value);
+                    changedEventHandler = System.Threading.Interlocked.CompareExchange(ref this._areaChanged, value2, comparand);
+                }
+                while (changedEventHandler != comparand);
+            }
+            remove
+            {
+                AreaChangedEventHandler changedEventHandler = this._areaChanged;
+                AreaChangedEventHandler comparand;
+                do
+                {
+                    comparand = changedEventHandler;
+                    AreaChangedEventHandler value2 = (AreaChangedEventHandler)Delegate.Remove(comparand, value);
+                    changedEventHandler = System.Threading.Interlocked.CompareExchange(ref this._areaChanged, value2, comparand);
+                }
+                while (changedEventHandler != comparand);
+            }
+        }
+
+        public string Name => this._name;
+
+        public AreaDockType DockType
+        {
+            get => this._dockType;
+            set
+            {
+                if (this._dockType == value)
+                {
+                    return;
+                }
+
+                this._dockType = value;
+                ((Area)this.Root).UpdateAreaInfo();
+            }
+        }
+
+        public Unit1D Size
+        {
+            get => this._size;
+            set
+            {
+                if (this._size == value)
+                {
+                    return;
+                }
+
+                this._size = value;
+                ((Area)this.Root).UpdateAreaInfo();
+            }
+        }
+
+        public int Priority
+        {
+            get => this._priority;
+            set
+            {
+                if (this._priority == value)
+                {
+                    return;
+                }
+
+                this._priority = value;
+                ((Area)this.Root).UpdateAreaInfo();
+            }
+        }
+
+        internal void RaiseAreaChanged()
+        {
+            if (this._areaChanged == null)
+            {
+                return;
+            }
+
+            this._areaChanged(this);
+        }
+
+        public Rectangle Bounds
+        {
+            get => this.bounds;
+            private set
+            {
+                if (this.bounds != value)
+                {
+                    this.bounds = value;
+                    this.UpdateAreaInfo();
+                    this.RaiseAreaChanged();
+                }
+                else
+                {
+                    this.UpdateAreaInfo();
+                }
+            }
+        }
+
+        public RawArea RawArea
+        {
+            get => this._rawArea;
+            set
+            {
+                this._rawArea = value;
+                this.bounds = this._rawArea.ScreenRect;
+                if (this.DockType != AreaDockType.None)
+                {
+                    this.DockType = AreaDockType.None;
+                }
+
+                this.RegisterScreenBoundsChanged();
+                this.UpdateAreaInfo();
+                this.RaiseAreaChanged();
+            }
+        }
+
+        private void RegisterScreenBoundsChanged()
+        {
+            bool value = false;
+
+            if (this.DockType == AreaDockType.None)
+            {
+                if (this.RawArea != null)
+                {
+                    value = this._rawArea.TopLeft.MonitorReference != 0 || this._rawArea.BottomRight.MonitorReference != 0;
+                }
+            }
+
+            this.areas.ScreenBoundsChanged -= new ScreenBoundsChangedEventHandler(this.OnScreenBoundsChanged);
+            if (value)
+            {
+                this.areas.ScreenBoundsChanged += new ScreenBoundsChangedEventHandler(this.OnScreenBoundsChanged);
+            }
+        }
+
+        private void OnScreenBoundsChanged()
+        {
+            if (this._rawArea != null)
+            {
+                this.bounds = this._rawArea.ScreenRect;
+            }
+
+            this.UpdateAreaInfo();
+            this.RaiseAreaChanged();
+        }
+
+        private void UpdateAreaInfo()
+		{
+            lock (this._lock)
+            {
+                Rectangle screenRect = this.Bounds;
+                Area[] areas = this._children.OrderBy(x => x.Priority).ToArray();
+                foreach (Area area in areas)
+                {
+                    switch (area.DockType)
+                    {
+                        case AreaDockType.Left:
+                            int num1 = (int)area.Size.ToPixels(screenRect.Width).Value;
+                            area.Bounds = new Rectangle(screenRect.Left, screenRect.Top, num1, screenRect.Height);
+                            screenRect = new Rectangle(screenRect.Left + num1, screenRect.Top, screenRect.Width - num1, screenRect.Height);
+                            break;
+                        case AreaDockType.Right:
+                            int num2 = (int)area.Size.ToPixels(screenRect.Width).Value;
+                            area.Bounds = new Rectangle(screenRect.Right - num2, screenRect.Top, num2, screenRect.Height);
+                            screenRect = new Rectangle(screenRect.Left, screenRect.Top, screenRect.Width - num2, screenRect.Height);
+                            break;
+                        case AreaDockType.Top:
+                            int num3 = (int)area.Size.ToPixels(screenRect.Height).Value;
+                            area.Bounds = new Rectangle(screenRect.Left, screenRect.Top, screenRect.Width, num3);
+                            screenRect = new Rectangle(screenRect.Left, screenRect.Top + num3, screenRect.Width, screenRect.Height - num3);
+                            break;
+                        case AreaDockType.Bottom:
+                            int num4 = (int)area.Size.ToPixels(screenRect.Height).Value;
+                            area.Bounds = new Rectangle(screenRect.Left, screenRect.Bottom - num4, screenRect.Width, num4);
+                            screenRect = new Rectangle(screenRect.Left, screenRect.Top, screenRect.Width, screenRect.Height - num4);
+                            break;
+                        case AreaDockType.None:
+                            area.Bounds = area.Bounds;
+                            break;
+                        default:
+                            area.Bounds = screenRect;
+                            break;
+                    }
+                }
+            }
+        }
+
+        public void CreateAlias(string @alias) => this.areas.RegisterArea(this, @alias);
+
+        public void RemoveAlias(string @alias) => this.areas.UnregisterArea(@alias);
+
+        public string[] Aliases => this.areas.GetAreaNames(this);
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            lock (this)
+            {
+                if (this.disposed)
+                {
+                    return;
+                }
+
+                this.disposed = true;
+                this._areaChanged = null;
+                this.Parent = null;
+                foreach (Area _child in this._children.ToArray())
+                {
+                    _child.Parent = null;
+                    this.areas.DeleteArea(_child);
+                }
+            }
+        }
+    }
+}

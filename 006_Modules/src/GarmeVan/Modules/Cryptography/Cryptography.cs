@@ -1,0 +1,139 @@
+using System.Linq;
+using System.Security.Cryptography;
+using GarmeVan.Common.Security;
+using GarmeVan.Modules.Contracts.Cryptography;
+
+namespace GarmeVan.Modules.Cryptography
+{
+    public class Cryptography : ICryptography
+    {
+        public string[] GetDigestFunctions(string algorithm)
+        {
+            if (algorithm.Equals(Contracts.Cryptography.KeyDerivationAlgorithms.RFC2898_DeriveBytes, System.StringComparison.InvariantCultureIgnoreCase))
+            {
+                return new string[]
+                {
+                    HashFunctionNames.MD5,
+                    HashFunctionNames.SHA1,
+                    HashFunctionNames.SHA256,
+                    HashFunctionNames.SHA384,
+                    HashFunctionNames.SHA512
+                };
+            }
+
+            throw new System.NotSupportedException("Algorithm unknown.");
+        }
+
+        public string[] KeyDerivationAlgorithms => new string[]
+        {
+            Contracts.Cryptography.KeyDerivationAlgorithms.RFC2898_DeriveBytes
+        };
+
+        public byte[] DeriveKey(string algorithm, string password, byte[] salt, int iterations, int keyLength, string digestFunction)
+        {
+            if (!GetDigestFunctions(algorithm).Contains(digestFunction, System.StringComparer.InvariantCultureIgnoreCase))
+            {
+                throw new System.NotSupportedException("Digest function unknown.");
+            }
+
+            if (algorithm.Equals(Contracts.Cryptography.KeyDerivationAlgorithms.RFC2898_DeriveBytes, System.StringComparison.InvariantCultureIgnoreCase))
+            {
+                using (Rfc2898DeriveBytes derivedKey = new Rfc2898DeriveBytes(password, salt, iterations, ConvertNameToHashAlgorithmName(digestFunction)))
+                {
+                    return derivedKey.GetBytes(keyLength);
+                }
+            }
+
+            throw new System.NotSupportedException("Algorithm unknown.");
+        }
+
+        public byte[] GenerateRandomData(int size)
+        {
+            byte[] rngSalt = new byte[size];
+            using (var random = new RNGCryptoServiceProvider())
+            {
+                random.GetBytes(rngSalt);
+                return rngSalt;
+            }
+        }
+
+        public string EncryptString(string data, string password)
+        {
+            password = password ?? GetDefaultPasswordForStringCipher();
+            return StringCipher.Encrypt(data, password);
+        }
+
+        public string DecryptString(string data, string password)
+        {
+            password = password ?? GetDefaultPasswordForStringCipher();
+            return StringCipher.Decrypt(data, password);
+        }
+
+        public bool VerifyPasswordHash(string plainTextPassword, DerivedKeyInfo derivedKeyInfo)
+        {
+            if (derivedKeyInfo == null)
+            {
+                return false;
+            }
+
+            var testKey = DeriveKey(derivedKeyInfo.Algorithm, plainTextPassword, derivedKeyInfo.Salt, derivedKeyInfo.Iterations, derivedKeyInfo.Key.Length, derivedKeyInfo.Digest);
+            var success = CollectionChecks.ByteArraysEqual(derivedKeyInfo.Key, testKey);
+            return success;
+        }
+
+        public DerivedKeyInfo GeneratePasswordHash(string plainTextPassword, string algorithm, int saltLength, int keyLength, int iterations, string digestFunction)
+        {
+            var salt = GenerateRandomData(saltLength);
+            var key = DeriveKey(algorithm, plainTextPassword, salt, iterations, keyLength, digestFunction);
+
+            return new DerivedKeyInfo
+            {
+                Algorithm = algorithm,
+                Salt = salt,
+                Key = key,
+                Iterations = iterations,
+                Digest = digestFunction
+            };
+        }
+
+
+        public void Dispose()
+        {
+
+        }
+
+        private string GetDefaultPasswordForStringCipher()
+        {
+            return ResourceHelper.DeriveEncryptionKey(ResourceHelper.StringCipherResourceDefaultSalt,
+                ResourceHelper.EncryptionPasswordDefault, PasswordProvider.GetWindowsAccountsInfo());
+        }
+
+        private HashAlgorithmName ConvertNameToHashAlgorithmName(string name)
+        {
+            if (name.Equals(HashFunctionNames.MD5, System.StringComparison.InvariantCultureIgnoreCase))
+            {
+                return HashAlgorithmName.MD5;
+            }
+            else if (name.Equals(HashFunctionNames.SHA1, System.StringComparison.InvariantCultureIgnoreCase))
+            {
+                return HashAlgorithmName.SHA1;
+            }
+            else if (name.Equals(HashFunctionNames.SHA256, System.StringComparison.InvariantCultureIgnoreCase))
+            {
+                return HashAlgorithmName.SHA256;
+            }
+            else if (name.Equals(HashFunctionNames.SHA384, System.StringComparison.InvariantCultureIgnoreCase))
+            {
+                return HashAlgorithmName.SHA384;
+            }
+            else if (name.Equals(HashFunctionNames.SHA512, System.StringComparison.InvariantCultureIgnoreCase))
+            {
+                return HashAlgorithmName.SHA512;
+            }
+            else
+            {
+                throw new System.NotSupportedException("Digest function unknown.");
+            }
+        }
+    }
+}

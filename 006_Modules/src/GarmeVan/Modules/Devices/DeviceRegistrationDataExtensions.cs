@@ -1,0 +1,28 @@
+using JsonRPC;
+using Newtonsoft.Json.Linq;
+using GarmeVan.Modules.Contracts.Devices;
+using System;
+
+namespace GarmeVan.Modules.Devices
+{
+	public static class DeviceRegistrationDataExtensions
+	{
+		public static TDeviceConfig GetConfigAs<TDeviceConfig>(this DeviceRegistrationData that) where TDeviceConfig : new()
+		{
+			JObject jobject;
+			if ((jobject = (that.Config as JObject)) == null)
+			{
+				if (that.Config != null)
+				{
+					return (TDeviceConfig)((object)that.Config);
+				}
+				return (TDeviceConfig)((object)Activator.CreateInstance(typeof(TDeviceConfig)));
+			}
+			else
+			{
+				JObject jobject2 = jobject;
+				return (TDeviceConfig)((object)jobject2.ToObject(typeof(TDeviceConfig), JsonSerializerHelper.DefaultSerializer));
+			}
+		}
+	}
+}

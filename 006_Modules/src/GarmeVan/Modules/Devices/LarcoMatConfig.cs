@@ -1,0 +1,7 @@
+namespace GarmeVan.Modules.Devices
+{
+    public class LarcoMatConfig : SensorConfig
+    {
+        public int CheckDelayInMilliseconds = 500;
+    }
+}

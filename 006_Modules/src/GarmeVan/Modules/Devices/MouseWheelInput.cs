@@ -1,0 +1,8 @@
+namespace GarmeVan.Modules.Devices
+{
+    public class MouseWheelInput : MouseInput
+    {
+        public bool IsHorizontalWheel;
+        public float WheelTicks;
+    }
+}

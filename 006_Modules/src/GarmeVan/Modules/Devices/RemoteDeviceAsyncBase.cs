@@ -1,0 +1,53 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using DryIoc;
+using JsonRPC;
+using GarmeVan.Modules.Contracts.Devices;
+using GarmeVan.Common;
+
+namespace GarmeVan.Modules.Devices
+{
+    public abstract class RemoteDeviceAsyncBase<TDeviceConfig> : DeviceAsyncBase<TDeviceConfig> where TDeviceConfig : new()
+    {
+        private readonly ManualResetEvent _deviceStoppedEvent = new ManualResetEvent(false);
+        private readonly ManualResetEvent _deviceStartedEvent = new ManualResetEvent(false);
+        private string _errorMessage;
+
+        protected RemoteDeviceAsyncBase(DeviceRegistrationData registrationData, IContainer container) : base(registrationData, container) { }
+
+
+        protected override async Task OnStart()
+        {
+            await _deviceStartedEvent.ToTask().ConfigureAwait(false);
+            if(_errorMessage != null) throw new Exception(_errorMessage);
+        }
+
+        protected override async Task OnStop()
+        {
+            await _deviceStoppedEvent.ToTask().ConfigureAwait(false);
+        }
+        public override void Dispose()
+        {
+            base.Dispose();
+            _deviceStartedEvent.Dispose();
+            _deviceStoppedEvent.Dispose();
+        }
+        [RPC(CacheType = CacheType.None)]
+        public void ReportDeviceStarted()
+        {
+            _deviceStartedEvent.Set();
+        }
+        [RPC(CacheType = CacheType.None)]
+        public void ReportDeviceError(string message)
+        {
+            _errorMessage = message;
+            _deviceStartedEvent.Set();
+        }
+        [RPC(CacheType = CacheType.None)]
+        public void ReportDeviceStopped()
+        {
+            _deviceStoppedEvent.Set();
+        }
+    }
+}

@@ -1,0 +1,215 @@
+using System.Runtime.InteropServices;
+using JsonRPC;
+using GarmeVan.Configuration;
+using GarmeVan.Modules.Contracts.Areas;
+using GarmeVan.Modules.Contracts.Displays;
+using Vanara.PInvoke;
+using static Vanara.PInvoke.Gdi32;
+using static Vanara.PInvoke.User32;
+
+namespace GarmeVan.Modules.Displays
+{
+    /// <summary>
+    /// Display object
+    /// </summary>
+    public class Display : RPCLifeTimeAwareInstance, IDisplay
+    {
+        private readonly HMONITOR Handle;
+        private readonly SafeHDC Dc;
+        private readonly BrightnessController BrightnessController;
+        private readonly GammaRampController GammaRampController;
+
+        /// <summary>
+        /// the index of the monitor
+        /// </summary>
+        /// <remarks>
+        /// This index will be correct as long as the monitore will be used in the same order like they are enumerated inside GarmeVan
+        /// Windows itself enumerates them in another order
+        /// </remarks>
+        private readonly int index;
+        private string name;
+        private Rectangle bounds;
+        private readonly IArea area;
+        private bool primary;
+        private readonly int dpiX;
+        private readonly int dpiY;
+
+        public string Name
+        {
+            get => name;
+            private set => name = value;
+        }
+
+        public Rectangle Bounds
+        {
+            get => bounds;
+            private set => bounds = value;
+        }
+
+        public IArea Area
+        {
+            get { return area; }
+        }
+
+        public bool IsPrimaryDisplay
+        {
+            get { return primary; }
+            private set { primary = value; }
+        }
+
+        public int Index
+        {
+            get => index;
+        }
+
+        public int DpiX
+        {
+            get { return dpiX; }
+        }
+
+        public int DpiY
+        {
+            get { return dpiY; }
+        }
+
+        public float ScaleFactorX
+        {
+            get { return DpiX / 96.0f; }
+        }
+
+        public float ScaleFactorY
+        {
+            get { return DpiY / 96.0f; }
+        }
+
+        public float Brightness
+        {
+            get
+            {
+                if (!BrightnessController.SupportsBrightness)
+                {
+                    return GammaRampController.GetBrightness();
+                }
+                return BrightnessController.Brightness;
+            }
+            set
+            {
+                if (!BrightnessController.SupportsBrightness)
+                {
+                    GammaRampController.SetBrightness(value);
+                    return;
+                }
+
+                BrightnessController.Brightness = value;
+            }
+        }
+
+        public bool CanControlBrightness
+        {
+            get
+            {
+                return this.BrightnessController.SupportsBrightness;
+            }
+        }
+
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Display"/> class.
+        /// </summary>
+        /// <param name="hMonitor">Monitor.</param>
+        /// <param name="dc">Device context.</param>
+        public Display(HMONITOR hMonitor, HDC dc, IAreas areas, int index)
+        {
+            Handle = hMonitor;
+            Dc = new SafeHDC(dc.DangerousGetHandle());
+
+            dpiX = GetDeviceCaps(dc, DeviceCap.LOGPIXELSX);
+            if (DpiX == 0)
+            {
+                dpiX = 96;
+            }
+
+            dpiY = GetDeviceCaps(dc, DeviceCap.LOGPIXELSY);
+            if (DpiY == 0)
+            {
+                dpiY = 96;
+            }
+
+            this.index = index;
+            Update();
+
+            var monitorConfig = (MonitorReference) (((int) MonitorReference.Monitor1) + index);
+            var areaConfig = new AreaConfig
+            {
+                Name = $"Monitor {index}",
+                AreaType = AreaType.Full,
+                RawArea = new RawArea
+                {
+                    TopLeft = new Unit2D
+                    {
+                        UnitMode = UnitMode.Pixel,
+                        MonitorReference = monitorConfig,
+                        X = 0,
+                        Y = 0,
+                    },
+                    BottomRight = new Unit2D
+                    {
+                        UnitMode = UnitMode.Pixel,
+                        MonitorReference = monitorConfig,
+                        X = 1,
+                        Y = 1,
+                    }
+                }
+            };
+
+            if (IsPrimaryDisplay)
+            {
+                areaConfig.Aliases = new []{"PrimaryMonitor"};
+            }
+            area = areas.CreateAreaWithConfig(areaConfig);
+
+            BrightnessController = new BrightnessController(Handle);
+            GammaRampController = new GammaRampController(dc);
+        }
+
+        /// <summary>
+        /// Releases all resources used by this <see cref="Display"/> object.
+        /// </summary>
+        public override void Dispose()
+        {
+            Dc.Dispose();
+            BrightnessController.Dispose();
+            base.Dispose();
+        }
+
+        /// <summary>
+        /// Update display information
+        /// </summary>
+        public void Update()
+        {
+            var mi = new MONITORINFOEX {cbSize = (uint) Marshal.SizeOf<MONITORINFOEX>()};
+            if (!GetMonitorInfo(Handle, ref mi))
+            {
+                return;
+            }
+
+            IsPrimaryDisplay = ((int) mi.dwFlags & 1) == 1; // MONITORINFOF_PRIMARY
+            Bounds = new Rectangle(mi.rcMonitor.X, mi.rcMonitor.Y, mi.rcMonitor.Width, mi.rcMonitor.Height);
+            Name = mi.szDevice;
+        }
+
+        public Rectangle WorkAreaBounds
+        {
+            get
+            {
+                var mi = new MONITORINFOEX {cbSize = (uint) Marshal.SizeOf<MONITORINFOEX>()};
+                if (!GetMonitorInfo(Handle, ref mi))
+                {
+                    return new Rectangle();
+                }
+
+                return new Rectangle(mi.rcWork.X, mi.rcWork.Y, mi.rcWork.Width, mi.rcWork.Height);
+            }
+        }
+    }
+}

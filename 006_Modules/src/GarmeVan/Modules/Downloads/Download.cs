@@ -1,0 +1,449 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+
+using JsonRPC;
+using GarmeVan.Modules.Contracts.Downloads;
+using GarmeVan.Modules.Contracts.Logger;
+
+namespace GarmeVan.Modules.Downloads {
+public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareInstance, IRPCInstance, IDisposable
+{
+	private readonly List<long> bytesPerSecond = new List<long>();
+
+	private readonly string anonymizedUrl;
+
+	private readonly ILogger logger;
+
+	private DownloadStatus status;
+
+	private DownloadUpdatedEventHandler interrupted;
+
+	private DownloadUpdatedEventHandler cancelled;
+
+	private DownloadUpdatedEventHandler completed;
+
+	private DownloadUpdatedEventHandler updated;
+
+	private DownloadSeenEventHandler seen;
+
+	private readonly object statusLock = new object();
+
+	private readonly string targetPath;
+
+	private readonly long totalBytes;
+
+	private readonly string downloadUrl;
+
+	private long downloadedBytes;
+
+	private long lastModifiedDateTicks;
+
+	private long bytesPerSecondMedian;
+
+	public string TargetPath => targetPath;
+
+	public long TotalBytes => totalBytes;
+
+	public string DownloadURL => downloadUrl;
+
+	public long DownloadedBytes
+	{
+		get
+		{
+			return downloadedBytes;
+		}
+		private set
+		{
+			downloadedBytes = value;
+		}
+	}
+
+	public DownloadStatus Status
+	{
+		get
+		{
+			lock (statusLock)
+			{
+				return status;
+			}
+		}
+	}
+
+	public long LastModifiedDateTicks
+	{
+		get
+		{
+			return lastModifiedDateTicks;
+		}
+		private set
+		{
+			lastModifiedDateTicks = value;
+		}
+	}
+
+	public long BytesPerSecond
+	{
+		get
+		{
+			return bytesPerSecondMedian;
+		}
+		private set
+		{
+			bytesPerSecondMedian = value;
+		}
+	}
+
+	public string FileName => Path.GetFileName(TargetPath);
+
+	public string TemporaryDownloadTargetPath => TargetPath + ".partial";
+
+	public event DownloadUpdatedEventHandler Interrupted
+	{
+		add
+		{
+			DownloadUpdatedEventHandler downloadUpdatedEventHandler = interrupted;
+			DownloadUpdatedEventHandler downloadUpdatedEventHandler2;
+			do
+			{
+				downloadUpdatedEventHandler2 = downloadUpdatedEventHandler;
+				DownloadUpdatedEventHandler value2 = (DownloadUpdatedEventHandler)Delegate.Combine(downloadUpdatedEventHandler2, value);
+				downloadUpdatedEventHandler = Interlocked.CompareExchange(ref interrupted, value2, downloadUpdatedEventHandler2);
+			}
+			while ((object)downloadUpdatedEventHandler != downloadUpdatedEventHandler2);
+		}
+		remove
+		{
+			DownloadUpdatedEventHandler downloadUpdatedEventHandler = interrupted;
+			DownloadUpdatedEventHandler downloadUpdatedEventHandler2;
+			do
+			{
+				downloadUpdatedEventHandler2 = downloadUpdatedEventHandler;
+				DownloadUpdatedEventHandler value2 = (DownloadUpdatedEventHandler)Delegate.Remove(downloadUpdatedEventHandler2, value);
+				downloadUpdatedEventHandler = Interlocked.CompareExchange(ref interrupted, value2, downloadUpdatedEventHandler2);
+			}
+			while ((object)downloadUpdatedEventHandler != downloadUpdatedEventHandler2);
+		}
+	}
+
+	public event DownloadUpdatedEventHandler Cancelled
+	{
+		add
+		{
+			DownloadUpdatedEventHandler downloadUpdatedEventHandler = cancelled;
+			DownloadUpdatedEventHandler downloadUpdatedEventHandler2;
+			do
+			{
+				downloadUpdatedEventHandler2 = downloadUpdatedEventHandler;
+				DownloadUpdatedEventHandler value2 = (DownloadUpdatedEventHandler)Delegate.Combine(downloadUpdatedEventHandler2, value);
+				downloadUpdatedEventHandler = Interlocked.CompareExchange(ref cancelled, value2, downloadUpdatedEventHandler2);
+			}
+			while ((object)downloadUpdatedEventHandler != downloadUpdatedEventHandler2);
+		}
+		remove
+		{
+			DownloadUpdatedEventHandler downloadUpdatedEventHandler = cancelled;
+			DownloadUpdatedEventHandler downloadUpdatedEventHandler2;
+			do
+			{
+				downloadUpdatedEventHandler2 = downloadUpdatedEventHandler;
+				DownloadUpdatedEventHandler value2 = (DownloadUpdatedEventHandler)Delegate.Remove(downloadUpdatedEventHandler2, value);
+				downloadUpdatedEventHandler = Interlocked.CompareExchange(ref cancelled, value2, downloadUpdatedEventHandler2);
+			}
+			while ((object)downloadUpdatedEventHandler != downloadUpdatedEventHandler2);
+		}
+	}
+
+	public event DownloadUpdatedEventHandler Completed
+	{
+		add
+		{
+			DownloadUpdatedEventHandler downloadUpdatedEventHandler = completed;
+			DownloadUpdatedEventHandler downloadUpdatedEventHandler2;
+			do
+			{
+				downloadUpdatedEventHandler2 = downloadUpdatedEventHandler;
+				DownloadUpdatedEventHandler value2 = (DownloadUpdatedEventHandler)Delegate.Combine(downloadUpdatedEventHandler2, value);
+				downloadUpdatedEventHandler = Interlocked.CompareExchange(ref completed, value2, downloadUpdatedEventHandler2);
+			}
+			while ((object)downloadUpdatedEventHandler != downloadUpdatedEventHandler2);
+		}
+		remove
+		{
+			DownloadUpdatedEventHandler downloadUpdatedEventHandler = completed;
+			DownloadUpdatedEventHandler downloadUpdatedEventHandler2;
+			do
+			{
+				downloadUpdatedEventHandler2 = downloadUpdatedEventHandler;
+				DownloadUpdatedEventHandler value2 = (DownloadUpdatedEventHandler)Delegate.Remove(downloadUpdatedEventHandler2, value);
+				downloadUpdatedEventHandler = Interlocked.CompareExchange(ref completed, value2, downloadUpdatedEventHandler2);
+			}
+			while ((object)downloadUpdatedEventHandler != downloadUpdatedEventHandler2);
+		}
+	}
+
+	public event DownloadUpdatedEventHandler Updated
+	{
+		add
+		{
+			DownloadUpdatedEventHandler downloadUpdatedEventHandler = updated;
+			DownloadUpdatedEventHandler downloadUpdatedEventHandler2;
+			do
+			{
+				downloadUpdatedEventHandler2 = downloadUpdatedEventHandler;
+				DownloadUpdatedEventHandler value2 = (DownloadUpdatedEventHandler)Delegate.Combine(downloadUpdatedEventHandler2, value);
+				downloadUpdatedEventHandler = Interlocked.CompareExchange(ref updated, value2, downloadUpdatedEventHandler2);
+			}
+			while ((object)downloadUpdatedEventHandler != downloadUpdatedEventHandler2);
+		}
+		remove
+		{
+			DownloadUpdatedEventHandler downloadUpdatedEventHandler = updated;
+			DownloadUpdatedEventHandler downloadUpdatedEventHandler2;
+			do
+			{
+				downloadUpdatedEventHandler2 = downloadUpdatedEventHandler;
+				DownloadUpdatedEventHandler value2 = (DownloadUpdatedEventHandler)Delegate.Remove(downloadUpdatedEventHandler2, value);
+				downloadUpdatedEventHandler = Interlocked.CompareExchange(ref updated, value2, downloadUpdatedEventHandler2);
+			}
+			while ((object)downloadUpdatedEventHandler != downloadUpdatedEventHandler2);
+		}
+	}
+
+	public event DownloadSeenEventHandler Seen
+	{
+		add
+		{
+			DownloadSeenEventHandler downloadSeenEventHandler = seen;
+			DownloadSeenEventHandler downloadSeenEventHandler2;
+			do
+			{
+				downloadSeenEventHandler2 = downloadSeenEventHandler;
+				DownloadSeenEventHandler value2 = (DownloadSeenEventHandler)Delegate.Combine(downloadSeenEventHandler2, value);
+				downloadSeenEventHandler = Interlocked.CompareExchange(ref seen, value2, downloadSeenEventHandler2);
+			}
+			while ((object)downloadSeenEventHandler != downloadSeenEventHandler2);
+		}
+		remove
+		{
+			DownloadSeenEventHandler downloadSeenEventHandler = seen;
+			DownloadSeenEventHandler downloadSeenEventHandler2;
+			do
+			{
+				downloadSeenEventHandler2 = downloadSeenEventHandler;
+				DownloadSeenEventHandler value2 = (DownloadSeenEventHandler)Delegate.Remove(downloadSeenEventHandler2, value);
+				downloadSeenEventHandler = Interlocked.CompareExchange(ref seen, value2, downloadSeenEventHandler2);
+			}
+			while ((object)downloadSeenEventHandler != downloadSeenEventHandler2);
+		}
+	}
+
+	public Download(string url, string targetPath, long totalBytes, string anonymizedUrl, ILogger logger)
+	{
+		this.anonymizedUrl = anonymizedUrl;
+		this.logger = logger;
+		this.totalBytes = totalBytes;
+		downloadUrl = url;
+		this.targetPath = targetPath;
+		LastModifiedDateTicks = DateTime.UtcNow.Ticks;
+		logger.Info("Starting new download for '" + anonymizedUrl + "' to '" + TargetPath + "'.");
+	}
+
+	public void Cancel()
+	{
+		lock (statusLock)
+		{
+			if (!base.IsDestroyed && status != DownloadStatus.Cancelled)
+			{
+				SetCancelled();
+			}
+		}
+	}
+
+	public async Task DeleteFragmentsAsync(bool deleteTemporaryOnly)
+	{
+		try
+		{
+			for (int attempt = 0; attempt < 10; attempt++)
+			{
+				try
+				{
+					if (File.Exists(TemporaryDownloadTargetPath))
+					{
+						File.Delete(TemporaryDownloadTargetPath);
+					}
+					if (!deleteTemporaryOnly && File.Exists(TargetPath))
+					{
+						File.Delete(TargetPath);
+					}
+					return;
+				}
+				catch (Exception ex)
+				{
+					if (ex is UnauthorizedAccessException || ex is IOException)
+					{
+						if (attempt == 9)
+						{
+							throw;
+						}
+						await Task.Delay(1000);
+					}
+					else
+					{
+						throw;
+					}
+				}
+			}
+		}
+		catch (Exception ex2)
+		{
+			logger.Error("Failed to delete fragments of '" + TargetPath + "'. Error: " + ex2.Message);
+		}
+	}
+
+	public void MarkAsSeen()
+	{
+		if (!base.IsDestroyed)
+		{
+			seen?.Invoke(this);
+		}
+	}
+
+	public void ReportProgress(int totalDownloadedBytes)
+	{
+		lock (statusLock)
+		{
+			if (base.IsDestroyed || status != DownloadStatus.InProgress)
+			{
+				return;
+			}
+			long ticks = DateTime.UtcNow.Ticks;
+			long num = totalDownloadedBytes - DownloadedBytes;
+			long ticks2 = ticks - LastModifiedDateTicks;
+			if (ticks2 > 0)
+			{
+				bytesPerSecond.Add((long)((double)num / TimeSpan.FromTicks(ticks2).TotalSeconds));
+				if (bytesPerSecond.Count > 20)
+				{
+					bytesPerSecond.RemoveAt(0);
+				}
+			}
+			UpdateBytesPerSecondMedian();
+			DownloadedBytes = totalDownloadedBytes;
+			LastModifiedDateTicks = ticks;
+			updated?.Invoke(this);
+		}
+	}
+
+	public void ReportCompleted()
+	{
+		lock (statusLock)
+		{
+			if (!base.IsDestroyed && status == DownloadStatus.InProgress)
+			{
+				SetCompleted();
+			}
+		}
+	}
+
+	public void ReportInterrupted()
+	{
+		lock (statusLock)
+		{
+			if (!base.IsDestroyed && status == DownloadStatus.InProgress)
+			{
+				SetInterrupted();
+			}
+		}
+	}
+
+	private void UpdateBytesPerSecondMedian()
+	{
+		long[] array = bytesPerSecond.ToArray();
+		Array.Sort(array);
+		int num = array.Length;
+		if (num == 0)
+		{
+			BytesPerSecond = 0L;
+		}
+		else if (num % 2 == 0)
+		{
+			long num2 = array[num / 2 - 1];
+			long num3 = array[num / 2];
+			BytesPerSecond = (long)((double)(num2 + num3) / 2.0);
+		}
+		else
+		{
+			BytesPerSecond = array[num / 2];
+		}
+	}
+
+	private void SetCompleted()
+	{
+		logger.Info("Download of '" + anonymizedUrl + "' to '" + TargetPath + "' completed.");
+		if (File.Exists(TemporaryDownloadTargetPath))
+		{
+			try
+			{
+				if (File.Exists(TargetPath))
+				{
+					File.Delete(TargetPath);
+				}
+			}
+			catch (Exception ex3)
+			{
+				Exception ex = ex3;
+				logger.Error("Couldn't delete existing '" + TargetPath + "'. Error: " + ex.Message);
+				SetInterrupted();
+				return;
+			}
+			try
+			{
+				for (int i = 0; i < 10; i++)
+				{
+					try
+					{
+						File.Move(TemporaryDownloadTargetPath, TargetPath);
+						break;
+					}
+					catch (IOException ex2)
+					{
+						if (!ex2.Message.Contains("it is being used by another process."))
+						{
+							throw;
+						}
+						Thread.Sleep(1000);
+					}
+				}
+			}
+			catch (Exception ex4)
+			{
+				logger.Error("Couldn't move '" + TargetPath + "'. Error: " + ex4.Message);
+				SetInterrupted();
+				return;
+			}
+		}
+		status = DownloadStatus.Completed;
+		completed?.Invoke(this);
+		updated?.Invoke(this);
+	}
+
+	private void SetInterrupted()
+	{
+		status = DownloadStatus.Interrupted;
+		logger.Warn("Download of '" + anonymizedUrl + "' to '" + TargetPath + "' interrupted.");
+		interrupted?.Invoke(this);
+		updated?.Invoke(this);
+	}
+
+	private void SetCancelled()
+	{
+		logger.Info((status == DownloadStatus.Completed) ? ("Cancelling download to '" + TargetPath + "'.") : ("Cancelling interrupted download to '" + TargetPath + "'."));
+		status = DownloadStatus.Cancelled;
+		cancelled?.Invoke(this);
+		updated?.Invoke(this);
+	}
+}
+}

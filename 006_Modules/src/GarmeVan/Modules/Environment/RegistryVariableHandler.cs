@@ -1,0 +1,38 @@
+using System;
+using System.Linq;
+using Microsoft.Win32;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using GarmeVan.Modules.Contracts.Environment;
+
+namespace GarmeVan.Modules.Environment
+{
+	public class RegistryVariableHandler : IEnvironmentVariableHandler
+	{
+		private readonly JsonSerializer serializer;
+
+		public RegistryVariableHandler(JsonSerializer serializer)
+		{
+			this.serializer = serializer;
+		}
+
+		public bool TryHandle(string variable, string parameters, ExpandOptions expandOptions, out EnvironmentVariableHandlerResult result)
+		{
+			result = null;
+			if (variable.Equals("Registry", StringComparison.InvariantCultureIgnoreCase))
+			{
+				result = new EnvironmentVariableHandlerResult(getRegistryKey(parameters), false);
+				return true;
+			}
+			return false;
+		}
+
+		private JToken getRegistryKey(string param)
+		{
+			string[] array = param.Split(new char[1] { '\\' });
+			string keyPath = string.Join(@"\", array.Take(array.Length - 1).ToArray());
+			string last = array.Last();
+			return JToken.FromObject(Registry.GetValue(keyPath, last, null), serializer);
+		}
+	}
+}

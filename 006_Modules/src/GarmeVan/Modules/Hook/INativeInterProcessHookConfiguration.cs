@@ -1,0 +1,11 @@
+namespace GarmeVan.Modules.Hook
+{
+    public interface INativeInterProcessHookConfiguration
+    {
+        bool HideCursor { get; set; }
+
+        bool HookPrintDialogs { get; }
+
+        nint CommunicationTargetWindowHandle { get; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace GarmeVan.Modules.Input.MouseHighlight
+{
+    public delegate void MouseMovementDetectedEventHandler(bool wasRemoteMovement);
+}

@@ -1,0 +1,96 @@
+using JsonRPC;
+using GarmeVan.Modules.Contracts.Input;
+using System;
+
+namespace GarmeVan.Modules.Input
+{
+    public abstract class ShortcutBase : RPCLifeTimeAwareInstance, IShortcut, IRPCLifeTimeAwareInstance, IRPCInstance, IDisposable
+    {
+        private readonly Keyboard m_Keyboard;
+
+        private readonly string m_Name;
+
+        private ShortcutActivatedEventHandler m_Activated;
+
+        public event ShortcutActivatedEventHandler Activated
+        {
+            add
+            {
+                ShortcutActivatedEventHandler shortcutActivatedEventHandler = this.m_Activated;
+                ShortcutActivatedEventHandler shortcutActivatedEventHandler2;
+                do
+                {
+                    shortcutActivatedEventHandler2 = shortcutActivatedEventHandler;
+                    ShortcutActivatedEventHandler value2 = (ShortcutActivatedEventHandler)Delegate.Combine(shortcutActivatedEventHandler2, value);
+                    shortcutActivatedEventHandler = System.Threading.Interlocked.CompareExchange<ShortcutActivatedEventHandler>(ref this.m_Activated, value2, shortcutActivatedEventHandler2);
+                }
+                while (shortcutActivatedEventHandler != shortcutActivatedEventHandler2);
+            }
+            remove
+            {
+                ShortcutActivatedEventHandler shortcutActivatedEventHandler = this.m_Activated;
+                ShortcutActivatedEventHandler shortcutActivatedEventHandler2;
+                do
+                {
+                    shortcutActivatedEventHandler2 = shortcutActivatedEventHandler;
+                    ShortcutActivatedEventHandler value2 = (ShortcutActivatedEventHandler)Delegate.Remove(shortcutActivatedEventHandler2, value);
+                    shortcutActivatedEventHandler = System.Threading.Interlocked.CompareExchange<ShortcutActivatedEventHandler>(ref this.m_Activated, value2, shortcutActivatedEventHandler2);
+                }
+                while (shortcutActivatedEventHandler != shortcutActivatedEventHandler2);
+            }
+        }
+
+        public string Name
+        {
+            get
+            {
+                return this.m_Name;
+            }
+        }
+
+        public abstract bool IsAdvanced
+        {
+            get;
+        }
+
+        public abstract VirtualKeyFilter[] Keys
+        {
+            get;
+        }
+
+        public abstract BaseKeyFilter KeyFilter
+        {
+            get;
+        }
+
+        protected ShortcutBase(string name, Keyboard keyboard)
+        {
+            this.m_Name = name;
+            this.m_Keyboard = keyboard;
+        }
+
+        public virtual bool MatchesDeviceId(uint deviceId)
+        {
+            return true;
+        }
+
+        public void Remove()
+        {
+            this.m_Keyboard.RemoveShortcut(this);
+        }
+
+        public virtual void FireActivated()
+        {
+            ShortcutActivatedEventHandler activated = this.m_Activated;
+            if (activated != null)
+            {
+                activated(this);
+            }
+        }
+
+        public override string ToString()
+        {
+            return string.Format("{0} ({1})", this.Name, this.KeyFilter);
+        }
+    }
+}

@@ -1,0 +1,367 @@
+using Newtonsoft.Json.Linq;
+using GarmeVan.Modules.Contracts.Logger;
+using GarmeVan.Modules.Contracts.Payment;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+namespace GarmeVan.Modules.Payment
+{
+	public class Payment : IPayment, IDisposable
+	{
+		public Payment(ILogger logger)
+		{
+			this.logger = logger;
+		}
+
+		public void Dispose()
+		{
+			object @lock = this.syncRoot;
+			bool lockTaken = false;
+			try
+			{
+				Monitor.Enter(@lock, ref lockTaken);
+				foreach (ICurrency currency in this.currencies)
+				{
+					((Currency)currency).Dispose();
+				}
+				foreach (ITransaction transaction in this.transactions)
+				{
+					((Transaction)transaction).Dispose();
+				}
+			}
+			finally
+			{
+				if (lockTaken)
+				{
+					Monitor.Exit(@lock);
+				}
+			}
+		}
+
+		public ICurrency[] Currencies
+		{
+			get
+			{
+				object @lock = this.syncRoot;
+				bool lockTaken = false;
+				ICurrency[] result;
+				try
+				{
+					Monitor.Enter(@lock, ref lockTaken);
+					result = this.currencies.ToArray();
+				}
+				finally
+				{
+					if (lockTaken)
+					{
+						Monitor.Exit(@lock);
+					}
+				}
+				return result;
+			}
+		}
+
+		public ICurrency DefaultCurrency
+		{
+			get
+			{
+				object @lock = this.syncRoot;
+				bool lockTaken = false;
+				ICurrency result;
+				try
+				{
+					Monitor.Enter(@lock, ref lockTaken);
+					result = this.currencies.FirstOrDefault((ICurrency c) => c.IsDefault);
+				}
+				finally
+				{
+					if (lockTaken)
+					{
+						Monitor.Exit(@lock);
+					}
+				}
+				return result;
+			}
+		}
+
+		public ITransaction[] Transactions
+		{
+			get
+			{
+				object @lock = this.syncRoot;
+				bool lockTaken = false;
+				ITransaction[] result;
+				try
+				{
+					Monitor.Enter(@lock, ref lockTaken);
+					result = this.transactions.ToArray();
+				}
+				finally
+				{
+					if (lockTaken)
+					{
+						Monitor.Exit(@lock);
+					}
+				}
+				return result;
+			}
+		}
+
+		public ITransaction[] PendingTransactions
+		{
+			get
+			{
+				object @lock = this.syncRoot;
+				bool lockTaken = false;
+				ITransaction[] result;
+				try
+				{
+					Monitor.Enter(@lock, ref lockTaken);
+					result = (from t in this.transactions
+						where t.Status == TransactionStatus.Pending
+						select t).ToArray<ITransaction>();
+				}
+				finally
+				{
+					if (lockTaken)
+					{
+						Monitor.Exit(@lock);
+					}
+				}
+				return result;
+			}
+		}
+
+		public event TransactionCreatedEventHandler TransactionCreated
+		{
+			add
+			{
+				TransactionCreatedEventHandler transactionCreatedEventHandler = this.transactionCreatedHandler;
+				TransactionCreatedEventHandler transactionCreatedEventHandler2;
+				do
+				{
+					transactionCreatedEventHandler2 = transactionCreatedEventHandler;
+					TransactionCreatedEventHandler value2 = (TransactionCreatedEventHandler)Delegate.Combine(transactionCreatedEventHandler2, value);
+					transactionCreatedEventHandler = Interlocked.CompareExchange<TransactionCreatedEventHandler>(ref this.transactionCreatedHandler, value2, transactionCreatedEventHandler2);
+				}
+				while (transactionCreatedEventHandler != transactionCreatedEventHandler2);
+			}
+			remove
+			{
+				TransactionCreatedEventHandler transactionCreatedEventHandler = this.transactionCreatedHandler;
+				TransactionCreatedEventHandler transactionCreatedEventHandler2;
+				do
+				{
+					transactionCreatedEventHandler2 = transactionCreatedEventHandler;
+					TransactionCreatedEventHandler value2 = (TransactionCreatedEventHandler)Delegate.Remove(transactionCreatedEventHandler2, value);
+					transactionCreatedEventHandler = Interlocked.CompareExchange<TransactionCreatedEventHandler>(ref this.transactionCreatedHandler, value2, transactionCreatedEventHandler2);
+				}
+				while (transactionCreatedEventHandler != transactionCreatedEventHandler2);
+			}
+		}
+
+		public event TransactionCancelledEventHandler TransactionCancelled
+		{
+			add
+			{
+				TransactionCancelledEventHandler transactionCancelledEventHandler = this.transactionCancelledHandler;
+				TransactionCancelledEventHandler transactionCancelledEventHandler2;
+				do
+				{
+					transactionCancelledEventHandler2 = transactionCancelledEventHandler;
+					TransactionCancelledEventHandler value2 = (TransactionCancelledEventHandler)Delegate.Combine(transactionCancelledEventHandler2, value);
+					transactionCancelledEventHandler = Interlocked.CompareExchange<TransactionCancelledEventHandler>(ref this.transactionCancelledHandler, value2, transactionCancelledEventHandler2);
+				}
+				while (transactionCancelledEventHandler != transactionCancelledEventHandler2);
+			}
+			remove
+			{
+				TransactionCancelledEventHandler transactionCancelledEventHandler = this.transactionCancelledHandler;
+				TransactionCancelledEventHandler transactionCancelledEventHandler2;
+				do
+				{
+					transactionCancelledEventHandler2 = transactionCancelledEventHandler;
+					TransactionCancelledEventHandler value2 = (TransactionCancelledEventHandler)Delegate.Remove(transactionCancelledEventHandler2, value);
+					transactionCancelledEventHandler = Interlocked.CompareExchange<TransactionCancelledEventHandler>(ref this.transactionCancelledHandler, value2, transactionCancelledEventHandler2);
+				}
+				while (transactionCancelledEventHandler != transactionCancelledEventHandler2);
+			}
+		}
+
+		public event TransactionCompletedEventHandler TransactionCompleted
+		{
+			add
+			{
+				TransactionCompletedEventHandler transactionCompletedEventHandler = this.transactionCompletedHandler;
+				TransactionCompletedEventHandler transactionCompletedEventHandler2;
+				do
+				{
+					transactionCompletedEventHandler2 = transactionCompletedEventHandler;
+					TransactionCompletedEventHandler value2 = (TransactionCompletedEventHandler)Delegate.Combine(transactionCompletedEventHandler2, value);
+					transactionCompletedEventHandler = Interlocked.CompareExchange<TransactionCompletedEventHandler>(ref this.transactionCompletedHandler, value2, transactionCompletedEventHandler2);
+				}
+				while (transactionCompletedEventHandler != transactionCompletedEventHandler2);
+			}
+			remove
+			{
+				TransactionCompletedEventHandler transactionCompletedEventHandler = this.transactionCompletedHandler;
+				TransactionCompletedEventHandler transactionCompletedEventHandler2;
+				do
+				{
+					transactionCompletedEventHandler2 = transactionCompletedEventHandler;
+					TransactionCompletedEventHandler value2 = (TransactionCompletedEventHandler)Delegate.Remove(transactionCompletedEventHandler2, value);
+					transactionCompletedEventHandler = Interlocked.CompareExchange<TransactionCompletedEventHandler>(ref this.transactionCompletedHandler, value2, transactionCompletedEventHandler2);
+				}
+				while (transactionCompletedEventHandler != transactionCompletedEventHandler2);
+			}
+		}
+
+		public void CancelPendingTransactions()
+		{
+			object @lock = this.syncRoot;
+			bool lockTaken = false;
+			try
+			{
+				Monitor.Enter(@lock, ref lockTaken);
+				foreach (ITransaction transaction in from t in this.Transactions
+					where t.Status == TransactionStatus.Pending
+					select t)
+				{
+					transaction.Cancel();
+				}
+			}
+			finally
+			{
+				if (lockTaken)
+				{
+					Monitor.Exit(@lock);
+				}
+			}
+		}
+
+		public ITransaction CreateTransaction(ICurrency currency, decimal value, string name, JToken data, TransactionEffectOnWallet effectOnWallet = TransactionEffectOnWallet.Secure)
+		{
+			object @lock = this.syncRoot;
+			ITransaction result;
+			lock (@lock)
+			{
+				Transaction transaction;
+				transaction = new Transaction(this, this.logger, currency, value, name, data, effectOnWallet);
+				this.transactions.Add(transaction);
+				transaction.Completed += delegate(ITransaction source)
+				{
+					TransactionCompletedEventHandler transactionCompletedEventHandler = this.transactionCompletedHandler;
+					if (transactionCompletedEventHandler != null)
+					{
+						transactionCompletedEventHandler(transaction);
+					}
+				};
+				transaction.Cancelled += delegate(ITransaction source)
+				{
+					TransactionCancelledEventHandler transactionCancelledEventHandler = this.transactionCancelledHandler;
+					if (transactionCancelledEventHandler != null)
+					{
+						transactionCancelledEventHandler(transaction);
+					}
+				};
+				TransactionCreatedEventHandler transactionCreatedEventHandler = this.transactionCreatedHandler;
+				if (transactionCreatedEventHandler != null)
+				{
+					transactionCreatedEventHandler(transaction);
+				}
+				result = transaction;
+			}
+			return result;
+		}
+
+		public ICurrency RegisterCurrency(string name, string symbol, decimal conversionRatioToDefault, bool isDefault)
+		{
+			object @lock = this.syncRoot;
+			bool lockTaken = false;
+			ICurrency result;
+			try
+			{
+				Monitor.Enter(@lock, ref lockTaken);
+				if (isDefault && this.DefaultCurrency != null)
+				{
+					throw new InvalidOperationException("Cannot register a default currency when one has already been registered");
+				}
+				Currency currency = new Currency(name, symbol, conversionRatioToDefault, isDefault);
+				this.currencies.Add(currency);
+				result = currency;
+			}
+			finally
+			{
+				if (lockTaken)
+				{
+					Monitor.Exit(@lock);
+				}
+			}
+			return result;
+		}
+
+		public void RemoveCurrency(ICurrency currency)
+		{
+			object @lock = this.syncRoot;
+			bool lockTaken = false;
+			try
+			{
+				Monitor.Enter(@lock, ref lockTaken);
+				if (!this.currencies.Remove(currency))
+				{
+					return;
+				}
+				((IDisposable)currency).Dispose();
+			}
+			finally
+			{
+				if (lockTaken)
+				{
+					Monitor.Exit(@lock);
+				}
+			}
+		}
+
+		public decimal ConvertValue(ICurrency from, decimal value, ICurrency to)
+		{
+			if (from == null)
+			{
+				from = this.DefaultCurrency;
+			}
+			if (to == null)
+			{
+				to = this.DefaultCurrency;
+			}
+			if (from == to)
+			{
+				return value;
+			}
+			if (from.ConversionRatioToDefaultCurrency == to.ConversionRatioToDefaultCurrency)
+			{
+				return value;
+			}
+			decimal d = from.IsDefault ? value : (from.ConversionRatioToDefaultCurrency * value);
+			if (!to.IsDefault)
+			{
+				return d / to.ConversionRatioToDefaultCurrency;
+			}
+			return d;
+		}
+
+		private readonly ILogger logger;
+
+		private TransactionCreatedEventHandler transactionCreatedHandler;
+
+		private TransactionCancelledEventHandler transactionCancelledHandler;
+
+		private TransactionCompletedEventHandler transactionCompletedHandler;
+
+		private readonly List<ICurrency> currencies = new List<ICurrency>();
+
+		private readonly object syncRoot = new object();
+
+		private readonly List<ITransaction> transactions = new List<ITransaction>();
+	}
+}

@@ -1,0 +1,308 @@
+using JsonRPC;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using GarmeVan.Common.Contracts.Logger;
+using GarmeVan.Modules.Contracts.Logger;
+using GarmeVan.Modules.Contracts.Payment;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using ILogger = GarmeVan.Modules.Contracts.Logger.ILogger;
+
+namespace GarmeVan.Modules.Payment
+{
+	public class Transaction : RPCLifeTimeAwareInstance, ITransaction, IRPCLifeTimeAwareInstance, IRPCInstance, IDisposable
+	{
+		public TransactionEffectOnWallet EffectOnWallet
+		{
+			get
+			{
+				return this.effectOnWallet;
+			}
+		}
+
+		public ICurrency Currency
+		{
+			get
+			{
+				return this.currency;
+			}
+		}
+
+		public decimal Value
+		{
+			get
+			{
+				return this.value;
+			}
+		}
+
+		public string Name
+		{
+			get
+			{
+				return this.name;
+			}
+		}
+
+		public JToken Data
+		{
+			get
+			{
+				return this.data;
+			}
+		}
+
+		public TransactionStatus Status
+		{
+			get
+			{
+				return this.status;
+			}
+			private set
+			{
+				this.status = value;
+			}
+		}
+
+		public ICurrency DefaultCurrency
+		{
+			get
+			{
+				return this.payment.DefaultCurrency;
+			}
+		}
+
+		public JToken CompletionData
+		{
+			get
+			{
+				return this.completionData;
+			}
+			private set
+			{
+				this.completionData = value;
+			}
+		}
+
+		public event TransactionCancelledEventHandler Cancelled
+		{
+			add
+			{
+				TransactionCancelledEventHandler transactionCancelledEventHandler = this.cancelledHandler;
+				TransactionCancelledEventHandler transactionCancelledEventHandler2;
+				do
+				{
+					transactionCancelledEventHandler2 = transactionCancelledEventHandler;
+					TransactionCancelledEventHandler value2 = (TransactionCancelledEventHandler)Delegate.Combine(transactionCancelledEventHandler2, value);
+					transactionCancelledEventHandler = Interlocked.CompareExchange<TransactionCancelledEventHandler>(ref this.cancelledHandler, value2, transactionCancelledEventHandler2);
+				}
+				while (transactionCancelledEventHandler != transactionCancelledEventHandler2);
+			}
+			remove
+			{
+				TransactionCancelledEventHandler transactionCancelledEventHandler = this.cancelledHandler;
+				TransactionCancelledEventHandler transactionCancelledEventHandler2;
+				do
+				{
+					transactionCancelledEventHandler2 = transactionCancelledEventHandler;
+					TransactionCancelledEventHandler value2 = (TransactionCancelledEventHandler)Delegate.Remove(transactionCancelledEventHandler2, value);
+					transactionCancelledEventHandler = Interlocked.CompareExchange<TransactionCancelledEventHandler>(ref this.cancelledHandler, value2, transactionCancelledEventHandler2);
+				}
+				while (transactionCancelledEventHandler != transactionCancelledEventHandler2);
+			}
+		}
+
+		public event TransactionCompletedEventHandler Completed
+		{
+			add
+			{
+				TransactionCompletedEventHandler transactionCompletedEventHandler = this.completedHandler;
+				TransactionCompletedEventHandler transactionCompletedEventHandler2;
+				do
+				{
+					transactionCompletedEventHandler2 = transactionCompletedEventHandler;
+					TransactionCompletedEventHandler value2 = (TransactionCompletedEventHandler)Delegate.Combine(transactionCompletedEventHandler2, value);
+					transactionCompletedEventHandler = Interlocked.CompareExchange<TransactionCompletedEventHandler>(ref this.completedHandler, value2, transactionCompletedEventHandler2);
+				}
+				while (transactionCompletedEventHandler != transactionCompletedEventHandler2);
+			}
+			remove
+			{
+				TransactionCompletedEventHandler transactionCompletedEventHandler = this.completedHandler;
+				TransactionCompletedEventHandler transactionCompletedEventHandler2;
+				do
+				{
+					transactionCompletedEventHandler2 = transactionCompletedEventHandler;
+					TransactionCompletedEventHandler value2 = (TransactionCompletedEventHandler)Delegate.Remove(transactionCompletedEventHandler2, value);
+					transactionCompletedEventHandler = Interlocked.CompareExchange<TransactionCompletedEventHandler>(ref this.completedHandler, value2, transactionCompletedEventHandler2);
+				}
+				while (transactionCompletedEventHandler != transactionCompletedEventHandler2);
+			}
+		}
+
+		public Transaction(IPayment payment, ILogger logger, ICurrency currency, decimal value, string name, JToken data, TransactionEffectOnWallet effectOnWallet)
+		{
+			this.payment = payment;
+			this.logger = logger;
+			this.currency = currency;
+			this.value = value;
+			this.name = name;
+			this.data = data;
+			this.effectOnWallet = effectOnWallet;
+			logger.Info(string.Format("Transaction created: {0}", this), null, LogType.Payment, null);
+		}
+
+		public void Cancel()
+		{
+			object @lock = this.syncRoot;
+			bool lockTaken = false;
+			try
+			{
+				Monitor.Enter(@lock, ref lockTaken);
+				if (this.Status != TransactionStatus.Pending)
+				{
+					return;
+				}
+				this.Status = TransactionStatus.Cancelled;
+				this.logger.Info(string.Format("Transaction cancelled: {0}", this), null, LogType.Payment, null);
+				TransactionCancelledEventHandler transactionCancelledEventHandler = this.cancelledHandler;
+				if (transactionCancelledEventHandler != null)
+				{
+					transactionCancelledEventHandler(this);
+				}
+			}
+			finally
+			{
+				if (lockTaken)
+				{
+					Monitor.Exit(@lock);
+				}
+			}
+		}
+
+		public void Complete(JToken data)
+		{
+			object @lock = this.syncRoot;
+			bool lockTaken = false;
+			try
+			{
+				Monitor.Enter(@lock, ref lockTaken);
+				if (this.Status != TransactionStatus.Pending)
+				{
+					return;
+				}
+				this.Status = TransactionStatus.Completed;
+				this.CompletionData = data;
+				this.logger.Info(string.Format("Transaction completed: {0}", this), null, LogType.Payment, null);
+				TransactionCompletedEventHandler transactionCompletedEventHandler = this.completedHandler;
+				if (transactionCompletedEventHandler != null)
+				{
+					transactionCompletedEventHandler(this);
+				}
+			}
+			finally
+			{
+				if (lockTaken)
+				{
+					Monitor.Exit(@lock);
+				}
+			}
+		}
+
+		public bool ClaimUsage()
+		{
+			object @lock = this.syncRoot;
+			bool lockTaken = false;
+			bool result;
+			try
+			{
+				Monitor.Enter(@lock, ref lockTaken);
+				if (this.usageClaimed)
+				{
+					result = false;
+				}
+				else
+				{
+					this.usageClaimed = true;
+					result = true;
+				}
+			}
+			finally
+			{
+				if (lockTaken)
+				{
+					Monitor.Exit(@lock);
+				}
+			}
+			return result;
+		}
+
+		public override string ToString()
+		{
+			object @lock = this.syncRoot;
+			bool lockTaken = false;
+			string result;
+			try
+			{
+				Monitor.Enter(@lock, ref lockTaken);
+				if (this.Currency.IsDefault)
+				{
+					result = string.Format("Transaction '{0}' €{1}, in {2}, {3}", new object[]
+					{
+						this.Name,
+						this.Value * 0.01m,
+						this.Currency,
+						this.EffectOnWallet
+					});
+				}
+				else
+				{
+					result = string.Format("Transaction '{0}' €{1}, in {2}, {3} (€{4}, in {5})", new object[]
+					{
+						this.Name,
+						this.Value * 0.01m,
+						this.Currency,
+						this.EffectOnWallet,
+						this.payment.ConvertValue(this.Currency, this.Value, null) * 0.01m,
+						this.DefaultCurrency
+					});
+				}
+			}
+			finally
+			{
+				if (lockTaken)
+				{
+					Monitor.Exit(@lock);
+				}
+			}
+			return result;
+		}
+
+		private readonly ILogger logger;
+
+		private readonly IPayment payment;
+
+		private bool usageClaimed;
+
+		private readonly TransactionEffectOnWallet effectOnWallet;
+
+		private readonly ICurrency currency;
+
+		private readonly decimal value;
+
+		private readonly string name;
+
+		private readonly JToken data;
+
+		private TransactionStatus status;
+
+		private JToken completionData;
+
+		private TransactionCancelledEventHandler cancelledHandler;
+
+		private TransactionCompletedEventHandler completedHandler;
+
+		private readonly object syncRoot = new object();
+	}
+}

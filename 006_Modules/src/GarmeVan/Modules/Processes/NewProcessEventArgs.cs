@@ -1,0 +1,6 @@
+using System.Diagnostics;
+
+namespace GarmeVan.Modules.Processes
+{
+    public delegate void NewProcessEventHandler(Process process);
+}

@@ -1,0 +1,7 @@
+namespace GarmeVan.Modules.RemoteControl.Messages
+{
+    public class UnknownMessage
+    {
+        public string Type;
+    }
+}

@@ -1,0 +1,4 @@
+namespace GarmeVan.Modules.SiteRemote.Jobs
+{
+    public delegate void CancelScriptEventHandler();
+}

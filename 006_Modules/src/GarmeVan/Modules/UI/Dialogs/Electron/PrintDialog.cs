@@ -1,0 +1,35 @@
+namespace GarmeVan.Modules.UI.Dialogs.Electron
+{
+    using Contracts.Services.RPC.Common;
+    using Contracts.Sessions;
+    using Contracts.UI.Dialogs;
+    using GarmeVan.Configuration;
+    using GarmeVan.Contracts.Usps;
+
+    public class PrintDialog : Base.ResultDialog<PrintDialogResult>, IPrintDialog
+    {
+        private readonly PrintDialogSettings settings;
+
+        public PrintDialog(ISessions sessions, GarmeVanConfig config, PrintDialogSettings settings) : base("usp-dialogs-printdialog", config)
+        {
+            this.settings = settings ?? new PrintDialogSettings();
+
+            BindToSession(sessions.Default);
+        }
+
+        public PrintDialogSettings Settings => settings;
+
+        protected override void OnClose(ref PrintDialogResult result)
+        {
+            if (result == null)
+            {
+                PrintDialogResult result2;
+                result = result2 = new PrintDialogResult();
+
+                result2.AllowPrint = false;
+            }
+
+            base.OnClose(ref result);
+        }
+    }
+}

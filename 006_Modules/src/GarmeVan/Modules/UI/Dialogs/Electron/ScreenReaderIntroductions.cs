@@ -1,0 +1,15 @@
+namespace GarmeVan.Modules.UI.Dialogs.Electron
+{
+    using Contracts.Sessions;
+    using Contracts.UI.Dialogs;
+    using GarmeVan.Configuration;
+    using GarmeVan.Contracts.Usps;
+
+    public class ScreenReaderIntroductions : Base.NoResultDialog
+    {
+        public ScreenReaderIntroductions(ISessions sessions, GarmeVanConfig config) : base("usp-dialogs-screenreaderintroductions", config)
+        {
+            BindToSession(sessions.Default);
+        }
+    }
+}

@@ -1,0 +1,739 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Interop;
+using System.Windows.Markup;
+using System.Windows.Threading;
+using DryIoc;
+using Newtonsoft.Json.Linq;
+using GarmeVan.Common;
+using GarmeVan.Common.Contracts;
+using GarmeVan.Configuration;
+using GarmeVan.Modules.Contracts.Applications;
+using GarmeVan.Modules.Contracts.Debug;
+using GarmeVan.Modules.Contracts.Environment;
+using GarmeVan.Modules.Contracts.Maintenance;
+using GarmeVan.Modules.Contracts.Resources;
+using GarmeVan.Modules.Contracts.VirtualKeyboard;
+using GarmeVan.Modules.Contracts.Windows;
+using GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.Login;
+using GarmeVan.Windows.ZOrder;
+using GarmeVan.WPF.Controls;
+using Vanara.PInvoke;
+
+namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration;
+
+public class AdministrationDialog : GarmeVanWindow, IComponentConnector
+{
+    private readonly Contracts.Applications.IApplications _applications;
+    private readonly Contracts.Debug.IDebug _debug;
+    private readonly Contracts.Environment.IEnvironment _environment;
+    private readonly Contracts.Maintenance.IMaintenance _maintenance;
+    private readonly IRuntime _runtime;
+    private readonly AdministrationViewModel _viewModel;
+    private readonly IVirtualKeyboard _virtualKeyboard;
+    private readonly IWindows _windows;
+    private readonly IWindowBlocker _windowBlocker;
+    private readonly IResources _resources;
+    private DispatcherTimer _timer;
+    private bool _passwordUserInput;
+    private IInputElement _prevFocusedElement;
+    private bool _prevIsEnabled, _prevIsExpanded;
+    internal TextBox siteRemoteUserName;
+    internal PasswordBox siteRemotePassword;
+    internal TextBox localAdminUserName;
+    internal PasswordBox localAdminPassword;
+    internal PasswordBox garmeVanPassword;
+
+    public AdministrationDialog(global::DryIoc.IContainer container,
+        IVirtualKeyboard virtualKeyboard, IRuntime runtime, Contracts.Maintenance.IMaintenance maintenance,
+        Contracts.Debug.IDebug debug, Contracts.Applications.IApplications applications,
+        Contracts.Environment.IEnvironment environment, IWindows windows, IWindowBlocker windowBlocker,
+        IResources resources)
+    {
+        _windows = windows;
+
+        _virtualKeyboard = virtualKeyboard;
+        _runtime = runtime;
+        _maintenance = maintenance;
+        _debug = debug;
+        _applications = applications;
+        _environment = environment;
+        _windowBlocker = windowBlocker;
+        _resources = resources;
+
+        _viewModel = container.New<AdministrationViewModel>();
+        _viewModel.IsCapsLockActive = virtualKeyboard.IsCapsLock;
+        _viewModel.SetInitializedCallback(_viewModel.GetInitializedCallback() + new Action(ResetTimer));
+        _viewModel.SetLockoutCallback(_viewModel.GetLockoutCallback() + new Action<long>(windowHandle =>
+        {
+            _ = Dispatcher.InvokeAsync(() =>
+            {
+                var helper = new WindowInteropHelper(this);
+                var window = container.Resolve<IWindows>().FindByHandle(windowHandle);
+                var root = window?.Root ?? window;
+
+                if (root == null)
+                {
+                    return;
+                }
+
+                root.SetZOrderRule(new ZOrderRule { ParentWindowHwnd = (HWND)helper.Handle });
+            });
+        }));
+        _viewModel.Initialized += OnAfterViewModelInitialized;
+
+        _viewModel.InitializeAsync();
+
+        DataContext = _viewModel;
+
+        lock (GlobalWpfLock.SyncRoot)
+        {
+            InitializeComponent();
+        }
+
+        Closed += OnClosed;
+        Loaded += On_Loaded;
+        IsVisibleChanged += OnIsVisibleChanged;
+
+        OnBeforeLogin();
+        DataObject.AddPastingHandler(garmeVanPassword, OnPasted);
+        DataObject.AddPastingHandler(siteRemotePassword, OnPasted);
+        DataObject.AddPastingHandler(localAdminPassword, OnPasted);
+        DataObject.AddPastingHandler(siteRemoteUserName, OnPasted);
+        DataObject.AddPastingHandler(localAdminUserName, OnPasted);
+    }
+
+    private void OnAfterViewModelInitialized()
+    {
+        _ = Dispatcher.InvokeAsync(() =>
+        {
+            if (IsVisible)
+            {
+                ResetFocus();
+            }
+        });
+    }
+
+    private void OnIsVisibleChanged(object s, DependencyPropertyChangedEventArgs e)
+    {
+        if (IsVisible)
+        {
+            ResetFocus();
+        }
+    }
+
+    private void OnPasted(object s, DataObjectPastingEventArgs e)
+    {
+        _passwordUserInput = true;
+    }
+
+    private void On_Loaded(object s, RoutedEventArgs e)
+    {
+        _viewModel.LogAudit("AdministrationDialog loaded", null);
+        ResetTimer();
+    }
+
+    private void OnClosed(object s, EventArgs e)
+    {
+        _viewModel.CancelPendingOperations();
+
+        _viewModel.LogAudit("AdministrationDialog closed", null);
+
+        OnAfterLogin();
+
+        if (_passwordUserInput)
+        {
+            _runtime.ClearClipboard();
+        }
+    }
+
+    private void OnBeforeLogin()
+    {
+        _prevIsEnabled = _virtualKeyboard.Enabled;
+        _prevIsExpanded = _virtualKeyboard.IsExpanded;
+    }
+
+    private void OnAfterLogin()
+    {
+        if (_prevIsExpanded)
+        {
+            _virtualKeyboard.Expand(false, true);
+        }
+        else
+        {
+            _virtualKeyboard.Collapse(false, true);
+        }
+
+        _virtualKeyboard.Enabled = _prevIsEnabled;
+    }
+
+    private void Grid_OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+    {
+        ResetTimer();
+    }
+
+    private void Grid_OnIsEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
+    {
+        if (_viewModel.AllowUserInteraction)
+        {
+            if (_viewModel.IsLoggedIn)
+            {
+                _prevFocusedElement = null;
+
+                return;
+            }
+
+            if (Keyboard.FocusedElement == null || Keyboard.FocusedElement.Equals(this))
+            {
+                _ = Dispatcher.InvokeAsync(RestoreFocus);
+            }
+        }
+        else
+        {
+            _prevFocusedElement = Keyboard.FocusedElement;
+        }
+    }
+
+    private void Button_OnClick(object sender, RoutedEventArgs e)
+    {
+        _virtualKeyboard.Enabled = true;
+        _virtualKeyboard.Expand(true, true);
+    }
+
+    private void PasswordBox_OnPasswordChanged(object sender, RoutedEventArgs e)
+    {
+        foreach (var vm in _viewModel.LoginViewModels)
+        {
+            vm.Password = (sender as PasswordBox).SecurePassword;
+        }
+    }
+
+    private void SwitchViewModel(BaseLoginViewModel vm)
+    {
+        ResetFields();
+
+        foreach (var baseLoginViewModel in _viewModel.LoginViewModels)
+        {
+            baseLoginViewModel.IsActive = ReferenceEquals(baseLoginViewModel, vm);
+        }
+
+        ResetFocus();
+    }
+
+    private void SwitchToSiteRemoteLogin(object sender, RoutedEventArgs e)
+    {
+        SwitchViewModel(_viewModel.SiteRemoteLogin);
+    }
+
+    private void SwitchToSiteRemoteRestrictedLogin(object sender, RoutedEventArgs e)
+    {
+        var vm = _viewModel.CanSwitchToSiteRemoteEntraIdLogin
+            ? _viewModel.EntraIdLogin
+            : _viewModel.SiteRemoteLogin;
+        SwitchViewModel(vm);
+    }
+
+    private void SwitchToGarmeVanLogin(object sender, RoutedEventArgs e)
+    {
+        SwitchViewModel(_viewModel.GarmeVanLogin);
+    }
+
+    private void SwitchToLocalAdminLogin(object sender, RoutedEventArgs e)
+    {
+        SwitchViewModel(_viewModel.LocalAdminLogin);
+    }
+
+    private void ResetFields()
+    {
+        _viewModel.Reset();
+        garmeVanPassword.Clear();
+        siteRemotePassword.Clear();
+        localAdminPassword.Clear();
+    }
+
+    private async void ResetFocus()
+    {
+        var isFirstRun = true;
+
+        while (_viewModel.IsLoggedIn == false)
+        {
+            if (IsActive || isFirstRun)
+            {
+                if (_viewModel.GarmeVanLogin.IsActive &&
+                    (isFirstRun || garmeVanPassword.IsFocused || garmeVanPassword.IsKeyboardFocused))
+                {
+                    if (isFirstRun || garmeVanPassword.IsFocused is false ||
+                        garmeVanPassword.IsKeyboardFocused is false)
+                    {
+                        Keyboard.Focus(garmeVanPassword);
+                        garmeVanPassword.Focus();
+                    }
+                }
+
+                else if (_viewModel.SiteRemoteLogin.IsActive &&
+                         (isFirstRun || siteRemoteUserName.IsFocused || siteRemoteUserName.IsKeyboardFocused))
+                {
+                    if (isFirstRun || siteRemoteUserName.IsFocused is false ||
+                        siteRemoteUserName.IsKeyboardFocused is false)
+                    {
+                        Keyboard.Focus(siteRemoteUserName);
+                        siteRemoteUserName.Focus();
+                    }
+                }
+
+                else if (_viewModel.LocalAdminLogin.IsActive &&
+                         (isFirstRun || localAdminUserName.IsFocused || localAdminUserName.IsKeyboardFocused))
+                {
+                    if (isFirstRun || localAdminUserName.IsFocused is false ||
+                        localAdminUserName.IsKeyboardFocused is false)
+                    {
+                        Keyboard.Focus(localAdminUserName);
+                        localAdminUserName.Focus();
+                    }
+                }
+            }
+
+            await Task.Delay(1000);
+
+            isFirstRun = false;
+        }
+    }
+
+    private void ResetTimer()
+    {
+        if (_timer == null)
+        {
+            _timer = new DispatcherTimer
+            {
+                Interval = TimeSpan.FromSeconds(50)
+            };
+
+            _timer.Tick += (s, e) => { Close(); };
+        }
+        else
+        {
+            _timer.Stop();
+        }
+
+        _timer.Start();
+    }
+
+    private void BtnCapsLock_OnClick(object sender, RoutedEventArgs e)
+    {
+        _viewModel.IsCapsLockActive = _virtualKeyboard.IsCapsLock;
+    }
+
+    private void DisableManagement()
+    {
+        _viewModel.IsBlocked = true;
+    }
+
+    private void BtnExitGarmeVan_OnClick(object sender, RoutedEventArgs e)
+    {
+        _viewModel.LogAudit("BtnExitGarmeVan clicked", null);
+
+        _runtime.Exit(new ExitSettings
+        {
+            Reason = "Close", Target = ExitTarget.Desktop, Type = ExitType.Normal, RemoveAutoStart = true
+        });
+
+        DisableManagement();
+    }
+
+    private void BtnShutdown_OnClick(object sender, RoutedEventArgs e)
+    {
+        _viewModel.LogAudit("BtnShutdown clicked", null);
+
+        _maintenance.ShutdownMachine();
+
+        DisableManagement();
+    }
+
+    private void BtnToggleAppDebug_OnClick(object sender, RoutedEventArgs e)
+    {
+        _viewModel.LogAudit("BtnToggleAppDebug clicked", null);
+
+        _debug.IsDebugWindowVisible = !_debug.IsDebugWindowVisible;
+    }
+
+    private void BtnShowTaskManager_OnClick(object sender, RoutedEventArgs e)
+    {
+        _viewModel.LogAudit("BtnShowTaskManager clicked", null);
+
+        try
+        {
+            var app = _applications.CreateProcessApplication(new CreateProcessStartParameters
+            {
+                Name = nameof(BtnShowTaskManager_OnClick),
+                FilePath = _environment.Expand(@"%SystemRoot%\system32\taskmgr.exe"),
+                Arguments = _environment.Expand(@"/7"),
+                AutoStart = false,
+                UseShellExecute = true
+            }, typeof(AdministrationDialog).FullName, _config);
+
+            HandleActivatedApplicationWindows(app);
+        }
+        catch
+        {
+        }
+    }
+
+    private void BtnShowWindowsSettings_OnClick(object sender, RoutedEventArgs e)
+    {
+        _viewModel.LogAudit("BtnShowWindowsSettings clicked", null);
+
+        try
+        {
+            var app = _applications.CreateProcessApplication(new CreateProcessStartParameters
+            {
+                Name = nameof(BtnShowWindowsSettings_OnClick),
+                FilePath = _environment.Expand(@"%SystemRoot%\explorer.exe"),
+                Arguments = "shell:::{ED834ED6-4B5A-4bfe-8F11-A626DCB6A921} -Microsoft.Personalization\\pageSystem",
+                AutoStart = false,
+                UseShellExecute = true
+            }, typeof(AdministrationDialog).FullName, _config);
+
+            HandleActivatedApplicationWindows(app);
+        }
+        catch
+        {
+        }
+    }
+
+    private void BtnShowDateTimeSettings_OnClick(object sender, RoutedEventArgs e)
+    {
+        _viewModel.LogAudit("BtnShowDateTimeSettings clicked", null);
+
+        try
+        {
+            var app = _applications.CreateProcessApplication(new CreateProcessStartParameters
+            {
+                Name = nameof(BtnShowDateTimeSettings_OnClick),
+                FilePath = _environment.Expand(@"control.exe"),
+                AutoStart = false,
+                UseShellExecute = true
+            }, typeof(AdministrationDialog).FullName, _config);
+
+            HandleActivatedApplicationWindows(app);
+        }
+        catch
+        {
+        }
+    }
+
+    private void BtnShowFirewallSettings_OnClick(object sender, RoutedEventArgs e)
+    {
+        _viewModel.LogAudit("BtnShowFirewallSettings clicked", null);
+
+        try
+        {
+            var app = _applications.CreateProcessApplication(new CreateProcessStartParameters
+            {
+                Name = nameof(BtnShowFirewallSettings_OnClick),
+                FilePath = _environment.Expand(@"%SystemRoot%\system32\wf.msc"),
+                AutoStart = false,
+                UseShellExecute = true
+            }, typeof(AdministrationDialog).FullName, _config);
+
+            HandleActivatedApplicationWindows(app);
+        }
+        catch
+        {
+        }
+    }
+
+    private void HandleActivatedApplicationWindows(IApplication app)
+    {
+        var fullPath = Path.GetFullPath(app.Config.WatchdogConfig.Process.FilePath);
+        var blockRule = new WindowBlockRule
+        {
+            BlockConfig = new WindowBlockConfig { WindowHandlingMode = WindowHandlingMode.None },
+            Filter = new WindowFilter { Module = fullPath },
+            Priority = long.MaxValue
+        };
+
+        _windowBlocker.AddRule(blockRule);
+
+        app.Exited += (_, _, _) => { _windowBlocker.RemoveRule(blockRule); };
+
+        app.StartAsync();
+    }
+
+    private ApplicationConfig _config =>
+        new ApplicationConfig
+            { WatchdogConfig = new WatchdogConfig { RunAs = new RunAsConfig { Elevated = true } } };
+
+    private void BtnShowApplicationConfigurator_OnClick(object sender, RoutedEventArgs e)
+    {
+        _viewModel.LogAudit("BtnShowApplicationConfigurator clicked", null);
+
+        try
+        {
+            var additionalData = new JObject
+            {
+                ["administrationLoginUsername"] = _viewModel.Rights.UserName,
+                ["administrationLoginIsOffline"] = _viewModel.Rights.IsOfflineUser,
+            };
+
+            _applications.CreateElectronApplication(new CreateElectronStartParameters
+            {
+                Name = nameof(BtnShowApplicationConfigurator_OnClick),
+                WorkingDirectory = _environment.Expand(@"%RoamingData%/ApplicationConfigurator"),
+                AutoStart = true,
+                AllowNewInstance = false,
+                StartScript = "index.js"
+            }, typeof(AdministrationDialog).FullName, new ApplicationConfig
+            {
+                WatchdogConfig = new WatchdogConfig
+                {
+                    Process = new ProcessConfig
+                    {
+                        ReportStandardOut = false,
+                        ReportStandardError = false
+                    }
+                },
+                AdditionalData = additionalData
+            });
+
+            Close();
+        }
+        catch
+        {
+        }
+    }
+
+    private void Window_OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+    {
+        var handle = new WindowInteropHelper(this).Handle.ToInt64();
+
+        _ = Task.Run(() =>
+        {
+            var window = _windows.FindByHandle(handle);
+
+            if (window == null)
+            {
+                return;
+            }
+
+            window.SetForegroundWindow();
+            window.BringToTop();
+            window.Activate();
+        });
+    }
+
+    private bool _isLoaded;
+
+    [System.Diagnostics.DebuggerNonUserCode()]
+    [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    public void InitializeComponent()
+    {
+        if (_isLoaded)
+        {
+            return;
+        }
+
+        _isLoaded = true;
+        var resourceLocater =
+            new System.Uri("/GarmeVan.Modules.Core;component/ui/dialogs/administration/administrationdialog.xaml",
+                System.UriKind.Relative);
+
+        System.Windows.Application.LoadComponent(this, resourceLocater);
+    }
+
+    [System.Diagnostics.DebuggerNonUserCode()]
+    [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+    void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
+    {
+        switch (connectionId)
+        {
+            case 1:
+                ((GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.AdministrationDialog)(target))
+                    .IsVisibleChanged +=
+                    new System.Windows.DependencyPropertyChangedEventHandler(
+                        this.Window_OnIsVisibleChanged);
+                ((GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.AdministrationDialog)(target))
+                    .MouseMove += new System.Windows.Input.MouseEventHandler(
+                    (_, _) => ResetTimer());
+                ((GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.AdministrationDialog)(target))
+                    .MouseLeftButtonDown +=
+                    new System.Windows.Input.MouseButtonEventHandler(
+                        this.Grid_OnMouseLeftButtonDown);
+                ((GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.AdministrationDialog)(target))
+                    .GotFocus += new System.Windows.RoutedEventHandler(this.BtnCapsLock_OnClick);
+                ((GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.AdministrationDialog)(target))
+                    .KeyUp += new System.Windows.Input.KeyEventHandler(
+                    (_, args) =>
+                    {
+                        _viewModel.IsCapsLockActive = _virtualKeyboard.IsCapsLock;
+
+                        ResetTimer();
+
+                        if (args.Key == Key.Escape)
+                        {
+                            Close();
+                        }
+                    });
+                break;
+
+            case 2:
+                ((System.Windows.Controls.Grid)(target)).IsEnabledChanged +=
+                    new System.Windows.DependencyPropertyChangedEventHandler(
+                        this.Grid_OnIsEnabledChanged);
+                break;
+            case 3:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler(this.Button_OnClick);
+                break;
+            case 4:
+                this.siteRemoteUserName = ((System.Windows.Controls.TextBox)(target));
+                break;
+            case 5:
+                this.siteRemotePassword = ((System.Windows.Controls.PasswordBox)(target));
+                this.siteRemotePassword.PasswordChanged +=
+                    new System.Windows.RoutedEventHandler(this.PasswordBox_OnPasswordChanged);
+                break;
+            case 6:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler(
+                        this.SwitchToGarmeVanLogin);
+                break;
+            case 7:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler(
+                        this.SwitchToGarmeVanLogin);
+                break;
+            case 8:
+                this.localAdminUserName = ((System.Windows.Controls.TextBox)(target));
+                break;
+            case 9:
+                this.localAdminPassword = ((System.Windows.Controls.PasswordBox)(target));
+                this.localAdminPassword.PasswordChanged +=
+                    new System.Windows.RoutedEventHandler(this.PasswordBox_OnPasswordChanged);
+                break;
+            case 10:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler(
+                        this.SwitchToSiteRemoteRestrictedLogin);
+                break;
+            case 11:
+                this.garmeVanPassword = ((System.Windows.Controls.PasswordBox)(target));
+                this.garmeVanPassword.PasswordChanged +=
+                    new System.Windows.RoutedEventHandler(this.PasswordBox_OnPasswordChanged);
+                break;
+            case 12:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler(
+                        this.SwitchToSiteRemoteRestrictedLogin);
+                break;
+            case 13:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler(
+                        this.SwitchToLocalAdminLogin);
+                break;
+            case 14:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler(this.BtnExitGarmeVan_OnClick);
+                break;
+            case 15:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler((_, _) =>
+                    {
+                        _viewModel.LogAudit("BtnExitGarmeVan clicked", null);
+
+                        _runtime.Exit(new ExitSettings
+                        {
+                            Reason = "Close", Target = ExitTarget.Desktop, Type = ExitType.Normal,
+                            RemoveAutoStart = true
+                        });
+
+                        DisableManagement();
+                    });
+                break;
+            case 16:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler((_, _) =>
+                    {
+                        _viewModel.LogAudit("BtnLogoff clicked", null);
+
+                        _runtime.LogoffUser(false, "Logoff");
+
+                        DisableManagement();
+                    });
+                break;
+            case 17:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler((_, _) =>
+                    {
+                        _viewModel.LogAudit("BtnLogonGarmeVan clicked", null);
+
+                        _runtime.LogoffUser(true, "Log on as GarmeVan");
+
+                        DisableManagement();
+                    });
+                break;
+            case 18:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler(this.BtnShutdown_OnClick);
+                break;
+            case 19:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler((_, _) =>
+                    {
+                        _viewModel.LogAudit("BtnReboot clicked", null);
+
+                        _maintenance.RebootMachine();
+
+                        DisableManagement();
+                    });
+                break;
+            case 20:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler(
+                        this.BtnToggleAppDebug_OnClick);
+                break;
+            case 21:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler(
+                        this.BtnShowTaskManager_OnClick);
+                break;
+            case 22:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler(
+                        this.BtnShowWindowsSettings_OnClick);
+                break;
+            case 23:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler(
+                        this.BtnShowDateTimeSettings_OnClick);
+                break;
+            case 24:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler(
+                        this.BtnShowFirewallSettings_OnClick);
+                break;
+            case 25:
+                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
+                    new System.Windows.RoutedEventHandler(
+                        this.BtnShowApplicationConfigurator_OnClick);
+                break;
+            default:
+                _isLoaded = true;
+                break;
+        }
+    }
+
+    private void RestoreFocus()
+    {
+        while (_prevFocusedElement != null)
+        {
+            var r = _prevFocusedElement.Focus();
+
+            return;
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using GarmeVan.Common.Contracts;
+using GarmeVan.Common.Contracts.Service;
+using GarmeVan.Common.User;
+using GarmeVan.Modules.EntraId;
+using GarmeVan.Modules.UI.Dialogs.WPF.Windows;
+using GarmeVan.SiteRemote;
+using Vanara.Extensions;
+
+namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
+{
+  public class EntraIdLoginViewModel : BaseLoginViewModel
+  {
+    public override async Task<AdministrationRights> Login(
+      CancellationToken cancellationToken)
+    {
+      RegistrationData registrationData = this.siteRemote.RegistrationData;
+      string str = await this.siteRemote.GetTeamNameAsync();
+      EntraIdTokenRequestor.Result result = await EntraIdTokenRequestor.RequestUserAsync(new EntraIdTokenRequestor.Settings(registrationData.ServerName, registrationData.Port, !registrationData.ValidateServerCertificate, new Func<string, string>(this.AppTranslate), registrationData)
+      {
+        TeamName = str,
+        Logger = this.owner.Logger,
+        WindowCreated = new Action<long>(this.owner.InvokeLockoutCallback),
+        OnUserInteractionDetected = new Action(this.owner.InvokeInitializedCallback),
+        CancellationToken = cancellationToken
+      });
+      if (result.IsCancelled)
+        throw new OperationCanceledException();
+      return new AdministrationRights(this.runtime, this.serviceRuntime, result.User.UserRights, result.User.UserName, false);
+    }
+
+    protected override bool CanUseLoginCommand() => true;
+
+    string AppTranslate(string v) => this.localization.GetString(v, this.stringOptions);
+  }
+}

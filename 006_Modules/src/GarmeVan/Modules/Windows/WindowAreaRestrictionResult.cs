@@ -1,0 +1,9 @@
+namespace GarmeVan.Modules.Windows
+{
+    public enum WindowAreaRestrictionResult
+    {
+        Unknown,
+        NoActionNeeded,
+        SizeOrPositionChanged,
+    }
+}

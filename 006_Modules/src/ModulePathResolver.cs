@@ -1,0 +1,113 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+internal sealed class ModulePathResolver
+	{
+		public ModulePathResolver(ModulePathProvider pathProvider, Func<string> fallbackResolver)
+		{
+			this.pathProvider = pathProvider;
+			this.fallbackResolver = fallbackResolver;
+		}
+
+		public string GetModulePath()
+		{
+			object obj = syncRoot;
+			bool flag = false;
+			string result;
+			try
+			{
+				Monitor.Enter(obj, ref flag);
+				if (!isResolved)
+				{
+					isResolved = true;
+					modulePath = pathProvider(out status);
+					if (string.IsNullOrEmpty(modulePath))
+					{
+						modulePath = null;
+					}
+				}
+				result = modulePath;
+			}
+			finally
+			{
+				if (flag)
+				{
+					Monitor.Exit(obj);
+				}
+			}
+			return result;
+		}
+
+		public Task<string> ResolveAsync()
+		{
+			object obj = syncRoot;
+			bool flag = false;
+			Task<string> result;
+			try
+			{
+				Monitor.Enter(obj, ref flag);
+				if (resolveTask != null)
+				{
+					result = resolveTask;
+				}
+				else
+				{
+					string modulePath = GetModulePath();
+					resolveTask = ((modulePath != null || status != 5 || fallbackResolver == null) ? Task.FromResult<string>(modulePath) : ResolveWithFallbackAsync());
+					result = resolveTask;
+				}
+			}
+			finally
+			{
+				if (flag)
+				{
+					Monitor.Exit(obj);
+				}
+			}
+			return result;
+		}
+
+		private async Task<string> ResolveWithFallbackAsync()
+		{
+			string result;
+			await fallbackLimiter.WaitAsync().ConfigureAwait(false);
+			try
+			{
+				string text = await Task.Run<string>(fallbackResolver).ConfigureAwait(false);
+				object obj = syncRoot;
+				lock (obj)
+				{
+					modulePath = (string.IsNullOrEmpty(text) ? null : text);
+					result = modulePath;
+				}
+			}
+			catch
+			{
+				result = null;
+			}
+			finally
+			{
+				fallbackLimiter.Release();
+			}
+			return result;
+		}
+
+		private readonly object syncRoot = new object();
+
+		private static readonly SemaphoreSlim fallbackLimiter = new SemaphoreSlim(2);
+
+		private readonly ModulePathProvider pathProvider;
+
+		private readonly Func<string> fallbackResolver;
+
+		private string modulePath;
+
+		private bool isResolved;
+
+		private int status;
+
+		private Task<string> resolveTask;
+
+		internal delegate string ModulePathProvider(out int status);
+	}

@@ -1,0 +1,182 @@
+/*
+ * Feeds one client command at a time into the data-source pipeline and blocks the caller until the
+ * server answers, a failure is reported, the timeout passes or the token is cancelled.
+ * AddCommandAsync takes the one-slot semaphore, stores the command and receiver address, resets
+ * the event and raises HasData. The transport then reads Target, Address, TryGetData and
+ * GetResultType, and reports back through DataProcessed, DataProcessingFailed or
+ * DataSendingFailed. Each of those ends in completeCommand, which empties the slot, sets the event
+ * and frees the semaphore for the next caller. Failures are kept in c_exception and rethrown on
+ * the caller's side after the wait.
+ */
+using System;
+using System.Dynamic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.VisualStudio.Threading;
+using Dralevio.Framework.Diagnostic;
+using Dralevio.Framework.Net.DataSources;
+using Dralevio.Longinus.Client.Net.WebSockets.Commands;
+using Dralevio.Longinus.Client.Net.WebSockets.JsonRpc;
+using Dralevio.Longinus.Client.Net.Components.Diagnostics;
+
+namespace Dralevio.Longinus.Client.Net.WebSockets.DataSource
+{
+  /// <summary>
+  /// JSON RPC + blocking single command processing guarantee
+  /// </summary>
+  public class OneCommandSyncDataSource : DataSourceBase< ClientCommandData, ClientCommandResult >, IBlockable
+  {
+    /// <summary>
+    /// Starts unset. With inlining off, the waiting caller's continuation does not run
+    /// synchronously inside completeCommand's Set call.
+    /// </summary>
+    private readonly AsyncManualResetEvent c_dataProcessedEvent = new AsyncManualResetEvent( allowInliningAwaiters: false, completed: false );
+    /// <summary>
+    /// Count of one keeps a single command in flight; only completeCommand releases it.
+    /// </summary>
+    private readonly SemaphoreSlim c_oneCommandLock = new( 1 );
+    private readonly TimeSpan c_executionTimeout;
+    private k_CommandException? c_exception;
+    private IWebSocketClientCommand? c_singleCommand;
+    private readonly CancellationToken c_cancellationToken;
+    private string       c_address;
+
+    public OneCommandSyncDataSource( ILoggerFactory loggerFactory, TimeSpan executionTimeout, CancellationToken cancellationToken )
+      : base( loggerFactory.Create( MonX.Diagnostics.IDs.Components.I_JsonRpcEndpoint ), "oneCommandSyncDateSource" )
+    {
+      Microsoft.Requires.NotNull( loggerFactory, nameof( loggerFactory ) );
+      c_cancellationToken = cancellationToken;
+      c_executionTimeout  = executionTimeout;
+    }
+
+    public async Task AddCommandAsync( IWebSocketClientCommand command, string receiverAddress )
+    {
+      Microsoft.Requires.NotNull( command, nameof( command ) );
+      Log.Trace( "Trying to add command {command}", command );
+      // The lock wait and the response wait each get the full timeout, so with a 30 s timeout a
+      // caller can wait up to 60 s in all. Cancellation throws here without taking the lock.
+      if( !await c_oneCommandLock.WaitAsync( c_executionTimeout, c_cancellationToken ) )
+        throw new System.TimeoutException( "Timeout waiting for command lock" );
+      // Holds because completeCommand empties the slot before it releases the lock.
+      Microsoft.Assumes.Null( c_singleCommand );
+      c_singleCommand = command;
+      c_address = receiverAddress;
+      // The exception and the event are cleared before HasData is raised, so nothing left over
+      // from the previous command is seen as this command's outcome.
+      c_exception = null;
+      c_dataProcessedEvent.Reset();
+      UpdateHasData( HasData );
+      try
+      {
+        Log.Trace( "Waiting server response {command}", command );
+        // The response wait is bounded by both the timeout and the cancellation token.
+        await ( c_dataProcessedEvent.WaitAsync().WithTimeout( c_executionTimeout ) ).WithCancellation( c_cancellationToken );
+        Log.Trace( "Server response received {command}", command );
+      }
+      catch( TimeoutException )
+      {
+        Log.Info( "Timeout waiting for server response {command}", command );
+        // The slot is emptied and the lock freed even on timeout, so later commands are not
+        // blocked.
+        completeCommand();
+        throw;
+      }
+      catch( Exception ex )
+      {
+        // Also reached on cancellation; the command is completed the same way before rethrowing.
+        Log.Error( ex, "Exception registering command: {exception}. Command: {command}", ex.Message, command );
+        completeCommand();
+        throw;
+      }
+      // Set by a callback before completeCommand signalled the event, so it is visible once the
+      // wait returns.
+      if( c_exception != null )
+        throw c_exception;
+    }
+
+    #region IBlockable
+
+    bool IBlockable.CanBeBlockedNow => false;
+
+    #endregion
+
+    public override bool HasData => c_singleCommand != null;
+
+    public override string Target => c_singleCommand == null
+      ? throw new System.InvalidOperationException( "Target is not set. Use HasData property." )
+      : c_singleCommand.Name;
+
+    public override string Address => c_address;
+
+    /// <summary>
+    /// Always returns true and may only be called while HasData holds.
+    /// </summary>
+    public override bool TryGetData( out ClientCommandData data )
+    {
+      Microsoft.Assumes.True( HasData, "TryGetData requires data" );
+      data = c_singleCommand.GetData();
+      return true;
+    }
+
+    /// <summary>
+    /// A result may come in several parts; while the command reports it is not completed, the
+    /// method returns early and the lock stays held. An exception from ProcessResult becomes a
+    /// k_CommandException with code 1 and ends the command.
+    /// </summary>
+    public override void DataProcessed( ClientCommandResult resultData )
+    {
+      try
+      {
+        c_singleCommand.ProcessResult( resultData );
+        if( !c_singleCommand.IsCompleted ) return;
+      }
+      catch( Exception ex )
+      {
+        c_exception = new k_CommandException( c_singleCommand.Name, 1, ex.Message, false, ex );
+      }
+      completeCommand();
+    }
+
+    public override void DataProcessingFailed( Framework.Net.DataSources.TargetException ex )
+    {
+      Microsoft.Requires.NotNull( ex, nameof( ex ) );
+      // JSON-RPC errors report their JSON-RPC error code; other target errors report their own
+      // Code.
+      var errorCode = ex is Framework.JsonRpc.JsonRpcTargetException jex ? (int)jex.JsonRpcErrorCode : ex.Code;
+      c_exception = new k_ServerCommandException( ex.TargetName, errorCode, ex.Message, default, false, ex );
+      completeCommand();
+    }
+
+    public override void DataSendingFailed(Framework.Net.DataSources.SendingFailedException ex)
+    {
+      Microsoft.Requires.NotNull(ex, nameof(ex));
+      c_exception = new k_CommandException( ex.TargetName, 1, ex.Message, false, ex );
+      completeCommand();
+    }
+
+    public override Type GetResultType()
+    {
+      Microsoft.Assumes.NotNull( c_singleCommand );
+      return c_singleCommand.GetResultType();
+    }
+
+    public override void Close()
+    {
+      c_oneCommandLock.Dispose();
+      base.Close();
+    }
+
+    /// <summary>
+    /// Must run exactly once per command so that the semaphore count returns to one. The slot is
+    /// cleared and HasData updated before the event is set, so the woken caller sees an empty slot.
+    /// </summary>
+    private void completeCommand()
+    {
+      c_singleCommand = default;
+      UpdateHasData( HasData );
+      c_dataProcessedEvent.Set();
+      c_oneCommandLock.Release();
+    }
+  }
+}

@@ -1,0 +1,116 @@
+using Microsoft;
+using Dralevio.Framework.Net;
+using Dralevio.Longinus.Client.Net;
+using Dralevio.Longinus.Client.Net.WebSockets.Commands;
+using Dralevio.Longinus.Client.Net.WebSockets.JsonRpc;
+using Dralevio.Longinus.Client.StatisticsSystem;
+using Dralevio.Longinus.Common;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+internal sealed class StatisticsCommand : ClientCommandBase
+{
+  private readonly IStatisticsManager m_StatisticsManager;
+  private DateTime m_TimeStampLastSentSample;
+  public static string CommandName = "StatisticSendDataCommand";
+
+  private DateTime TimeStampLastSentSample
+  {
+    get => this.m_TimeStampLastSentSample;
+    set => this.m_TimeStampLastSentSample = value;
+  }
+
+  public StatisticsCommand(IStatisticsManager statisticsManager)
+    : base(StatisticsCommand.CommandName, 1)
+  {
+    Requires.NotNull<IStatisticsManager>(statisticsManager, nameof (statisticsManager));
+    this.m_StatisticsManager = statisticsManager;
+  }
+
+  public override ClientCommandData GetData()
+  {
+    this.TimeStampLastSentSample = DateTime.MinValue;
+    List<StratisticStreamData> enumerable = new List<StratisticStreamData>();
+        foreach (Dralevio.Longinus.Client.StatisticsSystem.IStreamData streamData in this.m_StatisticsManager.GetData())
+    {
+      StatisticStreamDefinition definition = new StatisticStreamDefinition()
+      {
+        Name = streamData.StreamDefinition.Name,
+        ValueType = streamData.StreamDefinition.ValueType
+      };
+      StatisticSample[] statisticSampleArray;
+      switch (definition.ValueType)
+      {
+        case e_StatisticsValueType.Bool:
+          statisticSampleArray = streamData.GetData<bool>().Select<IStatisticsSample<bool>, StatisticSample>((Func<IStatisticsSample<bool>, StatisticSample>) (a => new StatisticSample()
+          {
+            TimeStamp = (DateTimeOffset) a.UtcTimeStamp,
+            Value = (object) a.Value
+          })).ToArray<StatisticSample>();
+          break;
+        case e_StatisticsValueType.Double:
+          statisticSampleArray = streamData.GetData<double>().Select<IStatisticsSample<double>, StatisticSample>((Func<IStatisticsSample<double>, StatisticSample>) (a => new StatisticSample()
+          {
+            TimeStamp = (DateTimeOffset) a.UtcTimeStamp,
+            Value = (object) a.Value
+          })).ToArray<StatisticSample>();
+          break;
+        case e_StatisticsValueType.Float:
+          statisticSampleArray = streamData.GetData<float>().Select<IStatisticsSample<float>, StatisticSample>((Func<IStatisticsSample<float>, StatisticSample>) (a => new StatisticSample()
+          {
+            TimeStamp = (DateTimeOffset) a.UtcTimeStamp,
+            Value = (object) a.Value
+          })).ToArray<StatisticSample>();
+          break;
+        case e_StatisticsValueType.Int:
+          statisticSampleArray = streamData.GetData<int>().Select<IStatisticsSample<int>, StatisticSample>((Func<IStatisticsSample<int>, StatisticSample>) (a => new StatisticSample()
+          {
+            TimeStamp = (DateTimeOffset) a.UtcTimeStamp,
+            Value = (object) a.Value
+          })).ToArray<StatisticSample>();
+          break;
+        case e_StatisticsValueType.Long:
+          statisticSampleArray = streamData.GetData<long>().Select<IStatisticsSample<long>, StatisticSample>((Func<IStatisticsSample<long>, StatisticSample>) (a => new StatisticSample()
+          {
+            TimeStamp = (DateTimeOffset) a.UtcTimeStamp,
+            Value = (object) a.Value
+          })).ToArray<StatisticSample>();
+          break;
+        default:
+          throw new Exception("Unexpected value type.");
+      }
+    StratisticStreamData stratisticStreamData = new StratisticStreamData()
+    {
+        StreamDefinition = definition,
+        Data = statisticSampleArray
+    };
+      if (!ArrayChecks.IsNotEmpty<StatisticSample>(stratisticStreamData.Data))
+        continue;
+      enumerable.Add(stratisticStreamData);
+      DateTime dateTime = ((IEnumerable<StatisticSample>) stratisticStreamData.Data).Last<StatisticSample>().TimeStamp.UtcDateTime;
+      if (dateTime > this.TimeStampLastSentSample)
+        this.TimeStampLastSentSample = dateTime;
+    }
+    ClientCommandData clientCommandData = new ClientCommandData(StatisticsCommand.CommandName, Array.Empty<object>());
+    clientCommandData.AddDataElement((object) enumerable);
+    return clientCommandData;
+  }
+
+  public override Type GetResultType() => typeof (CountClientCommandResult);
+
+  public override void ProcessResult(ClientCommandResult result)
+  {
+    this.SetCompleted(true);
+    Requires.NotNull<ClientCommandResult>(result, nameof (result));
+    _ = (CountClientCommandResult) result;
+    this.ClearSentSamples();
+  }
+
+  internal void ClearSentSamples()
+  {
+    if (!(this.TimeStampLastSentSample != DateTime.MinValue))
+      return;
+    this.m_StatisticsManager.ClearData(this.TimeStampLastSentSample);
+  }
+}

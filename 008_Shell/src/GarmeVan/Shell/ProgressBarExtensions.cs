@@ -1,0 +1,16 @@
+using System;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Media.Animation;
+
+namespace GarmeVan.Shell
+{
+    public static class ProgressBarExtensions
+    {
+        public static void SetPercent(this ProgressBar progressBar, double percentage, TimeSpan duration) 
+        {
+            var animation = new DoubleAnimation(percentage, duration);
+            progressBar.BeginAnimation(RangeBase.ValueProperty, animation);
+        }
+    }
+}

@@ -1,0 +1,322 @@
+using System;
+using System.Collections.Generic;
+using System.IO.Ports;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using JsonRPC;
+using Newtonsoft.Json.Linq;
+using GarmeVan.Common;
+using GarmeVan.Configuration;
+using GarmeVan.Modules.Contracts.Devices;
+using GarmeVan.Modules.Contracts.Logger;
+using GarmeVan.Modules.Contracts.Plugins;
+using GarmeVan.Plugin.Teltemex.Attributes;
+using GarmeVan.Plugin.Teltemex.Devices;
+using GarmeVan.Plugin.Teltemex.Devices.Commands;
+using LogType = GarmeVan.Common.Contracts.Logger.LogType;
+
+namespace GarmeVan.Plugin.Teltemex
+{
+	[Obfuscation(ApplyToMembers = true, Exclude = true, Feature = "renaming")]
+	public class Plugin : IPlugin<TeltemexPluginConfig>, IRPCInstance
+	{
+		internal class ProductCodeToDeviceType
+		{
+			
+			public TeltemexProductCodeAttribute TeltemexProductCodeAttribute;
+
+			
+			public TeltemexDeviceAttribute TeltemexDeviceAttribute;
+
+			public bool IsMatch(string productCode)
+			{
+				return this.TeltemexProductCodeAttribute.IsMatch(productCode);
+			}
+		}
+
+		
+		private static readonly List<Plugin.ProductCodeToDeviceType> ProductCodeToDeviceTypes;
+
+		
+		private readonly IDevices devices;
+
+		
+		private readonly ILogger logger;
+
+		
+		public TeltemexSerialPort TeltemexSerialPort { get; private set; }
+
+		
+		public PluginManifest Manifest { get; private set; }
+
+		
+		public PluginConfig PluginConfiguration { get; private set; }
+
+		
+		public TeltemexPluginConfig Configuration { get; private set; }
+
+		
+		private SerialPortFinder.SerialPortConfig SerialPortConfig
+		{
+			get
+			{
+				return new SerialPortFinder.SerialPortConfig
+				{
+					BaudRate = 115200,
+					Parity = Parity.None,
+					DataBits = 8,
+					StopBits = StopBits.One,
+					NewLine = "\r\n",
+					Encoding = "ASCII",
+					Handshake = Handshake.None,
+					RtsEnable = true,
+					ComPort = this.Configuration.ComPort,
+					ProductId = this.Configuration.ProductId,
+					VendorId = this.Configuration.VendorId
+				};
+			}
+		}
+
+		
+		static Plugin()
+		{
+			Plugin.ProductCodeToDeviceTypes = new List<Plugin.ProductCodeToDeviceType>();
+			foreach (Type type in Assembly.GetExecutingAssembly().GetTypes())
+			{
+				TeltemexDeviceAttribute customAttribute = type.GetCustomAttribute<TeltemexDeviceAttribute>();
+				if (customAttribute != null)
+				{
+					IEnumerable<TeltemexProductCodeAttribute> customAttributes = type.GetCustomAttributes<TeltemexProductCodeAttribute>();
+					Plugin.ProductCodeToDeviceTypes.AddRange(customAttributes.Select((TeltemexProductCodeAttribute pc) => new Plugin.ProductCodeToDeviceType
+					{
+						TeltemexProductCodeAttribute = pc,
+						TeltemexDeviceAttribute = customAttribute
+					}));
+				}
+			}
+		}
+
+		
+		public Plugin(ILogger logger, IDevices devices)
+		{
+			this.logger = logger;
+			this.devices = devices;
+			devices.LoadDeviceAssembly(Assembly.GetExecutingAssembly().Location);
+		}
+
+		
+		public void Initialize(PluginConfig configuration, PluginManifest manifest)
+		{
+			this.PluginConfiguration = configuration;
+			this.Manifest = manifest;
+			JToken jtoken = this.PluginConfiguration.Configuration as JToken;
+			if (jtoken != null)
+			{
+				this.Configuration = jtoken.ToObject<TeltemexPluginConfig>();
+			}
+			else
+			{
+				TeltemexPluginConfig teltemexPluginConfig = this.PluginConfiguration.Configuration as TeltemexPluginConfig;
+				if (teltemexPluginConfig != null)
+				{
+					this.Configuration = teltemexPluginConfig;
+				}
+				else
+				{
+					this.Configuration = new TeltemexPluginConfig();
+				}
+			}
+			this.CreateSerialPort().GetAwaiter().GetResult();
+		}
+
+		
+		public void Dispose()
+		{
+			TeltemexSerialPort teltemexSerialPort = this.TeltemexSerialPort;
+			if (teltemexSerialPort == null)
+			{
+				return;
+			}
+			teltemexSerialPort.Dispose();
+		}
+
+		
+		private async Task CreateSerialPort()
+		{
+			TeltemexSerialPort teltemexSerialPort = await new FunctionalSerialPortFinder<TeltemexSerialPort>(async delegate(SerialPort serialPortToCheck, byte comPort)
+			{
+				TeltemexSerialPort source = new TeltemexSerialPort(serialPortToCheck, this, this.logger);
+				try
+				{
+					if (await source.IsSerialPortCompatibleAsync().ConfigureAwait(false))
+					{
+						return source;
+					}
+				}
+				catch
+				{
+				}
+				source.Dispose();
+				return null;
+			}).FindAsync(this.SerialPortConfig).ConfigureAwait(false);
+			this.TeltemexSerialPort = teltemexSerialPort;
+			if (this.TeltemexSerialPort == null)
+			{
+				throw new InvalidOperationException("Unable to find an unused COM port for plugin '" + this.PluginConfiguration.Name + "' (" + this.PluginConfiguration.Type + "). Either no port is available or all ports are in use.");
+			}
+			byte num = byte.Parse(this.TeltemexSerialPort.PortName.Replace("COM", string.Empty));
+			if (!this.Configuration.ComPort.HasValue && string.IsNullOrEmpty(this.Configuration.VendorId) && string.IsNullOrEmpty(this.Configuration.ProductId))
+			{
+				this.logger.Warn(string.Format("Plugin '{0}' ({1}) will use the automatically detected COM port {2} on this system, because no explicit COM port was configured.", this.PluginConfiguration.Name, this.PluginConfiguration.Type, num), null, LogType.UserActivity, null);
+				return;
+			}
+			this.logger.Info(string.Format("Plugin '{0}' ({1}) will use COM port {2}.", this.PluginConfiguration.Name, this.PluginConfiguration.Type, num), null, LogType.UserActivity, null);
+		}
+
+		
+		[RPC(null, CacheType.Disabled, false, false)]
+		public IDevice[] AllDevices
+		{
+			get
+			{
+				return (from d in this.devices.All.OfType<ITeltemexDevice>()
+				where d.Owner == this
+				select d).Select((ITeltemexDevice d) => d).ToArray<IDevice>();
+			}
+		}
+
+		
+		[RPC(null, CacheType.Disabled, false, false)]
+		public Task<IDevice[]> AutoDetectDevicesAsync(ushort startAddress = 1, ushort endAddress = 32, bool failOnFirstEmptyAddress = true)
+		{
+			this.logger.Info(string.Format("Detecting devices from address {0} to {1} on {2}.", startAddress, endAddress, this.TeltemexSerialPort.PortName), "Teltemex", LogType.UserActivity, null);
+			return Task.Run<IDevice[]>(async delegate()
+			{
+				ITeltemexDevice[] alreadyRegisteredDevices = this.devices.All.OfType<ITeltemexDevice>().ToArray<ITeltemexDevice>();
+				IEnumerable<ushort> enumerable = from a in Enumerable.Range((int)startAddress, Math.Max(0, (int)endAddress - (int)startAddress + 1)).Select((int a) => (ushort)a)
+				where alreadyRegisteredDevices.All((ITeltemexDevice r) => r.Address != a)
+				select a;
+				List<DeviceRegistrationData> deviceRegistrationConfigs = new List<DeviceRegistrationData>();
+				foreach (ushort num in enumerable)
+				{
+					string text = await this.GetDeviceTypeAtAddress(num, true).ConfigureAwait(false);
+					if (text == null)
+					{
+						if (!failOnFirstEmptyAddress)
+						{
+							continue;
+						}
+						break;
+					}
+					TeltemexDeviceConfiguration teltemexDeviceConfiguration = new TeltemexDeviceConfiguration
+					{
+						Address = new ushort?(num),
+						PluginName = this.PluginConfiguration.Name
+					};
+					string name = string.Format("Teltemex.{0}@{1}", this.TeltemexSerialPort.PortName, num);
+					deviceRegistrationConfigs.Add(new DeviceRegistrationData
+					{
+						Type = text,
+						Name = name,
+						Config = JObject.FromObject(teltemexDeviceConfiguration, JsonSerializerHelper.DefaultSerializer)
+					});
+					this.logger.Info(string.Format("Detected device '{0}' ({1}) on address {2} on {3}.", new object[]
+					{
+						name,
+						text.Replace("Teltemex.", string.Empty),
+						num,
+						this.TeltemexSerialPort.PortName
+					}), "Teltemex", LogType.UserActivity, null);
+				}
+				this.logger.Info(string.Format("Detected {0} devices.", deviceRegistrationConfigs.Count), "Teltemex", LogType.UserActivity, null);
+				return this.devices.RegisterDevices(deviceRegistrationConfigs.ToArray(), true);
+			});
+		}
+
+		
+		internal ushort SearchAddressForDevice(string deviceType, string deviceName)
+		{
+			ushort[] array = this.AllDevices.OfType<ITeltemexDevice>().Select((ITeltemexDevice d) => d.Address).ToArray<ushort>();
+			ushort? unusedDeviceAddress = this.FindUnusedDeviceAddressAsync(deviceType, 1, 32, true, array).GetAwaiter().GetResult();
+			if (unusedDeviceAddress == null)
+			{
+				throw new InvalidOperationException("No free address for device '" + deviceName + "' (" + deviceType + ") found on " + this.TeltemexSerialPort.PortName + ".");
+			}
+			this.logger.Verbose(string.Format("Found address {0} for device '{1}' ({2}) on {3}.", new object[]
+			{
+				unusedDeviceAddress.Value,
+				deviceName,
+				deviceType,
+				this.TeltemexSerialPort.PortName
+			}), "Teltemex", LogType.UserActivity, null);
+			return unusedDeviceAddress.Value;
+		}
+
+		
+		private Task<ushort?> FindUnusedDeviceAddressAsync(string deviceType, ushort startAddress, ushort endAddress, bool failOnFirstEmptyAddress, ushort[] excludedDevices)
+		{
+			return Task.Run<ushort?>(async delegate()
+			{
+				ushort? result = null;
+				foreach (ushort num in from a in Enumerable.Range((int)startAddress, Math.Max(0, (int)endAddress - (int)startAddress + 1)).Select((int a) => (ushort)a)
+				where !excludedDevices.Contains(a)
+				select a)
+				{
+					try
+					{
+						if (await this.GetDeviceTypeAtAddress(num, false).ConfigureAwait(false) == deviceType)
+						{
+							continue;
+						}
+						result = new ushort?(num);
+						break;
+					}
+					catch
+					{
+						if (failOnFirstEmptyAddress)
+						{
+							break;
+						}
+					}
+				}
+				return result;
+			});
+		}
+
+		
+		private Task<string> GetDeviceTypeAtAddress(ushort address, bool allowLogErrors)
+		{
+			return this.TeltemexSerialPort.ExecuteAsync<string>(BaseCommands.GetProductCode, address, null, false).ContinueWith<string>(delegate(Task<string> t)
+			{
+				if (t.IsFaulted)
+				{
+					return null;
+				}
+				string text = t.GetAwaiter().GetResult().ToString().TrimEnd(Array.Empty<char>());
+				string result;
+				if (!this.TryGetDeviceTypeFromProductCode(text, out result))
+				{
+					if (allowLogErrors)
+					{
+						this.logger.Error(string.Format("Unsupported product code '{0}' at address {1} on {2}.", text, address, this.TeltemexSerialPort.PortName), "Teltemex", LogType.UserActivity, null);
+					}
+				}
+				return result;
+			});
+		}
+
+		
+		private bool TryGetDeviceTypeFromProductCode(string productCode, out string deviceType)
+		{
+			deviceType = null;
+			Plugin.ProductCodeToDeviceType productCodeToDeviceType = Plugin.ProductCodeToDeviceTypes.FirstOrDefault((Plugin.ProductCodeToDeviceType p) => p.IsMatch(productCode));
+			if (productCodeToDeviceType == null)
+			{
+				return false;
+			}
+			deviceType = productCodeToDeviceType.TeltemexDeviceAttribute.DeviceType;
+			return true;
+		}
+	}
+}

@@ -1,0 +1,41 @@
+using NLog;
+using GarmeVan.SystemPatcher.Commands;
+using System;
+using System.ServiceProcess;
+using CommandLine;
+
+internal sealed class FailIfUserLoggedInCommand : ServiceCommandBase<FailWhenSkUserIsLoggedInOptions>
+{
+    public override CommandReturnCode Execute(FailWhenSkUserIsLoggedInOptions options)
+    {
+        var credentials = SystemService.GarmeVanUserCredentials;
+
+        if (null == credentials)
+        {
+            return CommandReturnCode.Ok;
+        }
+
+        if (UsersService.CheckIsUserLoggedIn(credentials))
+        {
+            if (options.Ui)
+            {
+                System.Windows.Forms.Application.EnableVisualStyles();
+                System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
+                var stringTable = new GarmeVan.Common.StringTable.StringTable(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Languages"))
+                {
+                    CurrentLocale = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName
+                };
+                var caption = stringTable.GetString("Unable to perform operation, because a GarmeVan user is logged in.");
+                MessageBoxPresenter.Show(
+                    stringTable.GetString("显示系统补丁程序的帮助，并且可以列出与应用程序交互所需的所有verb或command。"),
+                    caption,
+                    System.Windows.Forms.MessageBoxIcon.Hand,
+                    null);
+            }
+
+            return CommandReturnCode.GarmeVanUserIsLoggedIn;
+        }
+
+        return CommandReturnCode.Ok;
+    }
+}

@@ -1,0 +1,35 @@
+using System.Diagnostics;
+using System.Windows.Forms;
+using GarmeVan.Common.StringTable;
+
+namespace GarmeVan.SystemPatcher
+{
+    public static class ControlTranslator
+    {
+        public static void Translate(Control control, StringTable stringTable)
+        {
+            BaseControlTranslator.Translate(control, i => Translate(i, stringTable));
+        }
+
+        public static string Translate(string text, StringTable stringTable)
+        {
+            if (text.IndexOf("//") == 0)
+            {
+                var translationKey = text.Substring(2, text.Length - 3);
+                string result = null;
+                if (!stringTable.TryGetString(translationKey, ref result))
+                {
+                    Trace.WriteLine("Translation key missing: " + translationKey);
+                    return "!!" + translationKey + "!!";
+                }
+                return result;
+            }
+            if (string.IsNullOrWhiteSpace(text))
+            {
+                return text;
+            }
+            Trace.WriteLine("Translation key missing: " + text);
+            return "//" + text + "/";
+        }
+    }
+}

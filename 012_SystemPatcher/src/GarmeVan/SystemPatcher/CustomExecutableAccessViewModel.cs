@@ -1,0 +1,39 @@
+using System.IO;
+
+namespace GarmeVan.SystemPatcher
+{
+    public sealed class CustomExecutableAccessViewModel : ExecutableAccessViewModelBase
+    {
+        public string Path
+        {
+            get
+            {
+                return executableAccess.Path;
+            }
+            set
+            {
+                executableAccess.Path = value;
+            }
+        }
+
+        public string Name
+        {
+            get
+            {
+                return System.IO.Path.GetFileName(Path);
+            }
+        }
+
+        public string Description
+        {
+            get
+            {
+                return executableAccess.Name;
+            }
+            set
+            {
+                executableAccess.Name = value;
+            }
+        }
+    }
+}

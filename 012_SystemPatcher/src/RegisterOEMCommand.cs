@@ -1,0 +1,16 @@
+using GarmeVan.SystemPatcher.Commands;
+using StrRes = GarmeVan.SystemPatcher.Resources.Resources;
+
+class RegisterOemCommand : ServiceCommandBase<RegisterOEMOptions>
+{
+    public override CommandReturnCode Execute( RegisterOEMOptions opts )
+    {
+        LogInfo( StrRes.CommandRegisterOem );
+
+        ApplicationEntryService.RegisterOEMAssociations();
+
+        LogInfo( StrRes.ProductRegistrationDone );
+
+        return CommandReturnCode.Ok;
+    }
+}

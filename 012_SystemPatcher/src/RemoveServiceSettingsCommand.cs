@@ -1,0 +1,17 @@
+using JsonRPC;
+using GarmeVan.Common.User;
+using GarmeVan.SystemPatcher.Commands;
+
+internal sealed class RemoveServiceSettingsCommand : ServiceCommandBase<RemoveServiceSettingsOptions>
+{
+    public RemoveServiceSettingsCommand(MessageClient messageClient) : base(messageClient)
+    {
+    }
+
+    public override CommandReturnCode Execute(RemoveServiceSettingsOptions i)
+    {
+        LogInfo("Removing GarmeVan Service settings (user info, service ACL...)");
+        SystemService.RemovePermanentSettings();
+        return CommandReturnCode.Ok;
+    }
+}

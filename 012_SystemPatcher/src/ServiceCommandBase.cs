@@ -1,0 +1,73 @@
+using JsonRPC;
+using GarmeVan.Common.Contracts.Logger;
+using GarmeVan.Common.Contracts.Service;
+using GarmeVan.Common.Patches;
+using GarmeVan.Common.User;
+using GarmeVan.SystemPatcher.Commands;
+using System;
+
+internal abstract class ServiceCommandBase<T> : ICommand<T>
+{
+    protected readonly MessageClient MessageClient;
+    protected readonly IGarmeVanServiceApplicationEntry ApplicationEntryService;
+    protected readonly IGarmeVanServiceLogger LoggerService;
+    protected readonly IGarmeVanServiceSystem SystemService;
+    protected readonly IGarmeVanServiceUsers UsersService;
+
+    public abstract CommandReturnCode Execute(T p0);
+
+    public ServiceCommandBase(MessageClient messageClient)
+    {
+        MessageClient = messageClient;
+        SystemService = messageClient.GetProxy<IGarmeVanServiceSystem>();
+        UsersService = messageClient.GetProxy<IGarmeVanServiceUsers>();
+        ApplicationEntryService = messageClient.GetProxy<IGarmeVanServiceApplicationEntry>();
+        LoggerService = messageClient.GetProxy<IGarmeVanServiceLogger>();
+    }
+
+    protected void LogInfo(string m)
+    {
+        LoggerService.Info(m, componentId: LogConstants.COMPONENT_ID);
+        Console.WriteLine(m);
+    }
+
+    protected void LogError(string m)
+    {
+        LoggerService.Error(m, componentId: LogConstants.COMPONENT_ID);
+        Console.WriteLine(m);
+    }
+
+    protected void LogError(Exception ex)
+    {
+        LoggerService.Error(ex.ToString(), componentId: LogConstants.COMPONENT_ID);
+        Console.WriteLine(ex.ToString());
+    }
+
+    protected GetDefaultOrSpecifiedUserCredentialsResult ResolveUserCredentials(
+        UserCredentialsOptions opts, out UserCredentials userInfo)
+    {
+        userInfo = null;
+        if (string.IsNullOrEmpty(opts.UserName) && string.IsNullOrEmpty(opts.Password))
+        {
+            userInfo = SystemService.GarmeVanUserCredentials;
+            if (userInfo == null)
+                return GetDefaultOrSpecifiedUserCredentialsResult.MissingGarmeVanUser;
+        }
+        else
+        {
+            if (string.IsNullOrEmpty(opts.UserName))
+            {
+                return GetDefaultOrSpecifiedUserCredentialsResult.MissingUserName;
+            }
+
+            if (string.IsNullOrEmpty(opts.Password))
+            {
+                return GetDefaultOrSpecifiedUserCredentialsResult.MissingPassword;
+            }
+
+            userInfo = new UserCredentials(opts.UserName, opts.Password, opts.Domain);
+        }
+
+        return GetDefaultOrSpecifiedUserCredentialsResult.Ok;
+    }
+}

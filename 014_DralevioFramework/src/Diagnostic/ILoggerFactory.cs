@@ -1,0 +1,5 @@
+namespace Dralevio.Framework.Diagnostic {
+  public interface ILoggerFactory {
+    ILogger Create(string name);
+  }
+}

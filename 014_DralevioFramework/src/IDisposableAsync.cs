@@ -1,0 +1,7 @@
+using System.Threading.Tasks;
+
+namespace Dralevio.Framework {
+  public interface IDisposableAsync {
+    Task DisposeAsync();
+  }
+}

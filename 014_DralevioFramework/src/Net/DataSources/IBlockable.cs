@@ -1,0 +1,5 @@
+namespace Dralevio.Framework.Net.DataSources {
+  public interface IBlockable {
+    bool CanBeBlockedNow { get; }
+  }
+}

@@ -1,0 +1,6 @@
+namespace Dralevio.Framework.Net.Hubs {
+  public enum AuthenticationExceptionReason {
+    NotFound,
+    Disabled,
+  }
+}

@@ -1,0 +1,288 @@
+namespace Dralevio.Framework.Net.Hubs
+{
+	using System;
+	using System.Diagnostics;
+	using System.Threading;
+	using System.Threading.Tasks;
+	using Framework.Net.Security;
+	using Framework.Processing;
+
+	public class HubClientProcessorCouplingTwoConnections : ProcessorWithCancellationToken, IHubClientProcessor<IHubClient>
+	{
+		public static int processorCount = 0;
+
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		private readonly IHubClient hubClient;
+
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		private readonly IHubConnection clientConnection;
+
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		private readonly IHubConnection serverConnection;
+
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		private Func<IHubClientProcessor<IHubClient>, Task> failedAsync;
+
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		private readonly ISecurityContext executionContext;
+
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		private bool isShuttingDown;
+
+		public HubClientProcessorCouplingTwoConnections(ISecurityContext context, IHubClient hubClient, IHubConnection clientConnection, IHubConnection connection2) : base(context.LogFactory.Create("HubClientProcessorCouplingTwoConnections"))
+		{
+			executionContext = context;
+			this.hubClient = hubClient;
+			this.clientConnection = clientConnection;
+			this.serverConnection = connection2;
+
+			Interlocked.Increment(ref processorCount);
+
+			Log.Info("{counter}", processorCount);
+		}
+
+		public event Func<IHubClientProcessor<IHubClient>, Task> FailedAsync
+		{
+			add
+			{
+				Func<IHubClientProcessor<IHubClient>, Task> value2;
+				Func<IHubClientProcessor<IHubClient>, Task> source = failedAsync;
+				do
+				{
+					value2 = source;
+					Func<IHubClientProcessor<IHubClient>, Task> destination = (Func<IHubClientProcessor<IHubClient>, Task>)Delegate.Combine(value2, value);
+					source = Interlocked.CompareExchange(ref failedAsync, destination, value2);
+				}
+				while (source != value2);
+			}
+			remove
+			{
+				Func<IHubClientProcessor<IHubClient>, Task> value2;
+				Func<IHubClientProcessor<IHubClient>, Task> source = failedAsync;
+				do
+				{
+					value2 = source;
+					Func<IHubClientProcessor<IHubClient>, Task> destination = (Func<IHubClientProcessor<IHubClient>, Task>)Delegate.Remove(value2, value);
+					source = Interlocked.CompareExchange(ref failedAsync, destination, value2);
+				}
+				while (source != value2);
+			}
+		}
+
+		public ISecurityContext ExecutionContext => executionContext;
+
+		public bool IsShuttingDown => isShuttingDown;
+
+		private void SetShuttingDown(bool newValue)
+		{
+			isShuttingDown = newValue;
+		}
+
+		public void PrepareToShutDown()
+		{
+			SetShuttingDown(true);
+		}
+		
+		protected override async Task OnStartAsync()
+		{
+			Log.Debug("Setting up handlers");
+
+			this.clientConnection.BinaryMessageReceivedAsync += Client_BinaryMessageReceivedAsync;
+			this.hubClient.ConnectionClosedAsync += HubClient_ConnectionClosedAsync;
+
+			this.serverConnection.BinaryMessageReceivedAsync += Connection_BinaryMessageReceivedAsync;
+			this.serverConnection.ClosedAsync += Client_ClosedAsync;
+
+			await serverConnection.StartSendingAsync();
+			await clientConnection.StartReceivingAsync();
+
+			await clientConnection.StartSendingAsync();
+			await serverConnection.StartReceivingAsync();
+
+			Log.Debug("Handlers set");
+		}
+
+		protected override async Task OnStopAsync()
+		{
+			Log.Debug("Unsetting handlers");
+
+			this.serverConnection.ClosedAsync -= Client_ClosedAsync;
+			this.hubClient.ConnectionClosedAsync -= HubClient_ConnectionClosedAsync;
+
+			await serverConnection.StopReceivingAsync();
+			await clientConnection.StopReceivingAsync();
+
+			await clientConnection.StopSendingAsync();
+			await serverConnection.StopSendingAsync();
+
+			this.clientConnection.BinaryMessageReceivedAsync -= Client_BinaryMessageReceivedAsync;
+			this.serverConnection.BinaryMessageReceivedAsync -= Connection_BinaryMessageReceivedAsync;
+
+			Log.Debug("Handlers unsetted");
+		}
+
+		public override async Task CloseAsync()
+		{
+			Log.Trace("closing");
+
+			await base.CloseAsync();
+
+			var index = Interlocked.Decrement(ref processorCount);
+
+			Log.Info("{counter}", index);
+
+			await serverConnection.CloseAsync();
+
+			await hubClient.CloseAsync();
+
+			await clientConnection.CloseAsync();
+
+			Log.Trace("closed");
+		}
+
+		public override string ToString()
+		{
+			return string.Format("HubClientProcessorCouplingTwoConnections {0}", ExecutionContext);
+		}
+		
+		private async Task Client_BinaryMessageReceivedAsync(BinaryMessageReceivedEventArgs e)
+		{
+			ArraySegment<byte> data = e.Data;
+
+			Log.Trace("Redirecting message");
+
+			var s = Stopwatch.StartNew();
+
+			try
+			{
+				if (Log.IsTraceEnabled)
+				{
+					var data2 = ByteArrayToString(data);
+					Log.Trace("Redirecting {data} ", data2);
+				}
+
+				await this.serverConnection.SendAsync(data).ConfigureAwait(false);
+
+				if (!await this.ValidateSessionAsync())
+				{
+					await FireFailAsync();
+				}
+			}
+			catch (Exception ex)
+			{
+				s.Stop();
+				Log.Info(ex, "Error sending data {elapsed}", s.Elapsed);
+			}
+			finally
+			{
+				if (s.IsRunning)
+				{
+					Log.Trace("Sent {elapsed}", s.Elapsed);
+				}
+			}
+		}
+
+		private async Task Connection_BinaryMessageReceivedAsync(BinaryMessageReceivedEventArgs e)
+		{
+			ArraySegment<byte> data = e.Data;
+
+			if (Log.IsTraceEnabled)
+			{
+				var data2 = ByteArrayToString(data);
+				Log.Trace("<= {data}", data2);
+			}
+			
+			await this.clientConnection.SendAsync(data);
+
+			if (!await this.ValidateSessionAsync())
+			{
+				await FireFailAsync();
+			}
+		}
+
+		private Task HubClient_ConnectionClosedAsync(IHubClient seam)
+		{
+			Log.Info("on ConnectionClosed");
+
+			return this.failedAsync.SafeWhenInvokeAll<IHubClientProcessor<IHubClient>>(this);
+		}
+
+		private Task Connection_ClosedAsync(ClosedEventArgs e)
+		{
+			Log.Info("on ConnectionClosed, {reason}", e.Reason);
+
+			return this.failedAsync.SafeWhenInvokeAll<IHubClientProcessor<IHubClient>>(this);
+		}
+
+		private Task Client_ClosedAsync(ClosedEventArgs e)
+		{
+			Log.Info("on ClientClosed, {reason}", e.Reason);
+
+			return this.failedAsync.SafeWhenInvokeAll<IHubClientProcessor<IHubClient>>(this);
+		}
+
+		private static uint[] createLookup()
+		{
+			var lookup32 = new uint[256];
+
+			for (int i = 0; i < 256; i++)
+			{
+				string s = i.ToString("X2");
+
+				lookup32[i] = s[0] + ((uint)s[1] << 16);
+			}
+
+			return lookup32;
+		}
+
+		private static readonly uint[] lookup32 = createLookup();
+
+		private object ByteArrayToString(ArraySegment<byte> ba)
+		{
+			return ByteArrayToString(ba.Array, ba.Offset, ba.Count);
+		}
+
+		private static string ByteArrayToString(byte[] ba, int start, int len)
+		{
+			if (ba == null)
+			{
+				throw new ArgumentNullException(nameof(ba));
+			}
+			if (start < 0 || start + len > ba.Length || len < 0)
+			{
+				throw new ArgumentOutOfRangeException(nameof(start));
+			}
+
+			uint[] lookup32 = HubClientProcessorCouplingTwoConnections.lookup32;
+			var result = new char[len * 2];
+
+			for (int i = start; i < start + len; i++)
+			{
+				var val = lookup32[ba[i]];
+				result[2 * (i - start)] = (char)val;
+				result[2 * (i - start) + 1] = (char)(val >> 16);
+			}
+
+			return new string(result);
+		}
+
+		protected virtual Task<bool> ValidateSessionAsync()
+		{
+			return Task.FromResult(true);
+		}
+
+		private Task FireFailAsync()
+		{
+			Task.Factory.StartNew(FireFailAsyncInternalAsync, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default);
+
+			return Task.CompletedTask;
+		}
+
+		private async Task FireFailAsyncInternalAsync()
+		{
+			await clientConnection.StopReceivingAsync();
+
+			await serverConnection.StopReceivingAsync();
+		}
+	}
+}

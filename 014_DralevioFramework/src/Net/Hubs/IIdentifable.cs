@@ -1,0 +1,5 @@
+namespace Dralevio.Framework.Net.Hubs {
+  public interface IIdentifable {
+    int ClientId { get; }
+  }
+}

@@ -1,0 +1,13 @@
+namespace CCTalk
+{
+  public enum CommandObserverEntryType
+  {
+    CommandFailed,
+    CommandSucceeded,
+    Plain,
+    CommandEncrypted,
+    CommandUnencrypted,
+    ResponseEncrypted,
+    ResponseUnencrypted,
+  }
+}

@@ -1,0 +1,5 @@
+using CCTalk.Devices;
+
+namespace CCTalk.FeatureSets {
+	public delegate void CoinAcceptorMoneyErrorEventHandler(CoinAcceptorFeatureSet featureSet, CoinAcceptorErrorCode errorCode);
+}

@@ -1,0 +1,3 @@
+namespace CCTalk.FeatureSets {
+	public delegate void EscrowEventHandler(EscrowFeatureSet featureSet);
+}

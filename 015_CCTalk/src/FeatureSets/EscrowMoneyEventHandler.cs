@@ -1,0 +1,3 @@
+namespace CCTalk.FeatureSets {
+	public delegate void EscrowMoneyEventHandler(EscrowFeatureSet featureSet, MoneyInfo moneyInfo, decimal value);
+}

@@ -1,0 +1,3 @@
+namespace CCTalk.FeatureSets {
+	public delegate void HopperDispenseTimeoutEventHandler(HopperFeatureSet hopper);
+}

@@ -1,0 +1,3 @@
+namespace CCTalk.FeatureSets {
+	public delegate void HopperStatusUpdateEventHandler(HopperFeatureSet hopper, byte eventId, byte remainingCoins, byte paidCoins, byte unpaidCoins);
+}

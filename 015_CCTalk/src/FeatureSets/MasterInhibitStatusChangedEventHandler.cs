@@ -1,0 +1,3 @@
+namespace CCTalk.FeatureSets {
+	public delegate void MasterInhibitStatusChangedEventHandler(MasterInhibitFeatureSet featureSet, bool masterInhibitStatus);
+}

@@ -1,0 +1,3 @@
+namespace CCTalk.FeatureSets {
+	public delegate void MoneyEventHandler (MoneyFeatureSet featurSet, MoneyInfo moneyInfo, decimal value);
+}

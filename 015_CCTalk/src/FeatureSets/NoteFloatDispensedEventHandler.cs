@@ -1,0 +1,3 @@
+namespace CCTalk.FeatureSets {
+	public delegate void NoteFloatDispensedEventHandler(NoteFloatFeatureSet featureSet, int paid);
+}

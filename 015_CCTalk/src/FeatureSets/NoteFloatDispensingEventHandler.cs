@@ -1,0 +1,3 @@
+namespace CCTalk.FeatureSets {
+	public delegate void NoteFloatDispensingEventHandler(NoteFloatFeatureSet featureSet, int remain, int paid);
+}

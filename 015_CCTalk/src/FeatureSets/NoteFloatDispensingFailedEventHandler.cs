@@ -1,0 +1,3 @@
+namespace CCTalk.FeatureSets {
+	public delegate void NoteFloatDispensingFailedEventHandler(NoteFloatFeatureSet featureSet, int paid, int unpaid);
+}

@@ -1,0 +1,3 @@
+namespace CCTalk.FeatureSets {
+	public delegate void NoteFloatEmptyingEventHandler(NoteFloatFeatureSet featureSet, int stored);
+}

@@ -1,0 +1,5 @@
+using CCTalk.Commands.SmartHopper;
+
+namespace CCTalk.FeatureSets {
+	public delegate void StatusEventHandler(RequestStatus.Status status);
+}

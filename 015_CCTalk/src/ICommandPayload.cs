@@ -1,0 +1,7 @@
+namespace CCTalk
+{
+  public interface ICommandPayload
+  {
+    byte[] AsBytes();
+  }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace CCTalk
+{
+  public interface IEventPollFeatureSet : IFeatureSet
+  {
+    TimeSpan EventReadInterval { get; }
+
+    void OnPollEvents();
+  }
+}

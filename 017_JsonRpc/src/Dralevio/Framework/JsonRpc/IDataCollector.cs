@@ -1,0 +1,9 @@
+namespace Dralevio.Framework.JsonRpc
+{
+    public interface IDataCollector
+    {
+        object GetData();
+
+        string Description { get; }
+    }
+}

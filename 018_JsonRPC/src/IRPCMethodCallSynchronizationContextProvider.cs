@@ -1,0 +1,9 @@
+using System.Threading;
+
+namespace JsonRPC
+{
+    public interface IRPCMethodCallSynchronizationContextProvider
+    {
+        SynchronizationContext SynchronizationContext { get; }
+    }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace JsonRPC
+{
+    public class LimitedTaskProcessor : ITaskProcessor
+    {
+        public Task CurrentTask { get; private set; } = Task.CompletedTask;
+
+        private readonly SemaphoreSlim semaphore;
+        private readonly string name;
+
+        public LimitedTaskProcessor(string name, int maxNumberOfConcurrentTasks = 1)
+        {
+            this.name = name;
+            if (maxNumberOfConcurrentTasks < Int32.MaxValue && maxNumberOfConcurrentTasks != 1)
+            {
+                this.semaphore = new SemaphoreSlim(maxNumberOfConcurrentTasks);
+            }
+        }
+
+        public override string ToString()
+        {
+            return this.name;
+        }
+
+        public Task Enqueue(System.Action action, CancellationToken ct = default(CancellationToken))
+            => this.Enqueue(() => { action(); return true; }, ct);
+
+        public Task<T> Enqueue<T>(System.Func<T> action, CancellationToken ct = default(CancellationToken))
+        {
+            var tcs = new TaskCompletionSource<T>();
+
+            void handler(Task _)
+            {
+                try
+                {
+                    this.CurrentTask = eneueInternal();
+                }
+                finally
+                {
+                    this.semaphore.Release();
+                }
+            }
+
+            Task eneueInternal()
+            {
+                return Task.Run(action, ct).ContinueWith(t =>
+                       {
+                           if (t.IsFaulted)
+                           {
+                               tcs.SetException(t.Exception);
+                           }
+                           else if (t.IsCanceled)
+                           {
+                               tcs.SetCanceled();
+                           }
+                           else
+                           {
+                               tcs.SetResult(t.Result);
+                           }
+                       }, TaskScheduler.Default);
+            }
+
+            if (this.semaphore == null)
+            {
+                this.CurrentTask = eneueInternal();
+            }
+            else
+            {
+                this.semaphore.WaitAsync(ct).ContinueWith(handler, TaskScheduler.Default);
+            }
+
+            return tcs.Task;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace JsonRPC.Proxies
+{
+    public interface IRPCProxy
+    {
+        string ServerAddress { get; }
+        string InstanceId { get; }
+    }
+}

@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using System.Reflection;
+using JsonRPC.Delegates;
+using Newtonsoft.Json;
+
+namespace JsonRPC.Reflection
+{
+	public abstract class MemberDescriptor
+	{
+        [JsonIgnore]
+        protected readonly RPCTypeInfo owner;
+        [JsonIgnore]
+        protected readonly Reflection.RPCAttribute rpcAttribute;
+
+		public abstract IEnumerable<System.Type> GetEnums();
+
+		protected MemberDescriptor(RPCTypeInfo owner, Reflection.RPCAttribute rpcAttribute, MemberInfo member, TypeEx.MemberMapping memberMapping)
+		{
+			Member = member;
+			this.owner = owner;
+			this.rpcAttribute = rpcAttribute;
+			MemberName = rpcAttribute?.Name ?? JsonRPC.RPCAttribute.MakeLowerCamelCase(member.Name);
+		}
+
+		public string MemberName { get; }
+
+		[JsonIgnore]
+		public MemberInfo Member { get; }
+
+		[JsonIgnore]
+		public Reflection.RPCAttribute RPCAttribute => rpcAttribute;
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Dralevio.Common.Components
+{
+  public interface IServiceLocator
+  {
+    object FindService(Type ak_Type);
+  }
+}

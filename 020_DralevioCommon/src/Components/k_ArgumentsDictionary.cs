@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.Collections;
+using System.Xml.Schema;
+using System.Xml;
+using System.Xml.Serialization;
+
+namespace Dralevio.Common.Components
+{
+  //=========================================================================
+  [XmlRoot("Arguments",
+            Namespace = "http://schemas.dralevio.com/Pcf/LoaderConfig/2006")]
+  public class k_ArgumentsDictionary:
+    IXmlSerializable
+  {
+    private IDictionary<string, string> mk_Arguments = null;
+
+    //-----------------------------------------------------------------------
+    public IDictionary<string, string> Arguments
+    {
+      get { return mk_Arguments; }
+      set { mk_Arguments = value; }
+    }
+
+    //-----------------------------------------------------------------------
+    public XmlSchema GetSchema()
+    {
+      return null;
+    }
+
+    public void ReadXml(XmlReader ak_Reader)
+    {
+      mk_Arguments = new Dictionary<string, string> ();
+      while (ak_Reader.NodeType != XmlNodeType.EndElement)
+      {
+        if (ak_Reader.NodeType == XmlNodeType.Element &&
+          ak_Reader.Name == "Argument")
+        {
+          string s_ArgumentName = ak_Reader.GetAttribute("Name");
+          string s_ArgumentValue = ak_Reader.GetAttribute("Value");
+          bool lb_ContentRead = false;
+          if (s_ArgumentValue == null && !ak_Reader.IsEmptyElement)
+          {
+            s_ArgumentValue = ak_Reader.ReadElementContentAsString();
+            lb_ContentRead = true;
+          }
+          if (s_ArgumentName != null)
+          {
+            mk_Arguments.Add(s_ArgumentName, s_ArgumentValue);
+          }
+          if (lb_ContentRead)
+          {
+            continue;
+          }
+        }
+        if (!ak_Reader.Read())
+        {
+          return;
+        }
+      }
+    }
+
+    public void WriteXml(XmlWriter ak_Writer)
+    {
+      throw new NotImplementedException("ArgumentsDictionary does not support serialization.");
+    }
+  }
+  //=========================================================================
+}

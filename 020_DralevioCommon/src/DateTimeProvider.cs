@@ -1,0 +1,10 @@
+using System;
+
+namespace Dralevio.Common
+{
+  public class DateTimeProvider : IDateTimeProvider
+  {
+    public DateTime UtcNow
+      => DateTime.UtcNow;
+  }
+}

@@ -1,0 +1,12 @@
+using System.Security.Cryptography;
+
+namespace Dralevio.Common.Encryption
+{
+  internal interface IProtector
+  {
+
+    byte[] Protect(byte[] userData, byte[] optionalEntrypy, DataProtectionScope scope);
+
+    byte[] Unprotect(byte[] encryptedData, byte[] optionalEntropy, DataProtectionScope scope);
+  }
+}

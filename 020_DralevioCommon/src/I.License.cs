@@ -1,0 +1,8 @@
+namespace Dralevio.Common
+{
+  public interface ILicense
+  {
+    string Key { get; }
+    string CustomerName { get; }
+  }
+}

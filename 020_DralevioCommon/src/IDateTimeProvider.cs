@@ -1,0 +1,9 @@
+using System;
+
+namespace Dralevio.Common
+{
+  public interface IDateTimeProvider
+  {
+    DateTime UtcNow { get; }
+  }
+}

@@ -1,0 +1,252 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Dralevio.Common
+{
+  public class k_EventBroker : IEventBroker
+  {
+    private readonly Dictionary<string, List<EventEntry>> _events;
+
+    public k_EventBroker()
+    {
+      _events = new();
+    }
+
+    private void AddDelegate(string eventName, Delegate handler, e_EventHandlerPriority priority, bool isAsynchronous)
+    {
+      short entryPriority = (short)(isAsynchronous ? priority + 50 : priority);
+
+      if (_events.TryGetValue(eventName, out List<EventEntry> eventNameObj))
+      {
+        int index = eventNameObj.FindIndex((eventEntry) => eventEntry.Priority < entryPriority);
+
+        if (index == -1)
+          index = eventNameObj.Count;
+
+        if (index == 0 || eventNameObj[index - 1].Priority != entryPriority)
+          eventNameObj.Insert(index, new(handler, entryPriority, isAsynchronous));
+
+        else
+          eventNameObj[index - 1].Handler = Delegate.Combine(eventNameObj[index - 1].Handler, handler);
+      }
+
+      else
+      {
+        eventNameObj = new()
+          {
+            new(handler, entryPriority, isAsynchronous),
+          };
+
+        _events.Add(eventName, eventNameObj);
+      }
+    }
+
+    private void RemoveDelegate(string eventName, Delegate handler)
+    {
+      if (!_events.TryGetValue(eventName, out List<EventEntry> eventNameObj))
+        return;
+
+      for (int i = 0; i < eventNameObj.Count; i++)
+      {
+        EventEntry eventEntry = eventNameObj[i];
+
+        eventEntry.Handler = Delegate.Remove(eventEntry.Handler, handler);
+
+        if (eventEntry.Handler == null)
+          eventNameObj.RemoveAt(i--);
+      }
+
+      if (eventNameObj.Count == 0)
+        _events.Remove(eventName);
+    }
+
+    public void AddHandler(string eventName, EventHandler handler)
+        => AddDelegate(eventName, handler, e_EventHandlerPriority.Medium, false);
+
+    public void AddHandler(string eventName, EventHandler handler, e_EventHandlerPriority priority, bool isAsynchronous)
+        => AddDelegate(eventName, handler, priority, isAsynchronous);
+
+    public void AddHandlerT<T>(string eventName, Action<T> handler)
+        => AddDelegate(eventName, handler, e_EventHandlerPriority.Medium, false);
+
+    public void AddHandlerT<T>(string eventName, Action<T> handler, e_EventHandlerPriority priority, bool isAsynchronous)
+        => AddDelegate(eventName, handler, priority, isAsynchronous);
+
+    public void AddHandlerT<T1, T2>(string eventName, Action<T1, T2> handler)
+        => AddDelegate(eventName, handler, e_EventHandlerPriority.Medium, false);
+
+    public void AddHandlerT<T1, T2>(string eventName, Action<T1, T2> handler, e_EventHandlerPriority priority, bool isAsynchronous)
+        => AddDelegate(eventName, handler, priority, isAsynchronous);
+
+    public void AddHandlerT<T1, T2, T3>(string eventName, Action<T1, T2, T3> handler)
+        => AddDelegate(eventName, handler, e_EventHandlerPriority.Medium, false);
+
+    public void AddHandlerT<T1, T2, T3>(string eventName, Action<T1, T2, T3> handler, e_EventHandlerPriority priority, bool isAsynchronous)
+        => AddDelegate(eventName, handler, priority, isAsynchronous);
+
+    public void AddHandlerT<T1, T2, T3, T4>(string eventName, Action<T1, T2, T3, T4> handler)
+        => AddDelegate(eventName, handler, e_EventHandlerPriority.Medium, false);
+
+    public void AddHandlerT<T1, T2, T3, T4>(string eventName, Action<T1, T2, T3, T4> handler, e_EventHandlerPriority priority, bool isAsynchronous)
+        => AddDelegate(eventName, handler, priority, isAsynchronous);
+
+    public void AddHandlerT<T1, T2, T3, T4, T5>(string eventName, Action<T1, T2, T3, T4, T5> handler)
+        => AddDelegate(eventName, handler, e_EventHandlerPriority.Medium, false);
+
+    public void AddHandlerT<T1, T2, T3, T4, T5>(string eventName, Action<T1, T2, T3, T4, T5> handler, e_EventHandlerPriority priority, bool isAsynchronous)
+        => AddDelegate(eventName, handler, priority, isAsynchronous);
+
+    public void AddHandlerT<T1, T2, T3, T4, T5, T6>(string eventName, Action<T1, T2, T3, T4, T5, T6> handler)
+        => AddDelegate(eventName, handler, e_EventHandlerPriority.Medium, false);
+
+    public void AddHandlerT<T1, T2, T3, T4, T5, T6>(string eventName, Action<T1, T2, T3, T4, T5, T6> handler, e_EventHandlerPriority priority, bool isAsynchronous)
+        => AddDelegate(eventName, handler, priority, isAsynchronous);
+
+    public void AddHandlerT<T1, T2, T3, T4, T5, T6, T7>(string eventName, Action<T1, T2, T3, T4, T5, T6, T7> handler)
+        => AddDelegate(eventName, handler, e_EventHandlerPriority.Medium, false);
+
+    public void AddHandlerT<T1, T2, T3, T4, T5, T6, T7>(string eventName, Action<T1, T2, T3, T4, T5, T6, T7> handler, e_EventHandlerPriority priority, bool isAsynchronous)
+        => AddDelegate(eventName, handler, priority, isAsynchronous);
+
+    public void RemoveHandler(string eventName, EventHandler handler)
+        => RemoveDelegate(eventName, handler);
+
+    public void RemoveHandlerT<T>(string eventName, Action<T> handler)
+        => RemoveDelegate(eventName, handler);
+
+    public void RemoveHandlerT<T1, T2>(string eventName, Action<T1, T2> handler)
+        => RemoveDelegate(eventName, handler);
+
+    public void RemoveHandlerT<T1, T2, T3>(string eventName, Action<T1, T2, T3> handler)
+        => RemoveDelegate(eventName, handler);
+
+    public void RemoveHandlerT<T1, T2, T3, T4>(string eventName, Action<T1, T2, T3, T4> handler)
+        => RemoveDelegate(eventName, handler);
+
+    public void RemoveHandlerT<T1, T2, T3, T4, T5>(string eventName, Action<T1, T2, T3, T4, T5> handler)
+        => RemoveDelegate(eventName, handler);
+
+    public void RemoveHandlerT<T1, T2, T3, T4, T5, T6>(string eventName, Action<T1, T2, T3, T4, T5, T6> handler)
+        => RemoveDelegate(eventName, handler);
+
+    public void RemoveHandlerT<T1, T2, T3, T4, T5, T6, T7>(string eventName, Action<T1, T2, T3, T4, T5, T6, T7> handler)
+        => RemoveDelegate(eventName, handler);
+
+    public void FireEvent(string eventName, object sender, EventArgs eventArgs)
+    {
+      if (!_events.TryGetValue(eventName, out List<EventEntry> eventNameObj))
+        return;
+
+      foreach (EventEntry eventEntry in eventNameObj)
+        if (!eventEntry.Asynchronous)
+          ((EventHandler)eventEntry.Handler)(sender, eventArgs);
+
+        else
+          Task.Run(() => ((EventHandler)eventEntry.Handler)(sender, eventArgs));
+    }
+
+    public void FireEventT<T>(string eventName, T value)
+    {
+      if (!_events.TryGetValue(eventName, out List<EventEntry> eventNameObj))
+        return;
+
+      foreach (EventEntry eventEntry in eventNameObj)
+        if (!eventEntry.Asynchronous)
+          ((Action<T>)eventEntry.Handler)(value);
+
+        else
+          Task.Run(() => ((Action<T>)eventEntry.Handler)(value));
+    }
+
+    public void FireEventT<T1, T2>(string eventName, T1 value1, T2 value2)
+    {
+      if (!_events.TryGetValue(eventName, out List<EventEntry> eventNameObj))
+        return;
+
+      foreach (EventEntry eventEntry in eventNameObj)
+        if (!eventEntry.Asynchronous)
+          ((Action<T1, T2>)eventEntry.Handler)(value1, value2);
+
+        else
+          Task.Run(() => ((Action<T1, T2>)eventEntry.Handler)(value1, value2));
+    }
+
+    public void FireEventT<T1, T2, T3>(string eventName, T1 value1, T2 value2, T3 value3)
+    {
+      if (!_events.TryGetValue(eventName, out List<EventEntry> eventNameObj))
+        return;
+
+      foreach (EventEntry eventEntry in eventNameObj)
+        if (!eventEntry.Asynchronous)
+          ((Action<T1, T2, T3>)eventEntry.Handler)(value1, value2, value3);
+
+        else
+          Task.Run(() => ((Action<T1, T2, T3>)eventEntry.Handler)(value1, value2, value3));
+    }
+
+    public void FireEventT<T1, T2, T3, T4>(string eventName, T1 value1, T2 value2, T3 value3, T4 value4)
+    {
+      if (!_events.TryGetValue(eventName, out List<EventEntry> eventNameObj))
+        return;
+
+      foreach (EventEntry eventEntry in eventNameObj)
+        if (!eventEntry.Asynchronous)
+          ((Action<T1, T2, T3, T4>)eventEntry.Handler)(value1, value2, value3, value4);
+
+        else
+          Task.Run(() => ((Action<T1, T2, T3, T4>)eventEntry.Handler)(value1, value2, value3, value4));
+    }
+
+    public void FireEventT<T1, T2, T3, T4, T5>(string eventName, T1 value1, T2 value2, T3 value3, T4 value4, T5 value5)
+    {
+      if (!_events.TryGetValue(eventName, out List<EventEntry> eventNameObj))
+        return;
+
+      foreach (EventEntry eventEntry in eventNameObj)
+        if (!eventEntry.Asynchronous)
+          ((Action<T1, T2, T3, T4, T5>)eventEntry.Handler)(value1, value2, value3, value4, value5);
+
+        else
+          Task.Run(() => ((Action<T1, T2, T3, T4, T5>)eventEntry.Handler)(value1, value2, value3, value4, value5));
+    }
+
+    public void FireEventT<T1, T2, T3, T4, T5, T6>(string eventName, T1 value1, T2 value2, T3 value3, T4 value4, T5 value5, T6 value6)
+    {
+      if (!_events.TryGetValue(eventName, out List<EventEntry> eventNameObj))
+        return;
+
+      foreach (EventEntry eventEntry in eventNameObj)
+        if (!eventEntry.Asynchronous)
+          ((Action<T1, T2, T3, T4, T5, T6>)eventEntry.Handler)(value1, value2, value3, value4, value5, value6);
+        else
+          Task.Run(() => ((Action<T1, T2, T3, T4, T5, T6>)eventEntry.Handler)(value1, value2, value3, value4, value5, value6));
+    }
+
+    public void FireEventT<T1, T2, T3, T4, T5, T6, T7>(string eventName, T1 value1, T2 value2, T3 value3, T4 value4, T5 value5, T6 value6, T7 value7)
+    {
+      if (!_events.TryGetValue(eventName, out List<EventEntry> eventNameObj))
+        return;
+
+      foreach (EventEntry eventEntry in eventNameObj)
+        if (!eventEntry.Asynchronous)
+          ((Action<T1, T2, T3, T4, T5, T6, T7>)eventEntry.Handler)(value1, value2, value3, value4, value5, value6, value7);
+        else
+          Task.Run(() => ((Action<T1, T2, T3, T4, T5, T6, T7>)eventEntry.Handler)(value1, value2, value3, value4, value5, value6, value7));
+    }
+
+    private class EventEntry
+    {
+      internal Delegate Handler;
+      internal readonly short Priority;
+      internal readonly bool Asynchronous;
+
+      public EventEntry(Delegate handler, short priority, bool asynchronous)
+      {
+        Handler = handler;
+        Priority = priority;
+        Asynchronous = asynchronous;
+      }
+    }
+  }
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace GarmeVan.Remote.Client.Instrumentation;
+
+public interface IMonitorHelper
+{
+  IEnumerable<MonitorInfo> GetMonitorInfo();
+}

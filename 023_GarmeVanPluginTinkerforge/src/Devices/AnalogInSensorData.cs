@@ -1,0 +1,7 @@
+namespace GarmeVan.Plugin.Tinkerforge.Devices
+{
+    public class AnalogInSensorData
+    {
+        public int AnalogValue;
+    }
+}

@@ -1,0 +1,13 @@
+namespace GarmeVan.Configuration
+{
+
+
+    public enum ApplicationKind
+    {
+        Executable,
+        Html,
+        NodeJs,
+        ScriptUi,
+        Uwp
+    }
+}

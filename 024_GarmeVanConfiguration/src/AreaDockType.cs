@@ -1,0 +1,14 @@
+namespace GarmeVan.Configuration
+{
+
+
+    public enum AreaDockType
+    {
+        Bottom,
+        Fill,
+        Left,
+        None,
+        Right,
+        Top
+    }
+}

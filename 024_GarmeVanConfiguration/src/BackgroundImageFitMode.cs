@@ -1,0 +1,11 @@
+namespace GarmeVan.Configuration
+{
+
+
+    public enum BackgroundImageFitMode
+    {
+        Center,
+        Fill,
+        Stretch
+    }
+}

@@ -1,0 +1,15 @@
+namespace GarmeVan.Configuration
+{
+
+
+    public enum BrowserContextMenuState
+    {
+        False,
+
+        True,
+
+        UseToolbarButtonStateOrFalse,
+
+        UseToolbarButtonStateOrTrue
+    }
+}

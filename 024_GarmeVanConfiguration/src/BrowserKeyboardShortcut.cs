@@ -1,0 +1,9 @@
+namespace GarmeVan.Configuration
+{
+    public class BrowserKeyboardShortcut
+    {
+        public bool Enabled { get; set; }
+
+        public BrowserKeyboardShortcutKeyCombination[] Shortcuts { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace GarmeVan.Configuration
+{
+
+
+    public enum BrowserPopupHandling
+    {
+        Block,
+        Navigate,
+        NewWindow
+    }
+}

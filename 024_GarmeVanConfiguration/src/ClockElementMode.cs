@@ -1,0 +1,13 @@
+namespace GarmeVan.Configuration
+{
+
+
+    public enum ClockElementMode
+    {
+        Hide,
+        Long,
+        Numeric,
+        Short,
+        TwoDigits
+    }
+}

@@ -1,0 +1,15 @@
+namespace GarmeVan.Configuration
+{
+
+
+    public enum ColorFilter
+    {
+        Deuteranopia,
+        Greyscale,
+        GreyscaleInverted,
+        Invert,
+        None,
+        Protanopia,
+        Tritanopia
+    }
+}

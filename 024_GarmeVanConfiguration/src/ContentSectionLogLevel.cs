@@ -1,0 +1,11 @@
+namespace GarmeVan.Configuration
+{
+    public enum ContentSectionLogLevel
+    {
+        Error,
+        Info,
+        None,
+        Verbose,
+        Warning
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarmeVan.Configuration
+{
+    public class DialogOverrideConfig
+    {
+        public DialogHtmlConfig Html { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace GarmeVan.Configuration
+{
+    public enum FilterBehavior
+    {
+        Deny,
+        Grant
+    }
+}

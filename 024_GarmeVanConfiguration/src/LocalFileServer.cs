@@ -1,0 +1,6 @@
+namespace GarmeVan.Configuration;
+
+public class LocalFileServer
+{
+	public double? AppDownloadMaxDelay { get; set; }
+}

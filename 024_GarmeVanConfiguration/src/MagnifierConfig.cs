@@ -1,0 +1,10 @@
+namespace GarmeVan.Configuration;
+
+public class MagnifierConfig
+{
+	public double Factor { get; set; }
+
+	public bool UseWindow { get; set; }
+
+	public long WindowSize { get; set; }
+}

@@ -1,0 +1,14 @@
+namespace GarmeVan.Configuration
+{
+    public enum MaintenanceTaskActionType
+    {
+        DisplaysOff,
+        DisplaysOn,
+        Restart,
+        SetBrightness,
+        SetVolume,
+        Shutdown,
+        Sleep,
+        WakeUp
+    }
+}

@@ -1,0 +1,11 @@
+namespace GarmeVan.Configuration
+{
+    public enum MenuHorizontalPlacement
+    {
+        Auto,
+        Center,
+        Inside,
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,11 @@
+namespace GarmeVan.Configuration
+{
+    public enum MenuVerticalPlacement
+    {
+        Auto,
+        Bottom,
+        Center,
+        Inside,
+        Top
+    }
+}

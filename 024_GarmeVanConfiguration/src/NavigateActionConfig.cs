@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using GarmeVan.Common.Events;
+using GarmeVan.Common.Module;
+
+namespace GarmeVan.Configuration
+{
+    public class NavigateActionConfig
+    {
+        public Dictionary<string, object?>? NewBrowserConfig
+        {
+            get;
+            set;
+        }
+        public NavigateActionTarget Target
+        {
+            get;
+            set;
+        }
+        public string? Url
+        {
+            get;
+            set;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using GarmeVan.Common.Events;
+using GarmeVan.Common.Module;
+
+namespace GarmeVan.Configuration
+{
+    public class ObjectModelAccessConfig
+    {
+        public UrlFilter[]? UrlsWithPermissions
+        {
+            get;
+            set;
+        }
+    }
+}

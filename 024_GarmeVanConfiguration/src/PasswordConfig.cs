@@ -1,0 +1,35 @@
+using GarmeVan.Common.Events;
+using GarmeVan.Common.Module;
+
+namespace GarmeVan.Configuration
+{
+    
+    public class PasswordConfig
+    {
+        public bool AllowLocalAdminLogin
+        {
+            get;
+            set;
+        }
+        public AdminDialogKeyCombinationConfig EscapeKey
+        {
+            get;
+            set;
+        }
+        public AdminDialogGestureConfig Gestures
+        {
+            get;
+            set;
+        }
+        public SecondaryPasswordConfig SecondaryPassword
+        {
+            get;
+            set;
+        }
+        public object Value
+        {
+            get;
+            set;
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using GarmeVan.Common.Events;
+using GarmeVan.Common.Module;
+
+namespace GarmeVan.Configuration
+{
+    
+    public class PdfPrintingConfig
+    {
+        public string? ExecutableArgumentsTemplate
+        {
+            get;
+            set;
+        }
+        public string? ExecutablePath
+        {
+            get;
+            set;
+        }
+        public PdfPrintingType Type
+        {
+            get;
+            set;
+        }
+    }
+}

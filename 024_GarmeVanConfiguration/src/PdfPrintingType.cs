@@ -1,0 +1,9 @@
+namespace GarmeVan.Configuration
+{
+    public enum PdfPrintingType
+    {
+        Executable,
+        Raw,
+        GarmeVan
+    }
+}

@@ -1,0 +1,10 @@
+namespace GarmeVan.Configuration
+{
+    public enum RemoteControlStartPosition
+    {
+        BottomLeft,
+        BottomRight,
+        TopLeft,
+        TopRight
+    }
+}

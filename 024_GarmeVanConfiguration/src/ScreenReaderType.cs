@@ -1,0 +1,11 @@
+namespace GarmeVan.Configuration
+{
+    public enum ScreenReaderType
+    {
+        Jaws,
+        Narrator,
+        None,
+        Nvda,
+        GarmeVan
+    }
+}

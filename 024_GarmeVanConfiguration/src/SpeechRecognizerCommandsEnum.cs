@@ -1,0 +1,9 @@
+namespace GarmeVan.Configuration
+{
+    public enum SpeechRecognizerCommandsEnum
+    {
+        Delete,
+        DeleteAll,
+        NewLine
+    }
+}

@@ -1,0 +1,8 @@
+namespace GarmeVan.Configuration
+{
+    public enum SpeechRecognizerListenMode
+    {
+        Auto,
+        Manual
+    }
+}

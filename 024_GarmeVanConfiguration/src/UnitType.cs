@@ -1,0 +1,11 @@
+namespace GarmeVan.Configuration
+{
+    public enum UnitType
+    {
+        Centimeter,
+        HundredthsOfInch,
+        Inch,
+        Microns,
+        Millimeter
+    }
+}

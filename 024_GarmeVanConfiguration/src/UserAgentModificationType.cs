@@ -1,0 +1,9 @@
+namespace GarmeVan.Configuration
+{
+    public enum UserAgentModificationType
+    {
+        AppendGarmeVan,
+        Custom,
+        Default
+    }
+}

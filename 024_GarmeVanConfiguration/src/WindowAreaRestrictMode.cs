@@ -1,0 +1,9 @@
+namespace GarmeVan.Configuration
+{
+    public enum WindowAreaRestrictMode
+    {
+        Ignore,
+        KeepInArea,
+        LockToArea
+    }
+}

@@ -1,0 +1,9 @@
+namespace GarmeVan.Configuration
+{
+    public enum WindowHandlingMode
+    {
+        Allow,
+        AllowExceptWhenScreensaverIsRunning,
+        Deny
+    }
+}

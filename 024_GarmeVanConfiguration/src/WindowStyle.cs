@@ -1,0 +1,10 @@
+namespace GarmeVan.Configuration
+{
+    public enum WindowStyle
+    {
+        Hidden,
+        Maximized,
+        Minimized,
+        Normal
+    }
+}

@@ -1,0 +1,9 @@
+namespace GarmeVan.Configuration
+{
+
+
+    public class WorkAreaReducerConfig
+    {
+        public double Factor { get; set; }
+    }
+}

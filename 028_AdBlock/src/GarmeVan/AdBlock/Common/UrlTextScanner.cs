@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+
+namespace GarmeVan.Adblock.Common
+{
+    public class UrlTextScanner
+    {
+        private readonly UriMatcher[] _matchers;
+
+        public UrlTextScanner(string rule, bool ignoreCase)
+        {
+            var matchers = new List<UriMatcher>();
+
+            if (rule.StartsWith(StringResources.GetString(-874238289)))
+            {
+                rule = rule.Substring(2);
+                if (rule.Length == 0)
+                    throw new InvalidOperationException(StringResources.GetString(-874238378));
+
+                var separatorIndex = FindSeparator(rule, 0);
+                string domain;
+                if (separatorIndex != -1)
+                {
+                    domain = rule.Substring(0, separatorIndex);
+                    rule = rule.Substring(separatorIndex);
+                }
+                else
+                {
+                    domain = rule;
+                    rule = string.Empty;
+                }
+
+                matchers.Add(new DomainMatcher(domain));
+            }
+            else if (rule.Length > 0 && rule[0] == '|')
+            {
+                rule = rule.Substring(1);
+                string prefix;
+                var pipeIndex = rule.IndexOf('|');
+                if (pipeIndex == -1)
+                {
+                    var separatorIndex = FindSeparator(rule, 0);
+                    if (separatorIndex == -1)
+                    {
+                        prefix = rule;
+                        rule = string.Empty;
+                    }
+                    else
+                    {
+                        prefix = rule.Substring(0, separatorIndex);
+                        rule = rule.Substring(separatorIndex);
+                    }
+                }
+                else
+                {
+                    prefix = rule.Substring(0, pipeIndex);
+                    rule = rule.Substring(pipeIndex + 1);
+                }
+
+                matchers.Add(new PrefixMatcher(prefix, ignoreCase));
+            }
+
+            var length = rule.Length;
+            var start = 0;
+            for (var i = 0; i < length; i++)
+            {
+                var c = rule[i];
+                if (c != '*' && c != '^')
+                    continue;
+
+                if (start < i)
+                    matchers.Add(new ContainsMatcher(rule.Substring(start, i - start), ignoreCase));
+
+                if (c == '*')
+                    matchers.Add(new LengthBoundedMatcher());
+                else
+                    matchers.Add(new SeparatorMatcher());
+
+                start = i + 1;
+            }
+
+            if (start < length)
+                matchers.Add(new ContainsMatcher(rule.Substring(start), ignoreCase));
+
+            _matchers = matchers.ToArray();
+        }
+
+        public bool IsMatch(string uri)
+        {
+            Uri parsed;
+            if (Uri.TryCreate(uri, UriKind.Absolute, out parsed))
+                return IsMatch(parsed);
+            return false;
+        }
+
+        public bool IsMatch(Uri uri)
+        {
+            var position = 0;
+            foreach (var matcher in _matchers)
+            {
+                position = matcher.IsMatch(uri, position);
+                if (position == -1)
+                    return false;
+            }
+            return true;
+        }
+
+        private static int FindSeparator(string text, int startIndex)
+        {
+            var length = text.Length;
+            for (var i = startIndex; i < length; i++)
+            {
+                switch (text[i])
+                {
+                    case '&':
+                    case '*':
+                    case '/':
+                    case ':':
+                    case '=':
+                    case '?':
+                    case '^':
+                        return i;
+                }
+            }
+            return -1;
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Text.RegularExpressions;
+using GarmeVan.Adblock.Common;
+
+namespace GarmeVan.Adblock.Filters
+{
+    public class UrlFilter : Filter
+    {
+        private readonly UrlTextScanner _scanner;
+        private readonly string _pattern;
+
+        internal UrlFilter(string pattern, bool ignoreCase)
+        {
+            _pattern = pattern;
+            _scanner = new UrlTextScanner(pattern, !ignoreCase);
+        }
+
+        public string TextScannerPattern
+        {
+            get { return _pattern; }
+        }
+
+        public override bool IsMatch(Uri uri)
+        {
+            return _scanner.IsMatch(uri);
+        }
+
+        public override string ToString()
+        {
+            return TextScannerPattern;
+        }
+    }
+
+    public class UrlRegexFilter : Filter
+    {
+        private readonly Regex _regex;
+
+        internal UrlRegexFilter(string pattern, bool ignoreCase)
+        {
+            var options = RegexOptions.ECMAScript;
+
+            if (!ignoreCase)
+                options |= RegexOptions.IgnoreCase;
+
+            _regex = new Regex(pattern.Substring(1, pattern.Length - 2), options);
+        }
+
+        public string RegexPattern
+        {
+            get { return _regex.ToString(); }
+        }
+
+        public override bool IsMatch(Uri uri)
+        {
+            return _regex.IsMatch(uri.AbsolutePath);
+        }
+
+        public override string ToString()
+        {
+            return RegexPattern;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace GarmeVan.Adblock.Rules
+{
+	public enum ContentFilterBodyType
+	{
+		ElementHiding,
+		ElementHidingEmulation,
+		ElementHidingException,
+		SnippetFilter
+	}
+}

@@ -1,0 +1,9 @@
+namespace GarmeVan.Adblock.Rules
+{
+	public enum ExcludeIncludeOption
+	{
+		Unset,
+		Include,
+		Exclude
+	}
+}

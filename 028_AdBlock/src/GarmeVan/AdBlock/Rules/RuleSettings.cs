@@ -1,0 +1,353 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using JetBrains.Annotations;
+using GarmeVan.Adblock.ValueParsers;
+
+namespace GarmeVan.Adblock.Rules
+{
+	public class RuleSettings
+	{
+		private static readonly Dictionary<string, ValueParser> _valueParsers = new Dictionary<string, ValueParser>
+		{
+			{
+				"third-party",
+				new ListValueParser(delegate
+				{
+				})
+			},
+			{
+				"~third-party",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.ThirdParty = o;
+				})
+			},
+			{
+				"script",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Resources.Script = o;
+				})
+			},
+			{
+				"image",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Resources.Image = o;
+				})
+			},
+			{
+				"stylesheet",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Resources.StyleSheet = o;
+				})
+			},
+			{
+				"object",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Resources.Object = o;
+				})
+			},
+			{
+				"xmlhttprequest",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Resources.XmlHttpRequest = o;
+				})
+			},
+			{
+				"~xmlhttprequest",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Resources.XmlHttpRequest = o;
+				})
+			},
+			{
+				"document",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Document = o;
+				})
+			},
+			{
+				"subdocument",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Resources.SubDocument = o;
+				})
+			},
+			{
+				"ping",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Resources.Ping = o;
+				})
+			},
+			{
+				"websocket",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Resources.Websocket = o;
+				})
+			},
+			{
+				"~websocket",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Resources.WebRTC = o;
+				})
+			},
+			{
+				"webrtc",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Resources.Font = o;
+				})
+			},
+			{
+				"~webrtc",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Resources.Media = o;
+				})
+			},
+			{
+				"other",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Resources.Other = o;
+				})
+			},
+			{
+				"match-case",
+				new BoolValueParser(delegate(RuleSettings r, bool o)
+				{
+					r.MatchCase = o;
+				})
+			},
+			{
+				"redirect",
+				new StringValueParser(delegate(RuleSettings r, string o)
+				{
+					r.Rewrite = o;
+				})
+			},
+			{
+				"~elemhide",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.ElementHide = o;
+				})
+			},
+			{
+				"~genericblock",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.GenericHide = o;
+				})
+			},
+			{
+				"~generichide",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.GenericBlock = o;
+				})
+			},
+			{
+				"~popup",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Popup = o;
+				})
+			},
+			{
+				"csp",
+				new ListValueParser(delegate(RuleSettings r, string[] o)
+				{
+					r.CSP = o;
+				})
+			},
+			{
+				"sitekey",
+				new ListValueParser(delegate(RuleSettings r, string[] o)
+				{
+					r.SiteKey = o;
+				})
+			},
+			{
+				"domain",
+				new OnOffListValueParser(delegate(RuleSettings r, string[] o, string[] x)
+				{
+					r.Domains = o;
+					r.DomainExceptions = x;
+				})
+			}
+		};
+		public readonly ResourceTypes Resources = new ResourceTypes();
+
+		public ExcludeIncludeOption ThirdParty;
+
+		public ExcludeIncludeOption Popup;
+
+		public ExcludeIncludeOption ElementHide;
+
+		public ExcludeIncludeOption GenericHide;
+
+		public ExcludeIncludeOption GenericBlock;
+
+		public bool MatchCase;
+
+		public ExcludeIncludeOption Document;
+
+		public string[] CSP = Array.Empty<string>();
+
+		public string[] SiteKey = Array.Empty<string>();
+
+		public string[] Domains = Array.Empty<string>();
+
+		public string[] DomainExceptions = Array.Empty<string>();
+
+		public string Rewrite;
+
+		public RuleSettings()
+		{
+		}
+
+		public RuleSettings([NotNull] string ruleSettings)
+		{
+			StringBuilder stringBuilder = new StringBuilder();
+			int i = 0;
+			while (i < ruleSettings.Length)
+			{
+				char c = ruleSettings[i];
+				if (c == '=' || c == ',')
+				{
+					if (stringBuilder.Length > 0)
+					{
+						ParseRuleSetting(stringBuilder.ToString(), ref i, ruleSettings);
+					}
+					if (c == ',')
+					{
+						i++;
+					}
+					stringBuilder.Clear();
+				}
+				else
+				{
+					stringBuilder.Append(c);
+					i++;
+				}
+			}
+			if (stringBuilder.Length > 0)
+			{
+				ParseRuleSetting(stringBuilder.ToString(), ref i, ruleSettings);
+			}
+		}
+
+		private void ParseRuleSetting([NotNull] string key, ref int index, [NotNull] string ruleSettings)
+		{
+			if (!_valueParsers.TryGetValue(key, out ValueParser value) && !_valueParsers.TryGetValue("third-party", out value))
+			{
+				throw new InvalidOperationException("Unknown rule setting \"" + key + "\" and cannot find fallback \"third-party\"");
+			}
+			value.ParseValue(key, ref index, ruleSettings, this);
+		}
+
+		public bool IsMatch(BlockRuleRequest request)
+		{
+			if (Popup != 0 && Popup == ExcludeIncludeOption.Include != request.IsPopup)
+			{
+				return false;
+			}
+			if (ThirdParty != 0 && ThirdParty == ExcludeIncludeOption.Include != request.IsThirdParty)
+			{
+				return false;
+			}
+			if (!Resources.IsMatch(request.ResourceType))
+			{
+				return false;
+			}
+			if (!IsPageUriMatching(request))
+			{
+				return false;
+			}
+			if (!IsSiteKeyMatching(request))
+			{
+				return false;
+			}
+			return true;
+		}
+
+		public bool IsMatch(ContentFilterRuleRequest request)
+		{
+			if (!IsPageUriMatching(request))
+			{
+				return false;
+			}
+			return true;
+		}
+
+		private bool IsSiteKeyMatching(BlockRuleRequest r)
+		{
+			if (string.IsNullOrEmpty(r.SiteKey))
+			{
+				return SiteKey.Length == 0;
+			}
+			return SiteKey.Any((string key) => key.Equals(r.SiteKey, StringComparison.InvariantCulture));
+		}
+
+		private bool IsPageUriMatching(BlockRuleRequest r)
+		{
+			return IsPageUriMatching(r.RequestUri);
+		}
+
+		private bool IsPageUriMatching(ContentFilterRuleRequest r)
+		{
+			return IsPageUriMatching(r.PageUri);
+		}
+
+		private bool IsPageUriMatching(Uri r)
+		{
+			if (Domains.Length == 0 && DomainExceptions.Length == 0)
+			{
+				return true;
+			}
+			if (r == null)
+			{
+				return false;
+			}
+			string host = r.Host;
+			if (host.StartsWith("www.", StringComparison.InvariantCulture))
+			{
+				host = host.Substring(4);
+			}
+			if (Domains.Length != 0 && !Domains.Any((string domain) => IsHostMatch(domain, host, MatchCase)))
+			{
+				return false;
+			}
+			if (DomainExceptions.Length != 0 && DomainExceptions.Any((string domain) => IsHostMatch(domain, host, MatchCase)))
+			{
+				return false;
+			}
+			return true;
+		}
+
+		internal static bool IsHostMatch(string key, string host, bool matchCase)
+		{
+			StringComparison comparisonType = (matchCase ? StringComparison.InvariantCulture : StringComparison.InvariantCultureIgnoreCase);
+			if (host.Equals(key, comparisonType))
+			{
+				return true;
+			}
+			if (host.EndsWith("." + key, matchCase ? StringComparison.InvariantCulture : StringComparison.InvariantCultureIgnoreCase))
+			{
+				return true;
+			}
+			return false;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+using JsonRPC;
+using GarmeVan.ScreenReader.Events;
+
+internal abstract class DefaultableEventRequest<T> : AsyncEventRequest<T>, IAsyncEventRequestWithUseDefaultArgs, IAsyncEventRequestArgs, IRPCLifeTimeAwareInstance, IRPCInstance, IDisposable, IConnectionDependentResource where T : class
+{
+	public void UseDefault()
+	{
+		Complete(default(T));
+	}
+}

@@ -1,0 +1,1 @@
+internal delegate SpeechRequest ElementHandler<T>(T value, GarmeVan.UIAutomation.UIAutomationElement element);

@@ -1,0 +1,14 @@
+using System;
+using GarmeVan.UIAutomation.Conditions;
+using JsonRPC;
+
+namespace GarmeVan.ScreenReader.Addons
+{
+    public sealed class ExternalAddon : Addon, IExternalAddon, IAddon, IRPCLifeTimeBoundToOwningClientConnection, IRPCLifeTimeAwareInstance, IRPCInstance, IDisposable
+    {
+        #region [ IExternalAddon ]
+        public string Name { get { return base.Name; } set { base.Name = value; } }
+        public int Priority { get { return base.Priority; } set { base.Priority = value; } }
+        #endregion
+    }
+}

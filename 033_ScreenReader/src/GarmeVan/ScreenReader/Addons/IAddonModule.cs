@@ -1,0 +1,7 @@
+namespace GarmeVan.ScreenReader.Addons
+{
+    public interface IAddonModule
+    {
+        void Initialize( IExternalAddon addon, IScreenReader screenReader );
+    }
+}

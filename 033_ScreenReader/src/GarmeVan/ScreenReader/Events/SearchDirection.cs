@@ -1,0 +1,8 @@
+namespace GarmeVan.ScreenReader.Events
+{
+    public enum SearchDirection
+    {
+        Next,
+        Previous
+    }
+}

@@ -1,0 +1,8 @@
+namespace GarmeVan.ScreenReader.Highlight
+{
+    public enum HighlighterStyle
+    {
+        Normal,
+        Dashed
+    }
+}

@@ -1,0 +1,8 @@
+namespace GarmeVan.ScreenReader
+{
+    public enum SpeakMode
+    {
+        Normal,
+        Content
+    }
+}

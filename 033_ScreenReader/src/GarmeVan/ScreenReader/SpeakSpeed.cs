@@ -1,0 +1,9 @@
+namespace GarmeVan.ScreenReader
+{
+    public enum SpeakSpeed
+    {
+        Slow,
+        Normal,
+        Fast,
+    }
+}

@@ -1,0 +1,9 @@
+using GarmeVan.UIAutomation.Enums;
+
+namespace GarmeVan.ScreenReader.Speech.Generators
+{
+    public interface IPatternSpeechGenerator
+    {
+        PatternIds PatternId { get; }
+    }
+}

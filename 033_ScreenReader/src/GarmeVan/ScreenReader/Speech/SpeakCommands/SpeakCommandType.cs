@@ -1,0 +1,10 @@
+namespace GarmeVan.ScreenReader.Speech.SpeakCommands
+{
+    public enum SpeakCommandType
+    {
+        SayText,
+        Pause,
+        SetLanguage,
+        PlayAudioFile
+    }
+}

@@ -1,0 +1,4 @@
+namespace GarmeVan.ScreenReader.Speech
+{
+    public delegate void SpeechCompletedEvent();
+}

@@ -1,0 +1,5 @@
+namespace GarmeVan.ScreenReader
+{
+    public delegate void WindowHandleChangedEventHandler( long handle, WindowType windowType );
+
+}

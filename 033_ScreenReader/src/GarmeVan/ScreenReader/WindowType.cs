@@ -1,0 +1,11 @@
+namespace GarmeVan.ScreenReader
+{
+    public enum WindowType
+    {
+        OtherHighlighter,
+        FocusHighlighter,
+        CurrentHighlighter,
+        TextRangeHighlighter,
+    }
+
+}

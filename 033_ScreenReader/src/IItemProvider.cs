@@ -1,0 +1,4 @@
+internal interface IItemProvider
+{
+    IStateItem GetItem();
+}

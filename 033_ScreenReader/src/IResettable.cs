@@ -1,0 +1,4 @@
+internal interface IResettable
+{
+    void Reset();
+}

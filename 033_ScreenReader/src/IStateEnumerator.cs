@@ -1,0 +1,4 @@
+internal interface IStateEnumerator<T> : IStateItem, IResettable
+{
+    new T Value { get; }
+}

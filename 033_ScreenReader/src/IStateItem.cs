@@ -1,0 +1,8 @@
+internal interface IStateItem
+{
+    bool IsValid();
+
+    object Value { get; }
+
+    void Advance();
+}

@@ -1,0 +1,4 @@
+internal interface IStateSequence<T> : IItemProvider
+{
+    IStateEnumerator<T> GetEnumerator();
+}

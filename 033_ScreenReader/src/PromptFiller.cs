@@ -1,0 +1,6 @@
+using System.Threading.Tasks;
+
+internal interface PromptFiller
+{
+    Task FillPromptBuilderAsync(BookmarkedPrompt prompt);
+}

@@ -1,0 +1,5 @@
+namespace GarmeVan.Content {
+    internal interface IJsonRpc<T> {
+        string Invoke(string json);
+    }
+}

@@ -1,0 +1,5 @@
+namespace GarmeVan.Content {
+    public interface IScreensaverService {
+        bool IsScreenSaverRunning();
+    }
+}

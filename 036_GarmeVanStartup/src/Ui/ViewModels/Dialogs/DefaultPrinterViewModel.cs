@@ -1,0 +1,175 @@
+using DryIoc;
+using GarmeVan.Common.Core;
+using GarmeVan.Common.User;
+using GarmeVan.Modules.Contracts.Environment;
+using GarmeVan.Modules.Contracts.Localization;
+using GarmeVan.Startup.Ui.ViewModels.Windows;
+using GarmeVan.WPF.ViewModels;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Management;
+using System.Threading.Tasks;
+
+namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
+{
+    public sealed class DefaultPrinterViewModel : DialogBaseViewModel<string>
+    {
+        private readonly ApplicationViewModel application;
+
+        private readonly IContainer container;
+
+        private readonly PrinterInformation[] printers;
+
+        private SimpleCommand cancelCommand, saveCommand;
+
+        protected override string GetIconFileName() => "_DefaultPrinterDialog";
+
+        public PrinterInformation[] Printers
+        {
+            get
+            {
+                return printers;
+            }
+        }
+
+        public override string Title
+        {
+            get { return GetString("_DefaultPrinterDialog_Title"); }
+        }
+
+        public string CancelButtonString
+        {
+            get { return GetString("_DefaultPrinterDialog_Cancel"); }
+        }
+
+        public string SaveButtonString
+        {
+            get { return GetString("_DefaultPrinterDialog_Save"); }
+        }
+
+        public string PrinterNameString
+        {
+            get { return GetString("_DefaultPrinterDialog_Name"); }
+        }
+
+        public string IsDefaultPrinterString
+        {
+            get { return GetString("_DefaultPrinterDialog_IsDefaultPrinter"); }
+        }
+
+        public SimpleCommand CancelCommand
+        {
+            get
+            {
+                return cancelCommand ?? (cancelCommand = new SimpleCommand(p => CancelExecuted(p)));
+            }
+        }
+
+        public SimpleCommand SaveCommand
+        {
+            get
+            {
+                return saveCommand ?? (saveCommand = new SimpleCommand(p =>
+                {
+                    var guest = Printers.FirstOrDefault(g => g.IsDefault);
+                    CompleteWith(guest?.Name);
+                }));
+            }
+        }
+
+        public static Task<RawPrinterInformation[]> GatherPrintersAsync(UserInfo userInfo)
+        {
+            return Task.Run(() =>
+            {
+                var userSids = FileAccessHelper.GetUserSecurityIdentifiers(userInfo);
+
+                // http://msdn.microsoft.com/en-us/library/windows/desktop/aa394363(v=vs.85).aspx
+                var printQuery = new ManagementObjectSearcher("SELECT * FROM Win32_Printer");
+
+                var managementObjects = printQuery.Get().OfType<ManagementObject>();
+
+                var printerInfos = new List<RawPrinterInformation>();
+
+                foreach (var printer in managementObjects)
+                {
+                    var name = (string)printer["Name"];
+
+                    var isDefault = false;
+
+                    // http://msdn.microsoft.com/en-us/library/windows/desktop/aa390815(v=vs.85).aspx
+                    var securityInParameters = printer.GetMethodParameters("GetSecurityDescriptor");
+
+                    // http://msdn.microsoft.com/en-us/library/windows/desktop/aa390814(v=vs.85).aspx
+                    var result = printer.InvokeMethod("GetSecurityDescriptor", securityInParameters, null);
+
+                    if (result == null)
+                    {
+                        continue;
+                    }
+
+                    if ((uint)result["ReturnValue"] != 0)
+                    {
+                        printerInfos.Add(new RawPrinterInformation(name, isDefault));
+                        continue;
+                    }
+
+                    var securityDescriptor = (ManagementBaseObject)result["Descriptor"];
+
+                    if (securityDescriptor == null)
+                    {
+                        continue;
+                    }
+
+                    if (((uint)securityDescriptor["ControlFlags"] & 4) != 4)
+                    {
+                        printerInfos.Add(new RawPrinterInformation(name, isDefault));
+                        continue;
+                    }
+
+                    var access = (ManagementBaseObject[])securityDescriptor["DACL"];
+
+                    for (var i = 0; i < access.Length; i++)
+                    {
+                        var trustee = (ManagementBaseObject)access[i]["Trustee"];
+                        if (trustee == null)
+                        {
+                            continue;
+                        }
+
+                        var sid = new System.Security.Principal.SecurityIdentifier((byte[])trustee["SID"], 0);
+
+                        if (!userSids.Contains(sid))
+                        {
+                            continue;
+                        }
+
+                        var accessMask = (uint)access[i]["AccessMask"];
+                        var isAllow = accessMask == 0;
+                        var isDeny = accessMask == 1;
+
+                        if (isAllow)
+                        {
+                            isDefault = true;
+                            continue;
+                        }
+
+                        if (isDeny)
+                        {
+                            isDefault = false;
+                        }
+                    }
+
+                    printerInfos.Add(new RawPrinterInformation(name, isDefault));
+                }
+
+                return printerInfos.ToArray();
+            });
+        }
+
+        private void CancelExecuted(object parameter)
+        {
+            CompleteWith(null);
+        }
+    }
+}

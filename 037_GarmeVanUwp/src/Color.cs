@@ -1,0 +1,10 @@
+namespace GarmeVan.Uwp
+{
+    public class Color
+    {
+        public byte Red;
+        public byte Green;
+        public byte Blue;
+        public byte Alpha;
+    }
+}

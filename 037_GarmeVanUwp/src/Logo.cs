@@ -1,0 +1,8 @@
+namespace GarmeVan.Uwp
+{
+    public class Logo
+    {
+        public Color BackgroundColor;
+        public string FilePath;
+    }
+}

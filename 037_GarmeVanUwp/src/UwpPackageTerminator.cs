@@ -1,0 +1,46 @@
+using System.Diagnostics;
+using System.Linq;
+using Windows.System;
+using Windows.System.Diagnostics;
+
+namespace GarmeVan.Uwp
+{
+    public class UwpPackageTerminator
+    {
+        public static bool TerminatePackage(string packageName)
+        {
+            foreach (var processDiagnosticInfo in GetProcessDiagnosticInfosForPackage(packageName))
+            {
+                try
+                {
+                    using (var process = Process.GetProcessById((int)processDiagnosticInfo.ProcessId))
+                    {
+                        process.Kill();
+                    }
+
+                    return true;
+                }
+                catch
+                {
+                    // skip this process and try the next
+                }
+            }
+
+            return false;
+        }
+
+        private static ProcessDiagnosticInfo[] GetProcessDiagnosticInfosForPackage(string packageName)
+        {
+            var packageFamilyName = NativeUWPMethods.ResolvePackageFamilyName(packageName);
+            return ProcessDiagnosticInfo.GetForProcesses().Where(
+                    processDiagnosticInfo => processDiagnosticInfo.IsPackaged &&
+                                             processDiagnosticInfo
+                                                 .GetAppDiagnosticInfos()
+                                                 .Any(appDiagnosticInfo =>
+                                                     appDiagnosticInfo.AppInfo.PackageFamilyName ==
+                                                     packageFamilyName)
+                )
+                .ToArray();
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace GarmeVan.Runtime
+{
+    public delegate void RuntimeScriptReadyEventHandler();
+}

@@ -1,0 +1,9 @@
+namespace GarmeVan.Runtime
+{
+    public enum UpdateSecuritySettingsResult
+    {
+        NoRestartNeeded,
+        RestartNeeded,
+        Error
+    }
+}

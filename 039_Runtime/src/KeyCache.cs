@@ -1,0 +1,10 @@
+internal sealed class KeyCache
+{
+    public byte[] KeyBytes;
+
+    public bool IsLoaded;
+
+    public bool IsFailed;
+
+    public readonly object SyncRoot = new object();
+}

@@ -1,0 +1,4 @@
+namespace GarmeVan.HookApplicator
+{
+	public delegate void ConfigurationChangedEventHandler(IHookConfiguration configuration);
+}

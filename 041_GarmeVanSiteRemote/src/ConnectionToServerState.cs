@@ -1,0 +1,11 @@
+namespace GarmeVan.SiteRemote
+{
+    public class ConnectionToServerState
+    {
+        public bool IsConnected { get; set; }
+
+        public bool IsConnectionFailed { get; set; }
+
+        public bool IsSynchronizationFinished { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+using NativeWin32;
+using GarmeVan.Watchdog;
+
+namespace GarmeVan.Watchdog.ProcessWatcher
+{
+    internal delegate void AllProcessesExitedEventHandler();
+}

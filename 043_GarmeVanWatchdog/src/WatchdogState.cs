@@ -1,0 +1,10 @@
+namespace GarmeVan.Watchdog
+{
+    internal enum WatchdogState
+    {
+        Exited,
+        Exiting,
+        Starting,
+        Started
+    }
+}

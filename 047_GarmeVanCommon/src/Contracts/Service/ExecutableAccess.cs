@@ -1,0 +1,26 @@
+using Newtonsoft.Json;
+
+namespace GarmeVan.Common.Contracts.Service
+{
+    public class ExecutableAccess
+    {
+        public bool IsGenerated;
+
+        public string Path;
+
+        public string Name;
+
+        public string Guid;
+
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public string NameStringId;
+
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public string CommentStringId;
+
+        public bool Denied;
+
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool? x64;
+    }
+}

@@ -1,0 +1,4 @@
+namespace GarmeVan.Common.Contracts.Service
+{
+	public delegate void NewProcessDetectedEventHandler(ProcessInfo processInfo);
+}

@@ -1,0 +1,103 @@
+using System.Linq;
+using System.Collections.Generic;
+
+namespace GarmeVan.Common.Contracts.Service
+{
+    public class SystemSecurityChanges
+    {
+        public bool[] VisibleDrives;
+        public List<RegistryPolicy> AddedRegistryPolicies = new List<RegistryPolicy>();
+        public List<RegistryPolicy> RemovedRegistryPolicies = new List<RegistryPolicy>();
+        public List<ExecutableAccess> AddedPrograms = new List<ExecutableAccess>();
+        public List<ExecutableAccess> RemovedPrograms = new List<ExecutableAccess>();
+        public List<DirectoryAccessRight> AddedDirectoryAccessRights = new List<DirectoryAccessRight>();
+        public List<DirectoryAccessRight> RemovedDirectoryAccessRights = new List<DirectoryAccessRight>();
+        public List<DirectoryAccessRight> ModifiedDirectoryAccessRights = new List<DirectoryAccessRight>();
+
+        public SystemSecurityChanges(SystemSecuritySettings oldSettings, SystemSecuritySettings newSettings)
+        {
+            if (newSettings == null || newSettings.Type == SystemSecuritySettingsType.Unprotected)
+            {
+                newSettings = new SystemSecuritySettings();
+            }
+            if (oldSettings == null || oldSettings.Type == SystemSecuritySettingsType.Unprotected)
+            {
+                oldSettings = new SystemSecuritySettings();
+            }
+            varRegistryPolicyGroupsChanges(oldSettings.RegistryPolicyGroups, newSettings.RegistryPolicyGroups);
+            varDirectoryAccessRightsChanges(oldSettings.DirectoryAccessRights, newSettings.DirectoryAccessRights);
+            varProgramsChanges(oldSettings.Programs, newSettings.Programs);
+            varVisibleDrivesChanges(oldSettings.VisibleDrives, newSettings.VisibleDrives);
+        }
+        private void varVisibleDrivesChanges(bool[] a, bool[] b)
+        {
+            bool hasChanges = false;
+            for (int index = 0; index < a.Length && !hasChanges; hasChanges = a[index] != b[index], index++) ;
+            if (hasChanges)
+            {
+                VisibleDrives = new bool[b.Length];
+                System.Array.Copy(b, VisibleDrives, b.Length);
+            }
+        }
+        private void varProgramsChanges(List<ExecutableAccess> a, List<ExecutableAccess> b)
+        {
+            IEnumerable<ExecutableAccess> currentAllowedPrograms = a.Where(to => to.Denied);
+            IEnumerable<ExecutableAccess> newAlloedPrograms = b.Where(to => to.Denied);
+
+            IEnumerable<ExecutableAccess> removedAllowedPrograms = currentAllowedPrograms.Except(newAlloedPrograms, new ExecutableAccessComparer());
+            IEnumerable<ExecutableAccess> addedAllowedPrograms = newAlloedPrograms.Except(currentAllowedPrograms, new ExecutableAccessComparer());
+
+            foreach (ExecutableAccess to in removedAllowedPrograms)
+            {
+                RemovedPrograms.Add(to);
+            }
+            foreach (ExecutableAccess to in addedAllowedPrograms)
+            {
+                AddedPrograms.Add(to);
+            }
+        }       
+        private void varDirectoryAccessRightsChanges(List<DirectoryAccessRight> a, List<DirectoryAccessRight> b)
+        {
+            IEnumerable<DirectoryAccessRight> removedDirectoryAccessRights = a.Except(b, new DirectoryAccessRightComparer());
+            IEnumerable<DirectoryAccessRight> addedDirectoryAccessRights = b.Except(a, new DirectoryAccessRightComparer());
+            
+            IEnumerable<DirectoryAccessRight> modifiedDirectoryAccessRights = 
+                a.Intersect(b, new DirectoryAccessRightComparer()).Where(accessRight =>
+                  {
+                      var currentAccessRights = a.First(current => current.Path == accessRight.Path);
+                      var newAccessRights = b.First(next => next.Path == accessRight.Path);
+                      return currentAccessRights.Read != newAccessRights.Read || currentAccessRights.Write != newAccessRights.Write || currentAccessRights.Execute != newAccessRights.Execute;
+                  }
+                );
+
+            foreach (DirectoryAccessRight ar in removedDirectoryAccessRights)
+            {
+                RemovedDirectoryAccessRights.Add(ar);
+            }
+            foreach (DirectoryAccessRight ar in addedDirectoryAccessRights)
+            {
+                AddedDirectoryAccessRights.Add(ar);
+            }
+            foreach (DirectoryAccessRight ar in modifiedDirectoryAccessRights)
+            {
+                ModifiedDirectoryAccessRights.Add(ar);
+            }
+        }        
+        private void varRegistryPolicyGroupsChanges(List<RegistryPolicyGroup> a, List<RegistryPolicyGroup> b)
+        {
+            IEnumerable<RegistryPolicy> enabledRegistryPolicies1 = a.SelectMany(to => to.Policies).Where(add => add.Enabled); ;
+            IEnumerable<RegistryPolicy> enabledRegistryPolicies2 = b.SelectMany(to => to.Policies).Where(to => to.Enabled);
+            IEnumerable<RegistryPolicy> removedEnabledRegistryPolicies = enabledRegistryPolicies1.Except(enabledRegistryPolicies2, new RegistryPolicyComparer());
+            IEnumerable<RegistryPolicy> addedEnabledRegistryPolicies = enabledRegistryPolicies2.Except(enabledRegistryPolicies1, new RegistryPolicyComparer());
+
+            foreach (RegistryPolicy registryPolicy in removedEnabledRegistryPolicies)
+            {
+                RemovedRegistryPolicies.Add(registryPolicy);
+            }
+            foreach (RegistryPolicy registryPolicy in addedEnabledRegistryPolicies)
+            {
+                AddedRegistryPolicies.Add(registryPolicy);
+            }
+        }        
+    }
+}

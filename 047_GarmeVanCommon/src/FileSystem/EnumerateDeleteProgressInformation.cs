@@ -1,0 +1,7 @@
+namespace GarmeVan.Common.FileSystem
+{
+    public class EnumerateDeleteProgressInformation
+    {
+        public string Path { get; set; }
+    }
+}

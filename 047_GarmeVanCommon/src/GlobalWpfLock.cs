@@ -1,0 +1,7 @@
+namespace GarmeVan.Common
+{
+	public static class GlobalWpfLock
+	{
+		public static readonly object SyncRoot = new object();
+	}
+}

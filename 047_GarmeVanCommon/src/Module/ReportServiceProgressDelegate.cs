@@ -1,0 +1,4 @@
+namespace GarmeVan.Common.Module
+{
+	public delegate void ReportServiceProgressDelegate(string text, float progress, float maxProgress);
+}

@@ -1,0 +1,4 @@
+namespace GarmeVan.Common.Progress
+{
+	public delegate void ProgressChangedEventHandler(int current, int total, object extraInformation);
+}

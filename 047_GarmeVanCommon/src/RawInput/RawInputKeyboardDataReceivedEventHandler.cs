@@ -1,0 +1,4 @@
+namespace GarmeVan.Common.RawInput
+{
+	public delegate void RawInputKeyboardDataReceivedEventHandler(InputKeyboardData keyboardData);
+}

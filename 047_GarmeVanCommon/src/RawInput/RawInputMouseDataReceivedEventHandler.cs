@@ -1,0 +1,4 @@
+namespace GarmeVan.Common.RawInput
+{
+	public delegate void RawInputMouseDataReceivedEventHandler(InputMouseData mouseData);
+}

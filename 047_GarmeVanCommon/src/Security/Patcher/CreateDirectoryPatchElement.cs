@@ -1,0 +1,38 @@
+using System.IO;
+using Newtonsoft.Json.Linq;
+using GarmeVan.Common.Contracts;
+
+namespace GarmeVan.Common.Security.Patcher
+{
+	public class CreateDirectoryPatchElement : FilePatchElement
+	{
+		public override JObject Apply()
+		{
+			base.Apply();
+			logger.Verbose("Creating directory " + transformedFilePath, null, Logger.LogType.GarmeVanGeneric, null);
+
+			var backupData = Create();
+
+			return AllowRevoke ? backupData : null;
+		}
+
+		public override void Revoke(JObject backupData)
+		{
+			base.Revoke(backupData);
+			logger.Verbose("Reverting: Deleting directory " + transformedFilePath, null, Logger.LogType.GarmeVanGeneric, null);
+			Directory.Delete(transformedFilePath, true);
+		}
+
+		private JObject Create()
+		{
+			var result = new CreateDirectoryResult();
+
+			var di = Directory.CreateDirectory(transformedFilePath);
+			return JObject.FromObject(result);
+		}
+
+		private sealed class CreateDirectoryResult
+		{
+		}
+	}
+}

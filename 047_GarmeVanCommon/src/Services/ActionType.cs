@@ -1,0 +1,10 @@
+namespace GarmeVan.Common.Services
+{
+	public enum ActionType
+	{
+		None,
+		Restart,
+		Reboot,
+		RunCommand
+	}
+}

@@ -1,0 +1,9 @@
+namespace GarmeVan.Common.Services
+{
+    public interface IService
+	{
+	    void Start(string[] args);
+
+	    void Stop();
+	}
+}

@@ -1,0 +1,92 @@
+using System;
+using System.Threading.Tasks;
+using NativeWin32;
+using GarmeVan.Common.Contracts.Logger;
+using GarmeVan.Common.Shell.CustomShell;
+using Vanara.PInvoke;
+
+namespace GarmeVan.Common.Shell
+{
+  public class ShellController : ILogGenerator
+  {
+    private readonly ExplorerShell _explorerShell;
+    private readonly UserSession _userSession;
+    public ShellController(Func<ICustomShellWindow> customShellCreator)
+    {
+      _explorerShell = new ExplorerShell();
+      _explorerShell.LogGenerated += ShellOnLogGenerated;
+      _userSession = new UserSession(customShellCreator);
+      _userSession.LogGenerated += ShellOnLogGenerated;
+    }
+
+    public ICustomShellWindow CustomShellWindow => _userSession.CustomShellWindow;
+    public HWND ShellWindowHandle => NativeMethods.GetShellWindow();
+
+    public bool IsExplorerShell => _explorerShell.IsStarted;
+
+    public bool IsCustomShell => _userSession.IsStarted;
+
+    #region ILogGenerator
+
+    private void ShellOnLogGenerated(LogEntry obj)
+    {
+      Log(obj);
+    }
+
+    #endregion
+
+    public async Task StartExplorerShell()
+    {
+      if (!_userSession.IsStarted && _explorerShell.IsRunning())
+      {
+        return;
+      }
+
+      using (var tempEnvironment = new TempEnvironmentVariable())
+      {
+        while (_userSession.IsStarted || !_explorerShell.IsRunning())
+        {
+          await _userSession.Exit().ConfigureAwait(false);
+          await _explorerShell.Start(tempEnvironment).ConfigureAwait(false);
+        }
+      }
+    }
+
+    public async Task StartCustomShell()
+    {
+      while (!_userSession.IsStarted || _explorerShell.IsStarted)
+      {
+        await _explorerShell.Exit().ConfigureAwait(false);
+
+        await _userSession.Start().ConfigureAwait(false);
+
+        if (_explorerShell.State != ShellState.Stopped)
+        {
+          Log(LogEntry.Warn("ShellController.StartCustomShell", "Could not stop ExplorerShell"));
+          await _explorerShell.Exit().ConfigureAwait(false);
+        }
+      }
+    }
+
+    public async Task ExitShell()
+    {
+      while (_userSession.IsStarted || _explorerShell.IsStarted)
+      {
+        await _explorerShell.Exit().ConfigureAwait(false);
+        await _userSession.Exit().ConfigureAwait(false);
+        await Task.Delay(TimeSpan.FromSeconds(1)).ConfigureAwait(false);
+      }
+    }
+
+    #region Event LogGenerated
+    public event LogGeneratedEventHandler LogGenerated;
+
+    protected void Log(LogEntry logEntry)
+    {
+      LogGenerated?.Invoke(logEntry);
+    }
+
+    #endregion
+
+  }
+}

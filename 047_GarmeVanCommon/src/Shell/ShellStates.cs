@@ -1,0 +1,12 @@
+namespace GarmeVan.Common.Shell
+{
+	public enum ShellStates
+	{
+		None,
+		Stopping,
+		StartingExplorer,
+		ExplorerShell,
+		StartingCustom,
+		CustomShell
+	}
+}

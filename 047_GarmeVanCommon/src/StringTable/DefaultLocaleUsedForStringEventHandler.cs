@@ -1,0 +1,4 @@
+namespace GarmeVan.Common.StringTable
+{
+	public delegate void DefaultLocaleUsedForStringEventHandler(string id, string locale);
+}

@@ -1,0 +1,13 @@
+using System.Xml.Serialization;
+
+namespace GarmeVan.Common.StringTable.Serialization
+{
+	public class Translation
+	{
+		[XmlAttribute]
+		public string Id;
+
+		[XmlText]
+		public string Text;
+	}
+}

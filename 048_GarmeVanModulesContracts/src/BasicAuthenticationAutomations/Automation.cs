@@ -1,0 +1,75 @@
+using System;
+using GarmeVan.Configuration;
+
+namespace GarmeVan.Modules.Contracts.BasicAuthenticationAutomations
+{
+    public class Automation : IUrlFilter, IEquatable<IUrlFilter>
+    {
+        public string Password;
+        public string UserName;
+        public UrlFilter Filter = new UrlFilter();
+
+        public long Priority
+        {
+            get
+            {
+                long result = this.Filter.Priority;
+                return result;
+            }
+        }
+
+        public bool IsMatching(Uri uri)
+        {
+            UrlFilter filter = this.Filter;
+            Uri target = uri;
+            bool result = filter.IsMatching(target);
+            return result;
+        }
+
+        public void EnsureState(Func<string, string> valueExpander)
+        {
+            UrlFilter filter = this.Filter;
+            Func<string, string> expander = valueExpander;
+            filter.EnsureState(expander);
+        }
+
+        public bool IsValid
+        {
+            get
+            {
+                UrlFilter filter = this.Filter;
+                if (null == filter)
+                {
+                    return false;
+                }
+
+                return filter.IsValid;
+            }
+        }
+
+        public bool Equals(IUrlFilter other)
+        {
+            IUrlFilter candidate = other;
+            bool result = this.Equals(candidate as Automation);
+            return result;
+        }
+
+        public bool Equals(Automation other)
+        {
+            Automation candidate = other;
+            Automation self = this;
+            if (candidate == self)
+            {
+                return true;
+            }
+
+            Automation target = other;
+            if (null == target)
+            {
+                return false;
+            }
+
+            return this.Filter.Equals(other.Filter) && string.Equals(UserName, other.UserName, StringComparison.Ordinal) && string.Equals(Password, other.Password, StringComparison.Ordinal);
+        }
+    }
+}

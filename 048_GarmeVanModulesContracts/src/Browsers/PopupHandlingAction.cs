@@ -1,0 +1,12 @@
+using JsonRPC;
+
+namespace GarmeVan.Modules.Contracts.Browsers
+{
+  public enum PopupHandlingAction
+  {
+    Block,
+    NavigateInActiveTab,
+    NewTab,
+    NewWindow,
+  }
+}

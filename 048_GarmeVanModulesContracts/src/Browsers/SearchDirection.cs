@@ -1,0 +1,11 @@
+using JsonRPC;
+
+namespace GarmeVan.Modules.Contracts.Browsers
+{
+  public enum SearchDirection
+  {
+    New,
+    Next,
+    Previous
+  }
+}

@@ -1,0 +1,9 @@
+namespace GarmeVan.Modules.Contracts.Browsers
+{
+  public class SearchResult
+  {
+    public int ActiveMatchIndex;
+    public bool Aborted;
+    public int Matches;
+  }
+}

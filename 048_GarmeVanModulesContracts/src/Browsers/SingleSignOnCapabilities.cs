@@ -1,0 +1,8 @@
+namespace GarmeVan.Modules.Contracts.Browsers
+{
+  public enum SingleSignOnCapabilities
+  {
+    AzureActiveDirectory,
+    MicrosoftAccounts,
+  }
+}

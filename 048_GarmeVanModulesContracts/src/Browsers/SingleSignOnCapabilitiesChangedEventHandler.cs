@@ -1,0 +1,4 @@
+namespace GarmeVan.Modules.Contracts.Browsers
+{
+  public delegate void SingleSignOnCapabilitiesChangedEventHandler(SingleSignOnCapabilities[] capabilities);
+}

@@ -1,0 +1,8 @@
+namespace GarmeVan.Modules.Contracts.Browsers
+{
+  public enum SmartUrlGuessStrategy
+  {
+    Serial,
+    Parallel
+  }
+}

@@ -1,0 +1,9 @@
+namespace GarmeVan.Modules.Contracts.Browsers
+{
+  public enum StopSearchAction
+  {
+    ClearSelection,
+    KeepSelection,
+    ActivateSelection,
+  }
+}

@@ -1,0 +1,12 @@
+using JsonRPC;
+
+namespace GarmeVan.Modules.Contracts.Devices
+{
+  public interface ISensor : IDevice
+  {
+    [RPC]
+    ISensorConfig SensorConfig { get; }
+
+    event DataGeneratedEventHandler<object> RawDataGenerated;
+  }
+}

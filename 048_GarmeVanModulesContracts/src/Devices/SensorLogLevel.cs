@@ -1,0 +1,9 @@
+namespace GarmeVan.Modules.Contracts.Devices
+{
+  public enum SensorLogLevel
+  {
+    None,
+    DataGenerated,
+    DataGeneratedDetails,
+  }
+}

@@ -1,0 +1,6 @@
+namespace GarmeVan.Modules.Contracts.Displays
+{
+  public delegate void DisplaysOnEventHandler();
+
+  public delegate void DisplaysOffEventHandler();
+}

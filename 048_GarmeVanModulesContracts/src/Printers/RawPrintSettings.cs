@@ -1,0 +1,7 @@
+namespace GarmeVan.Modules.Contracts.Printers
+{
+    public class RawPrintSettings
+    {
+        public long Handle;
+    }
+}

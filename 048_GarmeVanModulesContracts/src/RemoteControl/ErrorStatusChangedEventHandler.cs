@@ -1,0 +1,4 @@
+namespace GarmeVan.Modules.Contracts.RemoteControl
+{
+    public delegate void ErrorStatusChangedEventHandler(Errors error);
+}

@@ -1,0 +1,4 @@
+namespace GarmeVan.Modules.Contracts.Resources
+{
+    public delegate void ResourceRemovedEventHandler(IResource resource);
+}

@@ -1,0 +1,10 @@
+namespace GarmeVan.Modules.Contracts.ScriptRunner
+{
+    public enum ScriptType
+    {
+        PowerShell,
+        VisualBasic,
+        JavaScript,
+        Batch,
+    }
+}

@@ -1,0 +1,5 @@
+namespace GarmeVan.Modules.Contracts.Sessions
+{
+    public delegate void SessionBeginEventHandler();
+
+}

@@ -1,0 +1,4 @@
+namespace GarmeVan.Modules.Contracts.Sessions
+{
+    public delegate void SessionEndingEventHandler();
+}

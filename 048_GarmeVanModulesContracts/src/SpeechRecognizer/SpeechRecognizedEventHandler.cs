@@ -1,0 +1,4 @@
+namespace GarmeVan.Modules.Contracts.SpeechRecognizer
+{
+    public delegate void SpeechRecognizedEventHandler(SpeechRecognizedEventArg args);
+}

@@ -1,0 +1,6 @@
+using Newtonsoft.Json.Linq;
+
+namespace GarmeVan.Modules.Contracts.Storage
+{
+    public delegate void StorageEntryChanged(IStorageEntry entry, JToken value);
+}

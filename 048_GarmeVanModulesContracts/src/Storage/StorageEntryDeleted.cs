@@ -1,0 +1,4 @@
+namespace GarmeVan.Modules.Contracts.Storage
+{
+    public delegate void StorageEntryDeleted(IStorageEntry entry);
+}

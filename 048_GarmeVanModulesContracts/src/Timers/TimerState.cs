@@ -1,0 +1,9 @@
+namespace GarmeVan.Modules.Contracts.Timers
+{
+    public enum TimerState
+    {
+        Stopped,
+        Paused,
+        Running
+    }
+}

@@ -1,0 +1,4 @@
+namespace GarmeVan.Modules.Contracts.Timers
+{
+    public delegate void TimerStateChangedEventHandler(ITimer timer, TimerState newState, TimerState oldState);
+}

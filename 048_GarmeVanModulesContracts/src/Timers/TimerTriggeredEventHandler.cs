@@ -1,0 +1,4 @@
+namespace GarmeVan.Modules.Contracts.Timers
+{
+    public delegate void TimerTriggeredEventHandler(ITimer timer);
+}

@@ -1,0 +1,11 @@
+using JsonRPC;
+
+namespace GarmeVan.Modules.Contracts.ToastMessages
+{
+    [RPC("garmeVan.toastMessages")]
+    public interface IToastMessages
+    {
+        [RPC]
+        IToastMessage Create();
+    }
+}

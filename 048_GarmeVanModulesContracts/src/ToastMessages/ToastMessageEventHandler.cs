@@ -1,0 +1,4 @@
+namespace GarmeVan.Modules.Contracts.ToastMessages
+{
+    public delegate void ToastMessageEventHandler(IToastMessage toastMessage);
+}

@@ -1,0 +1,4 @@
+namespace GarmeVan.Modules.Contracts.UI.Dialogs
+{
+    public delegate void DialogEventHandler(IDialog dialog);
+}

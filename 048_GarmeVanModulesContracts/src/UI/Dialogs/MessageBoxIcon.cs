@@ -1,0 +1,12 @@
+namespace GarmeVan.Modules.Contracts.UI.Dialogs
+{
+    public enum MessageBoxIcon
+    {
+        None,
+        Warning,
+        Error,
+        Question,
+        Forbidden,
+        Window
+    }
+}

@@ -1,0 +1,4 @@
+namespace GarmeVan.Modules.Contracts.UI
+{
+    public delegate void ThemeChangedEventHandler();
+}

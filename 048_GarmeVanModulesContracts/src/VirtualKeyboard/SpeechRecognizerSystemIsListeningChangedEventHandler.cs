@@ -1,0 +1,4 @@
+namespace GarmeVan.Modules.Contracts.VirtualKeyboard
+{
+    public delegate void SpeechRecognizerSystemIsListeningChangedEventHandler(bool isListening);
+}

@@ -1,0 +1,10 @@
+using JsonRPC;
+
+namespace GarmeVan.Modules.Contracts.Windows;
+
+[RPC("garmeVan.windows.uiAutomationElements")]
+public interface IUIAutomationElements
+{
+    [RPC]
+    bool IsMatching(IWindow window, UIAutomationElementFilter filter);
+}

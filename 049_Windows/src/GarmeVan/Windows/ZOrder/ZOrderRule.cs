@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+using Vanara.PInvoke;
+using GarmeVan.Common.Util;
+
+namespace GarmeVan.Windows.ZOrder
+{
+    public class ZOrderRule
+    {
+        [JsonConverter(typeof(HWNDConverter))]
+        public HWND ParentWindowHwnd;
+        public int Priority;
+    }
+}
