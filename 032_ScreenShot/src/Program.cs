@@ -10,6 +10,7 @@
 using ScreenShot.Areas;
 using ScreenShot.Screenshots;
 using System;
+using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;

@@ -5,6 +5,7 @@
  * monitors. RawArea derives its pixel size and screen rectangle from its two resolved corners.
  */
 using System;
+using System.Drawing;
 using System.Windows.Forms;
 
 namespace ScreenShot.Areas

@@ -38,7 +38,7 @@ namespace ScreenShot.Screenshots
 			CreateFromRectangle(rawArea.ScreenRect, filePath, type, width, height, qualityPercentage);
 		}
 
-		public static void CreateFromRectangle(Areas.Rectangle rectangle, string filePath, ScreenShotFileType type, int width, int height, float qualityPercentage)
+		public static void CreateFromRectangle(Rectangle rectangle, string filePath, ScreenShotFileType type, int width, int height, float qualityPercentage)
 		{
 			// Auto takes the extension without its dot and parses it ignoring case; for example,
 			// "shot.JPG" becomes Jpeg, and an extension matching no name makes Enum.Parse throw.
