@@ -2,6 +2,11 @@ namespace GarmeVan.Adblock.Rules
 {
     public sealed class ContentFilterRuleRequest : BaseRuleRequest
     {
+        public ContentFilterRuleRequest(System.Uri pageUrl)
+            : base(pageUrl)
+        {
+        }
+
         public override bool IsValid
         {
             get

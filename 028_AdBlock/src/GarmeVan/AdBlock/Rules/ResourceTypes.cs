@@ -16,11 +16,11 @@ namespace GarmeVan.Adblock.Rules
         public ExcludeIncludeOption Other;
         public bool HasSetTypes()
         {
-            if (this.Script != ExcludeIncludeOption.Empty || this.Image != ExcludeIncludeOption.Empty || this.StyleSheet != ExcludeIncludeOption.Empty || this.Object != ExcludeIncludeOption.Empty || this.XmlHttpRequest != ExcludeIncludeOption.Empty || this.SubDocument != ExcludeIncludeOption.Empty || this.Ping != ExcludeIncludeOption.Empty || this.Websocket != ExcludeIncludeOption.Empty || this.WebRTC != ExcludeIncludeOption.Empty || this.Font != ExcludeIncludeOption.Empty || this.Media != ExcludeIncludeOption.Empty)
+            if (this.Script != ExcludeIncludeOption.Unset || this.Image != ExcludeIncludeOption.Unset || this.StyleSheet != ExcludeIncludeOption.Unset || this.Object != ExcludeIncludeOption.Unset || this.XmlHttpRequest != ExcludeIncludeOption.Unset || this.SubDocument != ExcludeIncludeOption.Unset || this.Ping != ExcludeIncludeOption.Unset || this.Websocket != ExcludeIncludeOption.Unset || this.WebRTC != ExcludeIncludeOption.Unset || this.Font != ExcludeIncludeOption.Unset || this.Media != ExcludeIncludeOption.Unset)
             {
                 return true;
             }
-            return this.Other != ExcludeIncludeOption.Empty;
+            return this.Other != ExcludeIncludeOption.Unset;
         }
         public bool IsMatch(ResourceType resourceType)
         {
