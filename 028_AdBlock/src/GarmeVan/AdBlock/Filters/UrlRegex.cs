@@ -52,7 +52,7 @@ namespace GarmeVan.Adblock.Filters
 
         public override bool IsMatch(Uri uri)
         {
-            return _regex.IsMatch(uri.AbsolutePath);
+            return _regex.IsMatch(uri.AbsoluteUri);
         }
 
         public override string ToString()

@@ -24,8 +24,8 @@ namespace GarmeVan.Adblock.Rules
         private static readonly string[] BodyParts = new string[]
             {
                 "##",
-                "#@#",
                 "#?#",
+                "#@#",
                 "#$#"
             };
         internal static bool HasBodyMarker(string line)

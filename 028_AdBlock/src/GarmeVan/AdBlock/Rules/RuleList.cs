@@ -164,6 +164,11 @@ namespace GarmeVan.Adblock.Rules
                 string line;
                 while ((line = sr.ReadLine()) != null)
                 {
+                    if (string.IsNullOrWhiteSpace(line))
+                    {
+                        continue;
+                    }
+
                     if (line.StartsWith("! Homepage: "))
                     {
                         this.Homepage = line.Substring(12);

@@ -13,8 +13,9 @@ namespace GarmeVan.Adblock.Rules
 		{
 			{
 				"third-party",
-				new ListValueParser(delegate
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
 				{
+					r.ThirdParty = o;
 				})
 			},
 			{
@@ -98,18 +99,32 @@ namespace GarmeVan.Adblock.Rules
 				"~websocket",
 				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
 				{
-					r.Resources.WebRTC = o;
+					r.Resources.Websocket = o;
 				})
 			},
 			{
 				"webrtc",
 				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
 				{
-					r.Resources.Font = o;
+					r.Resources.WebRTC = o;
 				})
 			},
 			{
 				"~webrtc",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Resources.WebRTC = o;
+				})
+			},
+			{
+				"font",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Resources.Font = o;
+				})
+			},
+			{
+				"media",
 				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
 				{
 					r.Resources.Media = o;
@@ -137,6 +152,13 @@ namespace GarmeVan.Adblock.Rules
 				})
 			},
 			{
+				"elemhide",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.ElementHide = o;
+				})
+			},
+			{
 				"~elemhide",
 				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
 				{
@@ -144,7 +166,21 @@ namespace GarmeVan.Adblock.Rules
 				})
 			},
 			{
+				"genericblock",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.GenericBlock = o;
+				})
+			},
+			{
 				"~genericblock",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.GenericBlock = o;
+				})
+			},
+			{
+				"generichide",
 				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
 				{
 					r.GenericHide = o;
@@ -154,7 +190,14 @@ namespace GarmeVan.Adblock.Rules
 				"~generichide",
 				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
 				{
-					r.GenericBlock = o;
+					r.GenericHide = o;
+				})
+			},
+			{
+				"popup",
+				new ExcludeIncludeOptionValueParser(delegate(RuleSettings r, ExcludeIncludeOption o)
+				{
+					r.Popup = o;
 				})
 			},
 			{
@@ -187,6 +230,10 @@ namespace GarmeVan.Adblock.Rules
 				})
 			}
 		};
+		private static readonly ValueParser _unknownValueParser = new ListValueParser(delegate
+		{
+		});
+
 		public readonly ResourceTypes Resources = new ResourceTypes();
 
 		public ExcludeIncludeOption ThirdParty;
@@ -250,9 +297,9 @@ namespace GarmeVan.Adblock.Rules
 
 		private void ParseRuleSetting([NotNull] string key, ref int index, [NotNull] string ruleSettings)
 		{
-			if (!_valueParsers.TryGetValue(key, out ValueParser value) && !_valueParsers.TryGetValue("third-party", out value))
+			if (!_valueParsers.TryGetValue(key, out ValueParser value))
 			{
-				throw new InvalidOperationException("Unknown rule setting \"" + key + "\" and cannot find fallback \"third-party\"");
+				value = _unknownValueParser;
 			}
 			value.ParseValue(key, ref index, ruleSettings, this);
 		}
@@ -302,7 +349,7 @@ namespace GarmeVan.Adblock.Rules
 
 		private bool IsPageUriMatching(BlockRuleRequest r)
 		{
-			return IsPageUriMatching(r.RequestUri);
+			return IsPageUriMatching(r.PageUri);
 		}
 
 		private bool IsPageUriMatching(ContentFilterRuleRequest r)
