@@ -5,9 +5,7 @@ namespace JsonRPC
 {
     public delegate void ClientConnectionNotAuthorizedEventHandler(ClientConnection connection, IClientConnectionAuthorizator authorizator);
     public delegate void ClientConnectionConnectedEventHandler(ClientConnection connection);
-    public delegate void ClientConnectionDisconnectedEventHandler(ClientConnection sender);
     public delegate void ClientConnectionErrorEventHandler(ClientConnection connection, Exception exception);
-    public delegate void ClientConnectionMessageReceivedEventHandler(ClientConnection sender, string message);
 
     public delegate void ConnectionDependentResourceFreedEventHandler(IConnectionDependentResource sender);
 

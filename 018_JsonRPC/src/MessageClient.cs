@@ -505,7 +505,7 @@ namespace JsonRPC
                     param = GetRPCCancellationTokenSource(cancellationToken);
                 }
 
-                parametersArray.Add(ObjectToJson.From(param, serializer, trackAsSerializableReference: true));
+                parametersArray.Add(ObjectToJson.From(param, serializer, isClientCall: true));
             }
 
             return parametersArray;

@@ -23,7 +23,7 @@ namespace JsonRPC
         /// <summary>
         /// Gets the requested <seealso cref="CacheType"/>.
         /// </summary>
-        public readonly CacheType CacheType;
+        public CacheType CacheType;
 
         /// <summary>
         /// Gets a value indicating whether this method should be prefetched by the JavaScriptProxyBuilder if its return type is based on an interface.
@@ -54,13 +54,56 @@ namespace JsonRPC
         /// <param name="CacheType">Specifies to notify the caller of the reusable nature of this resource.</param>
         /// <param name="DontWait">Specifies that this instruction should be executed on the transmit thread.</param>
         /// <param name="Prefetch">Specifies that any JavaScript proxy should immediately resolve this resource on the client.</param>
-        public RPCAttribute(string Name = null, CacheType CacheType = CacheType.DontCache, bool DontWait = false, bool Prefetch = false)
+        /// <param name="cache">Same as <paramref name="CacheType"/>, for callers naming it so.</param>
+        /// <param name="eligibleForSynchronousCall">Marks the member as callable synchronously.</param>
+        /// <param name="allowInHighSecurityMode">Marks the member as allowed in high security mode.</param>
+        public RPCAttribute(string Name = null, CacheType CacheType = CacheType.DontCache, bool DontWait = false, bool Prefetch = false,
+            CacheType cache = CacheType.DontCache, bool eligibleForSynchronousCall = false, bool allowInHighSecurityMode = false)
         {
             this.Name = Name;
-            this.CacheType = CacheType;
+            this.CacheType = CacheType != CacheType.DontCache ? CacheType : cache;
             this.DontWait = DontWait;
             this.Prefetch = Prefetch;
+            this.EligibleForSynchronousCall = eligibleForSynchronousCall;
+            this.AllowInHighSecurityMode = allowInHighSecurityMode;
         }
+
+        /// <summary>Creates a new instance of <seealso cref="RPCAttribute"/> with a cache type first.</summary>
+        /// <param name="cacheType">Specifies to notify the caller of the reusable nature of this resource.</param>
+        /// <param name="dontWait">Specifies that this instruction should be executed on the transmit thread.</param>
+        /// <param name="serverOnly">Marks the member as used by the server side only.</param>
+        public RPCAttribute(CacheType cacheType, bool dontWait = false, bool serverOnly = false)
+            : this(null, cacheType, dontWait)
+        {
+            this.ServerOnly = serverOnly;
+        }
+
+        /// <summary>Gets a value indicating whether the member may be called synchronously.</summary>
+        public readonly bool EligibleForSynchronousCall;
+
+        /// <summary>Gets a value indicating whether the member is allowed in high security mode.</summary>
+        public readonly bool AllowInHighSecurityMode;
+
+        /// <summary>Gets a value indicating whether the member is used by the server side only.</summary>
+        public readonly bool ServerOnly;
+
+        /// <summary>Gets or sets a value indicating whether duplex calls are ignored.</summary>
+        public bool IgnoreDuplex { get; set; }
+
+        /// <summary>Gets or sets a value indicating whether the result may be cached.</summary>
+        public bool UseCache { get; set; }
+
+        /// <summary>Gets or sets the name of the lifetime the member is bound to.</summary>
+        public string LifeTimeName { get; set; }
+
+        /// <summary>Gets or sets a value indicating whether the call is one-way.</summary>
+        public bool IsOneWay { get; set; }
+
+        /// <summary>Gets or sets a value indicating whether the call is asynchronous.</summary>
+        public bool Async { get; set; }
+
+        /// <summary>Gets or sets a value indicating whether the member shuts the instance down.</summary>
+        public bool IsShutdown { get; set; }
 
         /// <summary>
         /// Gets the name of the RPC property/method/event by reflection.
@@ -121,6 +164,38 @@ namespace JsonRPC
 
             return sb.ToString();
         }
+    }
+
+    /// <summary>
+    /// Attribute for defining an RPC method.
+    /// </summary>
+    public class RPCMethodAttribute : RPCAttribute
+    {
+    }
+
+    /// <summary>
+    /// Attribute for defining an RPC property.
+    /// </summary>
+    public class RPCPropertyAttribute : RPCAttribute
+    {
+        /// <summary>Creates a new instance of <seealso cref="RPCPropertyAttribute"/>.</summary>
+        public RPCPropertyAttribute()
+        {
+        }
+
+        /// <summary>Creates a new instance of <seealso cref="RPCPropertyAttribute"/>.</summary>
+        /// <param name="cacheType">Specifies to notify the caller of the reusable nature of this resource.</param>
+        public RPCPropertyAttribute(CacheType cacheType)
+            : base(cacheType)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Attribute for defining an RPC event.
+    /// </summary>
+    public class RPCEventAttribute : RPCAttribute
+    {
     }
 
     /// <summary>

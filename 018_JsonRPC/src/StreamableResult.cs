@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace JsonRPC
 {
-	public abstract class StreamableResult<TResult> : RPCLifeTimeAwareInstance, IStreamableResult<TResult>
+	public abstract class StreamableResult<TResult> : RPCLifeTimeAwareInstance, IStreamableResult<TResult>, IConnectionDependentResource
 	{
 		private readonly IEnumerator<TResult> _result;
 		protected readonly object SyncRoot = new object();

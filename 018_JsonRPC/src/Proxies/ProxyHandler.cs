@@ -83,7 +83,7 @@ namespace JsonRPC.Proxies {
             var eventCallName = GetCallName(info);
 
             if (info.IsAdd) {
-                this.messageClient.RegisterCallback(eventCallName, args[0] as Delegate, registerOnServer: false);
+                this.messageClient.RegisterCallback(eventCallName, args[0] as Delegate, isOneTimeCallback: false);
             } else {
                 this.messageClient.UnregisterCallback(eventCallName, args[0] as Delegate);
                 // Note: We will not send removing event handlers to server, otherwise we could make the server - client think that there are no registered callbacks (callback count is assumned to be client side)
@@ -113,7 +113,7 @@ namespace JsonRPC.Proxies {
                 if (arg != null && arg.GetType().IsSubclassOf(typeof(Delegate))) {
                     // Callback found.
                     var registerOnServer = parameterInfos[i].GetCustomAttribute<RPCDontUnregister>() == null;
-                    var callbackId = this.messageClient.RegisterCallback((Delegate)args[i], registerOnServer: registerOnServer);
+                    var callbackId = this.messageClient.RegisterCallback((Delegate)args[i], isOneTimeCallback: registerOnServer);
                     args[i] = callbackId;
                 }
             }
@@ -150,7 +150,7 @@ namespace JsonRPC.Proxies {
             object task = generationMethod.Invoke(null, parameters);
             Delegate handler = (Delegate)parameters[1];
 
-            int callbackId = this.messageClient.RegisterCallback(handler, registerOnServer: true);
+            int callbackId = this.messageClient.RegisterCallback(handler, isOneTimeCallback: true);
             args = new object[] { callbackId }.Concat(args).ToArray();
 
             messageClient.Send(callName, args);

@@ -12,7 +12,7 @@ namespace JsonRPC.Reflection
         public ParameterDescriptor[] Parameters;
 
         public EventDescriptor(
-            RPCTypeInfo owner, Reflection.RPCAttribute rpcAttribute, System.Type type, EventInfo eventInfo,
+            RPCTypeInfo owner, RPCAttribute rpcAttribute, System.Type type, EventInfo eventInfo,
             TypeEx.MemberMapping memberMapping
         ) : base(owner, rpcAttribute, eventInfo, memberMapping)
         {

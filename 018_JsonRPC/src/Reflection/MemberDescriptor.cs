@@ -10,11 +10,11 @@ namespace JsonRPC.Reflection
         [JsonIgnore]
         protected readonly RPCTypeInfo owner;
         [JsonIgnore]
-        protected readonly Reflection.RPCAttribute rpcAttribute;
+        protected readonly RPCAttribute rpcAttribute;
 
 		public abstract IEnumerable<System.Type> GetEnums();
 
-		protected MemberDescriptor(RPCTypeInfo owner, Reflection.RPCAttribute rpcAttribute, MemberInfo member, TypeEx.MemberMapping memberMapping)
+		protected MemberDescriptor(RPCTypeInfo owner, RPCAttribute rpcAttribute, MemberInfo member, TypeEx.MemberMapping memberMapping)
 		{
 			Member = member;
 			this.owner = owner;
@@ -28,6 +28,6 @@ namespace JsonRPC.Reflection
 		public MemberInfo Member { get; }
 
 		[JsonIgnore]
-		public Reflection.RPCAttribute RPCAttribute => rpcAttribute;
+		public RPCAttribute RPCAttribute => rpcAttribute;
 	}
 }

@@ -25,7 +25,7 @@ namespace JsonRPC.Reflection
 		public bool HasReturnValue => ReturnType != typeof(void);
 
 		public MethodDescriptor(MethodInfo methodInfo)
-			: this(null, methodInfo.GetCustomAttribute<Reflection.RPCAttribute>(), methodInfo.DeclaringType, methodInfo, null)
+			: this(null, methodInfo.GetCustomAttribute<RPCAttribute>(), methodInfo.DeclaringType, methodInfo, null)
 		{
 		}
 

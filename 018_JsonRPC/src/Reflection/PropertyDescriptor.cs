@@ -202,7 +202,7 @@ namespace JsonRPC.Reflection
                 prefetchData[i] = new PrefetchData
                 {
                     Name = property.MemberName,
-                    Value = property.GetterInvoker.Value(source),
+                    Value = property.GetterInvoker.Value(source, Array.Empty<object>()),
                     CacheType = property.CacheType
                 };
             }
@@ -222,7 +222,7 @@ namespace JsonRPC.Reflection
                 prefetchData.Add(new PrefetchData
                 {
                     Name = property.MemberName,
-                    Value = property.GetterInvoker.Value(source),
+                    Value = property.GetterInvoker.Value(source, Array.Empty<object>()),
                     CacheType = property.CacheType
                 });
             }
@@ -287,7 +287,7 @@ namespace JsonRPC.Reflection
 
             // 'type' didn't have the type, so look for any base interfaces that might.
             var interfaces = 
-                type.GetOwnInterfaces()
+                type.GetOwnInterfaces(returnTopLevelInterfacesOnly: true)
                     .Concat (new [] { type.BaseType })
                     .Where (t => t != null)
                     .ToArray ();
