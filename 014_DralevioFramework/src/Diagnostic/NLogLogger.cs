@@ -20,7 +20,7 @@ namespace Dralevio.Framework.Diagnostic
 
     public NLogLogger(string loggerName)
     {
-      this._innerLogger = LogManager.GetLogger(loggerName);
+      this._innerLogger = NLog.LogManager.GetLogger(loggerName);
       this._props = null;
     }
 

@@ -189,7 +189,7 @@ namespace Dralevio.Framework.WebServers
             var handler = potential.FirstOrDefault(_ => _.IsMatch(context.Request.HttpMethod));
             if (handler == null)
             {
-                await NetUtils.RespondAsync(context, HttpStatusCode.MethodNotAllowed, message: "Method not allowed", guid: Guid.Empty.ToString()).ConfigureAwait(false);
+                await NetUtils.RespondAsync(context, HttpStatusCode.MethodNotAllowed, null, "Method not allowed").ConfigureAwait(false);
                 return true;
             }
 
@@ -200,7 +200,7 @@ namespace Dralevio.Framework.WebServers
             catch (Exception ex)
             {
                 _logger.Error(ex, "Ошибка создания ответа: {Exception}", ex.Message);
-                await NetUtils.RespondAsync(context, HttpStatusCode.InternalServerError, message: ex.Message, guid: Guid.Empty.ToString()).ConfigureAwait(false);
+                await NetUtils.RespondAsync(context, HttpStatusCode.InternalServerError, null, ex.Message).ConfigureAwait(false);
             }
 
             return true;

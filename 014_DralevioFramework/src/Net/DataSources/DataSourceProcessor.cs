@@ -183,7 +183,7 @@ namespace Dralevio.Framework.Net.DataSources
                         catch (Exception ex)
                         {
                             Log.Info(ex, "Failed to retrieve data due to {Details} for the data source {@DataSource}", ex.Message, source.Name);
-                            source.DataProcessingFailed(new TargetException(source.Target, ex.Message, MessageResponseStatus.ProcessingError));
+                            source.DataProcessingFailed(new TargetException(source.Target, ex.Message, (int)MessageResponseStatus.ProcessingError));
                             continue;
                         }
 
@@ -284,7 +284,7 @@ namespace Dralevio.Framework.Net.DataSources
                 }
                 else
                 {
-                    var ex2 = new TargetException(target, ex.Message, MessageResponseStatus.ProcessingError, ex);
+                    var ex2 = new TargetException(target, ex.Message, (int)MessageResponseStatus.ProcessingError, ex);
                     source.DataProcessingFailed(ex2);
                     await AsyncEventExtensions.SafeWhenInvokeAll(_dataSourceProcessedAsyncObservers,
                         new DataSourceProcessedEventArgs(source, (object)ex2)).ConfigureAwait(false);

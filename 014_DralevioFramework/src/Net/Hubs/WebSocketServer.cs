@@ -166,7 +166,7 @@ namespace Dralevio.Framework.Net.Hubs
           }
           else
           {
-            await NetUtils.RespondAsync(context, HttpStatusCode.NotFound, null, AppCodes.ERR_CLIENT_SCHEMA,
+            await NetUtils.RespondAsync(context, HttpStatusCode.NotFound, AppCodes.ERR_CLIENT_SCHEMA,
               Messages.Error_NotASecurityPacket).ConfigureAwait(false);
           }
         }
@@ -175,8 +175,7 @@ namespace Dralevio.Framework.Net.Hubs
           Log.Debug(ex, "Could not proceed with client's request due to security validation error: {0}", ex.Message);
           if (websocketContext == null)
           {
-            await NetUtils.RespondAsync(context, ex.StatusCode, ex.Message, ex.Message,
-              Messages.Error_NotASecurityPacket).ConfigureAwait(false);
+            await NetUtils.RespondAsync(context, ex.StatusCode, ex.Message, ex.Message).ConfigureAwait(false);
           }
           else
           {
@@ -194,7 +193,7 @@ namespace Dralevio.Framework.Net.Hubs
         }
         catch (WebSocketException ex)
         {
-          await NetUtils.RespondAsync(context, HttpStatusCode.BadRequest, null, ex.Message, Messages.Error_NotASecurityPacket);
+          await NetUtils.RespondAsync(context, HttpStatusCode.BadRequest, null, ex.Message);
         }
       }
       catch (HttpListenerException ex)

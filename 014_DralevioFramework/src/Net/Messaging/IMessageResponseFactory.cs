@@ -13,5 +13,7 @@ namespace Dralevio.Framework.Net.Messaging {
     Error = 3,
     Busy = 4,
     DisconnectRequired = 5,
+    ProcessingError = 6,
+    ReconnectRequired = 7,
   }
 }

@@ -180,7 +180,7 @@ namespace Dralevio.Framework.Net.Messaging.Targets
 
                 input = targetInfo.Deserializer(request.Contents.First());
 
-                output = await targetInfo.Target(executionContext, context, input, stopCancellationToken).ConfigureAwait(false);
+                output = await ((dynamic)targetInfo.Target).HandleAsync(executionContext, context, input, stopCancellationToken).ConfigureAwait(false);
 
                 var responseContent = targetInfo.Serializer(output);
 
