@@ -61,11 +61,22 @@ namespace Dralevio.Framework.Net
 
 
 		/// <summary>
+		/// HttpListener splits Basic "user:password" at the first ':', so "machine:{guid}" arrives as name "machine"
+		/// with password "{guid}:{token}": joins the prefixed name back.
+		/// </summary>
+		private static HttpListenerBasicIdentity Rejoin(HttpListenerBasicIdentity identity)
+		{
+			int sep = identity.Name.IndexOf(':') < 0 && identity.Password != null ? identity.Password.IndexOf(':') : -1;
+			return sep < 0 ? identity : new HttpListenerBasicIdentity(identity.Name + ":" + identity.Password.Substring(0, sep), identity.Password.Substring(sep + 1));
+		}
+
+		/// <summary>
 		/// Check if identity is used with machine credentials.
 		/// </summary>
 		public static bool IsMachineCredentials(HttpListenerBasicIdentity identity)
 		{
 			Requires.NotNull(identity, nameof(identity));
+			identity = Rejoin(identity);
 
 			return identity.Name.StartsWith("machine:", StringComparison.OrdinalIgnoreCase);
 		}
@@ -76,6 +87,7 @@ namespace Dralevio.Framework.Net
 		public static bool IsUserCredentials(HttpListenerBasicIdentity identity)
 		{
 			Requires.NotNull(identity, nameof(identity));
+			identity = Rejoin(identity);
 
 			return
 				identity.Name.StartsWith("password:", StringComparison.OrdinalIgnoreCase) ||
@@ -90,6 +102,7 @@ namespace Dralevio.Framework.Net
 		public static bool IsServiceCredentials(HttpListenerBasicIdentity identity)
 		{
 			Requires.NotNull(identity, nameof(identity));
+			identity = Rejoin(identity);
 
 			return identity.Name.StartsWith("service:", StringComparison.OrdinalIgnoreCase);
 		}
@@ -102,6 +115,7 @@ namespace Dralevio.Framework.Net
 		public static MachineCredentials CreateMachineCredentials(HttpListenerBasicIdentity identity, System.Net.IPEndPoint remoteEndPoint)
 		{
 			Requires.NotNull(identity, nameof(identity));
+			identity = Rejoin(identity);
 
 			if (identity.Name.StartsWith("machine:", StringComparison.OrdinalIgnoreCase))
 			{
@@ -119,6 +133,7 @@ namespace Dralevio.Framework.Net
 		public static ServiceCredentials CreateServiceCredentials(HttpListenerBasicIdentity identity)
 		{
 			Requires.NotNull(identity, nameof(identity));
+			identity = Rejoin(identity);
 
 			if (identity.Name.StartsWith("service:", StringComparison.OrdinalIgnoreCase))
 			{
@@ -134,6 +149,7 @@ namespace Dralevio.Framework.Net
 		public static UserCredentials CreateUserCredentials(HttpListenerBasicIdentity identity)
 		{
 			Requires.NotNull(identity, nameof(identity));
+			identity = Rejoin(identity);
 
 			string prefix = "password:";
 			if (identity.Name.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))

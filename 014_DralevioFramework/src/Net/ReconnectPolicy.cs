@@ -11,6 +11,23 @@ namespace Dralevio.Framework.Net {
     ConnectFailure,
     TrustFailure,
     SecureChannelFailure,
+    None,
+    OperationTimedOut,
+    AccessDenied,
+    AuthorizationFailed,
+    ServerError,
+    ClientAlreadyConnected,
+    ClientDisconnected,
+    ServerResourceBusy,
+    AuthenticationFailed,
+    DeleteSessionEvents,
+    ConnectionFailedAuthentication,
+    ConnectionFailedNetwork,
+    ConnectionFailedNotSecuredServer,
+    ConnectionFailedSecuredServer,
+    ConnectionFailedServer,
+    ConnectionFailedServerNotFound,
+    ConnectionFailedTimeout,
   }
 
   public interface IReconnectPolicy {

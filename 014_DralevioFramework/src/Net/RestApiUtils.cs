@@ -152,7 +152,7 @@ namespace Dralevio.Framework.Net
             }
             catch (Exception ex)
             {
-                Logger.Info("Error calling [{0}].", ex.ToString(), uri);
+                Logger.Info("Error calling [{0}].", uri, ex.ToString());
                 throw;
             }
 
@@ -174,7 +174,7 @@ namespace Dralevio.Framework.Net
             }
             catch (Exception ex)
             {
-                Logger.Info(ex, "Error calling [{0}].", ex.ToString(), uri);
+                Logger.Info(ex, "Error calling [{0}].", uri, ex.ToString());
                 throw;
             }
 
@@ -208,7 +208,7 @@ namespace Dralevio.Framework.Net
             }
             catch (Exception ex)
             {
-                Logger.Info(ex, "Error calling [{0}].", ex.ToString(), uri);
+                Logger.Info(ex, "Error calling [{0}].", uri, ex.ToString());
                 throw;
             }
         }
@@ -234,7 +234,7 @@ namespace Dralevio.Framework.Net
             }
             catch (Exception ex)
             {
-                Logger.Info(ex, "Error calling [{0}].", ex.ToString(), uri);
+                Logger.Info(ex, "Error calling [{0}].", uri, ex.ToString());
                 throw;
             }
         }
@@ -279,7 +279,7 @@ namespace Dralevio.Framework.Net
             RemoteCertificateValidationCallback remoteCertificateValidationCallback)
         {
             var httpWebRequest = WebRequest.CreateHttp(uri);
-            if (string.Equals(httpWebRequest.ServicePoint.Address.ToString(), uri, StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(httpWebRequest.ServicePoint.Address.ToString(), uri, StringComparison.OrdinalIgnoreCase))
             {
                 Logger.Debug("Warning: ServicePoint uri [{0}] not equal to request uri.", uri);
             }

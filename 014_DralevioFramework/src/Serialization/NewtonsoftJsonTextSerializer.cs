@@ -65,6 +65,8 @@ namespace Dralevio.Framework.Serialization
         private static         NewtonsoftJsonTextSerializer _prettyTextSerializer;
         private static         NewtonsoftJsonTextSerializer _standardSimpleTextSerializer;
         private static         NewtonsoftJsonTextSerializer _prettySimpleTextSerializer;
+        private static         NewtonsoftJsonTextSerializer _standardSimpleDefaultsTextSerializer;
+        private static         NewtonsoftJsonTextSerializer _prettySimpleDefaultsTextSerializer;
 
         
         public static NewtonsoftJsonTextSerializer CreateDefault(bool pretty = false)
@@ -81,8 +83,15 @@ namespace Dralevio.Framework.Serialization
                 false);
         }
 
-        public static NewtonsoftJsonTextSerializer CreateCamelCase(bool pretty = false)
+        public static NewtonsoftJsonTextSerializer CreateCamelCase(bool pretty = false, bool ignoreDefaultValues = true)
         {
+            if (!ignoreDefaultValues)
+            {
+                return pretty
+                    ? _prettySimpleDefaultsTextSerializer ??= new NewtonsoftJsonTextSerializer(new CamelCasePropertyNamesContractResolver(), true, DefaultValueHandling.Populate)
+                    : _standardSimpleDefaultsTextSerializer ??= new NewtonsoftJsonTextSerializer(new CamelCasePropertyNamesContractResolver(), false, DefaultValueHandling.Populate);
+            }
+
             if (pretty)
             {
                 return _prettySimpleTextSerializer ??= new NewtonsoftJsonTextSerializer(

@@ -160,7 +160,7 @@ namespace Dralevio.Framework.Net.Messaging
 
             foreach (var d in message.Contents)
             {
-                var content = d.Body == null ? serializer.Serialize(d.Body) : d.Body;
+                var content = d.Body ?? "null";
 
                 var len = 3 // content size
                     + GetEncoding().GetByteCount(d.Name)
@@ -347,7 +347,7 @@ namespace Dralevio.Framework.Net.Messaging
 
             var pos = 6 + headerLen;
 
-            return GetMessagePayloadLen(messageBytes, pos);
+            return System.Buffers.Binary.BinaryPrimitives.ReadInt32LittleEndian(new ReadOnlySpan<byte>(messageBytes.Array, messageBytes.Offset + pos, 4));
         }
 
         #region Message Payload
@@ -366,7 +366,7 @@ namespace Dralevio.Framework.Net.Messaging
             Microsoft.Requires.NotNull(name, nameof(name));
             Requires(messageBytes);
 
-            var dataToSerialize = content == null ? serializer.Serialize(content) : content;
+            var dataToSerialize = content ?? "null";
 
             var dataSize = GetEncoding().GetByteCount(dataToSerialize);
 
