@@ -1,8 +1,6 @@
 namespace Dralevio.Framework.Net.Hubs.Net50
 {
     using Dralevio.Framework.Buffers;
-    using Dralevio.Framework.Extensions;
-    using Dralevio.Framework.Shims.Net;
     using Dralevio.Framework.Threading;
     using System;
     using System.Net.Sockets;

@@ -238,7 +238,7 @@ namespace Dralevio.Framework.Net.Messaging.Net50
 
             if (HasOrIsException(exception, out AuthenticationException ae))
             {
-                return Tuple.Create(ConnectingFailedReason.Unauthorized, ae.Message);
+                return Tuple.Create(ConnectingFailedReason.NotAuthorized, ae.Message);
             }
 
             if (exception is WebSocketException)
