@@ -26,6 +26,8 @@ namespace Dralevio.Framework.JsonRpc
             this.serializer = serializer;
         }
 
+        public static Func<object, string> CreateSerializer(ITextSerializer serializer) => output => serializer.Serialize(output);
+
         public static Func<MessageContent, Request> CreateDeserializer(ITextSerializer serializer) => content => serializer.Deserialize<Request>(content.Body);
 
         #region ITarget<ISecurityContext,MessageContext,Request,Response> Implementation

@@ -10,6 +10,7 @@ namespace Dralevio.Framework.JsonRpc
         ExceededFileSize = 1,
         MachineNotAuthenticated = 2,
         NotAuthorized = 3,
+        Forbidden = 4,
         MachineNotServiced = 7,
         UserNotAuthenticated = 104,
         InvalidAddress = 106,
