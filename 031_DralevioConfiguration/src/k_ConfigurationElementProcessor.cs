@@ -279,7 +279,7 @@ namespace Dralevio.Configuration
         /// <param name="ak_Attributes">
         /// An array of attributes attached to the element.
         /// </param>
-        public k_ConfigurationElementProcessor(Type ak_ElementType, object[] ak_Attributes)
+        public k_ConfigurationElementProcessor(Type ak_ElementType, object[] ak_Attributes = null)
         {
             // Check wether the class is properly decorated with attributes.
             mk_Properties = ak_ElementType == null ? new Dictionary<string, k_ConfigurationProperty>() : GetClassProperties(ak_ElementType);

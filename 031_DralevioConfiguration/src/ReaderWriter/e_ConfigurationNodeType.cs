@@ -1,0 +1,11 @@
+namespace Dralevio.Configuration.ReaderWriter
+{
+    public enum e_ConfigurationNodeType
+    {
+        None,
+        Element,
+        Attribute,
+        Text,
+        EndElement
+    }
+}
