@@ -20,7 +20,7 @@ namespace GarmeVan.Uwp
             {
                 var pacman = new PackageManager();
                 var resolvedPackageName = NativeUWPMethods.ResolvePackageFamilyName(packageName);
-                var package = pacman.FindPackageForUser(identity.User.Value, resolvedPackageName);
+                var package = pacman.FindPackagesForUser(identity.User.Value, resolvedPackageName).First();
                 return GetLogoFromPackage(package, size, preferDarkLogo);
             }
         }
@@ -76,7 +76,7 @@ namespace GarmeVan.Uwp
             {
                 var pacman = new PackageManager();
                 var resolvedPackageName = NativeUWPMethods.ResolvePackageFamilyName(packageName);
-                var package = pacman.FindPackageForUser(identity.User.Value, resolvedPackageName);
+                var package = pacman.FindPackagesForUser(identity.User.Value, resolvedPackageName).First();
                 return GetLogoBackgroundFromPackage(package);
             }
         }
@@ -135,7 +135,7 @@ namespace GarmeVan.Uwp
             {
                 var pacman = new PackageManager();
                 var resolvedPackageName = NativeUWPMethods.ResolvePackageFamilyName(packageName);
-                var package = pacman.FindPackageForUser(identity.User.Value, resolvedPackageName);
+                var package = pacman.FindPackagesForUser(identity.User.Value, resolvedPackageName).First();
                 return GetLogoFilePathFromPackage(package, size, preferDarkLogo);
             }
         }
@@ -286,11 +286,11 @@ namespace GarmeVan.Uwp
                     .Select(a =>
                     {
                         var name = a.Name.LocalName;
-                        var startIndex = name.IndexOf('x') - 6;
+                        var startIndex = name.IndexOf('x') - 8;
                         if (startIndex < 0)
                             return null;
 
-                        name = name.Substring(6, startIndex);
+                        name = name.Substring(8, startIndex);
                         return new AssetEntry { Size = int.Parse(name), Path = a.Value };
                     })
                     .Where(l => l != null));

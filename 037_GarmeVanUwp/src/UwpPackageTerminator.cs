@@ -7,6 +7,9 @@ namespace GarmeVan.Uwp
 {
     public class UwpPackageTerminator
     {
+        /// <summary>Marks a process block rule that names a UWP package instead of a path.</summary>
+        public const string UwpProcessBlockRulePrefix = "uwp:";
+
         public static bool TerminatePackage(string packageName)
         {
             foreach (var processDiagnosticInfo in GetProcessDiagnosticInfosForPackage(packageName))
