@@ -28,7 +28,7 @@ namespace CCTalk
                     checksumTypeText = "Unknown Checksum Type";
                     break;
                 
-                case ChecksumType.CRC:
+                case ChecksumType.Crc16:
                 case ChecksumType.Addition8:
                     checksumTypeText = context.ChecksumType.ToString();
                     break;

@@ -347,12 +347,14 @@ public class PortDetectionResult : IDisposable
                 return true;
             }
 
-            if (!LockableSerialPort.AvailableComPorts.Contains(ComPort))
+            try
+            {
+                Port = new LockableSerialPort(ComPort);
+            }
+            catch (Exception)
             {
                 return false;
             }
-
-            Port = new LockableSerialPort(ComPort);
 
             return true;
         }

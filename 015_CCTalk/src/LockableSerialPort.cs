@@ -28,7 +28,7 @@ namespace CCTalk
         }
 
 #if !NETMICRO
-        public static byte[] AvailableComPorts { get { return SerialPort.GetPortNames().Select(p => byte.Parse(p.Remove(0, 3))).ToArray(); } }
+        public static byte[] AvailableComPorts { get { return SerialPort.GetPortNames().Select(p => p.StartsWith("COM") && byte.TryParse(p.Remove(0, 3), out var n) ? (byte?)n : null).Where(n => n.HasValue).Select(n => n.Value).ToArray(); } }
 #endif
 
 

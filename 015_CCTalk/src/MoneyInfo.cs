@@ -70,7 +70,7 @@ namespace CCTalk
 
     public static class MoneyInfoBaseEx
     {
-        public static byte[] GetBuffer(MoneyInfoBase money)
+        public static byte[] GetBuffer(this MoneyInfoBase money)
         {
             var payload = new byte[7];
             var intVal = System.BitConverter.GetBytes(money.Value);

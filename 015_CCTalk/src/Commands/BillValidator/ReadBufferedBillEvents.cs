@@ -188,8 +188,8 @@ namespace CCTalk.Commands.BillValidator
           evt = new BillEvent
                 {
                   EventType = sorterPathOrErrorCode == 0
-                                ? BillValidatorEventType.Rejected
-                                : BillValidatorEventType.Accepted,
+                                ? BillValidatorEventType.Credit
+                                : BillValidatorEventType.PendingCredit,
                   NotePosition = notePosition,
                   SorterPath = sorterPathOrErrorCode
                 };

@@ -8,6 +8,6 @@ namespace CCTalk.Commands.SmartHopper
             return response.ReceivedResponse && response.Header == CCTalk.Commands.Header.Ack;
         }
 
-        private static readonly Command<MoneyAmountPayload, FrameCommandResponse<SmartHopperCommandHeader>, SmartHopperCommandHeader, Header> command = new Command<MoneyAmountPayload, CCTalk.Commands.FrameCommandResponse<SmartHopperCommandHeader>, SmartHopperCommandHeader, Header>(SmartHopperCommandHeader.AddNoteAmount);
+        private static readonly Command<MoneyAmountPayload, FrameCommandResponse<SmartHopperCommandHeader>, SmartHopperCommandHeader, Header> command = new Command<MoneyAmountPayload, CCTalk.FrameCommandResponse<SmartHopperCommandHeader>, SmartHopperCommandHeader, Header>(SmartHopperCommandHeader.AddNoteAmount);
     }
 }

@@ -4,6 +4,6 @@ namespace CCTalk.Commands.SmartHopper
     {
         public static bool Execute(MoneyInfoBase money, ICommandContext commandContext) => command.Execute(commandContext, new MoneyPayload(money)).ReceivedResponse;
 
-        private static readonly Command<MoneyPayload, FrameCommandResponse<SmartHopperCommandHeader>, SmartHopperCommandHeader, CCTalk.Commands.Header> command = new Command<MoneyPayload, CCTalk.Commands.FrameCommandResponse<SmartHopperCommandHeader>, SmartHopperCommandHeader, CCTalk.Commands.Header>(SmartHopperCommandHeader.PayoutAmount);
+        private static readonly Command<MoneyPayload, FrameCommandResponse<SmartHopperCommandHeader>, SmartHopperCommandHeader, CCTalk.Commands.Header> command = new Command<MoneyPayload, CCTalk.FrameCommandResponse<SmartHopperCommandHeader>, SmartHopperCommandHeader, CCTalk.Commands.Header>(SmartHopperCommandHeader.PayoutAmount);
     }
 }
