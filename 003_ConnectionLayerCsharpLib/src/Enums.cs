@@ -120,6 +120,9 @@ namespace Connection.Layer.Csharp.Lib.src
         
         [Description("MobilePosStatus.PosNotPresent")]
         MOBILE_POS_STATUS_POS_NOT_PRESENT = 5,
+
+        [Description("MobilePosStatus.EmvApplicationSelection")]
+        EmvApplicationSelection = 6,
     }
 
     namespace Model

@@ -449,12 +449,12 @@ namespace Connection.Layer.Csharp.Lib
         }
 
         public string GetPosEvent() {
-            return ((MobilePosAdapterEvent)PaxCLibInterop.MobilePosAdapter_getEvent()).StringValueOf();
+            return ((MobilePosAdapterEvent)PaxCLibInterop.MobilePosAdapter_getEvent()).ToString();
         }
 
         public string GetPosStatus()
         {
-            return ((MobilePosStatus)PaxCLibInterop.MobilePosAdapter_getPosStatus()).StringValueOf();
+            return ((MobilePosStatus)PaxCLibInterop.MobilePosAdapter_getPosStatus()).ToString();
         
         }
 

@@ -1,0 +1,16 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Connection.Layer.Csharp.Lib.src.Model
+{
+    // Layout of the native Connection.Layer.C.Lib structure (not in the repo): the fields its callers need.
+    [Serializable]
+    [StructLayout(LayoutKind.Sequential)]
+    public class DataAcquisitionResult
+    {
+        [MarshalAs(UnmanagedType.Struct)]
+        public TransactionResult responseBase;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+        public string data;
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Connection.Layer.Csharp.Lib.src.Model
+{
+    // Layout of the native Connection.Layer.C.Lib structure (not in the repo): the fields its callers need.
+    [Serializable]
+    [StructLayout(LayoutKind.Sequential)]
+    public class PosInfo
+    {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 100)]
+        public string posId;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 100)]
+        public string terminalId;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 100)]
+        public string softwareVersion;
+    }
+}

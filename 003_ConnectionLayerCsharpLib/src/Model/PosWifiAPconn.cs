@@ -1,0 +1,16 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Connection.Layer.Csharp.Lib.src.Model
+{
+    // Layout of the native Connection.Layer.C.Lib structure (not in the repo): the fields its callers need.
+    [Serializable]
+    [StructLayout(LayoutKind.Sequential)]
+    public class PosWifiAPconn
+    {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 33)]
+        public string ssid;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 65)]
+        public string password;
+    }
+}

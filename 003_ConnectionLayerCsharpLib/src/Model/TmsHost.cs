@@ -1,0 +1,15 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Connection.Layer.Csharp.Lib.src.Model
+{
+    // Layout of the native Connection.Layer.C.Lib structure (not in the repo): the fields its callers need.
+    [Serializable]
+    [StructLayout(LayoutKind.Sequential)]
+    public class TmsHost
+    {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        public string ipAddress;
+        public int ipPort;
+    }
+}
