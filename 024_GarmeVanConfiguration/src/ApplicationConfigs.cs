@@ -166,7 +166,7 @@ namespace GarmeVan.Configuration
 			{
 				if (_moduleTextScanner == null && !string.IsNullOrEmpty(Module))
 				{
-					_moduleTextScanner = new TextScanner(Module, replaceSpecialGarmevanMacros: false);
+					_moduleTextScanner = new TextScanner(Module);
 				}
 				return _moduleTextScanner;
 			}
@@ -179,7 +179,7 @@ namespace GarmeVan.Configuration
 			{
 				if (_nameTextScanner == null && !string.IsNullOrEmpty(Name))
 				{
-					_nameTextScanner = new TextScanner(Name, replaceSpecialGarmevanMacros: false);
+					_nameTextScanner = new TextScanner(Name);
 				}
 				return _nameTextScanner;
 			}

@@ -8,6 +8,7 @@ namespace GarmeVan.Configuration
         Html,
         NodeJs,
         ScriptUi,
-        Uwp
+        Uwp,
+        Electron
     }
 }

@@ -5,6 +5,7 @@ namespace GarmeVan.Configuration
     public enum BrowserEngineType
     {
         Edge,
-        Electron
+        Electron,
+        AppContainer
     }
 }

@@ -6,6 +6,7 @@ namespace GarmeVan.Configuration
     {
         Block,
         Navigate,
-        NewWindow
+        NewWindow,
+        OpenExternalBrowser
     }
 }

@@ -3,6 +3,7 @@ namespace GarmeVan.Configuration
     public enum DisabledPrintingBehavior
     {
         CancelPrintDialogs,
-        CancelPrintJobs
+        CancelPrintJobs,
+        StopWhileNotInDemoMode
     }
 }

@@ -3,6 +3,8 @@ namespace GarmeVan.Configuration
     public enum FilterBehavior
     {
         Deny,
-        Grant
+        Grant,
+        RestrictedBrowsing,
+        Unrestricted
     }
 }

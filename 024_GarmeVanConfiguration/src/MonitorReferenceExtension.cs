@@ -6,7 +6,7 @@ namespace GarmeVan.Configuration
         {
             switch (that)
             {
-                case MonitorReference.Current:
+                case MonitorReference.None:
                     return -1;
                 case MonitorReference.Primary:
                     return -2;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GarmeVan.Common.Events;
 using GarmeVan.Common.Module;
 
 namespace GarmeVan.Configuration

@@ -1,4 +1,3 @@
-using GarmeVan.Common.Events;
 using GarmeVan.Common.Module;
 
 namespace GarmeVan.Configuration

@@ -1,5 +1,4 @@
 using System;
-using GarmeVan.Common.Events;
 using GarmeVan.Common.Module;
 
 namespace GarmeVan.Configuration

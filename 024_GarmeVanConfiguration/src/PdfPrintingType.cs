@@ -4,6 +4,8 @@ namespace GarmeVan.Configuration
     {
         Executable,
         Raw,
-        GarmeVan
+        GarmeVan,
+        Dedicated,
+        Internal
     }
 }

@@ -5,6 +5,16 @@ namespace GarmeVan.Configuration
         Auto,
         MessageLoop,
         None,
-        GarmeVan
+        GarmeVan,
+        AppActive,
+        Process,
+        ProcessRunning,
+        Rpc,
+        PingerBidirectional,
+        Heartbeat,
+        Message,
+        ConnectLayerSignalRPriorToExponentialBackOffLoop,
+        PipeNamedByIdAndKey,
+        RPCProxy
     }
 }

@@ -4,6 +4,8 @@ namespace GarmeVan.Configuration
     {
         PrintOnDefaultPrinter,
         ShowGarmeVanPrintDialog,
-        ShowWindowsPrintDialog
+        ShowWindowsPrintDialog,
+        AutomaticallyUseDefaultPrinterAndPaper,
+        ShowPrintingDialog
     }
 }

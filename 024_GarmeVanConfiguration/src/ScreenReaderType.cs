@@ -6,6 +6,9 @@ namespace GarmeVan.Configuration
         Narrator,
         None,
         Nvda,
-        GarmeVan
+        GarmeVan,
+        Hints,
+        Jupiter,
+        ScreenReaderPinger
     }
 }

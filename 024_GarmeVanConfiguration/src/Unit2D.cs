@@ -77,7 +77,7 @@ namespace GarmeVan.Configuration
 
         public override string ToString()
         {
-            if (UnitMode == UnitMode.Percent)
+            if (UnitMode == UnitMode.Percentage)
             {
                 return string.Format("{0}%, {1}% ({2})", (int)(X * 100), (int)(Y * 100), MonitorReference);
             }

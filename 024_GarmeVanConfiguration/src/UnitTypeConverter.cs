@@ -17,7 +17,7 @@ namespace GarmeVan.Configuration
                         ToOtherUnitTypeFactor = 0.3937007874015748d,
                         Factors = new[]
                         {
-                            new UnitConverter<UnitType>.Factor { Type = UnitType.Micrometer, ToBaseFactor = 0.0001 },
+                            new UnitConverter<UnitType>.Factor { Type = UnitType.Microns, ToBaseFactor = 0.0001 },
                             new UnitConverter<UnitType>.Factor { Type = UnitType.Millimeter, ToBaseFactor = 0.10 },
                             new UnitConverter<UnitType>.Factor { Type = UnitType.Centimeter, ToBaseFactor = 1 },
                         },

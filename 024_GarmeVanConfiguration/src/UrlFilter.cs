@@ -178,7 +178,7 @@ namespace GarmeVan.Configuration
             }
 
             Path = Expand(Path, valueExpander);
-            Path += WildcardTextScanner.PathSeparator;
+            Path += TextScanner.PathSeparator;
 
             if (Scheme == "filesystem")
             {
@@ -192,7 +192,7 @@ namespace GarmeVan.Configuration
 
             if (Path == "/.")
             {
-                Path = WildcardTextScanner.PathSeparator;
+                Path = TextScanner.PathSeparator;
             }
         }
 

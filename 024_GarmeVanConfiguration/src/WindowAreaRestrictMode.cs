@@ -4,6 +4,8 @@ namespace GarmeVan.Configuration
     {
         Ignore,
         KeepInArea,
-        LockToArea
+        LockToArea,
+        Inside,
+        Hide
     }
 }

@@ -5,6 +5,9 @@ namespace GarmeVan.Common.Module
 {
     public class TextScanner
     {
+        // Appended to configured URL paths (024 UrlFilter): the wildcard, so a path also matches what lies beneath it.
+        public const string PathSeparator = "*";
+
         private readonly List<TermInfo> _terms;
         private readonly bool _matchCase;
 
