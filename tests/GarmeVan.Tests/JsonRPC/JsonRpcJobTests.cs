@@ -57,7 +57,10 @@ namespace GarmeVan.Tests.JsonRPC
             {
                 var ex = Assert.Throws<InvalidOperationException>(() => rpc.Proxy.Fail("boom"));
                 Assert.Equal("boom", ex.Message);
-                Assert.Contains("Fail", ex.StackTrace);
+
+                var failed = Assert.Throws<AggregateException>(() => rpc.Proxy.FailAsync("late").Wait(5000)).InnerException;
+                Assert.IsType<InvalidOperationException>(failed);
+                Assert.Contains("GarmeVan.Tests.JsonRPC.Calc", failed.StackTrace);
 
                 var invalid = Assert.Throws<InvalidParamsRPCException>(() => rpc.Proxy.Check(null));
                 Assert.Equal((int)global::JsonRPC.Messages.Client.Error.ErrorCode.InvalidParams, invalid.Error.Code);

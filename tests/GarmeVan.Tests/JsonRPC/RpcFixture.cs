@@ -20,6 +20,7 @@ namespace GarmeVan.Tests.JsonRPC
         [RPC] void Raise(string value);
         [RPC] Task<int> SquareAsync(int x);
         [RPC] void Fail(string message);
+        [RPC] Task FailAsync(string message);
         [RPC] void Check(string value);
         [RPC] INumbers Numbers(int count);
         [RPC] Task<bool> WaitForCancel(CancellationToken token);
@@ -44,6 +45,7 @@ namespace GarmeVan.Tests.JsonRPC
         public void Raise(string value) => Changed?.Invoke(value);
         public async Task<int> SquareAsync(int x) { await Task.Delay(10); return x * x; }
         public void Fail(string message) => throw new InvalidOperationException(message);
+        public Task FailAsync(string message) => Task.Run(() => Fail(message));
         public void Check(string value) { if (value == null) throw new ArgumentNullException(nameof(value)); }
         public INumbers Numbers(int count) { var n = new Numbers(count); lock (Handed) Handed.Add(n); return n; }
         public Task<bool> WaitForCancel(CancellationToken token) => Task.Run(() => token.WaitHandle.WaitOne(5000));

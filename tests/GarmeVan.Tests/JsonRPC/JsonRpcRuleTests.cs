@@ -1,0 +1,121 @@
+using System;
+using System.Threading;
+using JsonRPC;
+using JsonRPC.Exceptions;
+using JsonRPC.ExceptionSerializers;
+using JsonRPC.Windows.NetPipes;
+using JsonRPC.Windows.NetPipes.Authorization;
+using Xunit;
+
+namespace GarmeVan.Tests.JsonRPC
+{
+    [RPC("named")]
+    public interface INamed
+    {
+        [RPCMethod] string Name();
+    }
+
+    [RPC("greeter")]
+    public interface IGreeter : INamed
+    {
+        [RPCProperty(CacheType.Fixed)] string Greeting { get; }
+    }
+
+    // lists both [RPC] interfaces, as 006's modules do
+    public class Greeter : IGreeter, INamed
+    {
+        public string Name() => "greeter";
+        public string Greeting => "hi";
+    }
+
+    public class JsonRpcRuleTests
+    {
+        [Fact]
+        public void ClassListingDerivedAndBaseRpcInterfacesIsServedUnderTopInterface()
+        {
+            using (var rpc = new RpcFixture())
+            {
+                rpc.Server.Handler.RegisterInstance(new Greeter());
+                var greeter = rpc.Client.GetProxy<IGreeter>();
+                Assert.Equal("greeter", greeter.Name());
+                Assert.Equal("hi", greeter.Greeting);
+            }
+        }
+
+        [Fact]
+        public void CancellationTokenArgumentCancelsOnServer()
+        {
+            using (var rpc = new RpcFixture())
+            using (var cts = new CancellationTokenSource())
+            {
+                var waiting = rpc.Proxy.WaitForCancel(cts.Token);
+                cts.Cancel();
+                Assert.True(waiting.Wait(5000));
+                Assert.True(waiting.Result);
+            }
+        }
+
+        [Fact]
+        public void CallWithoutServerThrowsNotConnected()
+        {
+            using (var client = NetPipeClient.MessageClient("GarmeVan.Tests.NoServer." + Guid.NewGuid().ToString("N"), "tests"))
+                Assert.Throws<NotConnectedRPCException>(() => client.Request<int>("calc.add", 1, 2));
+        }
+
+        [Fact]
+        public void RedactedStackTraceStaysOnServer()
+        {
+            using (var rpc = new RpcFixture())
+            {
+                RPCExceptionSerializer.RedactInternalStackTraces = true;
+                try
+                {
+                    var ex = Assert.Throws<AggregateException>(() => rpc.Proxy.FailAsync("boom").Wait(5000)).InnerException;
+                    Assert.Equal("boom", ex.Message);
+                    Assert.DoesNotContain("GarmeVan.Tests.JsonRPC.Calc", ex.StackTrace ?? string.Empty);
+                }
+                finally
+                {
+                    RPCExceptionSerializer.RedactInternalStackTraces = false;
+                }
+            }
+        }
+
+        private class Resolver : IProcessInfoResolver
+        {
+            public ProcessInfo GetProcessInfo(uint processId) => new ProcessInfo { ProcessId = processId, ExecutablePath = @"C:\GarmeVan\Shell.EXE" };
+        }
+
+        [Fact]
+        public void AllowedExecutablesAuthorizeByPathIgnoringCase()
+        {
+            Assert.True(new AllowedExecutablesClientConnectionAuthorizator(new[] { @"c:\garmevan\shell.exe" }, new Resolver()).IsAuthorized(7));
+            Assert.False(new AllowedExecutablesClientConnectionAuthorizator(new[] { @"c:\garmevan\other.exe" }, new Resolver()).IsAuthorized(7));
+        }
+
+        private class Authorizator : IClientConnectionAuthorizator
+        {
+            public int Error;
+            public bool IsAuthorized(uint clientProcessId) => true;
+            public void UnableToRetrieveClientProcessId(int errorCode) => Error = errorCode;
+        }
+
+        [Fact]
+        public void ServerWithAuthorizatorDropsClientWhosePidCannotBeRead()
+        {
+            var name = "GarmeVan.Tests." + Guid.NewGuid().ToString("N");
+            var authorizator = new Authorizator();
+            using (var server = NetPipeServer.MessageServer(name, null, WellKnownPipeSecurities.World, authorizator))
+            using (var client = NetPipeClient.MessageClient(name, "tests"))
+            {
+                server.Start();
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    return; // Windows hands out the pid: nothing to drop
+
+                Assert.ThrowsAny<Exception>(() => client.Start(2000));
+                RpcFixture.WaitUntil(() => authorizator.Error != 0);
+                Assert.Empty(server.Connections);
+            }
+        }
+    }
+}
