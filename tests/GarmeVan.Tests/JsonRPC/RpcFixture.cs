@@ -65,7 +65,7 @@ namespace GarmeVan.Tests.JsonRPC
             Server.Handler.RegisterInstance(Calc);
             Server.Start();
             Client = NetPipeClient.MessageClient(name, "tests");
-            Assert.True(Client.Start(5000));
+            Assert.True(Client.Start(5000, failEarlyWhenNoServerExists: true));
         }
 
         public ICalc Proxy => Client.GetProxy<ICalc>();

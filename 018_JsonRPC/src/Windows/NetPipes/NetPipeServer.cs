@@ -57,6 +57,7 @@ namespace JsonRPC.Windows.NetPipes
                     return;
 
                 isRunning = true;
+                listeningStream = CreateStream(); // the pipe exists once Start returns
                 acceptThread = new Thread(AcceptLoop) { IsBackground = true, Name = "NetPipeServer " + Address };
                 acceptThread.Start();
             }
@@ -88,13 +89,25 @@ namespace JsonRPC.Windows.NetPipes
                     {
                         if (!isRunning)
                             return;
-                        stream = listeningStream = CreateStream();
+                        stream = listeningStream ?? (listeningStream = CreateStream());
                     }
 
                     stream.WaitForConnection();
+
+                    lock (syncRoot)
+                    {
+                        listeningStream = null;
+                        if (!isRunning)
+                        {
+                            stream.Dispose();
+                            return;
+                        }
+                    }
                 }
                 catch (Exception ex)
                 {
+                    lock (syncRoot)
+                        listeningStream = null;
                     if (isRunning)
                     {
                         ClientError?.Invoke(this, null, ex);
