@@ -39,7 +39,16 @@ namespace JsonRPC.Windows.NetPipes
             get
             {
                 if (Environment.OSVersion.Platform == PlatformID.Win32NT)
-                    return Directory.GetFiles(@"\\.\pipe\").Contains(@"\\.\pipe\" + pipeName, StringComparer.OrdinalIgnoreCase);
+                {
+                    try
+                    {
+                        return Directory.GetFiles(@"\\.\pipe\").Contains(@"\\.\pipe\" + pipeName, StringComparer.OrdinalIgnoreCase);
+                    }
+                    catch (ArgumentException)
+                    {
+                        return true; // some pipe name is no valid path: let connecting decide
+                    }
+                }
 
                 // elsewhere a pipe is a socket file in the temporary folder
                 return File.Exists(Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + pipeName));

@@ -116,7 +116,7 @@ namespace JsonRPC.Windows.NetPipes
                     continue;
                 }
 
-                Accept(new NetPipeClientConnection(stream));
+                Accept(new NetPipeClientConnection(this, stream));
             }
         }
 
@@ -206,12 +206,14 @@ namespace JsonRPC.Windows.NetPipes
 
         private class NetPipeClientConnection : ClientConnection, IClientConnectionProcessIdProvider
         {
+            private readonly NetPipeServer server;
             private readonly NamedPipeServerStream stream;
             private readonly object writeLock = new object();
             private int isDisconnected;
 
-            public NetPipeClientConnection(NamedPipeServerStream stream)
+            public NetPipeClientConnection(NetPipeServer server, NamedPipeServerStream stream)
             {
+                this.server = server;
                 this.stream = stream;
                 Id = Guid.NewGuid().ToString();
                 ProcessIdError = NativeMethods.GetClientProcessId(stream, out var processId);
@@ -242,6 +244,7 @@ namespace JsonRPC.Windows.NetPipes
                 {
                     lock (writeLock)
                         NetPipeFrames.Write(stream, message);
+                    server.Statistics?.AddSentEntry(Id, message);
                 }
                 catch (Exception ex) when (ex is System.IO.IOException || ex is ObjectDisposedException || ex is InvalidOperationException)
                 {
