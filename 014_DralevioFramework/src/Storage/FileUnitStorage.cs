@@ -30,6 +30,9 @@ namespace Dralevio.Framework.Storage
             catch (FileNotFoundException)
             {
             }
+            catch (DirectoryNotFoundException)
+            {
+            }
             catch (SerializationException)
             {
             }
