@@ -6,6 +6,15 @@ using System;
 
 namespace GarmeVan.WPF.Annotations {
 	/// <summary>
+	/// Indicates that the value of the marked element can never be null.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property |
+		AttributeTargets.Delegate | AttributeTargets.Field | AttributeTargets.Event |
+		AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.GenericParameter)]
+	public sealed class NotNullAttribute : Attribute {
+	}
+
+	/// <summary>
 	/// Indicates that marked parameter should be a message template literal.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Parameter)]

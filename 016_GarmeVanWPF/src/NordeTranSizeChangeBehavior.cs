@@ -1,7 +1,7 @@
 using GarmeVan.WPF;
 using System.Windows;
 
-namespace GarmeVan.Runtime.Emergency
+namespace GarmeVan.WPF
 {
     public static class NordeTranSizeChangeBehavior
     {
