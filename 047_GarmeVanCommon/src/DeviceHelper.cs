@@ -47,7 +47,7 @@ namespace GarmeVan.Common
             Regex VIDPIDRegex = new Regex(@"VID_([0-9A-F]{4})&PID_([0-9A-F]{4})", RegexOptions.IgnoreCase);
             List<DeviceIdentificator> deviceIdentificators = new List<DeviceIdentificator>();
 
-            using (RegistryKey USBKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\USB"))
+            using (RegistryKey USBKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\USB"))
             {
                 foreach (string vendorAndProductIdStr in USBKey.GetSubKeyNames())
                 {
@@ -98,7 +98,7 @@ namespace GarmeVan.Common
             info = new DeviceIdentificator(info);
             Regex VIDPIDRegex = new Regex(@"VID_" + info.VendorId + @"&PID_" + info.ProductId, RegexOptions.IgnoreCase);
             List<byte> comPorts = new List<byte>();
-            using (RegistryKey USBKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\USB"))
+            using (RegistryKey USBKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\USB"))
             {
                 foreach (string vendorAndProductIdStr in USBKey.GetSubKeyNames())
                 {

@@ -4,7 +4,12 @@ namespace GarmeVan.Common
 {
     public class DeviceIdentificator : IDeviceIdentificator
     {
-        public DeviceIdentificator(string vendorId, string productId, byte? comPort)
+        public DeviceIdentificator(IDeviceIdentificator other)
+            : this(other.VendorId, other.ProductId, other.ComPort)
+        {
+        }
+
+        public DeviceIdentificator(string vendorId, string productId, byte? comPort = null)
         {
             vendorId = vendorId?.Replace("0x", string.Empty);
             productId = productId?.Replace("0x", string.Empty);

@@ -1,3 +1,4 @@
+using JsonRPC;
 #region
 
 using System.Threading;

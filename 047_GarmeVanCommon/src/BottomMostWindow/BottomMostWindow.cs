@@ -12,7 +12,7 @@ public class BottomMostWindow : InvisibleWindow
     private readonly Form _owner;
     private IContainer components;
     private Timer timer;
-    public BottomMostWindow(bool isInvisible = false, Form owner = null) : base(isInvisible, processMouseMove: true, "_bottomMostWindow_")
+    public BottomMostWindow(bool isInvisible = false, Form owner = null) : base(isInvisible, allowClose: true, "_bottomMostWindow_")
     {
         _owner = owner;
         InitializeComponent();

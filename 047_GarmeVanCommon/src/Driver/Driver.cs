@@ -13,7 +13,7 @@ namespace GarmeVan.Common.Driver
             if (string.IsNullOrEmpty(driverPath))
                 throw new System.IO.FileNotFoundException("Path to driver is empty.");
 
-            return CreateFile(driverPath, Kernel32.FileAccess.GENERIC_READ | Kernel32.FileAccess.GENERIC_WRITE, System.IO.FileShare.None, null, System.IO.FileMode.Open);
+            return CreateFile(driverPath, Kernel32.FileAccess.GENERIC_READ | Kernel32.FileAccess.GENERIC_WRITE, System.IO.FileShare.None, null, System.IO.FileMode.Open, FileFlagsAndAttributes.FILE_ATTRIBUTE_NORMAL, HFILE.NULL);
         }
 
         public bool IsDriverActive

@@ -6,7 +6,7 @@ using Vanara.PInvoke;
 
 namespace GarmeVan.Common.JsonRpc
 {
-    internal abstract class GarmeVanProcess : bc, ILogGenerator
+    internal abstract class GarmeVanProcess : ILogGenerator
     {
         protected static readonly TimeSpan DefaultTimeout = TimeSpan.FromSeconds (20);
 

@@ -128,6 +128,10 @@ namespace GarmeVan.Common.Module {
     public delegate TResult
       DebounceSyncRequestDelegate( CancellationToken cancellationToken );
 
+    public DebounceAsyncRequest( DebounceAsyncRequestDelegate onRequest, TimeSpan debounceTime, bool updateOnSameInput = false )
+      : base( ( input, cancellationToken ) => onRequest( cancellationToken ), debounceTime, updateOnSameInput ) {
+    }
+
     public Task RequestAsync() {
       return RequestAsync( null );
     }

@@ -95,7 +95,7 @@ namespace GarmeVan.Common.Module
                 try
                 {
                     var service = GetServiceController(serviceName);
-                    if (ServiceWaiter.Wait(serviceName,
+                    if (ServiceHelper.Wait(serviceName,
                         () =>
                         {
                             service.Refresh();

@@ -44,7 +44,7 @@ namespace GarmeVan.Common.Module
             try
             {
                 // must correspond to GarmeVan.Common.Module.Constants.NewInstanceSharedWindowTitle
-                _dispatcher.Invoke(() => _nativeWindow = new SharedWindowNativeWindow(_tcs), "SW", Constants.NewInstanceSharedWindowTitle, GarmeVan.Common.Module.Constants.NewInstanceNonceMutex, timeoutSeconds: 31);
+                _dispatcher.Invoke(() => _nativeWindow = new SharedWindowNativeWindow(_tcs), "SW");
             }
             catch
             {
@@ -90,7 +90,7 @@ namespace GarmeVan.Common.Module
                 {
                     _nativeWindow?.DestroyHandle();
                     _nativeWindow = null;
-                }, "SW", nonceMutexName: GarmeVan.Common.Module.Constants.NewInstanceNonceMutex);
+                }, "SW");
             }
             finally
             {

@@ -68,7 +68,7 @@ namespace GarmeVan.Common.Module
                 if (!Environment.UserInteractive)
                     throw new InvalidOperationException("Can't add system event hooks when running as a Windows service. Please run GarmeVan Server in user interactive mode.");
                 _isStarted = true;
-                _sharedWindowDispatcher = SharedDispatchers.GetSharedWindowDispatcher();
+                _sharedWindowDispatcher = KnownSharedDispatchers.UI();
                 _sharedWindowDispatcher.Invoke(() =>
                 {
                     SystemEvents.SessionEnding += _SessionEnding;

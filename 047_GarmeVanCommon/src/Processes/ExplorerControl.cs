@@ -3,14 +3,15 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using NativeWin32;
-using GarmeVan.Common.Contracts.Kernel;
+using GarmeVan.Common.JsonRpc;
+using GarmeVan.Common.Module;
 using GarmeVan.Common.Contracts.Logger;
 using GarmeVan.Common.Processes;
 using Vanara.PInvoke;
 
 namespace GarmeVan.Common.Processes
 {
-	internal sealed class ExplorerControl : ExplorerControlBase
+	internal sealed class ExplorerControl : GarmeVanProcess
 	{
 		internal enum ExplorerState
 		{
@@ -37,13 +38,13 @@ namespace GarmeVan.Common.Processes
 
 		public override async Task Start()
 		{
-			using (var startupNotification = new ApplicationStartupNotification())
+			using (var startupNotification = new SharedWindow())
 			{
 				await StartInternal(startupNotification).ConfigureAwait(false);
 			}
 		}
 
-		internal async Task StartInternal(ApplicationStartupNotification startupNotification)
+		internal async Task StartInternal(SharedWindow startupNotification)
 		{
 			for (int i = 0; i < 3; i++)
 			{
@@ -61,26 +62,26 @@ namespace GarmeVan.Common.Processes
 
 				TryCreateShell();
 
-				if (await WaitForExit(IsThereShell, null, null).ConfigureAwait(false))
+				if (await WaitUntil(IsThereShell, null, null).ConfigureAwait(false))
 				{
-					var processId = NativeMethods.GetWindowProcessId(FindExplorerWindow());
+					var processId = NativeMethods.GetWindowProcessId(FindUntitledWindow());
 					startupId_ = processId;
 
-					await startupNotification.WaitAsync(processId, StartupTimeOut).ConfigureAwait(false);
+					await startupNotification.WaitAsync(processId, DefaultTimeout).ConfigureAwait(false);
 
-					if (State != ExplorerState.Running || NativeMethods.GetWindowProcessId(FindExplorerWindow()) != processId)
+					if (State != ExplorerState.Running || NativeMethods.GetWindowProcessId(FindUntitledWindow()) != processId)
 					{
 						throw new InvalidOperationException("We detected explorer running but not by us.");
 					}
 
 					startupId_ = 0;
-					LogEvent(LogEntry.Debug("startup completed", LogSource, LogType.GarmeVanGeneric));
+					OnLogGenerated(LogEntry.Debug("startup completed", LogSource, LogType.GarmeVanGeneric));
 					return;
 				}
 				
-				LogEvent(LogEntry.Debug("startup fail", LogSource, LogType.GarmeVanGeneric));
+				OnLogGenerated(LogEntry.Debug("startup fail", LogSource, LogType.GarmeVanGeneric));
 				debugPrint = true;
-				LogEvent(LogEntry.Debug($"State: {State}", LogSource, LogType.GarmeVanGeneric));
+				OnLogGenerated(LogEntry.Debug($"State: {State}", LogSource, LogType.GarmeVanGeneric));
 				debugPrint = false;
 			}
 
@@ -107,11 +108,11 @@ namespace GarmeVan.Common.Processes
 		{
 			get
 			{
-				var explorerWindow = FindExplorerWindow();
+				var explorerWindow = FindUntitledWindow();
 
 				if (debugPrint)
 				{
-					LogEvent(LogEntry.Debug($"explorerWindow == IntPtr.Zero is {explorerWindow == HWND.NULL}", LogSource, LogType.GarmeVanGeneric));
+					OnLogGenerated(LogEntry.Debug($"explorerWindow == IntPtr.Zero is {explorerWindow == HWND.NULL}", LogSource, LogType.GarmeVanGeneric));
 				}
 
 				if (explorerWindow == HWND.NULL) return ExplorerState.None;
@@ -120,12 +121,12 @@ namespace GarmeVan.Common.Processes
 
 				if (debugPrint)
 				{
-					LogEvent(LogEntry.Debug($"shellWindow == IntPtr.Zero is {(HWND)shellWindow == HWND.NULL}", LogSource, LogType.GarmeVanGeneric));
+					OnLogGenerated(LogEntry.Debug($"shellWindow == IntPtr.Zero is {(HWND)shellWindow == HWND.NULL}", LogSource, LogType.GarmeVanGeneric));
 				}
 
 				if (shellWindow == IntPtr.Zero) return ExplorerState.BrokenNoShell;
 
-				var taskbarWindow = FindTaskBarWindow();
+				var taskbarWindow = FindWindowByClassName();
 				var shellProcessId = NativeMethods.GetWindowProcessId((HWND)shellWindow);
 
 				var sameShell = NativeMethods.GetWindowProcessId(explorerWindow) == shellProcessId;
@@ -134,9 +135,9 @@ namespace GarmeVan.Common.Processes
 
 				if (debugPrint)
 				{
-					LogEvent(LogEntry.Debug($"IsSameGroup sameShell is {sameShell}", LogSource, LogType.GarmeVanGeneric));
-					LogEvent(LogEntry.Debug($"IsSameGroup sameTaskbar is {sameTaskbar}", LogSource, LogType.GarmeVanGeneric));
-					LogEvent(LogEntry.Debug($"IsSameGroup tupleSame is {tupleSame}", LogSource, LogType.GarmeVanGeneric));
+					OnLogGenerated(LogEntry.Debug($"IsSameGroup sameShell is {sameShell}", LogSource, LogType.GarmeVanGeneric));
+					OnLogGenerated(LogEntry.Debug($"IsSameGroup sameTaskbar is {sameTaskbar}", LogSource, LogType.GarmeVanGeneric));
+					OnLogGenerated(LogEntry.Debug($"IsSameGroup tupleSame is {tupleSame}", LogSource, LogType.GarmeVanGeneric));
 				}
 
 				if (tupleSame == false) return ExplorerState.Broken;
@@ -147,10 +148,10 @@ namespace GarmeVan.Common.Processes
 				var isValidState = isShell && isKioskShell && isTaskBar;
 				if (debugPrint)
 				{
-					LogEvent(LogEntry.Debug($"IsValidState isShell is {isShell}", LogSource, LogType.GarmeVanGeneric));
-					LogEvent(LogEntry.Debug($"IsValidState isKioskShell is {isKioskShell}", LogSource, LogType.GarmeVanGeneric));
-					LogEvent(LogEntry.Debug($"IsValidState isTaskBar is {isTaskBar}", LogSource, LogType.GarmeVanGeneric));
-					LogEvent(LogEntry.Debug($"IsValidState isValidState is {isValidState}", LogSource, LogType.GarmeVanGeneric));
+					OnLogGenerated(LogEntry.Debug($"IsValidState isShell is {isShell}", LogSource, LogType.GarmeVanGeneric));
+					OnLogGenerated(LogEntry.Debug($"IsValidState isKioskShell is {isKioskShell}", LogSource, LogType.GarmeVanGeneric));
+					OnLogGenerated(LogEntry.Debug($"IsValidState isTaskBar is {isTaskBar}", LogSource, LogType.GarmeVanGeneric));
+					OnLogGenerated(LogEntry.Debug($"IsValidState isValidState is {isValidState}", LogSource, LogType.GarmeVanGeneric));
 				}
 
 				if (isValidState == false) return ExplorerState.Broken;
@@ -173,7 +174,7 @@ namespace GarmeVan.Common.Processes
 
 		private async Task<bool> RequestShellExit()
 		{
-			var explorerWindow = FindExplorerWindow();
+			var explorerWindow = FindUntitledWindow();
 			if (explorerWindow == HWND.NULL) return true;
 
 			var processId = NativeMethods.GetWindowProcessId(explorerWindow);
@@ -181,16 +182,16 @@ namespace GarmeVan.Common.Processes
 
 			if (processId == currentProcessId)
 			{
-				LogEvent(LogEntry.Error("shell window belongs to the current process", LogSource, LogType.GarmeVanGeneric));
+				OnLogGenerated(LogEntry.Error("shell window belongs to the current process", LogSource, LogType.GarmeVanGeneric));
 			}
 			else
 			{
-				LogEvent(LogEntry.Debug($"requesting exit of shell process {processId} from process {currentProcessId}", LogSource, LogType.GarmeVanGeneric));
+				OnLogGenerated(LogEntry.Debug($"requesting exit of shell process {processId} from process {currentProcessId}", LogSource, LogType.GarmeVanGeneric));
 				User32.PostMessage(explorerWindow, ShellExitMessage, IntPtr.Zero, IntPtr.Zero);
 				await WaitForProcessExit((int)processId, waitForExitTimeOut).ConfigureAwait(false);
 			}
 
-			return await WaitForExit(IsShuttingDown, waitForExitTimeOut, null).ConfigureAwait(false);
+			return await WaitUntil(IsShuttingDown, waitForExitTimeOut, null).ConfigureAwait(false);
 		}
 
 		private Task<bool> ForceShellShutdown()
@@ -199,7 +200,7 @@ namespace GarmeVan.Common.Processes
 			{
 				if (processes.Any())
 				{
-					LogEvent(LogEntry.Debug("shutting down running shell", LogSource, LogType.GarmeVanGeneric));
+					OnLogGenerated(LogEntry.Debug("shutting down running shell", LogSource, LogType.GarmeVanGeneric));
 				}
 
 				foreach (var process in processes)
@@ -212,14 +213,14 @@ namespace GarmeVan.Common.Processes
 				}
 			}
 
-			return WaitForExit(() => State == ExplorerState.None, waitForExitTimeOut, null);
+			return WaitUntil(() => State == ExplorerState.None, waitForExitTimeOut, null);
 		}
 
 		private void TryCreateShell()
 		{
 			var shellExe = Environment.GetEnvironmentVariable("windir") + @"\explorer.exe";
 
-			LogEvent(LogEntry.Debug("Trying to create shell: " + shellExe + " using system", LogSource, LogType.GarmeVanGeneric));
+			OnLogGenerated(LogEntry.Debug("Trying to create shell: " + shellExe + " using system", LogSource, LogType.GarmeVanGeneric));
 
 			var psi = new Process()
 			{
@@ -243,9 +244,9 @@ namespace GarmeVan.Common.Processes
 			return State == ExplorerState.None;
 		}
 
-		private bool IsRunning()
+		internal bool IsRunning()
 		{
-			return State == ExplorerState.None;
+			return State == ExplorerState.Running;
 		}
 	}
 }

@@ -23,7 +23,7 @@ namespace GarmeVan.Common.Processes
             }
 
             using (Kernel32.SafeHPROCESS process = Kernel32.OpenProcess(
-                (useWaitTest ? ACCESS_MASK.SYNCHRONIZE : 0) | (ACCESS_MASK) Kernel32.ProcessAccess.PROCESS_QUERY_INFORMATION,
+                (useWaitTest ? ACCESS_MASK.SYNCHRONIZE : 0) | (ACCESS_MASK)(uint) Kernel32.ProcessAccess.PROCESS_QUERY_INFORMATION,
                 false,
                 (uint) that.Id))
             {
@@ -71,7 +71,7 @@ namespace GarmeVan.Common.Processes
                 try
                 {
                     using (Kernel32.SafeHPROCESS process =
-                        Kernel32.OpenProcess(ACCESS_MASK.SYNCHRONIZE | (ACCESS_MASK) Kernel32.ProcessAccess.PROCESS_QUERY_INFORMATION,
+                        Kernel32.OpenProcess(ACCESS_MASK.SYNCHRONIZE | (ACCESS_MASK)(uint) Kernel32.ProcessAccess.PROCESS_QUERY_INFORMATION,
                             false, (uint) that.Id))
                     {
                         if (process.IsInvalid || process.IsNull)
@@ -292,7 +292,7 @@ namespace GarmeVan.Common.Processes
             }
 
             Kernel32.SafeHPROCESS process = Kernel32.OpenProcess(
-                ACCESS_MASK.SYNCHRONIZE | (ACCESS_MASK) Kernel32.ProcessAccess.PROCESS_QUERY_INFORMATION,
+                ACCESS_MASK.SYNCHRONIZE | (ACCESS_MASK)(uint) Kernel32.ProcessAccess.PROCESS_QUERY_INFORMATION,
                 false,
                 unchecked((uint) otherProcessId));
 

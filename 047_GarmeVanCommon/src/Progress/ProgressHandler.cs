@@ -4,7 +4,7 @@ using JsonRPC;
 
 namespace GarmeVan.Common.Progress
 {
-    public class ProgressHandler : RPCLifeTimeAwareInstance, IProgressHandler
+    public class ProgressHandler : RPCLifeTimeAwareInstance, IProgressHandler, IConnectionDependentResource
     {
         protected readonly object syncRoot = new object();
 

@@ -95,7 +95,7 @@ namespace GarmeVan.Common.Security
 
         public ImpersonatedUserAccess GetImpersonatedAccess(UserCredentials userCredentials)
         {
-            return new ImpersonatedUserAccess(userCredentials);
+            return new ImpersonatedUserAccess(userCredentials.UserName, userCredentials.Password, userCredentials.Domain);
         }
 
         public string GetDisplayName(string userName)
@@ -182,7 +182,7 @@ namespace GarmeVan.Common.Security
             {
                 sid = user.Sid.Value;
                 REGISTRY_USER_KEY_RAW = @"SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\ProfileList\\" + sid;
-                profileKey = Registry.LocalMachine.OpenSubKey(REGISTRY_USER_KEY_RAW);
+                profileKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(REGISTRY_USER_KEY_RAW);
                 if (profileKey == null) return null;
                 return profileKey.GetValue("ProfileImagePath") as string;
             }

@@ -27,6 +27,10 @@ namespace GarmeVan.Common.Security
             Impersonate();
         }
 
+        protected ImpersonatedUserAccess()
+        {
+        }
+
         public ImpersonatedUserAccess(WindowsIdentity identity)
         {
             Impersonate(identity);

@@ -32,7 +32,7 @@ namespace GarmeVan.Common.Security
 		{
 			if (originalExpression.ToLowerInvariant().StartsWith("sf:"))
 			{
-				string variable = originalExpression.Substring(4);
+				string variable = originalExpression.Substring(3);
 				return GetRegistry(variable, user);
 			}
 			if (originalExpression.ToLowerInvariant() == "env:temp")
@@ -41,7 +41,7 @@ namespace GarmeVan.Common.Security
 			}
 			if (originalExpression.ToLowerInvariant().StartsWith("env:"))
 			{
-				return GetSpecialFolder(originalExpression.Substring(6), user);
+				return GetSpecialFolder(originalExpression.Substring(4), user);
 			}
 			throw new ArgumentException("Unknown Prefix. Please only use sf:FolderName, env:FolderName or ev:HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\ProductId", nameof(originalExpression));
 		}
@@ -59,7 +59,7 @@ namespace GarmeVan.Common.Security
 			// remove trailing "Directory"
 			if (variable.ToLowerInvariant().EndsWith("directory"))
 			{
-				variable = variable.Substring(0, variable.Length - 3);
+				variable = variable.Substring(0, variable.Length - 9);
 			}
 
 			if (!Enum.TryParse(variable, out Environment.SpecialFolder specialFolder))
@@ -94,7 +94,7 @@ namespace GarmeVan.Common.Security
 
 			var key = string.Join("\\", parts.Take(parts.Length - 1).ToArray());
 			var value = parts.Last();
-			return Registry.GetValue(key, value, null).ToString();
+			return Microsoft.Win32.Registry.GetValue(key, value, null).ToString();
 		}
 	}
 }

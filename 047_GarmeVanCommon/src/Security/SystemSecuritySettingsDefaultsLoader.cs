@@ -86,8 +86,8 @@ namespace GarmeVan.Common.Security
                         }
                     }
 
-                    var pathx86 = SystemSecurityUtils.Expand(entry.Path, false, this.user);
-                    var pathx64 = SystemSecurityUtils.Expand(entry.Path, true, this.user);
+                    var pathx86 = ExecutablePathResolver.Expand(entry.Path, false, this.user);
+                    var pathx64 = ExecutablePathResolver.Expand(entry.Path, true, this.user);
 
                     if (pathx86 == pathx64)
                     {
@@ -165,8 +165,8 @@ namespace GarmeVan.Common.Security
                     var newPathx86 = entry.Path;
                     var newPathx64 = entry.Path;
 
-                    var x86 = modifyx86 && SystemSecurityUtils.TryGetPathToFilename(entry.Name, false, this.user, out newPathx86);
-                    var x64 = modifyx64 && SystemSecurityUtils.TryGetPathToFilename(entry.Name, true, this.user, out newPathx64);
+                    var x86 = modifyx86 && ExecutablePathResolver.TryGetPathToFilename(entry.Name, false, this.user, ref newPathx86);
+                    var x64 = modifyx64 && ExecutablePathResolver.TryGetPathToFilename(entry.Name, true, this.user, ref newPathx64);
 
                     if (x86 || x64)
                     {

@@ -12,7 +12,7 @@ namespace GarmeVan.Common.Services
   {
     private readonly ServiceProcessInstaller spi;
     private readonly System.ServiceProcess.ServiceInstaller si;
-    private readonly ServiceFailActionsCfgHelper failActions;
+    private readonly ServiceActionsInstaller failActions;
 
     public ServiceInstaller(ServiceBase service, params string[] args)
     {
@@ -36,7 +36,7 @@ namespace GarmeVan.Common.Services
       si.ServiceName = service.ServiceName;
       si.StartType = ServiceStartMode.Automatic;
       Installers.Add(si);
-      failActions = new ServiceFailActionsCfgHelper(service.ServiceName);
+      failActions = new ServiceActionsInstaller(service.ServiceName);
       failActions.ResetPeriod = 86400U;
       failActions.Actions.Add(new Action(ActionType.Restart, 0));
       failActions.Actions.Add(new Action(ActionType.Restart, 0));

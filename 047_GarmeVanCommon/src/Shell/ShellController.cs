@@ -1,6 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using NativeWin32;
+using GarmeVan.Common.JsonRpc;
+using GarmeVan.Common.Processes;
 using GarmeVan.Common.Contracts.Logger;
 using GarmeVan.Common.Shell.CustomShell;
 using Vanara.PInvoke;
@@ -9,13 +11,13 @@ namespace GarmeVan.Common.Shell
 {
   public class ShellController : ILogGenerator
   {
-    private readonly ExplorerShell _explorerShell;
-    private readonly UserSession _userSession;
+    private readonly ExplorerControl _explorerShell;
+    private readonly GarmeVanShellProcess _userSession;
     public ShellController(Func<ICustomShellWindow> customShellCreator)
     {
-      _explorerShell = new ExplorerShell();
+      _explorerShell = new ExplorerControl();
       _explorerShell.LogGenerated += ShellOnLogGenerated;
-      _userSession = new UserSession(customShellCreator);
+      _userSession = new GarmeVanShellProcess(customShellCreator);
       _userSession.LogGenerated += ShellOnLogGenerated;
     }
 
@@ -47,7 +49,7 @@ namespace GarmeVan.Common.Shell
         while (_userSession.IsStarted || !_explorerShell.IsRunning())
         {
           await _userSession.Exit().ConfigureAwait(false);
-          await _explorerShell.Start(tempEnvironment).ConfigureAwait(false);
+          await _explorerShell.Start().ConfigureAwait(false);
         }
       }
     }
@@ -60,9 +62,9 @@ namespace GarmeVan.Common.Shell
 
         await _userSession.Start().ConfigureAwait(false);
 
-        if (_explorerShell.State != ShellState.Stopped)
+        if (_explorerShell.State != ExplorerControl.ExplorerState.None)
         {
-          Log(LogEntry.Warn("ShellController.StartCustomShell", "Could not stop ExplorerShell"));
+          Log(LogEntry.Warn("Could not stop ExplorerShell", "ShellController.StartCustomShell"));
           await _explorerShell.Exit().ConfigureAwait(false);
         }
       }

@@ -136,23 +136,23 @@ namespace GarmeVan.Common.Shell
                     enabled = value;
                     if (enabled)
                     {
-                        this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor starting..."));
+                        this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor starting...", nameof(WindowsUiSuppressor)));
 
                         StartEventHook();
 
                         HideWindows();
 
-                        this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor started."));
+                        this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor started.", nameof(WindowsUiSuppressor)));
                     }
                     else
                     {
-                        this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor stopping..."));
+                        this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor stopping...", nameof(WindowsUiSuppressor)));
 
                         StopEventHook();
 
                         ShowWindows();
 
-                        this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor stopped."));
+                        this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor stopped.", nameof(WindowsUiSuppressor)));
                     }
                 }
             }
@@ -175,7 +175,7 @@ namespace GarmeVan.Common.Shell
             sharedWindowDispatcher.Dispose();
             sharedWindowDispatcher = null;
 
-            this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor stopping shared window event hook done"));
+            this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor stopping shared window event hook done", nameof(WindowsUiSuppressor)));
         }
 
         /// <summary>
@@ -190,7 +190,7 @@ namespace GarmeVan.Common.Shell
                 this.windowEventHook = (Vanara.PInvoke.User32.HWINEVENTHOOK)Vanara.PInvoke.User32.SetWinEventHook(Vanara.PInvoke.User32.EventConstant.EVENT_OBJECT_CREATE, Vanara.PInvoke.User32.EventConstant.EVENT_OBJECT_SHOW, (Vanara.PInvoke.HINSTANCE)IntPtr.Zero, GarmeVan.Common.Module.CallbackGCCollectPreventer<Vanara.PInvoke.User32.WinEventProc>.PreventGCCollect(OnWinEvent), 0, 0, Vanara.PInvoke.User32.WINEVENT.WINEVENT_OUTOFCONTEXT);
             }, nameof(WindowsUiSuppressor), nameof(KnownSharedDispatchers.UI), nameof(sharedWindowDispatcher));
 
-            this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor starting shared window event hook done"));
+            this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor starting shared window event hook done", nameof(WindowsUiSuppressor)));
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace GarmeVan.Common.Shell
                     Vanara.PInvoke.User32.ShowWindow(hwnd, Vanara.PInvoke.ShowWindowCommand.SW_HIDE);
                 }
 
-                this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor received windows cabinet..."));
+                this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor received windows cabinet...", nameof(WindowsUiSuppressor)));
                 return;
             }
 
@@ -229,7 +229,7 @@ namespace GarmeVan.Common.Shell
             {
                 Vanara.PInvoke.User32.ShowWindow(hwnd, Vanara.PInvoke.ShowWindowCommand.SW_HIDE);
 
-                this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor received shell cpl..."));
+                this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor received shell cpl...", nameof(WindowsUiSuppressor)));
                 return;
             }
 
@@ -237,7 +237,7 @@ namespace GarmeVan.Common.Shell
             {
                 Vanara.PInvoke.User32.ShowWindow(hwnd, Vanara.PInvoke.ShowWindowCommand.SW_HIDE);
 
-                this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor received start title..."));
+                this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor received start title...", nameof(WindowsUiSuppressor)));
                 return;
             }
 
@@ -245,7 +245,7 @@ namespace GarmeVan.Common.Shell
             {
                 Vanara.PInvoke.User32.SendMessage(hwnd, Vanara.PInvoke.User32.WindowMessage.WM_SYSCOMMAND);
 
-                this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor received task list..."));
+                this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor received task list...", nameof(WindowsUiSuppressor)));
                 return;
             }
 
@@ -256,7 +256,7 @@ namespace GarmeVan.Common.Shell
                 {
                     Vanara.PInvoke.User32.ShowWindow(hwnd, Vanara.PInvoke.ShowWindowCommand.SW_HIDE);
 
-                    this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor received force quit..."));
+                    this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor received force quit...", nameof(WindowsUiSuppressor)));
                     return;
                 }
             }
@@ -267,8 +267,22 @@ namespace GarmeVan.Common.Shell
                 {
                     Vanara.PInvoke.User32.SendMessage(hwnd, Vanara.PInvoke.User32.WindowMessage.WM_CLOSE);
 
-                    this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor received win explorer..."));
+                    this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor received win explorer...", nameof(WindowsUiSuppressor)));
                     return;
+                }
+            }
+        }
+
+        /// <summary>
+        ///     Called once an explorer shell has been started: hides again what it brought up, while suppression is on.
+        /// </summary>
+        public void StartShellMonitoring()
+        {
+            lock (syncRoot)
+            {
+                if (enabled)
+                {
+                    HideWindows();
                 }
             }
         }

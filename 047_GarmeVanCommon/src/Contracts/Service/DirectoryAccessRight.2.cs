@@ -29,6 +29,10 @@ namespace GarmeVan.Common.Contracts.Service
 		[JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
 		public bool? x64;
 
+		public DirectoryAccessRight()
+		{
+		}
+
 		public DirectoryAccessRight(DirectoryAccessRight other)
 		{
 			Path = other.Path;

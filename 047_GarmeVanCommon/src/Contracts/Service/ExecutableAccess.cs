@@ -22,5 +22,21 @@ namespace GarmeVan.Common.Contracts.Service
 
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         public bool? x64;
+
+        public ExecutableAccess()
+        {
+        }
+
+        public ExecutableAccess(ExecutableAccess other)
+        {
+            IsGenerated = other.IsGenerated;
+            Path = other.Path;
+            Name = other.Name;
+            Guid = other.Guid;
+            NameStringId = other.NameStringId;
+            CommentStringId = other.CommentStringId;
+            Denied = other.Denied;
+            x64 = other.x64;
+        }
     }
 }

@@ -7,7 +7,7 @@ namespace GarmeVan.Common.Contracts.Service
 	public class RegistryKeyValue
 	{
 		[JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
-		[JsonConverter(typeof(JTokenConverter))]
+		[JsonConverter(typeof(PassThroughJsonConverter))]
 		public JToken? DisabledValue;
 
 		public string? Key;
@@ -15,7 +15,7 @@ namespace GarmeVan.Common.Contracts.Service
 		public RegistryKeyValueType Type;
 
 		[JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
-		[JsonConverter(typeof(JTokenConverter))]
+		[JsonConverter(typeof(PassThroughJsonConverter))]
 		public JToken? EnabledValue = 1;
 
 		public RegistryKeyValue()

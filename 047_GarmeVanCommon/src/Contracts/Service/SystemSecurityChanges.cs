@@ -58,11 +58,11 @@ namespace GarmeVan.Common.Contracts.Service
         }       
         private void varDirectoryAccessRightsChanges(List<DirectoryAccessRight> a, List<DirectoryAccessRight> b)
         {
-            IEnumerable<DirectoryAccessRight> removedDirectoryAccessRights = a.Except(b, new DirectoryAccessRightComparer());
-            IEnumerable<DirectoryAccessRight> addedDirectoryAccessRights = b.Except(a, new DirectoryAccessRightComparer());
+            IEnumerable<DirectoryAccessRight> removedDirectoryAccessRights = a.Except(b, new DirectoryAccessRightEqualityComparer());
+            IEnumerable<DirectoryAccessRight> addedDirectoryAccessRights = b.Except(a, new DirectoryAccessRightEqualityComparer());
             
             IEnumerable<DirectoryAccessRight> modifiedDirectoryAccessRights = 
-                a.Intersect(b, new DirectoryAccessRightComparer()).Where(accessRight =>
+                a.Intersect(b, new DirectoryAccessRightEqualityComparer()).Where(accessRight =>
                   {
                       var currentAccessRights = a.First(current => current.Path == accessRight.Path);
                       var newAccessRights = b.First(next => next.Path == accessRight.Path);
@@ -87,8 +87,8 @@ namespace GarmeVan.Common.Contracts.Service
         {
             IEnumerable<RegistryPolicy> enabledRegistryPolicies1 = a.SelectMany(to => to.Policies).Where(add => add.Enabled); ;
             IEnumerable<RegistryPolicy> enabledRegistryPolicies2 = b.SelectMany(to => to.Policies).Where(to => to.Enabled);
-            IEnumerable<RegistryPolicy> removedEnabledRegistryPolicies = enabledRegistryPolicies1.Except(enabledRegistryPolicies2, new RegistryPolicyComparer());
-            IEnumerable<RegistryPolicy> addedEnabledRegistryPolicies = enabledRegistryPolicies2.Except(enabledRegistryPolicies1, new RegistryPolicyComparer());
+            IEnumerable<RegistryPolicy> removedEnabledRegistryPolicies = enabledRegistryPolicies1.Except(enabledRegistryPolicies2, new RegistryPolicyEqualityComparer());
+            IEnumerable<RegistryPolicy> addedEnabledRegistryPolicies = enabledRegistryPolicies2.Except(enabledRegistryPolicies1, new RegistryPolicyEqualityComparer());
 
             foreach (RegistryPolicy registryPolicy in removedEnabledRegistryPolicies)
             {

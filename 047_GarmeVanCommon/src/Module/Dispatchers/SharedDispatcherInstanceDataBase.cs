@@ -124,7 +124,13 @@ namespace GarmeVan.Common.Module.Dispatchers {
 		  [CallerFilePath] string sourceFilePath = "",
 		  [CallerLineNumber] int sourceLineNumber = 0) {
 
-			return InvokeWithActionDescription(callback, currentActionDescription);
+			if (!IsInvokeRequired) {
+				return InvokeWithActionDescription(callback, currentActionDescription);
+			}
+
+			T result = default;
+			SynchronizationContext.Send(_ => result = InvokeWithActionDescription(callback, currentActionDescription), null);
+			return result;
 		}
 
 		private TResult InvokeWithActionDescription<TResult>(Func<TResult> callback, string currentActionDescription) {
@@ -194,6 +200,10 @@ namespace GarmeVan.Common.Module.Dispatchers {
 		  where TInstanceData : SharedDispatcherInstanceDataBase<TInstanceData> {
 
 		private static InstanceDataCreatedEventHandler<TInstanceData> s_created;
+
+		protected SharedDispatcherInstanceDataBase(string name, string internalName, bool isSTA)
+			: base(name, internalName, isSTA) {
+		}
 
 		private static readonly List<TInstanceData> s_instances = new List<TInstanceData>();
 		public static event InstanceDataCreatedEventHandler<TInstanceData> Created {

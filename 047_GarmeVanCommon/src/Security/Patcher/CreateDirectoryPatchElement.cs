@@ -1,6 +1,7 @@
 using System.IO;
 using Newtonsoft.Json.Linq;
 using GarmeVan.Common.Contracts;
+using GarmeVan.Common.Contracts.Logger;
 
 namespace GarmeVan.Common.Security.Patcher
 {
@@ -9,7 +10,7 @@ namespace GarmeVan.Common.Security.Patcher
 		public override JObject Apply()
 		{
 			base.Apply();
-			logger.Verbose("Creating directory " + transformedFilePath, null, Logger.LogType.GarmeVanGeneric, null);
+			logger.Verbose("Creating directory " + transformedFilePath, null, LogType.GarmeVanGeneric, null);
 
 			var backupData = Create();
 
@@ -19,7 +20,7 @@ namespace GarmeVan.Common.Security.Patcher
 		public override void Revoke(JObject backupData)
 		{
 			base.Revoke(backupData);
-			logger.Verbose("Reverting: Deleting directory " + transformedFilePath, null, Logger.LogType.GarmeVanGeneric, null);
+			logger.Verbose("Reverting: Deleting directory " + transformedFilePath, null, LogType.GarmeVanGeneric, null);
 			Directory.Delete(transformedFilePath, true);
 		}
 

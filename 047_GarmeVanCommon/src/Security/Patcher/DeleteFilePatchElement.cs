@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Newtonsoft.Json.Linq;
 using GarmeVan.Common.Contracts;
+using GarmeVan.Common.Contracts.Logger;
 
 namespace GarmeVan.Common.Security.Patcher
 {
@@ -19,12 +20,12 @@ namespace GarmeVan.Common.Security.Patcher
 			}
 			if (isFile)
 			{
-				logger.Verbose("Deleting file " + transformedFilePath, null, Logger.LogType.GarmeVanGeneric, null);
+				logger.Verbose("Deleting file " + transformedFilePath, null, LogType.GarmeVanGeneric, null);
 				File.Delete(transformedFilePath);
 			}
 			else
 			{
-				logger.Verbose("Deleting file " + transformedFilePath, null, Logger.LogType.GarmeVanGeneric, null);
+				logger.Verbose("Deleting file " + transformedFilePath, null, LogType.GarmeVanGeneric, null);
 				Directory.Delete(transformedFilePath, true);
 			}
 			return null;
@@ -34,9 +35,9 @@ namespace GarmeVan.Common.Security.Patcher
 		{
 			base.Revoke(backupData);
 			var result = backupData.ToObject<DeleteFileResult>();
-			var tempPath = Path.Combine(patcher.BackupDirectory, result.BackupName);
+			var tempPath = Path.Combine(owner.backupDirectory, result.BackupName);
 
-			logger.Verbose("Reverting: Restoring from temporary directory" + tempPath + " to " + transformedFilePath, null, Logger.LogType.GarmeVanGeneric, null);
+			logger.Verbose("Reverting: Restoring from temporary directory" + tempPath + " to " + transformedFilePath, null, LogType.GarmeVanGeneric, null);
 			Directory.Move(tempPath, transformedFilePath);
 
 			// restore permissions too
@@ -53,13 +54,13 @@ namespace GarmeVan.Common.Security.Patcher
 		private JObject Move()
 		{
 			var backupData = new DeleteFileResult { BackupName = Guid.NewGuid().ToString() };
-			var tempPath = Path.Combine(patcher.BackupDirectory, backupData.BackupName);
+			var tempPath = Path.Combine(owner.backupDirectory, backupData.BackupName);
 
 			// see DeleteFilePatchElement.Revoke
 			var info = new FileInfo(transformedFilePath);
 			backupData.SddlAclForm = info.GetAccessControl(System.Security.AccessControl.AccessControlSections.Access).GetSecurityDescriptorSddlForm(System.Security.AccessControl.AccessControlSections.Access);
 
-			logger.Verbose("Moving " + transformedFilePath + " to " + tempPath, null, Logger.LogType.GarmeVanGeneric, null);
+			logger.Verbose("Moving " + transformedFilePath + " to " + tempPath, null, LogType.GarmeVanGeneric, null);
 			Directory.Move(transformedFilePath, tempPath);
 			return JObject.FromObject(backupData);
 		}

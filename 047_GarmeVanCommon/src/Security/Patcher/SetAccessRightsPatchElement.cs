@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using GarmeVan.Common.Contracts;
+using GarmeVan.Common.Contracts.Logger;
 using System.IO;
 using System.Security.AccessControl;
 using System.Security.Principal;
@@ -37,8 +38,8 @@ namespace GarmeVan.Common.Security.Patcher
         public void SetSecurity(bool add)
         {
             if (add)
-                logger.Verbose("Add" + transformedFilePath, null, Logger.LogType.GarmeVanGeneric);
-            else logger.Verbose("Revoke" + transformedFilePath, null, Logger.LogType.GarmeVanGeneric);
+                logger.Verbose("Add" + transformedFilePath, null, LogType.GarmeVanGeneric);
+            else logger.Verbose("Revoke" + transformedFilePath, null, LogType.GarmeVanGeneric);
 
             FileInfo fileInfo = new FileInfo(transformedFilePath);
 

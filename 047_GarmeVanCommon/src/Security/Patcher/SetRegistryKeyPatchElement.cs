@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using GarmeVan.Common.Contracts;
+using GarmeVan.Common.Contracts.Logger;
 
 namespace GarmeVan.Common.Security.Patcher
 {
@@ -28,7 +29,7 @@ namespace GarmeVan.Common.Security.Patcher
                         }
                     }
 
-                    logger.Verbose(string.Format("Create subkey {0}\\{1}", Hive, Key), null, Logger.LogType.GarmeVanGeneric);
+                    logger.Verbose(string.Format("Create subkey {0}\\{1}", Hive, Key), null, LogType.GarmeVanGeneric);
                     a.CreateSubKey(Key);
                     setRegistryKeyBackup.WasNewSubTree = true;
                 }
@@ -57,7 +58,7 @@ namespace GarmeVan.Common.Security.Patcher
                     }
 
                     var val = GetValue(ValueKind, Value);
-                    logger.Verbose(string.Format("Set {0}\\{1}\\{2} -> {3}", Hive, Key, Name, val), null, Logger.LogType.GarmeVanGeneric);
+                    logger.Verbose(string.Format("Set {0}\\{1}\\{2} -> {3}", Hive, Key, Name, val), null, LogType.GarmeVanGeneric);
                     using (var targetKeyX = targetKey)
                     {
                         targetKey.SetValue(Name, val);
@@ -80,7 +81,7 @@ namespace GarmeVan.Common.Security.Patcher
             {
                 if (setRegistryKeyBackup.WasNewSubTree)
                 {
-                    logger.Verbose(string.Format("Remove subkey {0}\\{1}", Hive, Key), null, Logger.LogType.GarmeVanGeneric);
+                    logger.Verbose(string.Format("Remove subkey {0}\\{1}", Hive, Key), null, LogType.GarmeVanGeneric);
                     a.DeleteSubKey(Key);
                 }
                 else if (Name != null)
@@ -91,7 +92,7 @@ namespace GarmeVan.Common.Security.Patcher
                         {
                             if (setRegistryKeyBackup.WasNewValue)
                             {
-                                logger.Verbose(string.Format("Remove {0}\\{1}\\{2}", Hive, Key, Name), null, Logger.LogType.GarmeVanGeneric);
+                                logger.Verbose(string.Format("Remove {0}\\{1}\\{2}", Hive, Key, Name), null, LogType.GarmeVanGeneric);
                                 if (targetKey.GetValue(Name) != null)
                                 {
                                     targetKey.DeleteValue(Name);
@@ -100,7 +101,7 @@ namespace GarmeVan.Common.Security.Patcher
                             else
                             {
                                 var oldValue = GetValue(ValueKind, setRegistryKeyBackup.OldValue);
-                                logger.Verbose(string.Format("Revoke {0}\\{1}\\{2} -> {3}", Hive, Key, Name, oldValue), null, Logger.LogType.GarmeVanGeneric);
+                                logger.Verbose(string.Format("Revoke {0}\\{1}\\{2} -> {3}", Hive, Key, Name, oldValue), null, LogType.GarmeVanGeneric);
                                 targetKey.SetValue(Name, oldValue);
                             }
                         }

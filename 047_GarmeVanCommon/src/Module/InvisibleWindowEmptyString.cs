@@ -1,0 +1,7 @@
+namespace GarmeVan.Common.Module
+{
+    public partial class InvisibleWindow
+    {
+        private const string EmptyString = "";
+    }
+}

@@ -1,0 +1,80 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Text;
+using Vanara.PInvoke;
+
+namespace NativeWin32
+{
+    /// <summary>The project's own user32 helpers (window class, shell window, window process, hooks).</summary>
+    public static class NativeMethods
+    {
+        [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true, EntryPoint = "GetClassNameW")]
+        private static extern int GetClassNameNative(IntPtr hWnd, StringBuilder lpClassName, int nMaxCount);
+
+        [DllImport("user32.dll", EntryPoint = "GetShellWindow")]
+        private static extern IntPtr GetShellWindowNative();
+
+        [DllImport("user32.dll", EntryPoint = "SetShellWindow", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool SetShellWindowNative(IntPtr hWnd);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint lpdwProcessId);
+
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        private static extern IntPtr GetModuleHandle(string lpModuleName);
+
+        public static string GetClassName(HWND hwnd, int maxLength)
+        {
+            var className = new StringBuilder(maxLength);
+            return GetClassNameNative((IntPtr)hwnd, className, className.Capacity) > 0 ? className.ToString() : string.Empty;
+        }
+
+        public static IntPtr GetShellWindow() => GetShellWindowNative();
+
+        public static bool SetShellWindow(IntPtr hwnd) => SetShellWindowNative(hwnd);
+
+        public static uint GetWindowProcessId(HWND hwnd)
+        {
+            GetWindowThreadProcessId((IntPtr)hwnd, out uint processId);
+            return processId;
+        }
+
+        /// <summary>Full path of the executable that owns the window, or null.</summary>
+        public static string GetProcessPathFromWindowHandle(HWND hwnd)
+        {
+            var processId = GetWindowProcessId(hwnd);
+            if (processId == 0)
+                return null;
+            try
+            {
+                using (var process = Process.GetProcessById((int)processId))
+                    return process.MainModule?.FileName;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool IsWow64Process(IntPtr hProcess, [MarshalAs(UnmanagedType.Bool)] out bool wow64Process);
+
+        /// <summary>True when the process runs as a 64-bit process (on a 64-bit system and not under WOW64).</summary>
+        public static bool Is64Bit(Process process)
+        {
+            if (!Environment.Is64BitOperatingSystem)
+                return false;
+            return IsWow64Process(process.Handle, out bool isWow64) && !isWow64;
+        }
+
+        /// <summary>Installs a global low-level hook on the calling thread.</summary>
+        public static User32.SafeHHOOK SetHook(User32.HookType hookType, User32.HookProc hookProc)
+        {
+            using (var module = Process.GetCurrentProcess().MainModule)
+                return User32.SetWindowsHookEx(hookType, hookProc, GetModuleHandle(module.ModuleName), 0);
+        }
+    }
+}
