@@ -53,7 +53,9 @@ namespace GarmeVan.Common.MiniDump
 
                 var md = new MINIDUMP_EXCEPTION_INFORMATION() { ThreadId = threadId, ExceptionPointers = exceptionPointers, ClientPointers = true };
 
-                DbgHelp.MiniDumpWriteDump((HPROCESS)processHandle, processId, (HFILE)fs.SafeFileHandle.DangerousGetHandle(), DbgHelp.MINIDUMP_TYPE.MiniDumpWithFullMemory, ref md, IntPtr.Zero, IntPtr.Zero);
+                // the caller's handle is its own pseudo handle: open the process by its id here
+                using (var process = Process.GetProcessById((int)processId))
+                    DbgHelp.MiniDumpWriteDump((HPROCESS)process.Handle, processId, (HFILE)fs.SafeFileHandle.DangerousGetHandle(), DbgHelp.MINIDUMP_TYPE.MiniDumpWithFullMemory, ref md, IntPtr.Zero, IntPtr.Zero);
             }
         }
 
@@ -223,7 +225,7 @@ namespace GarmeVan.Common.MiniDump
                     if (!(getAllowToCreateProcessDumps?.Invoke() ?? false))
                         return;
 
-                    using (JsonRPC.MessageClient messageClient = JsonRPC.Windows.NetPipes.NetPipeClient.MessageClient("<service-pipe-server>", "<service-pipe-name>"))
+                    using (JsonRPC.MessageClient messageClient = JsonRPC.Windows.NetPipes.NetPipeClient.MessageClient(Module.MessageServerNames.Service, nameof(MiniDumpHelper)))
                     {
                         if (!messageClient.Start(int.MaxValue, true))
                             return;

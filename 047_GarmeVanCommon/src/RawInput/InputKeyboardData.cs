@@ -32,6 +32,10 @@ namespace GarmeVan.Common.RawInput
 
         #region Constructor
 
+        public InputKeyboardData()
+        {
+        }
+
         public InputKeyboardData(RawInputKeyboardData data)
         {
             ScanCode = data.Keyboard.ScanCode;

@@ -8,6 +8,10 @@ namespace GarmeVan.Common.RawInput
     public class InputMouseData
     {
         #region Constructor
+        public InputMouseData()
+        {
+        }
+
         public InputMouseData(RawInputMouseData data)
         {
             Flags = (MouseFlags)data.Mouse.Flags;

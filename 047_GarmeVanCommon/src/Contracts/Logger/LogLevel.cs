@@ -7,6 +7,18 @@ namespace GarmeVan.Common.Contracts.Logger
         Info = 20,
         Warning = 30,
         Error = 40,
-        ShouldNotHappen = 50
+        ShouldNotHappen = 50,
+
+        // Names other parts use for the same levels (004, 006, 008, 039).
+        Trace = Verbose,
+        Information = Info,
+        Warn = Warning,
+        Critical = ShouldNotHappen,
+        Fatal = ShouldNotHappen,
+        LOG_DEBUG = Debug,
+        LOG_INFORMATION = Info,
+        LOG_NOTICE = 25,
+        LOG_WARNING = Warning,
+        LOG_ERR = Error
     }
 }

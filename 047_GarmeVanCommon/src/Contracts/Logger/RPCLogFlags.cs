@@ -9,6 +9,9 @@ namespace GarmeVan.Common.Contracts.Logger
         NotAuthorized = 1,
         ConnectionState = 2,
         Messages = 4,
+        RpcCalls = 8,
+        Errors = 16,
+        RPC_Outgoing_Notifications = 32,
         AllConnectionRelated = NotAuthorized | ConnectionState,
         All = NotAuthorized | ConnectionState | Messages
     }

@@ -9,7 +9,7 @@ namespace GarmeVan.Common.Contracts.Service
     public interface IGarmeVanServiceProcesses : IProcessInfoResolver
     {
         [RPC]
-        ProcessInfo GetProcessInfo(uint processId);
+        JsonRPC.Windows.NetPipes.Authorization.ProcessInfo GetProcessInfo(uint processId);
 
         [RPC]
         Task WaitForProcessExitAsync(uint processId);
