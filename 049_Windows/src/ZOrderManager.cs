@@ -193,7 +193,7 @@ sealed class ZOrderManager : ZOrderWorker
     }
 
     /// <inheritdoc />
-    protected override void OnPerformIteration()
+    protected override void ProcessChanges()
     {
         bool hasManyChanges;
         lock (syncLock)
@@ -229,7 +229,7 @@ sealed class ZOrderManager : ZOrderWorker
     /// </param>
     private void ScanWindows(bool generateDebugInformation)
     {
-        _enumerationResult = EnumerateWindows(owner, new EnumerateWindowOptions
+        _enumerationResult = owner.EnumerateWindows(new EnumerateWindowOptions
         {
             Direction = EnumerationDirection.TopToBottom,
             IncludeIME = false,
@@ -583,11 +583,11 @@ sealed class ZOrderManager : ZOrderWorker
         EnumerationResult er;
         if (_enumerationResult != null)
         {
-            er = EnumerateWindows(owner, _enumerationResult.Windows, options);
+            er = owner.EnumerateWindows(_enumerationResult.Windows, options);
         }
         else
         {
-            er = EnumerateWindows(owner, options);
+            er = owner.EnumerateWindows(options);
         }
 
         er.Windows.Reverse();

@@ -215,6 +215,7 @@ namespace Vanara.PInvoke
             WM_NCACTIVATE = 0x0086,
             WM_ACTIVATE = 0x0006,
             WM_SYSCOMMAND = 0x0112,
+            WM_COMMAND = 0x0111,
         }
 
         public enum HookType
@@ -227,12 +228,20 @@ namespace Vanara.PInvoke
         public enum WindowStyles : uint
         {
             WS_POPUP = 0x80000000,
+            WS_CHILD = 0x40000000,
         }
 
         [Flags]
         public enum WindowStylesEx : uint
         {
             WS_EX_TOOLWINDOW = 0x00000080,
+            WS_EX_DLGMODALFRAME = 0x00000001,
+            WS_EX_TOPMOST = 0x00000008,
+            WS_EX_WINDOWEDGE = 0x00000100,
+            WS_EX_CLIENTEDGE = 0x00000200,
+            WS_EX_APPWINDOW = 0x00040000,
+            WS_EX_NOACTIVATE = 0x08000000,
+            WS_EX_OVERLAPPEDWINDOW = WS_EX_WINDOWEDGE | WS_EX_CLIENTEDGE,
         }
 
         [Flags]
@@ -255,11 +264,16 @@ namespace Vanara.PInvoke
             SWP_NOSIZE = 0x0001,
             SWP_NOMOVE = 0x0002,
             SWP_NOACTIVATE = 0x0010,
+            SWP_NOZORDER = 0x0004,
+            SWP_NOREDRAW = 0x0008,
+            SWP_NOOWNERZORDER = 0x0200,
+            SWP_ASYNCWINDOWPOS = 0x4000,
         }
 
         public enum GetWindowCmd : uint
         {
             GW_HWNDPREV = 3,
+            GW_OWNER = 4,
         }
 
         public enum MessageFilterExAction : uint
@@ -284,6 +298,14 @@ namespace Vanara.PInvoke
         {
             EVENT_OBJECT_CREATE = 0x8000,
             EVENT_OBJECT_SHOW = 0x8002,
+            EVENT_SYSTEM_FOREGROUND = 0x0003,
+            EVENT_SYSTEM_MOVESIZEEND = 0x000B,
+            EVENT_SYSTEM_MINIMIZESTART = 0x0016,
+            EVENT_SYSTEM_MINIMIZEEND = 0x0017,
+            EVENT_OBJECT_DESTROY = 0x8001,
+            EVENT_OBJECT_HIDE = 0x8003,
+            EVENT_OBJECT_LOCATIONCHANGE = 0x800B,
+            EVENT_OBJECT_NAMECHANGE = 0x800C,
         }
 
         public enum ObjectIdentifier

@@ -14,7 +14,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Vanara.PInvoke;
 using NativeWin32;
-using NativeWin32 = NativeWin32.NativeMethods;
 using GarmeVan.Common.Module;
 using GarmeVan.Windows.ZOrder;
 
@@ -77,7 +76,7 @@ namespace GarmeVan.Windows
             _hwnd = handle;
             _isDestroyed = !Vanara.PInvoke.User32.IsWindow(handle);
             _handle = handle.DangerousGetHandle().ToInt64();
-            _class = NativeWin32.GetClassName(Hwnd);
+            _class = NativeMethods.GetClassName(Hwnd);
 
             RefreshCache();
             CheckIsChromiumPopup();
@@ -140,7 +139,7 @@ namespace GarmeVan.Windows
                 {
                     if (_modulePath == null)
                     {
-                        _modulePath = NativeWin32.GetProcessPathFromWindowHandle(Hwnd);
+                        _modulePath = NativeMethods.GetProcessPathFromWindowHandle(Hwnd);
                     }
                 }
 
@@ -501,7 +500,7 @@ namespace GarmeVan.Windows
             get
             {
                 var currentThreadId = Kernel32.GetCurrentThreadId();
-                var threadIdTargetWindow = NativeWin32.GetWindowThreadId(Hwnd);
+                var threadIdTargetWindow = NativeMethods.GetWindowThreadId(Hwnd);
 
                 _ = Vanara.PInvoke.User32.AttachThreadInput(currentThreadId, threadIdTargetWindow, true);
                 var focusHandle = Vanara.PInvoke.User32.GetFocus();
@@ -517,7 +516,7 @@ namespace GarmeVan.Windows
             {
                 var result = new List<WindowProperty>();
 
-                _ = NativeWin32.EnumPropsEx(Hwnd.DangerousGetHandle(), (hwnd, _propNamePtr, dataHandle, lParam) =>
+                _ = NativeMethods.EnumPropsEx(Hwnd.DangerousGetHandle(), (hwnd, _propNamePtr, dataHandle, lParam) =>
                 {
                     var propName = Marshal.PtrToStringAnsi(_propNamePtr);
                     if (propName == null)
@@ -543,11 +542,11 @@ namespace GarmeVan.Windows
         {
             if (property.IsWide)
             {
-                _ = NativeWin32.SetPropW(Hwnd.DangerousGetHandle(), property.Name, property.Value);
+                _ = NativeMethods.SetPropW(Hwnd.DangerousGetHandle(), property.Name, property.Value);
             }
             else
             {
-                _ = NativeWin32.SetPropA(Hwnd.DangerousGetHandle(), property.Name, property.Value);
+                _ = NativeMethods.SetPropA(Hwnd.DangerousGetHandle(), property.Name, property.Value);
             }
         }
 
@@ -555,11 +554,11 @@ namespace GarmeVan.Windows
         {
             if (property.IsWide)
             {
-                _ = NativeWin32.RemovePropW(Hwnd.DangerousGetHandle(), property.Name);
+                _ = NativeMethods.RemovePropW(Hwnd.DangerousGetHandle(), property.Name);
             }
             else
             {
-                _ = NativeWin32.RemovePropA(Hwnd.DangerousGetHandle(), property.Name);
+                _ = NativeMethods.RemovePropA(Hwnd.DangerousGetHandle(), property.Name);
             }
         }
 
@@ -834,26 +833,26 @@ namespace GarmeVan.Windows
 
         public void Activate()
         {
-            if (NativeWin32.GetWindowPlacement(Hwnd).showCmd == ShowWindowCommand.SW_SHOWMINIMIZED && IsMinimized && !IsMaximized)
+            if (NativeMethods.GetWindowPlacement(Hwnd).showCmd == ShowWindowCommand.SW_SHOWMINIMIZED && IsMinimized && !IsMaximized)
             {
                 _ = Vanara.PInvoke.User32.ShowWindowAsync(Hwnd, Vanara.PInvoke.ShowWindowCommand.SW_RESTORE);
             }
 
             var hwnd = Hwnd;
-            _ = Task.Run(() => NativeWin32.SetForegroundWindowForce(hwnd, true));
+            _ = Task.Run(() => NativeMethods.SetForegroundWindowForce(hwnd, true));
         }
 
         public void Restore() => Vanara.PInvoke.User32.ShowWindowAsync(Hwnd, Vanara.PInvoke.ShowWindowCommand.SW_RESTORE);
 
         public void BringToTop() => Vanara.PInvoke.User32.SetWindowPos(Hwnd, Vanara.PInvoke.HWND.HWND_TOP, 0, 0, 0, 0, Vanara.PInvoke.User32.SetWindowPosFlags.SWP_ASYNCWINDOWPOS | Vanara.PInvoke.User32.SetWindowPosFlags.SWP_NOACTIVATE | Vanara.PInvoke.User32.SetWindowPosFlags.SWP_NOSIZE | Vanara.PInvoke.User32.SetWindowPosFlags.SWP_NOMOVE);
 
-        public void Flash() => _ = NativeWin32.FlashWindowEx(Hwnd);
+        public void Flash() => _ = NativeMethods.FlashWindowEx(Hwnd);
 
         public void SetForegroundWindow()
         {
             lock (_setForegroundWindowLock)
             {
-                NativeWin32.SetForegroundWindowForce(Hwnd, true);
+                NativeMethods.SetForegroundWindowForce(Hwnd, true);
             }
         }
 
@@ -942,7 +941,7 @@ namespace GarmeVan.Windows
                     return string.Empty;
                 }
 
-                return NativeWin32.GetProcessPathFromWindowHandle(UwpWindowHandle);
+                return NativeMethods.GetProcessPathFromWindowHandle(UwpWindowHandle);
             }
         }
         public Image ExtractWindowIcon()
@@ -951,7 +950,7 @@ namespace GarmeVan.Windows
             {
                 if (UwpWindowHandle != IntPtr.Zero && IsUwpWindow)
                 {
-                    var uwpLogofilePath = UwpLogoExtractor.GetLogoFilePathFromPackageLocation(Path.GetDirectoryName(NativeWin32.GetProcessPathFromWindowHandle(UwpWindowHandle)), 32, false);
+                    var uwpLogofilePath = UwpLogoExtractor.GetLogoFilePathFromPackageLocation(Path.GetDirectoryName(NativeMethods.GetProcessPathFromWindowHandle(UwpWindowHandle)), 32, false);
                     if (!string.IsNullOrWhiteSpace(uwpLogofilePath))
                     {
                         var bm = Image.FromFile(uwpLogofilePath);
@@ -1236,7 +1235,7 @@ namespace GarmeVan.Windows
                     _ = Vanara.PInvoke.User32.SetWindowPos(Hwnd, HWND.HWND_NOTOPMOST, 0, 0, 0, 0, User32.SetWindowPosFlags.SWP_NOACTIVATE | User32.SetWindowPosFlags.SWP_NOMOVE | User32.SetWindowPosFlags.SWP_NOSIZE);
                 }
 
-                NativeWin32.SetForegroundWindowForce(Hwnd, true);
+                NativeMethods.SetForegroundWindowForce(Hwnd, true);
             });
         }
 

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Vanara.PInvoke;
-using GarmeVan.Common.Util;
 
 namespace GarmeVan.Windows.ZOrder
 {
