@@ -45,4 +45,9 @@ namespace GarmeVan.Watchdog
     {
         void RegisterOnExited(Process process, Action callback, bool checkHasExited);
     }
+
+    public interface IProcessHelper : IProcessHelperStartElevatedProcess, IProcessHelperTerminate, IProcessHelperGetModulePath, IProcessHelperFindChildProcesses,
+        IProcessHelperHasExited, IProcessHelperNewProcessDetected, IProcessHelperLifetimeLink, IProcessHelperRegisterOnExited
+    {
+    }
 }

@@ -238,7 +238,7 @@ namespace GarmeVan.Watchdog
         {
             lock (syncRoot)
             {
-                var component = new PingableComponent(this, description);
+                var component = new PingableComponent(this, () => description);
                 if (pingReceived != null)
                     component.PingReceived += pingReceived;
                 components.Add(component);

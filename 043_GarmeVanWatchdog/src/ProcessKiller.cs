@@ -58,7 +58,7 @@ namespace GarmeVan.Watchdog
 
         private static bool RespondCloseMessageHwnd(Process p, ProcessKillerConfig config)
         {
-            if (config.Methods == ProcessKillerMethods.None)
+            if (config.Methods == ProcessKillerMethods.KillProcess)
             {
                 ForceProcessStopMessage(new Process[] { p }, config, false);
                 return true;

@@ -40,7 +40,7 @@ namespace GarmeVan.Watchdog
             {
                 if(_disposed)
                     throw new ObjectDisposedException(nameof(ProcessRespondingWatcher));
-                if (_pingTcs != null)
+                if (_pingTcs != null && !_pingTcs.Task.IsCompleted)
                     return _pingTcs.Task;
                 _pingTcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             }

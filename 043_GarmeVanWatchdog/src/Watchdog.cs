@@ -634,7 +634,7 @@ namespace GarmeVan.Watchdog
                 }
 
                 // Ping Handler
-                if (config.PingBehavior.PingType != PingType.NoPing)
+                if (config.PingBehavior.PingType != PingType.None)
                 {
                     // erzeuge Pinger
                     pinger = new Pinger(null, true);
@@ -857,7 +857,7 @@ namespace GarmeVan.Watchdog
                         ProcessKiller.KillProcesses(processes.ToArray(), new ProcessKillerConfig
                         {
                             TimeToWaitForExit = TimeSpan.FromSeconds(Config.ExitBehavior.TimeToWaitForExitInSeconds),
-                            Methods = isElevated ? ProcessKillerMethods.None : ProcessKillerMethods.All,
+                            Methods = isElevated ? ProcessKillerMethods.KillProcess : ProcessKillerMethods.All,
                             CheckProcessIsRunning = !isElevated,
                             OnProcessDidNotCloseVoluntarily = OnBeforeFinalProcessKill,
                             ProcessHelpers = this.ProcessHelpers
@@ -930,7 +930,7 @@ namespace GarmeVan.Watchdog
             {
                 startDelayed = false;
 
-                uint pId = UWPLauncher.LaunchApp(config.Process.UwpFullPackageName, config.Process.Arguments, NativeUWPMethods.UWPPackageIdentifierType.PackageFullName, null, OnUwpLauncherLog);
+                uint pId = UWPLauncher.LaunchApp(config.Process.UwpFullPackageName, config.Process.Arguments, NativeUWPMethods.UWPPackageIdentifierType.FullPackageName, null, OnUwpLauncherLog);
 
                 try
                 {
@@ -1139,12 +1139,21 @@ namespace GarmeVan.Watchdog
             {
                 var restartBehavior = Config.ExitBehavior.RestartBehavior;
                 var isCancel = true;
-                if (kioskProcess != null && kioskProcess.ExitCode >= 0)
+                int? exitCode = null;
+                try
+                {
+                    exitCode = kioskProcess?.ExitCode;
+                }
+                catch
+                {
+                }
+
+                if (exitCode >= 0)
                 {
                     isCancel = restartBehavior.HandleEveryExitAsFailure;
                 }
 
-                var processExitedEventArgs = new WatchdogProcessExitedEventArgs(true, isCancel, kioskProcess?.ExitCode, this);
+                var processExitedEventArgs = new WatchdogProcessExitedEventArgs(true, isCancel, exitCode, this);
 
                 var logStringBuilder = new StringBuilder();
 

@@ -128,7 +128,7 @@ namespace GarmeVan.Watchdog.ProcessWatcher
                     ProcessHelpers.RegisterOnExited.RegisterOnExited(process, () =>
                     {
                         taskCompletionSource.TrySetResult(null);
-                    }, withoutRegistration: true);
+                    }, checkHasExited: true);
                     await taskCompletionSource.Task.ConfigureAwait(false);
                 }
                 catch

@@ -1,0 +1,14 @@
+using System.Globalization;
+
+namespace GarmeVan.Watchdog
+{
+    // Hidden-string helper: the texts are hidden from the reader and not in the repo. This returns a
+    // stand-in token made from the id (invariant text); it decodes nothing.
+    internal static class StringResources
+    {
+        public static string GetString(int id)
+        {
+            return id.ToString(CultureInfo.InvariantCulture);
+        }
+    }
+}
