@@ -26,18 +26,19 @@ namespace JsonRPC
 
                 foreach(var type in types)
                 {
-                    if (typeof(IAuxiliaryModule).IsAssignableFrom(type)
-                        && !type.IsInterface && !type.IsAbstract)
+                    try
                     {
-                        try
+                        if (typeof(IAuxiliaryModule).IsAssignableFrom(type)
+                            && !type.IsInterface && !type.IsAbstract)
                         {
                             var instance = (IAuxiliaryModule)Activator.CreateInstance(type);
 
                             modules.Add(instance);
                         }
-                        catch
-                        {
-                        }
+                    }
+                    catch
+                    {
+                        // a type whose dependencies can't be loaded here is no module
                     }
                 }
             }

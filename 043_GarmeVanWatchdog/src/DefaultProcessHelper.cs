@@ -37,7 +37,7 @@ namespace GarmeVan.Watchdog
             {
                 return process.CheckHasExited();
             }
-            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+            catch (Exception e) when (e.GetBaseException() is DllNotFoundException || e.GetBaseException() is EntryPointNotFoundException)
             {
                 // kernel32 is absent (not Windows): the Process object answers.
                 return process.HasExited;
