@@ -50,6 +50,7 @@ namespace GarmeVan.Watchdog
                 {
                     while (!_cts.IsCancellationRequested)
                     {
+                        _process.Refresh();
                         if (!ProcessIsRunning())
                         {
                             _pingTcs.TrySetResult(false);

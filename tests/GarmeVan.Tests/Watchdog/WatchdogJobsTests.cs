@@ -93,7 +93,7 @@ namespace GarmeVan.Tests.Watchdog
             var finished = new TaskCompletionSource<bool>();
             var watchdog = NewWatchdog(started);
             watchdog.Finished += failed => finished.TrySetResult(failed);
-            watchdog.StartAndWait(Shell("sleep 30"), TimeSpan.FromSeconds(10));
+            watchdog.StartAndWait(Shell("exec sleep 30"), TimeSpan.FromSeconds(10));
 
             watchdog.Stop();
 
@@ -105,7 +105,7 @@ namespace GarmeVan.Tests.Watchdog
         public void J3_PingerOverThePipeTerminatesTheProgramWhenPongsStop()
         {
             var name = "GarmeVan.Tests." + Guid.NewGuid().ToString("N");
-            var config = Shell("sleep 30");
+            var config = Shell("exec sleep 30");
             config.PingBehavior = new PingBehaviorConfig { PingType = PingType.AppActive, Name = name, GracePeriodInSeconds = 1, IntervalInSeconds = 1, PingTimeOutInSeconds = 2 };
             var started = new List<Process>();
             var timedOut = new TaskCompletionSource<bool>();
@@ -152,7 +152,7 @@ namespace GarmeVan.Tests.Watchdog
         [Fact]
         public void J6_MemoryLimitStopsTheProgram()
         {
-            var config = Shell("sleep 30");
+            var config = Shell("exec sleep 30");
             config.MemoryWatcher = new MemoryWatcherConfig { Enabled = true, MaxMemoryUsageInBytes = 1, WatchIntervalInSeconds = 1, TimeoutInSeconds = 0 };
             var started = new List<Process>();
             var limit = new TaskCompletionSource<ulong>();
