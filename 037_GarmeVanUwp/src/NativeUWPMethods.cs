@@ -74,17 +74,14 @@ namespace GarmeVan.Uwp
         }
 
         /// <summary>
-        /// Gets the family name of an installed package from its name or family name; an unknown id is returned as it is.
+        /// Gets the family name of a package of the current user from its name or family name; an unknown id is returned as it is.
         /// </summary>
         public static string ResolvePackageFamilyName(string packageNameOrFamilyName)
         {
-            using (var identity = WindowsIdentity.GetCurrent())
-            {
-                var packages = new PackageManager().FindPackagesForUserWithPackageTypes(identity.User.Value, PackageTypes.Main).ToArray();
-                return (packages.FirstOrDefault(x => x.Id.FamilyName == packageNameOrFamilyName)
-                        ?? packages.FirstOrDefault(x => x.Id.Name == packageNameOrFamilyName))?.Id.FamilyName
-                    ?? packageNameOrFamilyName;
-            }
+            var packages = new PackageManager().FindPackagesForUser(string.Empty).ToArray();
+            return (packages.FirstOrDefault(x => x.Id.FamilyName == packageNameOrFamilyName)
+                    ?? packages.FirstOrDefault(x => x.Id.Name == packageNameOrFamilyName))?.Id.FamilyName
+                ?? packageNameOrFamilyName;
         }
 
         private static string FindAumidFromFullName(string packageFullName)
