@@ -930,7 +930,7 @@ namespace GarmeVan.Watchdog
             {
                 startDelayed = false;
 
-                uint pId = UWPLauncher.LaunchApp(config.Process.UwpFullPackageName, config.Process.Arguments, NativeUWPMethods.UWPPackageIdentifierType.PackageFullName, null, OnUwpLauncherLog);
+                uint pId = UWPLauncher.LaunchApp(config.Process.UwpFullPackageName, config.Process.Arguments, NativeUWPMethods.UWPPackageIdentifierType.FullPackageName, null, OnUwpLauncherLog);
 
                 try
                 {

@@ -15,7 +15,6 @@ using GarmeVan.Configuration;
 using GarmeVan.Executer;
 using GarmeVan.Modules.Core;
 using GarmeVan.SiteRemote;
-using GarmeVan.WPF.GUX;
 using System;
 using System.Diagnostics;
 using System.Timers;

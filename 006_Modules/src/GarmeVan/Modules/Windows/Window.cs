@@ -273,7 +273,7 @@ namespace GarmeVan.Modules.Windows
                     if (path is not null)
                     {
                         path = Path.GetDirectoryName(path);
-                        return UwpLogoExtractor.GetLogoFilePathFromPackageLocation(path, desiredSize: 32, backgroundIsDark: false);
+                        return UwpLogoExtractor.GetLogoFilePathFromPackageLocation(path, 32, false);
                     }
                 }
 

@@ -24,7 +24,7 @@ namespace GarmeVan.Modules.Applications.Factories
             }
             else if (!string.IsNullOrEmpty(packageName.Name))
             {
-                return NativeUWPMethods.GetFullPackageName(packageName.Name, NativeUWPMethods.UWPPackageIdentifierType.PackageFullName);
+                return NativeUWPMethods.GetFullPackageName(packageName.Name, NativeUWPMethods.UWPPackageIdentifierType.FullPackageName);
             }
 
             throw new Exception($"Unable to create unique id for {packageName.Name}");

@@ -7,7 +7,6 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF
     using JsonRPC;
     using GarmeVan.Configuration;
     using GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration;
-    using static GarmeVan.WPF.Forms.Window;
     using System.Windows;
 
 
