@@ -52,6 +52,7 @@ namespace AForge.Video.DirectShow
 		private readonly object _sync = new object();
 		private Timer _timer;
 		private int _frameIndex;
+		private int _busy;
 
 		public VideoCaptureDevice(string deviceMoniker)
 		{
@@ -87,26 +88,33 @@ namespace AForge.Video.DirectShow
 
 		private void Tick()
 		{
-			if (!Monitor.TryEnter(_sync))
+			// one frame at a time; the handlers run outside the lock, so they may start or stop the device
+			if (Interlocked.Exchange(ref _busy, 1) == 1)
 				return;
 			try
 			{
-				if (_timer == null)
-					return;
-				var size = VideoResolution.FrameSize;
+				Size size;
+				int index;
+				lock (_sync)
+				{
+					if (_timer == null)
+						return;
+					size = VideoResolution.FrameSize;
+					index = _frameIndex++;
+				}
 				using (var frame = new Bitmap(size.Width, size.Height))
 				{
 					using (var g = Graphics.FromImage(frame))
 					{
 						g.Clear(Color.FromArgb(30, 30, 30));
-						g.FillRectangle(Brushes.White, (_frameIndex++ * 8) % size.Width, size.Height / 3, 32, 32);
+						g.FillRectangle(Brushes.White, (index * 8) % size.Width, size.Height / 3, 32, 32);
 					}
 					NewFrame?.Invoke(this, new NewFrameEventArgs(frame));
 				}
 			}
 			finally
 			{
-				Monitor.Exit(_sync);
+				Volatile.Write(ref _busy, 0);
 			}
 		}
 	}
