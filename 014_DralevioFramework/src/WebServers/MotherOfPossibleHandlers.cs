@@ -16,13 +16,13 @@ namespace Dralevio.Framework.WebServers
         public MotherOfPossibleHandlers(string method, string path, Func<HttpListenerContext, IEnumerable<string>, Task> handler)
         {
             _method = method;
-            _segments = path.Split('/');
+            _segments = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
             _handler = handler;
         }
 
         private static bool IsWildcard(string segment) => segment.StartsWith("{", StringComparison.Ordinal) && segment.EndsWith("}", StringComparison.Ordinal);
 
-        private IEnumerable<string> UriSegments(Uri uri) => uri.AbsolutePath.TrimEnd('/').Split('/');
+        private static IEnumerable<string> UriSegments(Uri uri) => uri.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
 
         public bool IsPotential(Uri uri)
         {

@@ -111,6 +111,8 @@ namespace Dralevio.Framework.WebServers {
               throw;
           } catch (OperationCanceledException) {
             log.Trace("Processing function is canceled");
+          } catch (ObjectDisposedException) when (!this.listener.IsListening) {
+            log.Trace("Listener is stopped"); // the managed HttpListener (Linux) ends a pending GetContext this way on Stop
           }
         }
       }

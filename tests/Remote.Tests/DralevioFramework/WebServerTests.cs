@@ -1,0 +1,67 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using Dralevio.Framework.Net;
+using Dralevio.Framework.Serialization;
+using Dralevio.Framework.WebServers;
+using Xunit;
+
+namespace Remote.Tests.DralevioFramework
+{
+    // 014-J11 (WebServer + Router) and 014-J12 (RestApiUtils) on loopback.
+    public class WebServerTests : IController, IDisposable
+    {
+        public class Part
+        {
+            public string Item { get; set; }
+            public string Part2 { get; set; }
+            public int Size { get; set; }
+        }
+
+        private static int nextPort = 26000;
+        private readonly string root;
+        private readonly WebServer server;
+        private readonly ITextSerializer json = NewtonsoftJsonTextSerializer.CreateCamelCase();
+
+        public WebServerTests()
+        {
+            root = $"http://127.0.0.1:{PortHelper.GetNextUnusedTcpPort(Interlocked.Add(ref nextPort, 10), 1000)}/api/";
+            server = new WebServer(root);
+            server.AddController(this);
+            server.Start(4, 1000);
+        }
+
+        public void RegisterRoutes(IRouter router)
+        {
+            router.AddHandler("POST", "items/{item}/parts/{part}", async (context, item, part) =>
+            {
+                var body = json.Deserialize<Part>(context.Request.InputStream);
+                await context.RespondJsonAsync(HttpStatusCode.OK, null, json.Serialize(new Part { Item = item, Part2 = part, Size = body.Size * 2 }));
+            });
+            router.AddHandler("GET", "/fail", context => throw new InvalidOperationException("handler broke"));
+        }
+
+        [Fact]
+        public void RestCallReachesTheHandlerWithRouteArguments()
+        {
+            var result = RestApiUtils.Call<Part, Part>(root + "items/a%20b/parts/7", "POST", new Part { Size = 21 }, json, null, null, null);
+
+            Assert.Equal(("a b", "7", 42), (result.Item, result.Part2, result.Size));
+        }
+
+        [Fact]
+        public async Task UnknownPathWrongMethodAndFaultingHandlerGetTheirStatuses()
+        {
+            using var http = new HttpClient();
+            Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync(root + "items/1")).StatusCode);
+            Assert.Equal(HttpStatusCode.MethodNotAllowed, (await http.GetAsync(root + "items/1/parts/2")).StatusCode);
+            var failed = await http.GetAsync(root + "fail");
+            Assert.Equal(HttpStatusCode.InternalServerError, failed.StatusCode);
+            Assert.Equal("handler broke", await failed.Content.ReadAsStringAsync());
+        }
+
+        public void Dispose() => server.StopAsync().GetAwaiter().GetResult();
+    }
+}
