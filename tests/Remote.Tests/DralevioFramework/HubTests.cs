@@ -1,0 +1,68 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Dralevio.Framework.Diagnostic;
+using Dralevio.Framework.Net;
+using Dralevio.Framework.Net.Hubs;
+using Dralevio.Framework.Net.Messaging;
+using Xunit;
+
+namespace Remote.Tests.DralevioFramework
+{
+    // 014-J9 (the framework's own WebSocketClient) and 014-J10 (Hub over WebSocketServer).
+    public class HubTests
+    {
+        [Fact]
+        public async Task FrameworkWebSocketClientCarriesTheBusAndReportsRefusedCredentials()
+        {
+            await using var server = new StandInServer();
+            await server.StartAsync();
+            var client = new WebSocketClient(LoggerFactory.Default, server.Uri, new QuickReconnect(), StandInServer.Machine(Guid.NewGuid()));
+            var connected = new TaskCompletionSource();
+            client.Connected += () => connected.TrySetResult();
+            var bus = new MessageBus(LoggerFactory.Default, client, client, StandInServer.Serializer);
+            await bus.StartAsync();
+            var serverBus = server.NextBus();
+            serverBus.RequestReceivedAsync += r => serverBus.SendAsync(MessageResponse.Create(r, MessageResponseStatus.Ok, r.Content + "!"));
+            await connected.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            await BusTests.WaitUntilAsync(() => bus.IsActive);
+
+            Assert.Equal("hi!", (await bus.SendAsync(new MessageRequest(3, null, null, "t", "hi"), CancellationToken.None)).Content);
+            await bus.StopAsync();
+
+            var refused = new WebSocketClient(LoggerFactory.Default, server.Uri, new QuickReconnect(), new System.Net.NetworkCredential("password:ann", "x"));
+            var failed = new TaskCompletionSource<ConnectingFailedReason>();
+            refused.ConnectingFailedAsync += (reason, text) => { failed.TrySetResult(reason); return Task.CompletedTask; };
+            await refused.StartReceivingAsync();
+            await failed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.False(refused.IsConnected);
+            await refused.StopReceivingAsync();
+        }
+
+        [Fact]
+        public async Task SecondConnectionOfAKnownClientFailsTheOldOneAndIsClosed()
+        {
+            await using var server = new StandInServer();
+            var created = 0;
+            var closed = new TaskCompletionSource<IHubClientProcessor<IHubClient>>();
+            server.Hub.ConnectionCreated += p => Interlocked.Increment(ref created);
+            server.Hub.ConnectionClosed += p => closed.TrySetResult(p);
+            await server.StartAsync();
+            var machine = Guid.NewGuid();
+            var first = BusTests.ClientBus(server.Uri, machine, out _);
+            await first.StartAsync();
+            server.NextBus();
+            await BusTests.WaitUntilAsync(() => first.IsActive && created == 1);
+
+            var second = BusTests.ClientBus(server.Uri, machine, out _);
+            await second.StartAsync();
+
+            var gone = await closed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.True(gone.IsShuttingDown);
+            Assert.Equal(1, created);
+            await BusTests.WaitUntilAsync(() => !first.IsActive);
+            await first.StopAsync();
+            await second.StopAsync();
+        }
+    }
+}
