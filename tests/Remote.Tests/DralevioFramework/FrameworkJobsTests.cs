@@ -76,7 +76,7 @@ namespace Remote.Tests.DralevioFramework
         {
             var guid = Guid.NewGuid();
             var token = new byte[] { 1, 2, 3, 250 };
-            var port = PortHelper.GetNextUnusedTcpPort(18000, 1000);
+            var port = StandInServer.FreePort();
             using var listener = new HttpListener { AuthenticationSchemes = AuthenticationSchemes.Basic };
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Start();

@@ -23,16 +23,17 @@ namespace Remote.Tests.DralevioFramework
         public readonly BlockingCollection<MessageBus> Buses = new BlockingCollection<MessageBus>();
         public readonly Hub Hub;
         public readonly Uri Uri;
-        private static int nextPort = 20000;
 
         public StandInServer()
         {
-            var port = PortHelper.GetNextUnusedTcpPort(Interlocked.Add(ref nextPort, 20), 5000);
+            var port = FreePort();
             Uri = new Uri($"ws://127.0.0.1:{port}/codeservices");
             var server = new WebSocketServer(LoggerFactory.Default, new WebSocketConnectionFactory(TaskScheduler.Default, UnbufferedArrayPool<byte>.Default),
                 this, AuthenticationSchemes.Basic, $"http://127.0.0.1:{port}/codeservices/");
             Hub = new Hub(server, this, new HubClientFactory());
         }
+
+        public static int FreePort() => PortHelper.GetNextUnusedTcpPort(Random.Shared.Next(30000, 60000), 100);
 
         public static ICredentials Machine(Guid guid) => CredentialsHelper.CreateMachineNetworkCredentials(guid, new byte[] { 7 });
 

@@ -20,14 +20,13 @@ namespace Remote.Tests.DralevioFramework
             public int Size { get; set; }
         }
 
-        private static int nextPort = 26000;
         private readonly string root;
         private readonly WebServer server;
         private readonly ITextSerializer json = NewtonsoftJsonTextSerializer.CreateCamelCase();
 
         public WebServerTests()
         {
-            root = $"http://127.0.0.1:{PortHelper.GetNextUnusedTcpPort(Interlocked.Add(ref nextPort, 10), 1000)}/api/";
+            root = $"http://127.0.0.1:{StandInServer.FreePort()}/api/";
             server = new WebServer(root);
             server.AddController(this);
             server.Start(4, 1000);

@@ -242,6 +242,10 @@ namespace Dralevio.Framework.Net.Hubs.Net50
                     using (var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, timeoutTokenSource.Token))
                     {
                         var received = await this.socket.ReceiveAsync(buffer, SocketFlags.None, linkedTokenSource.Token).ConfigureAwait(continueOnCapturedContext: false);
+                        if (received == 0)
+                        {
+                            throw new OperationCanceledException("The peer closed the connection."); // else the loop spins on the closed socket
+                        }
                         if (received != buffer.Count)
                         {
                             buffer = new ArraySegment<byte>(buffer.Array, 0, received);
