@@ -24,12 +24,16 @@ namespace Nsqd
 
         public NsqdStandIn(int lookupHttpPort)
         {
+            LookupPort = lookupHttpPort;
             tcp.Start();
             http.Prefixes.Add($"http://127.0.0.1:{lookupHttpPort}/");
             http.Start();
             _ = Task.Run(AcceptLoopAsync);
             _ = Task.Run(LookupLoopAsync);
         }
+
+        /// <summary>Port of the nsqlookupd HTTP stand-in.</summary>
+        public int LookupPort { get; }
 
         /// <summary>Address of the nsqd TCP port, "127.0.0.1:port".</summary>
         public string NsqdAddress => "127.0.0.1:" + ((IPEndPoint)tcp.LocalEndpoint).Port;
