@@ -11,6 +11,6 @@ namespace Dralevio.Common
       => eventBroker.AddHandler(eventName, handler, priority, false);
 
     public static void AddHandler(this IEventBroker eventBroker, string eventName, EventHandler handler, bool isAsynchronous)
-      => eventBroker.AddHandler(eventName, handler, e_EventHandlerPriority.Normal, isAsynchronous);
+      => eventBroker.AddHandler(eventName, handler, e_EventHandlerPriority.Medium, isAsynchronous);
   }
 }

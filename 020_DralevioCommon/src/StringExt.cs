@@ -42,6 +42,14 @@ namespace Dralevio.Common
 		}
 
 		/// <summary>
+		/// Removes one trailing separator, leaving a lone separator (a root) as it is
+		/// </summary>
+		public static string RemoveTrailingSeparator(this string s, char separatorChar)
+		{
+			return s.Length > 1 ? s.RemoveEnd(separatorChar) : s;
+		}
+
+		/// <summary>
 		/// Removes trailing character specified from string
 		/// </summary>
 		/// <param name="s">String to remove the separator from</param>

@@ -115,6 +115,7 @@ namespace Dralevio.Common
 		//------------------------------------------------------------------
 		// Reads content of a backup file
 		//------------------------------------------------------------------
+		public byte[] ReadFile() { return ReadFile( 0 ); }
 		public byte[] ReadFile( int ai_Id ) { return mk_BackupSource.Read( ai_Id ); }
 		public Stream OpenRead( int ai_Id ) { return mk_BackupSource.OpenRead(ai_Id); }
 
@@ -192,7 +193,9 @@ namespace Dralevio.Common
 		//------------------------------------------------------------------
 		public void WriteNew( Stream source )
 		{
+			long ll_Start = source.Position;
 			mk_BackupSource.Write( source );
+			source.Position = ll_Start;
 			mk_BackupSource.Write( source );
 		}
 

@@ -51,7 +51,7 @@ namespace Dralevio.Common.Components {
     public static IConfiguration GetConfiguration(this IServiceLocator ak_SvLocator, string as_ConfigurationName) {
       var lk_Configuration = ak_SvLocator.GetConfigurationManager().GetConfiguration(as_ConfigurationName);
       if (lk_Configuration == null)
-        k_ConfigurationNotFoundException.Create(as_ConfigurationName);
+        throw k_ConfigurationNotFoundException.Create(as_ConfigurationName);
       return lk_Configuration;
     }
 

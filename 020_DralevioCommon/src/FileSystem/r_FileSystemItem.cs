@@ -36,6 +36,8 @@ namespace Dralevio.Common.FileSystem
       return ar_Info.mk_Info;
     }
 
+    public static r_FileSystemItem Create(FileSystemInfo ak_Info) => new r_FileSystemItem(ak_Info);
+
     public r_FileSystemItem(FileSystemInfo ak_Info)
     {
       mk_Info = ak_Info;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 
-using Dralevio.Common.Processes;
 using Dralevio.Common.Tools;
 
 namespace Dralevio.Common.FileSystem {

@@ -113,7 +113,7 @@ namespace Dralevio.Common.Tools
                 switch (binaryReader.ReadUInt16())
                 {
                     case IMAGE_FILE_MACHINE_I386:
-                        return e_ProcessorArchitecture.x86;
+                        return e_ProcessorArchitecture.X86;
                     case IMAGE_FILE_MACHINE_IA64:
                         return e_ProcessorArchitecture.IA64;
                     case IMAGE_FILE_MACHINE_AMD64:
@@ -123,7 +123,7 @@ namespace Dralevio.Common.Tools
                     case IMAGE_FILE_MACHINE_ALPHA64:
                         return e_ProcessorArchitecture.Alpha64;
                     case IMAGE_FILE_MACHINE_POWERPC:
-                        return e_ProcessorArchitecture.PowerPC;
+                        return e_ProcessorArchitecture.PPC;
                     case IMAGE_FILE_MACHINE_ARM:
                         return e_ProcessorArchitecture.ARM;
                     default:
