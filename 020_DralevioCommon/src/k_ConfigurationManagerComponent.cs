@@ -1,5 +1,6 @@
 using Dralevio.Common.Components;
 using Dralevio.Configuration;
+using Dralevio.Configuration.ConfigFile;
 using Dralevio.Configuration.Manager;
 using Dralevio.Configuration.ReaderWriter;
 using System;
@@ -28,6 +29,13 @@ namespace Dralevio.Common
 			{
 				lk_ConfigMgr = new k_ConfigurationManager();
 				TryRegister(lk_ConfigMgr);
+			}
+
+			// The raw files of the configurations are handed on through IConfigFileManager
+			if( !ak_SvLocator.TryFind( out IConfigFileManager lk_ConfigFileMgr ) )
+			{
+				lk_ConfigFileMgr = new k_ConfigFileManager();
+				TryRegister(lk_ConfigFileMgr);
 			}
 
 			var lk_Env = mk_SvLocator.FindThrow<IEnvironmentDescription>();
@@ -85,6 +93,7 @@ namespace Dralevio.Common
 					var lk_Inst = Activator.CreateInstance( lk_Type, ao_Args );
 
 					lk_ConfiguratioSource.SetWriter( (IConfigurationElementWriter)lk_Inst );
+					( lk_ConfigFileMgr as k_ConfigFileManager )?.AddConfigFile( configurationSetting.Name, new k_ConfigFileSource( ls_Parameters, FileSystem.k_FileBackup.DefaultCapacity ) );
 				}
 
 				// Add the configuration to the manager
