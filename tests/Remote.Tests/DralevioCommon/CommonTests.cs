@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Dralevio.Common;
+using Dralevio.Common.Components;
+using Dralevio.Common.FileSystem;
+using Dralevio.Common.LogMessages;
+using Dralevio.Common.Serialization;
+using Dralevio.Common.Text;
+using Dralevio.Common.Tools;
+using Dralevio.Configuration;
+using Dralevio.Configuration.ConfigFile;
+using Dralevio.Configuration.Manager;
+using DralevioConfiguration;
+using Xunit;
+
+namespace DralevioCommon
+{
+    public class SettingsComponent : k_Component<App>
+    {
+        public App Settings => mk_Settings;
+    }
+
+    public class CommonTests
+    {
+        internal static string TempDir()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        internal static k_Application NewApplication(string dir, string configXml)
+        {
+            var config = Path.Combine(dir, "app.config");
+            File.WriteAllText(config, configXml);
+            var os = new k_OperatingSystem(Environment.OSVersion, e_ProcessorArchitecture.X64);
+            var env = new k_EnvironmentDescription(os, "Company", "Product", new Version(1, 2), dir) { AppConfigurationFilePath = config };
+            return new k_Application(env);
+        }
+
+        [Fact] // 020-J1: service table, locator and a component reading its settings through a configuration link
+        public void ComponentTakesLinkedSettingsFromConfigurationManager()
+        {
+            var app = NewApplication(TempDir(), "<Configuration><App name='linked'/></Configuration>");
+            Assert.Throws<k_ServiceMissingException>(() => app.FindThrow<IConfigurationManager>());
+            var manager = new k_ConfigurationManager();
+            app.Register(manager, typeof(IConfigurationManager));
+            var source = new k_ConfigurationSource();
+            source.AddReader(new Dralevio.Configuration.ReaderWriter.k_XmlUriConfigurationReader(Path.Combine(Path.GetDirectoryName(app.Find<IEnvironmentDescription>().AppConfigurationFilePath), "app.config")), true, 0);
+            manager.AddConfiguration("Default", new k_Configuration { Source = source });
+
+            var component = new SettingsComponent();
+            component.Initialize(app, new k_ConfigurationLinkArguments { Name = "Default", Path = "App" });
+            Assert.Equal("linked", component.Settings.Name);
+            Assert.Throws<k_ConfigurationNotFoundException>(() => app.GetConfiguration("Missing"));
+        }
+
+        [Fact] // 020-J2
+        public void BrokerCallsHandlersByPriority()
+        {
+            var broker = new k_EventBroker();
+            var calls = new List<string>();
+            broker.AddHandlerT<int>("E", v => calls.Add("low" + v), e_EventHandlerPriority.Low, false);
+            broker.AddHandlerT<int>("E", v => calls.Add("high" + v), e_EventHandlerPriority.Highest, false);
+            broker.AddHandlerT<int>("Other", v => calls.Add("other"), e_EventHandlerPriority.Highest, false);
+            broker.FireEventT("E", 1);
+            Assert.Equal(new[] { "high1", "low1" }, calls);
+        }
+
+        [Fact] // 020-J3: events run at their time; a callback fault is reported through EventException
+        public void SchedulerRunsEventsAndReportsFaults()
+        {
+            var scheduler = new k_Scheduler(new DateTimeProvider());
+            var ran = new ManualResetEventSlim();
+            var fault = new ManualResetEventSlim();
+            scheduler.EventException += (s, e, ex) => fault.Set();
+            scheduler.AddEvent(scheduler.CreateOneTimeEvent(_ => ran.Set(), null, DateTime.UtcNow.AddMilliseconds(50)));
+            scheduler.AddEvent(scheduler.CreatePeriodicEvent(_ => throw new InvalidOperationException(), null, DateTime.UtcNow.AddMilliseconds(50), TimeSpan.FromSeconds(1)));
+            scheduler.Start();
+            try
+            {
+                Assert.True(ran.Wait(5000));
+                Assert.True(fault.Wait(5000));
+            }
+            finally
+            {
+                scheduler.Stop();
+            }
+        }
+
+        [Fact] // 020-J4
+        public void EnvironmentExpandsApplicationMacros()
+        {
+            var dir = TempDir();
+            var env = (IEnvironmentDescription)NewApplication(dir, "<Configuration/>").FindService(typeof(IEnvironmentDescription));
+            Assert.Equal(Path.Combine(dir, "x"), env.ExpandPath("$(AppDir)/x"));
+            Assert.Equal("Product 1.2", env.ExpandUserVariables("$(ProductName) $(ProductVersion)"));
+        }
+
+        [Fact] // 020-J5 and 031-J4: default configuration from the application's file; its raw file replaced with a backup
+        public void ConfigurationManagerComponentReadsAppConfigAndReplacesFile()
+        {
+            var dir = TempDir();
+            var app = NewApplication(dir, "<Configuration><App name='a'/></Configuration>");
+            new k_ConfigurationManagerComponent().Initialize(app, null);
+            Assert.Equal("a", app.GetConfigurationElement<App>("Default", "App").Name);
+
+            var file = app.FindThrow<IConfigFileManager>().GetConfigFile("Default");
+            var original = file.ReadFile();
+            file.WriteNewFile(new byte[] { 1, 2 });
+            Assert.Equal(new byte[] { 1, 2 }, File.ReadAllBytes(Path.Combine(dir, "app.config")));
+            Assert.Contains(Directory.GetFiles(dir, "app.config.backup.*"), f => File.ReadAllBytes(f).SequenceEqual(original));
+            Assert.Throws<k_ConfigurationNotFoundException>(() => app.FindThrow<IConfigFileManager>().GetConfigFile("Other"));
+        }
+
+        [Fact] // WriteNew(Stream) used to leave the current file empty
+        public void ConfigFileSourceWritesStreamContent()
+        {
+            var path = Path.Combine(TempDir(), "c.xml");
+            File.WriteAllText(path, "old");
+            new k_ConfigFileSource(path, 5).WriteNew(new MemoryStream(new byte[] { 7 }));
+            Assert.Equal(new byte[] { 7 }, File.ReadAllBytes(path));
+        }
+
+        [Fact] // 020-J6
+        public void StringTableLoadsTextsAndMarksMissingOnes()
+        {
+            var path = Path.Combine(TempDir(), "s.stringtable");
+            File.WriteAllText(path, "<Strings Version='1.0' DefaultLcid='1033'><Locale Lcid='1033'/><String Id='1'>Hello</String></Strings>");
+            var table = new k_StringTable();
+            table.AddLoader(new k_XmlStringLoader(path));
+            Assert.Equal("Hello", table.Load(1, 1033));
+            Assert.Equal("Missing String [ID: 99]", table.Load(99, 1033));
+        }
+
+        [Fact] // 020-J7
+        public void MessageLogKeepsLastMessages()
+        {
+            var log = new k_MessageLog("app", 2);
+            var written = new ManualResetEventSlim();
+            log.MessageWritten += m => written.Set();
+            log.Notification("one");
+            log.Warning("two");
+            log.Error("three");
+            Assert.Equal(new[] { "three", "two" }, log.LastMessages.Select(m => m.Text).OrderByDescending(t => t.Length));
+            Assert.True(written.Wait(5000));
+        }
+
+        [Fact] // 020-J8
+        public void LocalFileSystemGetsAndSearchesFiles()
+        {
+            var dir = TempDir();
+            File.WriteAllText(Path.Combine(dir, "a.txt"), "abc");
+            File.WriteAllText(Path.Combine(dir, "b.log"), "x");
+            var fs = new k_LocalFileSystem(new k_LocalFilePropertyProvider(new FileOpener()));
+            var info = fs.Get(Path.Combine(dir, "a.txt"));
+            Assert.Equal(("a.txt", 3L, true), (info.Name, info.Length, info.IsFile));
+            var found = fs.SearchChildren(dir, new r_FileProperties(e_FilePropertyMask.Name), false, "*.txt", fs.FilesOnlyFilter, null);
+            Assert.Equal(new[] { "a.txt" }, found.Select(f => f.Name));
+            Assert.False(fs.TryGet(Path.Combine(dir, "none"), out _));
+        }
+
+        [Fact] // 020-J9
+        public void ProtectedDataRoundTrips()
+        {
+            var protectedText = ProtectedDataHelper.Protect("secret");
+            Assert.NotEqual("secret", protectedText);
+            Assert.Equal("secret", ProtectedDataHelper.Unprotect(protectedText));
+        }
+
+        [Fact] // 020-J10: type-table values round trip
+        public void SerializerRoundTripsTypedValues()
+        {
+            IBinarySerializer serializer = k_SerializerFactory<k_FormatterBinarySerializer>.Instance.Create();
+            var bits = new[] { true, false, true };
+            Assert.Equal(bits, serializer.Deserialize(typeof(bool[]), serializer.Serialize(typeof(bool[]), bits)));
+            var id = Guid.NewGuid();
+            Assert.Equal(id, serializer.Deserialize(typeof(Guid), serializer.Serialize(typeof(Guid), id)));
+        }
+
+        [Fact] // 020-J11
+        public void Base32AndLoadLimiter()
+        {
+            Assert.Equal("N2", k_Convert.ToBase32String(new byte[] { 0x66 }));
+            var data = new byte[] { 0, 255, 17, 42, 99, 128, 7 };
+            var back = new byte[data.Length];
+            Assert.Equal(data.Length, k_Convert.FromBase32String(k_Convert.ToBase32String(data), back));
+            Assert.Equal(data, back);
+
+            var limiter = new Dralevio.Common.Diagnostics.k_LinearIntLoadLimiter(10, TimeSpan.FromMinutes(1));
+            var start = DateTime.UtcNow;
+            Assert.True(limiter.TryLoad(0, start));
+            Assert.True(limiter.TryLoad(4, start.AddSeconds(30)));
+            Assert.False(limiter.TryLoad(2, start.AddSeconds(30)));
+        }
+    }
+}
