@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Xml.Serialization;
+using Dralevio.Common.Components;
 using Dralevio.Common.Tools;
 using Dralevio.Data;
 using DralevioCommon;
