@@ -24,6 +24,63 @@ namespace Dralevio.Collections.SpecializedT
     }
   }
 
+  /// <summary>
+  /// Single entries of the whole board of a blackboard manager (no key prefix).
+  /// </summary>
+  public static class IBlackboardManagerExt
+  {
+    public static void AddItem(IBlackboardManager ak_Manager, string as_Key, r_Expirable ar_Item)
+    {
+      using (var lk_Board = ak_Manager.Get(string.Empty))
+        lk_Board.Add(as_Key, ar_Item);
+    }
+
+    /// <summary>The entry of the key; KeyNotFoundException where there is none.</summary>
+    public static r_Expirable GetItem(IBlackboardManager ak_Manager, string as_Key)
+    {
+      using (var lk_Board = ak_Manager.Get(string.Empty))
+        return lk_Board[as_Key];
+    }
+
+    public static List<KeyValuePair<string, r_Expirable>> FindAllItems(IBlackboardManager ak_Manager, string as_KeySearchPattern)
+    {
+      using (var lk_Board = ak_Manager.Get(string.Empty))
+        return new List<KeyValuePair<string, r_Expirable>>(lk_Board.FindAll(as_KeySearchPattern));
+    }
+
+    public static bool RemoveItem(IBlackboardManager ak_Manager, string as_Key)
+    {
+      using (var lk_Board = ak_Manager.Get(string.Empty))
+        return lk_Board.Remove(as_Key);
+    }
+
+    public static int RemoveAllItems(IBlackboardManager ak_Manager, string as_KeySearchPattern)
+    {
+      using (var lk_Board = ak_Manager.Get(string.Empty))
+        return lk_Board.RemoveAll(as_KeySearchPattern);
+    }
+
+    public static void SetItem(IBlackboardManager ak_Manager, string as_Key, r_Expirable ar_Item)
+    {
+      using (var lk_Board = ak_Manager.Get(string.Empty))
+        lk_Board[as_Key] = ar_Item;
+    }
+
+    /// <summary>The value of the key as T; null where there is none.</summary>
+    public static T? GetNValue<T>(this IBlackboardManager ak_Manager, string as_Key) where T : struct
+    {
+      using (var lk_Board = ak_Manager.Get(string.Empty))
+        return lk_Board.TryGetValue(as_Key, out r_Expirable lr_Item) && lr_Item.Value is T lk_Value ? lk_Value : (T?)null;
+    }
+
+    /// <summary>Sets the key to a value that never expires.</summary>
+    public static void SetValue(this IBlackboardManager ak_Manager, string as_Key, object ak_Value)
+    {
+      using (var lk_Board = ak_Manager.Get(string.Empty))
+        lk_Board[as_Key] = new r_Expirable(ak_Value);
+    }
+  }
+
   /// <summary>A multi-blackboard bound to a set of ids; disposing it disposes the multi-blackboard.</summary>
   public sealed class k_MultiBlackboardAdapt : IDisposable
   {
