@@ -3,8 +3,6 @@ using System.IO;
 using Dralevio.Common;
 using Dralevio.Common.CollectionsAndLinq;
 using Dralevio.Common.IO;
-using Dralevio.Common.ProcessSupport;
-using Dralevio.Common.Shell;
 
 namespace Dralevio.Longinus.Common
 {

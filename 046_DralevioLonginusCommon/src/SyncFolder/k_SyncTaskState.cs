@@ -53,7 +53,7 @@ namespace Dralevio.Longinus.Common.SyncFolder
         {
             get
             {
-                return e_SyncErrors.SyncErrorNone!=LastError;
+                return e_SyncErrors.None!=LastError;
             }
         }
 

@@ -1,4 +1,5 @@
 using Dralevio.Common;
+using Dralevio.Common.CollectionsAndLinq;
 using System;
 using System.Runtime.Serialization;
 

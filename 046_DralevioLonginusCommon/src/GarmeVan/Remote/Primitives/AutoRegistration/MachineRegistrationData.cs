@@ -1,7 +1,5 @@
 using Dralevio.Common;
 using Dralevio.Common.CollectionsAndLinq;
-using Dralevio.Common.Json;
-using Dralevio.Common.Json.Variants;
 using System;
 
 namespace GarmeVan.Remote.Primitives.AutoRegistration
