@@ -30,9 +30,9 @@ namespace GarmeVan.Tests.GarmeVanVideoCapturing
             capturing.FrameReady += (d, frame) => Interlocked.Increment(ref frames);
             device.FrameRate = 4;
             device.StartCapturing();
-            Thread.Sleep(2100);
+            Thread.Sleep(1100);
             device.StopCapturing();
-            Assert.InRange(frames, 2, 10);
+            Assert.InRange(frames, 2, 6);
             Assert.Equal(new Size(160, 120), device.Resolution);
             using (var image = await device.GrabImage())
                 Assert.Equal(160, image.Width);
