@@ -46,5 +46,16 @@ public enum ActivityEvent
      EmergencyModeStopped = 33,
 
      SystemMax2      = 33,
+
+     IdleStarted,
+     IdleEnded,
+     RightsAvailable,
+     RightsBlocked,
+     NoSupport,
+     LocalActive,
+     NoUserSelected,
+     PasswordsMismatch,
+     ApplicationClosing,
+     ApplicationRestarting,
             
 }

@@ -11,9 +11,13 @@ namespace GarmeVan.SiteRemote;
 
 public sealed class BlackboardService : HttpServiceClientBase, IBlackboardService
 {
+    public BlackboardService(IRemoteClientPortResolver resolver) : base(resolver)
+    {
+    }
+
     public BlackboardEntry[] GetAll(string keySearchPattern)
     {
-        var methodUrl = new Uri( BaseHostUrl, "api/blackboard/all?keyfilter=" + Uri.EscapeUriString( keySearchPattern ) );
+        var methodUrl = new Uri( BaseHostUrl, "Blackboard/Keys/Filters/" + Uri.EscapeDataString( keySearchPattern ) );
 
         var result = Execute( async () => await HttpClient.GetFromJsonAsync<BlackboardKeyValuePair[]>( methodUrl,
             JsonSerializerOptions ) );
@@ -24,14 +28,14 @@ public sealed class BlackboardService : HttpServiceClientBase, IBlackboardServic
 
     public void Remove(string key)
     {
-        var methodUrl = new Uri( BaseHostUrl, "api/blackboard/item?key=" + Uri.EscapeUriString(key) );
+        var methodUrl = new Uri( BaseHostUrl, "Blackboard/Keys/" + Uri.EscapeDataString(key) );
 
         Execute( async () => await HttpClient.DeleteFromJsonAsync<RemoveItemResponse>( methodUrl ) );
     }
 
     public void Set(string key, object value)
     {
-        var methodUrl = new Uri( BaseHostUrl, "api/blackboard/item?key=" + Uri.EscapeUriString(key) );
+        var methodUrl = new Uri( BaseHostUrl, "Blackboard/Keys/" + Uri.EscapeDataString(key) );
 
         var expirable = new BlackboardValue()
         {
@@ -48,7 +52,7 @@ public sealed class BlackboardService : HttpServiceClientBase, IBlackboardServic
 
         try
         {
-            var methodUrl = new Uri( BaseHostUrl, "api/blackboard/item?key=" + Uri.EscapeUriString(key) );
+            var methodUrl = new Uri( BaseHostUrl, "Blackboard/Keys/" + Uri.EscapeDataString(key) );
 
             var temp = Execute( async () => await HttpClient.GetFromJsonAsync<BlackboardValue>( methodUrl ) );
 

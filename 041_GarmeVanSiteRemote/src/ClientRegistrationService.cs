@@ -8,6 +8,10 @@ namespace GarmeVan.SiteRemote;
 
 public sealed class ClientRegistrationService : HttpServiceClientBase, IClientRegistrationService
 {
+    public ClientRegistrationService(IRemoteClientPortResolver resolver) : base(resolver)
+    {
+    }
+
     public async Task<AutoRegistrationStatus> GetAutoRegistrationStatusAsync()
     {
         var methodUrl = new Uri(BaseHostUrl, ApiRoutes.cj(1162368019));

@@ -5,6 +5,7 @@ namespace GarmeVan.SiteRemote;
 /// </summary>
 public enum JobErrors
 {
+    NoError = 0,
     IncompleteJobInfo = 1,
     CouldNotAllocFile = 2,
     CouldNotMoveFile = 3,
@@ -12,6 +13,8 @@ public enum JobErrors
     FileNotFound = 6,
     IsolationCopyFailed = 7,
     OpenFileFailed = 8,
+    InvalidParameter = 9,
+    MissingParameter = 10,
     RequestOutOfRange = 11,
     CopyFailed = 12,
     MoveFailed = 13,
@@ -38,5 +41,8 @@ public enum JobErrors
     CreateDirFailed = 34,
     NoAccess = 35,
     RelativePathRejected = 36,
+    JSJ_E_EXECUTESCRIPT_ABORTED = 37,
+    JSJ_E_EXECUTESCRIPT_EXECUTE_FAILED = 38,
     JobException = 4000,
+    Exception = 4001,
 }

@@ -126,7 +126,7 @@ namespace GarmeVan.SiteRemote
                 return;
             }
 
-            var logEntry = LogEntry.Create(level, text, MethodBase.GetCurrentMethod()?.DeclaringType.Name, LogType.Any);
+            var logEntry = LogEntry.Create((GarmeVan.Common.Contracts.Logger.LogLevel)level, text, MethodBase.GetCurrentMethod()?.DeclaringType.Name, LogType.Any);
             logEventHandler(logEntry);
         }
     }

@@ -9,6 +9,10 @@ namespace GarmeVan.SiteRemote
 {
     public sealed class MessageLogService : HttpServiceClientBase, IMessageLogService
     {
+        public MessageLogService(IRemoteClientPortResolver resolver) : base(resolver)
+        {
+        }
+
         public Task WriteAsync(DateTime time, short type, LogLevel level, string facility, string text, IDictionary<string, string> parameters = null)
         {
             var request = new AddClientLogMessageRequest

@@ -266,7 +266,15 @@ namespace GarmeVan.SiteRemote
 				Unknown,
 				Incompatible,
 				CertificateError,
-				UnknownDomainName
+				UnknownDomainName,
+				InvalidHost,
+				Timeout,
+				InstanceConflict,
+				IncompatibleVersion,
+				CommunicationFailure,
+				UnsupportedVersion,
+				NotSupportPasswordLogin,
+				AzureADCredentialsProviderFailed
 			}
 
 			public readonly bool IsEntraId;

@@ -6,9 +6,13 @@ namespace GarmeVan.SiteRemote;
 
 public sealed class StatesService : HttpServiceClientBase, IStatesService
 {
+    public StatesService(IRemoteClientPortResolver resolver) : base(resolver)
+    {
+    }
+
     public async Task<ConnectionToServerState> WhenConnectionToServerCompleted()
     {
-        var methodUrl = new Uri(BaseHostUrl, $"api/states/WhenConnectionToServerCompleted");
+        var methodUrl = new Uri(BaseHostUrl, $"States/ConnectionToServer");
         while (true)
         {
             var state = await ExecuteFunctionAsync(() => HttpClient.GetFromJsonAsync<ConnectionToServerState>(methodUrl)).ConfigureAwait(false);
