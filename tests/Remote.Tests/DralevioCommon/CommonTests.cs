@@ -181,6 +181,18 @@ namespace DralevioCommon
             Assert.Equal(id, serializer.Deserialize(typeof(Guid), serializer.Serialize(typeof(Guid), id)));
         }
 
+        [Fact] // 020-J12
+        public void CommonSectionReadsMacroMapSettings()
+        {
+            var path = Path.Combine(TempDir(), "app.config");
+            File.WriteAllText(path, "<configuration><configSections><section name='dralevio.common' type='Dralevio.Common.Configuration.k_DralevioCommonSection, Dralevio.Common'/></configSections>" +
+                "<dralevio.common><macroMapSettings expandEnvironmentVars='false'><substitutions><add name='Product' value='GV'/></substitutions></macroMapSettings></dralevio.common></configuration>");
+            var config = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(new System.Configuration.ExeConfigurationFileMap { ExeConfigFilename = path }, System.Configuration.ConfigurationUserLevel.None);
+            var section = Dralevio.Common.Configuration.k_DralevioCommonSection.GetByConfig(config);
+            Assert.False(section.MacroMapSettings.ExpandEnvironmentVars);
+            Assert.Equal("GV", section.MacroMapSettings.Substitutions.Cast<Dralevio.Common.Configuration.k_NameValueConfigurationElement>().Single(e => e.Name == "Product").Value);
+        }
+
         [Fact] // 020-J11
         public void Base32AndLoadLimiter()
         {
