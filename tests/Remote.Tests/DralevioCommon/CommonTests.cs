@@ -23,6 +23,12 @@ namespace DralevioCommon
         public App Settings => mk_Settings;
     }
 
+    public class LoaderApplication : k_Application
+    {
+        public LoaderApplication(IEnvironmentDescription env) : base(env) { }
+        public IComponentLoader Loader => mk_ComponentLoader;
+    }
+
     public class CommonTests
     {
         internal static string TempDir()
@@ -114,6 +120,22 @@ namespace DralevioCommon
             Assert.Equal(new byte[] { 1, 2 }, File.ReadAllBytes(Path.Combine(dir, "app.config")));
             Assert.Contains(Directory.GetFiles(dir, "app.config.backup.*"), f => File.ReadAllBytes(f).SequenceEqual(original));
             Assert.Throws<k_ConfigurationNotFoundException>(() => app.FindThrow<IConfigFileManager>().GetConfigFile("Other"));
+        }
+
+        [Fact] // 020-J1/J5: components loaded from loader XML and activated by set; their services found through the application
+        public void LoaderActivatesComponentSets()
+        {
+            var dir = TempDir();
+            var env = (IEnvironmentDescription)NewApplication(dir, "<Configuration><App name='l'/></Configuration>").FindService(typeof(IEnvironmentDescription));
+            var app = new LoaderApplication(env);
+            app.Loader.LoadConfiguration(new StringReader(
+                "<Loader xmlns='http://schemas.dralevio.com/Pcf/LoaderConfig/2006'>" +
+                "<Component Id='config' Type='Dralevio.Common.k_ConfigurationManagerComponent, Dralevio.Common'><Arguments/></Component>" +
+                "<Set Id='main'><Component Id='config'/></Set><Activate Set='main'/></Loader>"));
+            Assert.Equal("main", app.Loader.ActiveSetId);
+            Assert.Equal("l", app.GetConfigurationElement<App>("Default", "App").Name);
+            app.Loader.DeactivateComponent("config");
+            Assert.Empty(app.Loader.ActiveComponents);
         }
 
         [Fact] // WriteNew(Stream) used to leave the current file empty
