@@ -39,6 +39,18 @@ namespace DralevioData
             Assert.Null(k_DataTools.DbDataProvider);
         }
 
+        [Fact] // 038-J2: the settings write themselves as XML and read back
+        public void ConnectionStringSettingsRoundTripAsXml()
+        {
+            var settings = new k_ConnectionStringSettings { Items = new System.Collections.Generic.Dictionary<string, k_ConnectionStringSetting> { ["Default"] = new k_ConnectionStringSetting { ConnectionString = "Data Source=db" } } };
+            var serializer = new XmlSerializer(typeof(k_ConnectionStringSettings));
+            var text = new StringWriter();
+            serializer.Serialize(text, settings);
+            var back = (k_ConnectionStringSettings)serializer.Deserialize(new StringReader(text.ToString()));
+            Assert.Equal("Data Source=db", back.Items["Default"].ConnectionString);
+            Assert.False(back.Items["Default"].Encrypted);
+        }
+
         [Fact] // 038-J3: fields are tracked as changed; writing reaches the database host through k_DataTools
         public void RecordTracksChangesAndNeedsProvider()
         {
