@@ -181,6 +181,7 @@ namespace Vanara.PInvoke
             public SafeHWND() : base(true) { }
             public SafeHWND(IntPtr preexistingHandle, bool ownsHandle = true) : base(ownsHandle) => SetHandle(preexistingHandle);
             public static implicit operator HWND(SafeHWND h) => h.handle;
+            public bool IsNull => handle == IntPtr.Zero;
             protected override bool ReleaseHandle() => DestroyWindow(handle);
         }
 
@@ -229,6 +230,7 @@ namespace Vanara.PInvoke
         {
             WS_POPUP = 0x80000000,
             WS_CHILD = 0x40000000,
+            WS_VISIBLE = 0x10000000,
         }
 
         [Flags]
@@ -242,6 +244,8 @@ namespace Vanara.PInvoke
             WS_EX_APPWINDOW = 0x00040000,
             WS_EX_NOACTIVATE = 0x08000000,
             WS_EX_OVERLAPPEDWINDOW = WS_EX_WINDOWEDGE | WS_EX_CLIENTEDGE,
+            WS_EX_LAYERED = 0x00080000,
+            WS_EX_TRANSPARENT = 0x00000020,
         }
 
         [Flags]

@@ -151,6 +151,7 @@ namespace GarmeVan.Magnifier
 
             // Display the magnifier window used to show the magnifier
             _magWindow = new MagnifierWindow();
+            _magWindow.WindowHandleChanged += handle => WindowHandleChanged?.Invoke( handle );
             _magWindow.WindowSize = _windowSize;
             _magWindow.Factor = _factor;
             _magWindow.Show();

@@ -204,7 +204,7 @@ namespace GarmeVan.Modules.Accessibility
 
                     lock (syncObj)
                     {
-                        messageClient = NetPipeClient.MessageClient("GarmeVan.Magnification.Ping", "GarmeVan.Magnification.Ping");
+                        messageClient = NetPipeClient.MessageClient(MessageServerNames.Magnifier, "GarmeVan.Magnification.Ping");
                         messageClient.Start(30000, false);
                         magnificationProxy = messageClient.GetProxy<IMagnification>();
                         magnificationProxy.WindowHandleChanged += (long x) =>
