@@ -1,7 +1,5 @@
 using JsonRPC;
 using GarmeVan.Modules.Contracts.Browsers;
-using GarmeVan.Modules.Contracts.Browsers.ContextMenus;
-using GarmeVan.Modules.Contracts.Browsers.Runtime;
 using System.Diagnostics.CodeAnalysis;
 
 namespace GarmeVan.Modules.Contracts.Browsers

@@ -15,6 +15,6 @@ namespace GarmeVan.Modules.Contracts.Localization
         string GetString(string id, GetStringOptions options = null);
 
         [RPC]
-        event StringTable.DefaultLocaleUsedForStringEventHandler DefaultLocaleUsedForString;
+        event GarmeVan.Common.StringTable.DefaultLocaleUsedForStringEventHandler DefaultLocaleUsedForString;
     }
 }

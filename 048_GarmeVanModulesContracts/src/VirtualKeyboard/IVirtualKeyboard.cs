@@ -4,7 +4,6 @@ using JsonRPC;
 
 using GarmeVan.Common;
 using GarmeVan.VirtualKeyboard;
-using GarmeVan.VirtualKeyboard.VirtualKeyboardLayout;
 
 namespace GarmeVan.Modules.Contracts.VirtualKeyboard
 {

@@ -1,0 +1,7 @@
+namespace GarmeVan.Modules.Contracts.PlugAndPlay
+{
+    public class VolumeInfo
+    {
+        public string DriveLetter;
+    }
+}

@@ -1,0 +1,10 @@
+namespace GarmeVan.VirtualKeyboard
+{
+    /// <summary>The key set the virtual keyboard shows.</summary>
+    public enum KeyboardMode
+    {
+        Default,
+        Numeric,
+        TouchAndHardware,
+    }
+}
