@@ -15,6 +15,10 @@ public abstract class ComWrapper<TCom> : MarshalByRefRPCLifeTimeAwareInstance
     }
 
     internal TCom GetComObjectInternal() => ComObject;
+
+    protected static TWrapper? Get<TWrapper>(TCom comObject, System.Func<TWrapper> generator)
+        where TWrapper : ComWrapper<TCom> =>
+        ComWrapper<TCom, TWrapper>.Get(comObject, generator);
 }
 
 internal static class ComWrapperExtension

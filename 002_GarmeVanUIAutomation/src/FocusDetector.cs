@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using GarmeVan.UIAutomation.Events;
 using static GarmeVan.UIAutomation.EventHandler.UIAutomationFocusChangedEventHandler;
 
 namespace GarmeVan.UIAutomation;

@@ -2,7 +2,6 @@ using JsonRPC;
 using GarmeVan.UIAutomation.Conditions;
 using GarmeVan.UIAutomation.EventHandler;
 using GarmeVan.UIAutomation.Events;
-using GarmeVan.UIAutomation.Structures;
 using GarmeVan.UIAutomation.TreeWalker;
 using System;
 using System.Drawing;
@@ -10,6 +9,8 @@ using System.Linq;
 using System.Threading;
 using Interop.UIAutomationClient;
 using GarmeVan.UIAutomation.Enums;
+using TreeScope = GarmeVan.UIAutomation.Enums.TreeScope;
+using PropertyConditionFlags = GarmeVan.UIAutomation.Enums.PropertyConditionFlags;
 
 
 namespace GarmeVan.UIAutomation
@@ -156,7 +157,7 @@ namespace GarmeVan.UIAutomation
 
             try
             {
-                return UIAutomationCondition.From(ComObject.CreatePropertyConditionEx((int)propertyId, value, (PropertyConditionFlags_)flags));
+                return UIAutomationCondition.From(ComObject.CreatePropertyConditionEx((int)propertyId, value, (Interop.UIAutomationClient.PropertyConditionFlags)flags));
             }
             catch (ArgumentException)
             {
@@ -310,7 +311,7 @@ namespace GarmeVan.UIAutomation
             eventHandler.Ensure(this);
 
             WithSynchronizationContext(() =>
-                ComObject.AddPropertyChangedEventHandler(element.GetComObject(), treeScope, cacheRequest.GetComObject(),
+                ComObject.AddPropertyChangedEventHandler(element.GetComObject(), (Interop.UIAutomationClient.TreeScope)treeScope, cacheRequest.GetComObject(),
                     eventHandler, propertyIds.Select(e => (int) e).ToArray()),
                 synchronizationContext);
 
@@ -341,7 +342,7 @@ namespace GarmeVan.UIAutomation
             eventHandler.Ensure(this);
 
             WithSynchronizationContext(() =>
-                ComObject.AddAutomationEventHandler((int)eventId, element.GetComObject(), treeScope, cacheRequest.GetComObject(), eventHandler),
+                ComObject.AddAutomationEventHandler((int)eventId, element.GetComObject(), (Interop.UIAutomationClient.TreeScope)treeScope, cacheRequest.GetComObject(), eventHandler),
                 synchronizationContext);
 
             return new UIAutomationEventHandler.RegisteredEventHandle(eventHandler,
@@ -366,7 +367,7 @@ namespace GarmeVan.UIAutomation
             eventHandler.Ensure(this);
 
             WithSynchronizationContext(() =>
-                    ComObject.AddStructureChangedEventHandler(element.GetComObject(), scope, cacheRequest.GetComObject(), eventHandler),
+                    ComObject.AddStructureChangedEventHandler(element.GetComObject(), (Interop.UIAutomationClient.TreeScope)scope, cacheRequest.GetComObject(), eventHandler),
                 synchronizationContext);
 
             return new UIAutomationStructureChangedEventHandler.RegisteredEventHandle(eventHandler,

@@ -46,8 +46,8 @@ namespace GarmeVan.UIAutomation
         [RPC]
         public UIAEnums.TreeScope TreeScope
         {
-            get => ComObject.TreeScope;
-            set => ComObject.TreeScope = value;
+            get => (UIAEnums.TreeScope)ComObject.TreeScope;
+            set => ComObject.TreeScope = (Interop.UIAutomationClient.TreeScope)value;
         }
 
 
@@ -62,8 +62,8 @@ namespace GarmeVan.UIAutomation
         [RPC]
         public UIAEnums.AutomationElementMode AutomationElementMode
         {
-            get => ComObject.AutomationElementMode;
-            set => ComObject.AutomationElementMode = value;
+            get => (UIAEnums.AutomationElementMode)ComObject.AutomationElementMode;
+            set => ComObject.AutomationElementMode = (Interop.UIAutomationClient.AutomationElementMode)value;
         }
     }
 }

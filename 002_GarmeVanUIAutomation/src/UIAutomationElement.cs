@@ -12,6 +12,7 @@ using JsonRPC;
 using GarmeVan.UIAutomation.Conditions;
 using GarmeVan.UIAutomation.Enums;
 using GarmeVan.UIAutomation.EventHandler;
+using GarmeVan.UIAutomation.Search;
 using GarmeVan.UIAutomation.TreeWalker;
 using GarmeVan.UIAutomation.ValueQuery;
 using Point = Interop.UIAutomationClient.tagPOINT;
@@ -71,7 +72,7 @@ namespace GarmeVan.UIAutomation
             UIAutomationCondition condition
         )
         {
-            return ComObject.FindAll(treeScopeChildren, condition.GetComObject()).ToEnumerable(Automation);
+            return ComObject.FindAll((Interop.UIAutomationClient.TreeScope)treeScopeChildren, condition.GetComObject()).ToEnumerable(Automation);
         }
 
 
@@ -97,10 +98,10 @@ namespace GarmeVan.UIAutomation
         {
             return From(
                 (ComObject as IUIAutomationElement9).FindFirstWithOptionsBuildCache(
-                    treeScope,
+                    (Interop.UIAutomationClient.TreeScope)treeScope,
                     condition.GetComObject(),
                     (cacheRequest ?? Automation.RawEmptyCacheRequest).GetComObject(),
-                    treeTraversalOptions,
+                    (Interop.UIAutomationClient.TreeTraversalOptions)treeTraversalOptions,
                     root.GetComObject()
                 ),
                 Automation

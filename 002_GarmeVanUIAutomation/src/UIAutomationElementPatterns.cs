@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Interop.UIAutomationClient;
 using GarmeVan.UIAutomation.Enums;
 using GarmeVan.UIAutomation.ValueQuery;
-using GarmeVan.UIAutomation.ValueQuery.Pattern;
+using static GarmeVan.UIAutomation.ValueQuery.Pattern;
 
 namespace GarmeVan.UIAutomation
 {

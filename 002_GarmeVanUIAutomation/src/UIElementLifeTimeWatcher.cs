@@ -1,4 +1,5 @@
 using GarmeVan.UIAutomation.Enums;
+using GarmeVan.UIAutomation.Events;
 using GarmeVan.UIAutomation.EventHandler;
 using Interop.UIAutomationClient;
 using System;

@@ -1,4 +1,5 @@
 using GarmeVan.UIAutomation.Enums;
+using GarmeVan.UIAutomation.Events;
 using Interop.UIAutomationClient;
 using System;
 using System.Threading;

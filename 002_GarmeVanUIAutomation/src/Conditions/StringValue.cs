@@ -14,7 +14,7 @@ namespace GarmeVan.UIAutomation.Conditions
             if (!MatchSubstring)
                 return Value.Equals(input, IgnoreCase ? StringComparison.InvariantCultureIgnoreCase : StringComparison.InvariantCulture);
             else
-                return Value.IndexOf(input, IgnoreCase ? StringComparison.InvariantCultureIgnoreCase : StringComparison.InvariantCulture) >= 0;
+                return input.IndexOf(Value, IgnoreCase ? StringComparison.InvariantCultureIgnoreCase : StringComparison.InvariantCulture) >= 0;
 
         }
 
