@@ -9,6 +9,10 @@ internal abstract class ControlTypeWatcher
     public readonly ControlTypes ControlType;
 
 
+    protected ControlTypeWatcher()
+    {
+    }
+
     protected ControlTypeWatcher(ControlTypes controlType)
     {
         ControlType = controlType;

@@ -27,6 +27,11 @@ internal sealed class PatternSpeechGenerator<T> : SpeechGenerator, IPatternSpeec
             IsAvailablePropertyId = isAvailablePropertyId;
             PatternToTextConverter = patternToTextConverter;
         }
+
+        public GeneratorSettings(PatternIds patternId, ElementHandler<T> patternToTextConverter)
+            : this(patternId, default, patternToTextConverter)
+        {
+        }
     }
 
     private readonly GeneratorSettings _generatorSettings;

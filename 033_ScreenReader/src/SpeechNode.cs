@@ -19,10 +19,6 @@ internal sealed class SpeechNode
 		this.result = this.generate(s => a_fnSettings(s.Clone()));
 	}
 
-	public void Generate(SpeechGenerator.Settings a_s = null)
-	{
-		this.result = this.generate(s => a_s);
-	}
 
 	public void SetResult(params SpeakCommand[] a_commands)
 	{
@@ -66,7 +62,7 @@ internal sealed class SpeechNode
 		{
 			if (this.HasResult)
 			{
-				return this.Commands.Any(c => c.Type == SpeakCommandType.Text && (c.GetTextExtraction() != null || !string.IsNullOrWhiteSpace(c.Text)));
+				return this.Commands.Any(c => c.Type == SpeakCommandType.SayText && (c.GetTextExtraction() != null || !string.IsNullOrWhiteSpace(c.Text)));
 			}
 			return false;
 		}
@@ -93,4 +89,13 @@ internal sealed class SpeechNode
 	private readonly SpeechGenerator generator;
 
 	private SpeechGenerator.Result result;
+}
+
+internal static class SpeechNodeGenerate
+{
+	// An extension, so that Generate(null) binds to the instance overload, which handles null.
+	public static void Generate(this SpeechNode node, SpeechGenerator.Settings a_s = null)
+	{
+		node.Generate(s => a_s);
+	}
 }

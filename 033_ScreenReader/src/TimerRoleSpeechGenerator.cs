@@ -26,7 +26,7 @@ internal sealed class TimerRoleSpeechGenerator : ControlTypeWatcher
         var textPatternSpeech = SpeechGenerators.TextPattern.Lazy(speechGeneratorSettings);
 
         var parent = settings.Element.GetInProcessRootElementSafe(
-            settings.ScreenReader.GetUiaBasedScreenReaderPlatform(), null,
+            settings.ScreenReader.GetTreeWalker(), null,
             element =>
             {
                 var controlType = element.Properties.ControlType.Value;

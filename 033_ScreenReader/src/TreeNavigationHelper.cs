@@ -21,6 +21,11 @@ internal sealed class FindElementRequest : DefaultableEventRequest<FindElementRe
         SearchTarget = searchTarget;
     }
 
+    internal FindElementRequest(UIAutomationElement element, FindElementRequest request)
+        : this(request.StartElement, element, request.SearchDirection, request.SearchTarget, request.CancellationTokenSource)
+    {
+    }
+
     public void Resolve(UIAutomationElement element)
     {
         Complete(new FindElementResponse(element));

@@ -13,6 +13,7 @@ using GarmeVan.ScreenReader.Utility;
 using GarmeVan.UIAutomation;
 using GarmeVan.UIAutomation.Conditions;
 using GarmeVan.UIAutomation.Enums;
+using GarmeVan.UIAutomation.Search;
 using GarmeVan.UIAutomation.TreeWalker;
 using System;
 using System.Collections.Generic;

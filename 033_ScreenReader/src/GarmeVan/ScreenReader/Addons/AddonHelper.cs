@@ -13,6 +13,11 @@ namespace GarmeVan.ScreenReader.Addons
 {
     public static class AddonHelper
     {
+        /// <summary>
+        /// The search target of speakable elements: the default add-on's search condition.
+        /// </summary>
+        public const string SpeakElementDirectiveName = nameof(BuildIn.DefaultAddon);
+
         public static async Task<UIAutomationElement> SelectCurrentElementRequestAsync(IAddon[] addons, UIAutomationElement element, UIAutomationElement oldElement, UIAutomationCacheRequest cacheRequest, CancellationToken cancellationToken)
         {
             while (element != null)

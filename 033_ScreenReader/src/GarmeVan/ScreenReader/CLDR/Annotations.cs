@@ -137,7 +137,7 @@ namespace GarmeVan.ScreenReader.CLDR
             Dictionary<string, string> annotationsDictionary = GetAnnotationsDictionary(languageId);
             if (annotationsDictionary == null)
             {
-                return text;
+                return text.Substring(offset, length - offset);
             }
 
             return Replace(text, annotationsDictionary, offset, length);

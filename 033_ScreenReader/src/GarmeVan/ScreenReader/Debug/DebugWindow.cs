@@ -111,11 +111,11 @@ public sealed partial class DebugWindow : Form
 
 		screenReader.CreateKeyboardShortcut(true, false, VirtualKey.Right).Triggered += x =>
 		{
-			screenReader.SelectElementAsync(SearchDirection.Forwards, GetSearchString(), CancellationToken.None);
+			screenReader.SelectElementAsync(SearchDirection.Next, GetSearchString(), CancellationToken.None);
 		};
 		screenReader.CreateKeyboardShortcut(true, false, VirtualKey.Left).Triggered += x =>
 		{
-			screenReader.SelectElementAsync(SearchDirection.Backwards, GetSearchString(), CancellationToken.None);
+			screenReader.SelectElementAsync(SearchDirection.Previous, GetSearchString(), CancellationToken.None);
 		};
 		screenReader.CreateKeyboardShortcut(true, false, VirtualKey.Return).Triggered += x =>
 		{
@@ -202,6 +202,18 @@ public sealed partial class DebugWindow : Form
 	private Task DescendAsync(StringBuilder sb, UIAutomationElement element, CancellationToken cancellationToken)
 	{
 		return Task.Run(() => DescendRecursive(sb, element), cancellationToken);
+	}
+
+	// The element and, indented below it, its children in the screen reader's tree view.
+	private void DescendRecursive(StringBuilder sb, UIAutomationElement element, int depth = 0)
+	{
+		if (element == null)
+			return;
+
+		sb.Append(' ', depth * 2).Append(element.Properties.ControlType.Value).Append(": ").Append(element.Properties.Name.Value).Append("\r\n");
+		var treeWalker = ((ScreenReader)screenReader).GetTreeWalker();
+		for (var child = treeWalker.GetFirstChildElement(element); child != null; child = treeWalker.GetNextSiblingElement(child))
+			DescendRecursive(sb, child, depth + 1);
 	}
 
 	private void Invoke(Action action)
@@ -320,12 +332,12 @@ public sealed partial class DebugWindow : Form
 
 	private void ButtonSearchForwardClick(object sender, EventArgs e)
 	{
-		screenReader.SelectElementAsync(SearchDirection.Forwards, GetSearchString(), CancellationToken.None);
+		screenReader.SelectElementAsync(SearchDirection.Next, GetSearchString(), CancellationToken.None);
 	}
 
 	private void ButtonSearchBackwardClick(object sender, EventArgs e)
 	{
-		screenReader.SelectElementAsync(SearchDirection.Backwards, GetSearchString(), CancellationToken.None);
+		screenReader.SelectElementAsync(SearchDirection.Previous, GetSearchString(), CancellationToken.None);
 	}
 
 	private void ButtonInvokeClick(object sender, EventArgs e)

@@ -17,6 +17,15 @@ namespace GarmeVan.ScreenReader.Debug
         private readonly UIAutomationElement root;
         private readonly PropertyIds[] propertyIds;
 
+        public WindowElementsDialog(ScreenReader screenReader, UIAutomationElement root)
+        {
+            this.screenReader = screenReader;
+            this.root = root;
+            propertyIds = screenReader.NeededProperties;
+            InitializeComponent();
+            InitializeData();
+        }
+
         private void InitializeData()
         {
             var task = Task.Run(GetElementTreeAsync);

@@ -537,7 +537,7 @@ namespace GarmeVan.ScreenReader.Highlight
         {
             switch ( style )
             {
-                case HighlighterStyle.Solid:
+                case HighlighterStyle.Normal:
                     graphics.DrawLine( pen, startX, startY, endX, endY );
                     break;
                 default:

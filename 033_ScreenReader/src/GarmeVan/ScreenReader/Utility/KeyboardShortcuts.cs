@@ -152,7 +152,7 @@ namespace GarmeVan.ScreenReader.Utility
         /// </summary>
         private void ProcessInput(LowLevelHookWatcherPayload<User32.KBDLLHOOKSTRUCT> input, out bool eatInput)
         {
-            VirtualKey key = input.Data.vkCode;
+            VirtualKey key = (VirtualKey)input.Data.vkCode;
             bool isKeyDown = input.Message == User32.WindowMessage.WM_KEYDOWN || input.Message == User32.WindowMessage.WM_SYSKEYDOWN;
 
             eatInput = false;

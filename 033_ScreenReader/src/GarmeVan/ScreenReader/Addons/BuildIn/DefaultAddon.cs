@@ -7,6 +7,7 @@ namespace GarmeVan.ScreenReader.Addons.BuildIn
     using GarmeVan.UIAutomation;
     using GarmeVan.UIAutomation.Conditions;
     using GarmeVan.UIAutomation.Enums;
+    using GarmeVan.UIAutomation.Search;
     using GarmeVan.UIAutomation.ValueQuery;
     using System;
     using System.Linq;
