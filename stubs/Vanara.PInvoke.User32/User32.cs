@@ -173,6 +173,10 @@ namespace Vanara.PInvoke
             public bool IsNull => handle == IntPtr.Zero;
             public IntPtr DangerousGetHandle() => handle;
             public static explicit operator HWINEVENTHOOK(IntPtr h) => new HWINEVENTHOOK(h);
+            public static bool operator ==(HWINEVENTHOOK a, HWINEVENTHOOK b) => a.handle == b.handle;
+            public static bool operator !=(HWINEVENTHOOK a, HWINEVENTHOOK b) => a.handle != b.handle;
+            public override bool Equals(object obj) => obj is HWINEVENTHOOK h && h.handle == handle;
+            public override int GetHashCode() => handle.GetHashCode();
         }
 
         /// <summary>A window handle that is destroyed with DestroyWindow.</summary>
@@ -206,6 +210,12 @@ namespace Vanara.PInvoke
 
         public enum WindowMessage : uint
         {
+            WM_KEYDOWN = 0x0100,
+            WM_KEYUP = 0x0101,
+            WM_SYSKEYDOWN = 0x0104,
+            WM_SYSKEYUP = 0x0105,
+            WM_LBUTTONDOWN = 0x0201,
+            WM_LBUTTONUP = 0x0202,
             WM_NULL = 0x0000,
             WM_CLOSE = 0x0010,
             WM_QUIT = 0x0012,
@@ -270,6 +280,7 @@ namespace Vanara.PInvoke
 
         public enum SPI : uint
         {
+            SPI_SETSCREENREADER = 0x0047,
             SPI_GETMINIMIZEDMETRICS = 0x002B,
             SPI_SETMINIMIZEDMETRICS = 0x002C,
         }
@@ -282,6 +293,7 @@ namespace Vanara.PInvoke
 
         public enum EventConstant : uint
         {
+            EVENT_SYSTEM_ALERT = 0x0002,
             EVENT_OBJECT_CREATE = 0x8000,
             EVENT_OBJECT_SHOW = 0x8002,
         }
