@@ -7,6 +7,7 @@ namespace GarmeVan.Common.Module {
     public const string Service        = @"GarmeVan.Service";
     public const string ContentService = @"GarmeVan.ContentService";
     public const string Magnifier      = @"GarmeVan.Magnifier";
+    public const string ScreenReader   = @"GarmeVan.ScreenReader";
 
     public static string Hook(Guid guid) {
       return String.Format(@"GarmeVan.Hook.{0}", guid);
