@@ -24,6 +24,8 @@ internal sealed class ScreenReaderFocus
     private UIAutomationElement? _currentElement;
     private UIAutomationElement? _focusedElement;
     private UIElementPropertyWatcher? _propertyWatcher;
+    private UIElementLiveAreaWatcher? _liveAreaWatcher;
+    private UIElementLifeTimeWatcher? _lifeTimeWatcher;
     private CancellationTokenSource? _pendingTalk;
 
     public ScreenReaderFocus(ScreenReader screenReader, SynchronizationContext syncContext)
@@ -67,6 +69,10 @@ internal sealed class ScreenReaderFocus
         {
             _propertyWatcher ??= new UIElementPropertyWatcher(_screenReader.uiAutomation, _syncContext, _screenReader.GetTreeWalker(), _screenReader.GetCacheRequest());
             _propertyWatcher.PropertyChanged += OnFocusedElementPropertyChanged;
+            _liveAreaWatcher ??= new UIElementLiveAreaWatcher(_screenReader.uiAutomation, _syncContext, _screenReader.GetTreeWalker(), _screenReader.GetCacheRequest());
+            _liveAreaWatcher.LiveAreaChanged += OnLiveAreaChanged;
+            _lifeTimeWatcher ??= new UIElementLifeTimeWatcher(_screenReader.uiAutomation, _syncContext, _screenReader.GetTreeWalker(), _screenReader.GetCacheRequest());
+            _lifeTimeWatcher.ElementIsAliveChanged += OnCurrentElementRemoved;
         }
     }
 
@@ -81,6 +87,12 @@ internal sealed class ScreenReaderFocus
             _propertyWatcher.PropertyChanged -= OnFocusedElementPropertyChanged;
             _propertyWatcher.Element = null;
             _propertyWatcher = null;
+            _liveAreaWatcher!.LiveAreaChanged -= OnLiveAreaChanged;
+            _liveAreaWatcher.Element = null;
+            _liveAreaWatcher = null;
+            _lifeTimeWatcher!.ElementIsAliveChanged -= OnCurrentElementRemoved;
+            _lifeTimeWatcher.Element = null;
+            _lifeTimeWatcher = null;
         }
     }
 
@@ -158,6 +170,9 @@ internal sealed class ScreenReaderFocus
                     _propertyWatcher.PropertiesToWatch = ControlRoleRegistry.Get(focused)?.WatchableProperties;
                     _propertyWatcher.Element = ReportFocusedElementPropertyChanges ? focused : null;
                 }
+
+                if (_liveAreaWatcher != null)
+                    _liveAreaWatcher.Element = focused;
             }
 
             FocusedElementChanged?.Invoke(focused);
@@ -201,6 +216,8 @@ internal sealed class ScreenReaderFocus
             if (Equals(_currentElement, element))
                 return;
             _currentElement = element;
+            if (_lifeTimeWatcher != null)
+                _lifeTimeWatcher.Element = element;
         }
 
         CurrentElementChanged?.Invoke(element);
@@ -213,6 +230,29 @@ internal sealed class ScreenReaderFocus
             return;
 
         _ = SelectAsync(new SelectElementSettings { Element = sender, IsFromFocusChange = true }, _screenReader.ReSpeakWaitTimeInSeconds);
+    }
+
+    /// <summary>A live region in the focused window changed: spoken at once when assertive, after the current speech when polite.</summary>
+    private void OnLiveAreaChanged(UIAutomationElement sender, Interop.UIAutomationClient.LiveSetting liveSetting)
+    {
+        var settings = new SpeakSettings { Append = liveSetting != Interop.UIAutomationClient.LiveSetting.Assertive };
+        _ = Task.Run(async () =>
+        {
+            var addons = await AddonHelper.FindResponsibleAddonsAsync(_screenReader.Addons, sender, CancellationToken.None);
+            await _screenReader.SpeakElementWithAddons(addons, sender, settings, CancellationToken.None);
+        });
+    }
+
+    /// <summary>The current element left the tree: reading has no element any more.</summary>
+    private void OnCurrentElementRemoved(UIAutomationElement element)
+    {
+        lock (_lock)
+        {
+            if (!Equals(_currentElement, element))
+                return;
+        }
+
+        SetCurrentElement(null);
     }
 
     /// <summary>
