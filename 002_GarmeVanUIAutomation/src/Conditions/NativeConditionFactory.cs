@@ -38,8 +38,10 @@ namespace GarmeVan.UIAutomation.Conditions {
                     object value = property.ValueOf == PropertyValueOf.Start
                         ? context.StartElement?.Properties.From(property.PropertyId, true).Value
                         : property.Value;
-                    if (value == ConditionFactory.DoesNotExist)
-                        value = automation.ReservedNotSupportedValue;
+                    // Values that crossed the pipe come as JSON gives them (enums as names, numbers as long).
+                    value = value == ConditionFactory.DoesNotExist
+                        ? automation.ReservedNotSupportedValue
+                        : PropertyInfos.FromPropertyId(property.PropertyId).ConstraintTypeValue(value);
 
                     var flags = (property.IgnoreCase ? PropertyConditionFlags.IgnoreCase : PropertyConditionFlags.None)
                                 | (property.MatchSubstring ? PropertyConditionFlags.MatchSubstring : PropertyConditionFlags.None);

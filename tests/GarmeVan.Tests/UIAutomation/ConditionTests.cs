@@ -1,5 +1,7 @@
+using System;
 using GarmeVan.UIAutomation.Conditions;
 using GarmeVan.UIAutomation.Enums;
+using JsonRPC.Windows.NetPipes;
 using Xunit;
 
 namespace GarmeVan.Tests.UIAutomation
@@ -20,6 +22,25 @@ namespace GarmeVan.Tests.UIAutomation
             Assert.Equal(ConditionType.Any, remaining.Type);
             Assert.Equal(new[] { PropertyIds.ControlType }, optimized.NeededProperties);
             Assert.Equal(ConditionType.False, F.AnyOf(F.False(), F.Not(F.True())).Optimize(new ConditionContext(null)).Type);
+        }
+
+        [Fact]
+        public void RemoteCallersBuildConditionsThroughTheFactory()
+        {
+            // The screen reader hands ConditionFactory.Instance on as IScreenReader.ConditionFactory; the runtime's bridge calls it.
+            var name = "GarmeVan.Tests." + Guid.NewGuid().ToString("N");
+            using var server = NetPipeServer.MessageServer(name);
+            server.Handler.RegisterInstance(ConditionFactory.Instance);
+            server.Start();
+            using var client = NetPipeClient.MessageClient(name, "tests");
+            Assert.True(client.Start(5000, failEarlyWhenNoServerExists: true));
+            var factory = client.GetProxy<IConditionFactory>();
+
+            var condition = factory.AllOf(factory.IsControlType(ControlTypes.Button), factory.HasBounds());
+
+            Assert.Equal(ConditionType.All, condition.Type);
+            Assert.Equal(new[] { PropertyIds.ControlType, PropertyIds.BoundingRectangle }, condition.NeededProperties);
+            Assert.Equal((int)ControlTypes.Button, PropertyInfos.FromPropertyId(PropertyIds.ControlType).ConstraintTypeValue(condition.SubConditions[0].Property.Value));
         }
 
         [Fact]
