@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using System.Windows.Forms;
 using JsonRPC.Windows.NetPipes;
 using GarmeVan.Common.Module;
@@ -8,17 +7,16 @@ namespace GarmeVan.ScreenReader;
 
 /// <summary>
 /// The screen-reader process, started by the runtime's ScreenReaderBridge: serves the <see cref="ScreenReader"/>
-/// as "screenReader" on its pipe until <see cref="ScreenReader.Shutdown"/> ends the message loop.
+/// as "screenReader" on its pipe, with its own UI thread (<see cref="CustomSynchronizationContext"/>), until
+/// <see cref="ScreenReader.Shutdown"/> posts Application.Exit, which ends both message loops.
 /// </summary>
 internal static class Program
 {
     [STAThread]
     private static void Main()
     {
-        Application.EnableVisualStyles();
-        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-
-        using var screenReader = new ScreenReader(SynchronizationContext.Current, "./Assets/ScreenReader");
+        using var context = new CustomSynchronizationContext();
+        using var screenReader = new ScreenReader(context.SynchronizationContext, "./Assets/ScreenReader");
         using var server = NetPipeServer.MessageServer(MessageServerNames.ScreenReader);
         server.Handler.RegisterInstance(screenReader);
         server.Start();
