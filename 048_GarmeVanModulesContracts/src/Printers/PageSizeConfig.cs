@@ -4,7 +4,7 @@ namespace GarmeVan.Modules.Contracts.Printers
 {
     public class PageSizeConfig
     {
-        public UnitType Unit = UnitType.Hundredthinch;
+        public UnitType Unit = UnitType.HundredthsOfInch;
         public double Width;
         public double Height;
 
