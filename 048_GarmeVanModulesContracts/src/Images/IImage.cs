@@ -52,5 +52,6 @@ namespace GarmeVan.Modules.Contracts.Images
         Png = 2,
         Jpeg = 3,
         Jpg = Jpeg,
+        Gif = 4,
     }
 }

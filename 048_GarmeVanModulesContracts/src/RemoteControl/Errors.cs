@@ -12,5 +12,7 @@ namespace GarmeVan.Modules.Contracts.RemoteControl
         ConnectionLost              = 1 << 3,
         ConnectingFailed            = 1 << 4,
         Connecting                  = 1 << 5,
+        Disabled                    = 1 << 6,
+        NotConfigured               = 1 << 7,
     }
 }

@@ -6,5 +6,7 @@ namespace GarmeVan.Modules.Contracts.ScriptRunner
         VisualBasic,
         JavaScript,
         Batch,
+        Nashorn,
+        Jint,
     }
 }

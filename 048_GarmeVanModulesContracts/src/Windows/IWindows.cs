@@ -149,7 +149,9 @@ public enum ZOrderPreference
 {
     None,
     Bottom,
-    Top
+    Top,
+    Zero,
+    AlignedToGarmeVanWindows
 }
 
 public static class ZOrderPriority

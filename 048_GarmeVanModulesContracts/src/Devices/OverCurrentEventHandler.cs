@@ -1,0 +1,4 @@
+namespace GarmeVan.Modules.Contracts.Devices
+{
+  public delegate void OverCurrentEventHandler();
+}
