@@ -26,5 +26,5 @@ public class KeyboardDriverKeyBlockingCombination
         );
     }
 
-    public bool IsActive => (!(VirtualKeyCode == 0 && ScanCode == 0) && (Alt != ModifierUsageType.None && Shift != ModifierUsageType.None && Ctrl != ModifierUsageType.None && Win != ModifierUsageType.None));
+    public bool IsActive => (!(VirtualKeyCode == 0 && ScanCode == 0) || (Alt != ModifierUsageType.None || Shift != ModifierUsageType.None || Ctrl != ModifierUsageType.None || Win != ModifierUsageType.None));
 }
