@@ -54,6 +54,7 @@ namespace Remote.Tests.DralevioFramework
         public async Task UnknownPathWrongMethodAndFaultingHandlerGetTheirStatuses()
         {
             using var http = new HttpClient();
+            http.DefaultRequestHeaders.ConnectionClose = true; // the managed HttpListener (Linux) sometimes answers a reused connection with an empty 200
             Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync(root + "items/1")).StatusCode);
             Assert.Equal(HttpStatusCode.MethodNotAllowed, (await http.GetAsync(root + "items/1/parts/2")).StatusCode);
             var failed = await http.GetAsync(root + "fail");
