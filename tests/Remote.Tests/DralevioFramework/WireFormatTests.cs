@@ -78,6 +78,19 @@ namespace Remote.Tests.DralevioFramework
         }
 
         [Fact]
+        public void OwnerInfoTravelsAsTheLastContent()
+        {
+            var owner = new MessageWithOwnerInfoSerializer(NewtonsoftJsonTextSerializer.CreateCamelCase(), Serializer);
+            var request = new MessageRequestWithOwnerInfo<MachineInfo>(8, null, "a", "t", "body", new MachineInfo { Id = 3, Name = "kiosk" });
+
+            var back = Assert.IsType<MessageRequestWithOwnerInfo<MachineInfo>>(owner.Deserialize(owner.Serialize(request)));
+
+            Assert.Equal(("kiosk", 3, "t", "body"), (back.OwnerInfo.Name, back.OwnerInfo.Id, back.Target, back.Content));
+            Assert.Equal("kiosk", request.OwnerInfo.Name);
+            Assert.Throws<ArgumentException>(() => owner.Serialize(new MessageRequest(1, null, null, "t")));
+        }
+
+        [Fact]
         public void TruncatedOrForeignBytesAreRejected()
         {
             var bytes = Serializer.Serialize(new MessageRequest(5, null, null, "target", "body"));
