@@ -5,6 +5,8 @@ using Dralevio.Framework.Diagnostic;
 using Dralevio.Framework.Net;
 using Dralevio.Framework.Net.Hubs;
 using Dralevio.Framework.Net.Messaging;
+using Dralevio.Framework.Net.Security;
+using Remote.Tests.DralevioFrameworkNet;
 using Xunit;
 
 namespace Remote.Tests.DralevioFramework
@@ -63,6 +65,35 @@ namespace Remote.Tests.DralevioFramework
             await BusTests.WaitUntilAsync(() => !first.IsActive);
             await first.StopAsync();
             await second.StopAsync();
+        }
+    
+        [Fact]
+        public async Task CouplingProcessorRelaysBothWaysAndFailsWhenTheServerSideCloses()
+        {
+            var (server, port) = TcpServerTests.NewServer();
+            var accepted = new System.Collections.Concurrent.BlockingCollection<IHubConnection>();
+            server.ConnectionAcceptedAsync += e => { accepted.Add(e.Connection); return Task.CompletedTask; };
+            await server.StartAsync(CancellationToken.None);
+            var client = await TcpServerTests.ConnectAsync(port);
+            var clientSide = accepted.Take();
+            var upstream = await TcpServerTests.ConnectAsync(port);
+            var serverSide = accepted.Take();
+            var relay = new HubClientProcessorCouplingTwoConnections(new SecurityContext(LoggerFactory.Default), new HubClient(clientSide), clientSide, serverSide);
+            var failed = new TaskCompletionSource();
+            relay.FailedAsync += p => { failed.TrySetResult(); return Task.CompletedTask; };
+            await relay.StartAsync();
+
+            var atUpstream = TcpServerTests.NextTextAsync(upstream);
+            await client.SendAsync(new ArraySegment<byte>(System.Text.Encoding.UTF8.GetBytes("up")));
+            Assert.Equal("up", await atUpstream);
+            var atClient = TcpServerTests.NextTextAsync(client);
+            await upstream.SendAsync(new ArraySegment<byte>(System.Text.Encoding.UTF8.GetBytes("down")));
+            Assert.Equal("down", await atClient);
+
+            await upstream.CloseAsync();
+            await failed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            await relay.StopAsync();
+            await server.StopAsync(CancellationToken.None);
         }
     }
 }

@@ -17,14 +17,14 @@ namespace Remote.Tests.DralevioFrameworkNet
     // 045-J2 (async TCP server and connections) and 045-J3 (composed connection server) on loopback.
     public class TcpServerTests
     {
-        private static (TcpSocketServer<IHubConnection> server, int port) NewServer()
+        internal static (TcpSocketServer<IHubConnection> server, int port) NewServer()
         {
             var port = Remote.Tests.DralevioFramework.StandInServer.FreePort();
             var factory = new TcpSocketConnectionFactory(TaskScheduler.Default, UnbufferedArrayPool<byte>.Default);
             return (new TcpSocketServer<IHubConnection>(factory, new AllowingAllSecurityPolicy(), new IPEndPoint(IPAddress.Loopback, port)), port);
         }
 
-        private static async Task<TcpSocketConnection> ConnectAsync(int port)
+        internal static async Task<TcpSocketConnection> ConnectAsync(int port)
         {
             var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             await socket.ConnectAsync(IPAddress.Loopback, port);
@@ -34,7 +34,7 @@ namespace Remote.Tests.DralevioFrameworkNet
             return connection;
         }
 
-        private static Task<string> NextTextAsync(IHubConnection connection)
+        internal static Task<string> NextTextAsync(IHubConnection connection)
         {
             var received = new TaskCompletionSource<string>();
             connection.BinaryMessageReceivedAsync += e => { received.TrySetResult(Encoding.UTF8.GetString(e.Data.Array, e.Data.Offset, e.Data.Count)); return Task.CompletedTask; };
