@@ -126,12 +126,12 @@ namespace Remote.Tests.DralevioFramework
         [Fact]
         public void NextUnusedPortSkipsListenersAndFailsWhenTheRangeIsFull()
         {
-            var busy = new TcpListener(IPAddress.Loopback, 0);
+            var port = StandInServer.FreePort();
+            var busy = new TcpListener(IPAddress.Loopback, port);
             busy.Start();
             try
             {
-                var port = ((IPEndPoint)busy.LocalEndpoint).Port;
-                Assert.NotEqual(port, PortHelper.GetNextUnusedTcpPort(port, 2));
+                Assert.NotEqual(port, PortHelper.GetNextUnusedTcpPort(port, 50));
                 Assert.ThrowsAny<Exception>(() => PortHelper.GetNextUnusedTcpPort(port, 1));
                 Assert.Throws<ArgumentException>(() => PortHelper.GetNextUnusedTcpPort(port, 0));
             }

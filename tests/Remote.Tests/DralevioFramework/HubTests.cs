@@ -42,6 +42,20 @@ namespace Remote.Tests.DralevioFramework
         }
 
         [Fact]
+        public async Task PlainHttpRequestIsRefusedWithTheSchemaCodeAndText()
+        {
+            await using var server = new StandInServer();
+            await server.StartAsync();
+            using var http = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { Credentials = StandInServer.Machine(Guid.NewGuid()) });
+
+            var response = await http.GetAsync(server.Uri.ToString().Replace("ws:", "http:") + "/");
+
+            Assert.Equal((System.Net.HttpStatusCode.NotFound, AppCodes.ERR_CLIENT_SCHEMA, "text/plain"),
+                (response.StatusCode, response.ReasonPhrase, response.Content.Headers.ContentType.MediaType));
+            Assert.Equal(Messages.Error_NotASecurityPacket, await response.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
         public async Task SecondConnectionOfAKnownClientFailsTheOldOneAndIsClosed()
         {
             await using var server = new StandInServer();
