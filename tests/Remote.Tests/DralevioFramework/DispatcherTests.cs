@@ -53,7 +53,7 @@ namespace Remote.Tests.DralevioFramework
         }
 
         [Fact]
-        public async Task UnknownTargetIsNotFoundAndABusyHostAnswersBusy()
+        public async Task UnknownTargetIsNotFoundUnreadableInputIsAnErrorAndABusyHostAnswersBusy()
         {
             await using var server = new StandInServer();
             var busy = false;
@@ -62,10 +62,11 @@ namespace Remote.Tests.DralevioFramework
             var (serverBus, _, client) = await ConnectAsync(server, registry, () => busy);
 
             var notFound = await Assert.ThrowsAsync<ServerException>(() => serverBus.SendAsync(JsonRpc(1, "other", "math", 1), CancellationToken.None));
+            var error = await Assert.ThrowsAsync<ServerException>(() => serverBus.SendAsync(new MessageRequest(3, null, null, "jsonRpc", "not json"), CancellationToken.None));
             busy = true;
             var busyError = await Assert.ThrowsAsync<ServerException>(() => serverBus.SendAsync(JsonRpc(2, "jsonRpc", "math", 1, 2), CancellationToken.None));
 
-            Assert.Equal((MessageResponseStatus.NotFound, MessageResponseStatus.Busy), (notFound.Status, busyError.Status));
+            Assert.Equal((MessageResponseStatus.NotFound, MessageResponseStatus.Error, MessageResponseStatus.Busy), (notFound.Status, error.Status, busyError.Status));
             await client.StopAsync();
         }
     }
