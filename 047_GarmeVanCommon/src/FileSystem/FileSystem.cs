@@ -166,7 +166,7 @@ namespace GarmeVan.Common.FileSystem
 
 			if (searchInSubDirectories)
 			{
-				foreach (var dir in dirs)
+				foreach (var dir in Directory.GetDirectories(path))
 				{
 					try
 					{

@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using GarmeVan.Common;
+using GarmeVan.Common.Colors;
+using GarmeVan.Common.Configuration;
+using GarmeVan.Common.Contracts.Logger;
+using GarmeVan.Common.Contracts.Service;
+using GarmeVan.Common.FileSystem;
+using GarmeVan.Common.Module;
+using GarmeVan.Common.Module.Dispatchers;
+using GarmeVan.Common.Registry;
+using GarmeVan.Common.User;
+using JsonRPC;
+using JsonRPC.Windows.NetPipes;
+using Xunit;
+using StringTable = GarmeVan.Common.StringTable.StringTable;
+
+namespace GarmeVan.Tests.Common
+{
+    /// <summary>Collects what reaches a logger, as the processes' loggers derive from LoggerBase.</summary>
+    public sealed class ListLogger : GarmeVan.Common.LoggerBase
+    {
+        public readonly BlockingCollection<LogEntry> Entries = new BlockingCollection<LogEntry>();
+        public override void WriteLog(LogEntry logEntry) => Entries.Add(logEntry);
+    }
+
+    public class CommonJobTests
+    {
+        [Fact] // 047-J1, J2, J5: the service's IFileSystem contract over a named pipe; LogRPCSystem logs the connect
+        public void FileSystemContractServedOverNamedPipe()
+        {
+            var name = "GarmeVan.Tests." + Guid.NewGuid().ToString("N");
+            var root = Path.Combine(Path.GetTempPath(), name);
+            var logger = new ListLogger();
+            using (var server = NetPipeServer.MessageServer(name))
+            {
+                server.Handler.RegisterInstance(new FileSystem(server.Handler));
+                logger.LogRPCSystem(server, RPCLogFlags.ConnectionState);
+                server.Start();
+                using (var client = NetPipeClient.MessageClient(name, "tests"))
+                {
+                    Assert.True(client.Start(5000, true));
+                    var fs = client.GetProxy<IFileSystem>();
+
+                    fs.CreateDirectoryAsync(Path.Combine(root, "a", "sub")).Wait(5000);
+                    fs.WriteAllTextAsync(Path.Combine(root, "a", "one.txt"), "kiosk").Wait(5000);
+                    fs.WriteAsync(Path.Combine(root, "a", "sub", "two.txt"), new byte[] { 1, 2, 3 }).Wait(5000);
+
+                    var progress = new BlockingCollection<int[]>();
+                    var handler = fs.CreateProgressHandler();
+                    handler.ProgressChanged += (current, total, info) => progress.Add(new[] { current, total });
+                    Assert.True(fs.CopyAsync(Path.Combine(root, "a"), Path.Combine(root, "b"), handler).Wait(5000));
+                    RpcWait(() => progress.Any(p => p[0] == 2 && p[1] == 2));
+
+                    Assert.Equal("kiosk", fs.ReadAllTextAsync(Path.Combine(root, "b", "one.txt")).Result);
+                    Assert.Equal(new byte[] { 2, 3 }, fs.ReadAsync(Path.Combine(root, "b", "sub", "two.txt"), 1, 2).Result);
+                    var found = fs.EnumerateAsync(root, "*.txt", true).Result;
+                    Assert.Equal(4, found.Count(f => f.IsFile));
+                    Assert.True(fs.IsDirectory(Path.Combine(root, "b", "sub")));
+
+                    fs.DeleteAsync(root, true).Wait(5000);
+                    Assert.False(fs.Exists(root));
+                }
+            }
+            Assert.Contains(logger.Entries.ToArray(), e => e.Text.EndsWith(" connected.") && e.Facility == LogFacilities.Rpc);
+        }
+
+        private static void RpcWait(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++)
+                Thread.Sleep(50);
+            Assert.True(condition());
+        }
+
+        [Fact] // 047-J3: registry key object on Mono's registry
+        public void RegistryKeyCreatesReadsAndDeletes()
+        {
+            var key = new GarmeVanRegistryKey("HKCU").CreateSubKey(@"Software\GarmeVan.Tests\" + Guid.NewGuid().ToString("N"));
+            var child = key.CreateSubKey("child");
+            Assert.True(key.Exists);
+            Assert.StartsWith(@"HKCU\Software\GarmeVan.Tests\", key.Path);
+
+            child.SetIntValue("count", 7);
+            child.SetStringValue("name", "kiosk");
+            child.SetBoolValue("flag", true);
+            Assert.Equal(7, child.GetIntValue("count", 0));
+            Assert.Equal("kiosk", child.GetStringValue("name", null));
+            Assert.True(child.GetBoolValue("flag", false));
+            Assert.Equal(42L, child.GetLongValue("missing", 42));
+            Assert.Equal(new[] { "child" }, key.GetSubKeyNames());
+            Assert.Null(key.GetSubKey("nothing"));
+
+            key.Delete();
+            Assert.False(key.Exists);
+            Assert.False(child.Exists);
+        }
+
+        [Fact] // 047-J4: the autologon password is encrypted at rest and read back
+        public void StartupSettingsEncryptAutologonPassword()
+        {
+            var settings = new StartupSettings
+            {
+                AutoLogon = true,
+                AutoLogonCredentials = new UserCredentials("kiosk", "secret"),
+                EmergencyKeyCombos = new[] { new KeyCombo { Keys = new[] { ScanCode.Control, ScanCode.Alt, ScanCode.Delete, ScanCode.None } } }
+            };
+
+            var json = settings.ToJson(true).ToString();
+            Assert.DoesNotContain("secret", json);
+
+            var read = StartupSettings.FromJson(json, true, null);
+            Assert.Equal("secret", read.AutoLogonCredentials.Password);
+            Assert.True(read.AutoLogon);
+            Assert.True(read.EmergencyKeyCombos[0].Equals(settings.EmergencyKeyCombos[0]));
+            Assert.Equal("secret", StartupSettings.FromJson(settings.ToJson(false), false, null).AutoLogonCredentials.Password);
+        }
+
+        [Fact] // 047-J17: a string missing in the current locale comes from the default locale and is reported
+        public void StringTableFallsBackToDefaultLocale()
+        {
+            var table = new StringTable(
+                "<StringTable DefaultLocale=\"en\">" +
+                "<Locale Name=\"en\"><String Id=\"hello\">Hello</String><String Id=\"bye\">Bye</String></Locale>" +
+                "<Locale Name=\"de\"><String Id=\"hello\">Hallo</String></Locale>" +
+                "</StringTable>") { CurrentLocale = "de" };
+            var reported = new List<string>();
+            table.DefaultLocaleUsedForString += (id, locale) => reported.Add(id + "@" + locale);
+
+            Assert.Equal("Hallo", table.GetString("hello"));
+            Assert.Equal("Bye", table.GetString("bye"));
+            Assert.Equal(new[] { "bye@en" }, reported);
+            Assert.False(table.TryGetString("nothing", out _));
+            Assert.Empty(table.UnusedStringIds);
+        }
+
+        [Fact] // 047-J19: wildcard search and the debouncer's single call after quiet time
+        public void TextScannerAndDebouncer()
+        {
+            Assert.True(new TextScanner("kio*mode").IsMatch("Kiosk Mode"));
+            Assert.False(new TextScanner("kio*mode", true).IsMatch("Kiosk Mode"));
+
+            var calls = 0;
+            using (var debouncer = new Debouncer(() => Interlocked.Increment(ref calls), TimeSpan.FromMilliseconds(100)))
+            {
+                for (var i = 0; i < 5; i++)
+                    debouncer.Invoke();
+                Thread.Sleep(500);
+            }
+            Assert.Equal(1, calls);
+        }
+
+        [Fact] // 047-J16: the shared window thread runs what Invoke and InvokeAsync hand it (WinForms under Xvfb)
+        public void SharedWindowDispatcherRunsCallbacksOnItsThread()
+        {
+            using (var ui = KnownSharedDispatchers.UI())
+            {
+                var threadId = ui.Invoke(() => Thread.CurrentThread.ManagedThreadId);
+                Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, threadId);
+                Assert.Equal(threadId, ui.InvokeAsync(() => Thread.CurrentThread.ManagedThreadId).Result);
+                Assert.NotEqual(IntPtr.Zero, ui.WindowHandle);
+            }
+        }
+
+        [Fact] // 047-J15, J18: device ids from VID/PID text, colours between HSL and RGB
+        public void DeviceIdAndColourConversions()
+        {
+            Assert.Equal(0x046DC31Cu, DeviceHelper.GenerateDeviceId(new KeyboardDeviceIdentificator("keyboard", "0x046D", "0xC31C")));
+
+            var red = ((HslColor)System.Drawing.Color.FromArgb(255, 0, 0)).ToRGB();
+            Assert.Equal(new byte[] { 255, 0, 0, 255 }, new[] { red.Red, red.Green, red.Blue, red.Alpha });
+            System.Drawing.Color back = new HslColor(120f, 1f, 0.25f);
+            Assert.Equal(System.Drawing.Color.FromArgb(0, 128, 0).ToArgb(), back.ToArgb());
+        }
+
+        [Fact] // 047-J20: runtime flags under HKCU\Software\GarmeVan
+        public void RegistryAccessRunModeRoundTrips()
+        {
+            var before = RegistryAccess.RunMode;
+            try
+            {
+                RegistryAccess.RunMode = GarmeVanRunMode.Maintenance;
+                Assert.Equal(GarmeVanRunMode.Maintenance, RegistryAccess.RunMode);
+            }
+            finally
+            {
+                RegistryAccess.RunMode = before;
+            }
+        }
+    }
+}
