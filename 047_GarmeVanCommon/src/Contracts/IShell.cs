@@ -9,7 +9,10 @@ namespace GarmeVan.Common.Contracts
         Shell,
         Service,
         User,
-        Restart
+        Restart,
+        OnlyAfterGpoStartMenu,
+        ShellAtSystemStartup,
+        ForceShellAtSystemStartup
     }
 
     public delegate void GarmeVanExitingEventHandler();

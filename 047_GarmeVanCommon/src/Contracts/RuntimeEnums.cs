@@ -1,25 +1,31 @@
 namespace GarmeVan.Common.Contracts
 {
     // Members as the callers of IRuntime, IShell and ExitSettings name them (004, 006, 008, 039).
+    /// <summary>
+    /// What an exit ends, as bits: 008 tests Runtime, Shell, ExitShellOnly and Windows; targets that log off
+    /// hold bits 7, targets that shut Windows down hold bits 11.
+    /// </summary>
+    [System.Flags]
     public enum ExitTarget
     {
-        None,
-        Unknown,
-        Runtime,
-        Shell,
-        ExitShellOnly,
-        GarmeVan,
-        GarmeVanClient,
-        GarmeVanAndGarmeVanServiceRuntime,
-        Desktop,
-        User,
-        Local,
-        Schedule,
-        Windows,
-        Computer,
-        MachineReboot,
-        ServicesWithWindowsRestart,
-        All
+        None = 0,
+        Unknown = None,
+        Runtime = 1,
+        Shell = 2,
+        ExitShellOnly = 4,
+        Windows = 8,
+        ServiceRuntime = 16,
+        GarmeVan = Runtime | Shell,
+        GarmeVanClient = GarmeVan,
+        Local = GarmeVan,
+        Schedule = GarmeVan,
+        GarmeVanAndGarmeVanServiceRuntime = GarmeVan | ServiceRuntime,
+        Desktop = Runtime | Shell | ExitShellOnly,
+        User = Desktop,
+        Computer = Runtime | Shell | Windows,
+        MachineReboot = Computer,
+        ServicesWithWindowsRestart = Computer | ServiceRuntime,
+        All = Runtime | Shell | ExitShellOnly | Windows | ServiceRuntime
     }
 
     public enum ExitType

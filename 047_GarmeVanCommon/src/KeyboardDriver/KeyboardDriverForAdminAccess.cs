@@ -72,6 +72,9 @@ namespace GarmeVan.Common.KeyboardDriver
             }
         }
 
+        /// <summary>The driver's emergency combos when none are stored: two empty combos, as EmergencyKeyCombos reads an empty registry.</summary>
+        public KeyCombo[] DefaultEmergencyKeyCombos => new[] { new KeyCombo(), new KeyCombo() };
+
         public KeyCombo[] EmergencyKeyCombos
         {
             get

@@ -7,7 +7,7 @@ namespace GarmeVan.Common.User
 {
     public class UserInfo
     {
-        public UserInfo(string userName, string domain, bool useCurrentDomainOnNullDomain)
+        public UserInfo(string userName, string domain, bool useCurrentDomainOnNullDomain = false)
         {
             UserName = userName;
             var isNull = string.IsNullOrEmpty(domain);

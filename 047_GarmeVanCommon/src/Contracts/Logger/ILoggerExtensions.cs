@@ -14,7 +14,7 @@ namespace GarmeVan.Common.Contracts.Logger
     public static class ILoggerExtensions
     {
         static System.Threading.Tasks.Task _loggingTask = System.Threading.Tasks.Task.FromResult(0);
-        public static string GetClientConnectionInfo(ClientConnection connection)
+        public static string GetClientConnectionInfo(this ClientConnection connection)
         {
             if (connection is IClientConnectionProcessIdProvider ipi)
             {

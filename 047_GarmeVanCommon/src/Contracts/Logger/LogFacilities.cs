@@ -16,6 +16,8 @@ namespace GarmeVan.Common.Contracts.Logger
         public const string Shell = "GarmeVan.Shell";
 
         public const string GarmeVan = "GarmeVan";
+        /// <summary>The main process's facility (004 reports its start, idle and exit to the remote server).</summary>
+        public const string GarmeVanMain = GarmeVan;
 
         public const string Html = "GarmeVan.Html";
 

@@ -7,6 +7,9 @@ namespace GarmeVan.Common.Contracts.Logger
 	{
 		private const string WriteLogRequestDataIntern = "__intern__";
 
+		/// <summary>Parameter of an idle log entry: how long the screensaver is held off (004 RemoteActivityReporter).</summary>
+		public const string SuppressScreensaver = "SuppressScreensaver";
+
 		public static bool HasInternalParameter(IDictionary<string, string>? parameters, string parameterName)
 		{
 			return parameters?.ContainsKey(WriteLogRequestDataIntern + parameterName) ?? false;

@@ -15,6 +15,9 @@ namespace GarmeVan.Common.Contracts.Service
         public List<DirectoryAccessRight> DirectoryAccessRights = new List<DirectoryAccessRight>();
         public bool[] VisibleDrives = new bool[26];
 
+        /// <summary>Settings that protect nothing (the default Type).</summary>
+        public static SystemSecuritySettings Unprotected => new SystemSecuritySettings();
+
         public SystemSecuritySettings() { }
         public SystemSecuritySettings(SystemSecuritySettings other)
         {

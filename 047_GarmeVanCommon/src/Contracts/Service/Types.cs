@@ -38,7 +38,9 @@ namespace GarmeVan.Common.Contracts.Service
 	{
 		Protected,
 		Customized,
-		Unprotected
+		Unprotected,
+		DeviceSettings,
+		Default
 	}
 
 	public enum WiFiConnectionMethod
