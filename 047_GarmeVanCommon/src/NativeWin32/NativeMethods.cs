@@ -42,9 +42,11 @@ namespace NativeWin32
         }
 
         /// <summary>Full path of the executable that owns the window, or null.</summary>
-        public static string GetProcessPathFromWindowHandle(HWND hwnd)
+        public static string GetProcessPathFromWindowHandle(HWND hwnd) => GetProcessPathFromProcessId(GetWindowProcessId(hwnd));
+
+        /// <summary>Full path of the process's executable, or null.</summary>
+        public static string GetProcessPathFromProcessId(uint processId)
         {
-            var processId = GetWindowProcessId(hwnd);
             if (processId == 0)
                 return null;
             try
@@ -68,6 +70,27 @@ namespace NativeWin32
             if (!Environment.Is64BitOperatingSystem)
                 return false;
             return IsWow64Process(process.Handle, out bool isWow64) && !isWow64;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct ANIMATIONINFO
+        {
+            public uint cbSize;
+            public int iMinAnimate;
+        }
+
+        private const uint SPI_SETANIMATION = 0x0049;
+        private const uint SPIF_UPDATEINIFILE_SENDCHANGE = 0x0003;
+
+        [DllImport("user32.dll", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool SystemParametersInfo(uint uiAction, uint uiParam, ref ANIMATIONINFO pvParam, uint fWinIni);
+
+        /// <summary>Switches the minimize/restore animation of windows on or off for the user.</summary>
+        public static bool SetWindowAnimations(bool enabled)
+        {
+            var info = new ANIMATIONINFO { cbSize = (uint)Marshal.SizeOf<ANIMATIONINFO>(), iMinAnimate = enabled ? 1 : 0 };
+            return SystemParametersInfo(SPI_SETANIMATION, info.cbSize, ref info, SPIF_UPDATEINIFILE_SENDCHANGE);
         }
 
         /// <summary>Installs a global low-level hook on the calling thread.</summary>

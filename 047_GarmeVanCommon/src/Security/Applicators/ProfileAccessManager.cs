@@ -14,13 +14,14 @@ namespace GarmeVan.Common.Security.Applicators
     {
         /// <summary>Grants the user modify rights on its profile folder where it lacks them.</summary>
         public ProfileAccessResult ApplySpecialSettingsToEnsureAccountUsability(SecurityIdentifier sid, string profilePath)
-            => EnsureRights(sid, profilePath, FileSystemRights.Modify);
+            => EnsureRights(sid, profilePath, FileSystemRights.Modify, true);
 
         /// <summary>Grants the user full control of its profile folder where it lacks it.</summary>
         public ProfileAccessResult Repair(SecurityIdentifier sid, string profilePath)
-            => EnsureRights(sid, profilePath, FileSystemRights.FullControl);
+            => EnsureRights(sid, profilePath, FileSystemRights.FullControl, true);
 
-        private static ProfileAccessResult EnsureRights(SecurityIdentifier sid, string profilePath, FileSystemRights rights)
+        /// <summary>Checks that the user holds the rights on its profile folder; with repair, grants what is missing.</summary>
+        internal static ProfileAccessResult EnsureRights(SecurityIdentifier sid, string profilePath, FileSystemRights rights, bool repair)
         {
             var result = new ProfileAccessResult { UserSid = sid?.Value, ProfilePath = profilePath };
             try
@@ -37,6 +38,12 @@ namespace GarmeVan.Common.Security.Applicators
                     .OfType<FileSystemAccessRule>()
                     .Where(r => r.IdentityReference.Equals(sid) && r.AccessControlType == AccessControlType.Allow)
                     .Aggregate((FileSystemRights)0, (all, r) => all | r.FileSystemRights);
+                if ((granted & rights) != rights && !repair)
+                {
+                    result.Issues.Add($"{sid} lacks {rights} on {profilePath}.");
+                    result.CanRepair = true;
+                    return result;
+                }
                 if ((granted & rights) != rights)
                 {
                     security.AddAccessRule(new FileSystemAccessRule(sid, rights, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.None, AccessControlType.Allow));

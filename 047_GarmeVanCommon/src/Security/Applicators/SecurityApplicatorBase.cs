@@ -23,13 +23,15 @@ namespace GarmeVan.Common.Security.Applicators
 
         public int CurrentProgressOfAllFinishedApplicators { get; set; }
 
-        public void ApplySettings(SystemSecurityChanges changes, ImpersonatedUserAccess user)
+        /// <summary>Hands the changes and the user in; MaxProgress is known from then on.</summary>
+        public void Setup(SystemSecurityChanges changes, ImpersonatedUserAccess user)
         {
             this.changes = changes;
             this.user = user;
             currentProgress = 0;
-            OnApplySettings();
         }
+
+        public void ApplySettings() => OnApplySettings();
 
         protected abstract void OnApplySettings();
 
