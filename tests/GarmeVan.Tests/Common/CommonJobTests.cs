@@ -10,6 +10,8 @@ using GarmeVan.Common.Configuration;
 using GarmeVan.Common.Contracts.Logger;
 using GarmeVan.Common.Contracts.Service;
 using GarmeVan.Common.FileSystem;
+using GarmeVan.Common.KeyboardDriver;
+using GarmeVan.Common.MiniDump;
 using GarmeVan.Common.Module;
 using GarmeVan.Common.Module.Dispatchers;
 using GarmeVan.Common.Registry;
@@ -174,6 +176,38 @@ namespace GarmeVan.Tests.Common
             Assert.Equal(new byte[] { 255, 0, 0, 255 }, new[] { red.Red, red.Green, red.Blue, red.Alpha });
             System.Drawing.Color back = new HslColor(120f, 1f, 0.25f);
             Assert.Equal(System.Drawing.Color.FromArgb(0, 128, 0).ToArgb(), back.ToArgb());
+        }
+
+        [Fact] // 047-J10: the driver's emergency combos are stored under HKLM (the IOCTL is skipped without the driver)
+        public void KeyboardDriverStoresTwoEmergencyCombos()
+        {
+            var driver = new KeyboardDriverForAdminAccess();
+            var before = driver.EmergencyKeyCombos;
+            try
+            {
+                driver.EmergencyKeyCombos = new[]
+                {
+                    new KeyCombo { Keys = new[] { ScanCode.Control, ScanCode.Alt, ScanCode.Delete, ScanCode.None } },
+                    new KeyCombo { Keys = new[] { ScanCode.LeftShift, ScanCode.F12, ScanCode.None, ScanCode.None } }
+                };
+                var read = driver.EmergencyKeyCombos;
+                Assert.Equal("Control+Alt+Delete", read[0].ToString());
+                Assert.Equal("LeftShift+F12", read[1].ToString());
+                Assert.Throws<ArgumentOutOfRangeException>(() => driver.EmergencyKeyCombos = new[] { new KeyCombo() });
+            }
+            finally
+            {
+                driver.EmergencyKeyCombos = before;
+            }
+        }
+
+        [Fact] // 047-J12: the service writes exception dumps only into the logging folder, under a plain file name
+        public void MiniDumpRefusesPathsOutsideTheLoggingFolder()
+        {
+            var logging = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "GarmeVan", "Logging");
+            Assert.Throws<ArgumentException>(() => MiniDumpHelper.MiniDumpException(Path.GetTempPath(), "a.dmp", 1, IntPtr.Zero, 1, IntPtr.Zero));
+            Assert.Throws<ArgumentException>(() => MiniDumpHelper.MiniDumpException(logging + "-other", "a.dmp", 1, IntPtr.Zero, 1, IntPtr.Zero));
+            Assert.Throws<ArgumentException>(() => MiniDumpHelper.MiniDumpException(logging, Path.Combine("..", "a.dmp"), 1, IntPtr.Zero, 1, IntPtr.Zero));
         }
 
         [Fact] // 047-J20: runtime flags under HKCU\Software\GarmeVan
