@@ -12,6 +12,7 @@ using GarmeVan.Common.Contracts.Service;
 using GarmeVan.Common.FileSystem;
 using GarmeVan.Common.KeyboardDriver;
 using GarmeVan.Common.MiniDump;
+using GarmeVan.Common.RawInput;
 using GarmeVan.Common.Module;
 using GarmeVan.Common.Module.Dispatchers;
 using GarmeVan.Common.Registry;
@@ -28,6 +29,15 @@ namespace GarmeVan.Tests.Common
     {
         public readonly BlockingCollection<LogEntry> Entries = new BlockingCollection<LogEntry>();
         public override void WriteLog(LogEntry logEntry) => Entries.Add(logEntry);
+    }
+
+    /// <summary>The raw-input host's side as 025 serves it: Fire… raises the event its subscribers receive.</summary>
+    public sealed class RawInputHost : IRemoteRawInputHandler
+    {
+        public event RawInputMouseDataReceivedEventHandler MouseDataReceived;
+        public event RawInputKeyboardDataReceivedEventHandler KeyboardDataReceived;
+        public void FireMouseDataReceived(InputMouseData mouseData) => MouseDataReceived?.Invoke(mouseData);
+        public void FireKeyboardDataReceived(InputKeyboardData keyboardData) => KeyboardDataReceived?.Invoke(keyboardData);
     }
 
     public class CommonJobTests
@@ -176,6 +186,37 @@ namespace GarmeVan.Tests.Common
             Assert.Equal(new byte[] { 255, 0, 0, 255 }, new[] { red.Red, red.Green, red.Blue, red.Alpha });
             System.Drawing.Color back = new HslColor(120f, 1f, 0.25f);
             Assert.Equal(System.Drawing.Color.FromArgb(0, 128, 0).ToArgb(), back.ToArgb());
+        }
+
+        [Fact] // 047-J9: RawInputHandler hands its subscribers the keyboard data the remote raw-input host raises
+        public void RawInputHandlerForwardsRemoteKeyboardData()
+        {
+            var name = "GarmeVan.Tests." + Guid.NewGuid().ToString("N");
+            using (var server = NetPipeServer.MessageServer(name))
+            {
+                server.Handler.RegisterInstance(new RawInputHost());
+                server.Start();
+                using (var client = NetPipeClient.MessageClient(name, "tests"))
+                {
+                    Assert.True(client.Start(5000, true));
+                    var remote = client.GetProxy<IRemoteRawInputHandler>();
+                    RawInputHandler.Instance.GetRemoteRawInputHandler = () => remote;
+                    var received = new BlockingCollection<InputKeyboardData>();
+                    RawInputKeyboardDataReceivedEventHandler handler = received.Add;
+                    try
+                    {
+                        RawInputHandler.Instance.KeyboardDataReceived += handler;
+                        remote.FireKeyboardDataReceived(new InputKeyboardData { ScanCode = 0x36, VirtualKey = (int)VirtualKey.Shift });
+                        Assert.True(received.TryTake(out var data, 5000));
+                        Assert.Equal(VirtualKey.RightShift, data.AdjustedVirtualKey);
+                    }
+                    finally
+                    {
+                        RawInputHandler.Instance.KeyboardDataReceived -= handler;
+                        RawInputHandler.Instance.GetRemoteRawInputHandler = null;
+                    }
+                }
+            }
         }
 
         [Fact] // 047-J10: the driver's emergency combos are stored under HKLM (the IOCTL is skipped without the driver)
