@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Vanara.PInvoke;
 
-namespace GarmeVan.Common.Module
+namespace GarmeVan.Common.Contracts
 {
     public interface IExplorerController : IDisposable
     {
@@ -19,11 +19,5 @@ namespace GarmeVan.Common.Module
         Task StartExplorerShell(Action actionWhenStateIsReached = null);
 
         Task StartCustomShell(Action actionWhenStateIsReached = null);
-    }
-
-    /// <summary>Log facilities of the shell controllers.</summary>
-    public static class UsageTag
-    {
-        public const string ExplorerController = nameof(ExplorerController);
     }
 }
