@@ -12,6 +12,7 @@ using GarmeVan.Common.Contracts.Service;
 using GarmeVan.Common.FileSystem;
 using GarmeVan.Common.KeyboardDriver;
 using GarmeVan.Common.MiniDump;
+using GarmeVan.Common.Processes;
 using GarmeVan.Common.RawInput;
 using GarmeVan.Common.Module;
 using GarmeVan.Common.Module.Dispatchers;
@@ -66,7 +67,7 @@ namespace GarmeVan.Tests.Common
                     var handler = fs.CreateProgressHandler();
                     handler.ProgressChanged += (current, total, info) => progress.Add(new[] { current, total });
                     Assert.True(fs.CopyAsync(Path.Combine(root, "a"), Path.Combine(root, "b"), handler).Wait(5000));
-                    RpcWait(() => progress.Any(p => p[0] == 2 && p[1] == 2));
+                    WaitUntil(() => progress.Any(p => p[0] == 2 && p[1] == 2));
 
                     Assert.Equal("kiosk", fs.ReadAllTextAsync(Path.Combine(root, "b", "one.txt")).Result);
                     Assert.Equal(new byte[] { 2, 3 }, fs.ReadAsync(Path.Combine(root, "b", "sub", "two.txt"), 1, 2).Result);
@@ -81,7 +82,7 @@ namespace GarmeVan.Tests.Common
             Assert.Contains(logger.Entries.ToArray(), e => e.Text.EndsWith(" connected.") && e.Facility == LogFacilities.Rpc);
         }
 
-        private static void RpcWait(Func<bool> condition)
+        private static void WaitUntil(Func<bool> condition)
         {
             for (var i = 0; i < 100 && !condition(); i++)
                 Thread.Sleep(50);
@@ -174,6 +175,29 @@ namespace GarmeVan.Tests.Common
                 Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, threadId);
                 Assert.Equal(threadId, ui.InvokeAsync(() => Thread.CurrentThread.ManagedThreadId).Result);
                 Assert.NotEqual(IntPtr.Zero, ui.WindowHandle);
+            }
+        }
+
+        [Fact] // 047-J14: exit watch on a started process, once; a cancelled wait ends without the process
+        public void ProcessExitIsWatchedOnceAndWaitCanBeCancelled()
+        {
+            using (var sleeper = System.Diagnostics.Process.Start("sleep", "5"))
+            using (var cancel = new CancellationTokenSource())
+            {
+                var waiting = sleeper.WaitForExitAsync(cancel.Token);
+                cancel.Cancel();
+                Assert.Throws<AggregateException>(() => waiting.Wait(5000));
+                sleeper.Kill();
+            }
+
+            var exits = 0;
+            using (var quick = System.Diagnostics.Process.Start("sleep", "0.2"))
+            {
+                quick.RegisterOnExited(() => Interlocked.Increment(ref exits));
+                Assert.True(quick.WaitForExitAsync().Wait(5000));
+                WaitUntil(() => exits == 1);
+                Thread.Sleep(200);
+                Assert.Equal(1, exits);
             }
         }
 
