@@ -115,23 +115,5 @@ namespace NativeWin32
                     AttachThreadInput(currentThreadId, foregroundThreadId, false);
             }
         }
-
-        /// <summary>Full path of the process's executable, or null.</summary>
-        public static string GetProcessPathFromProcessId(uint processId)
-        {
-            var process = OpenProcess(PROCESS_QUERY_LIMITED_INFORMATION, false, processId);
-            if (process == IntPtr.Zero)
-                return null;
-            try
-            {
-                var size = 1024u;
-                var path = new StringBuilder((int)size);
-                return QueryFullProcessImageName(process, 0, path, ref size) ? path.ToString() : null;
-            }
-            finally
-            {
-                CloseHandle(process);
-            }
-        }
     }
 }
