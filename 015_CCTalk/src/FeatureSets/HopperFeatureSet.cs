@@ -9,6 +9,7 @@ namespace CCTalk.FeatureSets
         public TimeSpan DispenseIdleTimeOut = TimeSpan.FromSeconds(5);
 
         private byte lastEventCounter;
+        private byte lastCoinsRemaining;
         private DateTime lastDispenseEventTime;
         private bool isDispensingCoins;
 
@@ -56,9 +57,10 @@ namespace CCTalk.FeatureSets
             var status = RequestHopperStatus.Execute(Device);
             if (status == null) return;
 
-            if (lastEventCounter == status.EventCounter) return;
+            if (lastEventCounter == status.EventCounter && lastCoinsRemaining == status.PayoutCoinsRemaining) return;
 
             lastEventCounter = status.EventCounter;
+            lastCoinsRemaining = status.PayoutCoinsRemaining;
             lastDispenseEventTime = DateTime.UtcNow;
             isDispensingCoins = status.PayoutCoinsRemaining != 0;
 
