@@ -43,6 +43,7 @@ namespace CCTalkDevice
         public int HopperCoins { get; set; } = 100;
         public int PayoutIntervalMs { get; set; } = 100;
         public int ResetCount { get; private set; }
+        public int EventPolls { get; private set; }
         public byte HopperEventCounter { get; private set; }
         public byte CoinsRemaining { get; private set; }
         public byte CoinsPaid { get; private set; }
@@ -166,6 +167,7 @@ namespace CCTalkDevice
                         return Reply(Ack);
                     case 229:
                     case 159:
+                        EventPolls++;
                         var buffered = new List<byte> { eventCounter };
                         for (int i = 0; i < 5; i++)
                             buffered.AddRange(i < events.Count ? events[i] : new byte[2]);

@@ -80,7 +80,7 @@ namespace GarmeVan.Tests.CCTalk
                 var accepted = 0;
                 acceptor.GetFeatureSet<MoneyFeatureSet>().Accepted += (s, m, v) => accepted++;
                 acceptor.Start();
-                Thread.Sleep(500);
+                WaitFor(() => coins.EventPolls > 0);
                 coins.InsertCoin(1);
                 WaitFor(() => accepted == 1);
                 acceptor.Stop();
@@ -108,7 +108,7 @@ namespace GarmeVan.Tests.CCTalk
                 Assert.True(acceptor.SetCoinInfo(2, new CoinInfo { CountryCode = "EU", Value = 50, IssueCode = "A" }));
                 Assert.Equal("EU050A", acceptor.GetCoinInfo(2).CoinId);
                 device.Start();
-                Thread.Sleep(500);
+                WaitFor(() => coins.EventPolls > 0);
                 coins.InsertCoin(1);
                 coins.InsertCoin(2); // inhibited
                 WaitFor(() => seen.Count == 2);
@@ -134,7 +134,7 @@ namespace GarmeVan.Tests.CCTalk
                 device.GetFeatureSet<MoneyFeatureSet>().Accepted += (s, m, v) => credited = v;
                 Assert.Equal(1.00m, device.GetFeatureSet<BillValidatorFeatureSet>().GetCountryScalingFactor("EU"));
                 device.Start();
-                Thread.Sleep(500);
+                WaitFor(() => bills.EventPolls > 0);
                 bills.InsertBill(1, escrow: true);
                 WaitFor(() => escrowed == 5);
                 Assert.Equal(0, credited);

@@ -65,7 +65,7 @@ namespace GarmeVan.Tests.CCTalk
                 escrow.Escrowed += (s, m, v) => seen.Add($"escrow {v}");
                 escrow.Cleared += (s, m, v) => seen.Add($"cleared {v}");
                 device.Start();
-                Thread.Sleep(500);
+                WaitFor(() => bills.EventPolls > 0);
                 bills.InsertBill(1, escrow: true);
                 WaitFor(() => seen.Count == 1);
                 escrow.Reject();
@@ -94,7 +94,7 @@ namespace GarmeVan.Tests.CCTalk
                 device.GetFeatureSet<MoneyFeatureSet>().Accepted += (s, m, v) => seen.Add("coin");
                 device.GetFeatureSet<CoinAcceptorFeatureSet>().MoneyError += (s, code) => seen.Add(code.ToString());
                 device.Start();
-                Thread.Sleep(500);
+                WaitFor(() => coins.EventPolls > 0);
                 device.Stop();
                 for (int i = 0; i < 7; i++)
                     coins.InsertCoin(1);
