@@ -9,7 +9,7 @@ using System.Threading;
 
 namespace CCTalkDevice
 {
-    public class Peripheral
+    public partial class Peripheral
     {
         private const byte Ack = 0, Nak = 5;
         private readonly object sync = new object();
@@ -141,6 +141,10 @@ namespace CCTalkDevice
             byte[] data = frame.Skip(4).Take(frame[1]).ToArray();
             lock (sync)
             {
+                byte[] reply = Category == "SMART_HOPPER" ? HandleSmartHopper(frame[3], data)
+                    : ProductCode == "NV11" ? HandleNoteFloat(frame[3], data) : null;
+                if (reply != null)
+                    return reply;
                 switch (frame[3])
                 {
                     case 254: return Reply(Ack);

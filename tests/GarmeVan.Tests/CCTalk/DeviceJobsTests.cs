@@ -5,6 +5,7 @@ using System.Threading;
 using CCTalk;
 using CCTalk.Devices;
 using CCTalk.FeatureSets;
+using CCTalk.Commands.SmartHopper;
 using CCTalkDevice;
 using Xunit;
 
@@ -195,6 +196,67 @@ namespace GarmeVan.Tests.CCTalk
                 device.Stop();
                 Assert.Equal("0/3/0", updates.Last());
                 Assert.Equal(0, timeouts);
+            }
+        }
+
+        // 015-J8: a smart hopper filled, paid out by amount and by denomination, then emptied, with its status events.
+        [Fact]
+        public void SmartHopperPaysAndEmpties()
+        {
+            var smart = new Peripheral(4, "SMART_HOPPER");
+            smart.Denominations.Add((100, "EUR", 0, 0));
+            smart.Denominations.Add((200, "EUR", 0, 0));
+            using (new Bus(28, smart))
+            using (var detector = new DeviceDetector())
+            {
+                var device = Find(28, 4, detector);
+                device.AddFeatureSets();
+                var hopper = device.GetFeatureSet<SmartHopperFeatureSet>();
+                var seen = new List<string>();
+                hopper.Dispensed += s => seen.Add("dispensed " + ((RequestStatus.CurrencyStatus)s).Currencies[0].Value);
+                hopper.Emptied += s => seen.Add("emptied " + ((RequestStatus.CurrencyStatus)s).Currencies[0].Value);
+                var euro = new MoneyInfoBase { Value = 100, CountryCode = "EUR" };
+                var twoEuro = new MoneyInfoBase { Value = 200, CountryCode = "EUR" };
+                Assert.True(hopper.AddDenomination(euro, 5));
+                Assert.True(hopper.AddDenomination(twoEuro, 2));
+                Assert.Equal(new short[] { 5, 2 }, hopper.GetStoredMoney().Select(m => m.Amount));
+                device.Start();
+                Assert.True(hopper.Payout(new MoneyInfoBase { Value = 500, CountryCode = "EUR" }));
+                WaitFor(() => seen.Count == 1);
+                Assert.Equal(4, hopper.GetDenomination(euro));
+                Assert.Equal(PayByDenomination.Status.Ok, hopper.Payout(new[] { new PayByDenomination.Denomination { Amount = 3, Money = euro } }));
+                WaitFor(() => seen.Count == 2);
+                Assert.True(hopper.Empty());
+                WaitFor(() => seen.Count == 3);
+                device.Stop();
+                Assert.Equal(new[] { "dispensed 500", "dispensed 300", "emptied 100" }, seen);
+            }
+        }
+
+        // 015-J9: an NV11 note float dispenses from its float and empties the rest to the cashbox.
+        [Fact]
+        public void NoteFloatDispensesAndEmpties()
+        {
+            var nv11 = new Peripheral(5, "Bill Validator") { Manufacturer = "ITL", ProductCode = "NV11", FloatNotes = 4 };
+            using (new Bus(29, nv11))
+            using (var detector = new DeviceDetector())
+            {
+                var device = Find(29, 5, detector);
+                device.AddFeatureSets();
+                var noteFloat = device.GetFeatureSet<NoteFloatFeatureSet>();
+                var seen = new List<string>();
+                noteFloat.Dispensed += (s, paid) => seen.Add("dispensed " + paid);
+                noteFloat.Emptied += (s, stored) => seen.Add("emptied " + stored);
+                noteFloat.SetPayoutDenominationChannel(3);
+                Assert.Equal(3, noteFloat.GetPayoutDenominationChannel());
+                device.Start();
+                Assert.True(noteFloat.Dispense(2));
+                WaitFor(() => seen.Count == 1);
+                Assert.Equal(2, noteFloat.GetCurrentCount());
+                Assert.True(noteFloat.EmptyToCashbox());
+                WaitFor(() => seen.Count == 2);
+                device.Stop();
+                Assert.Equal(new[] { "dispensed 2", "emptied 0" }, seen);
             }
         }
     }

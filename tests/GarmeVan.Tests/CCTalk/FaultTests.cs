@@ -30,7 +30,7 @@ namespace GarmeVan.Tests.CCTalk
             {
                 Assert.Empty(detector.Detect(new DeviceDetectionSettings { ComPort = 98 }).Devices);
                 Assert.Empty(detector.Detect(new DeviceDetectionSettings { ComPort = 98, Address = 2 }).Devices);
-                Assert.Empty(detector.Detect(new DeviceDetectionSettings()).Devices.Where(d => d.Port.ComPort == 98));
+                Assert.DoesNotContain(detector.Detect(new DeviceDetectionSettings()).Devices, d => d.Port.ComPort == 98);
             }
         }
 
