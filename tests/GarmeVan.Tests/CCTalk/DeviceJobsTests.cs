@@ -12,6 +12,7 @@ using Xunit;
 namespace GarmeVan.Tests.CCTalk
 {
     // The 015 jobs against stand-in ccTalk peripherals on a pseudo-terminal (stubs/CCTalkDevice).
+    [Collection("ccTalk bus")]
     public class DeviceJobsTests
     {
         internal static Device Find(byte comPort, byte address, DeviceDetector detector)

@@ -12,6 +12,7 @@ using static GarmeVan.Tests.CCTalk.DeviceJobsTests;
 
 namespace GarmeVan.Tests.CCTalk
 {
+    [Collection("ccTalk bus")]
     public class FaultTests
     {
         [Fact]
