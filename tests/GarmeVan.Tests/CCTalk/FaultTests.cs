@@ -48,6 +48,18 @@ namespace GarmeVan.Tests.CCTalk
             }
         }
 
+        // Two devices answer the address poll with one address: re-addressed at random until each is unique.
+        [Fact]
+        public void ResolvesAddressCollision()
+        {
+            using (new Bus(35, new Peripheral(2, "Coin Acceptor"), new Peripheral(2, "Payout")))
+            using (var detector = new DeviceDetector { ResolveAddressCollisions = true })
+            {
+                var devices = detector.Detect(new DeviceDetectionSettings { ComPort = 35 }).Devices;
+                Assert.Equal(new[] { "Coin Acceptor", "Payout" }, devices.Select(d => d.EquipmentCategory).OrderBy(c => c));
+            }
+        }
+
         // 159: a bill returned from escrow, a bill stacked without escrow, a bill under master inhibit.
         [Fact]
         public void MapsBillEvents()
