@@ -38,7 +38,10 @@ namespace GarmeVan.UIAutomation.Conditions {
                     object value = property.ValueOf == PropertyValueOf.Start
                         ? context.StartElement?.Properties.From(property.PropertyId, true).Value
                         : property.Value;
-                    // Values that crossed the pipe come as JSON gives them (enums as names, numbers as long).
+                    // Values that crossed the pipe come as JSON gives them (enums as names, numbers as long,
+                    // the bounds of HasBounds as an array).
+                    if (value is Newtonsoft.Json.Linq.JArray array)
+                        value = array.ToObject<double[]>();
                     value = value == ConditionFactory.DoesNotExist
                         ? automation.ReservedNotSupportedValue
                         : PropertyInfos.FromPropertyId(property.PropertyId).ConstraintTypeValue(value);
