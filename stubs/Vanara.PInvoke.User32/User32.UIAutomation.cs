@@ -8,16 +8,6 @@ namespace Vanara.PInvoke
 {
     public static partial class User32
     {
-        [DllImport(Lib, SetLastError = true)]
-        public static extern uint GetWindowThreadProcessId(HWND hWnd, out uint lpdwProcessId);
-
-        [DllImport(Lib)]
-        public static extern HWND GetForegroundWindow();
-
-        [DllImport(Lib, SetLastError = true)]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        public static extern bool AttachThreadInput(uint idAttach, uint idAttachTo, [MarshalAs(UnmanagedType.Bool)] bool fAttach);
-
         [DllImport(Lib)]
         public static extern IntPtr GetKeyboardLayout(uint idThread);
 
