@@ -6,7 +6,7 @@ using Connection.Layer.Csharp.Lib.src.Model;
 using MPos.ConnectionLayer;
 using Xunit;
 
-namespace GarmeVan.Tests.ConnectionLayer
+namespace GarmeVan.Tests.ConnectionLayerCsharpLib
 {
     // The 003 jobs through PaxLibApi against the stand-in native library (stubs/ConnectionLayerCLib).
     public class PaxLibApiTests
