@@ -35,6 +35,8 @@ namespace CCTalkDevice
             unlink(LinkPath);
             if (symlink(name.ToString(), LinkPath) != 0)
                 throw new IOException("cannot link " + LinkPath);
+            foreach (var p in Peripherals)
+                p.Handle(p.Reply(254)); // compiles the answering path ahead: a master waits only 100 ms while detecting
             reader = new Thread(ReadFrames) { IsBackground = true };
             reader.Start();
         }

@@ -113,7 +113,7 @@ namespace CCTalkDevice
             return (ushort)crc;
         }
 
-        private byte[] Reply(byte header, params byte[] data)
+        internal byte[] Reply(byte header, params byte[] data)
         {
             var frame = new byte[data.Length + 5];
             frame[0] = 1;
