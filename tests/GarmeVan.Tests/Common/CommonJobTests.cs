@@ -212,6 +212,20 @@ namespace GarmeVan.Tests.Common
             Assert.Equal(System.Drawing.Color.FromArgb(0, 128, 0).ToArgb(), back.ToArgb());
         }
 
+        [Fact] // 047-J5: the shipped config/nlog.config takes what a program logs into its file under the logging root
+        public void NLogConfigurationWritesProgramLogFile()
+        {
+            GarmeVan.Common.NLogConfiguration.Initialize();
+            var text = "047-J5 " + Guid.NewGuid();
+            NLog.LogManager.GetLogger("tests").Info(text);
+            NLog.LogManager.Flush();
+
+            var target = NLog.LogManager.Configuration.AllTargets.OfType<NLog.Targets.FileTarget>().Single();
+            var file = target.FileName.Render(NLog.LogEventInfo.CreateNullEvent());
+            Assert.StartsWith(NLog.GlobalDiagnosticsContext.Get(GarmeVan.Common.NLogConfiguration.ROOT_LOG_DIRECTORY_PATH_PROPERTY), file);
+            Assert.Contains(text, File.ReadAllText(file));
+        }
+
         [Fact] // 047-J9: RawInputHandler hands its subscribers the keyboard data the remote raw-input host raises
         public void RawInputHandlerForwardsRemoteKeyboardData()
         {
