@@ -7,7 +7,7 @@ using Vanara.PInvoke;
 namespace NativeWin32
 {
     /// <summary>The project's own user32 helpers (window class, shell window, window process, hooks).</summary>
-    public static class NativeMethods
+    public static partial class NativeMethods
     {
         [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true, EntryPoint = "GetClassNameW")]
         private static extern int GetClassNameNative(IntPtr hWnd, StringBuilder lpClassName, int nMaxCount);

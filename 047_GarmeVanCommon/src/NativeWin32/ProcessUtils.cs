@@ -10,7 +10,7 @@ namespace NativeWin32
     /// The project's own session and process helpers for the service (wtsapi32, advapi32, userenv): start a program
     /// in a user's session, or elevated with the token of that session's winlogon.
     /// </summary>
-    public static class ProcessUtils
+    public static partial class ProcessUtils
     {
         private const uint TOKEN_ALL_ACCESS = 0xF01FF;
         private const uint TOKEN_ADJUST_PRIVILEGES = 0x0020;

@@ -3,7 +3,7 @@ using System.Diagnostics;
 namespace NativeWin32
 {
     /// <summary>The project's own token helpers (advapi32).</summary>
-    public static class TokenUtils
+    public static partial class TokenUtils
     {
         /// <summary>Enables the named privilege (e.g. SeShutdownPrivilege) in the current process token.</summary>
         public static bool GrantPrivilege(string privilegeName)

@@ -5,7 +5,7 @@ using System.Text;
 namespace NativeWin32
 {
     /// <summary>The project's own keyboard-state helpers (user32).</summary>
-    public static class User32Compatibility
+    public static partial class User32Compatibility
     {
         [DllImport("user32.dll")]
         public static extern short GetAsyncKeyState(int vKey);
