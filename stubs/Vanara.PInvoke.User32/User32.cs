@@ -173,6 +173,10 @@ namespace Vanara.PInvoke
             public bool IsNull => handle == IntPtr.Zero;
             public IntPtr DangerousGetHandle() => handle;
             public static explicit operator HWINEVENTHOOK(IntPtr h) => new HWINEVENTHOOK(h);
+            public static bool operator ==(HWINEVENTHOOK a, HWINEVENTHOOK b) => a.handle == b.handle;
+            public static bool operator !=(HWINEVENTHOOK a, HWINEVENTHOOK b) => a.handle != b.handle;
+            public override bool Equals(object obj) => obj is HWINEVENTHOOK h && h.handle == handle;
+            public override int GetHashCode() => handle.GetHashCode();
         }
 
         /// <summary>A window handle that is destroyed with DestroyWindow.</summary>
@@ -206,6 +210,12 @@ namespace Vanara.PInvoke
 
         public enum WindowMessage : uint
         {
+            WM_KEYDOWN = 0x0100,
+            WM_KEYUP = 0x0101,
+            WM_SYSKEYDOWN = 0x0104,
+            WM_SYSKEYUP = 0x0105,
+            WM_LBUTTONDOWN = 0x0201,
+            WM_LBUTTONUP = 0x0202,
             WM_NULL = 0x0000,
             WM_CLOSE = 0x0010,
             WM_QUIT = 0x0012,
@@ -215,6 +225,7 @@ namespace Vanara.PInvoke
             WM_NCACTIVATE = 0x0086,
             WM_ACTIVATE = 0x0006,
             WM_SYSCOMMAND = 0x0112,
+            WM_COMMAND = 0x0111,
         }
 
         public enum HookType
@@ -227,12 +238,20 @@ namespace Vanara.PInvoke
         public enum WindowStyles : uint
         {
             WS_POPUP = 0x80000000,
+            WS_CHILD = 0x40000000,
         }
 
         [Flags]
         public enum WindowStylesEx : uint
         {
             WS_EX_TOOLWINDOW = 0x00000080,
+            WS_EX_DLGMODALFRAME = 0x00000001,
+            WS_EX_TOPMOST = 0x00000008,
+            WS_EX_WINDOWEDGE = 0x00000100,
+            WS_EX_CLIENTEDGE = 0x00000200,
+            WS_EX_APPWINDOW = 0x00040000,
+            WS_EX_NOACTIVATE = 0x08000000,
+            WS_EX_OVERLAPPEDWINDOW = WS_EX_WINDOWEDGE | WS_EX_CLIENTEDGE,
         }
 
         [Flags]
@@ -255,11 +274,16 @@ namespace Vanara.PInvoke
             SWP_NOSIZE = 0x0001,
             SWP_NOMOVE = 0x0002,
             SWP_NOACTIVATE = 0x0010,
+            SWP_NOZORDER = 0x0004,
+            SWP_NOREDRAW = 0x0008,
+            SWP_NOOWNERZORDER = 0x0200,
+            SWP_ASYNCWINDOWPOS = 0x4000,
         }
 
         public enum GetWindowCmd : uint
         {
             GW_HWNDPREV = 3,
+            GW_OWNER = 4,
         }
 
         public enum MessageFilterExAction : uint
@@ -270,6 +294,7 @@ namespace Vanara.PInvoke
 
         public enum SPI : uint
         {
+            SPI_SETSCREENREADER = 0x0047,
             SPI_GETMINIMIZEDMETRICS = 0x002B,
             SPI_SETMINIMIZEDMETRICS = 0x002C,
         }
@@ -282,8 +307,17 @@ namespace Vanara.PInvoke
 
         public enum EventConstant : uint
         {
+            EVENT_SYSTEM_ALERT = 0x0002,
             EVENT_OBJECT_CREATE = 0x8000,
             EVENT_OBJECT_SHOW = 0x8002,
+            EVENT_SYSTEM_FOREGROUND = 0x0003,
+            EVENT_SYSTEM_MOVESIZEEND = 0x000B,
+            EVENT_SYSTEM_MINIMIZESTART = 0x0016,
+            EVENT_SYSTEM_MINIMIZEEND = 0x0017,
+            EVENT_OBJECT_DESTROY = 0x8001,
+            EVENT_OBJECT_HIDE = 0x8003,
+            EVENT_OBJECT_LOCATIONCHANGE = 0x800B,
+            EVENT_OBJECT_NAMECHANGE = 0x800C,
         }
 
         public enum ObjectIdentifier

@@ -23,6 +23,12 @@ namespace DralevioCommon
         public App Settings => mk_Settings;
     }
 
+    public class LoaderApplication : k_Application
+    {
+        public LoaderApplication(IEnvironmentDescription env) : base(env) { }
+        public IComponentLoader Loader => mk_ComponentLoader;
+    }
+
     public class CommonTests
     {
         internal static string TempDir()
@@ -116,6 +122,22 @@ namespace DralevioCommon
             Assert.Throws<k_ConfigurationNotFoundException>(() => app.FindThrow<IConfigFileManager>().GetConfigFile("Other"));
         }
 
+        [Fact] // 020-J1/J5: components loaded from loader XML and activated by set; their services found through the application
+        public void LoaderActivatesComponentSets()
+        {
+            var dir = TempDir();
+            var env = (IEnvironmentDescription)NewApplication(dir, "<Configuration><App name='l'/></Configuration>").FindService(typeof(IEnvironmentDescription));
+            var app = new LoaderApplication(env);
+            app.Loader.LoadConfiguration(new StringReader(
+                "<Loader xmlns='http://schemas.dralevio.com/Pcf/LoaderConfig/2006'>" +
+                "<Component Id='config' Type='Dralevio.Common.k_ConfigurationManagerComponent, Dralevio.Common'><Arguments/></Component>" +
+                "<Set Id='main'><Component Id='config'/></Set><Activate Set='main'/></Loader>"));
+            Assert.Equal("main", app.Loader.ActiveSetId);
+            Assert.Equal("l", app.GetConfigurationElement<App>("Default", "App").Name);
+            app.Loader.DeactivateComponent("config");
+            Assert.Empty(app.Loader.ActiveComponents);
+        }
+
         [Fact] // WriteNew(Stream) used to leave the current file empty
         public void ConfigFileSourceWritesStreamContent()
         {
@@ -179,6 +201,18 @@ namespace DralevioCommon
             Assert.Equal(bits, serializer.Deserialize(typeof(bool[]), serializer.Serialize(typeof(bool[]), bits)));
             var id = Guid.NewGuid();
             Assert.Equal(id, serializer.Deserialize(typeof(Guid), serializer.Serialize(typeof(Guid), id)));
+        }
+
+        [Fact] // 020-J12
+        public void CommonSectionReadsMacroMapSettings()
+        {
+            var path = Path.Combine(TempDir(), "app.config");
+            File.WriteAllText(path, "<configuration><configSections><section name='dralevio.common' type='Dralevio.Common.Configuration.k_DralevioCommonSection, Dralevio.Common'/></configSections>" +
+                "<dralevio.common><macroMapSettings expandEnvironmentVars='false'><substitutions><add name='Product' value='GV'/></substitutions></macroMapSettings></dralevio.common></configuration>");
+            var config = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(new System.Configuration.ExeConfigurationFileMap { ExeConfigFilename = path }, System.Configuration.ConfigurationUserLevel.None);
+            var section = Dralevio.Common.Configuration.k_DralevioCommonSection.GetByConfig(config);
+            Assert.False(section.MacroMapSettings.ExpandEnvironmentVars);
+            Assert.Equal("GV", section.MacroMapSettings.Substitutions.Cast<Dralevio.Common.Configuration.k_NameValueConfigurationElement>().Single(e => e.Name == "Product").Value);
         }
 
         [Fact] // 020-J11
