@@ -25,10 +25,10 @@ namespace GarmeVan.Automation
         {
             using (var ctrl = new GarmeVanServiceController())
             {
-                ctrl.WaitForGarmeVanServicesRunning();
-                using (var client = NetPipeClient.MessageClient("GarmeVan.WindowsService", "Communicator"))
+                ctrl.WaitForGarmeVanServicesRunning(false);
+                using (var client = NetPipeClient.MessageClient(MessageServerNames.Service, "Communicator"))
                 {
-                    client.Start(int.MaxValue, throwIfNotConnected: false);
+                    client.Start(int.MaxValue, failEarlyWhenNoServerExists: false);
                     _startup = client.GetProxy<IGarmeVanServiceStartup>();
                     _system = client.GetProxy<IGarmeVanServiceSystem>();
 

@@ -1,0 +1,7 @@
+namespace GarmeVan.Automation
+{
+    internal static class Program
+    {
+        private static void Main() => new Module().Run();
+    }
+}
