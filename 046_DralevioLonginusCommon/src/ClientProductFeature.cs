@@ -40,7 +40,14 @@ namespace Dralevio.Longinus.Common
 
 		RemoteClientStandardMask = ThinClient | ShellReplacement | Browser | EMailClient | SiteCaster, 
 
-		TabletClientStandard = RichClientStandard | Tablet
+		TabletClientStandard = RichClientStandard | Tablet,
+
+		Kiosk_Module_1		= 1 << (int)ClientProductFeature.Kiosk_Module_1,
+		Kiosk_Module_2		= 1 << (int)ClientProductFeature.Kiosk_Module_2,
+		GalleryApp			= 1 << (int)ClientProductFeature.GalleryApp,
+		AllowRemoteCallsByAdministrator = 1 << (int)ClientProductFeature.AllowRemoteCallsByAdministrator,
+
+		All = RichClientUltimate | Tablet | PermanentlyConnected | Kiosk_Module_1 | Kiosk_Module_2 | GalleryApp | AllowRemoteCallsByAdministrator
 	}
 	
 	public enum ClientProductFeature : byte
@@ -61,6 +68,10 @@ namespace Dralevio.Longinus.Common
 		InternetContentFilter = 13,
 		VideoMail = 14,
 		Telephony = 15,
+		Kiosk_Module_1 = 16,
+		Kiosk_Module_2 = 17,
+		GalleryApp = 18,
+		AllowRemoteCallsByAdministrator = 19,
 		Tablet = 21,		// Bit enum entry must not exceed 31 
 		PermanentlyConnected = 22 	// Bit enum entry must not exceed 31 
 	}

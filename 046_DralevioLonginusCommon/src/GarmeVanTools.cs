@@ -111,7 +111,11 @@ namespace Dralevio.Longinus.Common
 		Running = 1,
 		Paused = 2,
 		Aborted = 3,
-		Completed = 4
+		Completed = 4,
+		Done = 5,
+		Error = 6,
+		Failed = 7,
+		Finished = 8
 	}
 
 	// Job results
@@ -159,7 +163,10 @@ namespace Dralevio.Longinus.Common
 		UnknownCommand = 1000,
 		InternalError = 1001,
 
-		JobException = 4000
+		JobException = 4000,
+
+		Suspended = 4001,
+		UnexpectedError = 4002
 	};
 
 	////////////////////////////////////////////////////////////////////////////////////
@@ -333,7 +340,9 @@ namespace Dralevio.Longinus.Common
 		// Project Player
 		// ==================
 		ProjectPlayerError = 8010,
-		ProjectPlayerNoError
+		ProjectPlayerNoError,
+
+		TeredoIPv6GettingFailed = 8100
 	}
 
 	// Client System activity events
@@ -387,6 +396,27 @@ namespace Dralevio.Longinus.Common
 
 		SystemMin2 = MaintenanceModeStarted,
 		SystemMax2 = EmergencyModeStopped,
+
+		// Reported by the service host, the session monitor, the job runner and the kiosk (by name)
+		e_ApplicationMonitorDetached = 40,
+		e_ApplicationRestarted,
+		SleepState,
+		SleepStateQuery,
+		DesktopSwitch,
+		PowerManagementSuspend,
+		PowerManagementResume,
+		ExecutionStart,
+		ExecutionStop,
+		IdleStarted,
+		IdleEnded,
+		RightsAvailable,
+		RightsBlocked,
+		NoSupport,
+		LocalActive,
+		NoUserSelected,
+		PasswordsMismatch,
+		ApplicationClosing,
+		ApplicationRestarting,
 	}
 
 

@@ -6,6 +6,14 @@ namespace Dralevio.Longinus.Common.Blackboard
 {
 	public class Local : k_ClassPath<Local>
 	{
+		public class RegistrationVerify : k_ClassPath<Local.RegistrationVerify>
+		{
+			public class Path : k_ClassPath<Local.RegistrationVerify.Path>
+			{
+				public static readonly string FilePath = FP + nameof(FilePath);
+			}
+		}
+
 		public class Application : k_ClassPath<Local.Application>
 		{
 			public class RunningApps : k_ClassPath<Local.Application.RunningApps>

@@ -103,6 +103,21 @@ namespace Dralevio.Longinus.Common.Blackboard
 
         public class SiteRemote : k_ClassPath<SiteRemote>
         {
+            public class GeoPosition : k_ClassPath<GeoPosition>
+            {
+                public class UpdateOnlyIfMoved : k_ClassPath<UpdateOnlyIfMoved>
+                {
+                }
+
+                public class UpdateLogging : k_ClassPath<UpdateLogging>
+                {
+                }
+
+                public class UpdateIntervalInSeconds : k_ClassPath<UpdateIntervalInSeconds>
+                {
+                }
+            }
+
             public class Config : k_ClassPath<Config>
             {
                 public class Files : k_ClassPath<Files>

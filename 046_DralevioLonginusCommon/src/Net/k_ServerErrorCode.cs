@@ -26,6 +26,7 @@ namespace Dralevio.Longinus.Common.Net
     {
         AddMachine = 0,
         ReplaceMachine,
-        ReturnError
+        ReturnError,
+        k_UseExistingMachine
     }
 }

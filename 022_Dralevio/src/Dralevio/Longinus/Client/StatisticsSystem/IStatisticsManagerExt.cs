@@ -21,9 +21,9 @@ public static class IStatisticsManagerExt
   static IStatisticsManagerExt()
   {
     valuesTypes = new List<KeyValuePair<Type, e_StatisticsValueType>>(10);
-    valuesTypes.Add(new KeyValuePair<Type, e_StatisticsValueType>(typeof(bool), e_StatisticsValueType.Bool));
-    valuesTypes.Add(new KeyValuePair<Type, e_StatisticsValueType>(typeof(int), e_StatisticsValueType.LongInt));
-    valuesTypes.Add(new KeyValuePair<Type, e_StatisticsValueType>(typeof(long), e_StatisticsValueType.WideLongInt));
+    valuesTypes.Add(new KeyValuePair<Type, e_StatisticsValueType>(typeof(bool), e_StatisticsValueType.Boolean));
+    valuesTypes.Add(new KeyValuePair<Type, e_StatisticsValueType>(typeof(int), e_StatisticsValueType.Int32));
+    valuesTypes.Add(new KeyValuePair<Type, e_StatisticsValueType>(typeof(long), e_StatisticsValueType.Int64));
     valuesTypes.Add(new KeyValuePair<Type, e_StatisticsValueType>(typeof(double), e_StatisticsValueType.Double));
     valuesTypes.Add(new KeyValuePair<Type, e_StatisticsValueType>(typeof(float), e_StatisticsValueType.Float));
   }
@@ -36,10 +36,10 @@ public static class IStatisticsManagerExt
   {
     switch (ae_ValueType)
     {
-      case e_StatisticsValueType.LongInt:
+      case e_StatisticsValueType.Int32:
         return typeof(int);
 
-      case e_StatisticsValueType.WideLongInt:
+      case e_StatisticsValueType.Int64:
         return typeof(long);
 
       case e_StatisticsValueType.Float:
@@ -48,7 +48,7 @@ public static class IStatisticsManagerExt
       case e_StatisticsValueType.Double:
         return typeof(double);
 
-      case e_StatisticsValueType.Bool:
+      case e_StatisticsValueType.Boolean:
         return typeof(bool);
 
       default:

@@ -39,7 +39,7 @@ public class k_StreamDefinition : IStreamDefinition
   /// </summary>
   public k_StreamDefinition()
   {
-    ValueType = e_StatisticsValueType.LongInt;
+    ValueType = e_StatisticsValueType.Int32;
     Name = string.Empty;
   }
 
