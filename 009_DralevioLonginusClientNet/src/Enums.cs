@@ -26,6 +26,9 @@ namespace Dralevio.Longinus.Client.Net
         Pause = 2,
 
         /// <summary>Abort job.</summary>
-        Abort = 3
+        Abort = 3,
+
+        /// <summary>Handle job.</summary>
+        Handle = 4
     }
 }

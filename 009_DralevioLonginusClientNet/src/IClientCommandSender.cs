@@ -24,6 +24,6 @@ namespace Dralevio.Longinus.Client.Net
         /// <param name="command">Command to send.</param>
         /// <param name="receiverAddress">Address of the receiver.</param>
         /// <returns>Sending task.</returns>
-        Task SendCommandAsync(IClientCommand command, string receiverAddress);
+        Task SendCommandAsync(IClientCommand command, string receiverAddress = null);
     }
 }

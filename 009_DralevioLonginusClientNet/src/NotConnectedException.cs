@@ -7,7 +7,7 @@ namespace Dralevio.Longinus.Client.Net
         public NotConnectedException(string message)
             : base(message)
         {
-            this.Reason = ConnectingFailedReason.k_Unknown;
+            this.Reason = ConnectingFailedReason.Unknown;
         }
 
         public NotConnectedException(ConnectingFailedReason reason, string message)
