@@ -22,6 +22,38 @@ namespace Dralevio.Collections.SpecializedT
     {
       ak_Blackboard[as_Key] = new r_Expirable(ak_Value, DateTime.UtcNow + ar_ExpirationAge);
     }
+
+    /// <summary>Sets the entry to the value, expiring at the given time (UTC).</summary>
+    public static void Set(this IBlackboard ak_Blackboard, string as_Key, object ak_Value, DateTime ar_ExpirationTime)
+    {
+      ak_Blackboard[as_Key] = new r_Expirable(ak_Value, ar_ExpirationTime);
+    }
+
+    /// <summary>Sets the entry to a value that never expires.</summary>
+    public static void SetValue(this IBlackboard ak_Blackboard, string as_Key, object ak_Value)
+    {
+      ak_Blackboard[as_Key] = new r_Expirable(ak_Value);
+    }
+
+    /// <summary>The value of the key as T; false where there is none or it is no T.</summary>
+    public static bool TryGetValue<T>(this IBlackboard ak_Blackboard, string as_Key, out T ak_Value)
+    {
+      return ak_Blackboard.TryGet(as_Key, out ak_Value, out _);
+    }
+
+    /// <summary>The value of the key as T and its expiration time; false where there is none or it is no T.</summary>
+    public static bool TryGet<T>(this IBlackboard ak_Blackboard, string as_Key, out T ak_Value, out DateTime ar_ExpirationTime)
+    {
+      if (ak_Blackboard.TryGetValue(as_Key, out r_Expirable lr_Item) && lr_Item.Value is T lk_Value)
+      {
+        ak_Value = lk_Value;
+        ar_ExpirationTime = lr_Item.ExpirationTime;
+        return true;
+      }
+      ak_Value = default;
+      ar_ExpirationTime = default;
+      return false;
+    }
   }
 
   /// <summary>

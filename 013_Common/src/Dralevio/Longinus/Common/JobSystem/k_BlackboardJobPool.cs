@@ -1,7 +1,6 @@
 using NLog;
 using Dralevio.Collections.SpecializedT;
 using Dralevio.Common;
-using Dralevio.Longinus.Common.Contracts.GarmeVan;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -90,20 +89,20 @@ namespace Dralevio.Longinus.Common.JobSystem
 				IEnumerable<KeyValuePair<string, r_Expirable>> enumerable = null;
 				switch(ae_StateSelection)
 				{
-				case e_JobStateSelection.completed:
-				case e_JobStateSelection.all:
+				case e_JobStateSelection.ResponseAvailable:
+				case e_JobStateSelection.All:
 					enumerable = this.mk_Blackboard.FindAll(k_BlackboardPath.Combine("JobInfo", "*")).Concat(this.mk_Blackboard.FindAll(k_BlackboardPath.Combine("SentJobInfo", "*")));
 					break;
-				case e_JobStateSelection.incompleteJobs:
+				case e_JobStateSelection.NotSent:
 					enumerable = this.mk_Blackboard.FindAll(k_BlackboardPath.Combine("JobInfo", "*"));
 					break;
-				case e_JobStateSelection.incompleteResponses:
+				case e_JobStateSelection.Sent:
 					enumerable = this.mk_Blackboard.FindAll(k_BlackboardPath.Combine("SentJobInfo", "*"));
 					break;
 				default:
 					throw new ArgumentException("Value not supported.", "ae_StateSelection");
 				}
-				Dictionary<string, r_Expirable> dictionary = this.mk_Blackboard.FindAll(k_BlackboardPath.Combine("Response", "*")).ToDictionary(ak_Item => ak_Item.Key.Substring(10), ak_Item => ak_Item.Value);
+				Dictionary<string, r_Expirable> dictionary = this.mk_Blackboard.FindAll(k_BlackboardPath.Combine("Response", "*")).ToDictionary(ak_Item => ak_Item.Key.Substring(k_BlackboardPath.Combine("Response", string.Empty).Length), ak_Item => ak_Item.Value);
 				List<k_JobInfoResponse> list = new List<k_JobInfoResponse>();
 				foreach(KeyValuePair<string, r_Expirable> current in enumerable)
 				{
@@ -120,7 +119,7 @@ namespace Dralevio.Longinus.Common.JobSystem
 						{
 							lk_Response = this.HandleResponseTimeout(lk_JobInfo, current.Value.ExpirationTime);
 						}
-						if(ae_StateSelection != e_JobStateSelection.completed || lk_Response != null)
+						if(ae_StateSelection != e_JobStateSelection.ResponseAvailable || lk_Response != null)
 						{
 							list.Add(new k_JobInfoResponse
 							{
@@ -154,7 +153,7 @@ namespace Dralevio.Longinus.Common.JobSystem
 
 		public List<k_Response> GetResponses(string as_MethodPrefix)
 		{
-			return (from ak_Item in this.GetJobInfoResponses(as_MethodPrefix, e_JobStateSelection.completed)
+			return (from ak_Item in this.GetJobInfoResponses(as_MethodPrefix, e_JobStateSelection.ResponseAvailable)
 			where ak_Item.Response != null
 			select ak_Item.Response).ToList<k_Response>();
 		}
