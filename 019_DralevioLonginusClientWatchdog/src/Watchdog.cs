@@ -53,7 +53,7 @@ namespace Dralevio.Longinus.Client.Watchdog
 
 			RegisterAction(Actions.k_CloseProgramAction.ms_ActionId, () => new Actions.k_CloseProgramAction());
 			RegisterAction(Actions.k_ExternalProgramTest.ms_ActionId, () => new Actions.k_ExternalProgramTest());
-			RegisterAction(Actions.FindProcessAction.ActionId, () => new Actions.FindProcessAction());
+			RegisterAction(Actions.FindProcessAction.ActionId, () => new Actions.FindProcessAction(processHelper));
 			RegisterAction(Actions.k_PingFindProcessAction.ms_ActionId, () => new Actions.k_PingFindProcessAction());
 			RegisterAction(Actions.k_PingTimeoutTestOnRunningProcess.ms_ActionId, () => new Actions.k_PingTimeoutTestOnRunningProcess());
 			RegisterAction(Actions.k_PingTimeoutTest.ms_ActionId, () => new Actions.k_PingTimeoutTest());

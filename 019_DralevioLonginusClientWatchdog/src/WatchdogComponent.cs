@@ -111,7 +111,7 @@ namespace Dralevio.Longinus.Client.Watchdog
 						foreach (var lk_ActionConfig in lk_RuleConfig.FailureActions)
 						{
 							var lk_Action  = mk_Watchdog.CreateAction(lk_ActionConfig.ActionId);
-							lk_Action.Initialize(lk_ActionConfig.Arguments);
+							lk_Action.Initialize(new k_ActionConfigurationView(lk_ActionConfig), mk_Watchdog);
 							lk_Rule.AddFailureAction(lk_Action);
 						}
 					}
@@ -121,7 +121,7 @@ namespace Dralevio.Longinus.Client.Watchdog
 						foreach (var lk_ActionConfig in lk_RuleConfig.PreparationActions)
 						{
 							var lk_Action = mk_Watchdog.CreateAction(lk_ActionConfig.ActionId);
-							lk_Action.Initialize(lk_ActionConfig.Arguments);
+							lk_Action.Initialize(new k_ActionConfigurationView(lk_ActionConfig), mk_Watchdog);
 							lk_Rule.AddPreparationAction(lk_Action);
 						}
 					}
@@ -131,7 +131,7 @@ namespace Dralevio.Longinus.Client.Watchdog
 						foreach (var lk_ActionConfig in lk_RuleConfig.SuccessActions)
 						{
 							var lk_Action = mk_Watchdog.CreateAction(lk_ActionConfig.ActionId);
-							lk_Action.Initialize(lk_ActionConfig.Arguments);
+							lk_Action.Initialize(new k_ActionConfigurationView(lk_ActionConfig), mk_Watchdog);
 							lk_Rule.AddSuccessAction(lk_Action);
 						}
 					}
@@ -141,7 +141,7 @@ namespace Dralevio.Longinus.Client.Watchdog
 						foreach (var lk_ActionConfig in lk_RuleConfig.TestActions)
 						{
 							var lk_Action = mk_Watchdog.CreateAction(lk_ActionConfig.ActionId);
-							lk_Action.Initialize(lk_ActionConfig.Arguments);
+							lk_Action.Initialize(new k_ActionConfigurationView(lk_ActionConfig), mk_Watchdog);
 							lk_Rule.AddTestAction(lk_Action);
 						}
 					}

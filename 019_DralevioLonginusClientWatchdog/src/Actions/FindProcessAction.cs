@@ -14,6 +14,13 @@ namespace Dralevio.Longinus.Client.Watchdog.Actions
 
         private IProcessFinder processFinder;
 
+        private readonly IProcessHelper processHelper;
+
+        public FindProcessAction(IProcessHelper processHelper = null)
+        {
+            this.processHelper = processHelper;
+        }
+
         //
         // Creation related
         //
@@ -87,7 +94,7 @@ namespace Dralevio.Longinus.Client.Watchdog.Actions
             }
 
             var finderType = Type.GetType(finderTypeAsString, true);
-            var iProcessFinderInstance = (IProcessFinder)Activator.CreateInstance(finderType);
+            var iProcessFinderInstance = (IProcessFinder)Activator.CreateInstance(finderType, processHelper);
 
             Initialize(arguments, iProcessFinderInstance);
         }

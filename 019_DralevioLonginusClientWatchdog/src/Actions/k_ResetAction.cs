@@ -55,7 +55,10 @@ namespace Dralevio.Longinus.Client.Watchdog.Actions
                 if (OnReset != null)
                     OnReset(this);
                 if (SubActions == null)
+                {
+                    osHelper.Restart();
                     return true;
+                }
                 bool b_FoundFailure = true;
                 foreach (IAction lk_Action in SubActions)
                     if (lk_Action.ActionAlias == "emergency")
