@@ -14,6 +14,7 @@ namespace Dralevio.Collections.SpecializedT
     Set          = Add | Modify,
     Expired      = 0x08,
     All          = Set | Remove | Expired,
+    StandardChange = Set | Remove,
   }
 
   public delegate void BlackboardChangeHandler(int id, 
