@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using Dralevio.Common;
@@ -14,47 +15,23 @@ using Xunit;
 
 namespace LonginusClient
 {
-    // Statistics streams as the client keeps them: data for an undefined stream is refused with ArgumentOutOfRangeException.
-    internal sealed class Streams : IStatisticsManager
-    {
-        public readonly Dictionary<string, IStreamDefinition> Definitions = new Dictionary<string, IStreamDefinition>();
-        public int Samples;
-        public event Action<IStatisticsManager> SampleAdded { add { } remove { } }
-        public void AddData<T>(string name, IStatisticsSample<T> sample) => AddData(name, new[] { sample });
-        public void AddData<T>(string name, IEnumerable<IStatisticsSample<T>> samples)
-        {
-            if (!Definitions.ContainsKey(name))
-                throw new ArgumentOutOfRangeException(nameof(name));
-            foreach (var _ in samples)
-                Samples++;
-        }
-        public void AddDefinition(IStreamDefinition definition) => Definitions.Add(definition.Name, definition);
-        public bool RemoveDefiniton(string name) => Definitions.Remove(name);
-        public bool ContainsDefinition(string name) => Definitions.ContainsKey(name);
-        public void ClearData() => throw new NotSupportedException();
-        public void ClearData(DateTime timeStamp) => throw new NotSupportedException();
-        public void ClearData(string name) => throw new NotSupportedException();
-        public void ClearData(string name, DateTime timeStamp) => throw new NotSupportedException();
-        public IEnumerable<IStreamData> GetData() => throw new NotSupportedException();
-        public IStreamData GetData(string name) => throw new NotSupportedException();
-        public IEnumerable<IStreamDefinition> GetDefinitions() => Definitions.Values;
-    }
-
     public class LonginusClientTests
     {
         [Fact] // 022-J1: data for a new stream defines it with the value type of T
         public void StatisticsDataDefinesMissingStreams()
         {
-            var streams = new Streams();
+            var streams = new k_StatisticsManager();
             streams.AddDataNDefinition("uptime", DateTime.UtcNow, 5L);
             streams.AddDataNDefinition("online", new[] { DateTime.UtcNow, DateTime.UtcNow }, new[] { true, false });
             streams.AddDataNDefinition("uptime", DateTime.UtcNow, 6L);
-            Assert.Equal(e_StatisticsValueType.Int64, streams.Definitions["uptime"].ValueType);
-            Assert.Equal(e_StatisticsValueType.Boolean, streams.Definitions["online"].ValueType);
-            Assert.Equal(4, streams.Samples);
+            Assert.Equal(e_StatisticsValueType.Int64, streams.GetData("uptime").StreamDefinition.ValueType);
+            Assert.Equal(new[] { 5L, 6L }, streams.GetData("uptime").GetData<long>().Select(s => s.Value));
+            Assert.Equal(e_StatisticsValueType.Boolean, streams.GetData("online").StreamDefinition.ValueType);
             Assert.Throws<ArgumentException>(() => streams.AddDataNDefinition("price", DateTime.UtcNow, 1.5m));
+            streams.ClearData(DateTime.UtcNow);
+            Assert.Empty(streams.GetData("uptime").GetData<object>());
             streams.UpdateDefinition(new k_StreamDefinition("uptime", e_StatisticsValueType.Int32));
-            Assert.Equal(e_StatisticsValueType.Int32, streams.Definitions["uptime"].ValueType);
+            Assert.Equal(e_StatisticsValueType.Int32, streams.GetData("uptime").StreamDefinition.ValueType);
         }
 
         [Fact] // 022-J2
