@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using Dralevio.Common;
+using Dralevio.Longinus.Client;
 using Dralevio.Longinus.Client.Net;
+using Dralevio.Longinus.Client.PerformanceSystem;
 using Dralevio.Longinus.Client.StatisticsSystem;
 using Dralevio.Longinus.Client.Watchdog;
 using Dralevio.Longinus.Common;
@@ -15,6 +18,23 @@ using Xunit;
 
 namespace LonginusClient
 {
+    // A host counter that counts its readings.
+    internal sealed class CountingCounter : k_CounterBase
+    {
+        private float value;
+        public CountingCounter(long id, ICounterDefinition definition) : base(id, definition) { }
+        public override bool IsInitialized => true;
+        public override void Initialize() { }
+        public override float NextValue() => ++value;
+    }
+
+    internal sealed class CountingHelper : IPerformanceCounterHelper
+    {
+        public void CloseSharedResources() { }
+        public k_CounterBase CreateCounter(long refValue, ICounterDefinition counterDef) => new CountingCounter(refValue, counterDef);
+        public ICounterDefinition[] ExpandCounterDefinition(ICounterDefinition counterDef) => new[] { counterDef };
+    }
+
     public class LonginusClientTests
     {
         [Fact] // 022-J1: data for a new stream defines it with the value type of T
@@ -32,6 +52,36 @@ namespace LonginusClient
             Assert.Empty(streams.GetData("uptime").GetData<object>());
             streams.UpdateDefinition(new k_StreamDefinition("uptime", e_StatisticsValueType.Int32));
             Assert.Equal(e_StatisticsValueType.Int32, streams.GetData("uptime").StreamDefinition.ValueType);
+        }
+
+        [Fact] // log store for 007-J7: ids for uploaded ranges, equal messages grouped, oldest cut first
+        public void LogManagerDeletesUploadedRangesAndCutsOldest()
+        {
+            var log = new k_LogManager("client");
+            var written = 0;
+            log.MessageWritten += m => written++;
+            foreach (var text in new[] { "a", "a", "b", "c", "d" })
+                log.Warning(text);
+            var messages = log.GetMessages(2, null, true, out var first, out var last);
+            Assert.Equal(new[] { "a", "b" }, messages.Select(m => m.Text));
+            Assert.Equal((0L, 2L), (first.Value, last.Value));
+            Assert.Equal(3, log.DeleteMessages(first.Value, last.Value));
+            Assert.Equal(1, log.LimitMessagesTo(1, 1));
+            Assert.Equal("d", Assert.Single(log.GetNewestMessages(5, out _, out _)).Text);
+            Assert.Equal(5, written);
+        }
+
+        [Fact] // performance counters set by the server are read at their interval
+        public void PerformanceMonitorReadsConfiguredCounters()
+        {
+            using var monitor = new k_PerformanceMonitor(new CountingHelper());
+            var sampled = new ManualResetEventSlim();
+            monitor.SampleAdded += (d, s) => { if (s.Value >= 2) sampled.Set(); };
+            monitor.Counters = new ICounterDefinition[] { new k_CounterDefinition("Processor", "% Processor Time", "_Total", TimeSpan.FromMilliseconds(20)) };
+            Assert.True(sampled.Wait(5000));
+            Assert.Equal("_Total", Assert.Single(monitor.GetCounterData()).Definition.InstanceName);
+            monitor.Counters = null;
+            Assert.Empty(monitor.GetCounterData());
         }
 
         [Fact] // 022-J2
