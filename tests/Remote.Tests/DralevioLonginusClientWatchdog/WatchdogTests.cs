@@ -94,10 +94,11 @@ namespace DralevioLonginusClientWatchdog
             }
         }
 
-        [Fact] // 019-J2, 019-J5: a rule read from configuration finds through the host, fails and its Reset restarts
+        [Fact] // 019-J2, 019-J5: rules read from configuration: FindProcess through the host, Reset restarts, Emergency runs its sub-action
         public void ConfiguredRuleRestartsWhenItsProcessIsMissing()
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".config");
+            var marker = file + ".emergency";
             File.WriteAllText(file, @"<Configuration><Watchdog><Rules><Rule Name='cfg' IntervalInMs='100'>
   <PreparationActions><Action ActionId='FindProcess'><Arguments>
     <Argument Name='FinderType' Value='" + typeof(ProcessNameFinder).AssemblyQualifiedName + @"'/>
@@ -105,6 +106,12 @@ namespace DralevioLonginusClientWatchdog
   <TestActions><Action ActionId='ProcessRunningTest'/></TestActions>
   <FailureActions><Action ActionId='Reset'><Arguments>
     <Argument Name='MinErrorsInInterval' Value='2'/><Argument Name='IntervalInSecs' Value='60'/></Arguments></Action></FailureActions>
+</Rule><Rule Name='cfg2' IntervalInMs='100'><TestActions><Action ActionId='ProcessRunningTest'/></TestActions>
+  <FailureActions><Action ActionId='Emergency'><Arguments>
+    <Argument Name='MinErrorsInInterval' Value='2'/><Argument Name='IntervalInSecs' Value='60'/></Arguments>
+    <SubActions><Action ActionId='ExternalProgramTest' ActionAlias='emergency'><Arguments>
+      <Argument Name='FileName' Value='touch'/><Argument Name='Arguments' Value='" + marker + @"'/><Argument Name='SuccessCode' Value='0'/></Arguments></Action></SubActions>
+  </Action></FailureActions>
 </Rule></Rules></Watchdog></Configuration>");
             var app = DralevioCommon.CommonTests.NewApplication(DralevioCommon.CommonTests.TempDir(), "<Configuration/>");
             var source = new k_ConfigurationSource();
@@ -126,6 +133,12 @@ namespace DralevioLonginusClientWatchdog
                 Assert.Equal(before, Host.Restarts);
                 Assert.False(rule.Execute());
                 Assert.Equal(before + 1, Host.Restarts);
+
+                var withEmergency = Dog.Rules.Single(r => r.Name == "cfg2"); // sub-actions and aliases from configuration
+                withEmergency.Execute();
+                Assert.False(File.Exists(marker));
+                withEmergency.Execute();
+                Assert.True(File.Exists(marker));
             }
             finally
             {
