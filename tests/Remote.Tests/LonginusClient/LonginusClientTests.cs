@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
+using Dralevio.Collections.SpecializedT;
 using Dralevio.Common;
 using Dralevio.Longinus.Client;
 using Dralevio.Longinus.Client.Net;
@@ -82,6 +83,27 @@ namespace LonginusClient
             Assert.Equal("_Total", Assert.Single(monitor.GetCounterData()).Definition.InstanceName);
             monitor.Counters = null;
             Assert.Empty(monitor.GetCounterData());
+        }
+
+        [Fact] // registration kept for 027/007: survives a restart; master password onto the blackboard; removable
+        public void RegistrationIsKeptAcrossRestartsAndRemoved()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "registration.dat");
+            var blackboard = new k_BlackboardManager();
+            var registration = new k_ClientRegistration(file, blackboard);
+            var changes = new List<e_RegistrationChange>();
+            registration.RegistrationChanged += (r, c) => changes.Add(c);
+            Assert.False(registration.IsRegistered);
+            var guid = Guid.NewGuid();
+            registration.UpdateRegistrationData(new ServerInfo("server.local", 443, true, 7, "m", guid, new byte[] { 1, 2 }, "team", null, null, -1) { MasterPassword = "pw" }, true);
+
+            var restarted = new k_ClientRegistration(file, blackboard);
+            Assert.True(restarted.IsRegistered);
+            Assert.Equal((guid, "server.local", 443), (restarted.MachineGuid.Value, restarted.HostOrIpAddress, restarted.Port));
+            Assert.True(blackboard.Get(string.Empty).TryGetValue<string>("CtS.Security.MasterPassword", out var pw) && pw == "pw");
+            Assert.True(restarted.RemoveRegistrationData());
+            Assert.False(new k_ClientRegistration(file, blackboard).IsRegistered);
+            Assert.Equal(new[] { e_RegistrationChange.Registered }, changes);
         }
 
         [Fact] // 022-J2
