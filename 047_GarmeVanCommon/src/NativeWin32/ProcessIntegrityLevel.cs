@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 
@@ -20,39 +19,71 @@ namespace NativeWin32
 
     public static class ProcessIntegrityLevelHelper
     {
-        private const uint PROCESS_QUERY_LIMITED_INFORMATION = 0x1000, TOKEN_QUERY = 8;
+        private const uint PROCESS_QUERY_INFORMATION = 0x0400;
+        private const uint PROCESS_QUERY_LIMITED_INFORMATION = 0x1000;
+        private const uint TOKEN_QUERY = 0x0008;
         private const int TokenIntegrityLevel = 25;
 
         [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern IntPtr OpenProcess(uint dwDesiredAccess, bool bInheritHandle, uint dwProcessId);
-
-        [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern bool CloseHandle(IntPtr hObject);
+        private static extern IntPtr OpenProcess(uint access, bool inherit, uint processId);
 
         [DllImport("advapi32.dll", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
         private static extern bool OpenProcessToken(IntPtr processHandle, uint desiredAccess, out IntPtr tokenHandle);
 
         [DllImport("advapi32.dll", SetLastError = true)]
-        private static extern bool GetTokenInformation(IntPtr tokenHandle, int tokenInformationClass, IntPtr tokenInformation, int tokenInformationLength, out int returnLength);
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool GetTokenInformation(IntPtr token, int infoClass, IntPtr info, int length, out int returnLength);
 
         [DllImport("advapi32.dll")]
         private static extern IntPtr GetSidSubAuthorityCount(IntPtr sid);
 
         [DllImport("advapi32.dll")]
-        private static extern IntPtr GetSidSubAuthority(IntPtr sid, uint subAuthority);
+        private static extern IntPtr GetSidSubAuthority(IntPtr sid, uint index);
 
-        public static ProcessIntegrityLevel FromProcess(Process process) => FromProcess((uint)process.Id, false);
+        [DllImport("kernel32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool CloseHandle(IntPtr handle);
 
-        /// <summary>Reads the integrity level from the process token; on failure throws when asked to, else Unknown.</summary>
-        public static ProcessIntegrityLevel FromProcess(uint processId, bool throwOnError)
+        public static ProcessIntegrityLevel FromProcess(Process process) => FromProcess((uint)process.Id, true);
+
+        /// <param name="fullQueryAccess">open the process for full query access; false asks only for limited query access (works across integrity levels)</param>
+        public static ProcessIntegrityLevel FromProcess(uint processId, bool fullQueryAccess)
         {
+            var process = OpenProcess(fullQueryAccess ? PROCESS_QUERY_INFORMATION : PROCESS_QUERY_LIMITED_INFORMATION, false, processId);
+            if (process == IntPtr.Zero)
+                throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
             try
             {
-                return FromRid(ReadIntegrityRid(processId));
+                if (!OpenProcessToken(process, TOKEN_QUERY, out IntPtr token))
+                    throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
+                try
+                {
+                    GetTokenInformation(token, TokenIntegrityLevel, IntPtr.Zero, 0, out int length);
+                    var buffer = Marshal.AllocHGlobal(length);
+                    try
+                    {
+                        if (!GetTokenInformation(token, TokenIntegrityLevel, buffer, length, out length))
+                            throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
+                        // TOKEN_MANDATORY_LABEL starts with SID_AND_ATTRIBUTES, whose first field is the SID pointer
+                        var sid = Marshal.ReadIntPtr(buffer);
+                        var count = Marshal.ReadByte(GetSidSubAuthorityCount(sid));
+                        var rid = (uint)Marshal.ReadInt32(GetSidSubAuthority(sid, (uint)(count - 1)));
+                        return FromRid(rid);
+                    }
+                    finally
+                    {
+                        Marshal.FreeHGlobal(buffer);
+                    }
+                }
+                finally
+                {
+                    CloseHandle(token);
+                }
             }
-            catch (Exception) when (!throwOnError)
+            finally
             {
-                return ProcessIntegrityLevel.Unknown;
+                CloseHandle(process);
             }
         }
 
@@ -61,38 +92,10 @@ namespace NativeWin32
             if (rid >= 0x5000) return ProcessIntegrityLevel.Protected;
             if (rid >= 0x4000) return ProcessIntegrityLevel.System;
             if (rid >= 0x3000) return ProcessIntegrityLevel.High;
-            if (rid > 0x2000) return ProcessIntegrityLevel.MediumPlus;
-            if (rid == 0x2000) return ProcessIntegrityLevel.Medium;
+            if (rid >= 0x2100) return ProcessIntegrityLevel.MediumPlus;
+            if (rid >= 0x2000) return ProcessIntegrityLevel.Medium;
             if (rid >= 0x1000) return ProcessIntegrityLevel.Low;
             return ProcessIntegrityLevel.Untrusted;
-        }
-
-        private static uint ReadIntegrityRid(uint processId)
-        {
-            var process = OpenProcess(PROCESS_QUERY_LIMITED_INFORMATION, false, processId);
-            if (process == IntPtr.Zero)
-                throw new Win32Exception();
-            var token = IntPtr.Zero;
-            var buffer = IntPtr.Zero;
-            try
-            {
-                if (!OpenProcessToken(process, TOKEN_QUERY, out token))
-                    throw new Win32Exception();
-                GetTokenInformation(token, TokenIntegrityLevel, IntPtr.Zero, 0, out var length);
-                buffer = Marshal.AllocHGlobal(length);
-                if (!GetTokenInformation(token, TokenIntegrityLevel, buffer, length, out length))
-                    throw new Win32Exception();
-                // TOKEN_MANDATORY_LABEL starts with the SID pointer; the level is the SID's last sub-authority.
-                var sid = Marshal.ReadIntPtr(buffer);
-                var count = Marshal.ReadByte(GetSidSubAuthorityCount(sid));
-                return (uint)Marshal.ReadInt32(GetSidSubAuthority(sid, (uint)(count - 1)));
-            }
-            finally
-            {
-                if (buffer != IntPtr.Zero) Marshal.FreeHGlobal(buffer);
-                if (token != IntPtr.Zero) CloseHandle(token);
-                CloseHandle(process);
-            }
         }
     }
 }
