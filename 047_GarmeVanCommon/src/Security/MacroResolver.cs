@@ -14,7 +14,7 @@ namespace GarmeVan.Common.Security
 		public static string Expand(string text, ImpersonatedUserAccess user)
 		{
 			var matches = new List<string>();
-			Regex regexText = new Regex(@"%\{((?:\b.*?\b))(?:[^})]*)}");
+			Regex regexText = new Regex(@"%\{([^})]*)}");
 			foreach (Match m in regexText.Matches(text))
 			{
 				matches.Add(m.Groups[1].Value);

@@ -14,6 +14,7 @@ using GarmeVan.Common.KeyboardDriver;
 using GarmeVan.Common.MiniDump;
 using GarmeVan.Common.Processes;
 using GarmeVan.Common.RawInput;
+using GarmeVan.Common.Security;
 using GarmeVan.Common.Module;
 using GarmeVan.Common.Module.Dispatchers;
 using GarmeVan.Common.Registry;
@@ -277,6 +278,22 @@ namespace GarmeVan.Tests.Common
             finally
             {
                 driver.EmergencyKeyCombos = before;
+            }
+        }
+
+        [Fact] // 047-J11: a %{sf:…} macro in a security setting's path is replaced by the registry value it names
+        public void MacroResolverExpandsRegistryMacro()
+        {
+            var key = @"HKEY_CURRENT_USER\Software\GarmeVan.Tests\" + Guid.NewGuid().ToString("N");
+            Microsoft.Win32.Registry.SetValue(key, "Folder", "kiosk");
+            try
+            {
+                Assert.Equal(@"C:\kiosk\app.exe", MacroResolver.Expand(@"C:\%{sf:" + key + @"\Folder}\app.exe", null));
+                Assert.Throws<ArgumentException>(() => MacroResolver.Expand("%{xx:Folder}", null));
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(key.Substring(@"HKEY_CURRENT_USER\".Length));
             }
         }
 
