@@ -83,6 +83,37 @@ namespace GarmeVan.Tests.Common
             Assert.Contains(logger.Entries.ToArray(), e => e.Text.EndsWith(" connected.") && e.Facility == LogFacilities.Rpc);
         }
 
+        [Fact] // 047-J2: a copy the client cancelled through its progress handler stops before copying
+        public void FileSystemCopyStopsWhenCancelled()
+        {
+            var name = "GarmeVan.Tests." + Guid.NewGuid().ToString("N");
+            var root = Path.Combine(Path.GetTempPath(), name);
+            Directory.CreateDirectory(Path.Combine(root, "a"));
+            File.WriteAllText(Path.Combine(root, "a", "one.txt"), "kiosk");
+            try
+            {
+                using (var server = NetPipeServer.MessageServer(name))
+                {
+                    server.Handler.RegisterInstance(new FileSystem(server.Handler));
+                    server.Start();
+                    using (var client = NetPipeClient.MessageClient(name, "tests"))
+                    {
+                        Assert.True(client.Start(5000, true));
+                        var fs = client.GetProxy<IFileSystem>();
+                        var handler = fs.CreateProgressHandler();
+                        handler.Cancel();
+                        Assert.True(handler.MustCancel);
+                        Assert.ThrowsAny<Exception>(() => fs.CopyAsync(Path.Combine(root, "a"), Path.Combine(root, "b"), handler).Wait(5000));
+                        Assert.False(File.Exists(Path.Combine(root, "b", "one.txt")));
+                    }
+                }
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
         private static void WaitUntil(Func<bool> condition)
         {
             for (var i = 0; i < 100 && !condition(); i++)
