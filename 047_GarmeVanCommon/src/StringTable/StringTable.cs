@@ -12,22 +12,13 @@ namespace GarmeVan.Common.StringTable
 		{
 		}
 
-		/// <summary>Loads the table from its XML text (the format of Serialization.StringTable); a locale read twice is merged.</summary>
-		public StringTable(string xml)
+		/// <summary>Loads the table from its file (the format of Serialization.StringTable; 006 and 012 pass file paths).</summary>
+		public StringTable(string path)
 		{
-			Serialization.StringTable data;
-			using (var reader = new System.IO.StringReader(xml))
-				data = (Serialization.StringTable)System.Xml.Serialization.XmlSerializer.FromTypes(new[] { typeof(Serialization.StringTable) })[0].Deserialize(reader);
+			var data = Serialization.StringTable.Load(path);
 			this.defaultLocale = data.DefaultLocale;
-			foreach (var dataLocale in data.Locales ?? new Serialization.Locale[0])
-			{
-				dataLocale.Update();
-				if (this.languageLocaleMapping.TryGetValue(dataLocale.Name, out Locale existing))
-					foreach (var translation in dataLocale.Translations)
-						existing.AddTranslation(translation, true);
-				else
-					this.AddLocale(new Locale(dataLocale));
-			}
+			foreach (var dataLocale in data.Locales)
+				this.AddLocale(new Locale(dataLocale));
 		}
 
 		private string[] GetDefaultLocaleLanguages()

@@ -167,11 +167,14 @@ namespace GarmeVan.Tests.Common
         [Fact] // 047-J17: a string missing in the current locale comes from the default locale and is reported
         public void StringTableFallsBackToDefaultLocale()
         {
-            var table = new StringTable(
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file,
                 "<StringTable DefaultLocale=\"en\">" +
                 "<Locale Name=\"en\"><String Id=\"hello\">Hello</String><String Id=\"bye\">Bye</String></Locale>" +
                 "<Locale Name=\"de\"><String Id=\"hello\">Hallo</String></Locale>" +
-                "</StringTable>") { CurrentLocale = "de" };
+                "</StringTable>");
+            var table = new StringTable(file) { CurrentLocale = "de" };
+            File.Delete(file);
             var reported = new List<string>();
             table.DefaultLocaleUsedForString += (id, locale) => reported.Add(id + "@" + locale);
 
