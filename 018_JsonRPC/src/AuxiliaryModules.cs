@@ -26,18 +26,18 @@ namespace JsonRPC
 
                 foreach(var type in types)
                 {
-                    if (typeof(IAuxiliaryModule).IsAssignableFrom(type)
-                        && !type.IsInterface && !type.IsAbstract)
+                    try
                     {
-                        try
+                        if (typeof(IAuxiliaryModule).IsAssignableFrom(type)
+                            && !type.IsInterface && !type.IsAbstract)
                         {
                             var instance = (IAuxiliaryModule)Activator.CreateInstance(type);
 
                             modules.Add(instance);
                         }
-                        catch
-                        {
-                        }
+                    }
+                    catch
+                    {
                     }
                 }
             }
