@@ -14,6 +14,7 @@ using GarmeVan.Common.KeyboardDriver;
 using GarmeVan.Common.MiniDump;
 using GarmeVan.Common.Processes;
 using GarmeVan.Common.RawInput;
+using GarmeVan.Common.Security;
 using GarmeVan.Common.Module;
 using GarmeVan.Common.Module.Dispatchers;
 using GarmeVan.Common.Registry;
@@ -82,6 +83,37 @@ namespace GarmeVan.Tests.Common
             Assert.Contains(logger.Entries.ToArray(), e => e.Text.EndsWith(" connected.") && e.Facility == LogFacilities.Rpc);
         }
 
+        [Fact] // 047-J2: a copy the client cancelled through its progress handler stops before copying
+        public void FileSystemCopyStopsWhenCancelled()
+        {
+            var name = "GarmeVan.Tests." + Guid.NewGuid().ToString("N");
+            var root = Path.Combine(Path.GetTempPath(), name);
+            Directory.CreateDirectory(Path.Combine(root, "a"));
+            File.WriteAllText(Path.Combine(root, "a", "one.txt"), "kiosk");
+            try
+            {
+                using (var server = NetPipeServer.MessageServer(name))
+                {
+                    server.Handler.RegisterInstance(new FileSystem(server.Handler));
+                    server.Start();
+                    using (var client = NetPipeClient.MessageClient(name, "tests"))
+                    {
+                        Assert.True(client.Start(5000, true));
+                        var fs = client.GetProxy<IFileSystem>();
+                        var handler = fs.CreateProgressHandler();
+                        handler.Cancel();
+                        Assert.True(handler.MustCancel);
+                        Assert.ThrowsAny<Exception>(() => fs.CopyAsync(Path.Combine(root, "a"), Path.Combine(root, "b"), handler).Wait(5000));
+                        Assert.False(File.Exists(Path.Combine(root, "b", "one.txt")));
+                    }
+                }
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
         private static void WaitUntil(Func<bool> condition)
         {
             for (var i = 0; i < 100 && !condition(); i++)
@@ -135,11 +167,14 @@ namespace GarmeVan.Tests.Common
         [Fact] // 047-J17: a string missing in the current locale comes from the default locale and is reported
         public void StringTableFallsBackToDefaultLocale()
         {
-            var table = new StringTable(
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file,
                 "<StringTable DefaultLocale=\"en\">" +
                 "<Locale Name=\"en\"><String Id=\"hello\">Hello</String><String Id=\"bye\">Bye</String></Locale>" +
                 "<Locale Name=\"de\"><String Id=\"hello\">Hallo</String></Locale>" +
-                "</StringTable>") { CurrentLocale = "de" };
+                "</StringTable>");
+            var table = new StringTable(file) { CurrentLocale = "de" };
+            File.Delete(file);
             var reported = new List<string>();
             table.DefaultLocaleUsedForString += (id, locale) => reported.Add(id + "@" + locale);
 
@@ -277,6 +312,22 @@ namespace GarmeVan.Tests.Common
             finally
             {
                 driver.EmergencyKeyCombos = before;
+            }
+        }
+
+        [Fact] // 047-J11: a %{sf:…} macro in a security setting's path is replaced by the registry value it names
+        public void MacroResolverExpandsRegistryMacro()
+        {
+            var key = @"HKEY_CURRENT_USER\Software\GarmeVan.Tests\" + Guid.NewGuid().ToString("N");
+            Microsoft.Win32.Registry.SetValue(key, "Folder", "kiosk");
+            try
+            {
+                Assert.Equal(@"C:\kiosk\app.exe", MacroResolver.Expand(@"C:\%{sf:" + key + @"\Folder}\app.exe", null));
+                Assert.Throws<ArgumentException>(() => MacroResolver.Expand("%{xx:Folder}", null));
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(key.Substring(@"HKEY_CURRENT_USER\".Length));
             }
         }
 
