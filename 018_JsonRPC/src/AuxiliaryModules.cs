@@ -38,7 +38,6 @@ namespace JsonRPC
                     }
                     catch
                     {
-                        // a type whose dependencies can't be loaded here is no module
                     }
                 }
             }

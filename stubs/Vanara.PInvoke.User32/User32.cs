@@ -173,6 +173,10 @@ namespace Vanara.PInvoke
             public bool IsNull => handle == IntPtr.Zero;
             public IntPtr DangerousGetHandle() => handle;
             public static explicit operator HWINEVENTHOOK(IntPtr h) => new HWINEVENTHOOK(h);
+            public static bool operator ==(HWINEVENTHOOK a, HWINEVENTHOOK b) => a.handle == b.handle;
+            public static bool operator !=(HWINEVENTHOOK a, HWINEVENTHOOK b) => a.handle != b.handle;
+            public override bool Equals(object obj) => obj is HWINEVENTHOOK h && h.handle == handle;
+            public override int GetHashCode() => handle.GetHashCode();
         }
 
         /// <summary>A window handle that is destroyed with DestroyWindow.</summary>
@@ -181,6 +185,7 @@ namespace Vanara.PInvoke
             public SafeHWND() : base(true) { }
             public SafeHWND(IntPtr preexistingHandle, bool ownsHandle = true) : base(ownsHandle) => SetHandle(preexistingHandle);
             public static implicit operator HWND(SafeHWND h) => h.handle;
+            public bool IsNull => handle == IntPtr.Zero;
             protected override bool ReleaseHandle() => DestroyWindow(handle);
         }
 
@@ -206,6 +211,12 @@ namespace Vanara.PInvoke
 
         public enum WindowMessage : uint
         {
+            WM_KEYDOWN = 0x0100,
+            WM_KEYUP = 0x0101,
+            WM_SYSKEYDOWN = 0x0104,
+            WM_SYSKEYUP = 0x0105,
+            WM_LBUTTONDOWN = 0x0201,
+            WM_LBUTTONUP = 0x0202,
             WM_NULL = 0x0000,
             WM_CLOSE = 0x0010,
             WM_QUIT = 0x0012,
@@ -229,6 +240,7 @@ namespace Vanara.PInvoke
         {
             WS_POPUP = 0x80000000,
             WS_CHILD = 0x40000000,
+            WS_VISIBLE = 0x10000000,
         }
 
         [Flags]
@@ -242,6 +254,8 @@ namespace Vanara.PInvoke
             WS_EX_APPWINDOW = 0x00040000,
             WS_EX_NOACTIVATE = 0x08000000,
             WS_EX_OVERLAPPEDWINDOW = WS_EX_WINDOWEDGE | WS_EX_CLIENTEDGE,
+            WS_EX_LAYERED = 0x00080000,
+            WS_EX_TRANSPARENT = 0x00000020,
         }
 
         [Flags]
@@ -284,6 +298,7 @@ namespace Vanara.PInvoke
 
         public enum SPI : uint
         {
+            SPI_SETSCREENREADER = 0x0047,
             SPI_GETMINIMIZEDMETRICS = 0x002B,
             SPI_SETMINIMIZEDMETRICS = 0x002C,
         }
@@ -296,6 +311,7 @@ namespace Vanara.PInvoke
 
         public enum EventConstant : uint
         {
+            EVENT_SYSTEM_ALERT = 0x0002,
             EVENT_OBJECT_CREATE = 0x8000,
             EVENT_OBJECT_SHOW = 0x8002,
             EVENT_SYSTEM_FOREGROUND = 0x0003,

@@ -76,7 +76,7 @@ namespace Remote.Tests.DralevioFramework
         {
             var guid = Guid.NewGuid();
             var token = new byte[] { 1, 2, 3, 250 };
-            var port = PortHelper.GetNextUnusedTcpPort(18000, 1000);
+            var port = StandInServer.FreePort();
             using var listener = new HttpListener { AuthenticationSchemes = AuthenticationSchemes.Basic };
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Start();
@@ -126,12 +126,12 @@ namespace Remote.Tests.DralevioFramework
         [Fact]
         public void NextUnusedPortSkipsListenersAndFailsWhenTheRangeIsFull()
         {
-            var busy = new TcpListener(IPAddress.Loopback, 0);
+            var port = StandInServer.FreePort();
+            var busy = new TcpListener(IPAddress.Loopback, port);
             busy.Start();
             try
             {
-                var port = ((IPEndPoint)busy.LocalEndpoint).Port;
-                Assert.NotEqual(port, PortHelper.GetNextUnusedTcpPort(port, 2));
+                Assert.NotEqual(port, PortHelper.GetNextUnusedTcpPort(port, 50));
                 Assert.ThrowsAny<Exception>(() => PortHelper.GetNextUnusedTcpPort(port, 1));
                 Assert.Throws<ArgumentException>(() => PortHelper.GetNextUnusedTcpPort(port, 0));
             }
