@@ -5,7 +5,6 @@ using GarmeVan.Common.Contracts.Logger;
 using GarmeVan.Common.Module;
 using GarmeVan.Common.Services;
 using GarmeVan.Service;
-using GarmeVan.Service.Module;
 using System;
 using System.Diagnostics;
 using System.Globalization;

@@ -7,9 +7,9 @@ sealed class RegistryPortResolver : IRemoteClientPortResolver
 	{
 		get
 		{
-			using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\GarmeVan\\Server\\Client"))
+			using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\DRALEVIO\\GarmeVan"))
 			{
-				object obj = registryKey?.GetValue("Port", 5900);
+				object obj = registryKey?.GetValue("RemoteClientContactPort", 5900);
 				if (!(obj is int))
 				{
 					return 5900;

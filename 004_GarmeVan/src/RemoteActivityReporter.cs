@@ -221,7 +221,7 @@ internal sealed class RemoteActivityReporter : IDisposable
             return _messageLogService.WriteAsync(
                 logEntry.TimeUTC,
                 (short)logEntry.Type,
-                (LogLevel)(short)logEntry.Level,
+                (GarmeVan.SiteRemote.LogLevel)(short)logEntry.Level,
                 logEntry.Facility,
                 logEntry.Text,
                 parameters);

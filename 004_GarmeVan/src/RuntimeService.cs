@@ -112,7 +112,7 @@ internal sealed partial class RuntimeService : IServiceLifecycle, IGarmeVanServi
 	{
 		try
 		{
-			using (var client = NetPipeClient.MessageClient("GarmeVan", GarmeVanServicePublicData.GarmeVanDefaultNetPipeAccessAcl))
+			using (var client = NetPipeClient.MessageClient(GarmeVan.Common.Module.MessageServerNames.Shell, GarmeVanServicePublicData.GarmeVanDefaultNetPipeAccessAcl))
 			{
 				if (client.Start(1000))
 				{
@@ -331,7 +331,7 @@ internal sealed partial class RuntimeService : IServiceLifecycle, IGarmeVanServi
 		var lastSeenTimestamp = new DateTime(RegistryAccess.RuntimeTimestamp, DateTimeKind.Utc);
 		_logger.Log(LogLevel.Error,
 			$"Runtime has exited unexpectedly, last time seen at {lastSeenTimestamp.ToLocalTime()}!",
-			type: LogType.RuntimeEvent, timestamp: lastSeenTimestamp);
+			type: LogType.RuntimeEvent, dateTimeUTC: lastSeenTimestamp);
 		RegistryAccess.HasExitedSuccessfully = true;
 	}
 
@@ -563,7 +563,7 @@ internal sealed partial class RuntimeService : IServiceLifecycle, IGarmeVanServi
 
 					try
 					{
-						if (processToKill.HasExited)
+						if (!processToKill.HasExited)
 						{
 							_logger.Info("GarmeVan seems to be running - killing now...");
 							processToKill.Kill();

@@ -12,6 +12,8 @@ namespace GarmeVan.Common
   /// </code>
   public class AsyncLazy<T> : Lazy<Task<T>>
   {
+    public AsyncLazy(Func<Task<T>> taskFactory) : base(() => Task.Run(taskFactory)) { }
+
     /// Returns an awaiter for this AsyncLazy instance.
     /// <returns>An awaiter for this AsyncLazy instance.</returns>
     public TaskAwaiter<T> GetAwaiter()

@@ -11,6 +11,9 @@ namespace GarmeVan.Common.Security
 {
 	public static class MacroResolver
 	{
+		/// <summary>Where the kiosk shortcut of a user goes: the user's desktop folder.</summary>
+		public const string DefaultHostFilePathMacro = "%{sf:Desktop}";
+
 		public static string Expand(string text, ImpersonatedUserAccess user)
 		{
 			var matches = new List<string>();

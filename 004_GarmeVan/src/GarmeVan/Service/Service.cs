@@ -9,12 +9,8 @@ using System.Reflection;
 using System.ServiceProcess;
 using System.Threading;
 using DryIoc;
-using DryIoc.ImTools;
 using JsonRPC;
-using JsonRPC.Windows;
-using JsonRPC.Windows.NetPipes.Configuration;
 using JsonRPC.Windows.NetPipes.Authorization;
-using JsonRPC.Windows.NetPipes.ProcessResolvers;
 using NLog;
 using GarmeVan.Common;
 using GarmeVan.Common.Configuration;
@@ -235,15 +231,15 @@ namespace GarmeVan.Service
             m_ActivityReporter.ExceptionOccurred += OnActivityReporterException;
             Logger.LogRPCSystem(m_MessageServer,
                 RegistryAccess.ShouldLogRPC
-                    ? (RPCLogFlags.RPC_Server_Connections |
+                    ? (RPCLogFlags.ConnectionState |
                         RPCLogFlags.RPC_Outgoing_Notifications |
-                        RPCLogFlags.RPC_All_ClientMessages)
-                    : RPCLogFlags.RPC_Server_Connections,
-                method: "Service");
+                        RPCLogFlags.Messages)
+                    : RPCLogFlags.ConnectionState,
+                logFaclitiy: "Service");
 
             m_MessageServer.ClientNotAuthorized += (server, client, authorizator) =>
                 Logger.Error(
-                    "Client " + ILoggerExtensions.GetClientConnectionInfo(client) + " is not authorized to connect.");
+                    "Client " + client.GetClientConnectionInfo() + " is not authorized to connect.");
 
             var messageHandler = m_Container.Resolve<IMessageHandler>();
             if (RegistryAccess.ShouldLogRPC)
@@ -280,7 +276,7 @@ namespace GarmeVan.Service
 
         private void OnActivityReporterException(Exception ex)
         {
-            ((GarmeVanServiceLogger)Logger).WriteToNLog(LogEntry.ShouldNotHappen(ex.ToString()));
+            ((GarmeVanServiceLogger)Logger).WriteToNLog(LogEntry.ShouldNotHappen(ex.ToString(), "Service"));
         }
 
         private void SetEnvironmentForJsonRPC()

@@ -32,6 +32,8 @@ namespace GarmeVan.Common.Contracts.Service
 		/// </summary>
 		SuccessfulCompletionNoRebootRequired = 0,
 		SuccessfulCompletionRebootRequired = 1,
+		True = 0,
+		False = 2,
 	}
 
 	public enum SystemSecuritySettingsType

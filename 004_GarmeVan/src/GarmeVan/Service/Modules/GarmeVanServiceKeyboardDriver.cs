@@ -1,4 +1,3 @@
-using GarmeVan.Common.Contracts.JsonRpc;
 using GarmeVan.Common.Contracts.Logger;
 using GarmeVan.Common.Contracts.Service;
 using GarmeVan.Common.KeyboardDriver;

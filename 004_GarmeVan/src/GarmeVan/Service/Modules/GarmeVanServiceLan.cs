@@ -162,6 +162,7 @@ namespace GarmeVan.Service.Modules
             switch (successReturnCodes)
             {
                 case SuccessReturnCodes.True:
+                case SuccessReturnCodes.SuccessfulCompletionRebootRequired:
                     _logger.Info(NameLookup.ik(-1735652625) + functionName + NameLookup.ik(-1735652640), null);
                     return true;
                 case SuccessReturnCodes.False:

@@ -92,9 +92,9 @@ namespace GarmeVan.Service.Modules
             // Register on shell to replace windows one...
             var shellReplacementForSkUserOnly = startupSettings.ShellReplacementForSkUserOnly;
 
-            if(skCredentials != null) await system.SetShellReplacement(skCredentials, (!startupSettings.ShellReplacement || !shellReplacementForSkUserOnly) ? Common.Contracts.Service.ShellType.Windows : Common.Contracts.Service.ShellType.Site);
+            if(skCredentials != null) await system.SetShellReplacement(skCredentials, (!startupSettings.ShellReplacement || !shellReplacementForSkUserOnly) ? Common.Contracts.Service.ShellType.WindowsExplorerShell : Common.Contracts.Service.ShellType.GarmeVanShell);
 
-            system.SetShellReplacementForMachine((!startupSettings.ShellReplacement || shellReplacementForSkUserOnly) ? Common.Contracts.Service.ShellType.Windows : Common.Contracts.Service.ShellType.Site);
+            system.SetShellReplacementForMachine((!startupSettings.ShellReplacement || shellReplacementForSkUserOnly) ? Common.Contracts.Service.ShellType.WindowsExplorerShell : Common.Contracts.Service.ShellType.GarmeVanShell);
 
             if (startupSettings.ShellReplacement)
             {
@@ -120,8 +120,8 @@ namespace GarmeVan.Service.Modules
                 if (keyboardDriver.IsGarmeVanDriverActive) keyboardDriver.DisableFullKeyboardBlockOnStartup();
 
                 var userCredentials = system.GarmeVanUserCredentials;
-                if(userCredentials != null) await system.SetShellReplacement(userCredentials, ShellType.Windows).ConfigureAwait(false);
-                system.SetShellReplacementForMachine(ShellType.Windows);
+                if(userCredentials != null) await system.SetShellReplacement(userCredentials, ShellType.WindowsExplorerShell).ConfigureAwait(false);
+                system.SetShellReplacementForMachine(ShellType.WindowsExplorerShell);
                 system.DisableAutoLogon();
             }
         }

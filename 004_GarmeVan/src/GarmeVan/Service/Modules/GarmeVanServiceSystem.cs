@@ -211,7 +211,7 @@ namespace GarmeVan.Service.Modules
         /// <inheritdoc />
         public Task SetShellReplacement(UserCredentials userCredentials, ShellType shellType)
         {
-            string shell = shellType == ShellType.Windows ? null : this.GetLocalizedShellForMachine(shellType);
+            string shell = shellType == ShellType.WindowsExplorerShell ? null : this.GetLocalizedShellForMachine(shellType);
             this.logger.Info($"Set user shell replacement for credentials:\r\n{userCredentials}\r\nto {shell}");
             return this.serviceUsers.SetSystemShell(userCredentials, shell);
         }
@@ -258,10 +258,10 @@ namespace GarmeVan.Service.Modules
         {
             switch (shell)
             {
-                case ShellType.Windows:
+                case ShellType.WindowsExplorerShell:
                     return @"explorer.exe";
 
-                case ShellType.GarmeVan:
+                case ShellType.GarmeVanShell:
                     return this.defaultSystemReplacementShell;
 
                 default:
@@ -271,10 +271,10 @@ namespace GarmeVan.Service.Modules
 
         private ShellType GetShellTypeValue(string shellReplacement)
         {
-            var shellType = ShellType.Windows;
+            var shellType = ShellType.WindowsExplorerShell;
             if (shellReplacement == this.defaultSystemReplacementShell)
             {
-                shellType = ShellType.GarmeVan;
+                shellType = ShellType.GarmeVanShell;
             }
 
             return shellType;

@@ -1,5 +1,4 @@
 using GarmeVan.Common.Contracts.Logger;
-using GarmeVan.Common.Contracts.Model.User;
 using GarmeVan.Common.Contracts.Service;
 using GarmeVan.Common.Security;
 using GarmeVan.Common.Security.Applicators;
@@ -16,7 +15,6 @@ using System.Management;
 using System.Threading.Tasks;
 using Vanara.PInvoke;
 using static Vanara.PInvoke.WTSApi32;
-using GarmeVan.Service.Utils.Extensions;
 using DryIoc;
 using Microsoft.Win32;
 using GarmeVan.Common.User;

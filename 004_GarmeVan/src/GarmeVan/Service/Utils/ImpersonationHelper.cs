@@ -17,7 +17,7 @@ namespace GarmeVan.Service.Utils
         {
             return Task.Run(() =>
             {
-                using (var impersonationUtility = new ImpersonatedUserAccess(userCredentials))
+                using (var impersonationUtility = new ImpersonatedUserAccess(userCredentials.UserName, userCredentials.Password, userCredentials.Domain))
                 {
                     action(impersonationUtility);
                 }
@@ -28,7 +28,7 @@ namespace GarmeVan.Service.Utils
         {
             return Task.Run(() =>
             {
-                using (var impersonationUtility = new ImpersonatedUserAccess(userCredentials))
+                using (var impersonationUtility = new ImpersonatedUserAccess(userCredentials.UserName, userCredentials.Password, userCredentials.Domain))
                 {
                     return func(impersonationUtility);
                 }

@@ -1,7 +1,5 @@
 using JsonRPC;
 using Microsoft.Win32;
-using GarmeVan.Common.External;
-using GarmeVan.Common.External.Credentials;
 using GarmeVan.Common.Security;
 using GarmeVan.Common.User;
 using System;
