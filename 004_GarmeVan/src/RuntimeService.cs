@@ -278,7 +278,7 @@ internal sealed partial class RuntimeService : IServiceLifecycle, IGarmeVanServi
 				_logger.Warn("GarmeVan was already part of excluded applications, as expected.");
 			}
 
-			_process = Process.GetProcessById(pid);
+			_process = TryGetProcessById(pid);
 			if (_process != null)
 			{
 				_activeSessionIdAtRestarting = (uint)_process.SessionId;
@@ -654,7 +654,7 @@ internal sealed partial class RuntimeService : IServiceLifecycle, IGarmeVanServi
 			if (activeSessionId == _activeSessionIdAtRestarting)
 			{
 				var pid = ProcessUtils.StartProcessForSession(_activeSessionIdAtRestarting, _garmeVanExePath);
-				_process = Process.GetProcessById((int)pid);
+				_process = TryGetProcessById((int)pid);
 				if (_process != null)
 				{
 					if (EnablePingerAndProcessExitedMonitor())

@@ -27,11 +27,11 @@ namespace GarmeVan.Service.Modules
         private void RaiseNewProcessDetected(System.Management.ManagementBaseObject e)
         {
             var processId = (uint)e.Properties["ProcessId"].Value;
-            var sessionId = (uint)e.Properties["SessionId"].Value;
+            var parentProcessId = (uint)e.Properties["ParentProcessId"].Value;
             var executablePath = (string)e.Properties["ExecutablePath"].Value;
-            var commandLine = (string)e.Properties["CommandLine"].Value;
+            var name = (string)e.Properties["Name"].Value;
 
-            var processInfo = new GarmeVan.Common.Contracts.ProcessInfo(processId, sessionId, commandLine, executablePath);
+            var processInfo = new GarmeVan.Common.Contracts.ProcessInfo(processId, parentProcessId, name, executablePath);
 
             NewProcessDetectedEventHandler handler = NewProcessDetected;
 

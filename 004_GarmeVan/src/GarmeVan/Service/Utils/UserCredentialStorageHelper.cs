@@ -15,7 +15,7 @@ namespace GarmeVan.Service.Utils
     {
         #region public static methods
 
-        public static UserCredentials GetUserCredentials(string lsaPasswordName, string userNameRegistryValueName, string domainRegistryValueName)
+        public static UserCredentials GetUserCredentials(string userNameRegistryValueName, string domainRegistryValueName, string lsaPasswordName)
         {
             string password;
             try
@@ -47,7 +47,7 @@ namespace GarmeVan.Service.Utils
             }
         }
 
-        public static void SetUserCredentials(UserCredentials value, string lsaPasswordName, string userNameRegistryValueName, string domainRegistryValueName)
+        public static void SetUserCredentials(UserCredentials value, string userNameRegistryValueName, string domainRegistryValueName, string lsaPasswordName)
         {
             if (string.IsNullOrEmpty(value?.UserName))
             {

@@ -26,4 +26,17 @@ internal sealed partial class RuntimeService
 			}
 		}
 	}
+
+	/// <summary>The running process with this id, or null when there is none.</summary>
+	private static Process TryGetProcessById(int pid)
+	{
+		try
+		{
+			return Process.GetProcessById(pid);
+		}
+		catch (ArgumentException)
+		{
+			return null;
+		}
+	}
 }
