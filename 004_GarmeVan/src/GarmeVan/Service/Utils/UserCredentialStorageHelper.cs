@@ -1,7 +1,5 @@
 using JsonRPC;
 using Microsoft.Win32;
-using GarmeVan.Common.External;
-using GarmeVan.Common.External.Credentials;
 using GarmeVan.Common.Security;
 using GarmeVan.Common.User;
 using System;
@@ -17,7 +15,7 @@ namespace GarmeVan.Service.Utils
     {
         #region public static methods
 
-        public static UserCredentials GetUserCredentials(string lsaPasswordName, string userNameRegistryValueName, string domainRegistryValueName)
+        public static UserCredentials GetUserCredentials(string userNameRegistryValueName, string domainRegistryValueName, string lsaPasswordName)
         {
             string password;
             try
@@ -49,7 +47,7 @@ namespace GarmeVan.Service.Utils
             }
         }
 
-        public static void SetUserCredentials(UserCredentials value, string lsaPasswordName, string userNameRegistryValueName, string domainRegistryValueName)
+        public static void SetUserCredentials(UserCredentials value, string userNameRegistryValueName, string domainRegistryValueName, string lsaPasswordName)
         {
             if (string.IsNullOrEmpty(value?.UserName))
             {
