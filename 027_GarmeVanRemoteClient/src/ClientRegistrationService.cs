@@ -23,11 +23,11 @@ public class ClientRegistrationService : ClientRegistration.ClientRegistrationBa
 
     private readonly IClientRegistrator clientRegistrator;
 
-    private readonly IClientLogic client;
+    private readonly IClientDefaultConnectionManager client;
 
     private readonly IClientAutoRegistrationStatus autoRegistrationStatus;
 
-    public ClientRegistrationService(IClientRegistration clientRegistration,IClientRegistrator clientRegistrator, IClientAutoRegistrationStatus autoRegistrationStatus,IClientLogic client)
+    public ClientRegistrationService(IClientRegistration clientRegistration,IClientRegistrator clientRegistrator, IClientAutoRegistrationStatus autoRegistrationStatus,IClientDefaultConnectionManager client)
     {
         Requires.NotNull(client);
         Requires.NotNull(clientRegistration);
@@ -79,7 +79,7 @@ public class ClientRegistrationService : ClientRegistration.ClientRegistrationBa
                                                                 Street = request.Address.Street,
                                                                 HouseNumber = request.Address.HouseNumber,
                                                             } : null;
-        e_AddMachineBehaviour existingNameBehaviour = request.ReplaceIfNameExists ? e_AddMachineBehaviour.ReplaceIfNameAlreadyExists : e_AddMachineBehaviour.AbortIfNameAlreadyExists;
+        e_AddMachineBehaviour existingNameBehaviour = request.ReplaceIfNameExists ? e_AddMachineBehaviour.ReplaceMachine : e_AddMachineBehaviour.ReturnError;
         RegistrationData rkd = new RegistrationData
                                {
                                    UserForRegistration = new UserLoginData
@@ -102,7 +102,7 @@ public class ClientRegistrationService : ClientRegistration.ClientRegistrationBa
                                };
         try
         {
-            await clientRegistrator.Register(rkd);
+            await clientRegistrator.Register(rkd, false);
             return new RegisterResponse
                    {
                        Success = true,
@@ -145,7 +145,7 @@ public class ClientRegistrationService : ClientRegistration.ClientRegistrationBa
         if (reginfo.ValidateServerCertificate != request.NewValue)
         {
             reginfo.ValidateServerCertificate = request.NewValue;
-            clientRegistration.UpdateRegistrationData(reginfo);
+            clientRegistration.UpdateRegistrationData(reginfo, false);
             try
             {
                 client.Stop();

@@ -38,7 +38,7 @@ public class ConfigurationsController : Controller
 	/// <param name="request">The request.</param>
 	/// <returns>The default configuration.</returns>
 	[HttpGet]
-	public async Task<IActionResult> GetDefaultAsync(GetDefaultRequest request)
+	public async Task<IActionResult> GetDefaultAsync([FromQuery] GetDefaultRequest request)
 	{
 		var response = await _service.GetDefault(request, null!);
 

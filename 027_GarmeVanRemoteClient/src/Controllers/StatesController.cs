@@ -37,7 +37,7 @@ public class StatesController : ControllerBase
 	/// </summary>
 	/// <returns>The connection state to the server.</returns>
 	[HttpGet("ConnectionToServer")] 
-	[ProducesResponseType(statusCode: 200, type: typeof(GetResponse))]
+	[ProducesResponseType(statusCode: 200, type: typeof(GetConnectionToServerResponse))]
 	public async Task<GetConnectionToServerResponse> GetConnectionToServerAsync()
 	{
 		return new GetConnectionToServerResponse

@@ -17,7 +17,7 @@ public class AppJobManagerService : AppJobManager.AppJobManagerBase
     public override Task<GetResponse> Get(GetRequest request, global::Grpc.Core.ServerCallContext context)
     {
         var res = jobPool
-                  .GetJobInfos(request.MethodPrefix, e_JobStateSelection.New)
+                  .GetJobInfos(request.MethodPrefix, e_JobStateSelection.NotSent)
                   .Select(jobInfo =>
                           {
                               var job = new Job

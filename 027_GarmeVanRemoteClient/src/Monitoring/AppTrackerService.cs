@@ -32,7 +32,7 @@ public sealed class AppTrackerService : AppTracker.AppTrackerBase
     {
         _sessionInformation.SendAppEvent(
             request.Application.Name,
-            Dralevio.Longinus.Common.e_SystemActivityEvent.e_ApplicationStarted);
+            Dralevio.Longinus.Common.e_SystemActivityEvent.AppStarted);
         return Task.FromResult(new NotifyStartedResponse());
     }
 
@@ -50,7 +50,7 @@ public sealed class AppTrackerService : AppTracker.AppTrackerBase
     {
         _sessionInformation.SendAppEvent(
             request.Application.Name,
-            Dralevio.Longinus.Common.e_SystemActivityEvent.e_ApplicationCrashed,
+            Dralevio.Longinus.Common.e_SystemActivityEvent.AppCrashed,
             request.CrashTime.ToDateTimeOffset());
         return Task.FromResult(new NotifyCrashedResponse());
     }

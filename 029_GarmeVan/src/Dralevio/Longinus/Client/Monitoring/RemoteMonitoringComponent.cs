@@ -43,7 +43,7 @@ namespace Dralevio.Longinus.Client.Monitoring
           serviceLocator.FindThrow<IClientRegistration>(),
           serviceLocator.FindThrow<IClientRegistrator>(),
           serviceLocator.FindThrow<IClientAutoRegistrationStatus>(),
-          serviceLocator.FindThrow<IClientLogic>());
+          serviceLocator.FindThrow<IClientDefaultConnectionManager>());
       _appTrackerService = new AppTrackerService(serviceLocator.FindThrow<ISessionInformation>(), serviceLocator.FindThrow<IAppTracker>());
       _clientMessageLoggerService = new ClientMessageLoggerService(serviceLocator.FindThrow<IMessageLogWithTime>());
 
