@@ -63,6 +63,6 @@ internal sealed class ApplicationListCommand : ClientCommandBase
 	///<inheritdoc/>
 	public override Type GetResultType()
 	{
-		return typeof(EmptyCommandResult2);
+		return typeof(EmptyClientCommandResult);
 	}
 }

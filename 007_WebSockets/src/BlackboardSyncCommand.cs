@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dralevio.Framework.Common;
 using Dralevio.Longinus.Client.Net.WebSockets.JsonRpc;
 using Dralevio.Collections.SpecializedT;
 using Dralevio.Framework.Diagnostic;
@@ -61,7 +60,7 @@ internal sealed class BlackboardSyncCommand : ClientCommandBase
 
     private string GetLocalVersionKey()
     {
-        return Blackboard.k_ClassPath<Blackboard.Local>.FP + m_Board + Blackboard.k_LocalVersion;
+        return Dralevio.Longinus.Common.Blackboard.k_ClassPath<Dralevio.Longinus.Common.Blackboard.Local>.FP + m_Board + Dralevio.Longinus.Common.Blackboard.Local.k_LocalVersion;
     }
 
     public long GetLatestVersion()
@@ -155,7 +154,7 @@ internal sealed class BlackboardSyncCommand : ClientCommandBase
                 return ToTorrentPeerInfoList(p_Value);
 
             case "Version":
-                return Version.Parse(p_Value.ToObject<string>());
+                return System.Version.Parse(p_Value.ToObject<string>());
             case "Bool":
                 return p_Value.ToObject<bool>();
             case "Byte":
@@ -313,7 +312,7 @@ internal sealed class BlackboardSyncCommand : ClientCommandBase
                 {
                     try
                     {
-                        var v_DotNetValue = JTokenToDotNetValue(v_NonDotNetValue.Type,
+                        var v_DotNetValue = JTokenToDotNetValue(v_NonDotNetValue.Type, (Newtonsoft.Json.Linq.JToken)
                            v_NonDotNetValue.Value);
 
                         v_Changes.Add(new KeyValuePair<string, r_Expirable>(

@@ -12,6 +12,8 @@ using Dralevio.Framework.Net;
 using Dralevio.Framework.Net.DataSources;
 using Dralevio.Framework.Net.Messaging;
 using Dralevio.Framework.Net.Messaging.Net50;
+using WebSocketClient = Dralevio.Framework.Net.Messaging.Net50.WebSocketClient;
+using NotConnectedException = Dralevio.Longinus.Client.Net.NotConnectedException;
 using Dralevio.Framework.Net.Security;
 using Dralevio.Framework.Processing;
 using Dralevio.Framework.Serialization;
@@ -154,7 +156,7 @@ internal class ClientSession : IDisposableAsync
         }
 
         // note this state is used to signal the waiting async operation
-        var connectedEvent = new AsyncManualResetEvent(allowInliningAwaiters: false, allowInliningContinuations: false);
+        var connectedEvent = new AsyncManualResetEvent(false, allowInliningAwaiters: false);
         ConnectingFailedReason failedReason = ConnectingFailedReason.None;
         string failedDetail = null;
 

@@ -8,9 +8,21 @@ using Dralevio.Longinus.Client.Net.WebSockets.Commands;
 using Dralevio.Longinus.Client.Net.WebSockets.JsonRpc;
 using Dralevio.Longinus.Common;
 using GarmeVan.Remote.Client;
+using Dralevio.Longinus.Client.Net.WebSockets;
+using FileInfo = System.IO.FileInfo;
 
 internal sealed class ExecutablePathQuery : ClientCommandBase
 {
+	public const string NameConstant = "ComponentInfo";
+
+	// Path prefixes for ILocalSettings: the hive, then the classes root below it.
+	private static class Registry
+	{
+		public static class Local { public const string Key = "LocalMachine"; }
+
+		public static class Root { public const string Key = @"\SOFTWARE\Classes\"; }
+	}
+
 	private readonly string query;
 	private readonly e_SoftwareQueryType queryType;
 	private readonly IEnvironmentDescription environmentDescription;
@@ -31,14 +43,14 @@ internal sealed class ExecutablePathQuery : ClientCommandBase
 	public override ClientCommandData GetData()
 	{
 		var componentInfo = new ComponentInfo {
-			ResolveByProgId = this.queryType == e_SoftwareQueryType.ProgId,
+			ResolveByProgId = this.queryType == e_SoftwareQueryType.ByComProgID,
 			Key = this.query
 		};
 		var is32Bit = false;
 		string expandedQuery;
 		try
 		{
-			expandedQuery = this.queryType == e_SoftwareQueryType.ProgId
+			expandedQuery = this.queryType == e_SoftwareQueryType.ByComProgID
 				? this.ResolveProgIdPath(out is32Bit)
 				: this.environmentDescription.ExpandPath(this.query);
 		}
@@ -74,7 +86,7 @@ internal sealed class ExecutablePathQuery : ClientCommandBase
 
 				localFilePropertyProvider.Load(fileInformation, new r_FileSystemItem(fileInfo), mask);
 				if (is32Bit)
-					fileInformation.Architecture = e_ProcessorArchitecture.Win32;
+					fileInformation.Architecture = e_ProcessorArchitecture.X86;
 
 				componentInfo.File = SerializableFileInfo.FromFileInfo(fileInformation);
 			}
@@ -101,7 +113,7 @@ internal sealed class ExecutablePathQuery : ClientCommandBase
 	{
 		path = path.ToLower();
 
-		var windowsDirectory = environmentDescription.GetDirectory(SpecialFolder.Windows);
+		var windowsDirectory = environmentDescription.WindowsDirectory;
 		windowsDirectory = windowsDirectory.ToLower();
 		var directoryIndex = path.IndexOf(windowsDirectory, StringComparison.InvariantCultureIgnoreCase);
 		if (directoryIndex != -1)
@@ -115,7 +127,7 @@ internal sealed class ExecutablePathQuery : ClientCommandBase
 				path.IndexOf(@"\system", StringComparison.InvariantCultureIgnoreCase) == subDirectoryIndex)
 				return path;
 
-			var systemDirectory = environmentDescription.GetDirectory(SpecialFolder.WindowsSystem);
+			var systemDirectory = environmentDescription.SystemDirectory;
 			systemDirectory = systemDirectory.ToLower();
 			return path.Replace(windowsDirectory, systemDirectory);
 		}
@@ -125,7 +137,7 @@ internal sealed class ExecutablePathQuery : ClientCommandBase
 
 	private string ReadClassId()
 	{
-		var clsid = this.localSettings.ReadString(Registry.Local.Key + Registry.Root.Key + this.query + @"/CLSID", (string)null);
+		var clsid = this.localSettings.ReadString(Registry.Local.Key + Registry.Root.Key + this.query + @"\CLSID", (string)null);
 		if (clsid == null)
 			return null;
 		return clsid.ToString();
@@ -140,8 +152,8 @@ internal sealed class ExecutablePathQuery : ClientCommandBase
 			return null;
 
 		var paths = new[] {
-			@"/SOFTWARE/Classes/CLSID/" + clsid + "/InProcServer32",
-			@"/SOFTWARE/Classes/CLSID/" + clsid + "/LocalServer32"
+			@"CLSID\" + clsid + @"\InProcServer32",
+			@"CLSID\" + clsid + @"\LocalServer32"
 		};
 
 		for (var i = 0; i != paths.Length; i++)
@@ -151,7 +163,7 @@ internal sealed class ExecutablePathQuery : ClientCommandBase
 				return path;
 			if (is64BitView)
 			{
-				path = this.localSettings.ReadString(Registry.Local.Key + Registry.Root.Key + @"/Wow6432Node" + paths[i], (string)null);
+				path = this.localSettings.ReadString(Registry.Local.Key + Registry.Root.Key + @"Wow6432Node\" + paths[i], (string)null);
 				if (path != null)
 				{
 					is64BitView = false;

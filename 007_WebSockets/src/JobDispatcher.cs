@@ -137,7 +137,7 @@ internal sealed class JobDispatcher : ProcessorWithCancellationToken
 		{
 			try
 			{
-				if (GetConnection()?.GetSession().WebSocket().IsConnected != true)
+				if (GetConnection()?.GetSession().GetWebSocketClient().IsConnected != true)
 				{
 					await Task.Delay(delayTime, token);
 

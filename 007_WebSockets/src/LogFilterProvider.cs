@@ -5,7 +5,7 @@ using Dralevio.Collections.SpecializedT;
 using Dralevio.Common.LogMessages;
 using Dralevio.Framework.Serialization;
 using Dralevio.Longinus.Common.Blackboard;
-using Dralevio.Longinus.Common.Blackboard.Local.Log;
+using SettingsJSON = Dralevio.Longinus.Common.Blackboard.Local.Log.SettingsJSON;
 
 internal sealed class LogFilterProvider : ILogFilter
 {

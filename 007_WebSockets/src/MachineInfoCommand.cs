@@ -82,9 +82,9 @@ internal sealed class MachineInfoCommand : ClientCommandBase
 
   public override void ProcessResult(ClientCommandResult result)
   {
-    if (!MachineInfoCommand.s_Logger.IsTraceEnabled())
+    if (!MachineInfoCommand.s_Logger.IsTraceEnabled)
       return;
-    MachineInfoCommand.s_Logger.LogTrace("Received command result: {0}", this.EncodeAsString((object) result));
+    MachineInfoCommand.s_Logger.Trace("Received command result: {0}", this.EncodeAsString((object) result));
   }
 
   private static string PassIfValid(string value) => !string.IsNullOrWhiteSpace(value) ? value : (string) null;
@@ -93,8 +93,8 @@ internal sealed class MachineInfoCommand : ClientCommandBase
   {
     try
     {
-      manufacturer = this.m_ILocalSettings.ReadString("HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Control\\SystemInformation", "SystemManufacturer") ?? string.Empty;
-      model = this.m_ILocalSettings.ReadString("HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Control\\SystemInformation", "SystemProductName") ?? string.Empty;
+      manufacturer = this.m_ILocalSettings.ReadString("LocalMachine\\SYSTEM\\CurrentControlSet\\Control\\SystemInformation", "SystemManufacturer") ?? string.Empty;
+      model = this.m_ILocalSettings.ReadString("LocalMachine\\SYSTEM\\CurrentControlSet\\Control\\SystemInformation", "SystemProductName") ?? string.Empty;
     }
     catch (Exception ex)
     {
@@ -105,8 +105,8 @@ internal sealed class MachineInfoCommand : ClientCommandBase
     {
       try
       {
-        manufacturer = this.m_ILocalSettings.ReadString("HKEY_LOCAL_MACHINE\\SOFTWARE\\Clients\\Media\\Windows Media Player Legacy\\namespaceTree\\Properties", "DeviceManufacturer") ?? string.Empty;
-        model = this.m_ILocalSettings.ReadString("HKEY_LOCAL_MACHINE\\SOFTWARE\\Clients\\Media\\Windows Media Player Legacy\\namespaceTree\\Properties", "DeviceModel") ?? string.Empty;
+        manufacturer = this.m_ILocalSettings.ReadString("LocalMachine\\SOFTWARE\\Clients\\Media\\Windows Media Player Legacy\\namespaceTree\\Properties", "DeviceManufacturer") ?? string.Empty;
+        model = this.m_ILocalSettings.ReadString("LocalMachine\\SOFTWARE\\Clients\\Media\\Windows Media Player Legacy\\namespaceTree\\Properties", "DeviceModel") ?? string.Empty;
       }
       catch (Exception ex)
       {
@@ -122,7 +122,7 @@ internal sealed class MachineInfoCommand : ClientCommandBase
   {
     try
     {
-      string str = platform == PlatformID.Win32NT ? "HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion" : "HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion";
+      string str = platform == PlatformID.Win32NT ? "LocalMachine\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion" : "LocalMachine\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion";
       return this.m_ILocalSettings.ReadString(str, "RegisteredOrganization") ?? string.Empty;
     }
     catch (Exception ex)
@@ -135,7 +135,7 @@ internal sealed class MachineInfoCommand : ClientCommandBase
   {
     try
     {
-      string str = platform == PlatformID.Win32NT ? "HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion" : "HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion";
+      string str = platform == PlatformID.Win32NT ? "LocalMachine\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion" : "LocalMachine\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion";
       return this.m_ILocalSettings.ReadString(str, "RegisteredOwner") ?? string.Empty;
     }
     catch (Exception ex)

@@ -63,10 +63,11 @@ internal sealed class ScreenshotCommand : ClientCommandBase
 					new ScreenshotProperties { Height = this.m_height, Width = this.m_width },
 					new ScreenshotProperties
 						{ Height = this.m_height2 != 0 ? this.m_height2 : -1, Width = this.m_width2 != 0 ? this.m_width2 : -1 },
-					ref originalFilePath, ref thumbnailFilePath, ref originalWidth, ref originalHeight);
+					out originalFilePath, out thumbnailFilePath, out originalWidth, out originalHeight);
 			}
 			catch (InfoFileCorruptedException)
 			{
+				continue;
 			}
 			catch (MonitorNotFoundException)
 			{

@@ -17,7 +17,7 @@ internal sealed class ServerRetryPolicy : SendingPolicy, ISendingPolicy
 		{
 			try
 			{
-				retryTimeout = TimeSpan.FromSeconds(XmlConvert.ToInt32(exception.Content));
+				retryTimeout = TimeSpan.FromSeconds(XmlConvert.ToInt32(exception.Content.ToString()));
 			}
 			catch (Exception)
 			{

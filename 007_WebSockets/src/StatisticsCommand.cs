@@ -42,7 +42,7 @@ internal sealed class StatisticsCommand : ClientCommandBase
       StatisticSample[] statisticSampleArray;
       switch (definition.ValueType)
       {
-        case e_StatisticsValueType.Bool:
+        case e_StatisticsValueType.Boolean:
           statisticSampleArray = streamData.GetData<bool>().Select<IStatisticsSample<bool>, StatisticSample>((Func<IStatisticsSample<bool>, StatisticSample>) (a => new StatisticSample()
           {
             TimeStamp = (DateTimeOffset) a.UtcTimeStamp,
@@ -63,14 +63,14 @@ internal sealed class StatisticsCommand : ClientCommandBase
             Value = (object) a.Value
           })).ToArray<StatisticSample>();
           break;
-        case e_StatisticsValueType.Int:
+        case e_StatisticsValueType.Int32:
           statisticSampleArray = streamData.GetData<int>().Select<IStatisticsSample<int>, StatisticSample>((Func<IStatisticsSample<int>, StatisticSample>) (a => new StatisticSample()
           {
             TimeStamp = (DateTimeOffset) a.UtcTimeStamp,
             Value = (object) a.Value
           })).ToArray<StatisticSample>();
           break;
-        case e_StatisticsValueType.Long:
+        case e_StatisticsValueType.Int64:
           statisticSampleArray = streamData.GetData<long>().Select<IStatisticsSample<long>, StatisticSample>((Func<IStatisticsSample<long>, StatisticSample>) (a => new StatisticSample()
           {
             TimeStamp = (DateTimeOffset) a.UtcTimeStamp,

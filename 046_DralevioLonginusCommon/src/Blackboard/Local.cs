@@ -6,6 +6,9 @@ namespace Dralevio.Longinus.Common.Blackboard
 {
 	public class Local : k_ClassPath<Local>
 	{
+		// Suffix of the key holding a synchronised board's local version (007 BlackboardSyncCommand).
+		public const string k_LocalVersion = ".LocalVersion";
+
 		public class RegistrationVerify : k_ClassPath<Local.RegistrationVerify>
 		{
 			public class Path : k_ClassPath<Local.RegistrationVerify.Path>

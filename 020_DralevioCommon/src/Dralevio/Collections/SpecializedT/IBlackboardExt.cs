@@ -111,6 +111,21 @@ namespace Dralevio.Collections.SpecializedT
       using (var lk_Board = ak_Manager.Get(string.Empty))
         lk_Board[as_Key] = new r_Expirable(ak_Value);
     }
+
+    /// <summary>Sets the key to a value that never expires unless it already holds an equal value.</summary>
+    public static void CmpNSetValue(this IBlackboardManager ak_Manager, string as_Key, object ak_Value)
+    {
+      using (var lk_Board = ak_Manager.Get(string.Empty))
+        if (!lk_Board.TryGetValue(as_Key, out r_Expirable lr_Item) || !Equals(lr_Item.Value, ak_Value))
+          lk_Board[as_Key] = new r_Expirable(ak_Value);
+    }
+
+    /// <summary>The value of the key where it is there and a T.</summary>
+    public static bool TryGetValue<T>(this IBlackboardManager ak_Manager, string as_Key, out T ak_Value)
+    {
+      using (var lk_Board = ak_Manager.Get(string.Empty))
+        return lk_Board.TryGetValue<T>(as_Key, out ak_Value);
+    }
   }
 
   /// <summary>A multi-blackboard bound to a set of ids; disposing it disposes the multi-blackboard.</summary>

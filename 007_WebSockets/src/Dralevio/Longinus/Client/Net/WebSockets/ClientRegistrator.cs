@@ -4,6 +4,7 @@ using System;
 using System.Threading.Tasks;
 using Dralevio.Framework.Diagnostic;
 using Dralevio.Framework.Net;
+using Dralevio.Collections.SpecializedT;
 using Dralevio.Longinus.Client.Net.WebSockets.JsonRpc;
 using Microsoft;
 using GarmeVan.Remote.Client;
@@ -147,19 +148,19 @@ namespace Dralevio.Longinus.Client.Net.WebSockets
                 commandSender = await client.OpenSenderAsync(registrationData, credentials);
 
                 using (var command = new RegisterClientCommand(
-                                                               blackboardManager:     blackboardManager,
-                                                               localSettings:         localSettings,
-                                                               serviceRootPath:       licenseFileFullPath,
-                                                               clientRegistration:    this.clientRegistration,
-                                                               displayName:           registrationData.DisplayName,
-                                                               folderName:            registrationData.FolderPath,
-                                                               clientVersion:         registrationData.ClientVersion,
-                                                               timezone:              registrationData.TimeZone,
-                                                               postalAddress:         registrationData.PostalAddress,
-                                                               mobile:                registrationData.Mobile,
-                                                               licensedFeatures:      registrationData.LicensedFeatures,
-                                                               registrationNotes:     registrationData.RegistrationNotes,
-                                                               existingNameBehaviour: registrationData.ExistingNameBehaviour, out response))
+                                                               blackboardManager,
+                                                               localSettings,
+                                                               licenseFileFullPath,
+                                                               this.clientRegistration,
+                                                               registrationData.DisplayName,
+                                                               registrationData.FolderPath,
+                                                               registrationData.ClientVersion,
+                                                               registrationData.TimeZone,
+                                                               registrationData.PostalAddress,
+                                                               registrationData.Mobile,
+                                                               registrationData.LicensedFeatures,
+                                                               registrationData.RegistrationNotes,
+                                                               registrationData.ExistingNameBehaviour, out response))
                 {
                     await commandSender.SendCommandAsync(command);
                 }
@@ -173,21 +174,21 @@ namespace Dralevio.Longinus.Client.Net.WebSockets
             }
 
             var serverInfo = new ServerInfo(
-                                            hostOrIpAddress: registrationData.HostOrIpAddress,
-                                            port: registrationData.Port,
+                                            serverName: registrationData.HostOrIpAddress,
+                                            serverPort: registrationData.Port,
                                             validateServerCertificate: registrationData.ValidateServerCertificate,
                                             machineId: response.MachineId,
                                             machineName: response.MachineName,
-                                            machineGuid: response.Guid,
+                                            guid: response.Guid,
                                             registrationToken: response.RegistrationToken,
                                             teamName: response.TeamName,
-                                            webDavAppRoot: response.TeamWebDavAppRoot,
-                                            softwareServicesHost: response.WebServicesHost,
-                                            softwareServicesPort: response.WebServicesPort);
+                                            webAppRoot: response.TeamWebDavAppRoot,
+                                            webServicesHostOrIpAddress: response.WebServicesHost,
+                                            webServicesPort: response.WebServicesPort);
 
             clientRegistration.SetMasterPassword(response.MasterPassword);
 
-            clientRegistration.UpdateRegistrationData(serverInfo, storeInBlackboard: true);
+            clientRegistration.UpdateRegistrationData(serverInfo, justRegistered: true);
 
             LOGGER.Info("Registration completed for '{0}:{1}'.", clientRegistration.HostOrIpAddress, clientRegistration.Port);
         }

@@ -411,7 +411,7 @@ public class WsClient : IClient, IClientDefaultConnectionManager, IDisposable
 
         var session = new OneCommandSyncDataSource(this._loggerFactory, _defaultCommandExecuteTimeout, this._workingCancellationTokenSource!.Token);
         var dataSources = await GetDataSources();
-        jobHost.GetClientJobHandler().bee(ReportNewJob);
+        jobHost.GetClientJobHandler().AddJobStartedHandler(ReportNewJob);
         return new k_ClientConnection(this._loggerFactory, session, jobHost, this._clientCommandFactory, dataSources);
     }
 

@@ -1,6 +1,4 @@
 using System;
-using GarmeVan.Remote.Client.Commands;
-using GarmeVan.Remote.Client.Contracts.Commands;
 using Dralevio.Longinus.Client.Net.WebSockets.JsonRpc;
 
 namespace Dralevio.Longinus.Client.Net.WebSockets.Commands

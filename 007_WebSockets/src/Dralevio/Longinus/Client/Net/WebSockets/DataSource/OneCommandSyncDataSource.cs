@@ -31,7 +31,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.DataSource
     /// Starts unset. With inlining off, the waiting caller's continuation does not run
     /// synchronously inside completeCommand's Set call.
     /// </summary>
-    private readonly AsyncManualResetEvent c_dataProcessedEvent = new AsyncManualResetEvent( allowInliningAwaiters: false, completed: false );
+    private readonly AsyncManualResetEvent c_dataProcessedEvent = new AsyncManualResetEvent( false, allowInliningAwaiters: false );
     /// <summary>
     /// Count of one keeps a single command in flight; only completeCommand releases it.
     /// </summary>

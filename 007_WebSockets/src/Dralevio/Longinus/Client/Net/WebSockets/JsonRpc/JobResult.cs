@@ -3,7 +3,6 @@
  * The constructor copies these from an IClientJob and turns Result and State into their ToString
  * text. The parameterless constructor is for deserialization.
  */
-using HSVQueue;
 using Newtonsoft.Json;
 
 namespace Dralevio.Longinus.Client.Net.WebSockets.JsonRpc

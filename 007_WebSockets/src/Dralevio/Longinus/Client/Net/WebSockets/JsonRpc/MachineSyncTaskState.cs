@@ -37,5 +37,19 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.JsonRpc
 
     [JsonProperty( PropertyName = "torrentInfoHash64" )]
     public string TorrentInfoHash64 { get; private set; }
+
+    internal static MachineSyncTaskState FromMachineSyncTaskState( Dralevio.Longinus.Common.SyncFolder.k_MachineSyncTaskState input )
+    {
+      return new MachineSyncTaskState
+      {
+        CreationTime = new DateTimeOffset( input.CreationTimeUtc, TimeSpan.Zero ),
+        CombinedProgress = input.CombinedProgress,
+        LastError = input.LastError.ToString(),
+        LastErrorText = input.LastErrorText,
+        LastStepChangeTime = new DateTimeOffset( input.LastStepChangeTimeUtc, TimeSpan.Zero ),
+        Stage = input.Stage.ToString(),
+        TorrentInfoHash64 = input.TorrentInfoHash64
+      };
+    }
   }
 }

@@ -30,7 +30,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.JsonRpc
         public string ErrorMessage { get; set; }
 
         [JsonIgnore]
-        public bool IsFailed => Result != e_JobResult.None;
+        public bool IsFailed => Result != e_JobResult.Success;
 
         internal static NextJobResult FromClientJob( IClientJob nextJob )
         {

@@ -154,7 +154,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.JsonRpc
 
                 if ( !dir.Exists )
                 {
-                    var file = new FileInfo( path );
+                    var file = new System.IO.FileInfo( path );
                     if ( !file.Exists )
                     {
                         return new SerializableFileInfo
@@ -196,7 +196,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.JsonRpc
 
         private static SerializableFileInfo WriteInformationElement( 
                 IStandardFilePropertyProvider propertyProvider, 
-                FileInfo file, 
+                System.IO.FileInfo file, 
                 e_FilePropertyMask filePropMask )
         {
             Requires.NotNull( propertyProvider, nameof( propertyProvider ) );
@@ -233,7 +233,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.JsonRpc
                 rootFileInfo.Directory += Path.DirectorySeparatorChar;
             }
 
-            if ( depthDetails == e_DirectoryInfoDetails.NoChildren )
+            if ( depthDetails == e_DirectoryInfoDetails.Single )
             {
                 return rootFileInfo;
             }
@@ -250,10 +250,10 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.JsonRpc
                 rootFileInfo.Parent = FromFileInfo( parentFileInfo );
             }
 
-            if ( depthDetails != e_DirectoryInfoDetails.OneLevel )
+            if ( depthDetails != e_DirectoryInfoDetails.ChildItems )
             {
                 // single level of recursion or none 
-                depthDetails = e_DirectoryInfoDetails.NoChildren;
+                depthDetails = e_DirectoryInfoDetails.Single;
             }
 
             var children = new List<SerializableFileInfo>();
@@ -352,7 +352,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.JsonRpc
             return rootFileInfo;
         }
 
-        private static IEnumerable<FileInfo> GetFiles( DirectoryInfo rootDir )
+        private static IEnumerable<System.IO.FileInfo> GetFiles( DirectoryInfo rootDir )
         {
             try
             {
@@ -361,7 +361,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.JsonRpc
             catch ( Exception schrott )
             {
                 Log.Info( schrott, "Cannot access files in '{0}', error: {1}", rootDir.FullName, schrott.Message );
-                return Enumerable.Empty<FileInfo>();
+                return Enumerable.Empty<System.IO.FileInfo>();
             }
         }
 

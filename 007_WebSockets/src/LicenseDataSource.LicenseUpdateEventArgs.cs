@@ -1,0 +1,8 @@
+using System;
+
+internal sealed partial class LicenseDataSource
+{
+    public sealed class LicenseUpdateEventArgs : EventArgs
+    {
+    }
+}
