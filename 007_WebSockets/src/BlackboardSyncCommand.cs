@@ -312,8 +312,8 @@ internal sealed class BlackboardSyncCommand : ClientCommandBase
                 {
                     try
                     {
-                        var v_DotNetValue = JTokenToDotNetValue(v_NonDotNetValue.Type, (Newtonsoft.Json.Linq.JToken)
-                           v_NonDotNetValue.Value);
+                        var v_DotNetValue = JTokenToDotNetValue(v_NonDotNetValue.Type,
+                           v_NonDotNetValue.Value as JToken ?? new JValue(v_NonDotNetValue.Value));
 
                         v_Changes.Add(new KeyValuePair<string, r_Expirable>(
                                 v_NonDotNetValue.Key,

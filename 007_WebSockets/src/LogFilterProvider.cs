@@ -4,6 +4,7 @@ using System.Linq;
 using Dralevio.Collections.SpecializedT;
 using Dralevio.Common.LogMessages;
 using Dralevio.Framework.Serialization;
+using Newtonsoft.Json;
 using Dralevio.Longinus.Common.Blackboard;
 using SettingsJSON = Dralevio.Longinus.Common.Blackboard.Local.Log.SettingsJSON;
 
@@ -77,12 +78,16 @@ internal sealed class LogFilterProvider : ILogFilter
 
     private sealed class SettingsData
     {
+        [JsonProperty]
         private int maxEntries;
 
+        [JsonProperty]
         private int maxTotalSize;
 
+        [JsonProperty]
         private IEnumerable<e_LogLevel> levels;
 
+        [JsonProperty]
         private IEnumerable<string> facilities;
 
         public int GetMaxEntries()
