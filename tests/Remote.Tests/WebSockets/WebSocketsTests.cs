@@ -5,11 +5,15 @@ using System.Threading.Tasks;
 using Dralevio.Collections.SpecializedT;
 using Dralevio.Common.LogMessages;
 using Dralevio.Framework.Diagnostic;
+using Dralevio.Framework.Net;
+using Dralevio.Framework.Net.DataSources;
+using Dralevio.Framework.Net.Messaging;
 using Dralevio.Framework.Serialization;
 using Dralevio.Longinus.Client;
 using Dralevio.Longinus.Client.Net;
 using Dralevio.Longinus.Client.Net.WebSockets.Commands;
 using Dralevio.Longinus.Client.Net.WebSockets.JsonRpc;
+using Dralevio.Longinus.Client.Net.WebSockets.Messaging;
 using Dralevio.Longinus.Client.PerformanceSystem;
 using Dralevio.Longinus.Client.StatisticsSystem;
 using Dralevio.Longinus.Common;
@@ -128,6 +132,26 @@ namespace Remote.Tests.WebSockets
 
             Assert.Equal(e_JobExecutionState.Finished, job.State);
             Assert.True(licence.NextDataTime <= TimeSpan.Zero);
+        }
+        [Fact] // 007-J1: reconnect delays
+        public void ReconnectWaitsLongerWhenBusyAndNeverBeyondTwentyMinutes()
+        {
+            var policy = new ReconnectPolicy();
+
+            Assert.Equal(TimeSpan.FromMinutes(60), policy.GetReconnectDelay(TimeSpan.Zero, ConnectingFailedReason.ClientAlreadyConnected));
+            Assert.Equal(TimeSpan.FromMinutes(5), policy.GetReconnectDelay(TimeSpan.Zero, ConnectingFailedReason.ClientDisconnected));
+            Assert.InRange(policy.GetReconnectDelay(TimeSpan.Zero, ConnectingFailedReason.ServerError), TimeSpan.FromMinutes(2), TimeSpan.FromMinutes(4));
+            Assert.Equal(TimeSpan.FromMinutes(20), policy.GetReconnectDelay(TimeSpan.FromMinutes(25), ConnectingFailedReason.OperationTimedOut));
+        }
+
+        [Fact] // 007-J1: a server error that names a retry time in seconds is retried then, any other as the base policy says
+        public void ServerErrorRetriesAfterTheSecondsItNames()
+        {
+            ISendingPolicy policy = new ServerRetryPolicy(TimeSpan.Zero, TimeSpan.FromMinutes(5), TimeSpan.FromMinutes(5), TimeSpan.FromMinutes(60), TimeSpan.FromSeconds(600));
+
+            Assert.Equal(TimeSpan.FromSeconds(45), policy.OnServerError(new ServerException(MessageResponseStatus.Error, "45"), "SessionEvents"));
+            Assert.Equal(((SendingPolicy)policy).OnServerError(new ServerException(MessageResponseStatus.Busy, "soon"), "SessionEvents"),
+                policy.OnServerError(new ServerException(MessageResponseStatus.Busy, "soon"), "SessionEvents"));
         }
     }
 }
