@@ -3,7 +3,7 @@ namespace Dralevio.Common
   public enum e_ProcessorArchitecture : ushort
   {
     Unknown = 0xFFFF,
-    Undefined = Unknown,
+    Undefined = 0xFFFE,
     Intel = 0,    
     MIPS = 1,
     Alpha = 2,
