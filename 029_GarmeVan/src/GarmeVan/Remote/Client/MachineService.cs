@@ -25,6 +25,7 @@ using System.Collections.Generic;
 using ILogger = Dralevio.Framework.Diagnostic.ILogger;
 using LoggerFactory = Dralevio.Framework.Diagnostic.LoggerFactory;
 using LogLevel = Microsoft.Extensions.Logging.LogLevel;
+using LogManager = NLog.LogManager;
 
 namespace GarmeVan.Remote.Client
 {
@@ -393,7 +394,7 @@ namespace GarmeVan.Remote.Client
                     return;
                 }
 
-                le_Event = e_SystemActivityEvent.USER_SESSIONLOGOFF;
+                le_Event = e_SystemActivityEvent.UserLogoff;
                 break;
             case SessionChangeReason.SessionLogon:
                 if (ls_SessionUserName == ls_UserName)
@@ -402,13 +403,13 @@ namespace GarmeVan.Remote.Client
                     return;
                 }
 
-                le_Event = e_SystemActivityEvent.USER_SESSIONLOGON;
+                le_Event = e_SystemActivityEvent.UserLogon;
                 break;
             case SessionChangeReason.SessionUnlock:
-                le_Event = e_SystemActivityEvent.USER_SESSIONUNLOCK;
+                le_Event = e_SystemActivityEvent.UserUnlock;
                 break;
             case SessionChangeReason.SessionLock:
-                le_Event = e_SystemActivityEvent.USER_SESSIONLOCK;
+                le_Event = e_SystemActivityEvent.UserLock;
                 break;
             case SessionChangeReason.ConsoleConnect:
                 this._sessionMonitor?.StartSessionMonitor(null);

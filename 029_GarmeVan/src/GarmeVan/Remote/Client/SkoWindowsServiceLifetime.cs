@@ -9,6 +9,7 @@ using System.Reflection;
 using System.ServiceProcess;
 using ILogger = Dralevio.Framework.Diagnostic.ILogger;
 using LoggerFactory = Dralevio.Framework.Diagnostic.LoggerFactory;
+using ILoggerFactory = Microsoft.Extensions.Logging.ILoggerFactory;
 
 namespace GarmeVan.Remote.Client;
 

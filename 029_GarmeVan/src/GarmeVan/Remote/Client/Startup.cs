@@ -20,7 +20,6 @@ using Asp.Versioning.ApiExplorer;
 using System;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Dralevio.Longinus.Common.Contracts;
 using GarmeVan.Remote.Client.Controllers;
 
 namespace GarmeVan.Remote.Client
