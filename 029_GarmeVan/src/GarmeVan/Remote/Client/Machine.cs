@@ -17,8 +17,7 @@ namespace GarmeVan.Remote.Client
 {
     /// <summary>
     /// One remote-managed machine of the service: the service locator of its components. Start creates the in-memory
-    /// blackboard, the kiosk job pool, the application tracker, the message log, the session information and the
-    /// maintenance screen, then loads the components of the loader configuration
+    /// blackboard, the kiosk job pool, the application tracker, the message log and the maintenance screen, then loads the components of the loader configuration
     /// (Loader.config/Components: Component, Set and Activate elements) with this machine as their locator.
     /// </summary>
     public sealed class Machine : IServiceLocator
@@ -56,7 +55,6 @@ namespace GarmeVan.Remote.Client
             var logManager = new k_LogManager("RemoteClient");
             Register<ILogManager>(logManager);
             Register<IMessageLogWithTime>(logManager);
-            Register<ISessionInformation>(new k_SessionInformation(new SessionEventStorage(1000)));
             Register<IMaintenanceScreenManager>(new k_MaintenanceScreenManager(blackboardManager));
 
             this.componentLoader = new k_ComponentLoader(this.eventBroker, this);
