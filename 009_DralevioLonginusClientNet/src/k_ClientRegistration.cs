@@ -90,7 +90,8 @@ namespace Dralevio.Longinus.Client.Net
             this.blackboard?.SetValue(k_ClassPath<CtS.Security.MasterPassword>.FN, value);
         }
 
-        public ServerInfo GetRegistrationData() => this.info;
+        // Unregistered: empty data (no machine GUID, no token), which the local API reports and whose server settings it may change.
+        public ServerInfo GetRegistrationData() => this.info ?? new ServerInfo(null, -1, false, 0, null, null, null, string.Empty, null, null, 0);
 
         public bool RemoveRegistrationData()
         {

@@ -161,7 +161,7 @@ namespace GarmeVan.Remote.Client.Controllers
 
 			if (!pattern.StartsWith("Local.Custom."))
 			{
-				return Forbid();
+				return StatusCode(403);
 			}
 
 			var response = await _service.RemoveAll(new RemoveAllItemsRequest() { KeySearchPattern = pattern }, default(ServerCallContext)) .ConfigureAwait(false);

@@ -43,7 +43,7 @@ public class SessionEventLoggerController : ControllerBase
 	[ProducesResponseType(statusCode: 400)]
 	public async Task<IActionResult> PostAddAsync([FromBody] AddSessionEventRequest request)
 	{
-		if (request == null || request.Source == null)
+		if (request == null || string.IsNullOrEmpty(request.Source))
 		{
 			return BadRequest();
 		}

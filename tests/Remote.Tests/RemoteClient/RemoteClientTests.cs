@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -61,7 +62,7 @@ namespace Remote.Tests.RemoteClient
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Host = Program.CreateHostBuilder(new[] { "--loglevel", "Warning" }).ConfigureServices(services =>
+            Host = Program.CreateHostBuilder(new[] { "--loglevel", "Warning", "--environment", "Development" }).ConfigureServices(services =>
             {
                 foreach (var d in services.Where(d => d.ServiceType == typeof(IHostedService) && d.ImplementationFactory != null
                                                       || d.ImplementationInstance is ConfigureNamedOptions<KestrelServerOptions> c && c.Action?.Method.DeclaringType?.DeclaringType == typeof(Program)).ToList())
@@ -87,7 +88,7 @@ namespace Remote.Tests.RemoteClient
 
         public JsonNode Json(HttpResponseMessage response)
         {
-            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.True(response.StatusCode == HttpStatusCode.OK, response.StatusCode + " " + response.Content.ReadAsStringAsync().Result);
             return JsonNode.Parse(response.Content.ReadAsStringAsync().Result);
         }
 
@@ -137,6 +138,97 @@ namespace Remote.Tests.RemoteClient
 
             host.Json(host.Send(HttpMethod.Post, "Jobs/SetResponse", "{\"response\":{\"id\":\"j1\",\"result\":{\"done\":\"yes\"}}}"));
             Assert.Equal("yes", pool.GetResponse("j1").Result["done"]);
+        }
+        [Fact]
+        public void Blackboard_KeysAreSetReadFilteredAndRemoved_OnlyScalarValues_OnlyCustomFiltersDeleted()
+        {
+            Assert.Equal(HttpStatusCode.OK, host.Send(HttpMethod.Put, "Blackboard/Keys/Local.Custom.Color", "{\"value\":\"red\",\"expirationTime\":\"2099-01-01T00:00:00Z\"}").StatusCode);
+            Assert.Equal("red", (string)host.Json(host.Send(HttpMethod.Get, "Blackboard/Keys/Local.Custom.Color"))["value"]!);
+            Assert.Single(host.Json(host.Send(HttpMethod.Get, "Blackboard/Keys/Filters/Local.Custom.*")).AsArray());
+
+            Assert.Equal(HttpStatusCode.BadRequest, host.Send(HttpMethod.Put, "Blackboard/Keys/Local.Custom.Obj", "{\"value\":{\"a\":1},\"expirationTime\":\"2099-01-01T00:00:00Z\"}").StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, host.Send(HttpMethod.Delete, "Blackboard/Keys/Filters/Local.*").StatusCode);
+            host.Json(host.Send(HttpMethod.Delete, "Blackboard/Keys/Filters/Local.Custom.*"));
+            Assert.Equal(HttpStatusCode.NotFound, host.Send(HttpMethod.Get, "Blackboard/Keys/Local.Custom.Color").StatusCode);
+        }
+
+        [Fact]
+        public void AppTracking_ReachesSessionInformationAndTracker_UnknownEventNameFails()
+        {
+            var events = new List<(string, e_SystemActivityEvent, DateTimeOffset)>();
+            host.Machine.FindThrow<ISessionInformation>().AppEvent += e => events.Add(e);
+            host.Machine.FindThrow<IAppTracker>().Add(new k_ApplicationConfiguration { DisplayName = "Kiosk" });
+
+            host.Json(host.Send(HttpMethod.Put, "Apps/NotifyStarted", "{\"application\":{\"name\":\"Kiosk\"}}"));
+            Assert.Equal(("Kiosk", e_SystemActivityEvent.AppStarted), (events.Single().Item1, events.Single().Item2));
+            Assert.Equal(HttpStatusCode.BadRequest, host.Send(HttpMethod.Put, "Apps/NotifyStarted", "{}").StatusCode);
+
+            Assert.True((bool)host.Json(host.Send(HttpMethod.Get, "Apps/Kiosk/IsRegistered"))["registered"]!);
+            Assert.False((bool?)host.Json(host.Send(HttpMethod.Get, "Apps/Other/IsRegistered"))["registered"] ?? false);
+            host.Json(host.Send(HttpMethod.Put, "Apps/NotifyRunningState", "{\"application\":{\"name\":\"Kiosk\"}}"));
+            Assert.NotNull(host.Json(host.Send(HttpMethod.Get, "Apps/Kiosk/RunningStateStamp"))["timeStamp"]);
+
+            host.Json(host.Send(HttpMethod.Put, "Apps/NotifyEvent", "{\"application\":{\"name\":\"Kiosk\"},\"event\":\"IdleStarted\"}"));
+            Assert.Equal(HttpStatusCode.InternalServerError, host.Send(HttpMethod.Put, "Apps/NotifyEvent", "{\"application\":{\"name\":\"Kiosk\"},\"event\":\"Bogus\"}").StatusCode);
+        }
+
+        [Fact]
+        public void MessagesAndSessionEvents_AreWritten_RequestsWithoutContentAreRefused()
+        {
+            var log = host.Machine.FindThrow<ILogManager>();
+            int count = log.MessageCount;
+            host.Json(host.Send(HttpMethod.Post, "Messages", "{\"message\":{\"level\":\"LOG_LEVEL_ERROR\",\"type\":7,\"facility\":\"Kiosk\",\"text\":\"paper out\"}}"));
+            Assert.Equal(count + 1, log.MessageCount);
+            Assert.Equal(HttpStatusCode.BadRequest, host.Send(HttpMethod.Post, "Messages", "{}").StatusCode);
+
+            host.Json(host.Send(HttpMethod.Post, "SessionEvents", "{\"source\":\"Kiosk\",\"event\":20}"));
+            Assert.Equal(HttpStatusCode.BadRequest, host.Send(HttpMethod.Post, "SessionEvents", "{\"event\":20}").StatusCode);
+        }
+
+        [Fact]
+        public void DefaultConfiguration_IsWrittenAndReadAsBase64_EmptyDataIsRefused()
+        {
+            string data = Convert.ToBase64String(Encoding.UTF8.GetBytes("<configuration />"));
+            host.Json(host.Send(HttpMethod.Put, "Configurations", "{\"dataAsBase64String\":\"" + data + "\"}"));
+            Assert.Equal(data, (string)host.Json(host.Send(HttpMethod.Get, "Configurations"))["dataAsBase64String"]!);
+            Assert.Equal(HttpStatusCode.BadRequest, host.Send(HttpMethod.Put, "Configurations", "{}").StatusCode);
+        }
+
+        [Fact]
+        public void RegistrationAndConnectionState_OfAnUnregisteredClient()
+        {
+            Assert.False((bool?)host.Json(host.Send(HttpMethod.Get, "Registration"))["isRegistered"] ?? false);
+            Assert.Equal(HttpStatusCode.OK, host.Send(HttpMethod.Get, "Registration/AutoRegistrationStatus").StatusCode);
+            Assert.False((bool?)host.Json(host.Send(HttpMethod.Get, "States/ConnectionToServer"))["isConnected"] ?? false);
+            host.Json(host.Send(HttpMethod.Delete, "Registration", "{}"));
+        }
+
+        [Fact]
+        public void ApiDescription_IsServedUnderThePathBase()
+        {
+            Assert.NotNull(host.Json(host.Send(HttpMethod.Get, "swagger/v1/swagger.json"))["paths"]!["/Jobs/{methodPrefix}"]);
+        }
+    }
+
+    public class RemoteClientProgramTests
+    {
+        [Fact]
+        public void InstallerCommand_WithoutOrWithUnknownSubcommand_ExitsWith2Or1()
+        {
+            Assert.Equal(2, Program.Main(new[] { "/command" }).Result);
+            Assert.Equal(1, Program.Main(new[] { "-COMMAND", "foo" }).Result);
+        }
+
+        [Theory]
+        [InlineData(new[] { "--loglevel", "warning" }, Microsoft.Extensions.Logging.LogLevel.Warning)]
+        [InlineData(new[] { "--loglevel", "verbose" }, Microsoft.Extensions.Logging.LogLevel.Information)]
+        [InlineData(new string[0], Microsoft.Extensions.Logging.LogLevel.Debug)]
+        public void ConsoleLogLevel_FromCommandLine(string[] args, Microsoft.Extensions.Logging.LogLevel expected)
+        {
+            using IHost host = Program.CreateHostBuilder(args).Build();
+            var options = host.Services.GetRequiredService<IOptions<MachineServiceOptions>>().Value;
+            Assert.Equal(expected, options.ConsoleLogLevel);
+            Assert.True(options.ConsoleLogging);
         }
     }
 }
