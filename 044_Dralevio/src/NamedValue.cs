@@ -20,4 +20,15 @@ internal sealed class NamedValue<T>
         _libraryName = libraryName;
         _needsLoad = true;
     }
+
+    /// <summary>The delegate of the native function, created on the first call and kept for later calls.</summary>
+    public T GetFunction()
+    {
+        if (_needsLoad)
+        {
+            _value = DelegateFactory.CreatePInvokeDelegate<T>(_functionName, _libraryName);
+            _needsLoad = false;
+        }
+        return _value;
+    }
 }

@@ -215,18 +215,18 @@ internal sealed class SensorCounter
 		if (m_sensor.HasValue)
 		{
 			returnValue = k_CpuIdSdk.Instance.GetSensorTypeValue(
-				sensorType: m_sensor.Value,
-				slotNumber: ref m_sensorSlot,
-				subSlot: ref m_sensorSubSlot);
+				m_sensor.Value,
+				ref m_sensorSlot,
+				ref m_sensorSubSlot);
 
 			if (returnValue == k_CpuIdSdk.UNDEFINED_FLOAT_VALUE)
 				throw new Win32Exception(/* ERROR_NOT_SUPPORTED */ 50);
 		}
 		else if (!k_CpuIdSdk.Instance.GetSensorInfos(
-			nSlotNumber: m_sensorSlot,
-			nSubSlot: m_sensorSubSlot,
-			nSensorClass: m_sensorType,
-			fValue: ref returnValue))
+			m_sensorSlot,
+			m_sensorSubSlot,
+			m_sensorType,
+			ref returnValue))
 		{
 			throw new Win32Exception(/* ERROR_NOT_SUPPORTED */ 50);
 		}

@@ -1,6 +1,7 @@
 using Dralevio.Framework.Diagnostic;
 using Dralevio.Longinus.Client.PerformanceSystem;
 using Dralevio.Longinus.Client.PerformanceSystem.Wlan;
+using WlanApi = Dralevio.Longinus.Client.PerformanceSystem.Wlan.WlanApi;
 using System;
 
 internal sealed class WlanConnectionCounter : k_CounterBase

@@ -1,6 +1,7 @@
 using Dralevio.Configuration;
 using Microsoft;
 using Dralevio.Longinus.Client.Common;
+using Dralevio.Longinus.Client.Configuration;
 using Dralevio.Framework.Diagnostic;
 using Dralevio.Common.LogMessages;
 using Dralevio.Configuration.Manager;

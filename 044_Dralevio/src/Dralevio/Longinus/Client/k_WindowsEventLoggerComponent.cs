@@ -62,7 +62,7 @@ public class k_WindowsEventLoggerComponent : IComponent, IServiceLocator, IDispo
         s_Logger.Info(ResourceCache.GetString(-1711585502));
     }
 
-    [XmlRoot("Arguments", Namespace = "http://schemas.loaderconfig.example/Pcf/LoaderConfig/2006")]
+    [XmlRoot("Arguments", Namespace = "http://schemas.dralevio.com/Pcf/LoaderConfig/2006")]
     public class k_Arguments
     {
         [XmlElement("ConfigurationName")] public string ms_ConfigurationName;

@@ -7,7 +7,7 @@ using Dralevio.Longinus.Client.PerformanceSystem.Wlan.WlanApi;
 
 namespace Dralevio.Longinus.Client.PerformanceSystem;
 
-using static WlanClient;
+using static Dralevio.Longinus.Client.PerformanceSystem.Wlan.WlanClient;
 
 internal sealed class WlanSignalCounter(WlanClient wlanClient, long instance_id, ICounterDefinition definition) : k_CounterBase(instance_id, definition)
 {

@@ -72,7 +72,7 @@ namespace Dralevio.Longinus.Client.WmiExtension
                         var ak_Value = ak_PropertyName == ResourceCache.GetString(-1711584336) ? jy_ProductName : ep_SubSubKey.GetValue(ak_PropertyName);
 
                         if (ak_PropertyName == ResourceCache.GetString(-1711586229))
-                            ak_Value = (ak_View == RegistryView.Registry64 ? e_ProcessorArchitecture.pa_Amd64 : e_ProcessorArchitecture.pa_X86).ToString();
+                            ak_Value = (ak_View == RegistryView.Registry64 ? e_ProcessorArchitecture.AMD64 : e_ProcessorArchitecture.X86).ToString();
 
                         if (ak_Value != null)
                             valueCount++;

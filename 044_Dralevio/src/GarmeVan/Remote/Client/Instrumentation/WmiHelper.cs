@@ -6,7 +6,6 @@ using System.Management;
 using System.Xml;
 using Microsoft.Win32;
 using Dralevio.Common.Tools;
-using Dralevio.Configuration.Messages;
 using Dralevio.Framework;
 
 

@@ -113,6 +113,11 @@ public class k_CpuIdSdk : IDisposable
         MAINBOARD          = 0x00000400,
         MEMORY_MODULE      = 0x00000800,
         PSU                = 0x00001000,
+        // Used by SensorCounter; their values are not in the code.
+        FAN                = 0x00002000,
+        GPU                = 0x00004000,
+        CORE               = 0x00008000,
+        CPU                = 0x00010000,
         TYPE_MASK          = 0x7FFFFFFF
     }
 
