@@ -25,7 +25,7 @@ internal sealed class ProcessLocator : IProcessHelper
     {
         var foundProcessId = -1;
 
-        using (var managementSearcher = new ManagementObjectSearcher(SELECT_STMT, FormatQuery(sessionId, fileName)))
+        using (var managementSearcher = new ManagementObjectSearcher(FormatQuery(sessionId, fileName)))
         {
             managementSearcher.Options.Timeout = TimeSpan.FromSeconds(KMANAGEMENT_ENUM_TO);
             foreach (var result in managementSearcher.Get())
@@ -60,7 +60,7 @@ internal sealed class ProcessLocator : IProcessHelper
         int colPos, lastSpacePos;
         var foundProcessId = -1;
 
-        using (var managementSearcher = new ManagementObjectSearcher(SELECT_STMT, FormatQuery(sessionId, fileName, commandLine)))
+        using (var managementSearcher = new ManagementObjectSearcher(SELECT_STMT + FormatQuery(sessionId, fileName, commandLine)))
         {
             managementSearcher.Options.Timeout = TimeSpan.FromSeconds(KMANAGEMENT_ENUM_TO);
             foreach (var result in managementSearcher.Get())
@@ -189,8 +189,8 @@ internal sealed class ProcessLocator : IProcessHelper
     {
         fileName = KmanagementquerystringsEscape(fileName).Replace("'", @"\'");
 
-        var query = SELECT_STMT + " Where " + EXECUTABLE_PATH + " = '" + fileName + '\'';
-        return sessionId is null ? query : $"{query}' And SessionId = '{sessionId}";
+        var query = SELECT_STMT + " And " + EXECUTABLE_PATH + " Like '" + fileName + '\'';
+        return sessionId is null ? query : $"{query} And SessionId = '{sessionId}'";
     }
 
     /// <summary>

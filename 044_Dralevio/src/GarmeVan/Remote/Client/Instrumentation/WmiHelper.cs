@@ -118,11 +118,11 @@ namespace GarmeVan.Remote.Client.Instrumentation
 						}
 						else if (diskSpaceFetched && property.Name.Equals("FreeSpace", StringComparison.OrdinalIgnoreCase))
 						{
-							propertyInstance.Value.Add(XmlConvert.ToString(descVolumeSpace));
+							propertyInstance.Value.Add(XmlConvert.ToString(freeVolumeSpace));
 						}
 						else if (diskSpaceFetched && property.Name.Equals("Capacity", StringComparison.OrdinalIgnoreCase))
 						{
-							propertyInstance.Value.Add(XmlConvert.ToString(freeVolumeSpace));
+							propertyInstance.Value.Add(XmlConvert.ToString(descVolumeSpace));
 						}
 						else {
 							propertyInstance.Value.Add((property.Value ?? String.Empty).ToString());
