@@ -333,8 +333,6 @@ namespace GarmeVan.Remote.Client
                 return;
             }
 
-            WindowsIsShuttingDown = true;
-
             foreach (Machine machine in this.machines)
             {
                 IEventBroker eventBroker = machine.GetEventBroker();
@@ -527,7 +525,7 @@ namespace GarmeVan.Remote.Client
 
         private static XmlDocument ReadConfiguration()
         {
-            String lsFilePath = Environment.ProcessPath + ".loader.config";
+            String lsFilePath = typeof(MachineService).Assembly.Location + ".loader.config";
             XmlDocument lx_Document = File.Exists(lsFilePath) ? ReadConfiguration(lsFilePath) : ReadConfigurationFromResource();
             return lx_Document;
         }

@@ -164,7 +164,7 @@ namespace GarmeVan.Remote.Client
                 {
                     productSettings.Environment = new EnvironmentSettings();
                 }
-                else if (productSettings.ProductInfo == null)
+                if (productSettings.ProductInfo == null)
                 {
                     productSettings.ProductInfo = new ProductInfoSettings();
                 }
