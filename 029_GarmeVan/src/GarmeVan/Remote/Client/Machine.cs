@@ -7,6 +7,7 @@ using Dralevio.Common.LogMessages;
 using Dralevio.Framework.Diagnostic;
 using Dralevio.Longinus.Client;
 using Dralevio.Longinus.Client.Net;
+using Dralevio.Longinus.Client.StatisticsSystem;
 using Dralevio.Longinus.Common;
 using Dralevio.Longinus.Common.Blackboard;
 using Dralevio.Longinus.Common.JobSystem;
@@ -17,7 +18,7 @@ namespace GarmeVan.Remote.Client
 {
     /// <summary>
     /// One remote-managed machine of the service: the service locator of its components. Start creates the in-memory
-    /// blackboard, the kiosk job pool, the application tracker, the message log and the maintenance screen, then loads the components of the loader configuration
+    /// blackboard, the kiosk job pool, the application tracker, the statistics, the message log and the maintenance screen, then loads the components of the loader configuration
     /// (Loader.config/Components: Component, Set and Activate elements) with this machine as their locator.
     /// </summary>
     public sealed class Machine : IServiceLocator
@@ -52,6 +53,7 @@ namespace GarmeVan.Remote.Client
             Register<IMultiBlackboardManager>(blackboardManager);
             Register<IJobPool>(new k_BlackboardJobPool(blackboardManager, k_ClassPath<Local.RemoteClient.IncomingJobs>.FN));
             Register<IAppTracker>(new k_AppTracker());
+            Register<IStatisticsManager>(new k_StatisticsManager());
             var logManager = new k_LogManager("RemoteClient");
             Register<ILogManager>(logManager);
             Register<IMessageLogWithTime>(logManager);

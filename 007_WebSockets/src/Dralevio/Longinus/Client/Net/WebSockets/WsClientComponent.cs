@@ -3,6 +3,7 @@ using Dralevio.Collections.SpecializedT;
 using Dralevio.Common.Components;
 using Dralevio.Framework.Diagnostic;
 using Dralevio.Longinus.Client.Net.WebSockets.JsonRpc;
+using Dralevio.Longinus.Client.PerformanceSystem;
 using Dralevio.Longinus.Client.Screenshot;
 using GarmeVan.Remote.Client;
 
@@ -10,7 +11,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets;
 
 /// <summary>
 /// Component of the remote client's loader configuration that creates the server connection: the stored registration,
-/// the session events and their storage, the job manager, the command factory, the WebSocket client and its registrator,
+/// the performance monitor over the Windows counters, the session events and their storage, the job manager, the command factory, the WebSocket client and its registrator,
 /// registers them with the machine's locator and starts the client; Dispose stops it and takes them back.
 /// </summary>
 public sealed class WsClientComponent : IComponent
@@ -37,6 +38,10 @@ public sealed class WsClientComponent : IComponent
             new ClientStorageBase<IClientCommand>(1000), sessionEventStorage, commandFactory);
         var licenseFile = Path.Combine(environment.ProductConfigDirectory, "SessionEventStorage.dat");
 
+        if (svLocator.TryFind(out IPerformanceCounterHelper counterHelper))
+        {
+            Register<IPerformanceMonitor>(new k_PerformanceMonitor(counterHelper));
+        }
         Register<IClientRegistration>(registration);
         Register<IClientAutoRegistrationStatus>(registration);
         Register<ISessionInformation>(new k_SessionInformation(sessionEventStorage));
