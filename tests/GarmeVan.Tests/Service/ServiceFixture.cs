@@ -57,7 +57,7 @@ namespace GarmeVan.Tests.Service
         public void Dispose()
         {
             Client.Dispose();
-            Get<MessageServer>("m_MessageServer").Dispose();
+            Get<Container>("m_Container").Dispose();
         }
     }
 }
