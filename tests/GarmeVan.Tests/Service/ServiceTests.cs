@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using GarmeVan.Common.Contracts.Logger;
 using GarmeVan.Common.Contracts.Service;
@@ -61,6 +63,41 @@ namespace GarmeVan.Tests.Service
                 log.Log(LogLevel.Error, "second", "Tests");
                 Assert.True(generated.TryTake(out entry, 10000));
                 Assert.Equal("second", entry.Text);
+            }
+        }
+
+        [Fact] // 004-J8: a log entry is replicated to the local remote client at the port 029 writes (RemoteClientContactPort)
+        public void LogEntryIsReplicatedToRemoteClientPort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\DRALEVIO\GarmeVan"))
+                key.SetValue("RemoteClientContactPort", port);
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://localhost:{port}/");
+            listener.Start();
+            try
+            {
+                using (var service = new ServiceFixture())
+                {
+                    service.Proxy<IGarmeVanServiceLogger>().Log(LogLevel.Warning, "replicate-me", "Tests");
+                    var deadline = DateTime.UtcNow.AddSeconds(20);
+                    string body = "";
+                    while (!body.Contains("replicate-me"))
+                    {
+                        var request = listener.GetContextAsync();
+                        Assert.True(request.Wait(deadline - DateTime.UtcNow), "no request at the remote client port");
+                        using (var reader = new StreamReader(request.Result.Request.InputStream))
+                            body = reader.ReadToEnd();
+                        request.Result.Response.Close();
+                    }
+                }
+            }
+            finally
+            {
+                listener.Close();
             }
         }
     }
