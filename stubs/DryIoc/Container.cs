@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace DryIoc
 {
@@ -115,7 +116,16 @@ namespace DryIoc
                     lastError = exception;
                     continue;
                 }
-                var result = candidate.Invoke(arguments);
+                object result;
+                try
+                {
+                    result = candidate.Invoke(arguments);
+                }
+                catch (TargetInvocationException exception) when (exception.InnerException != null)
+                {
+                    ExceptionDispatchInfo.Capture(exception.InnerException).Throw();
+                    throw;
+                }
                 foreach (var member in made?.PropertiesAndFields?.Invoke(request) ?? Enumerable.Empty<MemberInfo>())
                 {
                     if (member is PropertyInfo property) property.SetValue(result, Resolve(property.PropertyType, null, IfUnresolved.Throw));
@@ -183,33 +193,39 @@ namespace DryIoc
         public static implicit operator Made(ParameterSelector parameters) => Of(parameters: parameters);
     }
 
-    /// <summary>Parameter values given by position or by type; each Type/Position call returns a new selector.</summary>
+    /// <summary>
+    /// Parameter values given by position or by type; each Type/Position call returns a new selector. A position or an
+    /// exact type wins over a type the value only fits (an object parameter takes no type rule).
+    /// </summary>
     public sealed class ParameterSelector
     {
-        private readonly (Func<ParameterInfo, bool> matches, Func<Request, object> value)[] rules;
+        private readonly (Func<ParameterInfo, bool> exact, Func<ParameterInfo, bool> fits, Func<Request, object> value)[] rules;
 
-        internal ParameterSelector((Func<ParameterInfo, bool>, Func<Request, object>)[] rules) => this.rules = rules;
+        internal ParameterSelector((Func<ParameterInfo, bool>, Func<ParameterInfo, bool>, Func<Request, object>)[] rules) => this.rules = rules;
 
-        internal ParameterSelector With(Func<ParameterInfo, bool> matches, Func<Request, object> value)
-            => new ParameterSelector(rules.Concat(new[] { (matches, value) }).ToArray());
+        internal ParameterSelector With(Func<ParameterInfo, bool> exact, Func<ParameterInfo, bool> fits, Func<Request, object> value)
+            => new ParameterSelector(rules.Concat(new[] { (exact, fits, value) }).ToArray());
 
         internal Func<Request, object> Find(ParameterInfo parameter)
         {
             for (int i = rules.Length - 1; i >= 0; i--)
-                if (rules[i].matches(parameter)) return rules[i].value;
+                if (rules[i].exact(parameter)) return rules[i].value;
+            for (int i = rules.Length - 1; i >= 0; i--)
+                if (rules[i].fits(parameter)) return rules[i].value;
             return null;
         }
     }
 
     public static class Parameters
     {
-        public static ParameterSelector Of => new ParameterSelector(Array.Empty<(Func<ParameterInfo, bool>, Func<Request, object>)>());
+        public static ParameterSelector Of => new ParameterSelector(Array.Empty<(Func<ParameterInfo, bool>, Func<ParameterInfo, bool>, Func<Request, object>)>());
 
         public static ParameterSelector Type<T>(this ParameterSelector source, Func<Request, T> getValue)
-            => source.With(p => p.ParameterType.IsAssignableFrom(typeof(T)), r => getValue(r));
+            => source.With(p => p.ParameterType == typeof(T),
+                p => p.ParameterType != typeof(object) && p.ParameterType.IsAssignableFrom(typeof(T)), r => getValue(r));
 
         public static ParameterSelector Position(this ParameterSelector source, int position, Func<Request, object> getValue)
-            => source.With(p => p.Position == position, getValue);
+            => source.With(p => p.Position == position, _ => false, getValue);
     }
 
     public static class Registrator
