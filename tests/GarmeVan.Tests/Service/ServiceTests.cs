@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using GarmeVan.Common.Configuration;
 using GarmeVan.Common.Contracts.Logger;
 using GarmeVan.Common.Contracts.Service;
 using GarmeVan.Common.FileSystem;
@@ -98,6 +99,30 @@ namespace GarmeVan.Tests.Service
             finally
             {
                 listener.Close();
+            }
+        }
+
+        [Fact] // 004-J9: at service start a runtime that was seen and never exited cleanly is reported once as a crash
+        public void RuntimeCrashIsReportedOnceAtServiceStart()
+        {
+            var lastSeen = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+            RegistryAccess.RuntimeTimestamp = lastSeen.Ticks;
+            RegistryAccess.HasExitedSuccessfully = false;
+            using (var service = new ServiceFixture())
+            {
+                var entries = new BlockingCollection<LogEntry>();
+                service.Resolve<IGarmeVanServiceLogger>().LogGenerated += e => { if (e.Type == LogType.RuntimeEvent) entries.Add(e); };
+                var runtime = service.Resolve<IGarmeVanServiceRuntime>();
+                Action onServiceStarting = () => runtime.GetType().GetMethod("OnServiceStarting").Invoke(runtime, null);
+                onServiceStarting();
+                Assert.True(entries.TryTake(out var entry, 5000));
+                Assert.Equal(LogLevel.Error, entry.Level);
+                Assert.StartsWith("Runtime has exited unexpectedly", entry.Text);
+                Assert.Equal(lastSeen, entry.TimeUTC);
+                Assert.True(RegistryAccess.HasExitedSuccessfully);
+
+                onServiceStarting();
+                Assert.False(entries.TryTake(out entry, 500));
             }
         }
     }
