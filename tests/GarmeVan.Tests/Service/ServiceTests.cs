@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using GarmeVan.Common;
 using GarmeVan.Common.Configuration;
 using GarmeVan.Common.Contracts.Logger;
 using GarmeVan.Common.Contracts.Service;
@@ -124,6 +126,37 @@ namespace GarmeVan.Tests.Service
                 onServiceStarting();
                 Assert.False(entries.TryTake(out entry, 500));
             }
+        }
+
+        [Fact] // 004-J12: emergency key combos written through the service are read back from the driver's settings
+        public void EmergencyKeyCombosRoundTripOverPipe()
+        {
+            using (var service = new ServiceFixture())
+            {
+                var keyboard = service.Proxy<IGarmeVanServiceKeyboardDriver>();
+                var combo = new KeyCombo();
+                combo.Keys[0] = ScanCode.Control;
+                combo.Keys[1] = ScanCode.F12;
+                keyboard.EmergencyKeyCombos = new[] { combo, new KeyCombo() };
+                Assert.Equal(combo, keyboard.EmergencyKeyCombos[0]);
+                Assert.False(keyboard.IsGarmeVanDriverActive);
+            }
+        }
+
+        [Fact] // 004-J1 stop: the service stopping ends a running GarmeVan process
+        public void ServiceStoppingEndsRunningRuntime()
+        {
+            var exe = Path.Combine(Path.GetTempPath(), "gv-" + Guid.NewGuid().ToString("N"), "GarmeVan");
+            Directory.CreateDirectory(Path.GetDirectoryName(exe));
+            File.Copy("/bin/sleep", exe);
+            using (var runtimeProcess = Process.Start(exe, "60"))
+            using (var service = new ServiceFixture())
+            {
+                var runtime = service.Resolve<IGarmeVanServiceRuntime>();
+                runtime.GetType().GetMethod("OnServiceStopping").Invoke(runtime, null);
+                Assert.True(runtimeProcess.WaitForExit(5000));
+            }
+            Directory.Delete(Path.GetDirectoryName(exe), true);
         }
     }
 }
