@@ -4,7 +4,7 @@ using Linearstar.Windows.RawInput.Native;
 
 namespace Linearstar.Windows.RawInput
 {
-    public abstract class RawInputData
+    public abstract partial class RawInputData
     {
     }
 

@@ -16,7 +16,7 @@ namespace GarmeVan.Executer
 {
     public partial class Executer : IDisposable, IExecuter
     {
-        private static readonly IdIntValue NextId = new IdIntValue(0);
+        private static readonly JsonRPC.IdIntValue NextId = new JsonRPC.IdIntValue(0);
 
         private readonly object _syncRoot = new object();
 

@@ -24,7 +24,7 @@ namespace GarmeVan.Executer
             using (var client = NetPipeClient.MessageClient(MessageServerNames.Executer(executerName), LogScope()))
             {
                 client.Disconnected += c => { try { exitEvent.Set(); } catch { } };
-                if (!client.Start(5000, throwOnFailure: true))
+                if (!client.Start(5000, failEarlyWhenNoServerExists: true))
                     return;
 
                 var remoteExecuter = client.GetProxy<IExecuter>();
@@ -45,7 +45,7 @@ namespace GarmeVan.Executer
                 }
 
                 // start to pong as soon as possible in order comply with the WatchDog
-                Ponger.Current.Start(MessageServerNames.Executer(executerName), connectToMessageServerNeeded: true);
+                Ponger.Current.Start(MessageServerNames.Executer(executerName), pingerMustExist: true);
 
                 if (loadGarmeVanModules)
                 {
