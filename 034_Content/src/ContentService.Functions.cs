@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using GarmeVan.Content;
 using GarmeVan.Modules.Contracts.Logger;
-using GarmeVan.Modules.Core;
 using System;
 using System.Linq;
 using System.Reflection;

@@ -170,7 +170,7 @@ internal sealed partial class ContentService : GarmeVan.Content.IGarmeVanContent
 	{
 		this._logger.Verbose("Scanning project content...", "ContentService", LogType.FileLog, null);
 		bool corrupted = false;
-		Dictionary<string, ContentProjectConfiguration> result = Enumerable.ToDictionary<KeyValuePair<string, ContentProjectConfiguration>, string, ContentProjectConfiguration>(Enumerable.SelectMany<string, KeyValuePair<string, ContentProjectConfiguration>>(Directory.EnumerateFiles(ContentService.GARMEVAN_DATA_DIRECTORY, "Project.json"), delegate(string s)
+		Dictionary<string, ContentProjectConfiguration> result = Enumerable.ToDictionary<KeyValuePair<string, ContentProjectConfiguration>, string, ContentProjectConfiguration>(Enumerable.SelectMany<string, KeyValuePair<string, ContentProjectConfiguration>>(Directory.EnumerateFiles(ContentService.GARMEVAN_DATA_DIRECTORY, "*.json"), delegate(string s)
 		{
 			string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(s);
 			try

@@ -112,6 +112,31 @@ internal sealed class FileConfigurationProvider : IConfigurationProvider, IDispo
 	}
 
 
+	public void Start()
+	{
+		lock (_fetchConfigurationSyncRoot)
+		{
+			_fileSettings = GetFileSettings();
+			try
+			{
+				_remoteSettings = DoFetchRegistrationData();
+			}
+			catch (OperationCanceledException) when (IsCancellationRequested())
+			{
+				return;
+			}
+			DetermineConfiguration();
+
+			_fetchingJobTimer = new System.Timers.Timer(FetchingJobInterval.TotalMilliseconds);
+			_fetchingJobTimer.Elapsed += DoFetchRemoteSettings;
+			_isFetchingJobInitialized = true;
+			_fetchingJobTimer.Start();
+		}
+	}
+
+	/// <summary>How often the registration data is fetched again.</summary>
+	private static readonly TimeSpan FetchingJobInterval = TimeSpan.FromMinutes(1);
+
 	public void Stop()
 	{
 		BeforeStopping();

@@ -22,9 +22,13 @@ sealed partial class ServiceHost : ServiceProgramBase<global::GarmeVan.Content.S
 {
     private static readonly Logger Logger = LogManager.GetLogger(ContentServiceName);
 
+    public ServiceHost(global::GarmeVan.Content.Service service) : base(service)
+    {
+    }
+
     private static int Main(string[] args)
     {
-        AssemblyHelper.LoadAssembliesFromSameFolder(args: Array.Empty<string>());
+        AssemblyHelper.LoadAssembliesFromSameFolder(additionalSearchFolders: Array.Empty<string>());
         try
         {
             NLogConfiguration.Initialize(null);
@@ -136,6 +140,12 @@ static class ServiceDiagnostics
 
         return result;
     }
+
+    public static void Run(string name, System.Action action) => Run<object?>(name, () =>
+    {
+        action();
+        return null;
+    });
 
     public static void Failure(string name, Exception? exception)
     {

@@ -88,7 +88,7 @@ namespace DryIoc
             if (factory != null) return factory(this);
             if (serviceKey == null && serviceType.IsAssignableFrom(typeof(Container))) return this;
             if (ifUnresolved != IfUnresolved.Throw) return null;
-            throw new InvalidOperationException($"Unable to resolve {serviceType}" + (serviceKey == null ? "" : $" with key {serviceKey}") + ": it is not registered.");
+            throw new ContainerException("UnableToResolveUnknownService", $"Unable to resolve {serviceType}" + (serviceKey == null ? "" : $" with key {serviceKey}") + ": it is not registered.");
         }
 
         public object New(Type concreteType, Made made) => Construct(concreteType, made);
@@ -149,6 +149,14 @@ namespace DryIoc
             lock (created) { toDispose = created.ToArray(); created.Clear(); }
             foreach (var disposable in toDispose.Reverse()) disposable.Dispose();
         }
+    }
+
+    /// <summary>A resolution failure, named by <see cref="ErrorName"/>.</summary>
+    public class ContainerException : InvalidOperationException
+    {
+        public ContainerException(string errorName, string message) : base(message) { ErrorName = errorName; }
+
+        public string ErrorName { get; }
     }
 
     /// <summary>What is being resolved: passed to the parameter value delegates.</summary>

@@ -80,6 +80,7 @@ namespace GarmeVan.Content {
                 logger.Info("{1}: _broker.Start OK", stopWatch.Elapsed);
 
                 ServiceDiagnostics.Run("listener.Start", _listener.Start);
+                StartListener();
 
                 base.OnStart(args);
                 logger.Info("{1}: base.OnStart OK", stopWatch.Elapsed);
