@@ -9,6 +9,10 @@ using System.Threading.Tasks;
 
 internal sealed class ApplyDefaultSecuritySettingsCommand : ServiceCommandBase<UserCredentialsOptions>
 {
+    public ApplyDefaultSecuritySettingsCommand(JsonRPC.MessageClient messageClient) : base(messageClient)
+    {
+    }
+
     public override CommandReturnCode Execute(UserCredentialsOptions opts)
     {
         return ExecuteAsync(opts).GetAwaiter().GetResult();
@@ -75,7 +79,7 @@ internal sealed class ApplyDefaultSecuritySettingsCommand : ServiceCommandBase<U
     {
         switch (e.Type)
         {
-            case AuditType.Info:
+            case AuditType.Normal:
                 LoggerService.Info(string.Concat(e.Category, " - ", e.Message));
                 break;
 

@@ -3,9 +3,14 @@ using System.Threading.Tasks;
 using GarmeVan.Common.User;
 using GarmeVan.SystemPatcher;
 using GarmeVan.SystemPatcher.Commands;
+using Resources = GarmeVan.SystemPatcher.Resources.Resources;
 
 internal sealed class ChangePasswordHandler : ServiceCommandBase<ChangePasswordOptions>
 {
+    public ChangePasswordHandler(JsonRPC.MessageClient messageClient) : base(messageClient)
+    {
+    }
+
     public override CommandReturnCode Execute(ChangePasswordOptions opts)
     {
         return ExecuteAsync(opts).GetAwaiter().GetResult();

@@ -10,6 +10,10 @@ using StrRes = GarmeVan.SystemPatcher.Resources.Resources;
 
 class DisplayUiCommand : ServiceCommandBase<DisplayUiOptions>
 {
+    public DisplayUiCommand(JsonRPC.MessageClient messageClient) : base(messageClient)
+    {
+    }
+
     public override CommandReturnCode Execute( DisplayUiOptions opts )
     {
         LogInfo( StrRes.CommandDisplayUi );

@@ -6,6 +6,10 @@ using CommandLine;
 
 internal sealed class FailIfUserLoggedInCommand : ServiceCommandBase<FailWhenSkUserIsLoggedInOptions>
 {
+    public FailIfUserLoggedInCommand(JsonRPC.MessageClient messageClient) : base(messageClient)
+    {
+    }
+
     public override CommandReturnCode Execute(FailWhenSkUserIsLoggedInOptions options)
     {
         var credentials = SystemService.GarmeVanUserCredentials;
@@ -21,7 +25,7 @@ internal sealed class FailIfUserLoggedInCommand : ServiceCommandBase<FailWhenSkU
             {
                 System.Windows.Forms.Application.EnableVisualStyles();
                 System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
-                var stringTable = new GarmeVan.Common.StringTable.StringTable(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Languages"))
+                var stringTable = new GarmeVan.Common.StringTable.StringTable(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, GarmeVan.SystemPatcher.Resources.Resources.StringTable))
                 {
                     CurrentLocale = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName
                 };

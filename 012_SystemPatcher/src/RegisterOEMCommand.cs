@@ -3,6 +3,10 @@ using StrRes = GarmeVan.SystemPatcher.Resources.Resources;
 
 class RegisterOemCommand : ServiceCommandBase<RegisterOEMOptions>
 {
+    public RegisterOemCommand(JsonRPC.MessageClient messageClient) : base(messageClient)
+    {
+    }
+
     public override CommandReturnCode Execute( RegisterOEMOptions opts )
     {
         LogInfo( StrRes.CommandRegisterOem );

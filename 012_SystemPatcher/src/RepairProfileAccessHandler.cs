@@ -6,9 +6,14 @@ using Microsoft.Win32;
 using GarmeVan.Common.User;
 using GarmeVan.SystemPatcher;
 using GarmeVan.SystemPatcher.Commands;
+using Resources = GarmeVan.SystemPatcher.Resources.Resources;
 
 internal sealed class RepairProfileAccessHandler : ServiceCommandBase<RepairProfileAccessOptions>
 {
+    public RepairProfileAccessHandler(JsonRPC.MessageClient messageClient) : base(messageClient)
+    {
+    }
+
     public override CommandReturnCode Execute(RepairProfileAccessOptions opts)
     {
         var users = GetUsers().ToArray();

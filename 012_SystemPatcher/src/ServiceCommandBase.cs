@@ -1,7 +1,6 @@
 using JsonRPC;
 using GarmeVan.Common.Contracts.Logger;
 using GarmeVan.Common.Contracts.Service;
-using GarmeVan.Common.Patches;
 using GarmeVan.Common.User;
 using GarmeVan.SystemPatcher.Commands;
 using System;
@@ -27,19 +26,19 @@ internal abstract class ServiceCommandBase<T> : ICommand<T>
 
     protected void LogInfo(string m)
     {
-        LoggerService.Info(m, componentId: LogConstants.COMPONENT_ID);
+        LoggerService.Info(m, facility: LogConstants.COMPONENT_ID);
         Console.WriteLine(m);
     }
 
     protected void LogError(string m)
     {
-        LoggerService.Error(m, componentId: LogConstants.COMPONENT_ID);
+        LoggerService.Error(m, facility: LogConstants.COMPONENT_ID);
         Console.WriteLine(m);
     }
 
     protected void LogError(Exception ex)
     {
-        LoggerService.Error(ex.ToString(), componentId: LogConstants.COMPONENT_ID);
+        LoggerService.Error(ex.ToString(), facility: LogConstants.COMPONENT_ID);
         Console.WriteLine(ex.ToString());
     }
 

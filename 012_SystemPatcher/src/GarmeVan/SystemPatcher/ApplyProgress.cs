@@ -49,7 +49,7 @@ public sealed class ApplyProgress : Form, IProgress<ProgressData>
   {
    progressBar.Maximum = data.Max;
    progressBar.Value = data.Current;
-   if (data.Type != AuditType.Information)
+   if (data.Type != AuditType.Normal)
    {
     AppendError(data.Text, data.Type);
    }
@@ -65,21 +65,21 @@ public sealed class ApplyProgress : Form, IProgress<ProgressData>
   logger.Info($"Service runs as {userCredentials}");
   if (settings.UserDisplayName != null)
   {
-   Report(new ProgressData(0, 0, stringTable.GetString("Progress_ChangeUserName"), AuditType.Information));
+   Report(new ProgressData(0, 0, stringTable.GetString("Progress_ChangeUserName"), AuditType.Normal));
    logger.Info($"Change display name for user {userCredentials} to \"{settings.UserDisplayName}\"");
    await users.ChangeDisplayName(userCredentials, settings.UserDisplayName);
    logger.Info($"Changed display name for user {userCredentials} to \"{settings.UserDisplayName}\"");
   }
   if (settings.NewUserPassword != null)
   {
-   Report(new ProgressData(0, 0, stringTable.GetString("Progress_ChangePassword"), AuditType.Information));
+   Report(new ProgressData(0, 0, stringTable.GetString("Progress_ChangePassword"), AuditType.Normal));
    logger.Info($"Change password for user {userCredentials}");
    await users.ChangePassword(userCredentials, settings.NewUserPassword);
    logger.Info($"Changed password for user {userCredentials}");
    UpdateStartupSettingsPassword(userCredentials, settings.NewUserPassword);
    userCredentials = new UserCredentials(userCredentials.UserName, settings.NewUserPassword, userCredentials.Domain);
   }
-  Report(new ProgressData(0, 0, stringTable.GetString("Progress_ApplySecuritySettings"), AuditType.Information));
+  Report(new ProgressData(0, 0, stringTable.GetString("Progress_ApplySecuritySettings"), AuditType.Normal));
   logger.Info($"Apply system security settings with user {userCredentials}");
   users.ApplySecuritySettingsAudit += OnApplySecuritySettingsAudit;
   try
@@ -91,7 +91,7 @@ public sealed class ApplyProgress : Form, IProgress<ProgressData>
   {
    users.ApplySecuritySettingsAudit -= OnApplySecuritySettingsAudit;
   }
-  Report(new ProgressData(1, 1, stringTable.GetString("Progress_Finished"), AuditType.Information));
+  Report(new ProgressData(1, 1, stringTable.GetString("Progress_Finished"), AuditType.Normal));
   logger.Info($"Process finished with user credentials: {userCredentials}");
  }
  private void UpdateStartupSettingsPassword(UserCredentials credentials, string newPassword)
@@ -101,13 +101,13 @@ public sealed class ApplyProgress : Form, IProgress<ProgressData>
   {
    return;
   }
-  StartupSettings startupSettings = StartupSettings.FromJson(File.ReadAllText(text), decrypt: true, system.GarmeVanUserCredentials);
+  StartupSettings startupSettings = StartupSettings.FromJson(File.ReadAllText(text), mustDecrypt: true, system.GarmeVanUserCredentials);
   if (!startupSettings.AutoLogonCredentials.IsSameUser(credentials))
   {
    return;
   }
   startupSettings.AutoLogonCredentials = new UserCredentials(credentials.UserName, newPassword, credentials.Domain);
-  JObject val = startupSettings.ToJson(encrypt: true);
+  JObject val = startupSettings.ToJson(mustEncrypt: true);
   File.WriteAllText(text, val.ToString());
  }
  private void CloseButton_Click(object sender, EventArgs e)
@@ -297,7 +297,7 @@ public sealed class ApplyProgress : Form, IProgress<ProgressData>
   Report(new ProgressData(e.CurrentProgressOfAllFinishedApplicators + e.CurrentProgress, e.MaxProgressOfAllApplicators, e.Category + ": " + e.Message, e.Type));
   switch (e.Type)
   {
-  case AuditType.Information:
+  case AuditType.Normal:
    logger.Info(e.Category + ": " + e.Message);
    break;
   case AuditType.Warning:

@@ -17,7 +17,7 @@ namespace GarmeVan.SystemPatcher
             {
                 var translationKey = text.Substring(2, text.Length - 3);
                 string result = null;
-                if (!stringTable.TryGetString(translationKey, ref result))
+                if (!stringTable.TryGetString(translationKey, out result))
                 {
                     Trace.WriteLine("Translation key missing: " + translationKey);
                     return "!!" + translationKey + "!!";

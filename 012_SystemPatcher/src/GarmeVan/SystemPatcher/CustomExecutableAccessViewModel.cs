@@ -4,6 +4,10 @@ namespace GarmeVan.SystemPatcher
 {
     public sealed class CustomExecutableAccessViewModel : ExecutableAccessViewModelBase
     {
+        public CustomExecutableAccessViewModel(GarmeVan.Common.Contracts.Service.ExecutableAccess executableAccess, GarmeVan.Common.StringTable.StringTable stringTable) : base(executableAccess, stringTable)
+        {
+        }
+
         public string Path
         {
             get

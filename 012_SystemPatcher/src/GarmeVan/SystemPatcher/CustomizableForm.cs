@@ -189,20 +189,20 @@ namespace GarmeVan.SystemPatcher
                     {
                         garmeVanServiceLogger.Info($@"ApplyFormSettings InitForm(currentSecuritySettings) ({garmeVanUserCredentials})",
                             GarmeVanServiceLogger.LOGTYPEPREFIX_SystemPatcher);
-                        InitForm(currentSecuritySettings.Clone());
+                        BeginInvoke(new Action(() => InitForm(currentSecuritySettings.Clone())));
                     }
                     else
                     {
                         garmeVanServiceLogger.Info($@"ApplyFormSettings InitForm(currentUserSecuritySettings) ({garmeVanUserCredentials})",
                             GarmeVanServiceLogger.LOGTYPEPREFIX_SystemPatcher);
-                        InitForm(settings.Clone());
+                        BeginInvoke(new Action(() => InitForm(settings.Clone())));
                     }
                 }
                 catch
                 {
                     garmeVanServiceLogger.Warn($@"failed to GetUserSecuritySettings ({garmeVanUserCredentials})",
                         GarmeVanServiceLogger.LOGTYPEPREFIX_SystemPatcher);
-                    InitForm(currentSecuritySettings.Clone());
+                    BeginInvoke(new Action(() => InitForm(currentSecuritySettings.Clone())));
                 }
 
                 garmeVanServiceLogger.Info($@"begin GetDisplayName({garmeVanUserCredentials})",

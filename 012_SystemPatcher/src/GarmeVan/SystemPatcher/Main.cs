@@ -111,7 +111,7 @@ namespace GarmeVan.SystemPatcher
             this.stringTable = stringTable;
 
             InitializeComponent();
-            this.Translate(stringTable);
+            ControlTranslator.Translate(this, stringTable);
         }
 
         /// <summary>
@@ -204,10 +204,10 @@ namespace GarmeVan.SystemPatcher
             SystemSecuritySettingsType type = (await GetCurrentSystemSecuritySettingsAsync().ConfigureAwait(continueOnCapturedContext: true)).Type;
             switch (type)
             {
-                case SystemSecuritySettingsType.Custom:
+                case SystemSecuritySettingsType.Customized:
                     rbCustom.Checked = true;
                     break;
-                case SystemSecuritySettingsType.None:
+                case SystemSecuritySettingsType.Unprotected:
                     rbNone.Checked = true;
                     break;
                 default:
