@@ -6,6 +6,7 @@ using GarmeVan.Common.Contracts.Logger;
 using GarmeVan.Common.Contracts.Service;
 using GarmeVan.Modules.Contracts.Applications;
 using GarmeVan.Modules.Contracts.Logger;
+using ILogger = GarmeVan.Modules.Contracts.Logger.ILogger;
 using GarmeVan.Modules.Contracts.Windows;
 using GarmeVan.Watchdog;
 using ApplicationExitedEventHandler = GarmeVan.Modules.Contracts.Applications.ApplicationExitedEventHandler;

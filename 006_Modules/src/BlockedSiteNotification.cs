@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using GarmeVan.Modules.Contracts.Browsers;
 using GarmeVan.Modules.Contracts.WebFilter;
-using static GarmeVan.Modules.Contracts.WebFilter.WebsiteClassification;
+using GarmeVan.Modules.Contracts.WebFilter.WebsiteClassification;
 
 internal sealed class BlockedSiteNotification : NotificationBase
 {

@@ -28,18 +28,18 @@ internal sealed class CertificateErrorHandler
     private async Task<CertificateDecision> Run(string certificateErrorPrefix)
     {
         var dialogCloseResult = await this.messageBox.Show();
-        var confirmed = (dialogCloseResult == DialogCloseResult.Confirmed);
+        var confirmed = (dialogCloseResult == DialogCloseResult.Yes);
         lock (gate)
         {
             if (cancelled) return CertificateDecision.Cancelled;
             if (confirmed)
             {
-                logger.Warn($"{certificateErrorPrefix} Certificate error CONFIRMED.", logType: LogType.URL);
+                logger.Warn($"{certificateErrorPrefix} Certificate error CONFIRMED.", type: LogType.URL);
                 return CertificateDecision.Allowed;
             }
             else
             {
-                logger.Warn($"{certificateErrorPrefix} Certificate error DENIED.", logType: LogType.URL);
+                logger.Warn($"{certificateErrorPrefix} Certificate error DENIED.", type: LogType.URL);
                 return CertificateDecision.Forbidden;
             }
         }

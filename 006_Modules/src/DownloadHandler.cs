@@ -47,14 +47,14 @@ internal sealed class DownloadHandler
         this.browserForm = browserForm;
         args.Handled = true;
         ulong valueOrDefault = args.DownloadOperation.TotalBytesToReceive ?? 2147483647;
-        if (!downloads.CheckCanDownload(args.DownloadOperation.Uri, (long)(int)valueOrDefault))
+        if (!downloads.CheckCanDownload(args.DownloadOperation.Uri, (long)valueOrDefault))
         {
             args.Cancel = true;
             return;
         }
 
         string fileName = Path.GetFileName(args.DownloadOperation.ResultFilePath);
-        download = downloads.CreateDownload(args.DownloadOperation.Uri, fileName, (long)(int)valueOrDefault);
+        download = downloads.CreateDownload(args.DownloadOperation.Uri, fileName, (long)valueOrDefault);
         download.Cancelled += OnDownloadCancelled;
         args.ResultFilePath = download.TemporaryDownloadTargetPath;
         args.DownloadOperation.BytesReceivedChanged += OnBytesReceivedChanged;

@@ -13,6 +13,7 @@ using GarmeVan.Modules.Contracts.Resources;
 using GarmeVan.Modules.Contracts.WebFilter;
 using GarmeVan.Modules.Contracts.Windows;
 using GarmeVan.Modules.Resources;
+using IdIntValue = GarmeVan.Common.IdIntValue;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,6 @@ using System;
 using Newtonsoft.Json.Linq;
 using GarmeVan.Modules.Contracts.Localization;
 using GarmeVan.Modules.Contracts.Environment;
-using GarmeVan.Modules.Contracts.Settings;
 
 sealed class LocalizedVariableHandler : IEnvironmentVariableHandler
 {

@@ -3,6 +3,7 @@ using System;
 using System.Runtime.InteropServices;
 using Vanara.PInvoke;
 
+[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 internal struct NotifyIconData : INotifyIconData
 {
     /// <summary>

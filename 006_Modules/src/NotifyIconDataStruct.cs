@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using Vanara.PInvoke;
 
+[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 internal struct NotifyIconDataStruct : INotifyIconData
 {
     public uint cbSize;

@@ -20,7 +20,7 @@ internal sealed class PrintJobMessageBox : MessageBox
 	private static MessageBoxSettings getSettings(PrintLimitInfo input)
 	{
 		MessageBoxSettings messageBoxSettings = new MessageBoxSettings();
-		messageBoxSettings.Buttons = MessageBoxButtons.OKCancel;
+		messageBoxSettings.Buttons = MessageBoxButtons.Ok | MessageBoxButtons.Cancel;
 		messageBoxSettings.Icon = MessageBoxIcon.Error;
 		MessageBoxSettings result = messageBoxSettings;
 		if (input.Type == PrintLimitKind.Jobs)
@@ -47,7 +47,7 @@ internal sealed class PrintJobMessageBox : MessageBox
 
 	protected override void OnClose(ref DialogCloseResult dialogResult)
 	{
-		if (dialogResult == DialogCloseResult.OK && settings.Type != PrintLimitKind.Unavailable)
+		if (dialogResult == DialogCloseResult.Ok && settings.Type != PrintLimitKind.Unavailable)
 		{
 			dialogs.ShowPrintJobManager();
 		}

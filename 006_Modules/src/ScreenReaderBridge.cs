@@ -22,6 +22,8 @@ using GarmeVan.UIAutomation.Conditions;
 using GarmeVan.UIAutomation.Enums;
 using GarmeVan.UIAutomation.ValueQuery;
 using GarmeVan.VirtualKeyboard;
+using IVirtualKeyboard = GarmeVan.Modules.Contracts.VirtualKeyboard.IVirtualKeyboard;
+using Rectangle = System.Drawing.Rectangle;
 
 #endregion
 
@@ -37,6 +39,34 @@ internal sealed class ScreenReaderBridge : WatchdogHostBase
     private CancellationTokenSource continuousFocusCancellationTokenSource;
     private MessageClient messageClient;
     private IScreenReader screenReader;
+
+    public ScreenReaderBridge(ILocalization localization, GarmeVan.Modules.Contracts.Environment.IEnvironment environment, GarmeVan.Modules.Contracts.Logger.ILogger logger,
+        GarmeVan.Common.Contracts.Service.IGarmeVanServiceProcesses serviceProcesses, IAccessibility accessibility, IWindows windows, GarmeVanConfig config, IVirtualKeyboard virtualKeyboard)
+        : base(localization, environment, logger, serviceProcesses)
+    {
+        this.syncRoot = new object();
+        this.accessibility = accessibility;
+        this.windows = windows;
+        this.screenReaderConfig = config.Accessibility.ScreenReader;
+        this.virtualKeyboard = virtualKeyboard;
+        this.controllableElementCondition = ConditionFactory.Instance.Property(PropertyIds.IsKeyboardFocusable, true);
+        this.virtualKeyboard.ModeChanged += this.OnKeyboardModeChanged;
+    }
+
+    protected override void OnStarting()
+    {
+        lock(syncRoot)
+        {
+            this.messageClient?.Dispose();
+            this.messageClient = JsonRPC.Windows.NetPipes.NetPipeClient.MessageClient(GarmeVan.Common.Module.MessageServerNames.ScreenReader, nameof(ScreenReaderBridge));
+            this.messageClient.Start(5000);
+            this.screenReader = this.messageClient.GetProxy<IScreenReader>();
+            this.screenReader.TranslationRequested += this.HandleTranslationRequest;
+            this.screenReader.FocusedElementChanged += this.OnFocusChanged;
+            this.screenReader.CurrentElementInvoked += this.OnFocusChanged;
+            this.screenReader.WindowHandleChanged += this.HandleFocusOverrideWindowTypesChanged;
+        }
+    }
 
     protected override GarmeVan.Configuration.ScreenReaderType GetScreenReaderType()
     {
@@ -76,6 +106,7 @@ internal sealed class ScreenReaderBridge : WatchdogHostBase
             },
             PingBehavior = new PingBehaviorConfig
             {
+                Name = GarmeVan.Common.Module.MessageServerNames.ScreenReader,
                 PingType = PingType.PingerBidirectional,
                 WaitTillPongerIsConnected = true,
             },
@@ -108,11 +139,11 @@ internal sealed class ScreenReaderBridge : WatchdogHostBase
                             // ignored
                         }
                     }
+                },
+                RestartBehavior = new RestartBehaviorConfig
+                {
+                    AllowRestarts = true
                 }
-            },
-            RestartBehavior = new RestartBehaviorConfig
-            {
-                AllowRestarts = true
             }
         };
     }
@@ -328,7 +359,7 @@ internal sealed class ScreenReaderBridge : WatchdogHostBase
             return;
         }
 
-        if (!this.accessibility.Magnification.Enabled && this.screenReaderConfig.MoveMagnifierWithFocus)
+        if (!this.accessibility.Magnification.Enabled || !this.screenReaderConfig.MoveMagnifierWithFocus)
         {
             return;
         }

@@ -31,9 +31,8 @@ internal sealed class WatchdogConfigurator : WatchdogModuleBase
         return base.StartCoreAsync();
     }
 
-    protected override WatchdogConfig WatchdogConfig
+    protected override WatchdogConfig GetWatchdogConfig()
     {
-        get
         {
             string processFile = Path.Combine(Path.Combine(System.Environment.ExpandEnvironmentVariables(Constants.GarmeVanFolder), "Hints"), "Hints.exe");
             return new WatchdogConfig

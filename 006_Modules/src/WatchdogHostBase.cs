@@ -98,7 +98,7 @@ internal abstract class WatchdogHostBase : ModuleBase
         }
     }
 
-    protected override async Task StopCoreAsync()
+    protected override async Task StopServiceAsync()
     {
         lock (syncRoot)
         {

@@ -4,6 +4,7 @@ using GarmeVan.Configuration;
 using GarmeVan.Modules.Contracts.Windows;
 using GarmeVan.Modules.Windows;
 using Vanara.PInvoke;
+using Rectangle = System.Drawing.Rectangle;
 
 internal sealed class WindowRestoreState
 {

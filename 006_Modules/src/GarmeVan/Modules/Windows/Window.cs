@@ -13,7 +13,6 @@ using GarmeVan.Common.Contracts.Service;
 using GarmeVan.Configuration;
 using GarmeVan.Modules.Contracts.Applications;
 using GarmeVan.Modules.Contracts.Displays;
-using GarmeVan.Modules.Contracts.Kiosk;
 using GarmeVan.Modules.Contracts.Windows;
 using GarmeVan.Uwp;
 using GarmeVan.Watchdog;

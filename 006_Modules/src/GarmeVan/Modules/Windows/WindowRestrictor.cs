@@ -10,6 +10,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Vanara.PInvoke;
 using static Vanara.PInvoke.User32;
+using Rectangle = System.Drawing.Rectangle;
 
 /// <summary>Contains methods used to restrict windows to site areas.</summary>
 namespace GarmeVan.Modules.Windows

@@ -1,11 +1,9 @@
 using GarmeVan.Common;
-using GarmeVan.Common.Native;
 using GarmeVan.Configuration;
 using GarmeVan.Modules.Contracts.Applications;
 using GarmeVan.Modules.Contracts.Areas;
 using GarmeVan.Modules.Contracts.Logger;
 using GarmeVan.Modules.Contracts.Windows;
-using GarmeVan.Services.Handlers;
 using System;
 using System.Drawing;
 using System.Threading.Tasks;

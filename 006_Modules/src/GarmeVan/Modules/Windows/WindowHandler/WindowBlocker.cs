@@ -7,7 +7,6 @@ using System;
 using System.Text;
 using System.Threading.Tasks;
 using JsonRPC;
-using JsonRPC.Windows;
 using Vanara.PInvoke;
 using LogType = GarmeVan.Common.Contracts.Logger.LogType;
 

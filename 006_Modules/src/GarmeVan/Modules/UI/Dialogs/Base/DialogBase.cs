@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using JsonRPC.Standard.Contracts;
 using GarmeVan.Common;
 using GarmeVan.Configuration;
 using GarmeVan.Modules.Contracts.UI.Dialogs;

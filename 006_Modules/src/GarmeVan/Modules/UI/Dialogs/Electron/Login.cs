@@ -20,7 +20,7 @@ namespace GarmeVan.Modules.UI.Dialogs.Electron
     protected override void OnClose(ref LoginDialogResult result)
     {
       result = result ?? new LoginDialogResult();
-      if (result.CloseResult == DialogCloseResult.None)
+      if (result.CloseResult == DialogCloseResult.Unknown)
         result.CloseResult = DialogCloseResult.Cancel;
       base.OnClose(ref result);
     }

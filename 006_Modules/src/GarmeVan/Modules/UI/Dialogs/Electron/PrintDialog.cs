@@ -1,10 +1,8 @@
 namespace GarmeVan.Modules.UI.Dialogs.Electron
 {
-    using Contracts.Services.RPC.Common;
     using Contracts.Sessions;
     using Contracts.UI.Dialogs;
     using GarmeVan.Configuration;
-    using GarmeVan.Contracts.Usps;
 
     public class PrintDialog : Base.ResultDialog<PrintDialogResult>, IPrintDialog
     {

@@ -4,7 +4,6 @@ namespace GarmeVan.Modules.UI.Dialogs.Electron
 
     using JsonRPC;
 
-    using GarmeVan.Contracts.Usps;
 
     /// <summary>
     /// Shows the print job manager.

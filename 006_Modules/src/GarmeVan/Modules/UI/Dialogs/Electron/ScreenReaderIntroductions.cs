@@ -3,7 +3,6 @@ namespace GarmeVan.Modules.UI.Dialogs.Electron
     using Contracts.Sessions;
     using Contracts.UI.Dialogs;
     using GarmeVan.Configuration;
-    using GarmeVan.Contracts.Usps;
 
     public class ScreenReaderIntroductions : Base.NoResultDialog
     {

@@ -1,6 +1,5 @@
 namespace GarmeVan.Modules.UI.Dialogs.Electron
 {
-    using Contracts.Services.RPC.Common;
     using Contracts.Sessions;
     using Contracts.UI.Dialogs;
     using GarmeVan.Configuration;
@@ -25,10 +24,10 @@ namespace GarmeVan.Modules.UI.Dialogs.Electron
         {
             result = result ?? new UserLoginDialogResult();
 
-            if (result.CloseResult == DialogCloseResult.None) result.CloseResult = DialogCloseResult.Cancel;
+            if (result.CloseResult == DialogCloseResult.Unknown) result.CloseResult = DialogCloseResult.Cancel;
 
             // Login user if selected users is not yet logged in.
-            if (result.CloseResult == DialogCloseResult.OK && !result.User.IsLoggedIn)
+            if (result.CloseResult == DialogCloseResult.Ok && !result.User.IsLoggedIn)
             {
                 result.User.Login();
                 logger.Info($"User {result.User.Name} logged in interactively over login dialog", null, GarmeVan.Common.Contracts.Logger.LogType.R8000);

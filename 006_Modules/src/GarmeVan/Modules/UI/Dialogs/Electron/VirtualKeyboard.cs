@@ -1,9 +1,7 @@
 namespace GarmeVan.Modules.UI.Dialogs.Electron
 {
-    using Contracts.Services.RPC.Common;
     using Contracts.Sessions;
     using GarmeVan.Configuration;
-    using GarmeVan.Contracts.Usps;
 
     public class VirtualKeyboard : Base.PreloadableDialog
     {

@@ -32,7 +32,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF
 
         protected override void OnClose(ref DialogCloseResult result)
         {
-            if (result == DialogCloseResult.None)
+            if (result == DialogCloseResult.Unknown)
             {
                 // Try to determine selected dialog button
                 result = GetResultByAvailableButton();
@@ -43,19 +43,18 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF
 
         public override Task<DialogCloseResult> Show()
         {
-            wpfDialog.ReloadSettings(Settings);
+            wpfDialog?.ReloadSettings(Settings);
 
             return base.Show();
         }
 
         private DialogCloseResult GetResultByAvailableButton()
         {
-            if ((Settings.Buttons & MessageBoxSettings.ButtonTypes.Cancel) == MessageBoxSettings.ButtonTypes.Cancel) return DialogCloseResult.Cancel;
-            if ((Settings.Buttons & MessageBoxSettings.ButtonTypes.Close) == MessageBoxSettings.ButtonTypes.Close) return DialogCloseResult.Close;
-            if ((Settings.Buttons & MessageBoxSettings.ButtonTypes.Yes) == MessageBoxSettings.ButtonTypes.Yes) return DialogCloseResult.Yes;
-            if ((Settings.Buttons & MessageBoxSettings.ButtonTypes.OK) == MessageBoxSettings.ButtonTypes.OK) return DialogCloseResult.OK;
+            if ((Settings.Buttons & MessageBoxButtons.Cancel) == MessageBoxButtons.Cancel) return DialogCloseResult.Cancel;
+            if ((Settings.Buttons & MessageBoxButtons.Yes) == MessageBoxButtons.Yes) return DialogCloseResult.Yes;
+            if ((Settings.Buttons & MessageBoxButtons.Ok) == MessageBoxButtons.Ok) return DialogCloseResult.Ok;
 
-            return DialogCloseResult.None;
+            return DialogCloseResult.Unknown;
         }
     }
 }

@@ -59,7 +59,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows
 
     private void OKButton_Click(object sender, RoutedEventArgs e)
     {
-      this.Result = Contracts.UI.Dialogs.DialogCloseResult.OK;
+      this.Result = Contracts.UI.Dialogs.DialogCloseResult.Ok;
     }
 
     private void YesButton_Click(object sender, RoutedEventArgs e)

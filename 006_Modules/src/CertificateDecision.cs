@@ -1,0 +1,7 @@
+internal enum CertificateDecision
+{
+    Allowed,
+    Forbidden,
+    Cancelled,
+    SkipCertificateError
+}

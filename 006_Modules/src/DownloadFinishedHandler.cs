@@ -1,0 +1,1 @@
+internal delegate void DownloadFinishedHandler(DownloadHandler handler);

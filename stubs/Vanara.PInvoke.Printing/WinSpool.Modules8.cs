@@ -1,0 +1,67 @@
+// Stand-in for the Vanara.PInvoke.Printing package (not served by NuGet here): the printer-change
+// notification options (winspool's PRINTER_NOTIFY_OPTIONS and its field ids) the runtime builds.
+using System;
+using System.Runtime.InteropServices;
+
+namespace Vanara.PInvoke
+{
+    public static partial class WinSpool
+    {
+        public enum NOTIFY_TYPE : ushort
+        {
+            PRINTER_NOTIFY_TYPE = 0,
+            JOB_NOTIFY_TYPE = 1,
+        }
+
+        [Flags]
+        public enum PRINTER_NOTIFY_OPTIONS_FLAG : uint
+        {
+            PRINTER_NOTIFY_OPTIONS_REFRESH = 1,
+        }
+
+        public enum PRINTER_NOTIFY_FIELD : ushort
+        {
+            PRINTER_NOTIFY_FIELD_SERVER_NAME, PRINTER_NOTIFY_FIELD_PRINTER_NAME, PRINTER_NOTIFY_FIELD_SHARE_NAME,
+            PRINTER_NOTIFY_FIELD_PORT_NAME, PRINTER_NOTIFY_FIELD_DRIVER_NAME, PRINTER_NOTIFY_FIELD_COMMENT,
+            PRINTER_NOTIFY_FIELD_LOCATION, PRINTER_NOTIFY_FIELD_DEVMODE, PRINTER_NOTIFY_FIELD_SEPFILE,
+            PRINTER_NOTIFY_FIELD_PRINT_PROCESSOR, PRINTER_NOTIFY_FIELD_PARAMETERS, PRINTER_NOTIFY_FIELD_DATATYPE,
+            PRINTER_NOTIFY_FIELD_SECURITY_DESCRIPTOR, PRINTER_NOTIFY_FIELD_ATTRIBUTES, PRINTER_NOTIFY_FIELD_PRIORITY,
+            PRINTER_NOTIFY_FIELD_DEFAULT_PRIORITY, PRINTER_NOTIFY_FIELD_START_TIME, PRINTER_NOTIFY_FIELD_UNTIL_TIME,
+            PRINTER_NOTIFY_FIELD_STATUS, PRINTER_NOTIFY_FIELD_STATUS_STRING, PRINTER_NOTIFY_FIELD_CJOBS,
+            PRINTER_NOTIFY_FIELD_AVERAGE_PPM, PRINTER_NOTIFY_FIELD_TOTAL_PAGES, PRINTER_NOTIFY_FIELD_PAGES_PRINTED,
+            PRINTER_NOTIFY_FIELD_TOTAL_BYTES, PRINTER_NOTIFY_FIELD_BYTES_PRINTED,
+        }
+
+        public enum JOB_NOTIFY_FIELD : ushort
+        {
+            JOB_NOTIFY_FIELD_PRINTER_NAME, JOB_NOTIFY_FIELD_MACHINE_NAME, JOB_NOTIFY_FIELD_PORT_NAME,
+            JOB_NOTIFY_FIELD_USER_NAME, JOB_NOTIFY_FIELD_NOTIFY_NAME, JOB_NOTIFY_FIELD_DATATYPE,
+            JOB_NOTIFY_FIELD_PRINT_PROCESSOR, JOB_NOTIFY_FIELD_PARAMETERS, JOB_NOTIFY_FIELD_DRIVER_NAME,
+            JOB_NOTIFY_FIELD_DEVMODE, JOB_NOTIFY_FIELD_STATUS, JOB_NOTIFY_FIELD_STATUS_STRING,
+            JOB_NOTIFY_FIELD_SECURITY_DESCRIPTOR, JOB_NOTIFY_FIELD_DOCUMENT, JOB_NOTIFY_FIELD_PRIORITY,
+            JOB_NOTIFY_FIELD_POSITION, JOB_NOTIFY_FIELD_SUBMITTED, JOB_NOTIFY_FIELD_START_TIME,
+            JOB_NOTIFY_FIELD_UNTIL_TIME, JOB_NOTIFY_FIELD_TIME, JOB_NOTIFY_FIELD_TOTAL_PAGES,
+            JOB_NOTIFY_FIELD_PAGES_PRINTED, JOB_NOTIFY_FIELD_TOTAL_BYTES, JOB_NOTIFY_FIELD_BYTES_PRINTED,
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct PRINTER_NOTIFY_OPTIONS_TYPE
+        {
+            public NOTIFY_TYPE Type;
+            public ushort Reserved0;
+            public uint Reserved1;
+            public uint Reserved2;
+            public uint Count;
+            public IntPtr pFields;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct PRINTER_NOTIFY_OPTIONS
+        {
+            public uint Version;
+            public PRINTER_NOTIFY_OPTIONS_FLAG Flags;
+            public uint Count;
+            public IntPtr pTypes;
+        }
+    }
+}
