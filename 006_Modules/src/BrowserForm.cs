@@ -836,11 +836,11 @@ internal sealed class BrowserForm : Form
 		BrowserTabPopupRequest request = new BrowserTabPopupRequest();
 		if (isPopup)
 		{
-			request.Disposition = PopupDisposition.NewPopup;
+			request.Disposition = PopupDisposition.NewWindow;
 		}
 		else
 		{
-			request.Disposition = args.IsUserInitiated ? PopupDisposition.NewForegroundTab : PopupDisposition.NewBackgroundTab;
+			request.Disposition = args.IsUserInitiated ? PopupDisposition.ForegroundTab : PopupDisposition.BackgroundTab;
 		}
 		request.Features = new PopupFeatures
 		{

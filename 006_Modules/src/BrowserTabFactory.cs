@@ -26,8 +26,7 @@ internal static class BrowserTabFactory
         ApplyDefaultEngine(settings, container);
         return settings.Engine switch
         {
-            BrowserTabEngine.InternetExplorer => typeof(InternetExplorerTab),
-            BrowserTabEngine.WebView2 => typeof(WebViewTab),
+            BrowserTabEngine.Edge => typeof(WebViewTab),
             _ => throw new NotImplementedException(),
         };
     }
@@ -42,8 +41,7 @@ internal static class BrowserTabFactory
         var garmeVanConfig = container.Resolve<GarmeVanConfig>();
         settings.Engine = garmeVanConfig.System.Browser.Engine switch
         {
-            BrowserEngineType.InternetExplorer => BrowserTabEngine.InternetExplorer,
-            BrowserEngineType.WebView2 => BrowserTabEngine.WebView2,
+            BrowserEngineType.Edge => BrowserTabEngine.Edge,
             _ => throw new NotImplementedException(),
         };
     }

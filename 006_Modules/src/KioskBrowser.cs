@@ -805,8 +805,8 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
         }
       }
       if (this.AllowNewTabs & showAsNewTab)
-        return PopupHandlingAction.OpenAsTab;
-      return this.AllowNewWindows ? PopupHandlingAction.OpenAsWindow : PopupHandlingAction.Block;
+        return PopupHandlingAction.NewTab;
+      return this.AllowNewWindows ? PopupHandlingAction.NewWindow : PopupHandlingAction.Block;
     }
   }
 

@@ -7,6 +7,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Docnet.Core;
 using Docnet.Core.Models;
+using Docnet.Core.Readers;
 using GarmeVan.Configuration;
 using GarmeVan.Modules.Contracts.Environment;
 

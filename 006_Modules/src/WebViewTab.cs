@@ -19,6 +19,18 @@ internal sealed class WebViewTab : BrowserTab
     private volatile bool cancelled;
     private static readonly TimeSpan CoreWebView2CreateTimeout = TimeSpan.FromSeconds(30);
 
+    public WebViewTab(BrowserTabCreateSettings settings, KioskBrowser browser, IContainer container, IBrowsers browsers,
+        GarmeVan.Modules.Contracts.Windows.IWindows windows, IDevTools devTools, ILogger logger, IRuntime runtime)
+        : base(settings, browser, browsers, windows, devTools)
+    {
+        this.devTools = devTools;
+        this.uiTaskScheduler = KnownSharedDispatchers.UI();
+        this.coreWebView2TaskCompletionSource = new TaskCompletionSource<CoreWebView2>();
+        this.Closing += this.OnClosing;
+        var isPopup = settings is PopupBrowserTabCreateSettings;
+        this.uiTaskScheduler.InvokeAsync(() => this.Create(container, logger, runtime, this.Bounds, isPopup));
+    }
+
     internal Task<CoreWebView2> GetCoreWebView()
     {
         return this.coreWebView2TaskCompletionSource.Task;

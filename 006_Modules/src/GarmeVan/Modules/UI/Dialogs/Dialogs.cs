@@ -86,8 +86,8 @@ namespace GarmeVan.Modules.UI.Dialogs
 
       var messageBoxSettings = new MessageBoxSettings
       {
-        Title = "LocalizableStrings_Printing_Error_Title",
-        Message = "LocalizableStrings_Printing_Error_Message",
+        Title = "@LocalizableStrings_Printing_Error_Title",
+        Message = "@LocalizableStrings_Printing_Error_Message",
         Buttons = MessageBoxButtons.Ok,
         Icon = MessageBoxIcon.Information,
         AdditionalSettings = new Dictionary<string, string>()
@@ -122,12 +122,12 @@ namespace GarmeVan.Modules.UI.Dialogs
         Title = "GarmeVan",
         Message = "SSL-Check the security certificate of the SSL / https-connection",
         Details = "\"" + host + "\": " + error,
-        Buttons = MessageBoxButtons.YesNo,
+        Buttons = MessageBoxButtons.Yes | MessageBoxButtons.No,
         Icon = MessageBoxIcon.Error,
         TopMost = true,
         AutomaticCloseTimeoutInSeconds = 30,
-        YesButtonStringReplacement = "SKConfigEdit_Ignore_Invalid_Certificates",
-        NoButtonStringReplacement = "SKBAppCommon_Msg_PasswordPageQuestionNo"
+        YesButtonStringReplacement = "@SKConfigEdit_Ignore_Invalid_Certificates",
+        NoButtonStringReplacement = "@SKBAppCommon_Msg_PasswordPageQuestionNo"
       };
 
       var dialog = CreateMessageBox(data);

@@ -19,6 +19,11 @@ namespace GarmeVan.Modules.UI.Dialogs.Base
             this.forcePreload = forcePreload;
         }
 
+        protected PreloadableDialog(ISessions sessions, GarmeVanConfig config, string dialogTypeName) : this(
+            dialogTypeName, false, config)
+        {
+        }
+
         public virtual bool ForcePreload => this.forcePreload;
 
         protected void BindVisibilityToSession(ISession session)

@@ -19,7 +19,6 @@ using GarmeVan.Modules.Contracts.Maintenance;
 using GarmeVan.Modules.Contracts.Resources;
 using GarmeVan.Modules.Contracts.VirtualKeyboard;
 using GarmeVan.Modules.Contracts.Windows;
-using GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.Login;
 using GarmeVan.Windows.ZOrder;
 using GarmeVan.WPF.Controls;
 using Vanara.PInvoke;

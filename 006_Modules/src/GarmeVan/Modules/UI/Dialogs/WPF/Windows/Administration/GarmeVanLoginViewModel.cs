@@ -9,6 +9,7 @@ using GarmeVan.Modules.Contracts.Environment;
 using GarmeVan.Modules.Contracts.Localization;
 using GarmeVan.Modules.Contracts.SiteRemote;
 using Vanara.Extensions;
+using DerivedKeyInfo = GarmeVan.Modules.Contracts.Cryptography.DerivedKeyInfo;
 
 namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
 {
