@@ -1,7 +1,0 @@
-internal enum CertificateDecision
-{
-    Allowed,
-    Forbidden,
-    Cancelled,
-    SkipCertificateError
-}
