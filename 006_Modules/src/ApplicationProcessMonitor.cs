@@ -78,7 +78,7 @@ internal sealed class ApplicationProcessMonitor : AsyncStartAndStopStateMachine,
     protected override async Task OnStart()
     {
         // trigger async prepare UWP support
-        if (application.Config.StartParameters.Kind == ApplicationKind.UWP)
+        if (application.Config.StartParameters.Kind == ApplicationKind.Uwp)
         {
             await applications.PrepareUWPSupportAsync().ConfigureAwait(false);
         }
@@ -88,7 +88,7 @@ internal sealed class ApplicationProcessMonitor : AsyncStartAndStopStateMachine,
         // maker sure process is configured according to settings
         watchdog = new GarmeVan.Watchdog.Watchdog();
         
-        if (application.Config.StartParameters.Kind == ApplicationKind.UWP)
+        if (application.Config.StartParameters.Kind == ApplicationKind.Uwp)
         {
             ProcessLaunchHelpers.ResolvePackageOnStarting(watchdog,
                 application.Config.WatchdogConfig.Process,
@@ -202,7 +202,7 @@ internal sealed class ApplicationProcessMonitor : AsyncStartAndStopStateMachine,
             case StartStopStates.Stopping:
             case StartStopStates.None:
                 {
-                    return WatchdogProcessRelationship.NoRelationship;
+                    return WatchdogProcessRelationship.None;
                 }
             default:
                 {
@@ -213,7 +213,7 @@ internal sealed class ApplicationProcessMonitor : AsyncStartAndStopStateMachine,
                     }
 
                     return current?.GetProcessRelationship(processId)
-                           ?? WatchdogProcessRelationship.NoRelationship;
+                           ?? WatchdogProcessRelationship.None;
                 }
         }
     }

@@ -1164,11 +1164,11 @@ internal sealed class BrowserForm : Form
 		{
 			string escapedTerm = term.Replace(StringResolver.GetString(-1889599515), StringResolver.GetString(-1889611330));
 			string script = StringResolver.GetString(-1889611337)
-				+ (searchDirection == SearchDirection.First ? StringResolver.GetString(-1889611362) : StringResolver.GetString(-1889611382))
+				+ (searchDirection == SearchDirection.New ? StringResolver.GetString(-1889611362) : StringResolver.GetString(-1889611382))
 				+ StringResolver.GetString(-1889611375)
 				+ escapedTerm
 				+ StringResolver.GetString(-1889611297)
-				+ (searchDirection == SearchDirection.Backward ? StringResolver.GetString(-1889611362) : StringResolver.GetString(-1889611382))
+				+ (searchDirection == SearchDirection.Previous ? StringResolver.GetString(-1889611362) : StringResolver.GetString(-1889611382))
 				+ StringResolver.GetString(-1889610200);
 			string result = await webView.CoreWebView2?.ExecuteScriptAsync(script);
 			bool found = result == StringResolver.GetString(-1889611362);

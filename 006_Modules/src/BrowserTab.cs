@@ -51,7 +51,7 @@ internal abstract class BrowserTab : Resource, ITab
 
     public IDevToolCapableUnit DevToolsUnit { get; set; }
 
-    public BrowserConfig BrowserConfig => (BrowserConfig)browser.Settings;
+    internal IBrowserHelper BrowserHelper => ((GarmeVan.Modules.Browsers.Browsers)browsers).BrowserHelperService;
 
     public bool CanGoBack { get => canGoBack; set => Set(ref canGoBack, value, CanGoBackChanged); }
 

@@ -6,6 +6,10 @@ internal sealed partial class CachedRegistryKey : GarmeVan.Common.Registry.Garme
 {
     private static readonly System.Collections.Generic.Dictionary<string, IRegistryKey> cache = new System.Collections.Generic.Dictionary<string, IRegistryKey>();
 
+    private CachedRegistryKey(string path) : base(path)
+    {
+    }
+
     internal static IRegistryKey GetCachedKey(string name)
     {
         lock (cache)

@@ -34,19 +34,19 @@ internal sealed class ContextMenuBuilder : ContextMenuOptions
 
     private bool CallShow(BrowserContextMenuState? state, bool value, bool value2)
     {
-        if (state == BrowserContextMenuState.Show)
+        if (state == BrowserContextMenuState.True)
         {
             return true;
         }
 
-        if (state == BrowserContextMenuState.Hide)
+        if (state == BrowserContextMenuState.False)
         {
             return false;
         }
 
         if (!value)
         {
-            return state == BrowserContextMenuState.AlwaysShow;
+            return state == BrowserContextMenuState.UseToolbarButtonStateOrTrue;
         }
 
         return value2;

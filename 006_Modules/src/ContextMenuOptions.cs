@@ -2,6 +2,10 @@ using System.Linq;
 
 class ContextMenuOptions
 {
+    public ContextMenuOptions()
+    {
+    }
+
     public ContextMenuOptions(ContextMenuOptions from)
     {
         this.ShowBack = from.ShowBack;

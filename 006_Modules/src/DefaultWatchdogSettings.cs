@@ -10,6 +10,15 @@ using GarmeVan.Watchdog;
 /// </summary>
 internal sealed class DefaultWatchdogSettings : WatchdogModuleBase
 {
+    public DefaultWatchdogSettings(
+        GarmeVan.Modules.Contracts.Localization.ILocalization localization,
+        GarmeVan.Modules.Contracts.Environment.IEnvironment environment,
+        GarmeVan.Modules.Contracts.Logger.ILogger logger,
+        GarmeVan.Common.Contracts.Service.IGarmeVanServiceProcesses garmeVanServiceProcesses)
+        : base(localization, environment, logger, garmeVanServiceProcesses)
+    {
+    }
+
     /// <summary>
     /// Gets the screen reader type this watchdog instance is responsible for.
     /// </summary>

@@ -10,6 +10,7 @@ using Docnet.Core.Models;
 using Docnet.Core.Readers;
 using GarmeVan.Configuration;
 using GarmeVan.Modules.Contracts.Environment;
+using Rectangle = System.Drawing.Rectangle;
 
 /// <summary>
 /// A PDF document to print: handed to the configured executable (Executable), or its pages rendered

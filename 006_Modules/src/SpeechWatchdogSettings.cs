@@ -47,7 +47,7 @@ internal sealed class SpeechWatchdogSettings : WatchdogModuleBase
     /// </summary>
     protected override ScreenReaderType GetScreenReaderType()
     {
-        return ScreenReaderType.WindowsNarrator;
+        return ScreenReaderType.Narrator;
     }
 
     /// <summary>
@@ -56,7 +56,7 @@ internal sealed class SpeechWatchdogSettings : WatchdogModuleBase
     protected override WatchdogConfig GetWatchdogConfig()
     {
         var filePath = Path.Combine(
-            environment.GetWellKnownVariable(WellKnownEnvironmentVariables.SystemDirectory).ToString(),
+            environment.GetWellKnownVariable(WellKnownEnvironmentVariables.System32Path).ToString(),
             StringResolver.GetString(-1889603132));
         return new WatchdogConfig
         {

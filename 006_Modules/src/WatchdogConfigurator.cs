@@ -1,5 +1,6 @@
 using JsonRPC;
 using Newtonsoft.Json;
+using GarmeVan.Common;
 using GarmeVan.Common.Contracts.Service;
 using GarmeVan.Configuration;
 using GarmeVan.Modules.Contracts.Environment;

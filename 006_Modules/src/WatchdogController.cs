@@ -173,7 +173,7 @@ internal sealed class WatchdogController : IDisposable
 		logger.Verbose(StringResolver.GetString(-1889602574) + DescribeProcess(process, type) + StringResolver.GetString(-1889602608), GetSource());
 	}
 
-	internal static string DescribeProcess(Process process, ProcessType? type)
+	internal static string DescribeProcess(Process process, ProcessType? type = null)
 	{
 		string name = StringResolver.GetString(-1889603552);
 		try

@@ -43,7 +43,7 @@ internal sealed class WebViewTab : BrowserTab
 
     internal string GetUserAgent()
     {
-        return this.BrowserConfig.EdgeUserAgent;
+        return this.BrowserHelper.EdgeUserAgent;
     }
 
     internal bool IsClosing()

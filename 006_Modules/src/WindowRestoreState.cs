@@ -58,7 +58,7 @@ internal sealed class WindowRestoreState
     {
         OriginalWindowRect = default(Rectangle);
         NewWindowRect = default(Rectangle);
-        Vanara.PInvoke.User32.WINDOWPLACEMENT wINDOWPLACEMENT =
+        NativeMethods.WINDOWPLACEMENT wINDOWPLACEMENT =
             NativeMethods.GetWindowPlacement(window.Hwnd);
         WasMinimized = wINDOWPLACEMENT.showCmd == Vanara.PInvoke.ShowWindowCommand.SW_MINIMIZE ||
                        wINDOWPLACEMENT.showCmd == Vanara.PInvoke.ShowWindowCommand.SW_FORCEMINIMIZE ||

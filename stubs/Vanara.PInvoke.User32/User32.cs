@@ -268,6 +268,7 @@ namespace Vanara.PInvoke
         public enum WindowLongFlags
         {
             GWL_USERDATA = -21,
+            GWLP_HWNDPARENT = -8,
             GWL_EXSTYLE = -20,
             GWL_STYLE = -16,
         }
@@ -282,6 +283,8 @@ namespace Vanara.PInvoke
             SWP_NOREDRAW = 0x0008,
             SWP_NOOWNERZORDER = 0x0200,
             SWP_ASYNCWINDOWPOS = 0x4000,
+            SWP_NOSENDCHANGING = 0x0400,
+            SWP_DEFERERASE = 0x2000,
         }
 
         public enum GetWindowCmd : uint

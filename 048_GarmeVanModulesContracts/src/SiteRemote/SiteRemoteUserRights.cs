@@ -28,6 +28,11 @@ namespace GarmeVan.Modules.Contracts.SiteRemote
         EditOtherSiteCasterCampaigns = 524288,
         AccessSiteCasterCms = 1048576,
         CreateNewProjects = 2097152,
-        EditMachineHardware = 33554432
+        EditMachineHardware = 33554432,
+        // Rights of the kiosk's administration dialog (006 AdministrationRights).
+        CanExitAndLogOff = 4194304,
+        CanAccessAdminMenu = 8388608,
+        CanReadAllLogs = 16777216,
+        CanViewPasswords = 67108864
     }
 }

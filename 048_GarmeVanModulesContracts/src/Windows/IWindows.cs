@@ -151,7 +151,8 @@ public enum ZOrderPreference
     Bottom,
     Top,
     Zero,
-    AlignedToGarmeVanWindows
+    AlignedToGarmeVanWindows,
+    AlwaysOnTop
 }
 
 public static class ZOrderPriority

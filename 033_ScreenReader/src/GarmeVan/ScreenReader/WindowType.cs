@@ -6,6 +6,9 @@ namespace GarmeVan.ScreenReader
         FocusHighlighter,
         CurrentHighlighter,
         TextRangeHighlighter,
+        Dialog,
+        VirtualKeyboard,
+        ScreenReaderNarrator,
     }
 
 }

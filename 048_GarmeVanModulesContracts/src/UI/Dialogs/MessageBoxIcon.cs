@@ -7,6 +7,7 @@ namespace GarmeVan.Modules.Contracts.UI.Dialogs
         Error,
         Question,
         Forbidden,
-        Window
+        Window,
+        Information
     }
 }

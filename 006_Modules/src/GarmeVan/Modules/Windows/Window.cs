@@ -582,7 +582,7 @@ namespace GarmeVan.Modules.Windows
             ZOrderRule zOrderRule = preference == default(ZOrderPreference) ? null :
                             new ZOrderRule()
                             {
-                                ParentWindowHwnd = preference == ZOrderPreference.Background ? HWND.HWND_BOTTOM : HWND.HWND_TOP,
+                                ParentWindowHwnd = preference == ZOrderPreference.Bottom ? HWND.HWND_BOTTOM : HWND.HWND_TOP,
                                 Priority = priority
                             };
             SetZOrderRule(zOrderRule);

@@ -11,6 +11,7 @@ using System.Windows.Forms;
 using Vanara.PInvoke;
 using static Vanara.PInvoke.User32;
 using Rectangle = System.Drawing.Rectangle;
+using Size = System.Drawing.Size;
 
 /// <summary>Contains methods used to restrict windows to site areas.</summary>
 namespace GarmeVan.Modules.Windows
@@ -52,13 +53,13 @@ namespace GarmeVan.Modules.Windows
                 window.Restore();
             }
 
-            if (rule.AreaRestrictionConfig.WindowAreaRestrictMode != WindowAreaRestrictMode.MoveAlwaysToCenter &&
+            if (rule.AreaRestrictionConfig.WindowAreaRestrictMode != WindowAreaRestrictMode.LockToArea &&
                 WindowIsCapturedByAnotherProcess(window))
             {
                 return WindowAreaRestrictionResult.Unknown;
             }
 
-            if (rule.AreaRestrictionConfig.WindowAreaRestrictMode == WindowAreaRestrictMode.MoveAlwaysToCenter)
+            if (rule.AreaRestrictionConfig.WindowAreaRestrictMode == WindowAreaRestrictMode.LockToArea)
             {
                 restoreState.NewWindowRect = areaRect;
             }
@@ -67,6 +68,7 @@ namespace GarmeVan.Modules.Windows
                 return WindowAreaRestrictionResult.NoActionNeeded;
             }
 
+            originalWindowRect = restoreState.OriginalWindowRect;
             return SetWindowSizeAndPos(window, in originalWindowRect, in restoreState.NewWindowRect);
         }
 

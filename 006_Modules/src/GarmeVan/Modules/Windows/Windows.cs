@@ -408,7 +408,7 @@ namespace GarmeVan.Modules.Windows
             {
                 return _shellHandleCache;
             }
-            using (ShellClient client = new ShellClient("garmevanshell", ShellClient.ShellCommand.GetShellHandle))
+            using (ShellClient client = new ShellClient(GarmeVan.Common.Module.MessageServerNames.Shell, ShellClient.ShellCommand.GetShellHandle))
             {
                 if (client.Start(Timeout.Infinite))
                 {
@@ -438,7 +438,7 @@ namespace GarmeVan.Modules.Windows
             {
                 return _bottomWindowHandleCache;
             }
-            using (ShellClient client = new ShellClient("garmevanshell", ShellClient.ShellCommand.GetShellNextHandle))
+            using (ShellClient client = new ShellClient(GarmeVan.Common.Module.MessageServerNames.Shell, ShellClient.ShellCommand.GetShellNextHandle))
             {
                 if (client.Start(Timeout.Infinite))
                 {

@@ -44,7 +44,7 @@ namespace GarmeVan.Modules.Windows.WindowHandler
 		protected override void OnAddRule(WindowAreaRestrictionRule rule)
 		{
 			base.OnAddRule(rule);
-			if (rule.AreaRestrictionConfig.WindowAreaMode != WindowAreaMode.UseGivenArea) return;
+			if (rule.AreaRestrictionConfig.WindowAreaMode != WindowAreaMode.UseAreaName) return;
 			var area = this.areas.Get(rule.AreaRestrictionConfig.AreaName);
 			if (area == null)
 			{
@@ -64,7 +64,7 @@ namespace GarmeVan.Modules.Windows.WindowHandler
 		protected override void OnRemoveRule(WindowAreaRestrictionRule rule)
 		{
 			base.OnRemoveRule(rule);
-			if (rule.AreaRestrictionConfig.WindowAreaMode != WindowAreaMode.UseGivenArea) return;
+			if (rule.AreaRestrictionConfig.WindowAreaMode != WindowAreaMode.UseAreaName) return;
 			var area = this.areas.Get(rule.AreaRestrictionConfig.AreaName);
 			if (area == null) return;
 			if (!areaChangedHandlerAreaUsageCount.TryGetValue(area, out var count)) return;
@@ -89,9 +89,9 @@ namespace GarmeVan.Modules.Windows.WindowHandler
 
 		protected override async Task HandleAsync(IWindow window, WindowAreaRestrictionRule rule)
 		{
-			if (rule.AreaRestrictionConfig.WindowAreaRestrictMode == WindowAreaRestrictMode.None) return;
+			if (rule.AreaRestrictionConfig.WindowAreaRestrictMode == WindowAreaRestrictMode.Ignore) return;
 			if (rule.AreaRestrictionConfig.AllowMinimizing && window.IsMinimized) return;
-			var area = rule.AreaRestrictionConfig.WindowAreaMode == WindowAreaMode.UseGivenArea ? areas.Get(rule.AreaRestrictionConfig.AreaName) : null;
+			var area = rule.AreaRestrictionConfig.WindowAreaMode == WindowAreaMode.UseAreaName ? areas.Get(rule.AreaRestrictionConfig.AreaName) : null;
 			var areaBounds = area?.Bounds ?? rule.AreaRestrictionConfig.RawArea.ScreenRect;
 
 			System.Drawing.Rectangle lastWindowBounds = new System.Drawing.Rectangle();

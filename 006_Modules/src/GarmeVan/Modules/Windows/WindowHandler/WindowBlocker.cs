@@ -48,13 +48,13 @@ namespace GarmeVan.Modules.Windows.WindowHandler
 
         protected override async Task HandleAsync(IWindow window, WindowBlockRule rule)
         {
-            if (rule.BlockConfig.WindowHandlingMode == WindowHandlingMode.Immediately)
+            if (rule.BlockConfig.WindowHandlingMode == WindowHandlingMode.Allow)
             {
                 return;
             }
 
             //We cancel all window enforceing operation when user is still active
-            if (rule.BlockConfig.WindowHandlingMode == WindowHandlingMode.Idle)
+            if (rule.BlockConfig.WindowHandlingMode == WindowHandlingMode.AllowExceptWhenScreensaverIsRunning)
             {
                 if (this.activityTracker.IsUserActive)
                 {
@@ -95,16 +95,16 @@ namespace GarmeVan.Modules.Windows.WindowHandler
                 var result = IntPtr.Zero;
                 switch (blockType)
                 {
-                    case WindowCloseMethod.Kill:
+                    case WindowCloseMethod.TerminateProcess:
                         KillWindowProcess(window, windowInfo);
                         break;
 
-                    case WindowCloseMethod.WM_CLOSE:
+                    case WindowCloseMethod.WindowMessageClose:
                         User32.SendMessageTimeout(window.Hwnd, (uint)User32.WindowMessage.WM_CLOSE, IntPtr.Zero, IntPtr.Zero,
                             User32.SMTO.SMTO_BLOCK | User32.SMTO.SMTO_ABORTIFHUNG | User32.SMTO.SMTO_ERRORONEXIT, 200, ref result);
                         break;
 
-                    case WindowCloseMethod.WM_SYSCOMMAND:
+                    case WindowCloseMethod.WindowMessageCommand:
                         User32.SendMessageTimeout(window.Hwnd,
                             (uint)User32.WindowMessage.WM_COMMAND, new IntPtr(rule.BlockConfig.CommandId),
                             IntPtr.Zero,
@@ -140,11 +140,11 @@ namespace GarmeVan.Modules.Windows.WindowHandler
 
             switch (rule.BlockConfig.WindowCloseMethod)
             {
-                case WindowCloseMethod.Kill:
+                case WindowCloseMethod.TerminateProcess:
                     logger.Warn(string.Format(StringResolver.GetString(-1889649013), rule, info), null, LogType.Normal);
                     break;
 
-                case WindowCloseMethod.WM_SYSCOMMAND:
+                case WindowCloseMethod.WindowMessageCommand:
                     logger.Warn(string.Format(StringResolver.GetString(-1889648944), rule.BlockConfig.CommandId, rule, info), null, LogType.Normal);
                     break;
 

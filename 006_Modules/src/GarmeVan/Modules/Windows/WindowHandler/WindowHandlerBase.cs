@@ -21,10 +21,12 @@ public abstract class WindowHandlerBase<TRule> : IWindowHandler<TRule>, IDisposa
     private bool _enabled;
     private bool _rulesNeedSorting;
     private float _checkAfterCreationDelayInSeconds;
+    private readonly System.Threading.Timer _recheckTimer;
 
     protected WindowHandlerBase(IWindows windows,
                                 WindowHandlerTrigger windowHandlerTrigger = WindowHandlerTrigger.All,
-                                TimeSpan? delayBeforeHandling = null)
+                                TimeSpan? delayBeforeHandling = null,
+                                TimeSpan? recheckInterval = null)
     {
         var name = GetType().Name;
         _dispatcher = SharedDispatchers.GetSharedDispatcher(name, name, false);
@@ -59,6 +61,11 @@ public abstract class WindowHandlerBase<TRule> : IWindowHandler<TRule>, IDisposa
         {
             _windows.TitleChanged += OnWindowTitleChanged;
         }
+
+        if ((windowHandlerTrigger & WindowHandlerTrigger.Interval) == WindowHandlerTrigger.Interval && recheckInterval != null)
+        {
+            _recheckTimer = new System.Threading.Timer(_ => { if (_enabled) AsyncCheckAllWindows(); }, null, recheckInterval.Value, recheckInterval.Value);
+        }
     }
 
     public float CheckAfterCreationDelayInSeconds
@@ -74,6 +81,7 @@ public abstract class WindowHandlerBase<TRule> : IWindowHandler<TRule>, IDisposa
     public virtual void Dispose()
     {
         Enabled = false;
+        _recheckTimer?.Dispose();
 
         _windows.Created -= OnWindowCreated;
         _windows.Showed -= OnWindowShowed;

@@ -12,6 +12,7 @@ namespace GarmeVan.Modules.Windows.WindowHandler
         Application = 4,
         Title = 2,
         Creation = 1,
+        Interval = 64,
         All = -1
     }
 }

@@ -231,7 +231,7 @@ public class AdministrationDialog : GarmeVanWindow, IComponentConnector
     private void SwitchToSiteRemoteRestrictedLogin(object sender, RoutedEventArgs e)
     {
         var vm = _viewModel.CanSwitchToSiteRemoteEntraIdLogin
-            ? _viewModel.EntraIdLogin
+            ? (BaseLoginViewModel)_viewModel.EntraIdLogin
             : _viewModel.SiteRemoteLogin;
         SwitchViewModel(vm);
     }
@@ -450,7 +450,7 @@ public class AdministrationDialog : GarmeVanWindow, IComponentConnector
         var fullPath = Path.GetFullPath(app.Config.WatchdogConfig.Process.FilePath);
         var blockRule = new WindowBlockRule
         {
-            BlockConfig = new WindowBlockConfig { WindowHandlingMode = WindowHandlingMode.None },
+            BlockConfig = new WindowBlockConfig { WindowHandlingMode = WindowHandlingMode.Allow },
             Filter = new WindowFilter { Module = fullPath },
             Priority = long.MaxValue
         };

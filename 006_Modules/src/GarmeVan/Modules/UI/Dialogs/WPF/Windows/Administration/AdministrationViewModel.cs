@@ -35,6 +35,26 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
         private readonly GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.EntraIdLoginViewModel _entraIdLogin;
         private GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.BaseLoginViewModel[] _loginViewModels;
         private GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.BaseLoginViewModel _activeLoginViewModel;
+        public AdministrationViewModel(DryIoc.IContainer container, GarmeVan.Modules.Contracts.Environment.IEnvironment environment,
+            GarmeVan.Modules.Contracts.Localization.ILocalization localization, GarmeVan.Modules.Contracts.Storage.IStorage storage,
+            GarmeVan.Modules.Contracts.Logger.ILogger logger)
+            : base(environment, localization, new GarmeVan.Modules.Contracts.Localization.GetStringOptions())
+        {
+            _container = container;
+            _auditLogger = logger;
+            _cancellationTokenSource = new System.Threading.CancellationTokenSource();
+            _failedLoginStorage = storage.FindOrCreate("AdministrationViewModel.FailedLogins", new Newtonsoft.Json.Linq.JArray(), true);
+            _lastLockoutTimeStorage = storage.FindOrCreate("AdministrationViewModel.LastLockoutTime", 0L, true);
+            _strings = new StringsViewModel(environment, localization, stringOptions);
+            var parameters = Made.Of(parameters: Parameters.Of.Type<AdministrationViewModel>(_ => this).Type<GarmeVan.Modules.Contracts.Localization.GetStringOptions>(_ => stringOptions));
+            _siteRemoteLogin = container.New<SiteRemoteLoginViewModel>(parameters);
+            _garmeVanLogin = container.New<GarmeVanLoginViewModel>(parameters);
+            _localAdminLogin = container.New<LocalAdminLoginViewModel>(parameters);
+            _entraIdLogin = container.New<EntraIdLoginViewModel>(parameters);
+            _loginViewModels = new BaseLoginViewModel[] { _garmeVanLogin, _siteRemoteLogin, _localAdminLogin, _entraIdLogin };
+            _isInitializing = true;
+        }
+
         internal System.Action GetInitializedCallback() {
             var tmp = ((System.Action)(_closeValueActions));
             return tmp;
@@ -258,7 +278,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
                     Rights = await ActiveLoginViewModel.Login(_cancellationTokenSource.Token);
                     if (!Rights.HasAnyRights)
                     {
-                        HandleLoginError(GetString("adminLogin.wrongPwOrLogin"), true, $"The user {{Rights.UserName}} has been denied access - Wrong Password or invalid user.");
+                        HandleLoginError(GetString("adminLogin.wrongPwOrLogin"), true, $"The user {Rights.UserName} has been denied access - Wrong Password or invalid user.");
                     }
                     else
                     {
@@ -575,6 +595,12 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
         
         public class StringsViewModel : GarmeVan.Modules.UI.Dialogs.Base.GarmeVanWindowViewModelBase
         {
+            public StringsViewModel(GarmeVan.Modules.Contracts.Environment.IEnvironment environment, GarmeVan.Modules.Contracts.Localization.ILocalization localization,
+                GarmeVan.Modules.Contracts.Localization.GetStringOptions stringOptions)
+                : base(environment, localization, stringOptions)
+            {
+            }
+
             public string Title
             {
                 get => Translate("windowtitle", default);

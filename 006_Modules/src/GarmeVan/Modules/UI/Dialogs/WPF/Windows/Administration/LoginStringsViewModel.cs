@@ -7,6 +7,11 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
 {
   public class LoginStringsViewModel : GarmeVanWindowViewModelBase
   {
+    public LoginStringsViewModel(IEnvironment environment, ILocalization localization, GetStringOptions stringOptions)
+      : base(environment, localization, stringOptions)
+    {
+    }
+
     public string PlaceholderPassword => this.Translate("<TXT id=\"Window_Login_PlaceholderPassword\"/>");
 
     public string PlaceholderUserName => this.Translate("<TXT id=\"Window_Login_PlaceholderUserName\"/>");
