@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Linq;
 using GarmeVan.Modules.Contracts.Environment;
 using GarmeVan.Modules.Contracts.Localization;
 using GarmeVan.Modules.Contracts.Prerequisites;
@@ -26,6 +27,15 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows
     public class PrerequisitesDialogViewModel : GarmeVanWindowViewModelBase
     {
         private bool _showProgressBar;
+
+        public PrerequisitesDialogViewModel(IEnvironment environment, ILocalization localization, IPrerequisites prerequisites)
+            : base(environment, localization, new GetStringOptions())
+        {
+            Items = new ObservableCollection<PrerequisitesDialogItemViewModel>(prerequisites.All
+                .Where(prerequisite => !prerequisite.IsFullfilled)
+                .Select(prerequisite => new PrerequisitesDialogItemViewModel(environment, localization, stringOptions,
+                    prerequisite.TitleStringId, prerequisite.FailureDescriptionStringId)));
+        }
 
         public bool ShowProgressBar
         {

@@ -25,7 +25,7 @@ using Vanara.PInvoke;
 
 namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration;
 
-public class AdministrationDialog : GarmeVanWindow, IComponentConnector
+public partial class AdministrationDialog : GarmeVanWindow, IComponentConnector
 {
     private readonly Contracts.Applications.IApplications _applications;
     private readonly Contracts.Debug.IDebug _debug;
@@ -41,11 +41,6 @@ public class AdministrationDialog : GarmeVanWindow, IComponentConnector
     private bool _passwordUserInput;
     private IInputElement _prevFocusedElement;
     private bool _prevIsEnabled, _prevIsExpanded;
-    internal TextBox siteRemoteUserName;
-    internal PasswordBox siteRemotePassword;
-    internal TextBox localAdminUserName;
-    internal PasswordBox localAdminPassword;
-    internal PasswordBox garmeVanPassword;
 
     public AdministrationDialog(global::DryIoc.IContainer container,
         IVirtualKeyboard virtualKeyboard, IRuntime runtime, Contracts.Maintenance.IMaintenance maintenance,
@@ -524,206 +519,48 @@ public class AdministrationDialog : GarmeVanWindow, IComponentConnector
         });
     }
 
-    private bool _isLoaded;
-
-    [System.Diagnostics.DebuggerNonUserCode()]
-    [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    public void InitializeComponent()
+    private void Window_OnMouseMove(object sender, MouseEventArgs e)
     {
-        if (_isLoaded)
-        {
-            return;
-        }
-
-        _isLoaded = true;
-        var resourceLocater =
-            new System.Uri("/GarmeVan.Modules.Core;component/ui/dialogs/administration/administrationdialog.xaml",
-                System.UriKind.Relative);
-
-        System.Windows.Application.LoadComponent(this, resourceLocater);
+        ResetTimer();
     }
 
-    [System.Diagnostics.DebuggerNonUserCode()]
-    [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-    void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
+    private void Window_OnKeyUp(object sender, KeyEventArgs args)
     {
-        switch (connectionId)
+        _viewModel.IsCapsLockActive = _virtualKeyboard.IsCapsLock;
+
+        ResetTimer();
+
+        if (args.Key == Key.Escape)
         {
-            case 1:
-                ((GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.AdministrationDialog)(target))
-                    .IsVisibleChanged +=
-                    new System.Windows.DependencyPropertyChangedEventHandler(
-                        this.Window_OnIsVisibleChanged);
-                ((GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.AdministrationDialog)(target))
-                    .MouseMove += new System.Windows.Input.MouseEventHandler(
-                    (_, _) => ResetTimer());
-                ((GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.AdministrationDialog)(target))
-                    .MouseLeftButtonDown +=
-                    new System.Windows.Input.MouseButtonEventHandler(
-                        this.Grid_OnMouseLeftButtonDown);
-                ((GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.AdministrationDialog)(target))
-                    .GotFocus += new System.Windows.RoutedEventHandler(this.BtnCapsLock_OnClick);
-                ((GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.AdministrationDialog)(target))
-                    .KeyUp += new System.Windows.Input.KeyEventHandler(
-                    (_, args) =>
-                    {
-                        _viewModel.IsCapsLockActive = _virtualKeyboard.IsCapsLock;
-
-                        ResetTimer();
-
-                        if (args.Key == Key.Escape)
-                        {
-                            Close();
-                        }
-                    });
-                break;
-
-            case 2:
-                ((System.Windows.Controls.Grid)(target)).IsEnabledChanged +=
-                    new System.Windows.DependencyPropertyChangedEventHandler(
-                        this.Grid_OnIsEnabledChanged);
-                break;
-            case 3:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler(this.Button_OnClick);
-                break;
-            case 4:
-                this.siteRemoteUserName = ((System.Windows.Controls.TextBox)(target));
-                break;
-            case 5:
-                this.siteRemotePassword = ((System.Windows.Controls.PasswordBox)(target));
-                this.siteRemotePassword.PasswordChanged +=
-                    new System.Windows.RoutedEventHandler(this.PasswordBox_OnPasswordChanged);
-                break;
-            case 6:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler(
-                        this.SwitchToGarmeVanLogin);
-                break;
-            case 7:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler(
-                        this.SwitchToGarmeVanLogin);
-                break;
-            case 8:
-                this.localAdminUserName = ((System.Windows.Controls.TextBox)(target));
-                break;
-            case 9:
-                this.localAdminPassword = ((System.Windows.Controls.PasswordBox)(target));
-                this.localAdminPassword.PasswordChanged +=
-                    new System.Windows.RoutedEventHandler(this.PasswordBox_OnPasswordChanged);
-                break;
-            case 10:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler(
-                        this.SwitchToSiteRemoteRestrictedLogin);
-                break;
-            case 11:
-                this.garmeVanPassword = ((System.Windows.Controls.PasswordBox)(target));
-                this.garmeVanPassword.PasswordChanged +=
-                    new System.Windows.RoutedEventHandler(this.PasswordBox_OnPasswordChanged);
-                break;
-            case 12:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler(
-                        this.SwitchToSiteRemoteRestrictedLogin);
-                break;
-            case 13:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler(
-                        this.SwitchToLocalAdminLogin);
-                break;
-            case 14:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler(this.BtnExitGarmeVan_OnClick);
-                break;
-            case 15:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler((_, _) =>
-                    {
-                        _viewModel.LogAudit("BtnExitGarmeVan clicked", null);
-
-                        _runtime.Exit(new ExitSettings
-                        {
-                            Reason = "Close", Target = ExitTarget.Desktop, Type = ExitType.Normal,
-                            RemoveAutoStart = true
-                        });
-
-                        DisableManagement();
-                    });
-                break;
-            case 16:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler((_, _) =>
-                    {
-                        _viewModel.LogAudit("BtnLogoff clicked", null);
-
-                        _runtime.LogoffUser(false, "Logoff");
-
-                        DisableManagement();
-                    });
-                break;
-            case 17:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler((_, _) =>
-                    {
-                        _viewModel.LogAudit("BtnLogonGarmeVan clicked", null);
-
-                        _runtime.LogoffUser(true, "Log on as GarmeVan");
-
-                        DisableManagement();
-                    });
-                break;
-            case 18:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler(this.BtnShutdown_OnClick);
-                break;
-            case 19:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler((_, _) =>
-                    {
-                        _viewModel.LogAudit("BtnReboot clicked", null);
-
-                        _maintenance.RebootMachine();
-
-                        DisableManagement();
-                    });
-                break;
-            case 20:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler(
-                        this.BtnToggleAppDebug_OnClick);
-                break;
-            case 21:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler(
-                        this.BtnShowTaskManager_OnClick);
-                break;
-            case 22:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler(
-                        this.BtnShowWindowsSettings_OnClick);
-                break;
-            case 23:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler(
-                        this.BtnShowDateTimeSettings_OnClick);
-                break;
-            case 24:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler(
-                        this.BtnShowFirewallSettings_OnClick);
-                break;
-            case 25:
-                ((GarmeVan.WPF.Controls.GarmeVanButton)(target)).Click +=
-                    new System.Windows.RoutedEventHandler(
-                        this.BtnShowApplicationConfigurator_OnClick);
-                break;
-            default:
-                _isLoaded = true;
-                break;
+            Close();
         }
+    }
+
+    private void BtnLogoff_OnClick(object sender, RoutedEventArgs e)
+    {
+        _viewModel.LogAudit("BtnLogoff clicked", null);
+
+        _runtime.LogoffUser(false, "Logoff");
+
+        DisableManagement();
+    }
+
+    private void BtnLogonGarmeVan_OnClick(object sender, RoutedEventArgs e)
+    {
+        _viewModel.LogAudit("BtnLogonGarmeVan clicked", null);
+
+        _runtime.LogoffUser(true, "Log on as GarmeVan");
+
+        DisableManagement();
+    }
+
+    private void BtnReboot_OnClick(object sender, RoutedEventArgs e)
+    {
+        _viewModel.LogAudit("BtnReboot clicked", null);
+
+        _maintenance.RebootMachine();
+
+        DisableManagement();
     }
 
     private void RestoreFocus()
