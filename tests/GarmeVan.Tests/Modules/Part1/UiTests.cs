@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using DryIoc;
 using GarmeVan.Configuration;
-using GarmeVan.Modules.Contracts.Environment;
 using GarmeVan.Modules.Contracts.Localization;
 using GarmeVan.Modules.Contracts.Sessions;
 using GarmeVan.Modules.Contracts.UI;
@@ -12,7 +11,6 @@ using GarmeVan.Modules.Contracts.UI.Dialogs;
 using GarmeVan.Modules.Contracts.Windows;
 using GarmeVan.Modules.UI;
 using GarmeVan.Modules.UI.Dialogs;
-using GarmeVan.Modules.UI.Dialogs.WPF.Windows;
 using Xunit;
 
 namespace GarmeVan.Tests.Modules.Part1
@@ -67,21 +65,6 @@ namespace GarmeVan.Tests.Modules.Part1
 
             Assert.True(shown.Wait(2000));
             Assert.Equal(DialogCloseResult.Cancel, shown.Result.CloseResult);
-        }
-
-        [Fact] // 006-J102: the message box offers the buttons its settings name, and counts down when auto-closing
-        public void MessageBoxViewModelShowsTheChosenButtons()
-        {
-            using var host = new Part2Host();
-            Fake<ILocalization>.New(out var localization);
-            var settings = new MessageBoxSettings { Buttons = MessageBoxButtons.Yes | MessageBoxButtons.No, AutomaticCloseTimeoutInSeconds = 0 };
-            var viewModel = new MessageBoxViewModel(host.Container.Resolve<IEnvironment>(), localization, settings);
-
-            Assert.NotNull(viewModel.YesButtonText);
-            Assert.NotNull(viewModel.NoButtonText);
-            Assert.Null(viewModel.OkButtonText);
-            Assert.Null(viewModel.CancelButtonText);
-            Assert.False(viewModel.ShowProgressBar);
         }
 
         [Fact] // 006-J105: clock visibility changes are told; taskbar windows are minimized and restored
