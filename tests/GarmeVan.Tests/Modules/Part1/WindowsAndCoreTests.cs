@@ -1,5 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+using GarmeVan.Configuration;
+using GarmeVan.Modules.Contracts.ActivityTracker;
+using GarmeVan.Modules.Windows.WindowHandler;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -11,17 +16,18 @@ using GarmeVan.Modules.Windows.NotificationIcons;
 using Newtonsoft.Json.Linq;
 using Vanara.PInvoke;
 using Xunit;
+using Rectangle = System.Drawing.Rectangle;
 
 namespace GarmeVan.Tests.Modules.Part1
 {
     public class WindowsAndCoreTests
     {
-        private static Rectangle Restrict(Rectangle window, Rectangle area)
+        private static System.Drawing.Rectangle Restrict(System.Drawing.Rectangle window, System.Drawing.Rectangle area)
         {
             var method = typeof(WindowRestrictor).GetMethod("RestrictResizeWindowRect", BindingFlags.NonPublic | BindingFlags.Static);
             var args = new object[] { window, area };
             method.Invoke(null, args);
-            return (Rectangle)args[0];
+            return (System.Drawing.Rectangle)args[0];
         }
 
         [Fact] // 006-J114: a window is shrunk to its area and moved into it; one outside is centred
@@ -33,6 +39,30 @@ namespace GarmeVan.Tests.Modules.Part1
             Assert.Equal(new Rectangle(400, 350, 200, 100), Restrict(new Rectangle(5000, 5000, 200, 100), area));
         }
 
+        [Fact] // 006-J113: a new window matching a deny rule has its process killed and is reported blocked
+        public void BlockedWindowsProcessIsKilled()
+        {
+            using var host = new Part2Host();
+            using var process = Process.Start(new ProcessStartInfo("sleep", "30") { UseShellExecute = false });
+            var window = Fake<IWindow>.New(out var windowProxy).Answer("get_Title", "forbidden page").Answer("get_MainProcess", process);
+            var windows = Fake<IWindows>.New(out var windowsProxy);
+            Fake<IActivityTracker>.New(out var tracker);
+            using var blocker = new WindowBlocker(windowsProxy, host.Logger, tracker) { Enabled = true };
+            var blocked = new List<string>();
+            blocker.Blocked += (title, windowClass, handle) => blocked.Add(title);
+            var rule = new WindowBlockRule { Filter = new WindowFilter { Title = "forbidden*" } };
+            rule.BlockConfig.WindowHandlingMode = WindowHandlingMode.Deny;
+            rule.BlockConfig.WindowCloseMethod = WindowCloseMethod.TerminateProcess;
+            blocker.AddRule(rule);
+
+            windows.Raise("Created", windowProxy);
+            Assert.True(process.WaitForExit(5000));
+            window.Raise("Destroyed", windowProxy);
+            for (var i = 0; i < 100 && blocked.Count == 0; i++) Thread.Sleep(20);
+
+            Assert.Equal(new[] { "forbidden page" }, blocked);
+        }
+
         private static NotifyIconData2 TrayData(uint id, string tip, Shell32.NIF flags, Shell32.NIS state = 0) =>
             new NotifyIconData2 { hwnd = 0x1234, uID = id, szTip = tip, uFlags = flags, dwState = state, dwStateMask = state };
 
@@ -40,7 +70,7 @@ namespace GarmeVan.Tests.Modules.Part1
         public void TrayIconFollowsTheShellsUpdates()
         {
             Fake<IWindows>.New(out var windows);
-            var icon = new NotificationIcon(TrayData(1, "first", Shell32.NIF.NIF_TIP), new GarmeVan.Configuration.NotificationIconFilter[0], windows);
+            var icon = new NotificationIcon(TrayData(1, "first", Shell32.NIF.NIF_TIP), new NotificationIconFilter[0], windows);
             var told = new List<object>();
             icon.TooltipChanged += (sender, tip) => told.Add(tip);
             icon.IsVisibleChanged += (sender, visible) => told.Add(visible);

@@ -98,8 +98,7 @@ namespace GarmeVan.Modules.Windows.NotificationIcons
     {
       if ((_data.State & _data.StateMask & NIS.NIS_HIDDEN) == NIS.NIS_HIDDEN) return false;
       if (_filters.Length == 0) return true;
-      return _filters.Any(filter => (filter.TooltipScanner?.IsMatch(Tooltip ?? string.Empty) ?? true)
-                                    && (filter.WindowFilter == null || (_window?.IsMatchingFilter(filter.WindowFilter) ?? false)));
+      return _filters.Any(filter => filter.IsMatching(this, ChildWindowEnumerator.Instance));
     }
 
     private static string ToDataUri(IntPtr icon)
