@@ -140,7 +140,7 @@ internal sealed class BrowserForm : Form
 	{
 		if (!string.IsNullOrEmpty(value) && value.StartsWith("encrypted.microsoft_edge."))
 		{
-			return cryptography.DecryptString(value.Substring(27));
+			return cryptography.DecryptString(value.Substring(25));
 		}
 		return value;
 	}

@@ -107,7 +107,7 @@ internal sealed class StartpageVariableHandler : DictionaryVariableHandler
 			Uri uri;
 			if (Uri.TryCreate(GetContentService().State?.Startpage, UriKind.Absolute, out uri))
 			{
-				instanceName = uri.LocalPath.Substring(uri.LocalPath.IndexOf("/GarmeVan", StringComparison.InvariantCultureIgnoreCase) + 11);
+				instanceName = uri.LocalPath.Substring(uri.LocalPath.IndexOf("/GarmeVan", StringComparison.InvariantCultureIgnoreCase) + 10);
 				serverUrl = uri.GetLeftPart(UriPartial.Authority);
 				return;
 			}

@@ -99,7 +99,7 @@ namespace GarmeVan.Common
                     // identification parameters
                     var com = new SerialPort
                     {
-                        PortName = $@"\\.\COM{port}",
+                        PortName = $@"COM{port}",
                         BaudRate = config.BaudRate,
                         Parity = config.Parity,
                         DataBits = config.DataBits,

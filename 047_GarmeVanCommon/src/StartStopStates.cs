@@ -2,13 +2,13 @@ namespace GarmeVan.Common
 {
     public enum StartStopStates
     {
-        None,
+        Stopped,
         Starting,
         Started,
-        Ready,
         Stopping,
-        Stopped,
-        Error
+        Error,
+        None,
+        Ready
     }
 
     public enum LockType

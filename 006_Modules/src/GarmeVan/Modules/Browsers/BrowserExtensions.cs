@@ -3,6 +3,7 @@ using GarmeVan.Modules.Contracts.Browsers;
 using GarmeVan.Modules.Contracts.Environment;
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace GarmeVan.Modules.Browsers
 {
@@ -43,6 +44,16 @@ namespace GarmeVan.Modules.Browsers
                 RemoveExtension(extension);
                 extensions.Add(extension);
             }
+        }
+
+        public void AddSystemExtensions()
+        {
+            string directory = Path.Combine(environment.GetWellKnownVariable(WellKnownEnvironmentVariables.InstallationDirectory).ToString(), "Extensions");
+            if (!Directory.Exists(directory))
+                return;
+
+            foreach (string extensionDirectory in Directory.GetDirectories(directory))
+                AddExtension(new BrowserExtension { Directory = extensionDirectory });
         }
 
         public void RemoveExtension(BrowserExtension extension)

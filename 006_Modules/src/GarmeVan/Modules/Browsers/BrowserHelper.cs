@@ -103,7 +103,7 @@ public class BrowserHelper : IBrowserHelper
     }
 
     // Expand variables after creating URL because otherwise we might encode variable parts
-    var expandedUrl = "file:///" + uri.AbsolutePath.TrimStart('/') + uri.Fragment + "{username}ยง";
+    var expandedUrl = "file:///" + uri.AbsolutePath.TrimStart('/') + uri.Fragment;
     expandedUrl = this.environment.Expand(expandedUrl);
     if (!string.IsNullOrEmpty(uri.Query))
     {

@@ -87,7 +87,7 @@ namespace GarmeVan.Modules.Browsers
             }
 
             var result = await request.Task;
-            if (result == CertificateDecision.SkipCertificateError)
+            if (result == CertificateDecision.SkipCertificateError || result == CertificateDecision.Allowed)
             {
                 return null;
             }

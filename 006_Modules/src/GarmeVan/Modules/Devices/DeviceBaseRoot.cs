@@ -29,7 +29,7 @@ namespace GarmeVan.Modules.Devices
 			{
 				this.Logger.Verbose("Device \"" + this.Name + "\" of type " + this.Type + " is stopping", null, LogType.Devices, null);
 			}
-			else if (startStopStates == StartStopStates.Ready)
+			else if (startStopStates == StartStopStates.Started)
 			{
 				this.Logger.Debug("Device \"" + this.Name + "\" of type " + this.Type + " is ready", null, LogType.Devices, null);
 			}
@@ -41,7 +41,7 @@ namespace GarmeVan.Modules.Devices
 			{
 				this.Logger.Debug("Device \"" + this.Name + "\" of type " + this.Type + " is stopped", null, LogType.Devices, null);
 			}
-			this.readyTaskHandler.IsReady = (obj == StartStopStates.Ready);
+			this.readyTaskHandler.IsReady = (obj == StartStopStates.Started);
 			DeviceStateEventHandler deviceStateEventHandler = this.StateChanged;
 			if (deviceStateEventHandler == null)
 			{
@@ -85,8 +85,8 @@ namespace GarmeVan.Modules.Devices
 				return DeviceState.Stopping;
 			case StartStopStates.Starting:
 				return DeviceState.Starting;
-			case StartStopStates.Ready:
-				return DeviceState.Ready;
+			case StartStopStates.Started:
+				return DeviceState.Started;
 			case StartStopStates.Error:
 				return DeviceState.Error;
 			default:

@@ -16,7 +16,7 @@ namespace GarmeVan.Modules.Devices
 			MessageHub = messageHubs.Create($"deviceMessageHub{_deviceMessageHubId.Next}");
 		}
 
-		private static readonly IdIntValue _deviceMessageHubId = new IdIntValue(0);
+		private static readonly GarmeVan.Common.IdIntValue _deviceMessageHubId = new GarmeVan.Common.IdIntValue(0);
 
 		[RPC(cacheType: CacheType.None)]
 		public IMessageHub MessageHub { get; private set; }

@@ -49,7 +49,7 @@ namespace GarmeVan.Modules.Devices
         }
         private void this_KeyboardDataReceived(InputKeyboardData data)
         {
-            var isDown = 0 == (data.Flags & InputKeyboardData.KeyboardFlags.KeyBreak);
+            var isDown = 0 == (data.Flags & InputKeyboardData.KeyboardFlags.Up);
             var virtualKey = data.AdjustedVirtualKey;
 
             var isShift = NativeWin32.NativeMethods.IsKeyPressed((int)GarmeVan.Common.VirtualKey.LeftShift) || NativeWin32.NativeMethods.IsKeyPressed((int)GarmeVan.Common.VirtualKey.RightShift);

@@ -87,7 +87,7 @@ namespace GarmeVan.Modules.Devices
 								continue;
 
 							string description = (string)keyboard.GetPropertyValue(StringResolver.GetString(-1889619401)) ?? string.Empty;
-							if (DeviceHelper.TryExtractVendorAndProductId(deviceId, ref vendorId, ref productId))
+							if (DeviceHelper.TryExtractVendorAndProductId(deviceId, out vendorId, out productId))
 								keyboards.Add(new KeyboardDeviceIdentificator(description, vendorId, productId));
 						}
 					}
@@ -241,7 +241,7 @@ namespace GarmeVan.Modules.Devices
 
 			logger.Debug(StringResolver.GetString(-1889619274) + device.Name + StringResolver.GetString(-1889619029) + device.Type + StringResolver.GetString(-1889618973));
 			Task startTask = device.Start();
-			if (device.DeviceRegistrationData.StartMode != DeviceStartMode.Synchronous)
+			if (device.DeviceRegistrationData.StartMode != DeviceStartMode.AutomaticAndFailOnError)
 				return Task.CompletedTask;
 
 			return startTask;
@@ -295,11 +295,11 @@ namespace GarmeVan.Modules.Devices
 				case SensorLogLevel.None:
 					return;
 
-				case SensorLogLevel.Basic:
+				case SensorLogLevel.DataGenerated:
 					logger.Verbose(StringResolver.GetString(-1889619274) + ((IDevice)sensor).Name + StringResolver.GetString(-1889619029) + ((IDevice)sensor).Type + StringResolver.GetString(-1889619840));
 					return;
 
-				case SensorLogLevel.Detailed:
+				case SensorLogLevel.DataGeneratedDetails:
 					string text = StringResolver.GetString(-1889607843);
 					if (data != null)
 					{

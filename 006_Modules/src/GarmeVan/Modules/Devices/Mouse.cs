@@ -235,7 +235,7 @@ namespace GarmeVan.Modules.Devices
                     type = MouseInputType.VerticalWheel;
                     wheelTicks = (float)(short)(data.ButtonData) / 120;
                     break;
-                case InputMouseData.MouseButtonFlags.MouseHoriontalWheel:
+                case InputMouseData.MouseButtonFlags.MouseHorizontalWheel:
                     type = MouseInputType.HorizontalWheel;
                     wheelTicks = (float)(short)(data.ButtonData) / 120;
                     break;
@@ -284,6 +284,7 @@ namespace GarmeVan.Modules.Devices
                     {
                         X = position.X,
                         Y = position.Y,
+                        Type = type,
                         IsHorizontalWheel = true,
                         WheelTicks = wheelTicks,
                     };
@@ -293,6 +294,7 @@ namespace GarmeVan.Modules.Devices
                     {
                         X = position.X,
                         Y = position.Y,
+                        Type = type,
                         IsHorizontalWheel = false,
                         WheelTicks = wheelTicks
                     };

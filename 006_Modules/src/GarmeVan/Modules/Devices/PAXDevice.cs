@@ -8,7 +8,6 @@ using JsonRPC;
 
 using MPos.ConnectionLayer;
 using GarmeVan.Common;
-using GarmeVan.Common.IO;
 using GarmeVan.Modules.Contracts.Devices;
 
 using System;
@@ -30,6 +29,8 @@ namespace GarmeVan.Modules.Devices
 	[RPCIncludeEnumInJavaScriptProxy(typeof(DeviceIdentifier))]
 	public class PAXDevice : DeviceAsyncBase<PAXDeviceConfig>, IPAXDevice, IRPCMethodCallSynchronizationContextProvider
 	{
+		public const string PAX = nameof(PAX);
+
 		public SynchronizationContext SynchronizationContext => m_dispatcher.SynchronizationContext;
 
 		private readonly NamedDispatcher m_dispatcher;

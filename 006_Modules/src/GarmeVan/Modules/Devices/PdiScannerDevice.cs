@@ -165,7 +165,7 @@ namespace GarmeVan.Modules.Devices
 		/// <returns>true on success</returns>
 		public bool EjectFrontAsync(bool force = false)
 		{
-			return this.EjectAsync(force ? pd_eject_directions.PD_EJECT_DIRECTION_QUICK_FRONT : pd_eject_directions.PD_EJECT_DIRECTION_FRONT);
+			return this.EjectAsync(force ? pd_eject_directions.PD_EJECT_DIRECTION_FORCE_FRONT : pd_eject_directions.PD_EJECT_DIRECTION_FRONT);
 		}
 
 		/// <summary>
@@ -174,7 +174,7 @@ namespace GarmeVan.Modules.Devices
 		/// <returns>true on success</returns>
 		public bool EjectBackAsync(bool force = false)
 		{
-			return this.EjectAsync(force ? pd_eject_directions.PD_EJECT_DIRECTION_QUICK_BACK : pd_eject_directions.PD_EJECT_DIRECTION_BACK);
+			return this.EjectAsync(force ? pd_eject_directions.PD_EJECT_DIRECTION_FORCE_BACK : pd_eject_directions.PD_EJECT_DIRECTION_BACK);
 		}
 
 		/// <summary>

@@ -1,3 +1,4 @@
+using DryIoc;
 using GarmeVan.Modules.Contracts.Devices;
 
 namespace GarmeVan.Modules.Devices;
@@ -8,6 +9,8 @@ namespace GarmeVan.Modules.Devices;
 public abstract class SensorBase<TDeviceConfig, TSensorData> : DeviceBase<TDeviceConfig>, ISensor<TSensorData>
   where TDeviceConfig : ISensorConfig, new()
 {
+  protected SensorBase(DeviceRegistrationData registrationData, IContainer container) : base(registrationData, container) { }
+
   /// <inheritdoc />
   public ISensorConfig SensorConfig => DeviceConfig;
 
@@ -79,6 +82,14 @@ public abstract class SensorBase<TDeviceConfig, TSensorData> : DeviceBase<TDevic
     base.TriggerResetStoredDeviceData();
     LastData = default;
   }
+}
+
+/// <summary>
+/// Sensor base class with the plain <see cref="SensorConfig" />.
+/// </summary>
+public abstract class SensorBase<TSensorData> : SensorBase<SensorConfig, TSensorData>
+{
+  protected SensorBase(DeviceRegistrationData registrationData, IContainer container) : base(registrationData, container) { }
 }
 
 /// <inheritdoc />

@@ -401,7 +401,7 @@ public class SerialPortConfig : HardwareSensorConfig
   public bool ManualRead;
 
   /// <inheritdoc cref="System.IO.Ports.SerialPort.NewLine" />
-  public string NewLine = @"\r\n";
+  public string NewLine = "\r\n";
 
   /// <inheritdoc cref="System.IO.Ports.SerialPort.Parity" />
   public Parity Parity;
