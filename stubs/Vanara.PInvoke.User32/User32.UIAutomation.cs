@@ -39,7 +39,7 @@ namespace Vanara.PInvoke
             public uint scanCode;
             public uint flags;
             public uint time;
-            public UIntPtr dwExtraInfo;
+            public IntPtr dwExtraInfo;
         }
 
         [StructLayout(LayoutKind.Sequential)]
@@ -55,6 +55,7 @@ namespace Vanara.PInvoke
         public enum MAPVK : uint
         {
             MAPVK_VK_TO_VSC = 0,
+            MAPVK_VK_TO_CHAR = 2,
         }
 
         [Flags]

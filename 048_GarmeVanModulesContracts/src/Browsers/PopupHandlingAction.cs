@@ -8,5 +8,6 @@ namespace GarmeVan.Modules.Contracts.Browsers
     NavigateInActiveTab,
     NewTab,
     NewWindow,
+    OpenInExternalBrowser,
   }
 }

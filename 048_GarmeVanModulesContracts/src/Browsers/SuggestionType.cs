@@ -6,6 +6,7 @@ namespace GarmeVan.Modules.Contracts.Browsers
   {
     Unknown,
     Navigation,
-    Query
+    Query,
+    Url
   }
 }

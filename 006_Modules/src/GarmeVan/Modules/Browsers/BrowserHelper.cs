@@ -219,7 +219,7 @@ public class BrowserHelper : IBrowserHelper
       return string.Empty;
     }
 
-    if (pageErrorData.ResourceType == ErrorPageUriType.None)
+    if (pageErrorData.ResourceType == ErrorPageUriType.Unknown)
     {
       return string.Empty;
     }
@@ -286,7 +286,7 @@ public class BrowserHelper : IBrowserHelper
     string ua;
     switch (cfg.ModificationType)
     {
-      case UserAgentModificationType.Append:
+      case UserAgentModificationType.AppendGarmeVan:
         ua = $"%{browserVersionEnvironmentKey}% %GarmeVan-Browser%";
         break;
 
@@ -295,7 +295,7 @@ public class BrowserHelper : IBrowserHelper
         break;
 
       default:
-      case UserAgentModificationType.NoUserAgentChange:
+      case UserAgentModificationType.Default:
         ua = $"%{browserVersionEnvironmentKey}%";
         break;
     }

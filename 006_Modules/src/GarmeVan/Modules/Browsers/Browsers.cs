@@ -179,12 +179,12 @@ namespace GarmeVan.Modules.Browsers
                     return CreateUiBrowser(fixedNewBrowserSettings)?.ActiveTab;
                 }
 
-                PopupHandlingAction popupHandlingAction = CanCreateTab() ? target.GetPopupHandlingAction(true) : PopupHandlingAction.DoNothing;
+                PopupHandlingAction popupHandlingAction = CanCreateTab() ? target.GetPopupHandlingAction(true) : PopupHandlingAction.NavigateInActiveTab;
                 switch (popupHandlingAction)
                 {
-                    case PopupHandlingAction.OpenNewTab:
+                    case PopupHandlingAction.NewTab:
                         return target.CreateTabForUrl(url);
-                    case PopupHandlingAction.OpenPopup:
+                    case PopupHandlingAction.NewWindow:
                         UiBrowserSettings fixedNewBrowserSettings = newBrowserSettings == null ? CreateFloatingUiBrowserSettings(target) : BrowserHelperService.GenerateSettingsForNewBrowser(null, newBrowserSettings);
                         fixedNewBrowserSettings.InitialUrl = url;
                         return CreateUiBrowser(fixedNewBrowserSettings)?.ActiveTab;

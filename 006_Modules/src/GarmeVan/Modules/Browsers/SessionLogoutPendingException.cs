@@ -11,6 +11,10 @@ namespace GarmeVan.Modules.Browsers
 
     public partial class SessionLogoutPendingException : Exception
     {
+        public SessionLogoutPendingException(string message) : base(message)
+        {
+        }
+
         #region Methods
 
         public static SessionLogoutPendingException FromSession(ISession session)

@@ -103,7 +103,7 @@ namespace GarmeVan.Modules.Browsers
                 case "NAV_SUGGEST_SITE":
                     return SuggestionType.Url;
                 default:
-                    return SuggestionType.Other;
+                    return SuggestionType.Unknown;
             }
         }
 

@@ -83,14 +83,14 @@ namespace GarmeVan.Modules.Browsers
 
                 switch (smartUrlGuessStrategy)
                 {
-                    case SmartUrlGuessStrategy.TryAll:
+                    case SmartUrlGuessStrategy.Parallel:
                         return await FirstResponseAsync(new[]
                         {
                             RespondsAsync(rulesToCheck[0], uri),
                             RespondsAsync(rulesToCheck[1], uri),
                             RespondsAsync(rulesToCheck[2], uri)
                         }).ConfigureAwait(false);
-                    case SmartUrlGuessStrategy.FirstRespondingUrl:
+                    case SmartUrlGuessStrategy.Serial:
 
                         for (var i = 0; i < rulesToCheck.Length; i++)
                         {

@@ -97,7 +97,7 @@ namespace GarmeVan.Modules.Devices
             {
                 return;
             }
-            sharedDispatcher.InvokeAsync(() => DispatchKeys(), callerMemberName: nameof(InputTimer_Elapsed));
+            sharedDispatcher.InvokeAsync(() => DispatchKeys(), memberName: nameof(InputTimer_Elapsed));
         }
 
         private bool IsEmulatedKeystrokeDetected(in uint dwExtraInfo)
@@ -107,7 +107,7 @@ namespace GarmeVan.Modules.Devices
 
         private void OnKeyDown(in User32.KBDLLHOOKSTRUCT data)
         {
-            VirtualKey key = data.vkCode;
+            VirtualKey key = (VirtualKey)data.vkCode;
             uint scanCode = data.scanCode;
 
             switch (key)
@@ -151,7 +151,7 @@ namespace GarmeVan.Modules.Devices
             int charCount;
             string unicode = ToUnicode(key, scanCode, out charCount);
             var emulatedKey = new EmulatedKey((byte)key, scanCode, unicode);
-            sharedDispatcher?.InvokeAsync(() => OnKeyDown(emulatedKey), callerMemberName: nameof(OnKeyDown));
+            sharedDispatcher?.InvokeAsync(() => OnKeyDown(emulatedKey), memberName: nameof(OnKeyDown));
         }
 
         private string ToUnicode(VirtualKey key, uint scanCode, out int charCount)
@@ -169,7 +169,7 @@ namespace GarmeVan.Modules.Devices
 
         private void OnKeyUp(in User32.KBDLLHOOKSTRUCT data)
         {
-            VirtualKey key = data.vkCode;
+            VirtualKey key = (VirtualKey)data.vkCode;
             switch (key)
             {
                 case VirtualKey.VK_CAPITAL:
@@ -218,7 +218,7 @@ namespace GarmeVan.Modules.Devices
             {
                 if ((short)emulatedKey.KeyCode == 13)
                 {
-                    emulatedKey.Text = emulatedKey.Text is null ? Environment.NewLine : emulatedKey.Text + Environment.NewLine;
+                    emulatedKey.Text = emulatedKey.Text is null ? System.Environment.NewLine : emulatedKey.Text + System.Environment.NewLine;
                 }
 
                 keys.Add(emulatedKey);

@@ -1,4 +1,5 @@
 using System.Media;
+using DryIoc;
 using JsonRPC;
 using GarmeVan.Modules.Contracts.Devices;
 
@@ -11,6 +12,10 @@ namespace GarmeVan.Modules.Devices
     [Device("SoundCard")]
     public class SoundCard : DeviceBase
     {
+        public SoundCard(DeviceRegistrationData registrationData, IContainer container) : base(registrationData, container)
+        {
+        }
+
         protected override void OnStart()
         {
         }

@@ -229,7 +229,7 @@ namespace GarmeVan.Modules.Browsers.Edge
                         _profiles.Clear();
                     }
                 }
-            }, nameof(ReleaseAllProfiles), SharedWindowDispatcher.SharedDispatcherName);
+            }, nameof(ReleaseAllProfiles), SharedWindowDispatcher.IntendedUsage);
         }
 
         public void Dispose()
