@@ -16,7 +16,19 @@ internal abstract class PrintJobBase
 
 	protected abstract void ConfigureAndPrint();
 
-	protected abstract void OnPrintCompleted();
+	protected virtual void OnPrintCompleted()
+	{
+		ReleaseResources();
+		OnDispose();
+	}
+
+	protected virtual void ReleaseResources()
+	{
+	}
+
+	protected virtual void OnDispose()
+	{
+	}
 
 	public PrintJobBase(ILogger logger, SDP.IPrinter printer, SDP.PrintJobSettings printSettings, bool printSynchronously = false)
 	{
@@ -50,7 +62,7 @@ internal abstract class PrintJobBase
 				printDocument.DocumentName = printSettings.Name;
 				int num = 1;
 				int val = int.MaxValue;
-				if (printSettings.RangeType == SUD.PrintRangeType.Pages)
+				if (printSettings.RangeType == SUD.PrintRangeType.Ranges)
 				{
 					num = printSettings.PageRanges[0].From;
 					val = printSettings.PageRanges[0].To;
@@ -85,10 +97,10 @@ internal abstract class PrintJobBase
 				case SUD.PrintRangeType.CurrentPage:
 					printDocument.PrintRange = System.Drawing.Printing.PrintRange.CurrentPage;
 					break;
-				case SUD.PrintRangeType.Pages:
+				case SUD.PrintRangeType.Ranges:
 					printDocument.PrinterSettings.PrintRange = System.Drawing.Printing.PrintRange.SomePages;
 					break;
-				case SUD.PrintRangeType.AllPages:
+				case SUD.PrintRangeType.All:
 					printDocument.PrinterSettings.PrintRange = System.Drawing.Printing.PrintRange.AllPages;
 					break;
 				case SUD.PrintRangeType.Selection:
