@@ -111,10 +111,13 @@ namespace GarmeVan.Common
                         ReadBufferSize = config.ReadBufferSize,
                         WriteBufferSize = config.WriteBufferSize,
                         DtrEnable = config.DtrEnable,
-                        DiscardNull = config.DiscardNull,
                         ReadTimeout = config.ReadTimeout,
                         WriteTimeout = config.WriteTimeout,
                     };
+
+                    // Mono's SerialPort implements no DiscardNull setter; false is the default anyway
+                    if (config.DiscardNull)
+                        com.DiscardNull = true;
 
                     // do possible device identification
                     try

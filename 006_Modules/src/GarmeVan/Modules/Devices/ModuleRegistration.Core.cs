@@ -344,7 +344,18 @@ namespace GarmeVan.Modules.Devices
 		{
 			lock (deviceTypes)
 			{
-				foreach (Type type in assembly.GetTypes())
+				Type[] types;
+				try
+				{
+					types = assembly.GetTypes();
+				}
+				catch (ReflectionTypeLoadException exception)
+				{
+					// types whose base lives in an assembly the host lacks (WPF under Mono) are no devices
+					types = exception.Types.Where(type => type != null).ToArray();
+				}
+
+				foreach (Type type in types)
 				{
 					DeviceAttribute attribute = type.GetCustomAttribute<DeviceAttribute>();
 					if (attribute == null)
