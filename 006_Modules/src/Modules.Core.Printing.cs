@@ -51,7 +51,7 @@ internal sealed class PdfPrintJob2 : PrintJobBase
 
         switch (printingConfig_.Pdf.Type)
         {
-            case PdfPrintingType.Executable: 
+            case PdfPrintingType.External: 
                 _pdfPrinter = new PdfPrintJob(_contentStream, printingConfig_, environment_, printingConfig_.Pdf.ExecutablePath, printingConfig_.Pdf.ExecutableArgumentsTemplate, hostName_);
                 break;
             case PdfPrintingType.Dedicated:

@@ -16,19 +16,7 @@ internal abstract class PrintJobBase
 
 	protected abstract void ConfigureAndPrint();
 
-	protected virtual void OnPrintCompleted()
-	{
-		ReleaseResources();
-		OnDispose();
-	}
-
-	protected virtual void ReleaseResources()
-	{
-	}
-
-	protected virtual void OnDispose()
-	{
-	}
+	protected abstract void OnPrintCompleted();
 
 	public PrintJobBase(ILogger logger, SDP.IPrinter printer, SDP.PrintJobSettings printSettings, bool printSynchronously = false)
 	{
@@ -62,7 +50,7 @@ internal abstract class PrintJobBase
 				printDocument.DocumentName = printSettings.Name;
 				int num = 1;
 				int val = int.MaxValue;
-				if (printSettings.RangeType == SUD.PrintRangeType.Ranges)
+				if (printSettings.RangeType == SUD.PrintRangeType.Pages)
 				{
 					num = printSettings.PageRanges[0].From;
 					val = printSettings.PageRanges[0].To;
@@ -97,10 +85,10 @@ internal abstract class PrintJobBase
 				case SUD.PrintRangeType.CurrentPage:
 					printDocument.PrintRange = System.Drawing.Printing.PrintRange.CurrentPage;
 					break;
-				case SUD.PrintRangeType.Ranges:
+				case SUD.PrintRangeType.Pages:
 					printDocument.PrinterSettings.PrintRange = System.Drawing.Printing.PrintRange.SomePages;
 					break;
-				case SUD.PrintRangeType.All:
+				case SUD.PrintRangeType.AllPages:
 					printDocument.PrinterSettings.PrintRange = System.Drawing.Printing.PrintRange.AllPages;
 					break;
 				case SUD.PrintRangeType.Selection:

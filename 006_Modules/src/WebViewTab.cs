@@ -19,17 +19,6 @@ internal sealed class WebViewTab : BrowserTab
     private volatile bool cancelled;
     private static readonly TimeSpan CoreWebView2CreateTimeout = TimeSpan.FromSeconds(30);
 
-    public WebViewTab(BrowserTabCreateSettings settings, KioskBrowser browser, IContainer container, ILogger logger, IRuntime runtime, IDevTools devTools)
-        : base(settings, browser, container)
-    {
-        this.devTools = devTools;
-        this.uiTaskScheduler = KnownSharedDispatchers.UI();
-        this.coreWebView2TaskCompletionSource = new TaskCompletionSource<CoreWebView2>();
-        this.DevToolsUnit = devTools.RegisterDevToolCapability(this.Id);
-        this.Closing += this.OnClosing;
-        this.uiTaskScheduler.InvokeAsync(() => { _ = this.Create(container, logger, runtime, this.Bounds, this.PopupFeatures != null); });
-    }
-
     internal Task<CoreWebView2> GetCoreWebView()
     {
         return this.coreWebView2TaskCompletionSource.Task;

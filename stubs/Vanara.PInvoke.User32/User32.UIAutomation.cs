@@ -55,7 +55,6 @@ namespace Vanara.PInvoke
         public enum MAPVK : uint
         {
             MAPVK_VK_TO_VSC = 0,
-            MAPVK_VK_TO_CHAR = 2,
         }
 
         [Flags]
