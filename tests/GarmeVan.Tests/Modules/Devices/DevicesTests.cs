@@ -93,7 +93,7 @@ namespace GarmeVan.Tests.Modules.Devices
                 Assert.Equal((byte?)41, device.DeviceConfig.ComPort);
                 Assert.Equal(DeviceState.Stopped, device.State);
                 Assert.Same(device, devices.FindByName("scale"));
-                Assert.Same(device, handler.FindRegisteredInstance(JsonRPC.Reflection.RPCTypeInfoDatabase.Get(device.GetType()).GetInstanceId(device)));
+                Assert.Same(device, handler.FindRegisteredInstance(global::JsonRPC.Reflection.RPCTypeInfoDatabase.Get(device.GetType()).GetInstanceId(device)));
 
                 Assert.Throws<InvalidOperationException>(() => devices.RegisterDevice(SerialPortData("scale", DeviceStartMode.Manual)));
                 Assert.Same(device, devices.RegisterDevice(SerialPortData("scale", DeviceStartMode.Manual), false));

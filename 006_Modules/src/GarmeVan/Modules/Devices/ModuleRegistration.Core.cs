@@ -357,11 +357,12 @@ namespace GarmeVan.Modules.Devices
 
 				foreach (Type type in types)
 				{
-					DeviceAttribute attribute = type.GetCustomAttribute<DeviceAttribute>();
-					if (attribute == null)
+					// devices first: under Mono the attributes of WPF types cannot be read
+					if (!type.GetInterfaces().Any(implemented => implemented == typeof(IDevice)) || type.IsAbstract || !type.IsClass)
 						continue;
 
-					if (type.GetInterfaces().Any(implemented => implemented == typeof(IDevice)) && !type.IsAbstract && type.IsClass)
+					DeviceAttribute attribute = type.GetCustomAttribute<DeviceAttribute>();
+					if (attribute != null)
 						deviceTypes.Add(attribute.DeviceType, type);
 				}
 			}
