@@ -73,6 +73,7 @@ namespace GarmeVan.Tests.Modules.Devices
             var container = new Container();
             var logger = new TestLogger();
             container.RegisterInstance<GarmeVan.Modules.Contracts.Logger.ILogger>(logger);
+            container.RegisterInstance<GarmeVan.Modules.Contracts.MessageHubs.IMessageHubs>(new GarmeVan.Modules.MessageHubs.MessageHubs(null));
             return new GarmeVan.Modules.Devices.Devices(handler, logger, container);
         }
 
@@ -121,6 +122,48 @@ namespace GarmeVan.Tests.Modules.Devices
 
                 device.Stop().Wait();
                 Assert.Equal(DeviceState.Stopped, device.State);
+            }
+        }
+    
+        // J121: a remote device starts when the remote side reports it started; its events become sensor data.
+        [Fact]
+        public void RemoteDeviceStartsWhenReported()
+        {
+            using (var devices = CreateRegistry(new MessageHandler()))
+            {
+                var gecco = (Gecco)devices.RegisterDevice(new DeviceRegistrationData { Name = "gestures", Type = "Gecco", StartMode = DeviceStartMode.AutomaticAndIgnoreErrors });
+                Assert.Equal(DeviceState.Starting, gecco.State);
+                gecco.ReportDeviceStarted();
+                Assert.True(gecco.Ready().Wait(3000));
+                gecco.ReportEventFired("swipe", JToken.FromObject(new { direction = "left" }));
+                Assert.Equal("swipe", gecco.LastData.EventName);
+                Assert.Equal("left", (string)gecco.LastData.Payload["direction"]);
+                gecco.ReportDeviceStopped();
+            }
+        }
+
+        // J122: a card put into the (stand-in WinRT) reader and taken out is reported as added, then removed.
+        [Fact]
+        public void SmartCardReaderReportsCards()
+        {
+            var reader = new global::Windows.Devices.SmartCards.SmartCardReader("reader0", "Stand-in reader");
+            global::Windows.Devices.SmartCards.SmartCardReader.StandInReaders.Add(reader);
+            try
+            {
+                using (var devices = CreateRegistry(new MessageHandler()))
+                {
+                    var sensor = (GarmeVan.Modules.Devices.SmartCardReader)devices.RegisterDevice(new DeviceRegistrationData { Name = "cards", Type = "SmartCardReader", StartMode = DeviceStartMode.AutomaticAndFailOnError });
+                    var card = reader.InsertCard();
+                    Assert.True(sensor.LastData.IsCardAdded);
+                    Assert.True(sensor.LastData.SmartCard.IsValid);
+                    Assert.Equal("Stand-in reader", sensor.LastData.SmartCard.Name);
+                    reader.RemoveCard(card);
+                    Assert.True(sensor.LastData.IsCardRemoved);
+                }
+            }
+            finally
+            {
+                global::Windows.Devices.SmartCards.SmartCardReader.StandInReaders.Remove(reader);
             }
         }
     }
