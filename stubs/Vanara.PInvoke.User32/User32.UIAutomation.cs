@@ -39,7 +39,7 @@ namespace Vanara.PInvoke
             public uint scanCode;
             public uint flags;
             public uint time;
-            public UIntPtr dwExtraInfo;
+            public IntPtr dwExtraInfo;
         }
 
         [StructLayout(LayoutKind.Sequential)]
