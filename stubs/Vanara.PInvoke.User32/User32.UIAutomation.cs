@@ -55,6 +55,10 @@ namespace Vanara.PInvoke
         public enum MAPVK : uint
         {
             MAPVK_VK_TO_VSC = 0,
+            MAPVK_VSC_TO_VK = 1,
+            MAPVK_VK_TO_CHAR = 2,
+            VK_TO_VSC = 0,
+            VSC_TO_VK = 1,
         }
 
         [Flags]

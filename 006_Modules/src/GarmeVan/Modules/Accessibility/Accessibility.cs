@@ -105,7 +105,7 @@ namespace GarmeVan.Modules.Accessibility
 
                     _reduceWorkArea = value;
                     _areas.WorkAreaReducer.Size = _reduceWorkArea
-                        ? new Unit1D(_config.Accessibility.WorkAreaReducer.Factor, UnitMode.Relative)
+                        ? new Unit1D(_config.Accessibility.WorkAreaReducer.Factor, UnitMode.Percentage)
                         : Unit1D.Empty;
                 }
 

@@ -271,7 +271,7 @@ namespace GarmeVan.Modules.Accessibility
         {
             if (e.IsPointerEvent)
             {
-                this.mouseModule.Position = new Unit2D(e.X, e.Y, UnitMode.Absolute);
+                this.mouseModule.Position = new Unit2D(e.X, e.Y, UnitMode.Pixel, MonitorReference.None);
             }
 
             mouseThrottler.InvokeAsync(() =>

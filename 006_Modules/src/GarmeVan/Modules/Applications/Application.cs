@@ -16,7 +16,6 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using GarmeVan.Common.Contracts.Service;
-using GarmeVan.Common.Contracts.Sessions;
 
 
 namespace GarmeVan.Modules.Applications;
@@ -37,7 +36,7 @@ public partial class Application : RPCLifeTimeAwareInstance, IApplication
     /// <summary>
     /// The process
     /// </summary>
-    private readonly ApplicationProcess process;
+    private readonly ApplicationProcessMonitor process;
 
     /// <summary>
     /// The restriction
@@ -194,7 +193,7 @@ public partial class Application : RPCLifeTimeAwareInstance, IApplication
 
         UpdateInformativeName();
 
-        this.process = new ApplicationProcess(applications, this, windowAreaRestrictor, logger, serviceProcesses);
+        this.process = new ApplicationProcessMonitor(applications, this, windowAreaRestrictor, logger, serviceProcesses);
         this.process.Exited += (a, e, i) => Exited?.Invoke(this, e, i);
         this.process.Started += OnProcessStarted;
 

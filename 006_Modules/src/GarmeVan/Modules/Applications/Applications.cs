@@ -15,7 +15,6 @@ using GarmeVan.Common.Contracts;
 using GarmeVan.Modules.Contracts;
 using GarmeVan.Modules.Contracts.Windows;
 using GarmeVan.Remote.Primitives;
-using Application = GarmeVan.Modules.Contracts.Applications.Application;
 using IApplication = GarmeVan.Modules.Contracts.Applications.IApplication;
 using IApplications = GarmeVan.Modules.Contracts.Applications.IApplications;
 
@@ -89,7 +88,7 @@ namespace GarmeVan.Modules.Applications
             if (applicationFactory == null)
                 throw new InvalidOperationException($"There is no application factory registered for application kind {applicationConfig.StartParameters.Kind}.");
 
-            sessionName = sessionName ?? "Default";
+            sessionName = sessionName ?? "DefaultSession";
             var session = _sessions.GetSessionByName(sessionName);
 
             if (session == null)
@@ -181,13 +180,13 @@ namespace GarmeVan.Modules.Applications
         }
 
         public IApplication CreateElectronApplication(CreateElectronStartParameters startParameters,
-            string session = "Default", ApplicationConfig? additionalApplicationConfig = null)
+            string session = "DefaultSession", ApplicationConfig? additionalApplicationConfig = null)
         {
             return CreateApplication(startParameters, session, additionalApplicationConfig);
         }
 
         public IApplication CreateProcessApplication(CreateProcessStartParameters startParameters,
-            string session = "Default", ApplicationConfig? additionalApplicationConfig = null)
+            string session = "DefaultSession", ApplicationConfig? additionalApplicationConfig = null)
         {
             return CreateApplication(startParameters, session, additionalApplicationConfig);
         }

@@ -224,7 +224,7 @@ namespace GarmeVan.Modules.Audio
                         return 0;
                     case AudioDeviceState.Disabled:
                         return 1;
-                    case AudioDeviceState.Unplugged:
+                    case AudioDeviceState.UnPlugged:
                         return 2;
                     case AudioDeviceState.NotPresent:
                         return 3;

@@ -36,6 +36,8 @@ using System.Windows.Data;
 using System.Windows.Interop;
 using System.Windows.Markup;
 using System.Windows.Threading;
+using IContainer = DryIoc.IContainer;
+using ILogger = GarmeVan.Modules.Contracts.Logger.ILogger;
 
 namespace GarmeVan.Modules.Debug
 {

@@ -138,11 +138,11 @@ namespace GarmeVan.Modules.Displays
             this.index = index;
             Update();
 
-            var monitorConfig = (MonitorReference) (((int) MonitorReference.Monitor1) + index);
+            var monitorConfig = (MonitorReference) (((int) MonitorReference.Screen1) + index);
             var areaConfig = new AreaConfig
             {
                 Name = $"Monitor {index}",
-                AreaType = AreaType.Full,
+                AreaType = AreaType.Normal,
                 RawArea = new RawArea
                 {
                     TopLeft = new Unit2D
@@ -154,7 +154,7 @@ namespace GarmeVan.Modules.Displays
                     },
                     BottomRight = new Unit2D
                     {
-                        UnitMode = UnitMode.Pixel,
+                        UnitMode = UnitMode.Percentage,
                         MonitorReference = monitorConfig,
                         X = 1,
                         Y = 1,
@@ -164,7 +164,7 @@ namespace GarmeVan.Modules.Displays
 
             if (IsPrimaryDisplay)
             {
-                areaConfig.Aliases = new []{"PrimaryMonitor"};
+                areaConfig.Aliases = new []{KnownAreaNames.PrimaryMonitor};
             }
             area = areas.CreateAreaWithConfig(areaConfig);
 

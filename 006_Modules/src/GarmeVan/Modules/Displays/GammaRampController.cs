@@ -9,6 +9,13 @@ namespace GarmeVan.Modules.Displays
         private readonly float[] gammas;
         private float brightness;
 
+        public GammaRampController(Vanara.PInvoke.HDC hdc)
+        {
+            this.hdc = hdc;
+            gammas = new[] { 1.0f, 1.0f, 1.0f };
+            brightness = 1.0f;
+        }
+
         public bool SetGamma(float gammaRed, float gammaGreen, float gammaBlue)
         {
             gammas[0] = gammaRed;

@@ -194,7 +194,7 @@ namespace GarmeVan.Modules.Input
                     {
                         bool flag2 = windowMessage == User32.WindowMessage.WM_KEYDOWN || windowMessage == User32.WindowMessage.WM_SYSKEYDOWN;
                         User32.VK vKey = kBDLLHOOKSTRUCT.vkCode;
-                        bool isAlt = (User32Compatibility.GetAsyncKeyState(17) & 0x8000) != 0;
+                        bool isAlt = (User32Compatibility.GetAsyncKeyState(18) & 0x8000) != 0;
                         bool isShift = (User32Compatibility.GetAsyncKeyState(16) & 0x8000) != 0;
                         bool isExtended = ((int)kBDLLHOOKSTRUCT.flags & 0x20) == 32;
                         char keyChar = Convert.ToChar(User32.MapVirtualKey((uint)vKey, User32.MAPVK.MAPVK_VK_TO_CHAR) & 0x7FFFFFFFu);

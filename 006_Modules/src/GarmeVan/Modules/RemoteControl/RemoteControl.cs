@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
 using QRCoder;
-using GarmeVan.Common.Errors;
 using GarmeVan.Configuration;
 using GarmeVan.Modules.Contracts.Input;
 using GarmeVan.Modules.Contracts.Localization;
@@ -20,8 +19,6 @@ using GarmeVan.Modules.Input.MouseHighlight;
 using GarmeVan.Modules.RemoteControl.Connection;
 using GarmeVan.Modules.RemoteControl.Connection.WebSockets;
 using GarmeVan.Modules.RemoteControl.Messages;
-using GarmeVan.Remote.Primitives.Types;
-using GarmeVan.Remote.Primitives.Types.RemoteControl;
 using LogType = GarmeVan.Common.Contracts.Logger.LogType;
 
 namespace GarmeVan.Modules.RemoteControl;
@@ -277,7 +274,7 @@ public partial class RemoteControl : IRemoteControl, IDisposable
 
 	private void UpdateErrorState()
 	{
-		RemoveErrorStates(GarmeVan.Modules.Contracts.RemoteControl.Errors.NotConfigured, GarmeVan.Modules.Contracts.RemoteControl.Errors.NotRegistered);
+		RemoveErrorStates(GarmeVan.Modules.Contracts.RemoteControl.Errors.NotConfigured, GarmeVan.Modules.Contracts.RemoteControl.Errors.NotRegisteredToSiteRemote);
 		try
 		{
 			global::GarmeVan.SiteRemote.RegistrationData registrationData = _siteRemote.RegistrationData;
@@ -287,7 +284,7 @@ public partial class RemoteControl : IRemoteControl, IDisposable
 		}
 		catch (global::System.Exception ex)
 		{
-			if (AddErrorState(GarmeVan.Modules.Contracts.RemoteControl.Errors.NotRegistered))
+			if (AddErrorState(GarmeVan.Modules.Contracts.RemoteControl.Errors.NotRegisteredToSiteRemote))
 			{
 				_logger.Error(_localization.GetString(StringResolver.GetString(-1889635666)) + string.Format(StringResolver.GetString(-1889635686), ex), StringResolver.GetString(-1889629561), LogType.Screen);
 			}
@@ -301,7 +298,7 @@ public partial class RemoteControl : IRemoteControl, IDisposable
 		{
 			stringWriter.WriteLine(ex.Message);
 		}
-		if (AddErrorState(GarmeVan.Modules.Contracts.RemoteControl.Errors.ConnectionFailed))
+		if (AddErrorState(GarmeVan.Modules.Contracts.RemoteControl.Errors.ConnectingFailed))
 		{
 			_logger.Error(string.Format(StringResolver.GetString(-1889635603), stringWriter), StringResolver.GetString(-1889629561), LogType.Screen);
 		}

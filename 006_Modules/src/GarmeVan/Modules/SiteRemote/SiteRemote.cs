@@ -17,7 +17,6 @@ using JsonRPC;
 using Newtonsoft.Json.Linq;
 using GarmeVan.Common;
 using GarmeVan.Configuration;
-using GarmeVan.Configuration.Wrapper;
 using GarmeVan.Modules.Contracts.Cryptography;
 using GarmeVan.Modules.Contracts.Logger;
 using GarmeVan.Modules.Contracts.SiteRemote;
@@ -332,7 +331,7 @@ namespace GarmeVan.Modules.SiteRemote
         {
             RegistrationData registrationData = RegistrationData;
             if (registrationData is { IsRegistered: false })
-                return null;
+                return Task.FromResult<string>(null);
             return GetTeamNameInternalAsync(registrationData);
         }
 
@@ -374,7 +373,7 @@ namespace GarmeVan.Modules.SiteRemote
                 ? string.Empty
                 : string.Format(":{0}", registrationData.WebServicePort);
 
-            var url = "https://" + registrationData.ServerName + port + "/SiteRemote/Api/GarmeVan/" + urlPath;
+            var url = "https://" + registrationData.ServerName + port + urlPath;
             var credentialCache = new CredentialCache();
             credentialCache.Add(new Uri(url), "Basic", networkCredential);
             var request = (HttpWebRequest)WebRequest.Create(url);
@@ -400,7 +399,7 @@ namespace GarmeVan.Modules.SiteRemote
                 ? string.Empty
                 : string.Format(":{0}", registrationData.WebServicePort);
 
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://" + registrationData.ServerName + port + "/SiteRemote/Api/GarmeVan/" + urlPath);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://" + registrationData.ServerName + port + urlPath);
             request.KeepAlive = false;
             request.Headers["Authorization"] = authorizationHeader;
 

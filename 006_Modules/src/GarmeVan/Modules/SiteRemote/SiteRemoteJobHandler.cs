@@ -251,7 +251,7 @@ namespace GarmeVan.Modules.SiteRemote
         logger.Info("found job "+request.Id + " with method "+ request.Method, null, LogType.H2SRV);
         if (request.Method.StartsWith("KIOSK_"))
         {
-          var method = request.Method.Substring(10);
+          var method = request.Method.Substring(6);
           if (string.Compare(method, "SCRIPT", StringComparison.OrdinalIgnoreCase) == 0)
           {
             job = new GarmeVanScriptJob(container);

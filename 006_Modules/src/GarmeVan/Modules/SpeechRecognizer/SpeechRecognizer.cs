@@ -5,6 +5,7 @@ using GarmeVan.Modules.Contracts.Logger;
 using GarmeVan.Modules.Contracts.SpeechRecognizer;
 using GarmeVan.Modules.Contracts.VirtualKeyboard;
 using System.Linq;
+using ILogger = GarmeVan.Modules.Contracts.Logger.ILogger;
 
 namespace GarmeVan.Modules.SpeechRecognizer
 {

@@ -10,7 +10,7 @@ using GarmeVan.Modules.Contracts.Input;
 using GarmeVan.Modules.Contracts.UI.Dialogs;
 using GarmeVan.Modules.VirtualKeyboard.Ui.Views;
 using GarmeVan.VirtualKeyboard;
-using GarmeVan.VirtualKeyboard.VirtualKeyboardLayout;
+using static GarmeVan.VirtualKeyboard.VirtualKeyboardLayout;
 using System;
 using System.IO;
 using System.Linq;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DryIoc;
-using GarmeVan.Common.Extensions;
 using GarmeVan.Configuration;
 using GarmeVan.Modules.Contracts;
 using GarmeVan.Modules.Contracts.Browsers;

@@ -6,6 +6,10 @@ namespace GarmeVan.Modules.Applications.Factories
 {
     public class ElectronApplicationFactory : ApplicationFactoryBase
     {
+        public ElectronApplicationFactory(DryIoc.Container container) : base(ApplicationKind.Electron, container)
+        {
+        }
+
         protected override void InitializeConfig(ApplicationConfig applicationConfig)
         {
             ElectronApplicationStartParameters electronStartParameters = applicationConfig.StartParameters.Electron;

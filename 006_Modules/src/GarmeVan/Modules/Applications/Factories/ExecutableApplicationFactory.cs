@@ -4,6 +4,10 @@ namespace GarmeVan.Modules.Applications.Factories
 {
     public class ExecutableApplicationFactory : ApplicationFactoryBase
     {
+        public ExecutableApplicationFactory(DryIoc.Container container) : base(ApplicationKind.Executable, container)
+        {
+        }
+
         protected override void InitializeConfig(ApplicationConfig applicationConfig)
         {
             ExecutableApplicationStartParameters executableStartParameters = applicationConfig.StartParameters.Executable;

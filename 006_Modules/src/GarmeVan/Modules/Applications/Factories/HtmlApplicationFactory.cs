@@ -6,6 +6,10 @@ namespace GarmeVan.Modules.Applications.Factories
 {
     public class HtmlApplicationFactory : ApplicationFactoryBase
     {
+        public HtmlApplicationFactory(DryIoc.Container container) : base(ApplicationKind.Html, container)
+        {
+        }
+
         protected override void InitializeConfig(ApplicationConfig applicationConfig)
         {
             HtmlApplicationParameters htmlStartupParameters = applicationConfig.StartParameters.Html;

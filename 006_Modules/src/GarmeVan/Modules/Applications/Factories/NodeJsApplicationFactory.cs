@@ -5,6 +5,10 @@ namespace GarmeVan.Modules.Applications.Factories
 {
     public class NodeJsApplicationFactory : ApplicationFactoryBase
     {
+        public NodeJsApplicationFactory(DryIoc.Container container) : base(ApplicationKind.NodeJs, container)
+        {
+        }
+
         protected override void InitializeConfig(ApplicationConfig applicationConfig)
         {
             NodeJsApplicationStartParameters nodeJsStartParameters = applicationConfig.StartParameters.NodeJs;

@@ -7,6 +7,10 @@ namespace GarmeVan.Modules.Applications.Factories
 {
     public class UwpApplicationFactory : ApplicationFactoryBase
     {
+        public UwpApplicationFactory(DryIoc.Container container) : base(ApplicationKind.Uwp, container)
+        {
+        }
+
         protected override void InitializeConfig(ApplicationConfig applicationConfig)
         {
             UwpApplicationStartParameters uwpStartParameters = applicationConfig.StartParameters.Uwp;

@@ -35,7 +35,7 @@ namespace GarmeVan.Modules.Input.MouseHighlight
 
         private void OnMouseMovementDetected(bool wasRemoteMovement)
         {
-            lock (this.m_Highlights)
+            lock (this.m_DataLock)
             {
                 MouseHighlight[] array = this.m_Highlights.ToArray();
                 for (int i = 0; i < array.Length; i++)

@@ -313,6 +313,10 @@ namespace GarmeVan.Modules.Printers.PrintJobs
 {
 	public class PrintQueueMonitor : PrintQueueMonitorBase
 	{
+		public PrintQueueMonitor(Printers printers, IPrinter printer) : base(printers, printer)
+		{
+		}
+
 		private System.Threading.ManualResetEvent m_stopEvent;
 
 		private System.Threading.Thread m_monitorThread;

@@ -8,6 +8,10 @@ namespace GarmeVan.Modules.Printers.PrintJobs
 {
     public class PrintQueueMonitorAsync : PrintQueueMonitorBase
     {
+        public PrintQueueMonitorAsync(Printers printers, IPrinter printer) : base(printers, printer)
+        {
+        }
+
         private System.Threading.ManualResetEvent _cancellationEvent;
         private System.Threading.ManualResetEvent _finishedEvent;
 

@@ -1,5 +1,4 @@
 using DryIoc;
-using GarmeVan.Common.Utils;
 using GarmeVan.Configuration;
 using GarmeVan.Modules.Contracts.Resources;
 using GarmeVan.SiteRemote;
@@ -14,6 +13,7 @@ using JsonRPC.Windows.NetPipes;
 using Newtonsoft.Json;
 using GarmeVan.Common;
 using GarmeVan.Common.Module;
+using IdIntValue = GarmeVan.Common.IdIntValue;
 
 namespace GarmeVan.Modules.SiteRemote.Jobs
 {

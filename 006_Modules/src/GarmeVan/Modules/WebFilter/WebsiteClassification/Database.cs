@@ -4,6 +4,7 @@ using System.Data.SQLite;
 using System.Text;
 using System.Text.RegularExpressions;
 using GarmeVan.Modules.Contracts.WebFilter.WebsiteClassification;
+using Match = GarmeVan.Modules.Contracts.WebFilter.WebsiteClassification.Match;
 
 namespace GarmeVan.Modules.WebFilter.WebsiteClassification
 {

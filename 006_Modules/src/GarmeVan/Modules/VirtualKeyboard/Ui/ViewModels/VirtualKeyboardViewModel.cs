@@ -12,7 +12,8 @@ using GarmeVan.Modules.Contracts.Localization;
 using GarmeVan.Modules.Contracts.SpeechRecognizer;
 using GarmeVan.Modules.Contracts.VirtualKeyboard;
 using GarmeVan.VirtualKeyboard.KeyboardLayout;
-using GarmeVan.VirtualKeyboard.VirtualKeyboardLayout;
+using IVirtualKeyboard = GarmeVan.Modules.Contracts.VirtualKeyboard.IVirtualKeyboard;
+using static GarmeVan.VirtualKeyboard.VirtualKeyboardLayout;
 
 namespace GarmeVan.Modules.VirtualKeyboard.Ui.ViewModels
 {
