@@ -32,6 +32,11 @@ namespace Vanara.PInvoke
         [DllImport(Lib, SetLastError = true, CharSet = CharSet.Auto)]
         public static extern uint MapVirtualKeyEx(uint uCode, MAPVK uMapType, IntPtr dwhkl);
 
+        public static void keybd_event(VK bVk, byte bScan, KEYEVENTF dwFlags, IntPtr dwExtraInfo) => keybd_event_native((byte)bVk, bScan, dwFlags, dwExtraInfo);
+
+        [DllImport(Lib, EntryPoint = "keybd_event")]
+        private static extern void keybd_event_native(byte bVk, byte bScan, KEYEVENTF dwFlags, IntPtr dwExtraInfo);
+
         [DllImport(Lib, SetLastError = true)]
         public static extern uint SendInput(uint cInputs, [In] INPUT[] pInputs, int cbSize);
 

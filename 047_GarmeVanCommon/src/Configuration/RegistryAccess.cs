@@ -64,6 +64,7 @@ namespace GarmeVan.Common.Configuration
 
         public static float? ClientSpecificInitialPlaybackVolumeOverride
         {
+            get => GetNullableRegistryValue<float>(@"HKEY_CURRENT_USER\Software\GarmeVan\Branding", @"SoftwareVolumeDefault");
             set => SetNullableRegistryValue(@"HKEY_CURRENT_USER\Software\GarmeVan\Branding", @"SoftwareVolumeDefault", value);
         }
 

@@ -12,6 +12,18 @@ namespace GarmeVan.VirtualKeyboard
 
         public RowLayout[] Collapsed { get; set; } = new RowLayout[0];
 
+        /// <summary>The view shown for each keyboard mode (006 VirtualKeyboardViewModel); modes without one show <see cref="DefaultView"/>.</summary>
+        public ModeViewMapping[] ModeToViewMapping { get; set; } = new ModeViewMapping[0];
+
+        public string DefaultView { get; set; }
+
+        public class ModeViewMapping
+        {
+            public KeyboardMode[] Modes { get; set; } = new KeyboardMode[0];
+
+            public string View { get; set; }
+        }
+
         public abstract class LayoutElement
         {
             public string[] Views { get; set; }

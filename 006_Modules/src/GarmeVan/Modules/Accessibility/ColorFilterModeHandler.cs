@@ -55,7 +55,7 @@ namespace GarmeVan.Modules.Accessibility
             InternalColorFilter result;
             try
             {
-                var keyValue = (int?)Registry.GetValue(StringResolver.GetString(-1889602961), StringResolver.GetString(-1889602991), 0) ?? 0;
+                var keyValue = (int?)Microsoft.Win32.Registry.GetValue(StringResolver.GetString(-1889602961), StringResolver.GetString(-1889602991), 0) ?? 0;
                 result = (InternalColorFilter)keyValue;
             }
             catch
@@ -71,7 +71,7 @@ namespace GarmeVan.Modules.Accessibility
             bool result;
             try
             {
-                var keyValue = (int?)Registry.GetValue(StringResolver.GetString(-1889602961), StringResolver.GetString(-1889602910), 0) ?? 0;
+                var keyValue = (int?)Microsoft.Win32.Registry.GetValue(StringResolver.GetString(-1889602961), StringResolver.GetString(-1889602910), 0) ?? 0;
                 result = keyValue == 1;
             }
             catch
@@ -118,9 +118,9 @@ namespace GarmeVan.Modules.Accessibility
 
         private void SetPsColorFilterIsEnabled(bool isEnabled, InternalColorFilter internalColorFilter)
         {
-            Registry.SetValue(StringResolver.GetString(-1889602961), StringResolver.GetString(-1889602910),
+            Microsoft.Win32.Registry.SetValue(StringResolver.GetString(-1889602961), StringResolver.GetString(-1889602910),
                 isEnabled ? 1 : 0);
-            Registry.SetValue(StringResolver.GetString(-1889602961), StringResolver.GetString(-1889602991), (int)internalColorFilter);
+            Microsoft.Win32.Registry.SetValue(StringResolver.GetString(-1889602961), StringResolver.GetString(-1889602991), (int)internalColorFilter);
         }
 
         private void ApplyModePs()

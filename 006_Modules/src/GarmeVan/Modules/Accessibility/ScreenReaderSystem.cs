@@ -170,9 +170,9 @@ namespace GarmeVan.Modules.Accessibility
             {
                 Type type = this.type switch
                 {
-                    ScreenReaderType.SystemScreenReader => typeof(WatchdogConfigurator),
-                    ScreenReaderType.JAWS => typeof(DefaultWatchdogSettings),
-                    ScreenReaderType.NVDA => typeof(SpeechWatchdogSettings),
+                    ScreenReaderType.Narrator => typeof(SpeechWatchdogSettings),
+                    ScreenReaderType.Jaws or ScreenReaderType.Jupiter => typeof(DefaultWatchdogSettings),
+                    ScreenReaderType.Hints => typeof(WatchdogConfigurator),
                     ScreenReaderType.GarmeVan => typeof(ScreenReaderBridge),
                     _ => throw new ArgumentOutOfRangeException(nameof(Type), this.type, null),
                 };

@@ -554,7 +554,7 @@ namespace GarmeVan.Modules.Debug
 		private void BringWindowToTop(object sender, RoutedEventArgs e)
 		{
 			IntPtr handle = new WindowInteropHelper(this).Handle;
-			windows.FindByHandle(handle.ToInt64()).SetZOrderPreference(ZOrderPreference.Topmost);
+			windows.FindByHandle(handle.ToInt64()).SetZOrderPreference(ZOrderPreference.Top);
 			LogLevel0MenuItem.IsChecked = localLogger.MinLogLevel <= LogLevel.Trace;
 			LogLevel10MenuItem.IsChecked = localLogger.MinLogLevel <= LogLevel.Debug;
 			LogLevel20MenuItem.IsChecked = localLogger.MinLogLevel <= LogLevel.Information;

@@ -315,7 +315,7 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 	{
 		lock (statusLock)
 		{
-			if (base.IsDestroyed || status != DownloadStatus.InProgress)
+			if (base.IsDestroyed || status != DownloadStatus.Progressing)
 			{
 				return;
 			}
@@ -341,7 +341,7 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 	{
 		lock (statusLock)
 		{
-			if (!base.IsDestroyed && status == DownloadStatus.InProgress)
+			if (!base.IsDestroyed && status == DownloadStatus.Progressing)
 			{
 				SetCompleted();
 			}
@@ -352,7 +352,7 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 	{
 		lock (statusLock)
 		{
-			if (!base.IsDestroyed && status == DownloadStatus.InProgress)
+			if (!base.IsDestroyed && status == DownloadStatus.Progressing)
 			{
 				SetInterrupted();
 			}

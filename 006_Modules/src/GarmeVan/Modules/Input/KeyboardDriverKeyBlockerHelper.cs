@@ -86,18 +86,18 @@ public class KeyboardDriverKeyBlockerHelper
             Common.Contracts.Service.KeyCombo rightCombo = new();
             leftCombo.Keys[0] = scanCodeLeft;
             rightCombo.Keys[0] = scanCodeRight;
-            if ((type & ModifierUsageType.UseLeft) == ModifierUsageType.UseLeft)
+            if ((type & ModifierUsageType.Left) == ModifierUsageType.Left)
                 combos.Add(leftCombo);
-            if ((type & ModifierUsageType.UseRight) == ModifierUsageType.UseRight)
+            if ((type & ModifierUsageType.Right) == ModifierUsageType.Right)
                 combos.Add(rightCombo);
             return combos;
         }
         return combos.SelectMany(combo =>
         {
             List<Common.Contracts.Service.KeyCombo> expanded = new();
-            if ((type & ModifierUsageType.UseLeft) == ModifierUsageType.UseLeft)
+            if ((type & ModifierUsageType.Left) == ModifierUsageType.Left)
                 expanded.Add(WithKey(combo, currentKeyIndex, scanCodeLeft));
-            if ((type & ModifierUsageType.UseRight) == ModifierUsageType.UseRight)
+            if ((type & ModifierUsageType.Right) == ModifierUsageType.Right)
                 expanded.Add(WithKey(combo, currentKeyIndex, scanCodeRight));
             return expanded;
         }).ToList();

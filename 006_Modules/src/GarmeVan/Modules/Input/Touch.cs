@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using GarmeVan.Common.Module.Dispatchers;
 using GarmeVan.Configuration;
 using GarmeVan.Modules.Contracts.Input;
+using Size = System.Drawing.Size;
 
 namespace GarmeVan.Modules.Input
 {

@@ -437,7 +437,7 @@ public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
     {
         settings = createDefaultPrintSettings(settings);
         PdfPrintJob2 pdfPrintJob =
-            new(filePath, log, this, settings, printerManager.pdfPrintConfig, printerManager.printingConfig, password);
+            new(filePath, log, this, settings, printerManager.environment, printerManager.printingConfig, password);
         return pdfPrintJob.Print();
     }
 
@@ -446,7 +446,7 @@ public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
     {
         settings = createDefaultPrintSettings(settings);
         PdfPrintJob2 pdfPrintJob =
-            new(pdfData, log, this, settings, printerManager.pdfPrintConfig, printerManager.printingConfig, password);
+            new(pdfData, log, this, settings, printerManager.environment, printerManager.printingConfig, password);
         return pdfPrintJob.Print();
     }
 

@@ -17,6 +17,7 @@ using GarmeVan.Modules.Contracts.Printers;
 using GarmeVan.Modules.Contracts.Resources;
 using GarmeVan.Modules.Contracts.UI.Dialogs;
 using GarmeVan.Modules.Printers.External;
+using PrinterSettings = System.Drawing.Printing.PrinterSettings;
 
 namespace GarmeVan.Modules.Printers
 {
@@ -109,7 +110,7 @@ namespace GarmeVan.Modules.Printers
                 {
                     logger.Error(
                         $"Failed to clear print queue of printer '{printer.Name}' on module initialization: {ex}",
-                        logType: LogType.Trace);
+                        type: LogType.Trace);
                 }
             }
         }
@@ -232,7 +233,7 @@ namespace GarmeVan.Modules.Printers
 
             switch (garmeVanConfig.Printing.Behavior)
             {
-                case PrintBehavior.PrintWithoutDialog:
+                case PrintBehavior.PrintOnDefaultPrinter:
                 {
                     var defaultPrinter = DefaultPrinter;
                     var result = new PrintJobSettings
@@ -250,7 +251,7 @@ namespace GarmeVan.Modules.Printers
                     };
                     return result;
                 }
-                case PrintBehavior.ShowDialog:
+                case PrintBehavior.ShowGarmeVanPrintDialog:
                 {
                     var dialogResult =
                         await RequestPrintDialogAsync(defaultSettings?.OwnerWindowHandle ?? 0, lifeTimeBindingResource);
@@ -260,7 +261,7 @@ namespace GarmeVan.Modules.Printers
                     result.Margins = garmeVanConfig.Printing.Margins;
                     return result;
                 }
-                case PrintBehavior.DirectPrint:
+                case PrintBehavior.ShowWindowsPrintDialog:
                 {
                     return new PrintJobSettings
                     {

@@ -295,7 +295,7 @@ namespace GarmeVan.Modules.SiteRemote
 
         public void DeleteAutoregistration()
         {
-            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "GarmeVan", "SiteRemoteAutoregistration.json"));
+            File.Delete(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), "GarmeVan", "SiteRemoteAutoregistration.json"));
         }
 
         public async Task<RegisterResult> RegisterAsync(RegistrationInput input, bool replaceIfNameExists)

@@ -35,15 +35,15 @@ namespace GarmeVan.Modules.SpeechRecognizer
 
         internal static SpeechRecognizerEngineBase CreateEngine(GarmeVanConfig config)
         {
-            if (config.SpeechRecognizer.Engine == SpeechRecognizerEngine.Windows_SpeechPlatform)
+            if (config.SpeechRecognizer.Engine == SpeechRecognizerEngine.Simple)
             {
                 return new Simple();
             }
-            if (config.SpeechRecognizer.Engine == SpeechRecognizerEngine.Windows_SpeechPlatform_Shared)
+            if (config.SpeechRecognizer.Engine == SpeechRecognizerEngine.SimpleShared)
             {
                 return new SimpleShared();
             }
-            if (config.SpeechRecognizer.Engine == SpeechRecognizerEngine.Windows_10_Cortana)
+            if (config.SpeechRecognizer.Engine == SpeechRecognizerEngine.Cortana)
             {
                 return new Cortana();
             }
@@ -76,7 +76,7 @@ namespace GarmeVan.Modules.SpeechRecognizer
 
         private void OnSpeechRecognized(SpeechRecognizedEventArg e)
         {
-            _logGenerated?.Invoke(LogEntry.Verbose("Speech recognized: " + e.Text));
+            _logGenerated?.Invoke(LogEntry.Verbose("Speech recognized: " + e.Text, nameof(SpeechRecognizerBase)));
 
             _speechRecognized?.Invoke(e);
             if (e.UsedPattern is SpeechRecognitionPattern pattern)

@@ -22,6 +22,8 @@ using static Vanara.PInvoke.User32;
 using ILogger = GarmeVan.Modules.Contracts.Logger.ILogger;
 using ScanCode=GarmeVan.Common.ScanCode;
 using VirtualKeyCode = GarmeVan.Common.VirtualKey;
+using ModifierUsageType = GarmeVan.Modules.Contracts.Input.ModifierUsageType;
+using KeyboardDriverKeyBlockingCombination = GarmeVan.Modules.Contracts.Input.KeyboardDriverKeyBlockingCombination;
 
 namespace GarmeVan.Modules.VirtualKeyboard
 {

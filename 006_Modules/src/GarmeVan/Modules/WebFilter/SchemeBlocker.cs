@@ -103,7 +103,7 @@ namespace GarmeVan.Modules.WebFilter
                 return;
             }
 
-            BlockUnknownSchemes = _filter.DefaultBehavior == FilterBehavior.Block;
+            BlockUnknownSchemes = _filter.DefaultBehavior == FilterBehavior.Deny;
 
             // Now we can add all the filters
             var filters = _filter.Schemes.Select(s => new SchemeFilter

@@ -58,7 +58,7 @@ namespace GarmeVan.Modules.WebFilter
 		{
 			lock (syncRoot)
 			{
-				filter = filters.FirstOrDefault((TUrlFilter f) => f.IsMatching(filter.Url));
+				filter = filters.FirstOrDefault((TUrlFilter f) => f.Equals(filter));
 				if (filter == null)
 				{
 					return;

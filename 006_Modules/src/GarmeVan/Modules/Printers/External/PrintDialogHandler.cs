@@ -41,7 +41,7 @@ namespace GarmeVan.Modules.Printers.External
         {
             if (!_printingConfig.Enabled)
             {
-                _logger.Warn("Printing disabled. Canceling print dialog.", category: LogType.Service);
+                _logger.Warn("Printing disabled. Canceling print dialog.", type: LogType.Service);
 
                 if (_printingConfig.ShowPrintingDisabledDialog)
                 {

@@ -46,7 +46,7 @@ namespace GarmeVan.Modules.Printers.PrintJobs
 
 		public bool HasSpooled => (Status & PrintJobStatus.Spooled) == PrintJobStatus.Spooled;
 
-		public bool IsBlocked => (Status & PrintJobStatus.Blocked) == PrintJobStatus.Blocked;
+		public bool IsBlocked => (Status & PrintJobStatus.BlockedDeviceQueue) == PrintJobStatus.BlockedDeviceQueue;
 
 		public bool IsDeleted => (Status & PrintJobStatus.Deleted) == PrintJobStatus.Deleted;
 
@@ -62,7 +62,7 @@ namespace GarmeVan.Modules.Printers.PrintJobs
 
 		public bool IsPrinting => (Status & PrintJobStatus.Printing) == PrintJobStatus.Printing;
 
-		public bool IsRestarted => (Status & PrintJobStatus.Restarted) == PrintJobStatus.Restarted;
+		public bool IsRestarted => (Status & PrintJobStatus.Restart) == PrintJobStatus.Restart;
 
 		public bool IsRetained => (Status & PrintJobStatus.Retained) == PrintJobStatus.Retained;
 
@@ -153,7 +153,7 @@ namespace GarmeVan.Modules.Printers.PrintJobs
 
 		public void ConfirmPrint()
 		{
-			Status |= PrintJobStatus.Confirm;
+			Status |= PrintJobStatus.Confirmed;
 			IsConfirmed = true;
 			Resume();
 			Changed?.Invoke(Printer, this);
@@ -298,7 +298,7 @@ namespace GarmeVan.Modules.Printers.PrintJobs
 			}
 			if (IsConfirmed)
 			{
-				printJobStatus |= PrintJobStatus.Confirm;
+				printJobStatus |= PrintJobStatus.Confirmed;
 			}
 			Status = printJobStatus;
 		}

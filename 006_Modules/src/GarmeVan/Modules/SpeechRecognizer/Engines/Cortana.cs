@@ -15,7 +15,7 @@ namespace GarmeVan.Modules.SpeechRecognizer.Engines
     {
         private global::Windows.Media.SpeechRecognition.SpeechRecognizer cortanaRecognizer;
         private readonly object lockObj = new object();
-        private readonly ISharedDispatcher dispatcher = SharedDispatchers.GetSharedWindowDispatcher();
+        private readonly ISharedDispatcher dispatcher = SharedDispatchers.GetSharedWindowDispatcher(nameof(Cortana));
 
 
         private async Task TryEnableCortanaEngine()
@@ -29,7 +29,7 @@ namespace GarmeVan.Modules.SpeechRecognizer.Engines
             }
             catch (Exception ex)
             {
-                TriggerLogGenerated(LogEntry.Error($"Error while trying to pre-enable cortana engine. {ex}"));
+                TriggerLogGenerated(LogEntry.Error($"Error while trying to pre-enable cortana engine. {ex}", nameof(Cortana)));
             }
         }
 
@@ -47,7 +47,7 @@ namespace GarmeVan.Modules.SpeechRecognizer.Engines
 
                 if (realLanguage is null)
                 {
-                    TriggerLogGenerated(LogEntry.Error($"No language pack installed for {language} found. Please install it via {{Windows Key}} + I -> Time and Language -> Speech -> Install language packs or restart your machine."));
+                    TriggerLogGenerated(LogEntry.Error($"No language pack installed for {language} found. Please install it via {{Windows Key}} + I -> Time and Language -> Speech -> Install language packs or restart your machine.", nameof(Cortana)));
                     return;
                 }
 
@@ -71,7 +71,7 @@ namespace GarmeVan.Modules.SpeechRecognizer.Engines
                 }
                 catch (Exception ex)
                 {
-                    TriggerLogGenerated(LogEntry.Error($"Error while creating cortana speech recognizer engine. {ex}"));
+                    TriggerLogGenerated(LogEntry.Error($"Error while creating cortana speech recognizer engine. {ex}", nameof(Cortana)));
                 }
             }).GetAwaiter().GetResult();
         }

@@ -16,14 +16,14 @@ namespace GarmeVan.Modules.SpeechRecognizer.Engines
     {
         private SpeechRecognitionEngine _engine;
         private readonly object _lockObject = new object();
-        private readonly ISharedDispatcher _dispatcher = SharedDispatchers.GetSharedWindowDispatcher();
+        private readonly ISharedDispatcher _dispatcher = SharedDispatchers.GetSharedWindowDispatcher(nameof(Simple));
 
 
         protected override void Ensure(CreateEngineWhen mode)
         {
             _dispatcher.Invoke(async () =>
             {
-                if (mode == CreateEngineWhen.Immediately && _engine == null)
+                if (mode == CreateEngineWhen.AlreadyCreated && _engine == null)
                 {
                     // engine not created yet
                     return;

@@ -512,12 +512,12 @@ namespace GarmeVan.Modules.VirtualKeyboard.Ui.ViewModels
             {
                 if( disableLedStatus == true && ( IsShiftKey() || IsAltKey() || IsAltGrKey() || IsControlKey() || IsWinKey() || IsAppsKey() ) )
                 {
-                    if( ( owner.ShiftLockState == ModifierLockState.Off && IsShiftKey() ) ||
-                        ( owner.AltLockState == ModifierLockState.Off && IsAltKey() ) ||
-                        ( owner.AltGrLockState == ModifierLockState.Off && IsAltGrKey() ) ||
-                        ( owner.CtrlLockState == ModifierLockState.Off && IsControlKey() ) ||
-                        ( owner.WinLockState == ModifierLockState.Off && IsWinKey() ) ||
-                        ( owner.AppsLockState == ModifierLockState.Off && IsAppsKey() ) )
+                    if( ( owner.ShiftLockState == ModifierLockState.None && IsShiftKey() ) ||
+                        ( owner.AltLockState == ModifierLockState.None && IsAltKey() ) ||
+                        ( owner.AltGrLockState == ModifierLockState.None && IsAltGrKey() ) ||
+                        ( owner.CtrlLockState == ModifierLockState.None && IsControlKey() ) ||
+                        ( owner.WinLockState == ModifierLockState.None && IsWinKey() ) ||
+                        ( owner.AppsLockState == ModifierLockState.None && IsAppsKey() ) )
                     {
                         disableLedStatus = false;
                         keySynthesizer.Synthesize( keyInfo, KeyAction.Released );
@@ -650,7 +650,7 @@ namespace GarmeVan.Modules.VirtualKeyboard.Ui.ViewModels
             }
             else if( !start )
             {
-                ModifierLockState newState = (GetModifierLockState() != ModifierLockState.Off ? ModifierLockState.Off : ModifierLockState.On);
+                ModifierLockState newState = (GetModifierLockState() != ModifierLockState.None ? ModifierLockState.None : ModifierLockState.Single);
                 SetModifierLockState( newState );
             }
         }
@@ -691,12 +691,12 @@ namespace GarmeVan.Modules.VirtualKeyboard.Ui.ViewModels
             else
                 throw new InvalidOperationException( "Specified key is not a modifier key." );
 
-            if( value == ModifierLockState.Off && oldState != ModifierLockState.Off)
+            if( value == ModifierLockState.None && oldState != ModifierLockState.None)
             {
                 disableLedStatus = false;
                 keySynthesizer.Synthesize( keyInfo, KeyAction.Released );
             }
-            else if( value != ModifierLockState.Off && oldState == ModifierLockState.Off)
+            else if( value != ModifierLockState.None && oldState == ModifierLockState.None)
             {
                 disableLedStatus = true;
                 keySynthesizer.Synthesize( keyInfo, KeyAction.Pressed );
