@@ -86,12 +86,6 @@ namespace Vanara.PInvoke
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)] public string szDevice;
         }
 
-        public enum DEVICE_NOTIFY : uint
-        {
-            DEVICE_NOTIFY_WINDOW_HANDLE = 0,
-            DEVICE_NOTIFY_SERVICE_HANDLE = 1,
-        }
-
         public enum INPUTTYPE : uint
         {
             INPUT_MOUSE = 0,

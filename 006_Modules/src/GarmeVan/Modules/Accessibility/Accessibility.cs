@@ -7,7 +7,6 @@ using GarmeVan.Modules.Contracts.Accessibility;
 using GarmeVan.Modules.Contracts.Areas;
 using GarmeVan.Modules.Contracts.Displays;
 using GarmeVan.Modules.Contracts.UI.Dialogs;
-using GarmeVan.Modules.UI.Dialogs.Electron.Menu;
 
 namespace GarmeVan.Modules.Accessibility
 {

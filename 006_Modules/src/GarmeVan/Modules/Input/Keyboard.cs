@@ -193,12 +193,12 @@ namespace GarmeVan.Modules.Input
                 case User32.WindowMessage.WM_SYSKEYUP:
                     {
                         bool flag2 = windowMessage == User32.WindowMessage.WM_KEYDOWN || windowMessage == User32.WindowMessage.WM_SYSKEYDOWN;
-                        User32.VK vKey = kBDLLHOOKSTRUCT.vkCode;
+                        User32.VK vKey = (User32.VK)kBDLLHOOKSTRUCT.vkCode;
                         bool isAlt = (User32Compatibility.GetAsyncKeyState(18) & 0x8000) != 0;
                         bool isShift = (User32Compatibility.GetAsyncKeyState(16) & 0x8000) != 0;
                         bool isExtended = ((int)kBDLLHOOKSTRUCT.flags & 0x20) == 32;
                         char keyChar = Convert.ToChar(User32.MapVirtualKey((uint)vKey, User32.MAPVK.MAPVK_VK_TO_CHAR) & 0x7FFFFFFFu);
-                        KeyInput key = new KeyInput(vKey, kBDLLHOOKSTRUCT.scanCode, keyChar, isExtended, isAlt, isShift, flag2);
+                        KeyInput key = new KeyInput((GarmeVan.Common.VirtualKey)vKey, kBDLLHOOKSTRUCT.scanCode, keyChar, isExtended, isAlt, isShift, flag2);
                         if (IsBlockedKey(key))
                         {
                             HintUserActivity();
@@ -221,7 +221,7 @@ namespace GarmeVan.Modules.Input
         private IntPtr? GlobalLowLevelHookProcAdvanced(User32.SafeHHOOK hook, int code, IntPtr wParam, IntPtr lParam)
         {
             User32.KBDLLHOOKSTRUCT kBDLLHOOKSTRUCT = Marshal.PtrToStructure<User32.KBDLLHOOKSTRUCT>(lParam);
-            uint inputDeviceId = (uint)kBDLLHOOKSTRUCT.dwExtraInfo.ToInt64();
+            uint inputDeviceId = (uint)kBDLLHOOKSTRUCT.dwExtraInfo.ToUInt64();
             User32.WindowMessage windowMessage = (User32.WindowMessage)(int)wParam;
             switch (windowMessage)
             {
@@ -231,7 +231,7 @@ namespace GarmeVan.Modules.Input
                 case User32.WindowMessage.WM_SYSKEYUP:
                     {
                         bool flag = false;
-                        GarmeVan.Common.VirtualKey virtualKey = kBDLLHOOKSTRUCT.vkCode;
+                        GarmeVan.Common.VirtualKey virtualKey = (GarmeVan.Common.VirtualKey)kBDLLHOOKSTRUCT.vkCode;
                         bool flag2 = windowMessage == User32.WindowMessage.WM_KEYDOWN || windowMessage == User32.WindowMessage.WM_SYSKEYDOWN;
                         lock (lockObj)
                         {
