@@ -221,7 +221,7 @@ namespace GarmeVan.Modules.Input
         private IntPtr? GlobalLowLevelHookProcAdvanced(User32.SafeHHOOK hook, int code, IntPtr wParam, IntPtr lParam)
         {
             User32.KBDLLHOOKSTRUCT kBDLLHOOKSTRUCT = Marshal.PtrToStructure<User32.KBDLLHOOKSTRUCT>(lParam);
-            uint inputDeviceId = (uint)kBDLLHOOKSTRUCT.dwExtraInfo.ToUInt64();
+            uint inputDeviceId = (uint)kBDLLHOOKSTRUCT.dwExtraInfo.ToInt64();
             User32.WindowMessage windowMessage = (User32.WindowMessage)(int)wParam;
             switch (windowMessage)
             {
