@@ -86,6 +86,13 @@ namespace Vanara.PInvoke
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)] public string szDevice;
         }
 
+        // The same enum stands in User32.Modules11.cs (issue 11's branch): one of the two goes when both are merged.
+        public enum DEVICE_NOTIFY : uint
+        {
+            DEVICE_NOTIFY_WINDOW_HANDLE = 0,
+            DEVICE_NOTIFY_SERVICE_HANDLE = 1,
+        }
+
         public enum INPUTTYPE : uint
         {
             INPUT_MOUSE = 0,

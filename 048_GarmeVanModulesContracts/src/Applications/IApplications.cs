@@ -161,7 +161,7 @@ namespace GarmeVan.Modules.Contracts.Applications
 		/// </param>
 		/// <returns>The created application.</returns>
 		[RPC]
-		IApplication CreateProcessApplication(CreateProcessStartParameters startParameters, string session = "Default", ApplicationConfig additionalApplicationConfig = null);
+		IApplication CreateProcessApplication(CreateProcessStartParameters startParameters, string session = "DefaultSession", ApplicationConfig additionalApplicationConfig = null);
 
 		/// <summary>
 		/// Creates a new application of kind <see cref="ApplicationKind.Electron"/>
@@ -177,7 +177,7 @@ namespace GarmeVan.Modules.Contracts.Applications
 		/// Configuration that extends the basic configuration defined in <paramref name="startParameters"/>.
 		/// </param>
 		/// <returns>The created application.</returns>
-		IApplication CreateElectronApplication(CreateElectronStartParameters startParameters, string session = "Default", ApplicationConfig additionalApplicationConfig = null);
+		IApplication CreateElectronApplication(CreateElectronStartParameters startParameters, string session = "DefaultSession", ApplicationConfig additionalApplicationConfig = null);
 
 		/// <summary>
 		/// Generates an application name by the specified configuration.
