@@ -10,9 +10,11 @@ public class KeyboardLayouts : IKeyboardLayouts, IDisposable
 {
     internal readonly GarmeVan.VirtualKeyboard.KeyboardLayout.KeyboardLayouts internalLayouts = new();
     private readonly List<KeyboardLayout> layouts = new();
+    private readonly IMessageHandler messageHandler;
 
     public KeyboardLayouts(IMessageHandler messageHandler)
     {
+        this.messageHandler = messageHandler;
         internalLayouts.Changed += OnChanged;
         foreach (GarmeVan.VirtualKeyboard.KeyboardLayout.KeyboardLayout item in internalLayouts.Installed)
         {
@@ -58,7 +60,19 @@ public class KeyboardLayouts : IKeyboardLayouts, IDisposable
 
     private IKeyboardLayout Wrap(GarmeVan.VirtualKeyboard.KeyboardLayout.KeyboardLayout layout)
     {
-        return layouts.FirstOrDefault(item => item.internalLayout == layout);
+        if (layout == null)
+            return null;
+        lock (layouts)
+        {
+            KeyboardLayout wrapper = layouts.FirstOrDefault(item => item.internalLayout == layout);
+            if (wrapper == null)
+            {
+                // a layout installed after this module was made
+                wrapper = new KeyboardLayout(layout, messageHandler);
+                layouts.Add(wrapper);
+            }
+            return wrapper;
+        }
     }
 
     private IKeyboardLayout[] Wrap(GarmeVan.VirtualKeyboard.KeyboardLayout.KeyboardLayout[] internalArray)
