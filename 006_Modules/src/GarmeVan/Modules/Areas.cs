@@ -61,7 +61,7 @@ namespace GarmeVan.Modules
             public event AreaDeletedEventhandler AreaDeleted;
             public event ScreenBoundsChangedEventHandler ScreenBoundsChanged;
 
-            public IArea CreateArea(string name, AreaType areaType = AreaType.Area)
+            public IArea CreateArea(string name, AreaType areaType = AreaType.Normal)
             {
                 var config = new AreaConfig() { Name = name, AreaType = areaType };
                 return CreateAreaWithConfig(config);
@@ -80,7 +80,7 @@ namespace GarmeVan.Modules
 
                     switch (config.AreaType)
                     {
-                        case AreaType.Area:
+                        case AreaType.Normal:
                             area = new Area(this, config);
                             break;
                         case AreaType.WorkArea:

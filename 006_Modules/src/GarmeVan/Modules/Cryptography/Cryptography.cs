@@ -9,15 +9,15 @@ namespace GarmeVan.Modules.Cryptography
     {
         public string[] GetDigestFunctions(string algorithm)
         {
-            if (algorithm.Equals(Contracts.Cryptography.KeyDerivationAlgorithms.RFC2898_DeriveBytes, System.StringComparison.InvariantCultureIgnoreCase))
+            if (algorithm.Equals(KeyDerivationAlgorithm.Pbkdf2, System.StringComparison.InvariantCultureIgnoreCase))
             {
                 return new string[]
                 {
-                    HashFunctionNames.MD5,
-                    HashFunctionNames.SHA1,
-                    HashFunctionNames.SHA256,
-                    HashFunctionNames.SHA384,
-                    HashFunctionNames.SHA512
+                    DigestFunction.Md5,
+                    DigestFunction.Sha1,
+                    DigestFunction.Sha256,
+                    DigestFunction.Sha384,
+                    DigestFunction.Sha512
                 };
             }
 
@@ -26,7 +26,7 @@ namespace GarmeVan.Modules.Cryptography
 
         public string[] KeyDerivationAlgorithms => new string[]
         {
-            Contracts.Cryptography.KeyDerivationAlgorithms.RFC2898_DeriveBytes
+            KeyDerivationAlgorithm.Pbkdf2
         };
 
         public byte[] DeriveKey(string algorithm, string password, byte[] salt, int iterations, int keyLength, string digestFunction)
@@ -36,7 +36,7 @@ namespace GarmeVan.Modules.Cryptography
                 throw new System.NotSupportedException("Digest function unknown.");
             }
 
-            if (algorithm.Equals(Contracts.Cryptography.KeyDerivationAlgorithms.RFC2898_DeriveBytes, System.StringComparison.InvariantCultureIgnoreCase))
+            if (algorithm.Equals(KeyDerivationAlgorithm.Pbkdf2, System.StringComparison.InvariantCultureIgnoreCase))
             {
                 using (Rfc2898DeriveBytes derivedKey = new Rfc2898DeriveBytes(password, salt, iterations, ConvertNameToHashAlgorithmName(digestFunction)))
                 {
@@ -110,23 +110,23 @@ namespace GarmeVan.Modules.Cryptography
 
         private HashAlgorithmName ConvertNameToHashAlgorithmName(string name)
         {
-            if (name.Equals(HashFunctionNames.MD5, System.StringComparison.InvariantCultureIgnoreCase))
+            if (name.Equals(DigestFunction.Md5, System.StringComparison.InvariantCultureIgnoreCase))
             {
                 return HashAlgorithmName.MD5;
             }
-            else if (name.Equals(HashFunctionNames.SHA1, System.StringComparison.InvariantCultureIgnoreCase))
+            else if (name.Equals(DigestFunction.Sha1, System.StringComparison.InvariantCultureIgnoreCase))
             {
                 return HashAlgorithmName.SHA1;
             }
-            else if (name.Equals(HashFunctionNames.SHA256, System.StringComparison.InvariantCultureIgnoreCase))
+            else if (name.Equals(DigestFunction.Sha256, System.StringComparison.InvariantCultureIgnoreCase))
             {
                 return HashAlgorithmName.SHA256;
             }
-            else if (name.Equals(HashFunctionNames.SHA384, System.StringComparison.InvariantCultureIgnoreCase))
+            else if (name.Equals(DigestFunction.Sha384, System.StringComparison.InvariantCultureIgnoreCase))
             {
                 return HashAlgorithmName.SHA384;
             }
-            else if (name.Equals(HashFunctionNames.SHA512, System.StringComparison.InvariantCultureIgnoreCase))
+            else if (name.Equals(DigestFunction.Sha512, System.StringComparison.InvariantCultureIgnoreCase))
             {
                 return HashAlgorithmName.SHA512;
             }

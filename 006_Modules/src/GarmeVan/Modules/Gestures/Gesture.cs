@@ -15,10 +15,10 @@ namespace GarmeVan.Modules.Gestures
 		{
 			this.name = name;
 
-			elements[0].Type = GestureElementType.Down;
+			elements[0].Type = GestureElementType.Press;
 			if (elements.Length > 1)
-				if (elements[elements.Length - 1].Type == GestureElementType.Move)
-					elements[elements.Length - 1].Type = GestureElementType.Up;
+				if (elements[elements.Length - 1].Type == GestureElementType.Drag)
+					elements[elements.Length - 1].Type = GestureElementType.Release;
 
 			this.elements = elements;
 		}
@@ -39,12 +39,12 @@ namespace GarmeVan.Modules.Gestures
 
 			bool insideRadius = IsInsideRadius(x, y, currentElement);
 
-			if ((currentElement.Type != GestureElementType.Move && type == GestureElementType.Move))
+			if ((currentElement.Type != GestureElementType.Drag && type == GestureElementType.Drag))
 				return;
-			if ((currentElement.Type == GestureElementType.Move && type == GestureElementType.Move && !insideRadius))
+			if ((currentElement.Type == GestureElementType.Drag && type == GestureElementType.Drag && !insideRadius))
 				return;
 
-			if (!(currentElement.Type == GestureElementType.Down && type != GestureElementType.Down))
+			if (!(currentElement.Type == GestureElementType.Press && type != GestureElementType.Press))
 			{
 				if (insideRadius && currentElement.Type == type)
 					nextElement++;

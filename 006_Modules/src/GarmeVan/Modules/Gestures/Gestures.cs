@@ -88,19 +88,19 @@ namespace GarmeVan.Modules.Gestures
 					if (buttonInput.IsButtonDown)
 					{
 						mouseDown = true;
-						OnPointerEvent(GestureElementType.Down, buttonInput.X, buttonInput.Y);
+						OnPointerEvent(GestureElementType.Press, buttonInput.X, buttonInput.Y);
 					}
 					else
 					{
 						mouseDown = false;
-						OnPointerEvent(GestureElementType.Up, buttonInput.X, buttonInput.Y);
+						OnPointerEvent(GestureElementType.Release, buttonInput.X, buttonInput.Y);
 					}
 				}
 				else if (mouseDown)
 				{
 					if (mouseInput is MouseMoveInput moveInput)
 					{
-						OnPointerEvent(GestureElementType.Move, moveInput.X, moveInput.Y);
+						OnPointerEvent(GestureElementType.Drag, moveInput.X, moveInput.Y);
 					}
 				}
 			}

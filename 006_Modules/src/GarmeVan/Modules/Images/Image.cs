@@ -91,7 +91,7 @@ namespace GarmeVan.Modules.Images
         {
             lock (_lockObject)
             {
-                ImageCodecInfo codecInfo = GetCodecInfo(GetMimeType(nameof(format), format));
+                ImageCodecInfo codecInfo = GetCodecInfo(GetMimeType(null, GetFormatOfBitmap(format)));
                 var encoderParameters = new EncoderParameters(1);
                 var encoderParam = new EncoderParameter(Encoder.Quality, (long)Math.Min(100f, Math.Max(0, quality * 100)));
                 encoderParameters.Param[0] = encoderParam;
@@ -111,8 +111,8 @@ namespace GarmeVan.Modules.Images
         /// <param name="quality">Quality is defaulted at 70% for lossy formats.</param>
         public string GetDataUri(ImageFileType format, float quality = 0.7f)
         {
-            format = GetFormatFromExtension(nameof(format), format);
-            return $"data:image/{format.ToString().ToLowerInvariant()};base64,{GetBase64(format, quality)}";
+            format = GetFormatOfBitmap(format);
+            return $"data:{GetMimeType(null, format)};base64,{GetBase64(format, quality)}";
         }
 
         /// <summary>
@@ -280,14 +280,24 @@ namespace GarmeVan.Modules.Images
                     return "image/jpeg";
                 case ImageFileType.Png:
                     return "image/png";
+                case ImageFileType.Bmp:
+                    return "image/bmp";
                 default:
                     throw new InvalidOperationException($"{nameof(ImageFileType)} is not supported");
             }
         }
 
+        private ImageFileType GetFormatOfBitmap(ImageFileType format)
+        {
+            if (format != ImageFileType.Auto)
+                return format;
+            var rawFormat = Bitmap.RawFormat;
+            return rawFormat.Equals(ImageFormat.Jpeg) ? ImageFileType.Jpeg : rawFormat.Equals(ImageFormat.Gif) ? ImageFileType.Gif : rawFormat.Equals(ImageFormat.Bmp) ? ImageFileType.Bmp : ImageFileType.Png;
+        }
+
         private static ImageFileType GetFormatFromExtension(string filePath, ImageFileType format)
         {
-            if (format == ImageFileType.Undefined)
+            if (format == ImageFileType.Auto)
             {
                 format = (ImageFileType)Enum.Parse(typeof(ImageFileType), Path.GetExtension(filePath).Substring(1), true);
             }

@@ -18,7 +18,7 @@ namespace GarmeVan.Modules.Screenshots
 
         public Task<IImage> Create()
         {
-            return CreateFromRawArea(new RawArea(0, 0, 1, 1, UnitMode.Rational, MonitorReference.FullScreen));
+            return CreateFromRawArea(new RawArea(0, 0, 1, 1, UnitMode.Percentage, MonitorReference.None));
         }
 
         public Task<IImage> CreateFromArea(IArea area) 

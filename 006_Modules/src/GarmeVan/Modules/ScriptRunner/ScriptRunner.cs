@@ -12,7 +12,7 @@ namespace GarmeVan.Modules.ScriptRunner
         {
             switch(type)
             {
-                case ScriptType.Powershell:
+                case ScriptType.PowerShell:
                     return RunPowershell(scriptText);
                 
                 case ScriptType.Nashorn:
@@ -29,7 +29,7 @@ namespace GarmeVan.Modules.ScriptRunner
         {
             switch(GetScriptTypeFromFile(scriptPath))
             {
-                case ScriptType.Powershell:
+                case ScriptType.PowerShell:
                     return RunPowershell(System.IO.File.ReadAllText(scriptPath));
                 
                 case ScriptType.Nashorn:
@@ -86,7 +86,7 @@ namespace GarmeVan.Modules.ScriptRunner
                     return ScriptType.Nashorn;
 
                 case ".ps1":
-                    return ScriptType.Powershell;
+                    return ScriptType.PowerShell;
 
                 default:
                     throw new ArgumentException($"Invalid file type {extension}", nameof(path));

@@ -176,7 +176,7 @@ namespace GarmeVan.Modules.Storage
                         }
                         else
                         {
-                            contents = fileContents.Decrypt("86368f57-663d-44a2-9234-14f7f2431cd9");
+                            contents = StringCipher.Decrypt(fileContents, "86368f57-663d-44a2-9234-14f7f2431cd9");
                             cleanUp = false;
                         }
 

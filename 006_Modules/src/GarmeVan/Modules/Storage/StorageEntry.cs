@@ -95,7 +95,7 @@ namespace GarmeVan.Modules.Storage
                 };
                 var json = obj.ToString(Newtonsoft.Json.Formatting.Indented);
 
-                var enc = json.Encrypt("86368f57-663d-44a2-9234-14f7f2431cd9");
+                var enc = StringCipher.Encrypt(json, "86368f57-663d-44a2-9234-14f7f2431cd9");
                 File.WriteAllText(_filePath, enc);
             }
         }

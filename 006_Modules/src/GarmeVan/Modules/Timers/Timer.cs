@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using JsonRPC;
 using GarmeVan.Modules.Contracts.Timers;
+using ITimer = GarmeVan.Modules.Contracts.Timers.ITimer;
 
 namespace GarmeVan.Modules.Timers
 {
@@ -28,7 +29,7 @@ namespace GarmeVan.Modules.Timers
 
         public override void Dispose()
         {
-            State = TimerState.Inactive;
+            State = TimerState.Stopped;
             base.Dispose();
         }
         public event TimerTriggeredEventHandler Triggered
@@ -103,7 +104,7 @@ namespace GarmeVan.Modules.Timers
 
                     switch (value)
                     {
-                        case TimerState.Inactive:
+                        case TimerState.Stopped:
                             StopTimer();
                             _remainingSeconds = 0;
                             break;
@@ -111,8 +112,8 @@ namespace GarmeVan.Modules.Timers
                             _remainingSeconds = RemainingSeconds;
                             StopTimer();
                             break;
-                        case TimerState.Active:
-                            if (_state == TimerState.Inactive)
+                        case TimerState.Running:
+                            if (_state == TimerState.Stopped)
                                 _remainingSeconds = _durationInSeconds;
                             StartTimer();
                             break;
@@ -133,7 +134,7 @@ namespace GarmeVan.Modules.Timers
                 {
                     if (_state == TimerState.Paused)
                         return _remainingSeconds;
-                    if (_state == TimerState.Inactive)
+                    if (_state == TimerState.Stopped)
                         return 0;
 
                     float elapsedSeconds = (float)(DateTime.UtcNow - _startTime).TotalSeconds;
@@ -147,12 +148,12 @@ namespace GarmeVan.Modules.Timers
 
                 lock (_sync)
                 {
-                    if (_state == TimerState.Active)
+                    if (_state == TimerState.Running)
                         StopTimer();
 
                     _remainingSeconds = value;
 
-                    if (_state == TimerState.Active)
+                    if (_state == TimerState.Running)
                         StartTimer();
                 }
             }
@@ -193,13 +194,13 @@ namespace GarmeVan.Modules.Timers
 
         public void Start()
         {
-            State = TimerState.Inactive;
-            State = TimerState.Active;
+            State = TimerState.Stopped;
+            State = TimerState.Running;
         }
 
         public void Stop()
         {
-            State = TimerState.Inactive;
+            State = TimerState.Stopped;
         }
 
         public void Pause()
@@ -209,7 +210,7 @@ namespace GarmeVan.Modules.Timers
 
         public void Resume()
         {
-            State = TimerState.Active;
+            State = TimerState.Running;
         }
 
         public void Remove()
@@ -236,7 +237,7 @@ namespace GarmeVan.Modules.Timers
                     }
                     else
                     {
-                        State = TimerState.Inactive;
+                        State = TimerState.Stopped;
                     }
                 }
 

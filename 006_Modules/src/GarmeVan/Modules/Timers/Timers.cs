@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using GarmeVan.Modules.Contracts.Timers;
+using ITimer = GarmeVan.Modules.Contracts.Timers.ITimer;
 
 namespace GarmeVan.Modules.Timers
 {
