@@ -87,6 +87,9 @@ namespace JsonRPC
         /// <summary>Gets a value indicating whether the member is used by the server side only.</summary>
         public readonly bool ServerOnly;
 
+        /// <summary>Same as <seealso cref="CacheType"/>, for callers setting it as <c>cache =</c>.</summary>
+        public CacheType cache { get => CacheType; set => CacheType = value; }
+
         /// <summary>Gets or sets a value indicating whether duplex calls are ignored.</summary>
         public bool IgnoreDuplex { get; set; }
 

@@ -227,6 +227,7 @@ namespace Vanara.PInvoke
             WM_ACTIVATE = 0x0006,
             WM_SYSCOMMAND = 0x0112,
             WM_COMMAND = 0x0111,
+            WM_SETTINGCHANGE = 0x001A,
         }
 
         public enum HookType
@@ -299,6 +300,7 @@ namespace Vanara.PInvoke
         public enum SPI : uint
         {
             SPI_SETSCREENREADER = 0x0047,
+            SPI_SETWORKAREA = 0x002F,
             SPI_GETMINIMIZEDMETRICS = 0x002B,
             SPI_SETMINIMIZEDMETRICS = 0x002C,
         }

@@ -159,7 +159,8 @@ namespace GarmeVan.Modules
                 SystemEventsWatcher.DisplaySettingsChanged -= DisplaySettingsChanged;
                 lock(areasLock)
                     foreach (var area in areas.Values.ToArray())
-                        DeleteArea(area);
+                        if (areas.ContainsKey(area.Name))
+                            DeleteArea(area);
             }
 
             internal void RefreshAreas()
@@ -185,7 +186,7 @@ namespace GarmeVan.Modules
                 lock (areasLock)
                 {
                     if (!nameMap.ContainsKey(name))
-                        throw new ArgumentException("Another area already contains this name", "Area " + name + " already exists");
+                        throw new ArgumentException("No area has this name", "Area " + name + " doesn't exist");
 
                     nameMap.Remove(name);
                 }

@@ -190,6 +190,11 @@ namespace GarmeVan.Modules.AdBlock
             yield break;
         }
 
+        public BlockingRuleResult FindBlockRule(BlockRuleRequest request)
+        {
+            return this.FindBlockRules(request).FirstOrDefault();
+        }
+
         public ContentFilterRuleResult[] FindContentFilterRules(ContentFilterRuleRequest request)
         {
             List<ContentFilterRuleResult> list = new List<ContentFilterRuleResult>();

@@ -12,6 +12,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Vanara.InteropServices;
 using Vanara.PInvoke;
+using Rectangle = System.Drawing.Rectangle;
 
 namespace GarmeVan.Modules.Areas
 {

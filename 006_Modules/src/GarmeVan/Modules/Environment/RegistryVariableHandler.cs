@@ -32,7 +32,7 @@ namespace GarmeVan.Modules.Environment
 			string[] array = param.Split(new char[1] { '\\' });
 			string keyPath = string.Join(@"\", array.Take(array.Length - 1).ToArray());
 			string last = array.Last();
-			return JToken.FromObject(Registry.GetValue(keyPath, last, null), serializer);
+			return JToken.FromObject(Microsoft.Win32.Registry.GetValue(keyPath, last, null), serializer);
 		}
 	}
 }

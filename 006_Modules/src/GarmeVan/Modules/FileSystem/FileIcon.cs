@@ -147,7 +147,7 @@ namespace GarmeVan.Modules.FileSystem
 			string imagePath = Path.Combine(settingsFolder, extension.Trim('.') + ".svg");
 
 			// SVG (Vector graphic)
-			if (File.Exists(imagePath))
+			if (System.IO.File.Exists(imagePath))
 			{
 				image = (DataUriSource)SvgHelper.Load(imagePath);
 				return true;
@@ -155,7 +155,7 @@ namespace GarmeVan.Modules.FileSystem
 
 			// ICO
 			imagePath = Path.Combine(settingsFolder, extension.Trim('.') + ".ico");
-			if (File.Exists(imagePath) && ExtractFromIco(imagePath, settings.PreferedSize, out image))
+			if (System.IO.File.Exists(imagePath) && ExtractFromIco(imagePath, settings.PreferedSize, out image))
 				return true;
 
 			// No image
@@ -172,7 +172,7 @@ namespace GarmeVan.Modules.FileSystem
 		private static bool ExtractFromExecutableStream(IconSource fileAndIndex, int size, out DataUriSource? image)
 		{
 			image = null;
-			if (!File.Exists(fileAndIndex.FileName))
+			if (!System.IO.File.Exists(fileAndIndex.FileName))
 				return false;
 
 			try
@@ -205,7 +205,7 @@ namespace GarmeVan.Modules.FileSystem
 		private static bool ExtractFromIco(string icoFile, int size, out DataUriSource? image)
 		{
 			image = null;
-			if (!File.Exists(icoFile))
+			if (!System.IO.File.Exists(icoFile))
 				return false;
 
 			try
@@ -229,7 +229,7 @@ namespace GarmeVan.Modules.FileSystem
 		private static bool ExtractFromExecutableLibrary(IconSource fileAndIndex, int size, out DataUriSource? image)
 		{
 			image = null;
-			if (!File.Exists(fileAndIndex.FileName))
+			if (!System.IO.File.Exists(fileAndIndex.FileName))
 				return false;
 
 			FileInfo fileInfo = new(fileAndIndex.FileName);

@@ -43,7 +43,7 @@ namespace GarmeVan.Modules.Hook
 		public IDisposable BeginEditConfiguration(out INativeInterProcessHookConfiguration configuration)
 		{
 			HookConfiguration currentConfiguration = default!;
-			var result = hook.BeginEditConfiguration(ref currentConfiguration!);
+			var result = hook.BeginEditConfiguration(out currentConfiguration!);
 
 			configuration = currentConfiguration as INativeInterProcessHookConfiguration;
 			return result;

@@ -9,6 +9,8 @@ using GarmeVan.Configuration;
 using GarmeVan.Modules.Contracts.Environment;
 using GarmeVan.Modules.Contracts.Localization;
 using GarmeVan.Modules.Contracts.Logger;
+using StringTable = GarmeVan.Common.StringTable.StringTable;
+using Locale = GarmeVan.Common.StringTable.Locale;
 
 namespace GarmeVan.Modules.Localization
 {
@@ -26,7 +28,7 @@ namespace GarmeVan.Modules.Localization
             logger = localization.logger;
             environment = localization.environment;
             Name = filename;
-            loadedStringTable = new StringTable(xmlData);
+            loadedStringTable = new StringTable(environment.Expand(xmlData));
             loadedStringTable.DefaultLocaleUsedForString += OnDefaultLocaleUsedForString;
         }
 

@@ -72,7 +72,17 @@ namespace GarmeVan.Modules.Localization
 
         public string FallbackLanguage { get => fallbackLanguage; set => fallbackLanguage = value; }
 
-        public string CurrentLanguage => systemTexts.GetCurrentLocale();
+        public string CurrentLanguage
+        {
+            get => systemTexts.GetCurrentLocale();
+            set
+            {
+                lock (lockObject)
+                    foreach (var stringTable in loadedStringTables.Values)
+                        stringTable.SelectLocale(value);
+                languageChangedEventHandler?.Invoke(CurrentLanguage);
+            }
+        }
 
         public string[] AvailableLanguages { get => availableLanguages; set => availableLanguages = value; }
         public ILoadedStringTable[] LoadedStringTables => loadedStringTables.Values.ToArray();

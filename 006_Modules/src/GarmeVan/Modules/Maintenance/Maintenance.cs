@@ -124,7 +124,7 @@ namespace GarmeVan.Modules.Maintenance
 			_logger.Info("Preparing to shut down...");
 			IRuntime iRuntime = GetRuntime();
 			ExitSettings exitSettings = new ExitSettings();
-			exitSettings.Reason = "Maintenance Reboot";
+			exitSettings.Reason = "Maintenance Shutdown";
 			exitSettings.Target = ExitTarget.Schedule;
 			exitSettings.Type = ExitType.Shutdown;
 			iRuntime.Exit(exitSettings);

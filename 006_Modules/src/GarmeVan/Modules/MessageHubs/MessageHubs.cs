@@ -6,7 +6,6 @@ namespace GarmeVan.Modules.MessageHubs
   using GarmeVan.Common;
   using GarmeVan.Modules.Contracts.MessageHubs;
   using GarmeVan.Modules.Contracts.Resources;
-  using GarmeVan.Modules.Contracts.Services;
 
   public class MessageHubs : IMessageHubs
   {

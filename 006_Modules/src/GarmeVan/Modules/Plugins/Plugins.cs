@@ -195,7 +195,7 @@ namespace GarmeVan.Modules.Plugins
 
             PluginLoaded?.Invoke(plugin);
 
-            _logger.Info($"Plugin '{configuration.Name}' of type '{configuration.Type}' successfully loaded.", category: LogType.Service);
+            _logger.Info($"Plugin '{configuration.Name}' of type '{configuration.Type}' successfully loaded.", type: LogType.Service);
 
             AppDomain.CurrentDomain.AssemblyResolve -= resolveAssembly;
 

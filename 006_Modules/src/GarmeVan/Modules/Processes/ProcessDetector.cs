@@ -1,4 +1,3 @@
-using GarmeVan.Modules.RPC;
 using System;
 using System.Diagnostics;
 using System.Management;

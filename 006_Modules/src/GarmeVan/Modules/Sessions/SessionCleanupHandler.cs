@@ -30,12 +30,12 @@ namespace GarmeVan.Modules.Sessions
             this.name = name;
             this.priority = priority;
             this.isFinished = session.IsEnding == false;
+        }
 
-            string GetId()
-            {
-                var nextId = IdValue.Next;
-                return $"{nameof(SessionCleanupHandler)}_{nextId}";
-            }
+        private static string GetId()
+        {
+            var nextId = IdValue.Next;
+            return $"{nameof(SessionCleanupHandler)}_{nextId}";
         }
 
         /// <inheritdoc />

@@ -69,7 +69,7 @@ namespace GarmeVan.Modules.ToastMessages
 
         private void OnAreaCreated(IArea area, string id)
         {
-            if (id == Areas.Work)
+            if (id == KnownAreaNames.WorkArea)
             {
                 this.OnAreaChanged();
             }

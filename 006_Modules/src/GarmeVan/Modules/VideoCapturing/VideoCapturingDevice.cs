@@ -129,7 +129,7 @@ namespace GarmeVan.Modules.VideoCapturing
 				}
 				else
 				{
-					this.lastGrabbedImage = this.images.CreateFromBitmap(bitmap, ownershipIsTransferred: true);
+					this.lastGrabbedImage = this.images.CreateFromBitmap(bitmap, ownsBitmap: true);
 				}
 			}
 			return this.lastGrabbedImage;
@@ -183,7 +183,7 @@ namespace GarmeVan.Modules.VideoCapturing
 				}
 				else
 				{
-					this.lastFrame = this.images.CreateFromBitmap(image, ownershipIsTransferred: false);
+					this.lastFrame = this.images.CreateFromBitmap(image, ownsBitmap: false);
 				}
 			}
 
