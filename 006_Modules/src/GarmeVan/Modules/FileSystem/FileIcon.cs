@@ -143,7 +143,7 @@ namespace GarmeVan.Modules.FileSystem
 
 		private bool FindIconForExtension(string extension, IconExtractionSettings settings, out DataUriSource? image)
 		{
-			string settingsFolder = environment.Expand("${SETTINGSFOLDER}", null);
+			string settingsFolder = environment.Expand("%SETTINGSFOLDER%", null);
 			string imagePath = Path.Combine(settingsFolder, extension.Trim('.') + ".svg");
 
 			// SVG (Vector graphic)

@@ -26,7 +26,7 @@ namespace GarmeVan.Modules.Logger
         private LogLevel minLogLevel;
         static readonly TimeSpan maxLogEntryCachedTime = TimeSpan.FromHours(1);
 
-        public Logger(MessageClient serviceMessageClient, string defaultFacility) : base(defaultFacility)
+        public Logger(MessageClient serviceMessageClient, string defaultFacility = null) : base(defaultFacility)
         {
             this.serviceMessageClient = serviceMessageClient;
 

@@ -185,7 +185,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Pages
 
             var settings = new EntraIdTokenRequestor.Settings(ServerHost, Port, !ValidateServerCertificate,
                 GetString,
-                isToBeUnregistered: wantsToUnregister ? _registrationData : null);
+                registrationData: wantsToUnregister ? _registrationData : null);
 
             if (wantsToUnregister)
             {
