@@ -34,6 +34,24 @@ namespace GarmeVan.Tests.Modules
             Container.Register<IEnvironment, GarmeVan.Modules.Environment.Environment>(Reuse.Singleton);
         }
 
+        private static bool systemEventsWatcherStarted;
+
+        /// <summary>
+        /// The runtime's App starts the system events watcher before any module is made. Mono reports no interactive
+        /// session, so Start refuses there (the host's edge): the watcher is marked started as Start would leave it.
+        /// </summary>
+        public static void StartSystemEventsWatcher()
+        {
+            lock (typeof(Part2Host))
+            {
+                if (!systemEventsWatcherStarted && System.Environment.UserInteractive)
+                    GarmeVan.Common.Module.SystemEventsWatcher.Start();
+                else if (!systemEventsWatcherStarted)
+                    typeof(GarmeVan.Common.Module.SystemEventsWatcher).GetField("_isStarted", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+                systemEventsWatcherStarted = true;
+            }
+        }
+
         public TContract Module<TContract, TModule>() where TModule : TContract
         {
             Container.Register<TContract, TModule>(Reuse.Singleton);

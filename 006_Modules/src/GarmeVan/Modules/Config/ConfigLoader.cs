@@ -97,7 +97,7 @@ namespace GarmeVan.Modules.Config
             jsonData = JObject.Parse(garmeVanFileSystem.ReadAllTextAsync(filePath).GetAwaiter().GetResult());
             var remoteConfig = garmeVanFileSystem.Exists(clientConfigPath) ? garmeVanFileSystem.ReadAllTextAsync(clientConfigPath).GetAwaiter().GetResult() : null;
             var localConfig = remoteConfig == null ? JObject.FromObject(new ClientSettings(), JsonSerializerHelper.DefaultSerializer) : JObject.Parse(remoteConfig);
-            jsonData["configuration"] = localConfig;
+            jsonData["clientSettings"] = localConfig;
 
             CachedRawConfigData.TryAdd(filePath + "+" + clientConfigPath, jsonData);
 

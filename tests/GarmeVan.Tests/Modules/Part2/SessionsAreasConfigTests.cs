@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using DryIoc;
+using GarmeVan.Adblock.Rules;
+using GarmeVan.Common.Contracts;
+using GarmeVan.Configuration;
+using GarmeVan.Modules.Config;
+using GarmeVan.Modules.Contracts.AdBlock;
+using GarmeVan.Modules.Contracts.Areas;
+using GarmeVan.Modules.Contracts.Environment;
+using GarmeVan.Modules.Contracts.Localization;
+using GarmeVan.Modules.Contracts.MessageHubs;
+using GarmeVan.Modules.Contracts.Plugins;
+using GarmeVan.Modules.Contracts.Resources;
+using GarmeVan.Modules.Contracts.Sessions;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace GarmeVan.Tests.Modules.Part2
+{
+    public class SessionsAreasConfigTests
+    {
+        [Fact] // 006-J145 (+J146): ending a session cleans up by priority, highest first, then the session ends
+        public async Task SessionEndsAfterCleanupByPriority()
+        {
+            using var host = new Part2Host();
+            host.Module<IResources, GarmeVan.Modules.Resources.Resources>();
+            var sessions = host.Module<ISessions, GarmeVan.Modules.Sessions.Sessions>();
+            Assert.Equal("DefaultSession", sessions.Default.Name);
+            var session = sessions.CreateSession("visitor");
+            session.Begin();
+            var order = new List<string>();
+            foreach (var (name, priority) in new[] { ("low", 1), ("high", 2) })
+                session.CreateCleanupHandler(name, priority).NeedsCleanup += h => { lock (order) order.Add(h.Name); h.Finish(); };
+            var ended = new TaskCompletionSource<bool>();
+            session.SessionEnd += () => ended.TrySetResult(true);
+            session.End();
+            Assert.Same(ended.Task, await Task.WhenAny(ended.Task, Task.Delay(5000)));
+            Assert.Equal(new[] { "high", "low" }, order);
+            Assert.False(session.IsActive);
+        }
+
+        [Fact] // 006-J101: a docked child takes its size from its parent's bounds; aliases find it; disposal deletes each area once
+        public void AreasDockChildrenAndDeleteOnce()
+        {
+            using var host = new Part2Host();
+            Part2Host.StartSystemEventsWatcher();
+            var areas = host.Module<IAreas, GarmeVan.Modules.Areas.Areas>();
+            var main = areas.CreateAreaWithConfig(new AreaConfig { Name = KnownAreaNames.Main, RawArea = new RawArea(0, 0, 1000, 800, UnitMode.Pixel, MonitorReference.None) });
+            var side = areas.CreateAreaWithConfig(new AreaConfig { Name = "Side", ParentName = KnownAreaNames.Main, DockType = AreaDockType.Left, Size = new Unit1D(100, UnitMode.Pixel), Aliases = new[] { "Menu" } });
+            Assert.Equal(new GarmeVan.Configuration.Rectangle(0, 0, 100, 800), side.Bounds);
+            Assert.Same(side, areas.Get("Menu"));
+            Assert.Same(main, areas.Main);
+            Assert.Throws<InvalidOperationException>(() => areas.CreateArea(KnownAreaNames.Main));
+            var deleted = new List<string>();
+            areas.AreaDeleted += (a, name) => deleted.Add(name);
+            ((IDisposable)areas).Dispose();
+            Assert.Equal(new[] { KnownAreaNames.Main, "Side" }, deleted.OrderBy(n => n));
+        }
+
+        [Fact] // 006-J147: a hub request is answered by its subscriber, or times out
+        public async Task MessageHubRequestIsAnswered()
+        {
+            using var host = new Part2Host();
+            host.Module<IResources, GarmeVan.Modules.Resources.Resources>();
+            var hubs = host.Module<IMessageHubs, GarmeVan.Modules.MessageHubs.MessageHubs>();
+            var hub = hubs.Get("orders", true);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => hub.Request(1, 1000));
+            hub.Received += (h, message, request) => { if (message.Value<int>() > 0) request.Reply(message.Value<int>() * 2); };
+            Assert.Equal(42, (await hub.Request(21, 5000)).Value<int>());
+            await Assert.ThrowsAnyAsync<Exception>(() => hub.Request(0, 100));
+        }
+
+        [Fact] // 006-J141, J142: macros expand; the system texts load, the language is chosen by 039's setter and falls back to the default locale
+        public void LocalizationFollowsCurrentLanguage()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "Config", "Script", "Strings"));
+            File.WriteAllText(Path.Combine(folder, "Config", "Script", "Strings", "de_systemTexts.xml"),
+                "<StringTable DefaultLocale=\"de\"><Locale Name=\"de\"><String Id=\"Hello\">Hallo</String><String Id=\"Only\">Nur deutsch</String></Locale>" +
+                "<Locale Name=\"en\"><String Id=\"Hello\">Hello @{Computer}</String></Locale></StringTable>");
+            System.Environment.SetEnvironmentVariable("GarmeVanFolder", folder);
+            using var host = new Part2Host();
+            var environment = host.Container.Resolve<IEnvironment>();
+            environment.RegisterVariableHandler(new GarmeVan.Modules.Environment.DictionaryVariableHandler(new Dictionary<string, Func<string, JToken>> { { "Computer", _ => "kiosk" } }));
+            Assert.Equal(Directory.GetCurrentDirectory() + @"\x", environment.Expand("@{ApplicationDirectory}x"));
+            Assert.Throws<ArgumentException>(() => environment.Expand("@{NoSuchVariable}"));
+
+            var localization = host.Module<ILocalization, GarmeVan.Modules.Localization.Localization>();
+            string changed = null;
+            localization.LanguageChanged += language => changed = language;
+            localization.AvailableLanguages = new[] { "de", "en" };
+            localization.CurrentLanguage = "en-US";
+            Assert.Equal("en", changed);
+            Assert.Equal("Hello kiosk", localization.GetString("Hello", null));
+            Assert.Equal("Nur deutsch", localization.GetString("Only", null));
+            Assert.Equal("Hello kiosk", environment.Expand("@{String:Hello}"));
+        }
+
+        [Fact] // 006-J140: the file read through the service's file system, the client settings added, content rows merged
+        public void ConfigurationLoadsWithContentSettings()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
+            File.WriteAllText(file, "{ 'version': '1.0', 'debug': { 'inspectRuntimeScript': true, 'disableRuntimeScriptPing': true, 'showDebugWindow': true }," +
+                " 'ui': { 'taskbar': {}, 'language': { 'availableLanguages': ['de'] } }, 'system': { 'audio': {} }," +
+                " 'security': { 'windowManagement': {}, 'inputRestrictions': {} } }");
+            File.WriteAllText(file + ".client", "{ 'defaultPrinter': 'Front desk' }");
+            using var host = new Part2Host();
+            var contentService = HostFake<IContentService>.New(out var content);
+            var config = ConfigLoader.LoadConfig(file, file + ".client", new GarmeVan.Common.FileSystem.FileSystem(host.Server.Handler), content);
+            Assert.Empty(config.LoadErrors);
+            Assert.Equal(new[] { "de" }, config.Ui.Language.AvailableLanguages);
+            Assert.Equal("Front desk", config.ClientSettings.DefaultPrinter);
+            Assert.Equal(Path.GetFileNameWithoutExtension(file), config.ConfigurationDescription.FileName);
+            Assert.Contains(contentService.Calls, c => c.Name == "GetConfigurationByName" && (string)c.Args[0] == "GarmeVanConfig.config");
+        }
+
+        [Fact] // 006-J133: a rule set's blocking and hiding rules answer requests
+        public async Task AdBlockFindsRules()
+        {
+            using var host = new Part2Host();
+            var adBlock = host.Module<IAdBlock, GarmeVan.Modules.AdBlock.AdBlock>();
+            await adBlock.LoadRuleSetAsync(new AdBlockRuleSetConfig { Name = "local", Rules = new[] { "|https://ads.example^", "news.example##.banner" } });
+            var page = new Uri("https://news.example/");
+            Assert.True(adBlock.FindBlockRule(new BlockRuleRequest(page, new Uri("https://ads.example/a.js"), ResourceType.Script, true)).Block);
+            Assert.Null(adBlock.FindBlockRule(new BlockRuleRequest(page, new Uri("https://cdn.example/a.js"), ResourceType.Script, true)));
+            Assert.NotEmpty(adBlock.FindContentFilterRules(new ContentFilterRuleRequest(page)));
+            Assert.Single(adBlock.RuleSets);
+        }
+
+        [Fact] // 006-J162: a plug-in found under Plugins\<type>\plugin.json is created by the container, initialised and published
+        public void PluginLoadsFromItsManifest()
+        {
+            var type = "TestPlugin" + Guid.NewGuid().ToString("N");
+            var folder = Path.Combine(Directory.GetCurrentDirectory(), "Plugins", type);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "plugin.json"), new JObject { ["assemblyPath"] = typeof(CountingPlugin).Assembly.Location }.ToString());
+            using var host = new Part2Host();
+            var plugins = host.Module<IPlugins, GarmeVan.Modules.Plugins.Plugins>();
+            IPlugin loaded = null;
+            plugins.PluginLoaded += p => loaded = p;
+            var plugin = plugins.LoadPlugin(new PluginConfig { Name = "counter", Type = type });
+            Assert.Same(plugin, loaded);
+            Assert.Equal("counter", plugin.PluginConfiguration.Name);
+            Assert.Same(plugin, plugins.FindByName("counter"));
+            Assert.Throws<ArgumentException>(() => plugins.LoadPlugin(new PluginConfig { Name = "x", Type = "Unknown" }));
+            plugins.UnloadPlugin(plugin);
+            Assert.Empty(plugins.All);
+        }
+    }
+
+    /// <summary>The plug-in the plug-in loading test loads from this assembly, as the runtime loads 010, 021 or 023.</summary>
+    public sealed class CountingPlugin : IPlugin
+    {
+        public CountingPlugin(GarmeVan.Modules.Contracts.Logger.ILogger logger) { }
+        public PluginManifest Manifest { get; private set; }
+        public PluginConfig PluginConfiguration { get; private set; }
+        public void Initialize(PluginConfig configuration, PluginManifest manifest) { PluginConfiguration = configuration; Manifest = manifest; }
+        public void Dispose() { }
+    }
+}
