@@ -70,6 +70,7 @@ namespace GarmeVan.Tests.Modules
     public class HostFake<T> : DispatchProxy where T : class
     {
         public readonly List<(string Name, object[] Args)> Calls = new List<(string, object[])>();
+        public readonly Dictionary<string, object> Answers = new Dictionary<string, object>();
         private readonly Dictionary<string, Delegate> events = new Dictionary<string, Delegate>();
 
         public static HostFake<T> New(out T proxy)
@@ -94,6 +95,8 @@ namespace GarmeVan.Tests.Modules
                     events[method.Name.Substring(4)] = Delegate.Combine(events.TryGetValue(method.Name.Substring(4), out var d) ? d : null, (Delegate)args[0]);
                 else if (method.Name.StartsWith("remove_") && events.TryGetValue(method.Name.Substring(7), out var r))
                     events[method.Name.Substring(7)] = Delegate.Remove(r, (Delegate)args[0]);
+                if (Answers.TryGetValue(method.Name, out var answer))
+                    return answer;
             }
             return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
         }

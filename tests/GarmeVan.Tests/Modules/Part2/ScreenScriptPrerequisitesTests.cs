@@ -1,0 +1,58 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using DryIoc;
+using GarmeVan.Common.Contracts.Service;
+using GarmeVan.Modules.Contracts.Images;
+using GarmeVan.Modules.Contracts.Prerequisites;
+using GarmeVan.Modules.Contracts.Screenshots;
+using GarmeVan.Modules.Contracts.ScriptRunner;
+using JsonRPC.Windows.NetPipes;
+using Xunit;
+
+namespace GarmeVan.Tests.Modules.Part2
+{
+    public class ScreenScriptPrerequisitesTests
+    {
+        [Fact] // 006-J106: the whole screen, and a rectangle of it, as images (Xvfb)
+        public async Task ScreenshotCopiesTheScreen()
+        {
+            using var host = new Part2Host();
+            host.Module<IImages, GarmeVan.Modules.Images.Images>();
+            var screenshots = host.Module<IScreenshots, GarmeVan.Modules.Screenshots.Screenshots>();
+            var screen = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
+            var whole = await screenshots.Create();
+            Assert.Equal(screen.Width, whole.Width);
+            var part = await screenshots.CreateFromRectangle(new GarmeVan.Configuration.Rectangle(10, 10, 30, 20));
+            Assert.Equal(20, part.Height);
+        }
+
+        [Fact] // 006-J154: script kinds without a runner answer NotImplemented; an unknown file kind is refused
+        public async Task ScriptRunnerAnswersKindsWithoutRunner()
+        {
+            using var host = new Part2Host();
+            var runner = host.Module<IScriptRunner, GarmeVan.Modules.ScriptRunner.ScriptRunner>();
+            await Assert.ThrowsAsync<NotImplementedException>(() => runner.Run("1", ScriptType.JavaScript));
+            Assert.IsType<ArgumentException>(Record.Exception(() => { runner.Run("1", ScriptType.Batch); }));
+            Assert.IsType<ArgumentException>(Record.Exception(() => { runner.RunFromFile("script.txt"); }));
+        }
+
+        [Fact] // 006-J144: the input-driver check asks the service (004) over its pipe
+        public void PrerequisitesAskTheServiceForTheDriver()
+        {
+            var name = "GarmeVan.Tests." + Guid.NewGuid().ToString("N");
+            var driver = HostFake<IGarmeVanServiceKeyboardDriver>.New(out var driverProxy);
+            driver.Answers["get_IsGarmeVanDriverActive"] = true;
+            using var server = NetPipeServer.MessageServer(name);
+            server.Handler.RegisterInstance(driverProxy);
+            server.Start();
+            using var client = NetPipeClient.MessageClient(name, "runtime");
+            Assert.True(client.Start(5000, true));
+            using var host = new Part2Host();
+            host.Container.RegisterInstance<JsonRPC.MessageClient>(client);
+            var prerequisites = host.Module<IPrerequisites, GarmeVan.Modules.Prerequisites.Prerequisites>();
+            Assert.Equal(new[] { "IsAdmin", "IsGarmeVanInputDriverActive" }, prerequisites.All.Select(p => p.Id));
+            Assert.True(prerequisites.All[1].IsFullfilled);
+        }
+    }
+}
