@@ -54,5 +54,21 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.Equal(new[] { "IsAdmin", "IsGarmeVanInputDriverActive" }, prerequisites.All.Select(p => p.Id));
             Assert.True(prerequisites.All[1].IsFullfilled);
         }
+    
+        [Fact] // 006-J148: a page's request reaches another process's pipe as JSON and its answer comes back as JSON
+        public void MessageClientProxyRequestsOverThePipe()
+        {
+            var name = "GarmeVan.Tests." + Guid.NewGuid().ToString("N");
+            using var server = NetPipeServer.MessageServer(name);
+            server.Handler.RegisterInstance(new GarmeVan.Common.FileSystem.FileSystem(server.Handler));
+            server.Start();
+            using var host = new Part2Host();
+            var proxies = host.Module<GarmeVan.Modules.Contracts.MessageClientProxies.IMessageClientProxies, GarmeVan.Modules.MessageClientProxies.MessageClientProxies>();
+            var proxy = proxies.Create(name);
+            var method = JsonRPC.RPCAttribute.GetName(typeof(GarmeVan.Common.FileSystem.IFileSystem)) + ".exists";
+            Assert.Equal("true", proxy.Request(method, Newtonsoft.Json.JsonConvert.SerializeObject(new[] { System.IO.Path.GetTempPath() })));
+            Assert.True(proxy.IsConnected);
+            proxies.RemoveAll(new[] { proxy });
+        }
     }
 }
