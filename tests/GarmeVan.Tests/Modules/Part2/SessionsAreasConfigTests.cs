@@ -43,6 +43,23 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.False(session.IsActive);
         }
 
+        [Fact] // 006-J146: a process's resource and what hangs on it are removed when the process exits; ids are unique
+        public void ProcessResourceEndsWithItsProcess()
+        {
+            using var host = new Part2Host();
+            var resources = host.Module<IResources, GarmeVan.Modules.Resources.Resources>();
+            using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("sleep", "1") { UseShellExecute = false });
+            var owner = resources.CreateProcessResource(process.Id);
+            var child = resources.CreateResource("download", null);
+            Assert.Throws<InvalidOperationException>(() => resources.CreateResource("download", null));
+            owner.AddResourceToRemove(child);
+            var removed = new System.Threading.CountdownEvent(2);
+            owner.Removed += r => removed.Signal();
+            child.Removed += r => removed.Signal();
+            Assert.True(removed.Wait(10000));
+            Assert.Null(resources.GetResource("download"));
+        }
+
         [Fact] // 006-J101: a docked child takes its size from its parent's bounds; aliases find it; disposal deletes each area once
         public void AreasDockChildrenAndDeleteOnce()
         {

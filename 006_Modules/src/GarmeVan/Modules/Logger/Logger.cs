@@ -39,7 +39,7 @@ namespace GarmeVan.Modules.Logger
                 logger = serviceMessageClient.GetProxy<IGarmeVanServiceLogger>();
         }
 
-        public Logger(string defaultFacility) : this(new PingableMessageClient("ServicePipeName", "ServiceEndpointName"), defaultFacility)
+        public Logger(string defaultFacility) : this(new PingableMessageClient(GarmeVan.Common.Module.MessageServerNames.Service, "ServiceEndpointName"), defaultFacility)
         {
             stopMessageClient = true;
             if (serviceMessageClient.Start(int.MaxValue, false))
