@@ -70,5 +70,19 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.True(proxy.IsConnected);
             proxies.RemoveAll(new[] { proxy });
         }
+    
+        [Fact] // 006-J163: the cameras 042 finds (AForge stand-in) hand their frames to the runtime as images
+        public async Task VideoCapturingGrabsAnImage()
+        {
+            if (!AForge.Video.DirectShow.FilterInfoCollection.StandInCameras.Any())
+                AForge.Video.DirectShow.FilterInfoCollection.StandInCameras.Add("Cam A");
+            using var host = new Part2Host();
+            host.Module<IImages, GarmeVan.Modules.Images.Images>();
+            var capturing = host.Module<GarmeVan.Modules.Contracts.VideoCapturing.IVideoCapturing, GarmeVan.Modules.VideoCapturing.VideoCapturing>();
+            var device = capturing.Devices[0];
+            var image = await device.GrabImage();
+            Assert.Equal(device.Resolution.Width, image.Width);
+            Assert.False(device.IsCapturing);
+        }
     }
 }
