@@ -106,7 +106,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.False(users.CanStartApplication("editor"));
         }
 
-        [Fact] // 006-J149: permanent entries are written encrypted and read back by the next storage; cache clear drops the others
+        [Fact] // 006-J149: permanent entries are written encrypted and read back by the next storage; a cache clear keeps only those kept even after cleanup
         public void StorageKeepsPermanentEntries()
         {
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -118,7 +118,8 @@ namespace GarmeVan.Tests.Modules.Part2
                 var storage = host.Module<IStorage, GarmeVan.Modules.Storage.Storage>();
                 storage.Create("kept", JToken.FromObject("value"), permanent: true);
                 storage.Create("session", JToken.FromObject(1));
-                Assert.DoesNotContain("value", File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "Storage"))[0]));
+                storage.Create("forever", JToken.FromObject(2), permanent: true, permanentEventAfterCleanup: true);
+                Assert.All(Directory.GetFiles(Path.Combine(folder, "Storage")), f => Assert.DoesNotContain("value", File.ReadAllText(f)));
             }
             using (var host = new Part2Host())
             {
@@ -127,6 +128,9 @@ namespace GarmeVan.Tests.Modules.Part2
                 var storage = host.Module<IStorage, GarmeVan.Modules.Storage.Storage>();
                 Assert.Equal("value", storage.Find("kept").Value.ToString());
                 Assert.Null(storage.Find("session"));
+                runtimeFake.Raise("CacheClearStarted");
+                Assert.Null(storage.Find("kept"));
+                Assert.Equal(2, storage.Find("forever").Value.Value<int>());
             }
         }
     }
