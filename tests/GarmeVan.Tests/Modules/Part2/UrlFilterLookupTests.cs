@@ -1,0 +1,36 @@
+using GarmeVan.Configuration;
+using GarmeVan.Modules.Contracts.BasicAuthenticationAutomations;
+using GarmeVan.Modules.Contracts.ObjectModelAccess;
+using GarmeVan.Modules.Contracts.WebPageAutomations;
+using Xunit;
+using BasicAuthentication = GarmeVan.Modules.Contracts.BasicAuthenticationAutomations.Automation;
+using WebPageAutomation = GarmeVan.Modules.Contracts.WebPageAutomations.Automation;
+
+namespace GarmeVan.Tests.Modules.Part2
+{
+    public class UrlFilterLookupTests
+    {
+        [Fact] // 006-J132: object-model access, basic-authentication and page automations answer by the first matching filter
+        public void FilterLookupsAnswerByUrl()
+        {
+            using var host = new Part2Host();
+            var access = host.Module<IObjectModelAccess, GarmeVan.Modules.ObjectModelAccess.ObjectModelAccess>();
+            var trusted = new ObjectModelUrlFilter { Filter = new UrlFilter { Host = "trusted.example" }, HasAccess = true };
+            access.AddFilter(trusted);
+            Assert.True(access.MustGrantAccess("https://trusted.example/page"));
+            Assert.False(access.MustGrantAccess("https://other.example/page"));
+            access.RemoveFilter(trusted);
+            Assert.False(access.MustGrantAccess("https://trusted.example/page"));
+
+            var logins = host.Module<IBasicAuthenticationAutomations, GarmeVan.Modules.BasicAuthenticationAutomations.BasicAuthenticationAutomations>();
+            logins.AddAutomation(new BasicAuthentication { UserName = "kiosk", Filter = new UrlFilter { Host = "intranet.example" } });
+            Assert.Equal("kiosk", logins.GetAutomation("https://intranet.example/").UserName);
+            Assert.Null(logins.GetAutomation("not a url"));
+
+            var pages = host.Module<IWebPageAutomations, GarmeVan.Modules.WebPageAutomations.WebPageAutomations>();
+            pages.AddAutomation(new WebPageAutomation { Name = "fill", Filters = new[] { new UrlFilter { Host = "shop.example" } } });
+            Assert.Single(pages.GetAutomations("https://shop.example/cart"));
+            Assert.Empty(pages.GetAutomations("https://other.example/"));
+        }
+    }
+}
