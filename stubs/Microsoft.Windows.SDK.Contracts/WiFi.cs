@@ -1,7 +1,7 @@
-// Stand-in for Windows.Devices.WiFi, Windows.Devices.Enumeration, Windows.Networking.Connectivity and
+// Stand-in for Windows.Devices.WiFi, Windows.Networking.Connectivity and
 // Windows.Security.Credentials (WinRT, Windows SDK contracts): the members the service's Wi-Fi module calls.
 // Wi-Fi hardware is a device this host does not have: access is allowed and the device search finds no
-// adapter; opening an adapter by id fails. Asynchronous WinRT operations are plain tasks here (AsTask()).
+// adapter (DeviceInformation, SmartCards.cs); opening an adapter by id fails. Asynchronous WinRT operations are plain tasks here (AsTask()).
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -11,17 +11,6 @@ namespace System
     public static class WindowsRuntimeSystemExtensions
     {
         public static Task<T> AsTask<T>(this Task<T> operation) => operation;
-    }
-}
-
-namespace Windows.Devices.Enumeration
-{
-    public class DeviceInformation
-    {
-        public string Id { get; set; }
-
-        public static Task<IReadOnlyList<DeviceInformation>> FindAllAsync(string aqsFilter)
-            => Task.FromResult<IReadOnlyList<DeviceInformation>>(new DeviceInformation[0]);
     }
 }
 

@@ -86,7 +86,6 @@ namespace Vanara.PInvoke
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)] public string szDevice;
         }
 
-        // The same enum stands in User32.Modules11.cs (issue 11's branch): one of the two goes when both are merged.
         public enum DEVICE_NOTIFY : uint
         {
             DEVICE_NOTIFY_WINDOW_HANDLE = 0,

@@ -30,13 +30,6 @@ namespace Vanara.PInvoke
         [return: MarshalAs(UnmanagedType.Bool)]
         private static extern bool DestroyIcon(IntPtr hIcon);
 
-        // The same enum stands in User32.Modules10.cs (issue 10's branch): one of the two goes when both are merged.
-        public enum DEVICE_NOTIFY : uint
-        {
-            DEVICE_NOTIFY_WINDOW_HANDLE = 0,
-            DEVICE_NOTIFY_SERVICE_HANDLE = 1,
-        }
-
         public class SafeHDEVNOTIFY : SafeHandle
         {
             public SafeHDEVNOTIFY() : base(IntPtr.Zero, true) { }
