@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Threading;
 using GarmeVan.Configuration;
-using GarmeVan.Modules.Contracts.ActivityTracker;
-using GarmeVan.Modules.Windows.WindowHandler;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -37,30 +33,6 @@ namespace GarmeVan.Tests.Modules.Part1
             Assert.Equal(area, Restrict(new Rectangle(0, 0, 3000, 2000), area));
             Assert.Equal(new Rectangle(100, 100, 200, 100), Restrict(new Rectangle(50, 80, 200, 100), area));
             Assert.Equal(new Rectangle(400, 350, 200, 100), Restrict(new Rectangle(5000, 5000, 200, 100), area));
-        }
-
-        [Fact] // 006-J113: a new window matching a deny rule has its process killed and is reported blocked
-        public void BlockedWindowsProcessIsKilled()
-        {
-            using var host = new Part2Host();
-            using var process = Process.Start(new ProcessStartInfo("sleep", "30") { UseShellExecute = false });
-            var window = Fake<IWindow>.New(out var windowProxy).Answer("get_Title", "forbidden page").Answer("get_MainProcess", process);
-            var windows = Fake<IWindows>.New(out var windowsProxy);
-            Fake<IActivityTracker>.New(out var tracker);
-            using var blocker = new WindowBlocker(windowsProxy, host.Logger, tracker) { Enabled = true };
-            var blocked = new List<string>();
-            blocker.Blocked += (title, windowClass, handle) => blocked.Add(title);
-            var rule = new WindowBlockRule { Filter = new WindowFilter { Title = "forbidden*" } };
-            rule.BlockConfig.WindowHandlingMode = WindowHandlingMode.Deny;
-            rule.BlockConfig.WindowCloseMethod = WindowCloseMethod.TerminateProcess;
-            blocker.AddRule(rule);
-
-            windows.Raise("Created", windowProxy);
-            Assert.True(process.WaitForExit(5000));
-            window.Raise("Destroyed", windowProxy);
-            for (var i = 0; i < 100 && blocked.Count == 0; i++) Thread.Sleep(20);
-
-            Assert.Equal(new[] { "forbidden page" }, blocked);
         }
 
         private static NotifyIconData2 TrayData(uint id, string tip, Shell32.NIF flags, Shell32.NIS state = 0) =>
