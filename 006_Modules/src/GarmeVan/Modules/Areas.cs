@@ -61,7 +61,7 @@ namespace GarmeVan.Modules
             public event AreaDeletedEventhandler AreaDeleted;
             public event ScreenBoundsChangedEventHandler ScreenBoundsChanged;
 
-            public IArea CreateArea(string name, AreaType areaType = AreaType.Area)
+            public IArea CreateArea(string name, AreaType areaType = AreaType.Normal)
             {
                 var config = new AreaConfig() { Name = name, AreaType = areaType };
                 return CreateAreaWithConfig(config);
@@ -80,7 +80,7 @@ namespace GarmeVan.Modules
 
                     switch (config.AreaType)
                     {
-                        case AreaType.Area:
+                        case AreaType.Normal:
                             area = new Area(this, config);
                             break;
                         case AreaType.WorkArea:
@@ -159,7 +159,8 @@ namespace GarmeVan.Modules
                 SystemEventsWatcher.DisplaySettingsChanged -= DisplaySettingsChanged;
                 lock(areasLock)
                     foreach (var area in areas.Values.ToArray())
-                        DeleteArea(area);
+                        if (areas.ContainsKey(area.Name))
+                            DeleteArea(area);
             }
 
             internal void RefreshAreas()
@@ -185,7 +186,7 @@ namespace GarmeVan.Modules
                 lock (areasLock)
                 {
                     if (!nameMap.ContainsKey(name))
-                        throw new ArgumentException("Another area already contains this name", "Area " + name + " already exists");
+                        throw new ArgumentException("No area has this name", "Area " + name + " doesn't exist");
 
                     nameMap.Remove(name);
                 }

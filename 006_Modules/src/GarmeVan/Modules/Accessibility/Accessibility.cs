@@ -7,7 +7,6 @@ using GarmeVan.Modules.Contracts.Accessibility;
 using GarmeVan.Modules.Contracts.Areas;
 using GarmeVan.Modules.Contracts.Displays;
 using GarmeVan.Modules.Contracts.UI.Dialogs;
-using GarmeVan.Modules.UI.Dialogs.Electron.Menu;
 
 namespace GarmeVan.Modules.Accessibility
 {
@@ -105,7 +104,7 @@ namespace GarmeVan.Modules.Accessibility
 
                     _reduceWorkArea = value;
                     _areas.WorkAreaReducer.Size = _reduceWorkArea
-                        ? new Unit1D(_config.Accessibility.WorkAreaReducer.Factor, UnitMode.Relative)
+                        ? new Unit1D(_config.Accessibility.WorkAreaReducer.Factor, UnitMode.Percentage)
                         : Unit1D.Empty;
                 }
 

@@ -26,7 +26,7 @@ namespace GarmeVan.Modules.Logger
         private LogLevel minLogLevel;
         static readonly TimeSpan maxLogEntryCachedTime = TimeSpan.FromHours(1);
 
-        public Logger(MessageClient serviceMessageClient, string defaultFacility) : base(defaultFacility)
+        public Logger(MessageClient serviceMessageClient, string defaultFacility = null) : base(defaultFacility)
         {
             this.serviceMessageClient = serviceMessageClient;
 
@@ -39,7 +39,7 @@ namespace GarmeVan.Modules.Logger
                 logger = serviceMessageClient.GetProxy<IGarmeVanServiceLogger>();
         }
 
-        public Logger(string defaultFacility) : this(new PingableMessageClient("ServicePipeName", "ServiceEndpointName"), defaultFacility)
+        public Logger(string defaultFacility) : this(new PingableMessageClient(GarmeVan.Common.Module.MessageServerNames.Service, "ServiceEndpointName"), defaultFacility)
         {
             stopMessageClient = true;
             if (serviceMessageClient.Start(int.MaxValue, false))

@@ -1,0 +1,234 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Xml;
+using Dralevio.Collections.SpecializedT;
+using Dralevio.Common;
+using Dralevio.Common.Components;
+using Dralevio.Framework.Diagnostic;
+using Dralevio.Longinus.Client;
+using Dralevio.Longinus.Client.Screenshot;
+using Dralevio.Longinus.Common;
+using Dralevio.Longinus.Common.JobSystem;
+using GarmeVan.Remote.Client;
+using Microsoft.AspNetCore.Server.Kestrel.Core;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Options;
+using Xunit;
+
+namespace Remote.Tests.RemoteClient
+{
+    /// <summary>
+    /// The remote client's host as Program.CreateHostBuilder builds it, with its Startup and 027's controllers, over a
+    /// Machine started from a loader configuration (configuration manager, WebSocket client, local API services). Kestrel
+    /// listens on a free loopback port: the program's own Kestrel options write HKLM (the host's edge on Linux) and are
+    /// taken out; the Windows components (044) are replaced by the few services the client asks for.
+    /// </summary>
+    public sealed class RemoteClientHost : IDisposable
+    {
+        private const string LoaderConfig = @"<Loader.config xmlns='http://schemas.dralevio.com/Pcf/LoaderConfig/2006'><Components>
+  <Component Id='ConfigurationManager' Type='Dralevio.Common.k_ConfigurationManagerComponent, Dralevio.Common'><Arguments><Configurations><Configuration Name='Default'><Readers><Reader Parameters='$(ProductMainConfigFilePath)' Required='false' /></Readers><Writer Parameters='$(ProductMainConfigFilePath)' /></Configuration></Configurations></Arguments></Component>
+  <Component Id='Client' Type='Dralevio.Longinus.Client.Net.WebSockets.WsClientComponent, Dralevio.Longinus.Client.Net.WebSockets.Client' />
+  <Component Id='RemoteMonitoring' Type='Dralevio.Longinus.Client.Monitoring.RemoteMonitoringComponent, GarmeVan.Remote.Client' />
+  <Set Id='Machine'><Component Id='ConfigurationManager' /><Component Id='Client' /><Component Id='RemoteMonitoring' /></Set>
+  <Activate Set='Machine' /></Components></Loader.config>";
+
+        public readonly string Directory = Path.Combine(Path.GetTempPath(), "RemoteClientTests." + Guid.NewGuid().ToString("N"));
+        public readonly Machine Machine;
+        public readonly IHost Host;
+        public readonly HttpClient Http;
+
+        public RemoteClientHost()
+        {
+            System.IO.Directory.CreateDirectory(Directory);
+            var table = new k_GlobalServiceTable();
+            table.Register<IProductEnvironmentDescription>(new ProductEnvironmentDescription(WindowsOperatingSystem.GetForCurrentSystem(), "DRALEVIO", "RemoteClient", new Version(1, 0),
+                Directory, Directory, Path.Combine(Directory, "RemoteClient.config"), Path.Combine(Directory, "RemoteClient.local.config"), Directory, Directory));
+            table.Register<GarmeVan.Remote.Client.ILocalSettings>(new NoSettings());
+            table.Register<IScreenshotManager>(new NoScreenshots());
+            Machine = new Machine(new LoggerFactory(), table, Directory, () => false);
+            var config = new XmlDocument();
+            config.LoadXml(LoaderConfig);
+            Machine.Start(config, env => { });
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Host = Program.CreateHostBuilder(new[] { "--loglevel", "Warning", "--environment", "Development" }).ConfigureServices(services =>
+            {
+                foreach (var d in services.Where(d => d.ServiceType == typeof(IHostedService) && d.ImplementationFactory != null
+                                                      || d.ImplementationInstance is ConfigureNamedOptions<KestrelServerOptions> c && c.Action?.Method.DeclaringType?.DeclaringType == typeof(Program)).ToList())
+                {
+                    services.Remove(d);
+                }
+                services.AddSingleton<IServiceLocator>(Machine);
+                services.Configure<KestrelServerOptions>(o => o.Listen(IPAddress.Loopback, port));
+            }).Build();
+            Host.Start();
+            Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/SrcService/") };
+        }
+
+        public HttpResponseMessage Send(HttpMethod method, string path, string json = null)
+        {
+            var request = new HttpRequestMessage(method, path);
+            if (json != null)
+            {
+                request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+            }
+            return Http.Send(request);
+        }
+
+        public JsonNode Json(HttpResponseMessage response)
+        {
+            Assert.True(response.StatusCode == HttpStatusCode.OK, response.StatusCode + " " + response.Content.ReadAsStringAsync().Result);
+            return JsonNode.Parse(response.Content.ReadAsStringAsync().Result);
+        }
+
+        public void Dispose()
+        {
+            Host.StopAsync().Wait();
+            Host.Dispose();
+            Machine.StopAsync(false).Wait();
+            try { System.IO.Directory.Delete(Directory, true); } catch (IOException) { }
+        }
+
+        private sealed class NoSettings : GarmeVan.Remote.Client.ILocalSettings
+        {
+            public string ReadString(string path, string name) => null;
+            public void WriteBinary(string path, string name, byte[] value) { }
+            public byte[] ReadBinary(string path, string name) => null;
+            public void WriteDword(string path, string name, uint value) { }
+        }
+
+        private sealed class NoScreenshots : IScreenshotManager
+        {
+            public void SnapScreenshot(IEnvironmentDescription env, e_ScreenshotType type, e_ScreenshotQuality quality, int displayIdx, ScreenshotProperties prop1, ScreenshotProperties prop2,
+                out string screenshotFileName1, out string screenshotFileName2, out int displayResolutionX, out int displayResolutionY) => throw new MonitorNotFoundException("none");
+            public void SnapScreenshot(IEnvironmentDescription env, e_ScreenshotType type, e_ScreenshotQuality quality, int displayIdx, ScreenshotProperties prop,
+                out string screenshotFileName, out int displayResolutionX, out int displayResolutionY) => throw new MonitorNotFoundException("none");
+        }
+    }
+
+    public class RemoteClientApiTests : IClassFixture<RemoteClientHost>
+    {
+        private readonly RemoteClientHost host;
+
+        public RemoteClientApiTests(RemoteClientHost host) => this.host = host;
+
+        [Fact]
+        public void KioskJobs_AreListedByPrefix_MarkedAsReceived_AndAnswered()
+        {
+            var pool = host.Machine.FindThrow<IJobPool>();
+            pool.AddJobInfo(new k_JobInfo { Job = new k_Job { Id = "j1", Method = "KIOSK_Restart", Params = new() { ["delay"] = "5" } } }, TimeSpan.FromMinutes(5));
+
+            var jobs = host.Json(host.Send(HttpMethod.Get, "Jobs/KIOSK_"))["jobs"]!.AsArray();
+            Assert.Equal("j1", (string)jobs.Single()!["id"]!);
+            Assert.Equal("5", (string)jobs.Single()!["parameters"]!["delay"]!);
+
+            host.Json(host.Send(HttpMethod.Post, "Jobs/MarkAsReceived", "{\"ids\":[\"j1\"]}"));
+            Assert.Empty(host.Json(host.Send(HttpMethod.Get, "Jobs/KIOSK_"))["jobs"]!.AsArray());
+
+            host.Json(host.Send(HttpMethod.Post, "Jobs/SetResponse", "{\"response\":{\"id\":\"j1\",\"result\":{\"done\":\"yes\"}}}"));
+            Assert.Equal("yes", pool.GetResponse("j1").Result["done"]);
+        }
+        [Fact]
+        public void Blackboard_KeysAreSetReadFilteredAndRemoved_OnlyScalarValues_OnlyCustomFiltersDeleted()
+        {
+            Assert.Equal(HttpStatusCode.OK, host.Send(HttpMethod.Put, "Blackboard/Keys/Local.Custom.Color", "{\"value\":\"red\",\"expirationTime\":\"2099-01-01T00:00:00Z\"}").StatusCode);
+            Assert.Equal("red", (string)host.Json(host.Send(HttpMethod.Get, "Blackboard/Keys/Local.Custom.Color"))["value"]!);
+            Assert.Single(host.Json(host.Send(HttpMethod.Get, "Blackboard/Keys/Filters/Local.Custom.*")).AsArray());
+
+            Assert.Equal(HttpStatusCode.BadRequest, host.Send(HttpMethod.Put, "Blackboard/Keys/Local.Custom.Obj", "{\"value\":{\"a\":1},\"expirationTime\":\"2099-01-01T00:00:00Z\"}").StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, host.Send(HttpMethod.Delete, "Blackboard/Keys/Filters/Local.*").StatusCode);
+            host.Json(host.Send(HttpMethod.Delete, "Blackboard/Keys/Filters/Local.Custom.*"));
+            Assert.Equal(HttpStatusCode.NotFound, host.Send(HttpMethod.Get, "Blackboard/Keys/Local.Custom.Color").StatusCode);
+        }
+
+        [Fact]
+        public void AppTracking_ReachesSessionInformationAndTracker_UnknownEventNameFails()
+        {
+            var events = new List<(string, e_SystemActivityEvent, DateTimeOffset)>();
+            host.Machine.FindThrow<ISessionInformation>().AppEvent += e => events.Add(e);
+            host.Machine.FindThrow<IAppTracker>().Add(new k_ApplicationConfiguration { DisplayName = "Kiosk" });
+
+            host.Json(host.Send(HttpMethod.Put, "Apps/NotifyStarted", "{\"application\":{\"name\":\"Kiosk\"}}"));
+            Assert.Equal(("Kiosk", e_SystemActivityEvent.AppStarted), (events.Single().Item1, events.Single().Item2));
+            Assert.Equal(HttpStatusCode.BadRequest, host.Send(HttpMethod.Put, "Apps/NotifyStarted", "{}").StatusCode);
+
+            Assert.True((bool)host.Json(host.Send(HttpMethod.Get, "Apps/Kiosk/IsRegistered"))["registered"]!);
+            Assert.False((bool?)host.Json(host.Send(HttpMethod.Get, "Apps/Other/IsRegistered"))["registered"] ?? false);
+            host.Json(host.Send(HttpMethod.Put, "Apps/NotifyRunningState", "{\"application\":{\"name\":\"Kiosk\"}}"));
+            Assert.NotNull(host.Json(host.Send(HttpMethod.Get, "Apps/Kiosk/RunningStateStamp"))["timeStamp"]);
+
+            host.Json(host.Send(HttpMethod.Put, "Apps/NotifyEvent", "{\"application\":{\"name\":\"Kiosk\"},\"event\":\"IdleStarted\"}"));
+            Assert.Equal(HttpStatusCode.InternalServerError, host.Send(HttpMethod.Put, "Apps/NotifyEvent", "{\"application\":{\"name\":\"Kiosk\"},\"event\":\"Bogus\"}").StatusCode);
+        }
+
+        [Fact]
+        public void MessagesAndSessionEvents_AreWritten_RequestsWithoutContentAreRefused()
+        {
+            var log = host.Machine.FindThrow<ILogManager>();
+            int count = log.MessageCount;
+            host.Json(host.Send(HttpMethod.Post, "Messages", "{\"message\":{\"level\":\"LOG_LEVEL_ERROR\",\"type\":7,\"facility\":\"Kiosk\",\"text\":\"paper out\"}}"));
+            Assert.Equal(count + 1, log.MessageCount);
+            Assert.Equal(HttpStatusCode.BadRequest, host.Send(HttpMethod.Post, "Messages", "{}").StatusCode);
+
+            host.Json(host.Send(HttpMethod.Post, "SessionEvents", "{\"source\":\"Kiosk\",\"event\":20}"));
+            Assert.Equal(HttpStatusCode.BadRequest, host.Send(HttpMethod.Post, "SessionEvents", "{\"event\":20}").StatusCode);
+        }
+
+        [Fact]
+        public void DefaultConfiguration_IsWrittenAndReadAsBase64_EmptyDataIsRefused()
+        {
+            string data = Convert.ToBase64String(Encoding.UTF8.GetBytes("<configuration />"));
+            host.Json(host.Send(HttpMethod.Put, "Configurations", "{\"dataAsBase64String\":\"" + data + "\"}"));
+            Assert.Equal(data, (string)host.Json(host.Send(HttpMethod.Get, "Configurations"))["dataAsBase64String"]!);
+            Assert.Equal(HttpStatusCode.BadRequest, host.Send(HttpMethod.Put, "Configurations", "{}").StatusCode);
+        }
+
+        [Fact]
+        public void RegistrationAndConnectionState_OfAnUnregisteredClient()
+        {
+            Assert.False((bool?)host.Json(host.Send(HttpMethod.Get, "Registration"))["isRegistered"] ?? false);
+            Assert.Equal(HttpStatusCode.OK, host.Send(HttpMethod.Get, "Registration/AutoRegistrationStatus").StatusCode);
+            Assert.False((bool?)host.Json(host.Send(HttpMethod.Get, "States/ConnectionToServer"))["isConnected"] ?? false);
+            host.Json(host.Send(HttpMethod.Delete, "Registration", "{}"));
+        }
+
+        [Fact]
+        public void ApiDescription_IsServedUnderThePathBase()
+        {
+            Assert.NotNull(host.Json(host.Send(HttpMethod.Get, "swagger/v1/swagger.json"))["paths"]!["/Jobs/{methodPrefix}"]);
+        }
+    }
+
+    public class RemoteClientProgramTests
+    {
+        [Fact]
+        public void InstallerCommand_WithoutOrWithUnknownSubcommand_ExitsWith2Or1()
+        {
+            Assert.Equal(2, Program.Main(new[] { "/command" }).Result);
+            Assert.Equal(1, Program.Main(new[] { "-COMMAND", "foo" }).Result);
+        }
+
+        [Theory]
+        [InlineData(new[] { "--loglevel", "warning" }, Microsoft.Extensions.Logging.LogLevel.Warning)]
+        [InlineData(new[] { "--loglevel", "verbose" }, Microsoft.Extensions.Logging.LogLevel.Information)]
+        [InlineData(new string[0], Microsoft.Extensions.Logging.LogLevel.Debug)]
+        public void ConsoleLogLevel_FromCommandLine(string[] args, Microsoft.Extensions.Logging.LogLevel expected)
+        {
+            using IHost host = Program.CreateHostBuilder(args).Build();
+            var options = host.Services.GetRequiredService<IOptions<MachineServiceOptions>>().Value;
+            Assert.Equal(expected, options.ConsoleLogLevel);
+            Assert.True(options.ConsoleLogging);
+        }
+    }
+}
