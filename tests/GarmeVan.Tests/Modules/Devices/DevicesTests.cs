@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Threading;
 using DryIoc;
 using GarmeVan.Common;
 using GarmeVan.Common.Contracts.Logger;
@@ -164,6 +165,28 @@ namespace GarmeVan.Tests.Modules.Devices
             finally
             {
                 global::Windows.Devices.SmartCards.SmartCardReader.StandInReaders.Remove(reader);
+            }
+        }
+    
+        [DllImport("TF2KAPI.dll")]
+        private static extern void StandInSetRange(short inRange, short currRange);
+
+        // J120: the Larco mat reports pressed while the (stand-in) TF2000 sensor sees an object in range, then released.
+        [Fact]
+        public void LarcoMatReportsPressure()
+        {
+            using (var devices = CreateRegistry(new MessageHandler()))
+            {
+                StandInSetRange(0, 0);
+                var mat = (LarcoMat)devices.RegisterDevice(new DeviceRegistrationData
+                {
+                    Name = "mat", Type = "LarcoMat", StartMode = DeviceStartMode.AutomaticAndFailOnError, Config = JObject.Parse("{CheckDelayInMilliseconds: 20}")
+                });
+                Thread.Sleep(300); // the monitor takes its first reading
+                StandInSetRange(1, 30);
+                Assert.True(SpinWait.SpinUntil(() => mat.LastData?.IsPressed == true, 3000));
+                StandInSetRange(0, 0);
+                Assert.True(SpinWait.SpinUntil(() => mat.LastData?.IsPressed == false, 3000));
             }
         }
     }
