@@ -6,6 +6,7 @@ using GarmeVan.Common.Contracts.Logger;
 using GarmeVan.Common.Contracts.Service;
 using GarmeVan.Modules.Contracts.Applications;
 using GarmeVan.Modules.Contracts.Logger;
+using ILogger = GarmeVan.Modules.Contracts.Logger.ILogger;
 using GarmeVan.Modules.Contracts.Windows;
 using GarmeVan.Watchdog;
 using ApplicationExitedEventHandler = GarmeVan.Modules.Contracts.Applications.ApplicationExitedEventHandler;
@@ -77,7 +78,7 @@ internal sealed class ApplicationProcessMonitor : AsyncStartAndStopStateMachine,
     protected override async Task OnStart()
     {
         // trigger async prepare UWP support
-        if (application.Config.StartParameters.Kind == ApplicationKind.UWP)
+        if (application.Config.StartParameters.Kind == ApplicationKind.Uwp)
         {
             await applications.PrepareUWPSupportAsync().ConfigureAwait(false);
         }
@@ -87,7 +88,7 @@ internal sealed class ApplicationProcessMonitor : AsyncStartAndStopStateMachine,
         // maker sure process is configured according to settings
         watchdog = new GarmeVan.Watchdog.Watchdog();
         
-        if (application.Config.StartParameters.Kind == ApplicationKind.UWP)
+        if (application.Config.StartParameters.Kind == ApplicationKind.Uwp)
         {
             ProcessLaunchHelpers.ResolvePackageOnStarting(watchdog,
                 application.Config.WatchdogConfig.Process,
@@ -201,7 +202,7 @@ internal sealed class ApplicationProcessMonitor : AsyncStartAndStopStateMachine,
             case StartStopStates.Stopping:
             case StartStopStates.None:
                 {
-                    return WatchdogProcessRelationship.NoRelationship;
+                    return WatchdogProcessRelationship.None;
                 }
             default:
                 {
@@ -212,7 +213,7 @@ internal sealed class ApplicationProcessMonitor : AsyncStartAndStopStateMachine,
                     }
 
                     return current?.GetProcessRelationship(processId)
-                           ?? WatchdogProcessRelationship.NoRelationship;
+                           ?? WatchdogProcessRelationship.None;
                 }
         }
     }

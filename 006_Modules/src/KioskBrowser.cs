@@ -13,6 +13,7 @@ using GarmeVan.Modules.Contracts.Resources;
 using GarmeVan.Modules.Contracts.WebFilter;
 using GarmeVan.Modules.Contracts.Windows;
 using GarmeVan.Modules.Resources;
+using IdIntValue = GarmeVan.Common.IdIntValue;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -804,8 +805,8 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
         }
       }
       if (this.AllowNewTabs & showAsNewTab)
-        return PopupHandlingAction.OpenAsTab;
-      return this.AllowNewWindows ? PopupHandlingAction.OpenAsWindow : PopupHandlingAction.Block;
+        return PopupHandlingAction.NewTab;
+      return this.AllowNewWindows ? PopupHandlingAction.NewWindow : PopupHandlingAction.Block;
     }
   }
 

@@ -1,5 +1,6 @@
 using JsonRPC;
 using Newtonsoft.Json;
+using GarmeVan.Common;
 using GarmeVan.Common.Contracts.Service;
 using GarmeVan.Configuration;
 using GarmeVan.Modules.Contracts.Environment;
@@ -31,9 +32,8 @@ internal sealed class WatchdogConfigurator : WatchdogModuleBase
         return base.StartCoreAsync();
     }
 
-    protected override WatchdogConfig WatchdogConfig
+    protected override WatchdogConfig GetWatchdogConfig()
     {
-        get
         {
             string processFile = Path.Combine(Path.Combine(System.Environment.ExpandEnvironmentVariables(Constants.GarmeVanFolder), "Hints"), "Hints.exe");
             return new WatchdogConfig

@@ -227,6 +227,7 @@ namespace Vanara.PInvoke
             WM_ACTIVATE = 0x0006,
             WM_SYSCOMMAND = 0x0112,
             WM_COMMAND = 0x0111,
+            WM_SETTINGCHANGE = 0x001A,
         }
 
         public enum HookType
@@ -268,6 +269,7 @@ namespace Vanara.PInvoke
         public enum WindowLongFlags
         {
             GWL_USERDATA = -21,
+            GWLP_HWNDPARENT = -8,
             GWL_EXSTYLE = -20,
             GWL_STYLE = -16,
         }
@@ -282,6 +284,8 @@ namespace Vanara.PInvoke
             SWP_NOREDRAW = 0x0008,
             SWP_NOOWNERZORDER = 0x0200,
             SWP_ASYNCWINDOWPOS = 0x4000,
+            SWP_NOSENDCHANGING = 0x0400,
+            SWP_DEFERERASE = 0x2000,
         }
 
         public enum GetWindowCmd : uint
@@ -299,6 +303,7 @@ namespace Vanara.PInvoke
         public enum SPI : uint
         {
             SPI_SETSCREENREADER = 0x0047,
+            SPI_SETWORKAREA = 0x002F,
             SPI_GETMINIMIZEDMETRICS = 0x002B,
             SPI_SETMINIMIZEDMETRICS = 0x002C,
         }

@@ -10,7 +10,7 @@ using GarmeVan.Modules.Contracts.Input;
 using GarmeVan.Modules.Contracts.UI.Dialogs;
 using GarmeVan.Modules.VirtualKeyboard.Ui.Views;
 using GarmeVan.VirtualKeyboard;
-using GarmeVan.VirtualKeyboard.VirtualKeyboardLayout;
+using static GarmeVan.VirtualKeyboard.VirtualKeyboardLayout;
 using System;
 using System.IO;
 using System.Linq;
@@ -22,6 +22,8 @@ using static Vanara.PInvoke.User32;
 using ILogger = GarmeVan.Modules.Contracts.Logger.ILogger;
 using ScanCode=GarmeVan.Common.ScanCode;
 using VirtualKeyCode = GarmeVan.Common.VirtualKey;
+using ModifierUsageType = GarmeVan.Modules.Contracts.Input.ModifierUsageType;
+using KeyboardDriverKeyBlockingCombination = GarmeVan.Modules.Contracts.Input.KeyboardDriverKeyBlockingCombination;
 
 namespace GarmeVan.Modules.VirtualKeyboard
 {

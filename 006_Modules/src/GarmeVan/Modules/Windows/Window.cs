@@ -13,7 +13,6 @@ using GarmeVan.Common.Contracts.Service;
 using GarmeVan.Configuration;
 using GarmeVan.Modules.Contracts.Applications;
 using GarmeVan.Modules.Contracts.Displays;
-using GarmeVan.Modules.Contracts.Kiosk;
 using GarmeVan.Modules.Contracts.Windows;
 using GarmeVan.Uwp;
 using GarmeVan.Watchdog;
@@ -583,7 +582,7 @@ namespace GarmeVan.Modules.Windows
             ZOrderRule zOrderRule = preference == default(ZOrderPreference) ? null :
                             new ZOrderRule()
                             {
-                                ParentWindowHwnd = preference == ZOrderPreference.Background ? HWND.HWND_BOTTOM : HWND.HWND_TOP,
+                                ParentWindowHwnd = preference == ZOrderPreference.Bottom ? HWND.HWND_BOTTOM : HWND.HWND_TOP,
                                 Priority = priority
                             };
             SetZOrderRule(zOrderRule);

@@ -1,18 +1,14 @@
 using DryIoc;
 using GarmeVan.Common;
 using GarmeVan.Common.Contracts;
-using GarmeVan.Common.Keys;
 using GarmeVan.Common.Module.Dispatchers;
 using GarmeVan.Configuration;
-using GarmeVan.HookApplicator.x64;
 using GarmeVan.Modules.Contracts.Applications;
 using GarmeVan.Modules.Contracts.Logger;
 using GarmeVan.Modules.Contracts.Windows;
 using GarmeVan.Modules.Hook;
-using GarmeVan.Remote.Primitives.Contracts;
 using GarmeVan.ScreenReader;
 using GarmeVan.Watchdog;
-using GarmeVan.Wifi;
 using GarmeVan.WPF;
 using System;
 using System.Collections.Concurrent;
@@ -412,7 +408,7 @@ namespace GarmeVan.Modules.Windows
             {
                 return _shellHandleCache;
             }
-            using (ShellClient client = new ShellClient("garmevanshell", ShellClient.ShellCommand.GetShellHandle))
+            using (ShellClient client = new ShellClient(GarmeVan.Common.Module.MessageServerNames.Shell, ShellClient.ShellCommand.GetShellHandle))
             {
                 if (client.Start(Timeout.Infinite))
                 {
@@ -442,7 +438,7 @@ namespace GarmeVan.Modules.Windows
             {
                 return _bottomWindowHandleCache;
             }
-            using (ShellClient client = new ShellClient("garmevanshell", ShellClient.ShellCommand.GetShellNextHandle))
+            using (ShellClient client = new ShellClient(GarmeVan.Common.Module.MessageServerNames.Shell, ShellClient.ShellCommand.GetShellNextHandle))
             {
                 if (client.Start(Timeout.Infinite))
                 {
