@@ -49,7 +49,7 @@ namespace GarmeVan.Tests.Modules.Part2
             using var client = NetPipeClient.MessageClient(name, "runtime");
             Assert.True(client.Start(5000, true));
             using var host = new Part2Host();
-            host.Container.RegisterInstance<JsonRPC.MessageClient>(client);
+            host.Container.RegisterInstance<global::JsonRPC.MessageClient>(client);
             var prerequisites = host.Module<IPrerequisites, GarmeVan.Modules.Prerequisites.Prerequisites>();
             Assert.Equal(new[] { "IsAdmin", "IsGarmeVanInputDriverActive" }, prerequisites.All.Select(p => p.Id));
             Assert.True(prerequisites.All[1].IsFullfilled);
@@ -65,7 +65,7 @@ namespace GarmeVan.Tests.Modules.Part2
             using var host = new Part2Host();
             var proxies = host.Module<GarmeVan.Modules.Contracts.MessageClientProxies.IMessageClientProxies, GarmeVan.Modules.MessageClientProxies.MessageClientProxies>();
             var proxy = proxies.Create(name);
-            var method = JsonRPC.RPCAttribute.GetName(typeof(GarmeVan.Common.FileSystem.IFileSystem)) + ".exists";
+            var method = global::JsonRPC.RPCAttribute.GetName(typeof(GarmeVan.Common.FileSystem.IFileSystem)) + ".exists";
             Assert.Equal("true", proxy.Request(method, Newtonsoft.Json.JsonConvert.SerializeObject(new[] { System.IO.Path.GetTempPath() })));
             Assert.True(proxy.IsConnected);
             proxies.RemoveAll(new[] { proxy });
