@@ -439,7 +439,7 @@ internal sealed class WatchdogSupervisor : IDisposable
 
 		var emergencyConfig = CreateWatchdogConfiguration(normalConfig);
 		var arguments = mEmergency == WindowsContracts.EmergencyMode.NotRecognized ? EmergencyMode.KeyboardBlocking : mEmergency;
-		emergencyConfig.Process.Arguments = String.Format("/emergency {0}", arguments);
+		emergencyConfig.Process.Arguments = String.Format("/emergency={0}", arguments);
 
 		if (mEmergency != WindowsContracts.EmergencyMode.NotRecognized)
 		{
@@ -507,7 +507,7 @@ internal sealed class WatchdogSupervisor : IDisposable
 		mEmergency = emergencyMode;
 		mWatchdogManager.Config.Process.Arguments = mEmergency == WindowsContracts.EmergencyMode.NotRecognized
 			? string.Empty
-			: String.Format("/emergency {0}", mEmergency);
+			: String.Format("/emergency={0}", mEmergency);
 	}
 
 	private WatchdogConfig CreateConfigForWindowsExitPath ()
@@ -650,10 +650,10 @@ internal sealed class WatchdogSupervisor : IDisposable
 		var autoLogonUserCredentials = mSystem.AutoLogonUserCredentials;
 		if (autoLogonUserCredentials != null)
 		{
-			mSystem.SetShellReplacement(autoLogonUserCredentials, ShellType.Explorer);
+			mSystem.SetShellReplacement(autoLogonUserCredentials, ShellType.WindowsExplorerShell);
 		}
 
-		mSystem.SetShellReplacementForMachine(ShellType.Explorer);
+		mSystem.SetShellReplacementForMachine(ShellType.WindowsExplorerShell);
 		mSystem.DisableAutoLogon();
 	}
 

@@ -37,7 +37,7 @@ namespace Vanara.PInvoke
         {
             public uint vkCode;
             public uint scanCode;
-            public uint flags;
+            public LLKHF flags;
             public uint time;
             public UIntPtr dwExtraInfo;
         }

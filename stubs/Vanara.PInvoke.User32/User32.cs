@@ -301,6 +301,16 @@ namespace Vanara.PInvoke
             SPI_SETSCREENREADER = 0x0047,
             SPI_GETMINIMIZEDMETRICS = 0x002B,
             SPI_SETMINIMIZEDMETRICS = 0x002C,
+            SPI_GETFILTERKEYS = 0x0032,
+            SPI_SETFILTERKEYS = 0x0033,
+            SPI_GETTOGGLEKEYS = 0x0034,
+            SPI_SETTOGGLEKEYS = 0x0035,
+            SPI_GETMOUSEKEYS = 0x0036,
+            SPI_SETMOUSEKEYS = 0x0037,
+            SPI_GETSTICKYKEYS = 0x003A,
+            SPI_SETSTICKYKEYS = 0x003B,
+            SPI_GETHIGHCONTRAST = 0x0042,
+            SPI_SETHIGHCONTRAST = 0x0043,
         }
 
         [Flags]

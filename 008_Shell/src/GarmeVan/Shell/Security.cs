@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using JetBrains.Annotations;
 using GarmeVan.Common.Contracts.Service;
-using GarmeVan.Common.WpfExtensions;
 using GarmeVan.Modules.Config;
 using GarmeVan.Modules.Contracts.Environment;
 using GarmeVan.Shell.Protectors;

@@ -10,9 +10,7 @@ using System.Windows;
 using System.Windows.Threading;
 using DryIoc;
 using JsonRPC;
-using JsonRPC.MessageHandlers;
 using JsonRPC.Messages.Client;
-using JsonRPC.Windows.Messages;
 using JsonRPC.Windows.NetPipes;
 using JsonRPC.Windows.NetPipes.Authorization;
 using Microsoft.Win32;
@@ -38,13 +36,13 @@ namespace GarmeVan.Shell
     {
         private readonly Container container;
         private readonly MessageClient clientToServiceLogger = NetPipeClient.MessageClient(
-            NetPipeNames.BuildMessageNetPipeName("SKIOSKSERVICE"),
+            NetPipeNames.BuildMessageNetPipeName(MessageServerNames.Service),
             NetPipeNames.LocalServer);
         private readonly MessageClient clientToServiceConfigMain = NetPipeClient.MessageClient(
-            NetPipeNames.BuildMessageNetPipeName("SKIOSKSERVICEMAIN"),
+            NetPipeNames.BuildMessageNetPipeName(MessageServerNames.ContentService),
             NetPipeNames.LocalServer);
         private readonly MessageServer rpcServerToShell = NetPipeServer.MessageServer(
-            NetPipeNames.BuildMessageNetPipeName("SKIOSKRUNTIME"),
+            NetPipeNames.BuildMessageNetPipeName(MessageServerNames.Shell),
             (IMessageHandler)null,
             WellKnownPipeSecurities.Normal,
             new AllowedExecutablesClientConnectionAuthorizator(
@@ -278,7 +276,8 @@ namespace GarmeVan.Shell
         private Task ActivateSecurityAsync()
         {
             LogToService(LogLevel.LOG_DEBUG, "Activating Security", "ShellController.cs", LogType.CLogMisc);
-            CanLoadConfig(false);
+            if (CanLoadConfig(false))
+                rootConfigLoader.Load();
             security = new Security(rootConfigLoader, environment, serviceLogger);
 
             container.RegisterInstance(security);
@@ -536,19 +535,19 @@ namespace GarmeVan.Shell
 
         private void InformConnectionStatus(string text)
         {
-            if (text == LocalizedStrings.WaitingForServices_EstablishRuntimeComponentMonitorConnectionTo
+            if (text == GarmeVanServiceController.GarmeVanServiceName
                 && !runtimeWindowHandleUpdated)
             {
                 runtimeWindowHandleUpdated = true;
                 shellWindowHandleTCS?.TrySetResult(true);
             }
-            else if (text == LocalizedStrings.WaitingForServices_EstablishDesktopProtectorMonitorConnectionTo
+            else if (text == GarmeVanServiceController.GarmeVanContentServiceName
                 && !protectedDesktopIsReady)
             {
                 protectedDesktopIsReady = true;
                 protectedDesktopIsReadyTCS.TrySetResult(true);
             }
-            else if (text == LocalizedStrings.WaitingForServices_VncPortIsOpen && !vncIsReady)
+            else if (text == GarmeVanServiceController.SiteRemoteServiceName && !vncIsReady)
             {
                 vncIsReady = true;
                 vncIsReadyTCS.TrySetResult(true);

@@ -6,7 +6,6 @@ using GarmeVan.Common;
 using GarmeVan.Common.Configuration;
 using GarmeVan.Common.Contracts.Service;
 using GarmeVan.Common.Module;
-using GarmeVan.Common.WpfExtensions;
 
 
 namespace GarmeVan.Shell

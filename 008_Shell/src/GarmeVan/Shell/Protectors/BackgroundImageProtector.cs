@@ -103,6 +103,11 @@ namespace GarmeVan.Shell.Protectors
             return Task.CompletedTask;
         }
 
+        /// <summary>Called before Windows exits; this protector starts no Task Manager suppression, so nothing is undone.</summary>
+        internal void StopSurpressingTaskmgrAutoLaunch()
+        {
+        }
+
         internal void RequestRefresh()
         {
             _sharedWindowDispatcher?.Invoke(UpdateAllScreens, nameof(_sharedWindowDispatcher), nameof(UpdateAllScreens), nameof(BackgroundImageProtector), 90);
@@ -153,7 +158,7 @@ namespace GarmeVan.Shell.Protectors
                             case BackgroundImageFitMode.Stretch:
                                 fitMode = PictureBoxSizeMode.StretchImage;
                                 break;
-                            case BackgroundImageFitMode.Cener:
+                            case BackgroundImageFitMode.Center:
                                 fitMode = PictureBoxSizeMode.CenterImage;
                                 break;
                             default:
@@ -186,7 +191,7 @@ namespace GarmeVan.Shell.Protectors
                 }
 
                 _imageWindow.Location = new System.Drawing.Point(minLeft, minTop);
-                _imageWindow.Size = new Size(maxRight - minLeft, maxBottom - minTop);
+                _imageWindow.Size = new System.Drawing.Size(maxRight - minLeft, maxBottom - minTop);
 
                 foreach (var i in Screen.AllScreens)
                 {

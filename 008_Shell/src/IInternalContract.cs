@@ -1,0 +1,4 @@
+/// <summary>Marker named by <see cref="ITypedSequenceCursor{T}"/>.</summary>
+interface IInternalContract
+{
+}
