@@ -12,7 +12,7 @@ namespace GarmeVan.Startup
     /// </summary>
     public partial class App
     {
-        private ServiceHost _controller;
+        private KioskServiceHost _controller;
 
         private void OnStartup(object sender, StartupEventArgs e)
         {
@@ -22,7 +22,7 @@ namespace GarmeVan.Startup
             RawInputHandler.Instance.GetRemoteRawInputHandler =
                 () => RemoteRawInputHandlerExecuter.Instance.RemoteRawInputHandler;
 
-            _controller = new ServiceHost();
+            _controller = new KioskServiceHost();
             if (!SingleApplicationController.SelfIsFirstInstance() ||
                 !SingleApplicationController.OtherProcessNotStarted("PROCESS_NAME_PLACEHOLDER"))
             {

@@ -4,6 +4,15 @@ using DryIoc;
 using JsonRPC;
 using JsonRPC.Windows.NetPipes;
 using GarmeVan.Common;
+using GarmeVan.Common.Contracts;
+using GarmeVan.Common.Contracts.Service;
+using GarmeVan.Common.FileSystem;
+using GarmeVan.Common.Module;
+using GarmeVan.Modules.Contracts.Cryptography;
+using GarmeVan.Modules.Contracts.Environment;
+using GarmeVan.Modules.Contracts.Localization;
+using GarmeVan.Modules.Contracts.Storage;
+using GarmeVan.Startup.Ui.Views.Windows;
 using GarmeVan.Modules.Contracts.Logger;
 using GarmeVan.Modules.Contracts.SiteRemote;
 using GarmeVan.Shell;
@@ -30,6 +39,52 @@ internal sealed class KioskServiceHost : IDisposable
     /// Remote message client
     /// </summary>
     private MessageClient _messageClient;
+
+    /// <summary>
+    /// Creates the container with the services the setup tool's view models ask for
+    /// </summary>
+    public KioskServiceHost()
+    {
+        _container = new Container();
+        // The setup tool's own server: its handler takes the RPC instances of the modules (SiteRemote, Localization).
+        _messageServer = NetPipeServer.MessageServer("GarmeVan.Startup");
+        _messageServer.Handler.Error += OnServerError;
+        _messageClient = NetPipeClient.MessageClient(MessageServerNames.Service, "GarmeVan.Startup");
+
+        var environment = new GarmeVan.Modules.Environment.Environment(JsonSerializerHelper.DefaultSerializer, _container);
+        var logger = new GarmeVan.Modules.Logger.Logger(_messageClient, "GarmeVan.Startup");
+        var portResolver = new RegistryPortResolver();
+        _container.RegisterInstance<IContainer>(_container);
+        _container.RegisterInstance(_messageServer.Handler);
+        _container.RegisterInstance<IEnvironment>(environment);
+        _container.RegisterInstance<ILogger>(logger);
+        _container.RegisterInstance(new GetStringOptions());
+        _container.RegisterInstance<ILocalization>(new GarmeVan.Modules.Localization.Localization(logger, environment, _messageServer.Handler));
+        _container.RegisterInstance<IRemoteClientPortResolver>(portResolver);
+        _container.RegisterInstance<ICryptography>(new GarmeVan.Modules.Cryptography.Cryptography());
+        _container.RegisterInstance<IBlackboardService>(new BlackboardService(portResolver));
+        _container.RegisterInstance<IClientRegistrationService>(new ClientRegistrationService(portResolver));
+        _container.RegisterDelegate<IStorage>(r => new GarmeVan.Modules.Storage.Storage(environment,
+            NetPipeClient.MessageClient(MessageServerNames.Runtime, "GarmeVan.Startup").GetProxy<IRuntime>()), Reuse.Singleton);
+        _container.Register<ISiteRemote, GarmeVan.Modules.SiteRemote.SiteRemote>(Reuse.Singleton);
+        _container.Register<KeyboardActivityMonitor, KeyboardActivityMonitor>(Reuse.Singleton);
+        _container.RegisterInstance(_messageClient.GetProxy<IGarmeVanServiceUsers>());
+        _container.RegisterInstance(_messageClient.GetProxy<IGarmeVanServiceSystem>());
+        _container.RegisterInstance(_messageClient.GetProxy<IGarmeVanServiceKeyboardDriver>());
+        _container.RegisterInstance(_messageClient.GetProxy<IGarmeVanServiceRuntime>());
+        _container.RegisterInstance(_messageClient.GetProxy<IGarmeVanServiceStartup>());
+        _container.RegisterInstance(_messageClient.GetProxy<IFileSystem>());
+    }
+
+    /// <summary>
+    /// Connects to the service, serves the modules and shows the application window
+    /// </summary>
+    public void Start()
+    {
+        _messageClient.Start(10000, false);
+        _messageServer.Start();
+        new ApplicationWindow(_container).Show();
+    }
 
     /// <summary>
     /// Disposes the SiteRemote service
@@ -67,7 +122,7 @@ internal sealed class KioskServiceHost : IDisposable
     /// </summary>
     public bool PrepareServices()
     {
-        return WaitingForServices.PrepareGarmeVanServices(ignoreTimeOut: true);
+        return WaitingForServices.PrepareGarmeVanServices(allowWaitDialog: true);
     }
 
     public void Stop()

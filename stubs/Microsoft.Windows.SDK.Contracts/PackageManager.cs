@@ -76,6 +76,10 @@ namespace Windows.ApplicationModel
 
         public StorageFolder InstalledLocation { get; }
 
+        public bool IsFramework { get; set; }
+
+        public bool IsResourcePackage { get; set; }
+
         public IReadOnlyList<AppListEntry> GetAppListEntries()
         {
             return _entries;

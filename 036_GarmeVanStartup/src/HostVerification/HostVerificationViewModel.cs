@@ -29,7 +29,7 @@ public sealed class HostVerificationViewModel : ViewModelBase
     {
         _localization = localization;
         _hostInformationRequest = new(
-            request: async (input, ct) =>
+            onRequest: async (input, ct) =>
             {
                 // Resolve Host:Port from UUID
                 if (input.RegistrationData?.IsRegistered == true)
@@ -49,7 +49,7 @@ public sealed class HostVerificationViewModel : ViewModelBase
                 return await RemoteServerDomainChecker.RequestHostInformation(
                     input.ServerHost, input.Port, input.IgnoreCertificateErrors, ct);
             },
-            delay: DEFAULT_DEBOUNCE_DELAY);
+            debounceTime: DEFAULT_DEBOUNCE_DELAY);
 
         _hostInformationRequest.Started += OnRequestStarted;
         _hostInformationRequest.Completed += OnRequestCompleted;
@@ -61,7 +61,7 @@ public sealed class HostVerificationViewModel : ViewModelBase
         {
             IsLoading = true;
             IsFailedToLoad = false;
-            _invalidHostReason = RemoteServerDomainChecker.HostInformationResult.InvalidHostReasons.Undefined;
+            _invalidHostReason = RemoteServerDomainChecker.HostInformationResult.InvalidHostReasons.None;
             IsEntraId = false;
             OnAllPropertiesChanged();
         }
@@ -113,7 +113,7 @@ public sealed class HostVerificationViewModel : ViewModelBase
     }
 
     public bool IsValidHost => !IsLoading && !IsFailedToLoad &&
-                               _invalidHostReason == RemoteServerDomainChecker.HostInformationResult.InvalidHostReasons.Undefined;
+                               _invalidHostReason == RemoteServerDomainChecker.HostInformationResult.InvalidHostReasons.None;
 
     public bool IsNotEntraId => !IsEntraId;
 
@@ -133,7 +133,7 @@ public sealed class HostVerificationViewModel : ViewModelBase
                 => GetLocalizedMessage("SK_INVALID_HOST_ENTRA_ID_MISSING"),
             RemoteServerDomainChecker.HostInformationResult.InvalidHostReasons.AzureADCredentialsProviderFailed
                 => GetLocalizedMessage("SK_INVALID_HOST_ENTRA_ID_AUTH_START_FAILED"),
-            RemoteServerDomainChecker.HostInformationResult.InvalidHostReasons.Undefined => null,
+            RemoteServerDomainChecker.HostInformationResult.InvalidHostReasons.None => null,
             RemoteServerDomainChecker.HostInformationResult.InvalidHostReasons.Unknown or _ => null
         };
     }

@@ -1,8 +1,8 @@
 using DryIoc;
-using GarmeVan.Common.Core;
 using GarmeVan.Common.User;
 using GarmeVan.Modules.Contracts.Environment;
 using GarmeVan.Modules.Contracts.Localization;
+using GarmeVan.Modules.Contracts.Logger;
 using GarmeVan.Startup.Ui.ViewModels.Windows;
 using GarmeVan.WPF.ViewModels;
 using System;
@@ -22,6 +22,15 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
         private readonly PrinterInformation[] printers;
 
         private SimpleCommand cancelCommand, saveCommand;
+
+        public DefaultPrinterViewModel(RawPrinterInformation[] rawPrinters, string defaultPrinter, ApplicationViewModel application, IContainer container = null,
+            IEnvironment environment = null, ILocalization localization = null, ILogger logger = null, GetStringOptions stringOptions = null)
+            : base(null, environment, localization, logger, stringOptions)
+        {
+            this.application = application;
+            this.container = container;
+            printers = rawPrinters.Select(p => new PrinterInformation(p, p.Name == defaultPrinter, this, environment, localization, stringOptions)).ToArray();
+        }
 
         protected override string GetIconFileName() => "_DefaultPrinterDialog";
 

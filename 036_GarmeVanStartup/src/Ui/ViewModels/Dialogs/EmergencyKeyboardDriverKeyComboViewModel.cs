@@ -38,6 +38,8 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
 
 			// Create an empty key.
 			Array.Resize(ref _ChoosenKeys, 2);
+			for (var i = 0; i < _ChoosenKeys.Length; i++)
+				_ChoosenKeys[i] = _ChoosenKeys[i] ?? new KeyCombo();
 
 			// Create empty scancodes, so they will not be null in the comboboxes.
 			Array.Resize(ref _ChoosenKeys[0].Keys, 4);

@@ -7,6 +7,7 @@ using GarmeVan.Modules.Contracts.Environment;
 using GarmeVan.Modules.Contracts.Localization;
 using GarmeVan.Modules.Contracts.Logger;
 using GarmeVan.WPF.ViewModels;
+using VirtualKey = GarmeVan.Common.VirtualKey;
 
 namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
 {

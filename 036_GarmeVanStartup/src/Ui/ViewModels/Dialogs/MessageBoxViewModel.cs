@@ -129,10 +129,10 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
 			}
 		}
 
-		public MessageBoxViewModel(string title, string message, MessageBoxButtons buttons, MessageBoxButtons defaultButton, IEnvironment environment, ILocalization localization, ILogger logger, GetStringOptions stringOptions)
-			: base(title, environment, localization, logger, stringOptions)
+		public MessageBoxViewModel(string message, MessageBoxButtons enabledButtons, MessageBoxButtons defaultButton, IEnvironment environment, ILocalization localization, ILogger logger, GetStringOptions stringOptions)
+			: base(null, environment, localization, logger, stringOptions)
 		{
-			titleString = title;
+			var buttons = enabledButtons;
 			this.message = message;
 			okButtonVisibility = (((buttons & MessageBoxButtons.Ok) == MessageBoxButtons.Ok) ? Visibility.Visible : Visibility.Collapsed);
 			cancelButtonVisibility = (((buttons & MessageBoxButtons.Cancel) == MessageBoxButtons.Cancel) ? Visibility.Visible : Visibility.Collapsed);

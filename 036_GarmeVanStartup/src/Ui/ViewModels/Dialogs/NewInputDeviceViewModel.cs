@@ -62,7 +62,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
                 IsAlphaNumericTerminationChar = char.IsLetterOrDigit((char)firstData.Value.Character);
                 TerminationCharReadable = IsAlphaNumericTerminationChar
                     ? firstData.Value.Character.ToString().ToUpper(CultureInfo.InvariantCulture)
-                    : string.Format("AdditionalInputInfoReadLayout", (Keys)TerminationChar, TerminationChar);
+                    : string.Format(GetString("AdditionalInputInfoReadLayout"), (Keys)TerminationChar, TerminationChar);
 
                 UseTerminationChar = !IsAlphaNumericTerminationChar;
                 OmitTerminationChar = !IsAlphaNumericTerminationChar;
@@ -263,7 +263,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
             var data = new DeviceRegistrationData
             {
                 Name = Name,
-                Type = typeof(EmulatedKeyboardService).FullName,
+                Type = "EmulatedKeyboard",
                 Config = new EmulatedKeyboardConfig
                 {
                     DeviceId = DeviceId,

@@ -10,7 +10,6 @@ using Microsoft.Win32;
 
 using GarmeVan.Common.Contracts.Logger;
 using GarmeVan.Common.Contracts.Service;
-using GarmeVan.Common.Extensions;
 using GarmeVan.Common.User;
 using GarmeVan.Startup.Ui.ViewModels.Dialogs;
 using GarmeVan.Startup.Ui.ViewModels.Windows;

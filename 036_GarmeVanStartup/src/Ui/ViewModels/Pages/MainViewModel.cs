@@ -1,3 +1,4 @@
+using GarmeVan.Common.Module;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -41,8 +42,8 @@ namespace GarmeVan.Startup.Ui.ViewModels.Pages
       m_Runtime = serviceRuntime;
       m_FileSystem = serviceFileSystem;
       m_Startup = serviceStartup;
-      using (var messageClient = NetPipeClient.MessageClient("GarmeVan.Service.Startup.DataPipe", "."))
-      using (var messageClient2 = NetPipeClient.MessageClient("GarmeVan.Service.Startup.MethodPipe", "."))
+      using (var messageClient = NetPipeClient.MessageClient(MessageServerNames.Service, "."))
+      using (var messageClient2 = NetPipeClient.MessageClient(MessageServerNames.ContentService, "."))
       {
         messageClient.Start(1000, true);
         messageClient2.Start(1000, true);
@@ -203,7 +204,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Pages
 
     public string ClientConfigTitleString => GetString("ClientConfiguration", null);
 
-    public string ClientConfigDescriptionString => GetString("ClientConfiguration", null);
+    public string ClientConfigDescriptionString => GetString("ClientConfigurationDescription", null);
 
     private async Task ConfigClient()
     {

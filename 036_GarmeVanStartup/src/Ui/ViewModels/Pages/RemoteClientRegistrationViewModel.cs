@@ -185,7 +185,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Pages
 
             var settings = new EntraIdTokenRequestor.Settings(ServerHost, Port, !ValidateServerCertificate,
                 GetString,
-                isToBeUnregistered: wantsToUnregister ? _registrationData : null);
+                registrationData: wantsToUnregister ? _registrationData : null);
 
             if (wantsToUnregister)
             {
@@ -223,7 +223,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Pages
                     result = await _siteRemote.RegisterAsync(new RegistrationInput(ServerHost, MachineName,
                         isEntraId ? entraIdUser.User.UserName : UserName,
                         isEntraId ? entraIdUser.Token : Password,
-                        isEntraId ? RegistrationInputType.EntraId : RegistrationInputType.UserNameAndToken)
+                        isEntraId ? RegistrationInputType.Jwt : RegistrationInputType.Normal)
                     {
                         Port = Port,
                         ValidateServerCertificate = ValidateServerCertificate,
@@ -665,7 +665,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Pages
                     result = await _siteRemote.UnregisterAsync(new UnregistrationInput(
                         isEntraId ? entraIdUser.User.UserName : UserName,
                         isEntraId ? entraIdUser.Token : Password,
-                        isEntraId ? RegistrationInputType.EntraId : RegistrationInputType.UserNameAndToken));
+                        isEntraId ? RegistrationInputType.Jwt : RegistrationInputType.Normal));
 
                     UpdateRegistrationData(_siteRemote.RegistrationData);
                 }

@@ -90,6 +90,8 @@ public sealed class ApplicationViewModel : GarmeVanWindowViewModelBase
     }
   }
 
+  public MainViewModel MainViewModel => this.FindPageViewModel<MainViewModel>();
+
   public DialogBaseViewModel CurrentDialogViewModel
   {
     get => this.currentDialog;
@@ -123,7 +125,7 @@ public sealed class ApplicationViewModel : GarmeVanWindowViewModelBase
   {
     get
     {
-      WellKnownEnvironmentVariables version = WellKnownEnvironmentVariables.version;
+      WellKnownEnvironmentVariables version = WellKnownEnvironmentVariables.Version;
       return this.Expand($"%{version}%", null);
     }
   }

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using DryIoc;
+using IContainer = DryIoc.IContainer;
 using GarmeVan.Startup.Ui.ViewModels.Windows;
 using GarmeVan.WPF;
 
