@@ -140,7 +140,7 @@ internal sealed class BrowserForm : Form
 	{
 		if (!string.IsNullOrEmpty(value) && value.StartsWith("encrypted.microsoft_edge."))
 		{
-			return cryptography.DecryptString(value.Substring(27));
+			return cryptography.DecryptString(value.Substring(25));
 		}
 		return value;
 	}
@@ -836,11 +836,11 @@ internal sealed class BrowserForm : Form
 		BrowserTabPopupRequest request = new BrowserTabPopupRequest();
 		if (isPopup)
 		{
-			request.Disposition = PopupDisposition.NewPopup;
+			request.Disposition = PopupDisposition.NewWindow;
 		}
 		else
 		{
-			request.Disposition = args.IsUserInitiated ? PopupDisposition.NewForegroundTab : PopupDisposition.NewBackgroundTab;
+			request.Disposition = args.IsUserInitiated ? PopupDisposition.ForegroundTab : PopupDisposition.BackgroundTab;
 		}
 		request.Features = new PopupFeatures
 		{
@@ -1164,11 +1164,11 @@ internal sealed class BrowserForm : Form
 		{
 			string escapedTerm = term.Replace(StringResolver.GetString(-1889599515), StringResolver.GetString(-1889611330));
 			string script = StringResolver.GetString(-1889611337)
-				+ (searchDirection == SearchDirection.First ? StringResolver.GetString(-1889611362) : StringResolver.GetString(-1889611382))
+				+ (searchDirection == SearchDirection.New ? StringResolver.GetString(-1889611362) : StringResolver.GetString(-1889611382))
 				+ StringResolver.GetString(-1889611375)
 				+ escapedTerm
 				+ StringResolver.GetString(-1889611297)
-				+ (searchDirection == SearchDirection.Backward ? StringResolver.GetString(-1889611362) : StringResolver.GetString(-1889611382))
+				+ (searchDirection == SearchDirection.Previous ? StringResolver.GetString(-1889611362) : StringResolver.GetString(-1889611382))
 				+ StringResolver.GetString(-1889610200);
 			string result = await webView.CoreWebView2?.ExecuteScriptAsync(script);
 			bool found = result == StringResolver.GetString(-1889611362);

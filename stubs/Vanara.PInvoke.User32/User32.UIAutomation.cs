@@ -39,7 +39,7 @@ namespace Vanara.PInvoke
             public uint scanCode;
             public LLKHF flags;
             public uint time;
-            public UIntPtr dwExtraInfo;
+            public IntPtr dwExtraInfo;
         }
 
         [StructLayout(LayoutKind.Sequential)]
@@ -55,6 +55,10 @@ namespace Vanara.PInvoke
         public enum MAPVK : uint
         {
             MAPVK_VK_TO_VSC = 0,
+            MAPVK_VSC_TO_VK = 1,
+            MAPVK_VK_TO_CHAR = 2,
+            VK_TO_VSC = 0,
+            VSC_TO_VK = 1,
         }
 
         [Flags]
