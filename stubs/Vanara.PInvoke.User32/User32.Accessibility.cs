@@ -9,10 +9,6 @@ namespace Vanara.PInvoke
 {
     public static partial class User32
     {
-        [DllImport(Lib, SetLastError = true, EntryPoint = "SystemParametersInfo", CharSet = CharSet.Auto)]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        public static extern bool SystemParametersInfo(SPI uiAction, uint uiParam, IntPtr pvParam, uint fWinIni);
-
         [DllImport(Lib)]
         public static extern int GetSystemMetrics(SystemMetric nIndex);
 
