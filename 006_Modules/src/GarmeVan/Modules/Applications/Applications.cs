@@ -362,7 +362,7 @@ namespace GarmeVan.Modules.Applications
 
         public async Task PrepareUWPSupportAsync()
         {
-            using (var garmeVanShellMessageClient = new PingableMessageClient(JsonRPC.Windows.NetPipes.NetPipeNames.BuildMessageNetPipeName("SKIOSKRUNTIME"), JsonRPC.Windows.NetPipes.NetPipeNames.LocalServer))
+            using (var garmeVanShellMessageClient = new PingableMessageClient(JsonRPC.Windows.NetPipes.NetPipeNames.BuildMessageNetPipeName(GarmeVan.Common.Module.MessageServerNames.Shell), JsonRPC.Windows.NetPipes.NetPipeNames.LocalServer))
             {
                 await ClientStartupHelper.PrepareAsync(garmeVanShellMessageClient.StartAsync, async () =>
                 {
