@@ -7,6 +7,7 @@ using System.Windows.Forms;
 
 namespace WindowSpy
 {
+    using Windows = GarmeVan.Windows.Windows;
     public partial class WindowEventsView
         : Form
     {

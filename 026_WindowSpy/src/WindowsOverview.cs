@@ -4,10 +4,11 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using WindowFilter;
+using static WindowSpy.WindowFilter;
 
 namespace WindowSpy
 {
+    using Windows = GarmeVan.Windows.Windows;
     public partial class WindowsOverview : Form
     {
         public class TreeNodeState
@@ -98,7 +99,7 @@ namespace WindowSpy
         private void closeToolStripMenuItem_Click(object sender, EventArgs e)
         {
             var parent = (TreeNodeState)windowsTreeView.SelectedNode.Tag;
-            parent.Window.Close(force: false);
+            parent.Window.Close(useSysCommand: false);
         }
 
         private void CreateAndExpandWindowNodeTree(Window window)

@@ -78,6 +78,9 @@ namespace Vanara.PInvoke
         public static extern HWND GetForegroundWindow();
 
         [DllImport(Lib)]
+        public static extern HWND WindowFromPoint(System.Drawing.Point Point);
+
+        [DllImport(Lib)]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool AttachThreadInput(uint idAttach, uint idAttachTo, [MarshalAs(UnmanagedType.Bool)] bool fAttach);
 
