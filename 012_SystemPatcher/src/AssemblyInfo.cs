@@ -6,3 +6,4 @@ using System.Security;
 [assembly: System.Reflection.AssemblyTitle("GarmeVan.SystemPatcher")]
 [assembly: System.Reflection.AssemblyProduct("GarmeVan.SystemPatcher")]
 [assembly: System.Reflection.AssemblyVersion("1.12.54.0")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("GarmeVan.Tests")]

@@ -38,11 +38,8 @@ namespace GarmeVan.Content {
             container.Register<ContentService, ContentService>(Reuse.Singleton);
             container.RegisterDelegate<IGarmeVanContentService>(r => r.Resolve<ContentService>(), Reuse.Singleton);
             container.Register<ContentService2, ContentService2>(Reuse.Singleton);
-            container.RegisterDelegate<IScreensaverService>(r => {
-                var screensaver = new ScreensaverService();
-                screensaver.InitContentService(r.Resolve<ContentService2>());
-                return screensaver;
-            }, Reuse.Singleton);
+            container.Register<ScreensaverService, ScreensaverService>(Reuse.Singleton);
+            container.RegisterDelegate<IScreensaverService>(r => r.Resolve<ScreensaverService>(), Reuse.Singleton);
             container.Register<BootstrapService, BootstrapService>(Reuse.Singleton);
             container.RegisterDelegate<IBootstrapService>(r => r.Resolve<BootstrapService>(), Reuse.Singleton);
             container.Register<IJsonRpc<IBootstrapService>, JsonRpcHandler<IBootstrapService>>(Reuse.Singleton);
@@ -56,12 +53,21 @@ namespace GarmeVan.Content {
                 return server;
             }, Reuse.Singleton);
 
+            container.Resolve<ScreensaverService>().InitContentService(container.Resolve<ContentService2>());
+
             Logger = InitLogger();
             _broker = InitBrokerProcessManager();
             _bootstrapService = InitBootstrapService();
             _listener = InitServer();
             _listenerClient = container.Resolve<MessageClient>();
             _listenerClient.Disconnected += ListenerClient_ConnectorError;
+        }
+
+        /// <summary>Disposes what the container created (the logger's thread, the node host, the pipes).</summary>
+        protected override void Dispose(bool disposing) {
+            if (disposing)
+                container.Dispose();
+            base.Dispose(disposing);
         }
     }
 }

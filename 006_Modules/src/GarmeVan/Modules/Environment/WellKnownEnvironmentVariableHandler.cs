@@ -237,6 +237,17 @@ namespace GarmeVan.Modules.Environment
             {
                 return Path.GetTempPath();
             }
+            if (VariableNameIs(variable, UserData))
+            {
+                // The product's own location is not in the repository: a folder under the working
+                // directory, as for Logs and Data.
+                return Path.Combine(Directory.GetCurrentDirectory(), "UserData");
+            }
+            if (VariableNameIs(variable, CryptoKeyMD5))
+            {
+                // The key is not in the repository: the value stays empty.
+                return JValue.CreateNull();
+            }
             if (VariableNameIs(variable, IsWindowsKiosk))
             {
                 // This handler always reports true.
