@@ -1,0 +1,45 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using GarmeVan.Common.Contracts.Service;
+using GarmeVan.Tests.Service;
+using Xunit;
+
+namespace GarmeVan.Tests.SystemPatcher
+{
+    // The patcher is run from its Main (verb -> service pipe -> handler -> exit code) against the service (004) as its
+    // OnStart builds it on MessageServerNames.Service.
+    [Collection("GarmeVan.Service pipe")]
+    public class SystemPatcherTests
+    {
+        private static int Patcher(params string[] args) =>
+            (int)typeof(CreateUserCommand).Assembly.GetType("Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { args });
+
+        // 012-J7/J8: registeroem writes the product's OEM associations into the associations file, unregisteroem takes them
+        // out again. 012-J2 and its error paths: a password change reaches the service's account API (Windows accounts:
+        // the host's edge) and fails there; a user without password fails before; a missing new password is a parsing
+        // error. (One service for both: 018's pipe server is not started again cleanly after the patcher's clients.)
+        [Fact]
+        public void VerbsRunTheirHandlersAgainstTheService()
+        {
+            using (var service = new ServiceFixture())
+            {
+                var entry = service.Resolve<IGarmeVanServiceApplicationEntry>();
+                var file = (string)entry.GetType().GetField("associationsFilePath", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(entry);
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(file)));
+                File.WriteAllText(file, "<associations><association identifier=\".other\" progId=\"Other\" applicationName=\"Other\" /></associations>");
+
+                Assert.Equal((int)CommandReturnCode.Ok, Patcher("registeroem"));
+                Assert.True(XDocument.Load(file).Root.Elements("association").Count() > 1);
+                Assert.Equal((int)CommandReturnCode.Ok, Patcher("unregisteroem"));
+                Assert.Equal(new[] { ".other" }, XDocument.Load(file).Root.Elements("association").Select(e => (string)e.Attribute("identifier")));
+
+                Assert.Equal((int)CommandReturnCode.UnableToChangePassword, Patcher("changepassword", "-u", "kiosk", "-p", "old", "-n", "new"));
+                Assert.Equal((int)CommandReturnCode.UnableToChangePassword, Patcher("changepassword", "-u", "kiosk", "-n", "new"));
+                Assert.Equal((int)CommandReturnCode.ParsingError, Patcher("changepassword", "-u", "kiosk"));
+            }
+        }
+    }
+}
