@@ -1,0 +1,74 @@
+using System;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Text;
+using System.Windows.Forms;
+using GarmeVan.Windows;
+using WindowSpy;
+using Xunit;
+
+namespace GarmeVan.Tests.WindowSpy
+{
+    // 049's Windows and Window read user32 when created (host's edge): the tests hand the views window values made
+    // without it, holding the class name and a cached title.
+    public class WindowSpyTests
+    {
+        private static Window MakeWindow(string className, string title)
+        {
+            var window = (Window)FormatterServices.GetUninitializedObject(typeof(Window));
+            Set(window, "_class", className);
+            Set(window, "_cacheTitle", title);
+            Set(window, "_titleStringBuilder", new StringBuilder());
+            return window;
+        }
+
+        private static void Set(object owner, string field, object value) =>
+            owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(owner, value);
+
+        private static T Get<T>(object owner, string field) =>
+            (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+
+        // 026-J2: "has Class ^Notepad$" keeps only such windows; negation inverts; title regexes ignore case.
+        [Fact]
+        public void FilterMatchesClassAndTitleRegexes()
+        {
+            var notepad = MakeWindow("Notepad", "Untitled - Editor");
+            var other = MakeWindow("NotepadPlus", "Readme");
+            var byClass = new global::WindowSpy.WindowFilter.Filter { Is = false, Type = "Class", RegexText = "^Notepad$" };
+            Assert.True(byClass.IsMatch(notepad));
+            Assert.False(byClass.IsMatch(other));
+            byClass.Negate = true;
+            Assert.True(byClass.IsMatch(other));
+            var byTitle = new global::WindowSpy.WindowFilter.Filter { Is = false, Type = "Title", RegexText = "readme" };
+            Assert.True(byTitle.IsMatch(other));
+            Assert.False(byTitle.IsMatch(notepad));
+        }
+
+        // 026-J3: the event log, once listening is switched on, lists the windows' events newest first, drops them when it is off again, and lets go of the
+        // events when closed.
+        [Fact]
+        public void EventLogListsEventsNewestFirstAndUnsubscribes()
+        {
+            var windows = (GarmeVan.Windows.Windows)FormatterServices.GetUninitializedObject(typeof(GarmeVan.Windows.Windows));
+            var window = MakeWindow("Notepad", "Untitled");
+            using (var view = new WindowEventsView(windows))
+            {
+                view.Show();
+                var listen = Get<ToolStripMenuItem>(view, "listenToEventsMenuItem");
+                listen.PerformClick();
+                Get<WindowCreatedEventHandler>(windows, "Created")(window);
+                Get<WindowDestroyedEventHandler>(windows, "Destroyed")(window);
+                var list = Get<ListBox>(view, "listBox1");
+                Assert.Equal(2, list.Items.Count);
+                Assert.EndsWith("Destroyed", (string)list.Items[0]);
+
+                listen.PerformClick();
+                Get<WindowCreatedEventHandler>(windows, "Created")(window);
+                Assert.Equal(2, list.Items.Count);
+
+                view.Close();
+                Assert.Null(Get<WindowCreatedEventHandler>(windows, "Created"));
+            }
+        }
+    }
+}
