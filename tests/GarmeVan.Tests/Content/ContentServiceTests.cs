@@ -89,11 +89,11 @@ namespace GarmeVan.Tests.Content
             }
         }
 
-        private static (ContentService content, JsonRpcHandler<IBootstrapService> handler, BootstrapService bootstrap, Modules.Logger.Logger logger) Build(Provider provider)
+        private static (ContentService content, JsonRpcHandler<IBootstrapService> handler, BootstrapService bootstrap, global::GarmeVan.Modules.Logger.Logger logger) Build(Provider provider)
         {
-            var logger = new Modules.Logger.Logger(NetPipeClient.MessageClient("GarmeVan.Tests.None", "test"), "ContentService");
+            var logger = new global::GarmeVan.Modules.Logger.Logger(NetPipeClient.MessageClient("GarmeVan.Tests.None", "test"), "ContentService");
             var serializer = JsonSerializerHelper.DefaultSerializer;
-            var content = new ContentService(new CallbackEmitter(), serializer, logger, provider, new Modules.Environment.Environment(serializer), null);
+            var content = new ContentService(new CallbackEmitter(), serializer, logger, provider, new global::GarmeVan.Modules.Environment.Environment(serializer), null);
             var screensaver = new ScreensaverService();
             var bootstrap = new BootstrapService(screensaver, content, null, provider, logger);
             var handler = new JsonRpcHandler<IBootstrapService>(bootstrap, serializer, JsonSerializerHelper.DefaultSerializerSettings, logger);
@@ -166,7 +166,7 @@ namespace GarmeVan.Tests.Content
         public void BrokerMapsRegistration(bool registered)
         {
             var config = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "PackageConfig.json");
-            var logger = new Modules.Logger.Logger(NetPipeClient.MessageClient("GarmeVan.Tests.None", "test"), "ContentService");
+            var logger = new global::GarmeVan.Modules.Logger.Logger(NetPipeClient.MessageClient("GarmeVan.Tests.None", "test"), "ContentService");
             using (var api = new LocalApi((method, path) => (200, registered ? Registered : "{\"isRegistered\":false}")))
             using (var broker = new FileConfigurationProvider(JsonSerializerHelper.DefaultSerializer, logger, null, new ClientRegistrationService(api), config))
             {
