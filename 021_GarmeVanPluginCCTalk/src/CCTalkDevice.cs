@@ -33,7 +33,7 @@ namespace GarmeVan.Plugin.CCTalk
         {
             lock (syncRoot)
             {
-                byte comPort = DeviceConfig.GetComPorts().First();
+                byte comPort = DeviceHelper.GetComPorts(DeviceConfig).First();
                 device = owner.FindDevice(DeviceConfig, comPort) ?? throw new InvalidOperationException($"Unable to find fitting CCTalk device '{Name}' at COM{comPort}.");
 
                 if (!DeviceConfig.ComPort.HasValue && string.IsNullOrEmpty(DeviceConfig.VendorId) && string.IsNullOrEmpty(DeviceConfig.ProductId))

@@ -1,0 +1,11 @@
+using JsonRPC;
+
+namespace GarmeVan.Plugin.CCTalk.FeatureSets
+{
+    /// <summary>A feature set of a ccTalk device as it is published over RPC (CCTalkDevice.FeatureSets, GetFeatureSet).</summary>
+    public interface IFeatureSet
+    {
+        [RPC(CacheType = CacheType.IfNotNull)]
+        FeatureSet FeatureSet { get; }
+    }
+}
