@@ -43,6 +43,7 @@ namespace GarmeVan.Plugin.CCTalk
                         $"was configured for this device.");
                 }
 
+                device.AddFeatureSets();
                 GenerateFeatureSets();
                 foreach (var featureSet in featureSets)
                 {
@@ -61,7 +62,7 @@ namespace GarmeVan.Plugin.CCTalk
                 }
                 featureSets = Array.Empty<FeatureSetBase>();
 
-                device?.Dispose();
+                device?.Stop();
                 device = null;
             }
         }
