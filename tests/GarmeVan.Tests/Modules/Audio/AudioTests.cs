@@ -17,6 +17,8 @@ namespace GarmeVan.Tests.Modules.Audio
         {
             // The audio host's stand-in (stubs/CSCore) lists the endpoints named here; the first of each flow is default.
             System.Environment.SetEnvironmentVariable("CSCORE_AUDIO_DEVICES", "render:Speakers;render:Headset USB;capture:Microphone");
+            // The storage module keeps its files under the user-data folder the runtime's environment names.
+            System.Environment.SetEnvironmentVariable("KeyLocalUserData", System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N")));
             var config = new GarmeVanConfig { System = new SystemConfig { Audio = new AudioConfig { DefaultPlaybackDeviceRegex = "^Headset" } } };
             using var host = new Part2Host(config);
             host.Container.RegisterInstance<IContainer>(host.Container);
