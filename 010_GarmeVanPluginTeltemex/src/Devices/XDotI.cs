@@ -115,14 +115,14 @@ namespace GarmeVan.Plugin.Teltemex.Devices
 		[RPC(null, CacheType.Disabled, false, false)]
 		public void ButtonLedOff()
 		{
-			base.ExecuteAsync<object>(XDotICommands.ButtonLedOff, null);
+			base.ExecuteAsync<object>(XDotICommands.ButtonLedOff);
 		}
 
 		
 		[RPC(null, CacheType.Disabled, false, false)]
 		public void ButtonLedOn()
 		{
-			base.ExecuteAsync<object>(XDotICommands.ButtonLedOn, null);
+			base.ExecuteAsync<object>(XDotICommands.ButtonLedOn);
 		}
 	}
 }

@@ -2,7 +2,6 @@ using JsonRPC;
 using Newtonsoft.Json.Linq;
 using GarmeVan.Plugin.Teltemex.Attributes;
 using GarmeVan.Plugin.Teltemex.Devices.Commands;
-using GarmeVan.Plugin.Teltemex.Interfaces;
 using Attr = JsonRPC.RPCAttribute;
 
 namespace GarmeVan.Plugin.Teltemex.Devices

@@ -33,7 +33,7 @@ namespace GarmeVan.Plugin.Teltemex.Devices
                     throw new ArgumentException("Unable to set more than 17 colors.");
                 }
                 HslColor color = default;
-                if (HslColor.TryParse(colorString, ref color))
+                if (HslColor.TryParse(colorString, out color))
                 {
                     RgbColor rgbColor = color.ToRGB();
                     SetColor(colorCounter, rgbColor.Red, rgbColor.Green, rgbColor.Blue);

@@ -1,0 +1,7 @@
+namespace GarmeVan.Plugin.Teltemex.DeviceCommandsSystem
+{
+    public interface IErrorCapableResult
+    {
+        void ThrowErrorWhenInErrorState();
+    }
+}
