@@ -73,6 +73,7 @@ namespace GarmeVan.Plugin.Tinkerforge
                 IPConnection.Connected += IpConnection_Connected;
                 IPConnection.Connect(Configuration.Host, Configuration.Port);
                 connectingFinishedEvent.WaitOne();
+                connectingFinishedEvent = null;
             }
         }
 
@@ -107,7 +108,7 @@ namespace GarmeVan.Plugin.Tinkerforge
             }
             finally
             {
-                connectingFinishedEvent.Set();
+                connectingFinishedEvent?.Set();
             }
         }
 

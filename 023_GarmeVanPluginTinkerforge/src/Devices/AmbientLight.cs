@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using DryIoc;
+using IContainer = DryIoc.IContainer;
 using JsonRPC;
 using GarmeVan.Modules.Contracts.Devices;
 using Tinkerforge;

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using DryIoc;
+using IContainer = DryIoc.IContainer;
 using JsonRPC;
 using GarmeVan.Modules.Contracts.Devices;
 using Tinkerforge;

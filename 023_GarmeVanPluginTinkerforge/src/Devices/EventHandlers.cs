@@ -1,0 +1,47 @@
+namespace GarmeVan.Plugin.Tinkerforge.Devices
+{
+    public delegate void TemperatureChangedEventHandler(int temperature);
+    public delegate void HumidityChangedEventHandler(int humidity);
+    public delegate void AirPressureChangedEventHandler(int airPressure);
+    public delegate void IlluminanceChangedEventHandler(int illuminance);
+    public delegate void Illuminance2ChangedEventHandler(long illuminance);
+    public delegate void AnalogValueChangedEventHandler(int value);
+    public delegate void VoltageChangedEventHandler(int voltage);
+    public delegate void AltitudeChangedEventHandler2(int altitude);
+    public delegate void CO2ConcentrationChangedEventHandler(int co2Concentration);
+    public delegate void ColorTemperatureChangedEventHandler(int colorTemperature);
+    public delegate void DistanceChangedEventHandler(int distance);
+    public delegate void DustDensityChangedEventHandler(int dustDensity);
+    public delegate void ResistanceChangedEventHandler(int resistance);
+    public delegate void PositionChangedEventHandler(int position);
+    public delegate void MoistureChangedEventHandler(int moisture);
+    public delegate void FrameRenderedEventHandler(int length);
+    public delegate void FrameStartedEventHandler2(int length);
+    public delegate void FrameStartedEventHandler(long frameNumber);
+    public delegate void CurrentChangedEventHandler(short current);
+    public delegate void VelocityChangedEventHandler(short velocity);
+    public delegate void ButtonPressStateChangedEventHandler(bool isPressed);
+    public delegate void MotionDetectedEventHandler();
+    public delegate void DetectionCycleEndedEventHandler();
+    public delegate void SwitchingDoneEventHandler();
+    public delegate void AccelerationEventHandler(Vector3Short acceleration);
+    public delegate void IAQIndexChangedEventHandler(IAQIndex iaqIndex);
+    public delegate void ColorChangedEventHandler(ColorRGBC color);
+    public delegate void DualButtonStateChangedEventHandler(DualButtonState state);
+    public delegate void CoordinatesChangedEventHandler(GPSCoordinates coordinates);
+    public delegate void CoordinatesChangedEventHandler2(GPSCoordinates2 coordinates);
+    public delegate void StatusChangedEventHandler(GPSStatus status);
+    public delegate void StatusChangedEventHandler2(GPSStatus2 status);
+    public delegate void MotionChangedEventHandler(MotionData motion);
+    public delegate void AltitudeChangedEventHandler(AltitudeData altitude);
+    public delegate void ReaderStateChangedEventHandler(NFCState state);
+    public delegate void P2PStateChangedChangedEventHandler(NFCState state);
+    public delegate void CardemuStateChangedChangedEventHandler(NFCState state);
+    public delegate void StationDataEventHandler(WeatherStationData data);
+    public delegate void SensorDataEventHandler(WeatherSensorData data);
+    public delegate void ParticulateMatterCountChangedEventHandler(ParticulateMatterCount count);
+    public delegate void ParticulateMatterConcentrationChangedEventHandler(ParticulateMatterConcentration concentration);
+    public delegate void RemoteTypeATriggeredEventHandler(RemoteStatusA status);
+    public delegate void RemoteTypeBTriggeredEventHandler(RemoteStatusB status);
+    public delegate void RemoteTypeCTriggeredEventHandler(RemoteStatusC status);
+}
