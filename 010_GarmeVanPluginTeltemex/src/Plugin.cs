@@ -265,7 +265,7 @@ namespace GarmeVan.Plugin.Teltemex
 				{
 					try
 					{
-						if (await this.GetDeviceTypeAtAddress(num, false).ConfigureAwait(false) == deviceType)
+						if (await this.GetDeviceTypeAtAddress(num, false).ConfigureAwait(false) != deviceType)
 						{
 							continue;
 						}

@@ -19,13 +19,15 @@ namespace GarmeVan.Plugin.Teltemex
 		private readonly ILogger logger;
 		private readonly object syncRoot = new object();
 		private readonly SingleTaskProcessor singleTaskProcessor = new SingleTaskProcessor(nameof(TeltemexSerialPort));
+		private volatile bool disposed;
 
 		public TeltemexSerialPort(SerialPort serialPort, Plugin plugin, ILogger logger)
 		{
 			this.plugin = plugin;
 			this.logger = logger;
 			this.serialPort = serialPort;
-			this.serialPort.DataReceived += SerialPort_DataReceived;
+			// SerialPort.DataReceived is never raised under Mono: a reader thread reads the lines on every runtime.
+			new Thread(ReadLines) { IsBackground = true, Name = nameof(TeltemexSerialPort) }.Start();
 		}
 
 		public string PortName => serialPort.PortName;
@@ -58,16 +60,37 @@ namespace GarmeVan.Plugin.Teltemex
 
 		public void Dispose()
 		{
-			serialPort.DataReceived -= SerialPort_DataReceived;
+			disposed = true;
 			serialPort.Dispose();
 		}
 
-		private void SerialPort_DataReceived(object sender, SerialDataReceivedEventArgs e)
+		private void ReadLines()
+		{
+			while (!disposed)
+			{
+				string data;
+				try
+				{
+					data = serialPort.ReadLine();
+				}
+				catch (Exception) when (!disposed && serialPort.IsOpen)
+				{
+					Thread.Sleep(10);
+					continue;
+				}
+				catch (Exception)
+				{
+					return;
+				}
+
+				OnLineReceived(data);
+			}
+		}
+
+		private void OnLineReceived(string data)
 		{
 			lock (syncRoot)
 			{
-				var data = serialPort.ReadLine();
-
 				if (plugin.Configuration.LogCommunication)
 				{
 					logger.Debug("'" + plugin.PluginConfiguration.Name + "' @ " + PortName + " received: " + data, "Teltemex", LogType.Teltemex);

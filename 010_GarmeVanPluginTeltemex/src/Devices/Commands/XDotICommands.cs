@@ -8,7 +8,7 @@ namespace GarmeVan.Plugin.Teltemex.Devices.Commands {
             .WithParameter("1:{in:statusLedBehavior:D1:1:4}");
 
         public static readonly Command<byte> SetOutputDeviceState = new Command<byte>()
-            .WithName("SetStatusLedBehaviour")
+            .WithName("SetOutputDeviceState")
             .WithHeader("X{Address}A")
             .WithParameter("1:{in:state:D1:0:1}");
 
