@@ -42,7 +42,7 @@ namespace Brickd
             {
                 bricklets[uid] = new Dictionary<string, JArray>();
                 order.Add(uid);
-                bricklets[uid]["Identity"] = JArray.FromObject(new object[] { uid, connectedUid, position, new byte[] { 1, 0, 0 }, new byte[] { 2, 0, 0 }, deviceIdentifier });
+                bricklets[uid]["Identity"] = JArray.FromObject(new object[] { uid, connectedUid, position, new[] { 1, 0, 0 }, new[] { 2, 0, 0 }, deviceIdentifier });
             }
         }
 
