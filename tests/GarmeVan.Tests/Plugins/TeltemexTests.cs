@@ -127,5 +127,99 @@ namespace GarmeVan.Tests.Plugins
                 Assert.NotNull(bus.WaitForLine(l => l == "X001A[1:1]"));
             }
         }
+    
+
+        // 010-J5: configured settings are sent at start; pick-up lines become the pick-up events and data.
+        [Fact]
+        public void XDotXReportsPickups()
+        {
+            using (var bus = new Bus(54, new Module(1, "XDWX01")))
+            using (var host = new PluginHost())
+            {
+                Load(host, 54);
+                var dot = host.Register<XDotX>("dot", "Teltemex.XDotX", new { Address = 1, LedBrightness = 5 });
+                Assert.NotNull(bus.WaitForLine(l => l == "X001S[2:5]"));
+                Assert.True(Wait<bool>(set => { dot.PickupNoAlarm += () => set(true); bus.Send("X001A[3]"); }));
+                Assert.True(dot.LastData.IsPickup);
+                Assert.False(dot.LastData.IsAlarm);
+            }
+        }
+
+        // 010-J6: zone, range and raw-data lines of the presence sensor are parsed into their events.
+        [Fact]
+        public void XEye200ParsesPresenceLines()
+        {
+            using (var bus = new Bus(55, new Module(1, "XY200")))
+            using (var host = new PluginHost())
+            {
+                Load(host, 55);
+                var eye = host.Register<XEye200>("eye", "Teltemex.XEye200", new { Address = 1 });
+                Assert.Equal(5, Wait<byte>(set => { eye.PersonInZoneDetected += z => set(z); bus.Send("X001B[Dz=05]"); }));
+                var raw = Wait<XEye200RawSensorData>(set => { eye.RawSensorData += r => set(r); bus.Send("X001B[Dr=1230450678]"); });
+                Assert.Equal(new[] { 123, 45, 67, 8 }, new[] { raw.Centimeter, raw.NoiseLevel, raw.SignalLevel, raw.ErrorStatus }.Select(Convert.ToInt32));
+            }
+        }
+
+        // 010-J7: the two-line pick-up event (tag line, then state line) gives the tag.
+        [Fact]
+        public void XRangeReportsPickedUpTag()
+        {
+            using (var bus = new Bus(56, new Module(1, "XRDR1")))
+            using (var host = new PluginHost())
+            {
+                Load(host, 56);
+                var range = host.Register<XRange>("range", "Teltemex.XRange", new { Address = 1 });
+                Assert.Equal(5, Wait<byte>(set => { range.PickUp += t => set(t); bus.Send("XR[PU005]"); bus.Send("X001A[1]"); }));
+                Assert.True(range.LastData.IsPickup);
+            }
+        }
+
+        // 010-J8: an RFID request returns the tag's value; an ERROR reply becomes InvalidOperationException.
+        [Fact]
+        public void XRange2RequestsTagData()
+        {
+            var reader = new Module(1, "XRDR2");
+            reader.Replies["UID?"] = "TD=UID:04A1B2C3";
+            reader.Replies["TNR?"] = "ERROR=NOTAG";
+            using (new Bus(57, reader))
+            using (var host = new PluginHost())
+            {
+                Load(host, 57);
+                var range = host.Register<XRange2>("rfid", "Teltemex.XRange2", new { Address = 1 });
+                Assert.Equal("04A1B2C3", range.RequestUid());
+                Assert.Equal("NOTAG", Assert.Throws<InvalidOperationException>(() => range.RequestTagNumber()).Message);
+            }
+        }
+
+        // 010-J9: the touch line's bit field gives the pressed buttons.
+        [Fact]
+        public void XTouchReportsButtons()
+        {
+            using (var bus = new Bus(58, new Module(1, "XT100")))
+            using (var host = new PluginHost())
+            {
+                Load(host, 58);
+                var touch = host.Register<XTouch>("touch", "Teltemex.XTouch", new { Address = 1 });
+                var states = Wait<XTouchSensorData>(set => { touch.ButtonStatesChanged += b => set(b); bus.Send("X001A[5]"); });
+                Assert.Equal(new[] { false, true, false, false }, new[] { states.Button0Pressed, states.Button1Pressed, states.Button2Pressed, states.Button3Pressed });
+            }
+        }
+
+        // 010-J10: a colour goes out as colour number and RGB in hex; a ramp maps its intensity onto 0..99. (Colour strings
+        // in the configuration need 047 HslColor, whose patterns are hidden strings: not reached here.)
+        [Fact]
+        public void XWaveSendsColorsAndRamps()
+        {
+            using (var bus = new Bus(60, new Module(1, "XWL501")))
+            using (var host = new PluginHost())
+            {
+                Load(host, 60);
+                var wave = host.Register<XWave>("wave", "Teltemex.XWave", new { Address = 1 });
+                wave.SetColor(1, 255, 128, 0);
+                Assert.NotNull(bus.WaitForLine(l => l == "X001B[11FF8000]"));
+                wave.Ramp(1f, 1, 20);
+                Assert.NotNull(bus.WaitForLine(l => l == "X001B[299120]"));
+            }
+        }
     }
 }
