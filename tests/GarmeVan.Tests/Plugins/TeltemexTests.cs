@@ -68,7 +68,7 @@ namespace GarmeVan.Tests.Plugins
         private static TeltemexPlugin Load(PluginHost host, byte comPort)
             => host.Load<TeltemexPlugin>("bus" + comPort, "Teltemex", new { ComPort = comPort, CommandTimeoutMs = 500, CommandDelayMs = 5, AllowValueMapping = true });
 
-        private static T Wait<T>(Action<Action<T>> subscribe)
+        internal static T Wait<T>(Action<Action<T>> subscribe)
         {
             var done = new ManualResetEventSlim();
             var value = default(T);
@@ -119,8 +119,10 @@ namespace GarmeVan.Tests.Plugins
                 Load(host, 53);
                 var button = host.Register<XDotI>("button", "Teltemex.XDotI", new { Address = 1, StatusLedBehaviour = 2 });
                 Assert.NotNull(bus.WaitForLine(l => l == "X001S[1:2]"));
-                Assert.Equal(1, Wait<byte>(set => { button.InputDeviceStateChanged += s => set(s); bus.Send("X001A[1]"); }));
-                Assert.True(button.LastData.IsHigh);
+                byte state = 0;
+                button.InputDeviceStateChanged += s => state = s;
+                Assert.True(Wait<XDotISensorData>(set => { button.DataGenerated += (_, d) => set(d); bus.Send("X001A[1]"); }).IsHigh);
+                Assert.Equal(1, state);
                 button.ControlButtonLed(3, 0.5f, 1f, 0.2f);
                 Assert.NotNull(bus.WaitForLine(l => l == "X001B[3509920]"));
                 button.SetOutputDeviceState(1);
@@ -139,9 +141,10 @@ namespace GarmeVan.Tests.Plugins
                 Load(host, 54);
                 var dot = host.Register<XDotX>("dot", "Teltemex.XDotX", new { Address = 1, LedBrightness = 5 });
                 Assert.NotNull(bus.WaitForLine(l => l == "X001S[2:5]"));
-                Assert.True(Wait<bool>(set => { dot.PickupNoAlarm += () => set(true); bus.Send("X001A[3]"); }));
-                Assert.True(dot.LastData.IsPickup);
-                Assert.False(dot.LastData.IsAlarm);
+                var pickedUp = false;
+                dot.PickupNoAlarm += () => pickedUp = true;
+                var data = Wait<XDotXSensorData>(set => { dot.DataGenerated += (_, d) => set(d); bus.Send("X001A[3]"); });
+                Assert.True(pickedUp && data.IsPickup && !data.IsAlarm);
             }
         }
 
@@ -169,8 +172,12 @@ namespace GarmeVan.Tests.Plugins
             {
                 Load(host, 56);
                 var range = host.Register<XRange>("range", "Teltemex.XRange", new { Address = 1 });
-                Assert.Equal(5, Wait<byte>(set => { range.PickUp += t => set(t); bus.Send("XR[PU005]"); bus.Send("X001A[1]"); }));
-                Assert.True(range.LastData.IsPickup);
+                byte tag = 0;
+                range.PickUp += t => tag = t;
+                var data = Wait<XRangeSensorData>(set => { range.DataGenerated += (_, d) => set(d); bus.Send("XR[PU005]"); bus.Send("X001A[1]"); });
+                Assert.True(data.IsPickup);
+                Assert.Equal(5, data.Tag);
+                Assert.Equal(5, tag);
             }
         }
 

@@ -63,8 +63,10 @@ namespace GarmeVan.Tests.Plugins
                 var second = host.Register<Temperature>("t2", "Tinkerforge.Temperature", new { Position = 'b' });
                 Assert.Equal(new[] { "T1", "T2" }, new[] { first.Uid, second.Uid });
                 Assert.Equal(BrickletTemperature.DEVICE_IDENTIFIER, (int)first.Identity.DeviceType);
-                Assert.Equal(2150, Wait<int>(set => { first.TemperatureChanged += t => set(t); brickd.SetValue("T1", "Temperature", (short)2150); }));
-                Assert.Equal(2150, first.LastData.Temperature);
+                var changed = 0;
+                first.TemperatureChanged += t => changed = t;
+                Assert.Equal(2150, Wait<TemperatureSensorData>(set => { first.DataGenerated += (_, d) => set(d); brickd.SetValue("T1", "Temperature", (short)2150); }).Temperature);
+                Assert.Equal(2150, changed);
                 Assert.Equal(2150, first.TemperatureValue);
                 first.Stop().Wait(5000);
                 Assert.Equal(0, (int)brickd.GetValue("T1", "TemperatureCallbackPeriod")[0]);
