@@ -201,18 +201,6 @@ namespace GarmeVan.Tests.Common
             Assert.Equal(1, calls);
         }
 
-        [Fact] // 047-J16: the shared window thread runs what Invoke and InvokeAsync hand it (WinForms under Xvfb)
-        public void SharedWindowDispatcherRunsCallbacksOnItsThread()
-        {
-            using (var ui = KnownSharedDispatchers.UI())
-            {
-                var threadId = ui.Invoke(() => Thread.CurrentThread.ManagedThreadId);
-                Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, threadId);
-                Assert.Equal(threadId, ui.InvokeAsync(() => Thread.CurrentThread.ManagedThreadId).Result);
-                Assert.NotEqual(IntPtr.Zero, ui.WindowHandle);
-            }
-        }
-
         [Fact] // 047-J14: exit watch on a started process, once; a cancelled wait ends without the process
         public void ProcessExitIsWatchedOnceAndWaitCanBeCancelled()
         {

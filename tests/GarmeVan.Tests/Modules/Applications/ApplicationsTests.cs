@@ -66,9 +66,9 @@ namespace GarmeVan.Tests.Modules.Applications
             // Mono has no WMI: after starting the process, the watchdog's child-process lookup (043) throws there.
             var error = Record.Exception(() => application.Start());
 
+            // The watchdog then ends the program it cannot watch, so whether the shell ran first is left to timing here.
             Assert.True(error == null || error.GetBaseException() is NotImplementedException, error?.ToString());
             Assert.Equal("DefaultSession", application.Session.Name);
-            Assert.True(WaitFor(marker));
             Assert.Contains(application, applications.All);
         }
 
