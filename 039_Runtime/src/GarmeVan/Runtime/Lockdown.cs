@@ -7,7 +7,7 @@ namespace GarmeVan.Runtime;
 public sealed class Lockdown : ILockdown
 {
     [SuppressMessage("ReSharper", "InconsistentlySynchronizedField")]
-    private IdIntValue _nextId = new(0);
+    private GarmeVan.Common.IdIntValue _nextId = new(0);
 
     private readonly List<LockdownReason> _reasons = new();
     private readonly object lockObject = new();

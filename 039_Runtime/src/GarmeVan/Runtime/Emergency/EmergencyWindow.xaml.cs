@@ -15,6 +15,7 @@ using GarmeVan.Modules.SiteRemote;
 using GarmeVan.WPF;
 using GarmeVan.WPF.ViewModels;
 using Constants = GarmeVan.Common.Constants;
+using Container = DryIoc.Container;
 using LogType = GarmeVan.Common.Contracts.Logger.LogType;
 
 namespace GarmeVan.Runtime.Emergency
