@@ -35,9 +35,9 @@ internal abstract class TypedValue : ManagedReference
 {
 	private Type valueType;
 
-	public abstract object Payload { get; set; }
+	public abstract object Element { get; set; }
 
-	public abstract bool Accepts(TypedValue other);
+	public abstract bool IsSameLocation(TypedValue other);
 
 	public Type ValueType
 	{

@@ -15,7 +15,6 @@ using GarmeVan.Common.Module;
 using GarmeVan.Common.Services;
 using GarmeVan.Modules.Contracts;
 using GarmeVan.Configuration;
-using GarmeVan.Modules.Core;
 using System.Reflection;
 using System.Collections.Concurrent;
 

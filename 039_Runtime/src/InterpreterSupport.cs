@@ -1,0 +1,90 @@
+using System;
+using System.IO;
+
+// Stand-ins for the types only the licence checker's hidden bytecode interpreter names (shared/PLAN.md,
+// "Hidden strings"): the members its files call, returning defaults; they run and decode nothing.
+internal abstract class StackValue
+{
+	public Type w;
+	public int g;
+	public object Token;
+	protected StackValue() { }
+	protected StackValue(int kind) { g = kind; }
+	public int Kind => g;
+	public virtual object BoxedValue { get; set; }
+	public object RawValue => BoxedValue;
+	public virtual StackValue AssignFrom(StackValue source) => this;
+	public virtual StackValue Clone() => this;
+	public virtual StackValue ks3nk7pe9uwrqgxdqsn83mebqxnu32c6V6ACVaBAU7qXf3MfAlkgcEc6Nt(StackValue source) => this;
+	public virtual StackValue ks3nk7pe9uwrqgxdqsn83mebqxnu32c6V6AColBbljuUqr7sTOFx9F() => this;
+}
+internal abstract class ManagedReference : StackValue { }
+internal abstract class FlagBase { public abstract byte Tag { get; } }
+internal abstract class BaseStream
+{
+	public abstract bool CanRead { get; }
+	public abstract bool CanSeek { get; }
+	public abstract bool CanWrite { get; }
+	public abstract void Flush();
+	public abstract long Length { get; }
+	public abstract long Position { get; set; }
+	public abstract void Write(byte[] buffer, int offset, int count);
+	public abstract int Read(byte[] buffer, int offset, int count);
+	public abstract long Seek(long offset, int origin);
+	public abstract void SetLength(long length);
+}
+internal abstract class CryptoTransformBase : IDisposable
+{
+	public abstract void Dispose();
+	public abstract bool IsReusable { get; }
+	public abstract int BlockSize { get; }
+	public abstract int ProcessBlock(byte[] inputBuffer, int inputOffset, int inputCount, byte[] outputBuffer, int outputOffset);
+	public abstract byte[] FinishBlock(byte[] inputBuffer, int inputOffset, int inputCount);
+}
+internal interface ICipherTransform
+{
+	void Reset();
+	int GetBlockSize();
+	int EncryptBlock(byte[] inputBuffer, int inputOffset, int inputCount, byte[] outputBuffer, int outputOffset);
+	byte[] sc2cu92ktgsb58jdwhrzcauqjmcc9c2rV6ACkgutL17Ka0ViBVegoeEwzj1APP(byte[] inputBuffer, int inputOffset, int inputCount);
+}
+internal interface IMeasuredSource { }
+internal interface IResourceReader { }
+internal sealed class LinkedEntry { }
+internal struct ScreenRect { }
+internal sealed class fn { }
+internal sealed class CipherState { }
+internal sealed class SymmetricEngine
+{
+	public int Q, g;
+	public void hBXIN4XVIa0ULjHclJt8tVNiW0(bool useEncryption, fn cipherMode) { }
+	public CipherState BhiB1mwksstaHnLiXSQ4NSd(byte[] input, int offset, int count) => null;
+	public CipherState lFHM8NyvyuxL94nky4NkmK9r(CipherState state) => state;
+	public int TbJAKFO4oHjxuQzePk(CipherState state, byte[] output, int offset) => 0;
+}
+internal sealed class ExceptionFlag { }
+internal sealed class CallFrame : IDisposable { public void Dispose() { } }
+internal sealed class FrameHeader { }
+internal sealed class MethodHeader
+{
+	public ArgumentDescriptor[] Arguments;
+	public ArgumentInfo[] Locals;
+	public int EntryToken, DeclaringTypeToken;
+	public byte Options;
+	public object HeaderValue;
+}
+internal sealed class ArgumentDescriptor { public int TypeToken; public bool IsByRef; }
+internal sealed class ArgumentInfo { public object Q; }
+internal sealed class CacheKey { public CacheKey(System.Reflection.MethodBase method, bool isConstruction) { } }
+internal delegate object CacheEntry(object target, object[] args);
+internal sealed class FieldReference : ManagedReference
+{
+	public FieldReference(System.Reflection.FieldInfo field, object target, ManagedReference reference) { }
+}
+internal sealed class ValueReader { }
+internal sealed class Context { }
+internal sealed class TransformProvider { }
+internal sealed class LicenseStore { }
+internal sealed class LicenseRepository { }
+internal sealed class StreamDecryptor { }
+[AttributeUsage(AttributeTargets.Class)] internal sealed class ModuleInfoAttribute : Attribute { }
