@@ -315,7 +315,7 @@ namespace GarmeVan.Runtime
             mSessionCleanupHandler.NeedsCleanup += SingleSessionCleanupHandler;
             mSession.SessionEnd += () =>
             {
-                mLogger.Debug($"Runtime Exit Settings ({ExitSettings})", category: LogType.MANAGED);
+                mLogger.Debug($"Runtime Exit Settings ({ExitSettings})", type: LogType.MANAGED);
 
                 WithLock(synced =>
                 {
@@ -488,7 +488,7 @@ namespace GarmeVan.Runtime
             {
                 if (!mMessageClientProvider.IsStarted)
                 {
-                    mLogger.Error("You may not consult this property before startup has finished. Unless you waited for that and still get this we may not trust in your credentials and are a little worried that you hacked your way up here.", category: LogType.MANAGED);
+                    mLogger.Error("You may not consult this property before startup has finished. Unless you waited for that and still get this we may not trust in your credentials and are a little worried that you hacked your way up here.", type: LogType.MANAGED);
 
                     return false;
                 }
@@ -510,7 +510,7 @@ namespace GarmeVan.Runtime
                 }
                 else
                 {
-                    mLogger.Error("The GarmeVan Service Runtime Process is not running and hence cannot retrieve GarmeVan User credentials.", category: LogType.MANAGED);
+                    mLogger.Error("The GarmeVan Service Runtime Process is not running and hence cannot retrieve GarmeVan User credentials.", type: LogType.MANAGED);
 
                     return false;
                 }
@@ -570,10 +570,10 @@ namespace GarmeVan.Runtime
 
             if (IsEmergencyMode && !IsExiting)
             {
-                mLogger.Info("You are about to leave Emergency Mode. Please make sure to review your configuration and remove the file 'srun.cmd' from '[GarmeVanApplicationData]'", category: LogType.WARNING);
+                mLogger.Info("You are about to leave Emergency Mode. Please make sure to review your configuration and remove the file 'srun.cmd' from '[GarmeVanApplicationData]'", type: LogType.WARNING);
             }
 
-            mLogger.Info($"Runtime is exiting with settings: {settings}", category: LogType.MANAGED);
+            mLogger.Info($"Runtime is exiting with settings: {settings}", type: LogType.MANAGED);
 
             IsExiting = true;
 
@@ -597,7 +597,7 @@ namespace GarmeVan.Runtime
 
         public void LogoffUser(bool resetAutoStartSettings, string reason)
         {
-            mLogger.Info(resetAutoStartSettings ? "Runtime is preparing to abondon current session with an in-place var changed to 'srun2'" : "Runtime is preparing to abandon current session.", category: LogType.MANAGED);
+            mLogger.Info(resetAutoStartSettings ? "Runtime is preparing to abondon current session with an in-place var changed to 'srun2'" : "Runtime is preparing to abandon current session.", type: LogType.MANAGED);
 
             Exit(new ExitSettings
                      {
@@ -754,7 +754,7 @@ namespace GarmeVan.Runtime
             }
             catch (Exception e)
             {
-                mLogger.Error($"[GarmeVanRuntime::StoreCrashDumpDirectory] - Unexpected problem while handling mailsageDoClientDump subdirectory with exception '{e}'.", category: LogType.MANAGED);
+                mLogger.Error($"[GarmeVanRuntime::StoreCrashDumpDirectory] - Unexpected problem while handling mailsageDoClientDump subdirectory with exception '{e}'.", type: LogType.MANAGED);
             }
         }
 
@@ -868,7 +868,7 @@ namespace GarmeVan.Runtime
                         {
                             if (verboseLogging)
                             {
-                                mLogger.Warn("CacheClearFailed due to " + file.FullName + " " + e.Message + " Cancel deletion operation and try again one more time before reporting an error.", category: LogType.MANAGED);
+                                mLogger.Warn("CacheClearFailed due to " + file.FullName + " " + e.Message + " Cancel deletion operation and try again one more time before reporting an error.", type: LogType.MANAGED);
                             }
 
                             hasSucceeded = false;
@@ -885,7 +885,7 @@ namespace GarmeVan.Runtime
                         {
                             if (verboseLogging)
                             {
-                                mLogger.Warn("CacheClearFailed due to " + folder.FullName + " " + e.Message + " Cancel deletion operation and try again one more time before reporting an error.", category: LogType.MANAGED);
+                                mLogger.Warn("CacheClearFailed due to " + folder.FullName + " " + e.Message + " Cancel deletion operation and try again one more time before reporting an error.", type: LogType.MANAGED);
                             }
 
                             hasSucceeded = false;
@@ -898,7 +898,7 @@ namespace GarmeVan.Runtime
                     }
                     else if (verboseLogging)
                     {
-                        mLogger.Warn("CacheClear did NOT succeed ... No restart triggered - Still the last cachefolder is there and will be used.", category: LogType.MANAGED);
+                        mLogger.Warn("CacheClear did NOT succeed ... No restart triggered - Still the last cachefolder is there and will be used.", type: LogType.MANAGED);
                     }
                 }
             }

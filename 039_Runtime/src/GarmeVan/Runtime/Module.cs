@@ -444,7 +444,7 @@ namespace GarmeVan.Runtime
         private void LogFromLicenseWatcher(LogEntry logEntry)
         {
             logger.Log(logEntry.Level, logEntry.Text, facility: logEntry.Facility, type: logEntry.Type,
-                parameters: logEntry.Parameters, timeUTC: logEntry.TimeUTC);
+                parameters: logEntry.Parameters, dateTimeUTC: logEntry.TimeUTC);
         }
 
         private static bool IsConnectionRefused(Exception e)
