@@ -10,7 +10,7 @@ namespace Vanara.PInvoke
         private const string Lib = "gdi32.dll";
 
         [DllImport(Lib, SetLastError = true)]
-        public static extern HDC CreateCompatibleDC(HDC hDC);
+        public static extern SafeHDC CreateCompatibleDC(HDC hDC = default);
 
         [DllImport(Lib, SetLastError = true)]
         public static extern HGDIOBJ SelectObject(HDC hDC, HGDIOBJ h);

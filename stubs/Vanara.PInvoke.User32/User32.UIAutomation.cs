@@ -8,6 +8,18 @@ namespace Vanara.PInvoke
 {
     public static partial class User32
     {
+        [DllImport(Lib, SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool OpenClipboard(HWND hWndNewOwner);
+
+        [DllImport(Lib, SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool EmptyClipboard();
+
+        [DllImport(Lib, SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool CloseClipboard();
+
         [DllImport(Lib)]
         public static extern IntPtr GetKeyboardLayout(uint idThread);
 
@@ -15,7 +27,16 @@ namespace Vanara.PInvoke
         public static extern uint MapVirtualKey(uint uCode, MAPVK uMapType);
 
         [DllImport(Lib)]
-        public static extern HDC GetDC(HWND hWnd);
+        public static extern SafeReleaseHDC GetDC(HWND hWnd);
+
+        /// <summary>A window device context, released on dispose.</summary>
+        public sealed class SafeReleaseHDC : SafeHDC
+        {
+            protected override bool ReleaseHandle() => ReleaseDC(HWND.NULL, handle) != 0;
+        }
+
+        [DllImport(Lib)]
+        private static extern int ReleaseDC(HWND hWnd, IntPtr hDC);
 
         [DllImport(Lib, SetLastError = true)]
         public static extern HWND SetParent(HWND hWndChild, HWND hWndNewParent);

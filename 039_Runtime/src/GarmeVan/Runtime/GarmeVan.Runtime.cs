@@ -38,7 +38,7 @@ namespace GarmeVan.Runtime
 {
     public sealed partial class Runtime : IRuntime, IDisposable
     {
-        private readonly MessageClient mWatchdog = new PingableMessageClient("GarmeVan.Watchdog", "127.0.0.1:1357");
+        private readonly MessageClient mWatchdog = new PingableMessageClient(global::GarmeVan.Common.Module.MessageServerNames.Shell, "127.0.0.1:1357");
 
         private event GarmeVan.Common.Contracts.GarmeVanExitingEventHandler UnmanagedExitingEvent;
         private event GarmeVan.Common.Contracts.GarmeVanBeforeExitEventHandler UnmanagedBeforeExitEvent;
@@ -579,7 +579,7 @@ namespace GarmeVan.Runtime
 
             if (mWatchdog.IsStarted)
             {
-                mShell.ReportRuntimeWillExit(settings);
+                mShell.ReportRuntimeWillExit(ExitSettings);
             }
 
             mSession.End();
@@ -728,7 +728,7 @@ namespace GarmeVan.Runtime
             try
             {
                 var dumpFolderName = Path.GetFileName(crashDumpFolderPath);
-                var garmeVanApplicationDataPath = mEnvironment.GetWellKnownVariable(WellKnownEnvironmentVariables.GarmeVanApplicationData).ToString();
+                var garmeVanApplicationDataPath = mEnvironment.GetWellKnownVariable(WellKnownEnvironmentVariables.GarmeVanAppData).ToString();
 
                 // Only handle existent GarmeVan.exe.dmp subdirectories.
                 var dmpFilePath = Path.Combine(crashDumpFolderPath, "GarmeVan.exe.dmp");
@@ -834,7 +834,7 @@ namespace GarmeVan.Runtime
             }
             catch(Exception e)
             {
-                mLogger.ShouldNotHappen("mServiceMessageClientRuntime.mContainer.Resolve<IGarmeVanServiceRuntime>() failed to resolve" + e, category:LogType.MANAGED);
+                mLogger.ShouldNotHappen("mServiceMessageClientRuntime.mContainer.Resolve<IGarmeVanServiceRuntime>() failed to resolve" + e, type:LogType.MANAGED);
             }
         }
 

@@ -38,6 +38,7 @@ using GarmeVan.SiteRemote;
 using GarmeVan.Watchdog;
 using ILogger = GarmeVan.Modules.Contracts.Logger.ILogger;
 using RpcError = JsonRPC.Messages.Client.Error;
+using LogLevel = GarmeVan.Common.Contracts.Logger.LogLevel;
 
 namespace GarmeVan.Runtime
 {
@@ -210,6 +211,127 @@ namespace GarmeVan.Runtime
         /// </summary>
         public void PrepareServices()
         {
+            MessageClient ServiceClient(IResolverContext r) => r.Resolve<MessageClient>(Constants.RuntimeClientAddress);
+            MessageClient ContentServiceClient(IResolverContext r) => r.Resolve<MessageClient>(Constants.RuntimeClientAddressService);
+            void Proxy<T>(Func<IResolverContext, MessageClient> client) where T : class => container.RegisterDelegate(r => client(r).GetProxy<T>(), Reuse.Singleton);
+            void Module<TContract, TModule>() where TModule : TContract
+            {
+                container.Register<TContract, TModule>(Reuse.Singleton);
+                if (JsonRPC.Reflection.RPCTypeInfoDatabase.Get(typeof(TContract)) != null)
+                    messageServer.Handler.RegisterLazyInstance(() => container.Resolve<TContract>());
+            }
+
+            container.RegisterDelegate(_ => logger);
+            container.RegisterDelegate<GarmeVan.Common.Contracts.Logger.ILogger>(_ => logger);
+            container.RegisterInstance(messageServer);
+            container.RegisterInstance(messageServer.Handler);
+            container.RegisterInstance(new JsonSerializer());
+            foreach (string key in new[] { null, "ServiceMessageClient", "garmeVan.core.miniDump", "MessageClient", "LocalMessageClient", "PublicIn-kiosk", StringTable.aud(-1276466171) })
+                container.RegisterDelegate(ServiceClient, serviceKey: key);
+            container.RegisterDelegate(ContentServiceClient, serviceKey: "IContentService");
+            Proxy<IContentService>(ContentServiceClient);
+            Proxy<IGarmeVanServiceRuntime>(ServiceClient);
+            Proxy<IGarmeVanServiceSystem>(ServiceClient);
+            Proxy<IGarmeVanServiceProcesses>(ServiceClient);
+            Proxy<IGarmeVanServiceLan>(ServiceClient);
+            Proxy<IGarmeVanServiceUsers>(ServiceClient);
+            Proxy<IGarmeVanServiceStartup>(ServiceClient);
+            Proxy<IGarmeVanServicePrinters>(ServiceClient);
+            Proxy<IGarmeVanServiceLogger>(ServiceClient);
+            Proxy<IGarmeVanServiceApplicationEntry>(ServiceClient);
+            Proxy<IGarmeVanServiceWifi>(ServiceClient);
+            Proxy<IGarmeVanServiceKeyboardDriver>(ServiceClient);
+            Proxy<IGarmeVanServiceSecureData>(ServiceClient);
+            Proxy<IGarmeVanServiceMiniDump>(ServiceClient);
+
+            container.Register<IRuntime, Runtime>(Reuse.Singleton);
+            container.Register<ILockdown, Lockdown>(Reuse.Singleton);
+            container.Register<RuntimeScript, RuntimeScript>(Reuse.Singleton);
+            container.Register<IRemoteClientPortResolver, RemoteClientPortResolver>(Reuse.Singleton);
+            container.Register<IStatesService, StatesService>(Reuse.Singleton);
+            container.Register<IBlackboardService, BlackboardService>(Reuse.Singleton);
+            container.Register<IClientRegistrationService, ClientRegistrationService>(Reuse.Singleton);
+            container.Register<IPathResolver, GarmeVan.Modules.PathResolver.PathResolver>(Reuse.Singleton);
+            container.Register<GarmeVan.Modules.Hook.NativeInterProcessHook, GarmeVan.Modules.Hook.NativeInterProcessHook>(Reuse.Singleton, made: Parameters.Of.Type<bool>(RequestResolver));
+            container.Register<GarmeVan.Modules.Browsers.Edge.EdgeProfileKeepAlive, GarmeVan.Modules.Browsers.Edge.EdgeProfileKeepAlive>(Reuse.Singleton);
+            container.Register<GarmeVan.Modules.Browsers.Edge.WebView2Globals, GarmeVan.Modules.Browsers.Edge.WebView2Globals>(Reuse.Singleton);
+            container.RegisterDelegate<System.Collections.Generic.IEnumerable<GarmeVan.Modules.Contracts.Applications.IApplicationFactory>>(_ => new GarmeVan.Modules.Contracts.Applications.IApplicationFactory[]
+            {
+                new GarmeVan.Modules.Applications.Factories.ExecutableApplicationFactory(container),
+                new GarmeVan.Modules.Applications.Factories.HtmlApplicationFactory(container),
+                new GarmeVan.Modules.Applications.Factories.ElectronApplicationFactory(container),
+                new GarmeVan.Modules.Applications.Factories.NodeJsApplicationFactory(container),
+                new GarmeVan.Modules.Applications.Factories.UwpApplicationFactory(container),
+            }, Reuse.Singleton);
+            Module<global::GarmeVan.Modules.Contracts.Accessibility.IAccessibility, global::GarmeVan.Modules.Accessibility.Accessibility>();
+            Module<global::GarmeVan.Modules.Contracts.ActivityTracker.IActivityTracker, global::GarmeVan.Modules.ActivityTracker.ActivityTracker>();
+            Module<global::GarmeVan.Modules.Contracts.AdBlock.IAdBlock, global::GarmeVan.Modules.AdBlock.AdBlock>();
+            Module<global::GarmeVan.Modules.Contracts.Applications.IApplications, global::GarmeVan.Modules.Applications.Applications>();
+            Module<global::GarmeVan.Modules.Contracts.Areas.IAreas, global::GarmeVan.Modules.Areas.Areas>();
+            Module<global::GarmeVan.Modules.Contracts.Audio.IAudio, global::GarmeVan.Modules.Audio.Audio>();
+            Module<global::GarmeVan.Modules.Contracts.BasicAuthenticationAutomations.IBasicAuthenticationAutomations, global::GarmeVan.Modules.BasicAuthenticationAutomations.BasicAuthenticationAutomations>();
+            Module<global::GarmeVan.Modules.Contracts.Battery.IBattery, global::GarmeVan.Modules.Battery.Battery>();
+            Module<global::GarmeVan.Modules.Contracts.Browsers.IBrowserExtensions, global::GarmeVan.Modules.Browsers.BrowserExtensions>();
+            Module<global::GarmeVan.Modules.Contracts.Browsers.IBrowserHelper, global::GarmeVan.Modules.Browsers.BrowserHelper>();
+            Module<global::GarmeVan.Modules.Contracts.Browsers.IBrowsers, global::GarmeVan.Modules.Browsers.Browsers>();
+            Module<global::GarmeVan.Modules.Contracts.Browsers.ICertificateErrors, global::GarmeVan.Modules.Browsers.CertificateErrors>();
+            Module<global::GarmeVan.Modules.Contracts.Browsers.ISingleSignOn, global::GarmeVan.Modules.Browsers.SingleSignOn>();
+            Module<global::GarmeVan.Modules.Contracts.Browsers.ISuggestions, global::GarmeVan.Modules.Browsers.Suggestions>();
+            Module<global::GarmeVan.Modules.Contracts.Browsers.IUrlGuesser, global::GarmeVan.Modules.Browsers.UrlGuesser>();
+            Module<global::GarmeVan.Modules.Contracts.Certificates.ICertificates, global::GarmeVan.Modules.Certificates.Certificates>();
+            Module<global::GarmeVan.Modules.Contracts.Cryptography.ICryptography, global::GarmeVan.Modules.Cryptography.Cryptography>();
+            Module<global::GarmeVan.Modules.Contracts.Debug.IDebug, global::GarmeVan.Modules.Debug.Debug>();
+            Module<global::GarmeVan.Modules.Contracts.Debug.IDevTools, global::GarmeVan.Modules.Debug.DevTools>();
+            Module<global::GarmeVan.Modules.Contracts.Devices.IDevices, global::GarmeVan.Modules.Devices.Devices>();
+            Module<global::GarmeVan.Modules.Contracts.Displays.IDisplays, global::GarmeVan.Modules.Displays.Displays>();
+            Module<global::GarmeVan.Modules.Contracts.Downloads.IDownloads, global::GarmeVan.Modules.Downloads.Downloads>();
+            Module<global::GarmeVan.Modules.Contracts.Environment.IEnvironment, global::GarmeVan.Modules.Environment.Environment>();
+            Module<global::GarmeVan.Modules.Contracts.Gestures.IGestures, global::GarmeVan.Modules.Gestures.Gestures>();
+            Module<global::GarmeVan.Modules.Contracts.Images.IImages, global::GarmeVan.Modules.Images.Images>();
+            Module<global::GarmeVan.Modules.Contracts.Input.IKeyboard, global::GarmeVan.Modules.Input.Keyboard>();
+            Module<global::GarmeVan.Modules.Contracts.Input.IKeyboardDriverKeyBlocker, global::GarmeVan.Modules.Input.KeyboardDriverKeyBlocker>();
+            Module<global::GarmeVan.Modules.Contracts.Input.IKeyboardLayouts, global::GarmeVan.Modules.Input.KeyboardLayouts>();
+            Module<global::GarmeVan.Modules.Contracts.Input.IMouse, global::GarmeVan.Modules.Input.Mouse>();
+            Module<global::GarmeVan.Modules.Contracts.Input.IMouseHighlighters, global::GarmeVan.Modules.Input.MouseHighlight.MouseHighlighters>();
+            Module<global::GarmeVan.Modules.Contracts.Input.ITouch, global::GarmeVan.Modules.Input.Touch>();
+            Module<global::GarmeVan.Modules.Contracts.Localization.ILocalization, global::GarmeVan.Modules.Localization.Localization>();
+            Module<global::GarmeVan.Modules.Contracts.Maintenance.IMaintenance, global::GarmeVan.Modules.Maintenance.Maintenance>();
+            Module<global::GarmeVan.Modules.Contracts.Memory.IMemoryWatcher, global::GarmeVan.Modules.Memory.MemoryWatcher>();
+            Module<global::GarmeVan.Modules.Contracts.MessageClientProxies.IMessageClientProxies, global::GarmeVan.Modules.MessageClientProxies.MessageClientProxies>();
+            Module<global::GarmeVan.Modules.Contracts.MessageHubs.IMessageHubs, global::GarmeVan.Modules.MessageHubs.MessageHubs>();
+            Module<global::GarmeVan.Modules.Contracts.Network.INetworkAdapters, global::GarmeVan.Modules.Network.NetworkAdapters>();
+            Module<global::GarmeVan.Modules.Contracts.Payment.IPayment, global::GarmeVan.Modules.Payment.Payment>();
+            Module<global::GarmeVan.Modules.Contracts.Plugins.IPlugins, global::GarmeVan.Modules.Plugins.Plugins>();
+            Module<global::GarmeVan.Modules.Contracts.Prerequisites.IPrerequisites, global::GarmeVan.Modules.Prerequisites.Prerequisites>();
+            Module<global::GarmeVan.Modules.Contracts.Printers.IPrinters, global::GarmeVan.Modules.Printers.Printers>();
+            Module<global::GarmeVan.Modules.Contracts.Processes.IProcessBlocker, global::GarmeVan.Modules.Processes.ProcessBlocker>();
+            Module<global::GarmeVan.Modules.Contracts.Registry.IRegistry, global::GarmeVan.Modules.Registry.Registry>();
+            Module<global::GarmeVan.Modules.Contracts.RemoteControl.IRemoteControl, global::GarmeVan.Modules.RemoteControl.RemoteControl>();
+            Module<global::GarmeVan.Modules.Contracts.Resources.IResources, global::GarmeVan.Modules.Resources.Resources>();
+            Module<global::GarmeVan.Modules.Contracts.Screenshots.IScreenshots, global::GarmeVan.Modules.Screenshots.Screenshots>();
+            Module<global::GarmeVan.Modules.Contracts.ScriptRunner.IScriptRunner, global::GarmeVan.Modules.ScriptRunner.ScriptRunner>();
+            Module<global::GarmeVan.Modules.Contracts.Sessions.ISessions, global::GarmeVan.Modules.Sessions.Sessions>();
+            Module<global::GarmeVan.Modules.Contracts.SiteRemote.IBlackboard, global::GarmeVan.Modules.SiteRemote.Blackboard>();
+            Module<global::GarmeVan.Modules.Contracts.SiteRemote.ISiteRemote, global::GarmeVan.Modules.SiteRemote.SiteRemote>();
+            Module<global::GarmeVan.Modules.Contracts.Storage.IStorage, global::GarmeVan.Modules.Storage.Storage>();
+            Module<global::GarmeVan.Modules.Contracts.Timers.ITimers, global::GarmeVan.Modules.Timers.Timers>();
+            Module<global::GarmeVan.Modules.Contracts.ToastMessages.IToastMessages, global::GarmeVan.Modules.ToastMessages.ToastMessages>();
+            Module<global::GarmeVan.Modules.Contracts.UI.Dialogs.IDialogs, global::GarmeVan.Modules.UI.Dialogs.Dialogs>();
+            Module<global::GarmeVan.Modules.Contracts.UI.ITaskbar, global::GarmeVan.Modules.UI.Taskbar>();
+            Module<global::GarmeVan.Modules.Contracts.UI.ITheme, global::GarmeVan.Modules.UI.Theme>();
+            Module<global::GarmeVan.Modules.Contracts.Users.IUsers, global::GarmeVan.Modules.Users.Users>();
+            Module<global::GarmeVan.Modules.Contracts.VideoCapturing.IVideoCapturing, global::GarmeVan.Modules.VideoCapturing.VideoCapturing>();
+            Module<global::GarmeVan.Modules.Contracts.WebFilter.IGenericUrlFilterHelper, global::GarmeVan.Modules.WebFilter.GenericUrlFilterHelper>();
+            Module<global::GarmeVan.Modules.Contracts.WebFilter.ISchemeBlocker, global::GarmeVan.Modules.WebFilter.SchemeBlocker>();
+            Module<global::GarmeVan.Modules.Contracts.WebFilter.ISiteClassificator, global::GarmeVan.Modules.WebFilter.SiteClassificator>();
+            Module<global::GarmeVan.Modules.Contracts.WebFilter.IUrlBlocker, global::GarmeVan.Modules.WebFilter.UrlBlocker>();
+            Module<global::GarmeVan.Modules.Contracts.WebPageAutomations.IWebPageAutomations, global::GarmeVan.Modules.WebPageAutomations.WebPageAutomations>();
+            Module<global::GarmeVan.Modules.Contracts.Wifi.IWifi, global::GarmeVan.Modules.Wifi.Wifi>();
+            Module<global::GarmeVan.Modules.Contracts.Windows.INotificationIcons, global::GarmeVan.Modules.Windows.NotificationIcons.NotificationIcons>();
+            Module<global::GarmeVan.Modules.Contracts.Windows.IUIAutomationElements, global::GarmeVan.Modules.Windows.UIAutomationElements.UIAutomationElements>();
+            Module<global::GarmeVan.Modules.Contracts.Windows.IWindowAreaRestrictor, global::GarmeVan.Modules.Windows.WindowHandler.WindowAreaRestrictor>();
+            Module<global::GarmeVan.Modules.Contracts.Windows.IWindowBlocker, global::GarmeVan.Modules.Windows.WindowHandler.WindowBlocker>();
+            Module<global::GarmeVan.Modules.Contracts.Windows.IWindows, global::GarmeVan.Modules.Windows.Windows>();
         }
 
         private void ReportRuntimeIsRunning()
@@ -503,17 +625,17 @@ namespace GarmeVan.Runtime
                 container.RegisterInstance(messageClientFascadeService, serviceKey: Constants.RuntimeClientAddressService);
             }
 
-            messageClientRuntimeService.Start(timeoutInMs: 10000, throwExceptionIfAlreadyStarted: false);
+            messageClientRuntimeService.Start(10000, false);
 
             if (!messageClientRuntimeService.IsStarted)
                 return;
 
-            messageClientFascadeService.Start(timeoutInMs: 10000, throwExceptionIfAlreadyStarted: false);
+            messageClientFascadeService.Start(10000, false);
         }
 
         private void SetupLogger()
         {
-            logger = new Logger(messageClientRuntimeService) { CacheLogMessages = true };
+            logger = new Logger(messageClientRuntimeService, LogFacilities.GarmeVan) { CacheLogMessages = true };
             messageServer.Handler.RegisterInstance(logger);
 
             logger.LogRPCSystem(messageServer, RegistryAccess.ShouldLogRPC ? RPCLogFlags.All : RPCLogFlags.RpcCalls, "RPC");

@@ -85,7 +85,7 @@ namespace GarmeVan.Runtime
                 _waitDialog = WaitDialog.Create();
             }
 
-            _runtimeCleanup = _sessions.CreateCleanupHandler(name: "RuntimeScript", order: -7);
+            _runtimeCleanup = _sessions.CreateCleanupHandler(name: "RuntimeScript", priority: -7);
 
             string baseDir = Path.GetDirectoryName(Assembly.GetEntryAssembly()!.Location)!;
             var processHelper = new ElectronProcessHelper(Path.Combine(baseDir, "Electron", "GarmeVanElectron.exe"))
@@ -104,7 +104,7 @@ namespace GarmeVan.Runtime
 
                 if (config.Debug.LogElectron)
                 {
-                    processHelper.LogFilePath = _environment.Expand($"%{WellKnownEnvironmentVariables.GarmeVanProgramData}%\\log\\electron.txt");
+                    processHelper.LogFilePath = _environment.Expand($"%{WellKnownEnvironmentVariables.GarmeVanAppData}%\\log\\electron.txt");
                 }
 
                 if (config.Debug.InspectBreakRuntimeScript)

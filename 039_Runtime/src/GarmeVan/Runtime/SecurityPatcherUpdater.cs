@@ -229,7 +229,7 @@ namespace GarmeVan.Runtime
 
             if (messageClient == null)
             {
-                messageClient = new PingableMessageClient("IContentService", "Content");
+                messageClient = new PingableMessageClient(global::GarmeVan.Common.Module.MessageServerNames.ContentService, "Content");
                 messageClient.Start(int.MaxValue, true);
                 this.container.RegisterInstance(messageClient, serviceKey: "IContentService");
             }
