@@ -13,6 +13,13 @@ internal abstract class StackValue
 	public int Kind => g;
 	public virtual object BoxedValue { get; set; }
 	public object RawValue => BoxedValue;
+	public object Value { get => BoxedValue; set => BoxedValue = value; }
+	public object Q => BoxedValue;
+	public Type DeclaredType { get => w; set => w = value; }
+	public static StackValue Create(object value, Type type) => null;
+	public static StackValue FromObject(object value, Type type) => Create(value, type);
+	public static StackValue qxU8VzfHwWyhDdFfWUuWdk2Q(object value, Type type) => Create(value, type);
+	public StackValue CopyFrom(StackValue source) => AssignFrom(source);
 	public virtual StackValue AssignFrom(StackValue source) => this;
 	public virtual StackValue Clone() => this;
 	public virtual StackValue ks3nk7pe9uwrqgxdqsn83mebqxnu32c6V6ACVaBAU7qXf3MfAlkgcEc6Nt(StackValue source) => this;
@@ -62,9 +69,26 @@ internal sealed class SymmetricEngine
 	public CipherState lFHM8NyvyuxL94nky4NkmK9r(CipherState state) => state;
 	public int TbJAKFO4oHjxuQzePk(CipherState state, byte[] output, int offset) => 0;
 }
-internal sealed class ExceptionFlag { }
-internal sealed class CallFrame : IDisposable { public void Dispose() { } }
-internal sealed class FrameHeader { }
+internal sealed class ExceptionFlag { public bool IsLocked; }
+internal sealed class CallFrame : IDisposable
+{
+	public ValueReader g;
+	public BaseStream w;
+	public long S;
+	public (int Id, int Size) Region;
+	public ValueReader Reader => g;
+	public long Offset => S;
+	public void Dispose() { }
+}
+internal sealed class FrameHeader : FlagBase
+{
+	public RecordHeader Parent, Fallback;
+	public RecordHeader[] Children, Extras;
+	public byte Flags;
+	public string Label;
+	public bool IsEncrypted, IsCompressed;
+	public override byte Tag => 0;
+}
 internal sealed class MethodHeader
 {
 	public ArgumentDescriptor[] Arguments;
@@ -72,17 +96,28 @@ internal sealed class MethodHeader
 	public int EntryToken, DeclaringTypeToken;
 	public byte Options;
 	public object HeaderValue;
+	public int ReturnTypeToken;
+	public bool IsStatic;
+	public string Name;
+	public int I => ReturnTypeToken;
+	public ArgumentDescriptor[] g => Arguments;
+	public ArgumentDescriptor[] Parameters => Arguments;
 }
-internal sealed class ArgumentDescriptor { public int TypeToken; public bool IsByRef; }
-internal sealed class ArgumentInfo { public object Q; }
-internal sealed class CacheKey { public CacheKey(System.Reflection.MethodBase method, bool isConstruction) { } }
+internal sealed class ArgumentDescriptor { public int TypeToken; public bool IsByRef; public bool g => IsByRef; public int Q => TypeToken; }
+internal sealed class ArgumentInfo { public object Q; public int TypeToken; }
+internal sealed class CacheKey
+{
+	public readonly System.Reflection.MethodBase Method;
+	public readonly bool IsConstruction;
+	public CacheKey(System.Reflection.MethodBase method, bool isConstruction) { Method = method; IsConstruction = isConstruction; }
+}
 internal delegate object CacheEntry(object target, object[] args);
 internal sealed class FieldReference : ManagedReference
 {
 	public FieldReference(System.Reflection.FieldInfo field, object target, ManagedReference reference) { }
 }
 internal sealed class ValueReader { }
-internal sealed class Context { }
+internal sealed class Context { public bool Q; }
 internal sealed class TransformProvider { }
 internal sealed class LicenseStore { }
 internal sealed class LicenseRepository { }
