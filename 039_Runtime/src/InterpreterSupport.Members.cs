@@ -26,7 +26,9 @@ internal sealed partial class MethodInterpreter
 	internal sealed class OpcodeEntry { public Action<MethodInterpreter, StackValue> g; public byte Q; }
 	private static class TypeHelper
 	{
-		public static Type Q, SpecialType;
+		public static Type Q, SpecialType, K;
+		public static bool I8tAFWFY5DJpGzO2UkJSL3AgFp(Type type) => false;
+		public static Type ZAQEUdwf6VjejXLfNDLulEgjPjyE7u(Type type) => type;
 		public static Type Unwrap(Type type) => type;
 		public static Type GetInnermostElementType(Type type) => type;
 		public static bool IsSpecialType(Type type) => false;

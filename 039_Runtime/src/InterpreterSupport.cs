@@ -39,6 +39,10 @@ internal abstract class BaseStream
 	public abstract int Read(byte[] buffer, int offset, int count);
 	public abstract long Seek(long offset, int origin);
 	public abstract void SetLength(long length);
+	public virtual long I => 0;
+	public virtual long S => 0;
+	public virtual void SetMarker(int offset, int origin) { }
+	public virtual void r7wjlejz27tfcq5vhnelk74kdjrhj2tjV6ACAL5G9hEcKRaz9S2sdEwMz14(int offset, int origin) { }
 }
 internal abstract class CryptoTransformBase : IDisposable
 {
@@ -55,10 +59,15 @@ internal interface ICipherTransform
 	int EncryptBlock(byte[] inputBuffer, int inputOffset, int inputCount, byte[] outputBuffer, int outputOffset);
 	byte[] sc2cu92ktgsb58jdwhrzcauqjmcc9c2rV6ACkgutL17Ka0ViBVegoeEwzj1APP(byte[] inputBuffer, int inputOffset, int inputCount);
 }
-internal interface IMeasuredSource { }
+internal interface IMeasuredSource
+{
+	int Count { get; }
+	int Capacity { get; }
+	int TransformBlock(byte[] inputBuffer, int inputOffset, int inputCount, byte[] outputBuffer, int outputOffset, System.Security.Cryptography.RandomNumberGenerator randomNumberGenerator);
+}
 internal interface IResourceReader { }
 internal sealed class LinkedEntry { }
-internal struct ScreenRect { }
+internal struct ScreenRect { public int Left, Top, Right, Bottom; }
 internal sealed class fn { }
 internal sealed class CipherState { }
 internal sealed class SymmetricEngine
@@ -97,6 +106,8 @@ internal sealed class MethodHeader
 	public byte Options;
 	public object HeaderValue;
 	public int ReturnTypeToken;
+	public bool e;
+	public int S => DeclaringTypeToken;
 	public bool IsStatic;
 	public string Name;
 	public int I => ReturnTypeToken;
@@ -114,12 +125,44 @@ internal sealed class CacheKey
 internal delegate object CacheEntry(object target, object[] args);
 internal sealed class FieldReference : ManagedReference
 {
-	public FieldReference(System.Reflection.FieldInfo field, object target, ManagedReference reference) { }
+	public readonly System.Reflection.FieldInfo Field;
+	public FieldReference(System.Reflection.FieldInfo field, object target, ManagedReference reference) { Field = field; }
 }
-internal sealed class ValueReader { }
+internal sealed class ValueReader : IDisposable
+{
+	public ValueReader(Stream stream) { }
+	public ValueReader(BaseStream stream) { }
+	public BaseStream Q => null;
+	public BaseStream Stream => Q;
+	public byte UwMdsG2YLrZpjrjejzKMYeZnHQjy() => 0;
+	public string Q9bFBIWaMrxRho38tGWL1yCIDHx() => null;
+	public bool QDzLfgX0ro2tPn4() => false;
+	public int GzIhTUXsnq1nVlxoUQo505o() => 0;
+	public int px() => 0;
+	public int zg7IT321By0PKMq8() => 0;
+	public bool ReadBoolean() => false;
+	public byte ReadByte() => 0;
+	public sbyte ReadSByte() => 0;
+	public ushort ReadUInt16() => 0;
+	public int ReadInt32() => 0;
+	public uint ReadUInt32() => 0;
+	public long ReadInt64() => 0;
+	public float ReadSingle() => 0;
+	public double ReadDouble() => 0;
+	public object ReadHeaderValue() => null;
+	public void Dispose() { }
+}
 internal sealed class Context { public bool Q; }
-internal sealed class TransformProvider { }
-internal sealed class LicenseStore { }
+internal sealed class TransformProvider
+{
+	public CryptoTransformBase EZtKU6aNJfAYHrVbYXB() => null;
+	public void Dispose() { }
+}
+internal sealed class LicenseStore
+{
+	public int phF9QCzCstW08() => 0;
+	public void NqeCtuGLKELjflbAV00LFSt0xV7d2c(int status) { }
+}
 internal sealed class LicenseRepository { }
-internal sealed class StreamDecryptor { }
+internal static class StreamDecryptor { public static Stream UUqOHGwdobVM1ycYYlKu(Stream stream, byte[] key, string name) => null; }
 [AttributeUsage(AttributeTargets.Class)] internal sealed class ModuleInfoAttribute : Attribute { }
