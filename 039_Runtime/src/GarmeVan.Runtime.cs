@@ -339,10 +339,10 @@ internal sealed partial class MethodInterpreter
 		Counters counters = new Counters();
 		counters.Depth = reader.ReadByte();
 		counters.Size = reader.ReadUInt16();
-		counters.Mark = reader.ReadInt32();
-		counters.Flags = reader.ReadInt32();
-		counters.Stamp = reader.ReadInt32();
-		counters.Checksum = reader.ReadInt32();
+		counters.Mark = (uint)reader.ReadInt32();
+		counters.Flags = (uint)reader.ReadInt32();
+		counters.Stamp = (uint)reader.ReadInt32();
+		counters.Checksum = (uint)reader.ReadInt32();
 		return counters;
 	}
 

@@ -111,7 +111,7 @@ internal sealed partial class MethodInterpreter {
     }
 
     private object ResolveHandle(int token) {
-        switch (BitMasks.beBrvisarH6AesaS(token)) {
+        switch (BitMasks.HighByte(token)) {
             case 16777216:
             case 33554432:
             case 452984832:
@@ -229,7 +229,7 @@ internal sealed partial class MethodInterpreter {
             case 24:
                 var leftTyped = (TypedValue)(object)left;
                 var rightTyped = (TypedValue)(object)right;
-                equal = leftTyped.__n77c287f2352caf22bedc69c3(rightTyped);
+                equal = leftTyped.IsSameLocation(rightTyped);
                 break;
             case 13:
                 if (right.g == 19)
@@ -396,7 +396,7 @@ internal sealed partial class MethodInterpreter {
             }
         }
 
-        var bindingAttr = this.GetMemberBindingFlags(frame.IsCompressed);
+        var bindingAttr = GetMemberBindingFlags(frame.IsCompressed);
         var members = declaringType.GetMember(frame.Label, MemberTypes.Method, bindingAttr);
         MethodInfo bestMatch = null;
         var bestScore = -1;
