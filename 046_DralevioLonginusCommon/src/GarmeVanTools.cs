@@ -22,7 +22,7 @@ namespace Dralevio.Longinus.Common
 		public const string ProductDirVariableName = "GarmeVanPath";
 		public const String DefProductDirectory = "%ProgramFiles%\\GarmeVan";
 
-		public const string AppFileName = "GarmeVan.Runtime.exe";
+		public const string AppFileName = "GarmeVan.exe";
 		public const string AppFullFileName = ProductDir + "\\" + AppFileName;
 
 		public const string ConfigName = "GarmeVan";

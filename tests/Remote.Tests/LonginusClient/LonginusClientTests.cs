@@ -121,7 +121,7 @@ namespace LonginusClient
             var env = new k_EnvironmentDescription(new k_OperatingSystem(Environment.OSVersion, e_ProcessorArchitecture.X64));
             Environment.SetEnvironmentVariable("GarmeVanPath", Path.Combine(dir, "gv"));
             Assert.Null(new GarmeVanApplicationConfiguration(env).Executable);
-            var exe = Path.Combine(dir, "gv") + "\\GarmeVan.Runtime.exe"; // the product's Windows path, as it reads on this host
+            var exe = Path.Combine(dir, "gv") + "\\GarmeVan.exe"; // the product's Windows path, as it reads on this host
             File.Copy(typeof(LonginusClientTests).Assembly.Location, exe);
             var app = new GarmeVanApplicationConfiguration(env);
             Assert.Equal(exe, app.Executable);

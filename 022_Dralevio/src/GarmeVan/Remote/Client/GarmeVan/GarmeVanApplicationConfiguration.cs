@@ -18,7 +18,7 @@ public class GarmeVanApplicationConfiguration : k_ApplicationConfiguration
   /// </summary>
   public GarmeVanApplicationConfiguration(IEnvironmentDescription environment)
   {
-    var path = environment.ExpandPath(@"%GarmeVanPath%\GarmeVan.Runtime.exe");
+    var path = environment.ExpandPath(@"%GarmeVanPath%\GarmeVan.exe");
     if (File.Exists(path))
     {
       Executable = path;
