@@ -1,5 +1,9 @@
+using System.Linq;
 using DryIoc;
 using GarmeVan.Common.Module;
+using GarmeVan.Configuration;
+using GarmeVan.Modules.Contracts.Areas;
+using GarmeVan.Modules.Contracts.Areas.Data;
 using GarmeVan.Modules.Contracts.Localization;
 
 namespace GarmeVan.Runtime
@@ -32,6 +36,25 @@ namespace GarmeVan.Runtime
         private void SetupLocalization()
         {
             container.Resolve<ILocalization>();
+        }
+
+        /// <summary>
+        /// Creates the areas <see cref="KnownAreaNames"/> names: All spans every screen; Main is the configured main area
+        /// (the primary screen when none is configured, also the parent the runtime's windows call Desktop) and docks the
+        /// taskbar, the virtual keyboard and the work-area reducer, leaving the rest to the work area.
+        /// </summary>
+        private void CreateAreas()
+        {
+            var areas = container.Resolve<IAreas>();
+            areas.CreateAreaWithConfig(new AreaConfig { Name = KnownAreaNames.All, RawArea = new RawArea(0, 0, 1, 1, UnitMode.Percentage, MonitorReference.None) });
+            var main = config.Ui?.MainArea ?? new AreaConfig { RawArea = new RawArea(0, 0, 1, 1, UnitMode.Percentage, MonitorReference.Primary) };
+            main.Name = KnownAreaNames.Main;
+            main.Aliases = (main.Aliases ?? new string[0]).Append(nameof(BuiltInAreas.Desktop)).ToArray();
+            areas.CreateAreaWithConfig(main);
+            areas.CreateAreaWithConfig(new AreaConfig { Name = KnownAreaNames.Taskbar, ParentName = KnownAreaNames.Main, DockType = AreaDockType.Bottom, Size = Unit1D.Empty });
+            areas.CreateAreaWithConfig(new AreaConfig { Name = KnownAreaNames.VirtualKeyboard, ParentName = KnownAreaNames.Main, DockType = AreaDockType.Bottom, Size = Unit1D.Empty });
+            areas.CreateAreaWithConfig(new AreaConfig { Name = KnownAreaNames.WorkAreaReducer, ParentName = KnownAreaNames.Main, DockType = AreaDockType.Top, Size = Unit1D.Empty });
+            areas.CreateAreaWithConfig(new AreaConfig { Name = KnownAreaNames.WorkArea, AreaType = AreaType.WorkArea, ParentName = KnownAreaNames.Main, DockType = AreaDockType.Fill, Priority = 1 });
         }
 
         /// <summary>Access control between lockdown and start-up info; the tree names no check for it.</summary>

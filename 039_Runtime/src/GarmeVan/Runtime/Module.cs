@@ -186,6 +186,7 @@ namespace GarmeVan.Runtime
             {
                 ((Localization)container.Resolve<ILocalization>()).ApplyGarmeVanConfiguration(config);
                 container.Resolve<IPathResolver>();
+                CreateAreas();
             }
 
             var securitySettingsTask = UpdateSecuritySettings();
@@ -819,6 +820,7 @@ namespace GarmeVan.Runtime
             lock (syncRoot)
             {
                 runtimeScript = container.Resolve<RuntimeScript>();
+                messageServer.Handler.RegisterInstance(runtimeScript);
                 runtimeScript.RuntimeScriptReady += OnRuntimeScriptReady;
                 runtimeScript.RuntimeScriptDisposed += OnRuntimeScriptDisposed;
                 runtimeScript.Start(config);

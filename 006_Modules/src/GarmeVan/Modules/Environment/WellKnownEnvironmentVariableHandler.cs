@@ -109,7 +109,7 @@ namespace GarmeVan.Modules.Environment
         /// </summary>
         private JToken GetExpandedVariable(string variable, string parameters, ExpandOptions expandOptions)
         {
-            if (VariableNameIs(variable, ApplicationDirectory))
+            if (VariableNameIs(variable, ApplicationDirectory) || VariableNameIs(variable, InstallationDirectory))
             {
                 // This path and the profile, Windows and system folders below get a trailing
                 // backslash; the Path.Combine results do not.

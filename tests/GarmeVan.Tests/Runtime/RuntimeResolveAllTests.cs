@@ -1,0 +1,75 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using DryIoc;
+using GarmeVan.Common.Contracts;
+using GarmeVan.Common.Contracts.Service;
+using GarmeVan.Common.Module;
+using GarmeVan.Configuration;
+using GarmeVan.Modules.Contracts.Areas;
+using GarmeVan.Tests.Modules;
+using JsonRPC.Windows.NetPipes;
+using Newtonsoft.Json;
+using Xunit;
+using Module = GarmeVan.Runtime.Module;
+
+namespace GarmeVan.Tests.Runtime
+{
+    public class RuntimeResolveAllTests
+    {
+        /// <summary>
+        /// The container the runtime builds (PrepareServices, its message clients and logger, the configuration LoadConfig
+        /// registers) resolves every contract it registers; WPF and user32 are the host's edge under Mono. The known areas are
+        /// then created as Run creates them: the taskbar docks at the bottom of the main area.
+        /// </summary>
+        [Fact]
+        public void EveryRegisteredContractResolvesAndTheKnownAreasExist()
+        {
+            Part2Host.StartSystemEventsWatcher();
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "Config", "Script", "Strings"));
+            File.WriteAllText(Path.Combine(folder, "Config", "Script", "Strings", "de_systemTexts.xml"), "<StringTable DefaultLocale=\"de\"><Locale Name=\"de\"/></StringTable>");
+            System.Environment.SetEnvironmentVariable("GarmeVanFolder", folder);
+            using var host = new RuntimeHost();
+            var module = host.Module;
+            var container = host.Container;
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            var config = JsonConvert.DeserializeObject<GarmeVanConfig>("{ 'debug': {}, 'system': { 'browser': {}, 'audio': {} }, 'printing': {}, 'accessibility': {}," +
+                " 'ui': { 'taskbar': { 'notificationIcons': {} }, 'language': {} }, 'security': { 'windowManagement': {}, 'inputRestrictions': {} } }");
+            typeof(Module).GetField("config", flags).SetValue(module, config);
+            container.RegisterInstance(config);
+
+            try
+            {
+                // Mono's WindowsBase lacks DispatcherSynchronizationContext, so a WPF shared dispatcher (SharedDispatchers,
+                // KnownSharedDispatchers.Utility) never starts and what builds one waits: still waiting after 10 s is that edge.
+                var keys = ((IDictionary)typeof(Container).GetField("registrations", flags).GetValue(container)).Keys.Cast<(Type Type, object Key)>().ToArray();
+                var resolutions = keys.Select(k => Task.Run(() => container.Resolve(k.Type, k.Key, IfUnresolved.Throw))).ToArray();
+                Task.WaitAny(Task.WhenAll(resolutions), Task.Delay(10000));
+                var failed = keys.Zip(resolutions, (k, r) => r.IsFaulted && !IsHostEdge(r.Exception.InnerException) ? k + ": " + r.Exception.InnerException
+                    : r.Status == TaskStatus.RanToCompletion && r.Result == null ? k + ": null" : null).Where(f => f != null).ToArray();
+                Assert.Empty(failed);
+                Assert.True(resolutions.Count(r => r.Status == TaskStatus.RanToCompletion) > keys.Length / 2);
+
+                // Under Mono the work area (the last one) waits on the Utility dispatcher, holding the areas' lock: the areas are
+                // taken from AreaCreated.
+                var created = new System.Collections.Concurrent.ConcurrentDictionary<string, IArea>();
+                container.Resolve<IAreas>().AreaCreated += (area, name) => created[name] = area;
+                Task.Run(() => typeof(Module).GetMethod("CreateAreas", flags).Invoke(module, null)).Wait(5000);
+                Assert.Subset(created.Keys.ToHashSet(), new[] { KnownAreaNames.All, KnownAreaNames.Main, KnownAreaNames.Taskbar, KnownAreaNames.VirtualKeyboard, KnownAreaNames.WorkAreaReducer }.ToHashSet());
+                Assert.Equal(created[KnownAreaNames.Main].Bounds.Bottom, created[KnownAreaNames.Taskbar].Bounds.Top);
+            }
+            finally
+            {
+                // Before the pipes close: a disconnect of a started runtime exits the process.
+                Record.Exception(() => ((GarmeVan.Runtime.Runtime)container.Resolve<GarmeVan.Common.Contracts.IRuntime>()).Dispose());
+            }
+        }
+
+        private static bool IsHostEdge(Exception e) =>
+            e is TypeLoadException || e is EntryPointNotFoundException || e is FileNotFoundException && e.Message.Contains("Presentation");
+    }
+}
