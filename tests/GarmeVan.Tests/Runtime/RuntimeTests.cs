@@ -33,14 +33,14 @@ namespace GarmeVan.Tests.Runtime
         // the test domain is entered through the service's Main, as ServiceFixture does.
         static RuntimeHost() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(GarmeVan.Tests.Service.ServiceFixture).TypeHandle);
 
-        public RuntimeHost()
+        public RuntimeHost(object[] service = null, object[] contentService = null)
         {
             HostFake<IGarmeVanWatcher>.New(out var watcher);
             HostFake<IGarmeVanServiceKeyboardDriver>.New(out var keyboardDriver);
             servers = new[]
             {
-                Serve(MessageServerNames.Service, (IGarmeVanServiceRuntime)(object)ServiceRuntime, new ServiceLogStandIn(), keyboardDriver),
-                Serve(MessageServerNames.ContentService, watcher),
+                Serve(MessageServerNames.Service, new object[] { (IGarmeVanServiceRuntime)(object)ServiceRuntime, new ServiceLogStandIn(), keyboardDriver }.Concat(service ?? new object[0]).ToArray()),
+                Serve(MessageServerNames.ContentService, new object[] { watcher }.Concat(contentService ?? new object[0]).ToArray()),
                 Serve(MessageServerNames.Shell, (IShell)(object)Shell),
             };
             Module.PrepareServices();
