@@ -51,7 +51,7 @@ namespace GarmeVan.Tests.Runtime
                 Task.WaitAny(Task.WhenAll(resolutions), Task.Delay(10000));
                 var failed = keys.Zip(resolutions, (k, r) => r.IsFaulted && !IsHostEdge(r.Exception.InnerException) ? k + ": " + r.Exception.InnerException
                     : r.Status == TaskStatus.RanToCompletion && r.Result == null ? k + ": null" : null).Where(f => f != null).ToArray();
-                Assert.Empty(failed);
+                Assert.True(failed.Length == 0, string.Join("\n", failed));
                 Assert.True(resolutions.Count(r => r.Status == TaskStatus.RanToCompletion) > keys.Length / 2);
 
                 // Under Mono the work area (the last one) waits on the Utility dispatcher, holding the areas' lock: the areas are
@@ -70,6 +70,6 @@ namespace GarmeVan.Tests.Runtime
         }
 
         private static bool IsHostEdge(Exception e) =>
-            e is TypeLoadException || e is EntryPointNotFoundException || e is FileNotFoundException && e.Message.Contains("Presentation");
+            e is TypeLoadException || e is EntryPointNotFoundException || e.ToString().Contains("'Presentation"); // WPF, user32
     }
 }
