@@ -3,7 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading.Tasks;
+using System.Threading;
 using DryIoc;
 using GarmeVan.Common.Contracts;
 using GarmeVan.Common.Contracts.Service;
@@ -45,28 +45,38 @@ namespace GarmeVan.Tests.Runtime
             try
             {
                 // Mono's WindowsBase lacks DispatcherSynchronizationContext, so a WPF shared dispatcher (SharedDispatchers,
-                // KnownSharedDispatchers.Utility) never starts and what builds one waits: still waiting after 10 s is that edge.
+                // KnownSharedDispatchers.Utility) never starts and what builds one waits: still waiting after 3 s is that edge.
+                // Each contract is resolved in turn on a background thread of its own, so the waiting ones hold no pool thread.
                 var keys = ((IDictionary)typeof(Container).GetField("registrations", flags).GetValue(container)).Keys.Cast<(Type Type, object Key)>().ToArray();
-                var resolutions = keys.Select(k => Task.Run(() => container.Resolve(k.Type, k.Key, IfUnresolved.Throw))).ToArray();
-                Task.WaitAny(Task.WhenAll(resolutions), Task.Delay(10000));
-                var failed = keys.Zip(resolutions, (k, r) => r.IsFaulted && !IsHostEdge(r.Exception.InnerException) ? k + ": " + r.Exception.InnerException
-                    : r.Status == TaskStatus.RanToCompletion && r.Result == null ? k + ": null" : null).Where(f => f != null).ToArray();
+                var resolutions = keys.Select(k => OnOwnThread(() => container.Resolve(k.Type, k.Key, IfUnresolved.Throw), 3000)).ToArray();
+                var failed = keys.Zip(resolutions, (k, r) => r.Error != null && !IsHostEdge(r.Error) ? k + ": " + r.Error
+                    : r.Done && r.Error == null && r.Result == null ? k + ": null" : null).Where(f => f != null).ToArray();
                 Assert.True(failed.Length == 0, string.Join("\n", failed));
-                Assert.True(resolutions.Count(r => r.Status == TaskStatus.RanToCompletion) > keys.Length / 2);
+                Assert.True(resolutions.Count(r => r.Done && r.Error == null) > keys.Length / 2);
 
                 // Under Mono the work area (the last one) waits on the Utility dispatcher, holding the areas' lock: the areas are
                 // taken from AreaCreated.
                 var created = new System.Collections.Concurrent.ConcurrentDictionary<string, IArea>();
                 container.Resolve<IAreas>().AreaCreated += (area, name) => created[name] = area;
-                Task.Run(() => typeof(Module).GetMethod("CreateAreas", flags).Invoke(module, null)).Wait(5000);
+                OnOwnThread(() => typeof(Module).GetMethod("CreateAreas", flags).Invoke(module, null), 5000);
                 Assert.Subset(created.Keys.ToHashSet(), new[] { KnownAreaNames.All, KnownAreaNames.Main, KnownAreaNames.Taskbar, KnownAreaNames.VirtualKeyboard, KnownAreaNames.WorkAreaReducer }.ToHashSet());
                 Assert.Equal(created[KnownAreaNames.Main].Bounds.Bottom, created[KnownAreaNames.Taskbar].Bounds.Top);
             }
             finally
             {
                 // Before the pipes close: a disconnect of a started runtime exits the process.
-                Record.Exception(() => ((GarmeVan.Runtime.Runtime)container.Resolve<GarmeVan.Common.Contracts.IRuntime>()).Dispose());
+                OnOwnThread(() => { ((GarmeVan.Runtime.Runtime)container.Resolve<GarmeVan.Common.Contracts.IRuntime>()).Dispose(); return null; }, 5000);
             }
+        }
+
+        private static (bool Done, object Result, Exception Error) OnOwnThread(Func<object> work, int timeout)
+        {
+            object result = null;
+            Exception error = null;
+            var thread = new Thread(() => { try { result = work(); } catch (Exception e) { error = e; } }) { IsBackground = true };
+            thread.Start();
+            var done = thread.Join(timeout);
+            return (done, result, error);
         }
 
         private static bool IsHostEdge(Exception e) =>
