@@ -62,6 +62,20 @@ namespace GarmeVan.Tests.JsonRPC
                 Assert.Throws<NotConnectedRPCException>(() => client.Request<int>("calc.add", 1, 2));
         }
 
+        // The service's pipe is open to everyone: once stopped it takes no client, so a server started after it gets them all.
+        [Fact]
+        public void StoppedWorldAccessServerTakesNoClient()
+        {
+            var name = "GarmeVan.Tests.World." + Guid.NewGuid().ToString("N");
+            using (var server = NetPipeServer.MessageServer(name, null, WellKnownPipeSecurities.World, null))
+            {
+                server.Start();
+                server.Stop();
+            }
+            using (var client = NetPipeClient.MessageClient(name, "tests"))
+                Assert.False(client.Start(500));
+        }
+
         [Fact]
         public void RedactedStackTraceStaysOnServer()
         {

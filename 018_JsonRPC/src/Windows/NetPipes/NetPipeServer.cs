@@ -123,21 +123,16 @@ namespace JsonRPC.Windows.NetPipes
         private NamedPipeServerStream CreateStream()
         {
             // Byte mode: message mode exists on Windows only; NetPipeFrames marks where each message ends.
-            if (security == WellKnownPipeSecurities.World)
+            // Pipes without access control lists (Mono on Linux) keep the system's default access: there the constructor with a
+            // PipeSecurity throws after taking a share of the listening socket, which then outlives Stop and takes new clients.
+            if (security == WellKnownPipeSecurities.World && Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 var pipeSecurity = new PipeSecurity();
                 pipeSecurity.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null),
                     PipeAccessRights.ReadWrite, AccessControlType.Allow));
 
-                try
-                {
-                    return new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
-                        PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 0, 0, pipeSecurity);
-                }
-                catch (PlatformNotSupportedException)
-                {
-                    // Pipes without access control lists (Mono on Linux): the pipe keeps the system's default access.
-                }
+                return new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
+                    PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 0, 0, pipeSecurity);
             }
 
             return new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
