@@ -96,6 +96,7 @@ namespace GarmeVan.Tests.Service
                             body = reader.ReadToEnd();
                         request.Result.Response.Close();
                     }
+                    listener.Stop(); // a later entry's request then fails at once instead of holding the service's disposal
                 }
             }
             finally
