@@ -75,8 +75,8 @@ namespace GarmeVan.Tests.Runtime
             Exception error = null;
             var thread = new Thread(() => { try { result = work(); } catch (Exception e) { error = e; } }) { IsBackground = true };
             thread.Start();
-            var done = thread.Join(timeout);
-            return (done, result, error);
+            // What a thread still running has not yet set is not read.
+            return thread.Join(timeout) ? (true, result, error) : (false, null, null);
         }
 
         private static bool IsHostEdge(Exception e) =>

@@ -20,7 +20,7 @@ namespace GarmeVan.Tests.SystemPatcher
         // 012-J7/J8: registeroem writes the product's OEM associations into the associations file, unregisteroem takes them
         // out again. 012-J2 and its error paths: a password change reaches the service's account API (Windows accounts:
         // the host's edge) and fails there; a user without password fails before; a missing new password is a parsing
-        // error. (One service for both: 018's pipe server is not started again cleanly after the patcher's clients.)
+        // error.
         [Fact]
         public void VerbsRunTheirHandlersAgainstTheService()
         {
