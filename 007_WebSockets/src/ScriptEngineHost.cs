@@ -1,6 +1,6 @@
 using System.IO;
 
-// Stand-in for the host of the licence verification's hidden scripts (shared/PLAN.md, "Hidden strings"):
+// Stand-in for the host of the licence verification's hidden scripts:
 // it has no script resource and runs nothing; each call returns its default.
 internal static class ScriptEngineHost
 {

@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 
-// The missing halves of the licence checker's hidden bytecode interpreter classes (shared/PLAN.md,
-// "Hidden strings"): the fields, constructors and members its files use, holding defaults; they run and decode nothing.
+// The missing halves of the licence checker's hidden bytecode interpreter classes:
+// the fields, constructors and members its files use, holding defaults; they run and decode nothing.
 internal sealed partial class ArrayElement { private Array array; private long index; }
 internal sealed partial class EnumBox
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 
 // Stand-ins for the value, reference and key types only the licence checker's hidden bytecode interpreter
-// names (shared/PLAN.md, "Hidden strings"): the members its files use, holding defaults; they run, derive
+// names: the members its files use, holding defaults; they run, derive
 // and decode nothing, and leave the licence check closed.
 internal sealed class Int32Variant : StackValue
 {

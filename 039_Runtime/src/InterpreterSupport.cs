@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 
-// Stand-ins for the types only the licence checker's hidden bytecode interpreter names (shared/PLAN.md,
-// "Hidden strings"): the members its files call, returning defaults; they run and decode nothing.
+// Stand-ins for the types only the licence checker's hidden bytecode interpreter names:
+// the members its files call, returning defaults; they run and decode nothing.
 internal abstract class StackValue
 {
 	public Type w;

@@ -1,7 +1,7 @@
 using System.Globalization;
 
 // Stand-in for the product's hidden-string helper: returns a token made from the id itself,
-// decodes nothing and holds no table (shared/PLAN.md, "Hidden strings").
+// decodes nothing and holds no table.
 internal static class au
 {
     internal static string ly(int id) => id.ToString(CultureInfo.InvariantCulture);
@@ -10,7 +10,7 @@ internal static class au
 namespace GarmeVan.Common.Security.Patcher
 {
     // Stand-in for the patcher's hidden-string helper: returns a token made from the id itself,
-    // decodes nothing and holds no table (shared/PLAN.md, "Hidden strings").
+    // decodes nothing and holds no table.
     internal static class StringTable
     {
         internal static string Get(int id) => id.ToString(CultureInfo.InvariantCulture);
@@ -20,7 +20,7 @@ namespace GarmeVan.Common.Security.Patcher
 namespace GarmeVan.Common.JsonRpc
 {
     // Stand-in for the hidden-string members GarmeVanShellProcess calls: each returns its own
-    // member name as the token, decodes nothing and holds no table (shared/PLAN.md, "Hidden strings").
+    // member name as the token, decodes nothing and holds no table.
     internal static class MName
     {
         internal static string ss0kW5IgOYU() => nameof(ss0kW5IgOYU);
