@@ -287,6 +287,9 @@ namespace GarmeVan.Runtime
             Module<global::GarmeVan.Modules.Contracts.Displays.IDisplays, global::GarmeVan.Modules.Displays.Displays>();
             Module<global::GarmeVan.Modules.Contracts.Downloads.IDownloads, global::GarmeVan.Modules.Downloads.Downloads>();
             Module<global::GarmeVan.Modules.Contracts.Environment.IEnvironment, global::GarmeVan.Modules.Environment.Environment>();
+            Module<global::GarmeVan.Modules.Contracts.FileSystem.IApplicationIcon, global::GarmeVan.Modules.FileSystem.ApplicationIcon>();
+            Module<global::GarmeVan.Modules.Contracts.FileSystem.IFile, global::GarmeVan.Modules.FileSystem.File>();
+            Module<global::GarmeVan.Modules.Contracts.FileSystem.IFileIcon, global::GarmeVan.Modules.FileSystem.FileIcon>();
             Module<global::GarmeVan.Modules.Contracts.Gestures.IGestures, global::GarmeVan.Modules.Gestures.Gestures>();
             Module<global::GarmeVan.Modules.Contracts.Images.IImages, global::GarmeVan.Modules.Images.Images>();
             Module<global::GarmeVan.Modules.Contracts.Input.IKeyboard, global::GarmeVan.Modules.Input.Keyboard>();
@@ -301,6 +304,8 @@ namespace GarmeVan.Runtime
             Module<global::GarmeVan.Modules.Contracts.MessageClientProxies.IMessageClientProxies, global::GarmeVan.Modules.MessageClientProxies.MessageClientProxies>();
             Module<global::GarmeVan.Modules.Contracts.MessageHubs.IMessageHubs, global::GarmeVan.Modules.MessageHubs.MessageHubs>();
             Module<global::GarmeVan.Modules.Contracts.Network.INetworkAdapters, global::GarmeVan.Modules.Network.NetworkAdapters>();
+            Module<global::GarmeVan.Modules.Contracts.Network.INetworkRequests, global::GarmeVan.Modules.Network.NetworkRequests>();
+            Module<global::GarmeVan.Modules.Contracts.ObjectModelAccess.IObjectModelAccess, global::GarmeVan.Modules.ObjectModelAccess.ObjectModelAccess>();
             Module<global::GarmeVan.Modules.Contracts.Payment.IPayment, global::GarmeVan.Modules.Payment.Payment>();
             Module<global::GarmeVan.Modules.Contracts.Plugins.IPlugins, global::GarmeVan.Modules.Plugins.Plugins>();
             Module<global::GarmeVan.Modules.Contracts.Prerequisites.IPrerequisites, global::GarmeVan.Modules.Prerequisites.Prerequisites>();
@@ -314,6 +319,7 @@ namespace GarmeVan.Runtime
             Module<global::GarmeVan.Modules.Contracts.Sessions.ISessions, global::GarmeVan.Modules.Sessions.Sessions>();
             Module<global::GarmeVan.Modules.Contracts.SiteRemote.IBlackboard, global::GarmeVan.Modules.SiteRemote.Blackboard>();
             Module<global::GarmeVan.Modules.Contracts.SiteRemote.ISiteRemote, global::GarmeVan.Modules.SiteRemote.SiteRemote>();
+            Module<global::GarmeVan.Modules.Contracts.SpeechRecognizer.ISpeechRecognizer, global::GarmeVan.Modules.SpeechRecognizer.SpeechRecognizer>();
             Module<global::GarmeVan.Modules.Contracts.Storage.IStorage, global::GarmeVan.Modules.Storage.Storage>();
             Module<global::GarmeVan.Modules.Contracts.Timers.ITimers, global::GarmeVan.Modules.Timers.Timers>();
             Module<global::GarmeVan.Modules.Contracts.ToastMessages.IToastMessages, global::GarmeVan.Modules.ToastMessages.ToastMessages>();
@@ -322,6 +328,7 @@ namespace GarmeVan.Runtime
             Module<global::GarmeVan.Modules.Contracts.UI.ITheme, global::GarmeVan.Modules.UI.Theme>();
             Module<global::GarmeVan.Modules.Contracts.Users.IUsers, global::GarmeVan.Modules.Users.Users>();
             Module<global::GarmeVan.Modules.Contracts.VideoCapturing.IVideoCapturing, global::GarmeVan.Modules.VideoCapturing.VideoCapturing>();
+            Module<global::GarmeVan.Modules.Contracts.VirtualKeyboard.IVirtualKeyboard, global::GarmeVan.Modules.VirtualKeyboard.VirtualKeyboard>();
             Module<global::GarmeVan.Modules.Contracts.WebFilter.IGenericUrlFilterHelper, global::GarmeVan.Modules.WebFilter.GenericUrlFilterHelper>();
             Module<global::GarmeVan.Modules.Contracts.WebFilter.ISchemeBlocker, global::GarmeVan.Modules.WebFilter.SchemeBlocker>();
             Module<global::GarmeVan.Modules.Contracts.WebFilter.ISiteClassificator, global::GarmeVan.Modules.WebFilter.SiteClassificator>();

@@ -105,8 +105,8 @@ namespace GarmeVan.Tests.Modules.Part2
                 context.Response.Close();
                 return request;
             });
-            using var host = new Part2Host();
-            var requests = host.Module<INetworkRequests, GarmeVan.Modules.Network.NetworkRequests>();
+            using var host = new GarmeVan.Tests.Runtime.RuntimeHost();
+            var requests = host.Container.Resolve<INetworkRequests>();
             var fetch = requests.FetchText(prefix + "page", new NetworkFetchOptions { Method = "POST", TextContent = "x", ContentType = "text/plain" });
             Assert.Equal("POST x", await received);
             if (Type.GetType("Mono.Runtime") != null)

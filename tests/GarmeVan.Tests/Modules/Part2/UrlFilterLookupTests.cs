@@ -1,3 +1,4 @@
+using DryIoc;
 using GarmeVan.Configuration;
 using GarmeVan.Modules.Contracts.BasicAuthenticationAutomations;
 using GarmeVan.Modules.Contracts.ObjectModelAccess;
@@ -13,8 +14,8 @@ namespace GarmeVan.Tests.Modules.Part2
         [Fact] // 006-J132: object-model access, basic-authentication and page automations answer by the first matching filter
         public void FilterLookupsAnswerByUrl()
         {
-            using var host = new Part2Host();
-            var access = host.Module<IObjectModelAccess, GarmeVan.Modules.ObjectModelAccess.ObjectModelAccess>();
+            using var host = new GarmeVan.Tests.Runtime.RuntimeHost();
+            var access = host.Container.Resolve<IObjectModelAccess>();
             var trusted = new ObjectModelUrlFilter { Filter = new UrlFilter { Host = "trusted.example" }, HasAccess = true };
             access.AddFilter(trusted);
             Assert.True(access.MustGrantAccess("https://trusted.example/page"));
@@ -22,12 +23,12 @@ namespace GarmeVan.Tests.Modules.Part2
             access.RemoveFilter(trusted);
             Assert.False(access.MustGrantAccess("https://trusted.example/page"));
 
-            var logins = host.Module<IBasicAuthenticationAutomations, GarmeVan.Modules.BasicAuthenticationAutomations.BasicAuthenticationAutomations>();
+            var logins = host.Container.Resolve<IBasicAuthenticationAutomations>();
             logins.AddAutomation(new BasicAuthentication { UserName = "kiosk", Filter = new UrlFilter { Host = "intranet.example" } });
             Assert.Equal("kiosk", logins.GetAutomation("https://intranet.example/").UserName);
             Assert.Null(logins.GetAutomation("not a url"));
 
-            var pages = host.Module<IWebPageAutomations, GarmeVan.Modules.WebPageAutomations.WebPageAutomations>();
+            var pages = host.Container.Resolve<IWebPageAutomations>();
             pages.AddAutomation(new WebPageAutomation { Name = "fill", Filters = new[] { new UrlFilter { Host = "shop.example" } } });
             Assert.Single(pages.GetAutomations("https://shop.example/cart"));
             Assert.Empty(pages.GetAutomations("https://other.example/"));
