@@ -3,19 +3,22 @@ using System.Collections.Generic;
 
 namespace Dralevio.Common.LogMessages
 {
-    /// <summary>Levels ordered by severity, least severe first.</summary>
+    /// <summary>
+    /// Levels ordered by severity, least severe first. Trace, Debug, Notification, Warning, Error and Fatal have the
+    /// numbers of the kiosk's levels (Noise 0, Debug 10 ... FatalError 50), which 027 casts onto this enum.
+    /// </summary>
     public enum e_LogLevel
     {
-        Trace,
-        Debug,
-        Info,
-        Notification,
-        Warn,
-        Warning,
-        Error,
-        Critical,
-        Fatal,
-        Disable
+        Trace = 0,
+        Debug = 10,
+        Info = 15,
+        Notification = 20,
+        Warn = 25,
+        Warning = 30,
+        Error = 40,
+        Critical = 45,
+        Fatal = 50,
+        Disable = 60
     }
 
     public delegate void LogMessageHandler(ILogMessage ak_Message);

@@ -164,6 +164,8 @@ namespace Dralevio.Common.Tools
             using (BinaryReader l_reader = new BinaryReader(File.OpenRead(physPath)))
             {
                 Stream l_stream = l_reader.BaseStream;
+                if (l_stream.Length < 64)
+                    return e_ProcessorArchitecture.Unknown;  // too short for a DOS header: not a PE file
 
                 // Move to lfanew field of header
                 // Fixed Offset (60)
@@ -173,6 +175,8 @@ namespace Dralevio.Common.Tools
                 // From our current position we can seek i which equals
                 // the file offset where PE header exists.
                 int win32HeaderOffset = l_reader.ReadInt32(); //0x000000e0
+                if (win32HeaderOffset < 0 || (long)win32HeaderOffset + 6 > l_stream.Length)
+                    return e_ProcessorArchitecture.Unknown;  // no PE header inside the file
                 l_stream.Seek(win32HeaderOffset, SeekOrigin.Begin);
 
                 // Check for PE Header

@@ -185,6 +185,26 @@ namespace DralevioCommon
             Assert.False(fs.TryGet(Path.Combine(dir, "none"), out _));
         }
 
+        [Fact] // 020-J8: a file's checksum, asked alone or with its file-system properties (the provider kept only its size)
+        public void LocalFileSystemGetsChecksumAloneOrWithFileSystemProperties()
+        {
+            var path = Path.Combine(TempDir(), "a.txt");
+            File.WriteAllText(path, "abc");
+            var fs = new k_LocalFileSystem(new k_LocalFilePropertyProvider(new FileOpener()));
+            Assert.Equal(0x024D0127u, fs.Get(path, new[] { e_FileProperty.Checksum }).Checksum);
+            var info = fs.Get(path, new r_FileProperties(e_FilePropertyMask.BasicProperties | e_FilePropertyMask.Checksum));
+            Assert.Equal((0x024D0127u, 3L), (info.Checksum, info.Length));
+        }
+
+        [Fact] // 020-J8/J11: the Standard properties of a text file shorter than a DOS header: no architecture (PEImageHelper read past its end)
+        public void LocalFileSystemGetsStandardPropertiesOfShortTextFile()
+        {
+            var path = Path.Combine(TempDir(), "short.txt");
+            File.WriteAllText(path, "abc");
+            var info = new k_LocalFileSystem(new k_LocalFilePropertyProvider(new FileOpener())).Get(path, new r_FileProperties(e_FilePropertyMask.Standard));
+            Assert.Equal((3L, false), (info.Length, info.HasArchitecture));
+        }
+
         [Fact] // 020-J9
         public void ProtectedDataRoundTrips()
         {

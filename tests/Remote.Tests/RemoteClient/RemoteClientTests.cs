@@ -11,6 +11,7 @@ using System.Xml;
 using Dralevio.Collections.SpecializedT;
 using Dralevio.Common;
 using Dralevio.Common.Components;
+using Dralevio.Common.LogMessages;
 using Dralevio.Framework.Diagnostic;
 using Dralevio.Longinus.Client;
 using Dralevio.Longinus.Client.Screenshot;
@@ -183,6 +184,13 @@ namespace Remote.Tests.RemoteClient
 
             host.Json(host.Send(HttpMethod.Post, "SessionEvents", "{\"source\":\"Kiosk\",\"event\":20}"));
             Assert.Equal(HttpStatusCode.BadRequest, host.Send(HttpMethod.Post, "SessionEvents", "{\"event\":20}").StatusCode);
+        }
+
+        [Fact] // the kiosk's levels (041 LogLevel) keep their numbers when 027 casts them onto e_LogLevel
+        public void KioskMessageLevel_ArrivesAsTheClientsLevel()
+        {
+            host.Json(host.Send(HttpMethod.Post, "Messages", "{\"message\":{\"level\":\"LOG_LEVEL_ERROR\",\"type\":7,\"facility\":\"Kiosk\",\"text\":\"coin jam\"}}"));
+            Assert.Equal(e_LogLevel.Error, host.Machine.FindThrow<ILogManager>().LastMessages.Last(m => m.Text == "coin jam").Level);
         }
 
         [Fact]
