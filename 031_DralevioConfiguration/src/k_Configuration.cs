@@ -37,12 +37,15 @@ namespace Dralevio.Configuration
                 throw new ArgumentException("Unknown symbol path.");
             }
 
+            // Each read has a processor of its own: one kept from an earlier read would add that read's
+            // entries of an unnamed dictionary or list to the element again.
+            lk_PropertyState.ElementProcessor = new k_ConfigurationElementProcessor(
+                lk_PropertyState.Property.Type,
+                lk_PropertyState.Property.Attributes);
+
             if (lk_PropertyState.Object == null)
             {
                 lk_PropertyState.Object = Activator.CreateInstance(lk_PropertyState.Property.Type);
-                lk_PropertyState.ElementProcessor = new k_ConfigurationElementProcessor(
-                    lk_PropertyState.Property.Type,
-                    lk_PropertyState.Property.Attributes);
 
                 string ls_BasePath = GetBasePath(as_SymbPath);
                 if (ls_BasePath.Length > 0)

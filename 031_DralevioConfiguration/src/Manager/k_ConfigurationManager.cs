@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace Dralevio.Configuration.Manager
@@ -41,9 +42,45 @@ namespace Dralevio.Configuration.Manager
             return lk_Element;
         }
 
+        /// <summary>The element where a reader of the configuration's source holds its path, else null.</summary>
         public T TryGetElement<T>(string as_ConfigurationName, string as_ElementPath) where T : class
         {
-            return GetConfiguration(as_ConfigurationName)?.GetElement<T>(as_ElementPath);
+            IConfiguration lk_Configuration = GetConfiguration(as_ConfigurationName);
+            return lk_Configuration != null && SourceHolds(lk_Configuration.Source, as_ElementPath) ? lk_Configuration.GetElement<T>(as_ElementPath) : null;
+        }
+
+        /// <summary>Opens the readers as k_Configuration does (a required one that fails to open throws) and looks for the path.</summary>
+        private static bool SourceHolds(IConfigurationSource ak_Source, string as_ElementPath)
+        {
+            foreach (k_ReaderInfo lk_ReaderInfo in ak_Source.ReaderInfos)
+            {
+                try
+                {
+                    lk_ReaderInfo.Reader.Open();
+                }
+                catch (Exception)
+                {
+                    lk_ReaderInfo.Reader.Close();
+                    if (lk_ReaderInfo.Required)
+                    {
+                        throw;
+                    }
+                    continue;
+                }
+
+                try
+                {
+                    if (lk_ReaderInfo.Reader.MoveTo(as_ElementPath))
+                    {
+                        return true;
+                    }
+                }
+                finally
+                {
+                    lk_ReaderInfo.Reader.Close();
+                }
+            }
+            return false;
         }
     }
 }

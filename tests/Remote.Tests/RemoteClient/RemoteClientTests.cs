@@ -12,6 +12,9 @@ using Dralevio.Collections.SpecializedT;
 using Dralevio.Common;
 using Dralevio.Common.Components;
 using Dralevio.Common.LogMessages;
+using Dralevio.Configuration;
+using Dralevio.Configuration.Manager;
+using Dralevio.Data;
 using Dralevio.Framework.Diagnostic;
 using Dralevio.Longinus.Client;
 using Dralevio.Longinus.Client.Screenshot;
@@ -191,6 +194,21 @@ namespace Remote.Tests.RemoteClient
         {
             host.Json(host.Send(HttpMethod.Post, "Messages", "{\"message\":{\"level\":\"LOG_LEVEL_ERROR\",\"type\":7,\"facility\":\"Kiosk\",\"text\":\"coin jam\"}}"));
             Assert.Equal(e_LogLevel.Error, host.Machine.FindThrow<ILogManager>().LastMessages.Last(m => m.Text == "coin jam").Level);
+        }
+
+        [Fact] // 031/038 through the loader's configuration manager: an element the file lacks is not found; one it holds is read on every call
+        public void ConfigurationElements_NotFoundWhereTheFileLacksThem_ReadAgainOnEveryCall()
+        {
+            var manager = host.Machine.FindThrow<IConfigurationManager>();
+            string path = Path.Combine(host.Directory, "RemoteClient.config");
+            File.WriteAllText(path, "<Configuration/>");
+            Assert.Null(manager.TryGetElement<k_ConnectionStringSettings>("Default", "ConnectionStrings"));
+            Assert.Throws<k_ConfigurationNotFoundException>(() => host.Machine.GetConfigurationElement<k_ConnectionStringSettings>("Default", "ConnectionStrings"));
+
+            File.WriteAllText(path, "<Configuration><ConnectionStrings><Add Name='Default' ConnectionString='Data Source=db' /></ConnectionStrings></Configuration>");
+            var configuration = manager.GetConfiguration("Default");
+            Assert.Equal("Data Source=db", k_ConnectionStringSettings.GetConnection(configuration, "Default").ConnectionString);
+            Assert.Equal("Data Source=db", k_ConnectionStringSettings.GetConnection(configuration, "Default").ConnectionString);
         }
 
         [Fact]
