@@ -7,18 +7,18 @@ using GarmeVan.SiteRemote;
 internal sealed class RegistryPortResolver : IRemoteClientPortResolver
 {
     /// <summary>
-    /// Gets the port read from the registry value "Port".
+    /// Gets the port the remote client writes to the registry value "RemoteClientContactPort".
     /// If the value cannot be determined, 5900 is returned
     /// </summary>
     public int Port
     {
         get
         {
-            using (RegistryKey remoteKey = Registry.LocalMachine.OpenSubKey(@"Software\CYTAVIO\GarmeVan\SiteRemote"))
+            using (RegistryKey remoteKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\DRALEVIO\GarmeVan"))
             {
                 if (remoteKey != null)
                 {
-                    object keyValue = remoteKey.GetValue("Port", 5900);
+                    object keyValue = remoteKey.GetValue("RemoteClientContactPort", 5900);
                     return (keyValue is int ? (int)keyValue : 5900);
                 }
             }

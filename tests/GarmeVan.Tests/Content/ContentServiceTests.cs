@@ -35,12 +35,12 @@ namespace GarmeVan.Tests.Content
         }
 
         // ContentService reads the entry assembly's folder (ClientSettings.json): the jobs run in a domain whose entry
-        // assembly is the service exe, started as its users start it (console switch; Mono stops it at RequestAdditionalTime).
+        // assembly is the service exe, entered through its Main with no argument (ServiceBase.Run, which Mono leaves at once).
         private static readonly Lazy<AppDomain> ServiceDomain = new Lazy<AppDomain>(() =>
         {
             var directory = AppDomain.CurrentDomain.BaseDirectory;
             var domain = AppDomain.CreateDomain("ContentService", null, new AppDomainSetup { ApplicationBase = directory });
-            Assert.Equal(1, domain.ExecuteAssembly(Path.Combine(directory, "GarmeVan.ContentService.exe"), new[] { "-1790886950" }));
+            Assert.Equal(0, domain.ExecuteAssembly(Path.Combine(directory, "GarmeVan.ContentService.exe")));
             return domain;
         });
 
@@ -49,9 +49,11 @@ namespace GarmeVan.Tests.Content
         private static T Field<T>(object owner, string name) =>
             (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 
-        // 034-J2/J3/J5/J6: the service as OnStart builds it (Init, broker, pipe server) with the device registered on the
-        // local API: the node process (stand-in script) runs and reports ready over stdio; the runtime's pipe serves
-        // IContentService and IGarmeVanWatcher, and its disconnect ends "GarmeVan running".
+        // 034-J2/J3/J5/J6: the service as Main and OnStart build it (Init, broker, pipe server; OnStart stops at
+        // RequestAdditionalTime under Mono, and StartListener's client to the absent GarmeVan service is left out: its loss
+        // exits the process) with the device registered on the local API at the port 029 writes (RemoteClientContactPort):
+        // the node process (stand-in script) runs and reports ready over stdio; the runtime's pipe serves IContentService
+        // and IGarmeVanWatcher, and its disconnect ends "GarmeVan running".
         [Fact]
         public void StartedServiceRunsNodeAndServesTheRuntime() => InServiceDomain(RunStartedService);
 
@@ -59,8 +61,8 @@ namespace GarmeVan.Tests.Content
         {
             using (var api = new LocalApi((method, path) => (200, Registered)))
             {
-                using (var key = Registry.LocalMachine.CreateSubKey(@"Software\CYTAVIO\GarmeVan\SiteRemote"))
-                    key.SetValue("Port", api.Port);
+                using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\DRALEVIO\GarmeVan"))
+                    key.SetValue("RemoteClientContactPort", api.Port);
                 Directory.CreateDirectory(Path.GetDirectoryName(BootstrapHost.ScriptPath));
                 File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ContentServiceScript", "index.js"), BootstrapHost.ScriptPath, true);
 
