@@ -1,10 +1,13 @@
 using System;
+using System.IO;
+using System.Reflection;
 using System.Threading;
 using JsonRPC;
 using JsonRPC.Exceptions;
 using JsonRPC.ExceptionSerializers;
 using JsonRPC.Windows.NetPipes;
 using JsonRPC.Windows.NetPipes.Authorization;
+using GarmeVan.Tests.Service;
 using Xunit;
 
 namespace GarmeVan.Tests.JsonRPC
@@ -97,7 +100,8 @@ namespace GarmeVan.Tests.JsonRPC
 
         private class Resolver : IProcessInfoResolver
         {
-            public ProcessInfo GetProcessInfo(uint processId) => new ProcessInfo { ProcessId = processId, ExecutablePath = @"C:\GarmeVan\Shell.EXE" };
+            public string Path = @"C:\GarmeVan\Shell.EXE";
+            public ProcessInfo GetProcessInfo(uint processId) => new ProcessInfo { ProcessId = processId, ExecutablePath = Path };
         }
 
         [Fact]
@@ -105,6 +109,32 @@ namespace GarmeVan.Tests.JsonRPC
         {
             Assert.True(new AllowedExecutablesClientConnectionAuthorizator(new[] { @"c:\garmevan\shell.exe" }, new Resolver()).IsAuthorized(7));
             Assert.False(new AllowedExecutablesClientConnectionAuthorizator(new[] { @"c:\garmevan\other.exe" }, new Resolver()).IsAuthorized(7));
+        }
+
+        // The service (004) hands its authorizator the *.load files beside its exe (SetEnvironmentForJsonRPC); a client whose
+        // executable one of them names is let in. The service reads no client pid here (host's edge): the check is made
+        // with the list 004 builds and the client's executable path.
+        [Fact]
+        public void ServiceLoadFilesLetInTheExecutablesTheyName()
+        {
+            using (var service = new ServiceFixture())
+            {
+                var directory = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+                var load = Path.Combine(directory, "GarmeVan.exe.load");
+                File.WriteAllText(load, "");
+                try
+                {
+                    typeof(GarmeVan.Service.Service).GetMethod("SetEnvironmentForJsonRPC", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(service.Service, null);
+                }
+                finally
+                {
+                    File.Delete(load);
+                }
+                var allowed = ((AllowedExecutablesClientConnectionAuthorizator)service.Resolve<IClientConnectionAuthorizator>("ServiceClientAuthorizator")).AllowedPaths;
+                var client = new Resolver { Path = Path.Combine(directory, "GarmeVan.exe") };
+                Assert.True(new AllowedExecutablesClientConnectionAuthorizator(allowed, client).IsAuthorized(7));
+            }
         }
 
         private class Authorizator : IClientConnectionAuthorizator

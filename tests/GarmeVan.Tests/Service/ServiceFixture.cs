@@ -46,7 +46,7 @@ namespace GarmeVan.Tests.Service
 
         public T Proxy<T>() where T : class => Client.GetProxy<T>();
 
-        public T Resolve<T>() => Get<Container>("m_Container").Resolve<T>();
+        public T Resolve<T>(object serviceKey = null) => Get<Container>("m_Container").Resolve<T>(serviceKey);
 
         private void Call(string method) =>
             typeof(GarmeVan.Service.Service).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Service, null);

@@ -40,7 +40,8 @@ namespace JsonRPC.Windows.NetPipes.Authorization
     }
 
     /// <summary>
-    /// Lets in the clients whose executable is one of <see cref="AllowedPaths"/>.
+    /// Lets in the clients whose executable is one of <see cref="AllowedPaths"/>; an entry <c>X.exe.load</c> (the service
+    /// hands the <c>*.load</c> files beside it) names the executable <c>X.exe</c>.
     /// </summary>
     public class AllowedExecutablesClientConnectionAuthorizator : ClientConnectionAuthorizator
     {
@@ -61,7 +62,8 @@ namespace JsonRPC.Windows.NetPipes.Authorization
                 : GetProcessInfoByWMI(clientProcessId);
             var path = processInfo?.ExecutablePath;
 
-            return path != null && AllowedPaths.Any(p => string.Equals(p, path, StringComparison.OrdinalIgnoreCase));
+            return path != null && AllowedPaths.Select(p => p.EndsWith(".load", StringComparison.OrdinalIgnoreCase) ? p.Substring(0, p.Length - 5) : p)
+                .Any(p => string.Equals(p, path, StringComparison.OrdinalIgnoreCase));
         }
     }
 }
