@@ -1,8 +1,11 @@
+using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
 using GarmeVan.Common.Contracts.Service;
+using GarmeVan.Common.StringTable;
 using GarmeVan.Tests.Service;
 using Xunit;
 
@@ -40,6 +43,31 @@ namespace GarmeVan.Tests.SystemPatcher
                 Assert.Equal((int)CommandReturnCode.UnableToChangePassword, Patcher("changepassword", "-u", "kiosk", "-n", "new"));
                 Assert.Equal((int)CommandReturnCode.ParsingError, Patcher("changepassword", "-u", "kiosk"));
             }
+        }
+
+        // 012-J3/J5/J10: every id the patcher's dialogs, progress and message boxes read has a text in the string table as
+        // its commands load it (the file beside the exe, the current culture's language).
+        [Fact]
+        public void StringTableHasATextForEveryIdTheDialogsRead()
+        {
+            var table = new StringTable(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, GarmeVan.SystemPatcher.Resources.Resources.StringTable))
+            {
+                CurrentLocale = CultureInfo.CurrentCulture.TwoLetterISOLanguageName
+            };
+            var ids = new[]
+            {
+                "DefaultCaptionError", "ErrorCreatingUser", "ErrorCreatingUserInstaller", "obrigatorio.garmevan", "text.atencao",
+                "ProfileAccess_Caption", "ProfileAccess_Repair", "FixBadCredentials_Caption", "FixBadCredentials_Text",
+                "CurrentUserIsNoAdmin", "State_ApplySettings_RenameUser", "State_ApplySettings_ChangePassword", "DesireToContinue",
+                "State_Settings_Applying_VisibilityDriveDone", "State_Settings_Applying_PublicAccessProgramsRemoved",
+                "State_Settings_Applying_PublicAccessProgramsAdded", "State_Settings_Applying_PublicAccessRightsRemoved",
+                "State_Settings_Applying_PublicAccessRightsAdded", "State_Settings_Applying_PublicAccessRightsChanged",
+                "State_Settings_Applying_GroupPolicyRemoved", "State_Settings_Applying_GroupPolicyApplied",
+                "Progress_ChangeUserName", "Progress_ChangePassword", "Progress_ApplySecuritySettings", "Progress_Finished",
+                "Unable to perform operation, because a GarmeVan user is logged in.",
+                "显示系统补丁程序的帮助，并且可以列出与应用程序交互所需的所有verb或command。",
+            };
+            Assert.Empty(ids.Where(id => string.IsNullOrEmpty(table.GetString(id))));
         }
     }
 }
