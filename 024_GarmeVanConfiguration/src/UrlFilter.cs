@@ -163,7 +163,7 @@ namespace GarmeVan.Configuration
             {
                 if (Url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) == false)
                 {
-                    Url = "http://" + Url.Substring(7);
+                    Url = "http" + Url.Substring(8);
                 }
 
                 Url = Url.Replace('\\', '/');

@@ -48,6 +48,18 @@ namespace GarmeVan.Tests.Configuration
         }
 
         [Fact]
+        public void J2_HttpExtUrlFilterBecomesAnHttpUrl()
+        {
+            var slashes = new UrlFilter { Url = "http-ext://intranet/*" };
+            var backslashes = new UrlFilter { Url = @"http-ext:\\intranet\docs\*" };
+            slashes.EnsureState(value => value);
+            backslashes.EnsureState(value => value);
+
+            Assert.True(slashes.IsMatching(new Uri("http://intranet/start")));
+            Assert.True(backslashes.IsMatching(new Uri("http://intranet/docs/a.html")));
+        }
+
+        [Fact]
         public void J3_IndirectProgramMatchesByNameOrModule()
         {
             Assert.True(new IndirectlyLaunchedProgramConfig { Name = "note*" }.IsMatching("notepad", @"C:\Windows\notepad.exe"));
