@@ -39,6 +39,7 @@ namespace GarmeVan.Tests.Modules.Browsers
         {
             var helper = CreateHelper();
             Assert.Equal("file:///opt/kiosk/start.html", helper.ConvertPossibleContentSchemaUrl("content:///opt/kiosk/start.html"));
+            Assert.Equal("file:///C:/kiosk/page.html?x=1#top", helper.ConvertPossibleContentSchemaUrl("content://C:/kiosk/page.html?x=1#top"));
             Assert.Equal("https://a.test/", helper.ConvertPossibleContentSchemaUrl("https://a.test/"));
 
             string blocked = helper.GetErrorPageDataUri(new PageErrorData { Url = "https://blocked.test/", BlockReason = "1", ResourceType = ErrorPageUriType.MainFrame }, true);

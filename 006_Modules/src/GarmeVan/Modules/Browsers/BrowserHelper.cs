@@ -103,14 +103,14 @@ public class BrowserHelper : IBrowserHelper
     }
 
     // Expand variables after creating URL because otherwise we might encode variable parts
-    var expandedUrl = "file:///" + uri.AbsolutePath.TrimStart('/') + uri.Fragment;
+    var expandedUrl = "file:///" + uri.AbsolutePath.TrimStart('/');
     expandedUrl = this.environment.Expand(expandedUrl);
     if (!string.IsNullOrEmpty(uri.Query))
     {
       expandedUrl = expandedUrl + "?" + uri.Query.Substring(1);
     }
 
-    return expandedUrl;
+    return expandedUrl + this.environment.Expand(uri.Fragment);
   }
 
   public bool IsInternalGarmeVanScheme(string url)
