@@ -3,11 +3,13 @@ using System;
 internal sealed class ContainsMatcher : CaseAwareMatcher
 {
     private string _value = string.Empty;
+    private readonly bool _atEnd;
 
-    public ContainsMatcher(string value, bool ignoreCase)
+    public ContainsMatcher(string value, bool ignoreCase, bool atEnd = false)
         : base(ignoreCase)
     {
         Value = value;
+        _atEnd = atEnd;
     }
 
     public string Value
@@ -23,7 +25,7 @@ internal sealed class ContainsMatcher : CaseAwareMatcher
         if (startIndex + Value.Length > uri.AbsoluteUri.Length)
             return -1;
 
-        var index = uri.AbsoluteUri.IndexOf(Value, startIndex,
+        var index = uri.AbsoluteUri.IndexOf(Value, _atEnd ? uri.AbsoluteUri.Length - Value.Length : startIndex,
             IgnoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
         if (index != -1)
             return index + Value.Length;

@@ -48,6 +48,15 @@ namespace GarmeVan.Tests.AdBlock
             Assert.Equal(blocked, Blocked(Load(rule), page, request, thirdParty).Length == 1);
         }
 
+        [Theory]
+        [InlineData("ads^", "http://cdn.example/adsx/", false)]
+        [InlineData("|http://popup.example/", "https://popup.example/x", false)]
+        [InlineData("swf|", "http://cdn.example/swf/movie.swf", true)]
+        public void UrlPatternsHonourSeparatorsAndAnchors(string rule, string request, bool blocked)
+        {
+            Assert.Equal(blocked, Blocked(Load(rule), "http://news.example/", request).Length == 1);
+        }
+
         [Fact]
         public void HidingRulesForPageHonourExceptions()
         {

@@ -6,10 +6,14 @@ namespace GarmeVan.Adblock.Common
     public class UrlTextScanner
     {
         private readonly UriMatcher[] _matchers;
+        private readonly bool _atEnd;
 
         public UrlTextScanner(string rule, bool ignoreCase)
         {
             var matchers = new List<UriMatcher>();
+            _atEnd = rule.Length > 0 && rule[rule.Length - 1] == '|';
+            if (_atEnd)
+                rule = rule.Substring(0, rule.Length - 1);
 
             if (rule.StartsWith(StringResources.GetString(-874238289)))
             {
@@ -39,7 +43,7 @@ namespace GarmeVan.Adblock.Common
                 var pipeIndex = rule.IndexOf('|');
                 if (pipeIndex == -1)
                 {
-                    var separatorIndex = FindSeparator(rule, 0);
+                    var separatorIndex = rule.IndexOfAny(new[] { '*', '^' });
                     if (separatorIndex == -1)
                     {
                         prefix = rule;
@@ -80,7 +84,7 @@ namespace GarmeVan.Adblock.Common
             }
 
             if (start < length)
-                matchers.Add(new ContainsMatcher(rule.Substring(start), ignoreCase));
+                matchers.Add(new ContainsMatcher(rule.Substring(start), ignoreCase, _atEnd));
 
             _matchers = matchers.ToArray();
         }
@@ -102,7 +106,7 @@ namespace GarmeVan.Adblock.Common
                 if (position == -1)
                     return false;
             }
-            return true;
+            return !_atEnd || position == uri.AbsoluteUri.Length;
         }
 
         private static int FindSeparator(string text, int startIndex)
