@@ -1,7 +1,8 @@
 /*
  * Loads components (type + arguments) and sets of them, from loader XML or by code, and activates
  * one set at a time: activating creates and initializes the set's components in order, with the
- * loader's service locator, and disposes the active ones that the new set does not hold.
+ * loader's service locator (and activates those that are IActivatable), and deactivates and disposes
+ * the active ones that the new set does not hold.
  *
  * Loader XML (namespace http://schemas.dralevio.com/Pcf/LoaderConfig/2006):
  *   <Loader>
@@ -247,6 +248,7 @@ namespace Dralevio.Common.Components
       }
       var lk_Component = (IComponent)Activator.CreateInstance(lk_Entry.mk_Type);
       lk_Component.Initialize(ServiceLocator, lk_Entry.mk_Arguments);
+      (lk_Component as IActivatable)?.Activate();
       lock (mk_Components)
       {
         lk_Entry.mk_Instance = lk_Component;
@@ -264,6 +266,7 @@ namespace Dralevio.Common.Components
           return;
         lk_Entry = mk_Components[as_ComponentId];
       }
+      (lk_Entry.mk_Instance as IActivatable)?.Deactivate();
       lk_Entry.mk_Instance?.Dispose();
       lk_Entry.mk_Instance = null;
     }

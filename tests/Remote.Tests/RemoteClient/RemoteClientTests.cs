@@ -5,6 +5,9 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Resources;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Xml;
@@ -14,6 +17,7 @@ using Dralevio.Common.Components;
 using Dralevio.Framework.Diagnostic;
 using Dralevio.Longinus.Client;
 using Dralevio.Longinus.Client.Screenshot;
+using Dralevio.Longinus.Client.Watchdog;
 using Dralevio.Longinus.Common;
 using Dralevio.Longinus.Common.JobSystem;
 using GarmeVan.Remote.Client;
@@ -62,19 +66,22 @@ namespace Remote.Tests.RemoteClient
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Host = Program.CreateHostBuilder(new[] { "--loglevel", "Warning", "--environment", "Development" }).ConfigureServices(services =>
-            {
-                foreach (var d in services.Where(d => d.ServiceType == typeof(IHostedService) && d.ImplementationFactory != null
-                                                      || d.ImplementationInstance is ConfigureNamedOptions<KestrelServerOptions> c && c.Action?.Method.DeclaringType?.DeclaringType == typeof(Program)).ToList())
-                {
-                    services.Remove(d);
-                }
-                services.AddSingleton<IServiceLocator>(Machine);
-                services.Configure<KestrelServerOptions>(o => o.Listen(IPAddress.Loopback, port));
-            }).Build();
+            Host = CreateHostBuilder(new[] { "--loglevel", "Warning", "--environment", "Development" }, port, false)
+                .ConfigureServices(services => services.AddSingleton<IServiceLocator>(Machine)).Build();
             Host.Start();
             Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/SrcService/") };
         }
+
+        /// <summary>Program.CreateHostBuilder with the program's Kestrel options (HKLM) replaced by a loopback port; without its MachineService unless kept.</summary>
+        public static IHostBuilder CreateHostBuilder(string[] args, int port, bool keepMachineService) => Program.CreateHostBuilder(args).ConfigureServices(services =>
+        {
+            foreach (var d in services.Where(d => !keepMachineService && d.ServiceType == typeof(IHostedService) && d.ImplementationFactory != null
+                                                  || d.ImplementationInstance is ConfigureNamedOptions<KestrelServerOptions> c && c.Action?.Method.DeclaringType?.DeclaringType == typeof(Program)).ToList())
+            {
+                services.Remove(d);
+            }
+            services.Configure<KestrelServerOptions>(o => o.Listen(IPAddress.Loopback, port));
+        });
 
         public HttpResponseMessage Send(HttpMethod method, string path, string json = null)
         {
@@ -207,6 +214,69 @@ namespace Remote.Tests.RemoteClient
         public void ApiDescription_IsServedUnderThePathBase()
         {
             Assert.NotNull(host.Json(host.Send(HttpMethod.Get, "swagger/v1/swagger.json"))["paths"]!["/Jobs/{methodPrefix}"]);
+        }
+    }
+
+    /// <summary>
+    /// The remote client's service as Program.CreateHostBuilder builds it: its own MachineService, whose machine loads the
+    /// components of the program's Loader.config resource (Kestrel's options replaced as above). The product's data directory
+    /// ($(AppCommonDataDirectory), under /usr/share here) is a temporary one, set through the loader configuration file the
+    /// program reads beside its assembly: the resource's text with that one name replaced. The start stops once the components
+    /// are loaded, where MachineService gives the machine's directories Windows access rules (SecurityIdentifier: host's edge).
+    /// </summary>
+    public sealed class RemoteClientService : IDisposable
+    {
+        public static readonly string LoaderConfigFile = typeof(Program).Assembly.Location + ".loader.config";
+        public readonly string Directory = Path.Combine(Path.GetTempPath(), "RemoteClientService." + Guid.NewGuid().ToString("N"));
+        public readonly IHost Host;
+        public readonly IServiceLocator Locator;
+
+        public static void WriteLoaderConfig(string dataDirectory) => File.WriteAllText(LoaderConfigFile,
+            new ResourceManager("GarmeVan.Remote.Client.Properties.Resources", typeof(Program).Assembly).GetString("Loader.Config")!.Replace("$(AppCommonDataDirectory)", dataDirectory));
+
+        /// <param name="mainConfig">the product's main configuration file (Loader.config: "$(ProductConfigDirectory)\RemoteClient.config")</param>
+        public RemoteClientService(string mainConfig = "<Configuration />")
+        {
+            // One watchdog a process (Watchdog.Create): made first with the watchdog tests' Linux host, which those tests need in it.
+            RuntimeHelpers.RunClassConstructor(typeof(DralevioLonginusClientWatchdog.WatchdogTests).TypeHandle);
+            string data = Path.Combine(Directory, "data");
+            System.IO.Directory.CreateDirectory(data);
+            File.WriteAllText(data + "\\RemoteClient.config", mainConfig);
+            WriteLoaderConfig(data);
+            try
+            {
+                Host = RemoteClientHost.CreateHostBuilder(new[] { "--loglevel", "Warning" }, 0, true).Build();
+                Locator = Host.Services.GetRequiredService<IServiceLocator>();
+                Assert.Throws<PlatformNotSupportedException>(() => Host.Start());
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        public void Dispose()
+        {
+            Host?.StopAsync().Wait();
+            Host?.Dispose();
+            File.Delete(LoaderConfigFile);
+            System.IO.Directory.Delete(Directory, true);
+        }
+    }
+
+    public class RemoteClientServiceTests
+    {
+        [Fact] // 020 k_ComponentLoader, 029 Machine: the watchdog runs from the machine's start to its stop
+        public void Watchdog_IsActivatedWithTheMachine_AndDeactivatedWithIt()
+        {
+            Watchdog watchdog;
+            using (var service = new RemoteClientService())
+            {
+                watchdog = (Watchdog)service.Locator.FindThrow<IWatchdog>();
+                Assert.True(watchdog.IsRunning());
+            }
+            Assert.False(watchdog.IsRunning());
         }
     }
 

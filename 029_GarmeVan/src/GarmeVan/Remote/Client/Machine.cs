@@ -88,6 +88,7 @@ namespace GarmeVan.Remote.Client
             {
                 try
                 {
+                    (component as IActivatable)?.Deactivate();
                     component.Dispose();
                 }
                 catch (Exception ex)
