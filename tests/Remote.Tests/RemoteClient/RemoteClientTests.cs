@@ -278,6 +278,23 @@ namespace Remote.Tests.RemoteClient
             }
             Assert.False(watchdog.IsRunning());
         }
+
+        [Fact] // 022 ProductSettings, 029 k_ServiceInstaller: /command addSettings takes the product's environment from the loader configuration
+        public void Installer_ReadsTheProductEnvironmentOfTheLoaderConfiguration()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "RemoteClientInstaller." + Guid.NewGuid().ToString("N"));
+            RemoteClientService.WriteLoaderConfig(data);
+            try
+            {
+                // addSettings comes to this step after the firewall exceptions (firewall COM objects: host's edge)
+                var environment = (IProductEnvironmentDescription)typeof(k_ServiceInstaller).GetMethod("LoadEnvironment", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, null)!;
+                Assert.Equal(data, environment.ProductConfigDirectory);
+            }
+            finally
+            {
+                File.Delete(RemoteClientService.LoaderConfigFile);
+            }
+        }
     }
 
     public class RemoteClientProgramTests

@@ -6,7 +6,7 @@ namespace GarmeVan.Remote.Client;
 /// <summary>
 /// The Arguments of the ProductComponent in the loader configuration: where the product lives and what it is.
 /// </summary>
-[XmlRoot("Arguments")]
+[XmlRoot("Arguments", Namespace = "http://schemas.dralevio.com/Pcf/LoaderConfig/2006")]
 public class ProductSettings
 {
   public EnvironmentSettings Environment { get; set; }
