@@ -295,6 +295,19 @@ namespace Remote.Tests.RemoteClient
                 File.Delete(RemoteClientService.LoaderConfigFile);
             }
         }
+
+        [Fact] // 029 Loader.config (044 beside it): certificates accepted, the event log bridged, rules and monitored applications configured
+        public void LoaderConfig_StartsEveryComponentWithItsConfiguration()
+        {
+            using var service = new RemoteClientService("<Configuration><Watchdog><Rules><Rule Name='monitor' IntervalInMs='60000'><TestActions><Action ActionId='ProcessRunningTest'/></TestActions></Rule></Rules></Watchdog>"
+                                                        + "<MonitoredApps><Applications><Application DisplayName='Kiosk'/></Applications></MonitoredApps></Configuration>");
+#pragma warning disable SYSLIB0014
+            Assert.NotNull(ServicePointManager.ServerCertificateValidationCallback);
+#pragma warning restore SYSLIB0014
+            Assert.NotNull(service.Locator.FindService(Type.GetType("Dralevio.Longinus.Client.IOperationSystemEventLogListener, GarmeVan.Remote.Client.Windows", true)));
+            Assert.Contains(service.Locator.FindThrow<IWatchdog>().Rules, r => r.Name == "monitor");
+            Assert.Contains(service.Locator.FindThrow<IAppTracker>().GetAllInfos(), a => a.UniqueName == "Kiosk");
+        }
     }
 
     public class RemoteClientProgramTests
