@@ -308,6 +308,14 @@ namespace Remote.Tests.RemoteClient
             Assert.Contains(service.Locator.FindThrow<IWatchdog>().Rules, r => r.Name == "monitor");
             Assert.Contains(service.Locator.FindThrow<IAppTracker>().GetAllInfos(), a => a.UniqueName == "Kiosk");
         }
+
+        [Fact] // 029 Machine: the kiosk job pool's keys lie under Local.RemoteClient.IncomingJobs.
+        public void KioskJobPool_KeepsItsJobsUnderItsBlackboardPath()
+        {
+            using var service = new RemoteClientService();
+            service.Locator.FindThrow<IJobPool>().AddJobInfo(new k_JobInfo { Job = new k_Job { Id = "j1", Method = "KIOSK_Restart" } }, TimeSpan.FromMinutes(5));
+            Assert.Contains("Local.RemoteClient.IncomingJobs.JobInfo.j1", service.Locator.FindThrow<IBlackboardManager>().Get(null).FindAll("Local.*").Select(p => p.Key));
+        }
     }
 
     public class RemoteClientProgramTests

@@ -51,7 +51,7 @@ namespace GarmeVan.Remote.Client
             var blackboardManager = new k_BlackboardManager();
             Register<IBlackboardManager>(blackboardManager);
             Register<IMultiBlackboardManager>(blackboardManager);
-            Register<IJobPool>(new k_BlackboardJobPool(blackboardManager, k_ClassPath<Local.RemoteClient.IncomingJobs>.FN));
+            Register<IJobPool>(new k_BlackboardJobPool(blackboardManager, k_ClassPath<Local.RemoteClient.IncomingJobs>.FP));
             Register<IAppTracker>(new k_AppTracker());
             Register<IStatisticsManager>(new k_StatisticsManager());
             var logManager = new k_LogManager("RemoteClient");
