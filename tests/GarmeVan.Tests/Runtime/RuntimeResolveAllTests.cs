@@ -79,7 +79,8 @@ namespace GarmeVan.Tests.Runtime
             return thread.Join(timeout) ? (true, result, error) : (false, null, null);
         }
 
+        // WPF, user32; Mono reports a static field of a WPF type whose load failed once before as a missing field.
         private static bool IsHostEdge(Exception e) =>
-            e is TypeLoadException || e is EntryPointNotFoundException || e.ToString().Contains("'Presentation"); // WPF, user32
+            e is TypeLoadException || e is EntryPointNotFoundException || e is MissingFieldException || e.ToString().Contains("'Presentation");
     }
 }
