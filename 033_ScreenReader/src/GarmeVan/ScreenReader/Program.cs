@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using JsonRPC.Windows.NetPipes;
 using GarmeVan.Common.Module;
+using GarmeVan.Watchdog;
 
 namespace GarmeVan.ScreenReader;
 
@@ -19,7 +20,9 @@ internal static class Program
         using var screenReader = new ScreenReader(context.SynchronizationContext, "./Assets/ScreenReader");
         using var server = NetPipeServer.MessageServer(MessageServerNames.ScreenReader);
         server.Handler.RegisterInstance(screenReader);
+        Ponger.Current.AddMessageServerAsPingable(server);
         server.Start();
+        Ponger.Current.Start(MessageServerNames.ScreenReader);
 
         Application.Run();
     }
