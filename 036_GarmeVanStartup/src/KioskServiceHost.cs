@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using DryIoc;
 using JsonRPC;
+using JsonRPC.Exceptions;
 using JsonRPC.Windows.NetPipes;
 using GarmeVan.Common;
 using GarmeVan.Common.Contracts;
@@ -64,8 +65,19 @@ internal sealed class KioskServiceHost : IDisposable
         _container.RegisterInstance<ICryptography>(new GarmeVan.Modules.Cryptography.Cryptography());
         _container.RegisterInstance<IBlackboardService>(new BlackboardService(portResolver));
         _container.RegisterInstance<IClientRegistrationService>(new ClientRegistrationService(portResolver));
-        _container.RegisterDelegate<IStorage>(r => new GarmeVan.Modules.Storage.Storage(environment,
-            NetPipeClient.MessageClient(MessageServerNames.Runtime, "GarmeVan.Startup").GetProxy<IRuntime>()), Reuse.Singleton);
+        // The storage subscribes to the runtime's events; without a running runtime SiteRemote goes without a storage.
+        _container.RegisterDelegate<IStorage>(r =>
+        {
+            try
+            {
+                return new GarmeVan.Modules.Storage.Storage(environment,
+                    NetPipeClient.MessageClient(MessageServerNames.Runtime, "GarmeVan.Startup").GetProxy<IRuntime>());
+            }
+            catch (NotConnectedRPCException)
+            {
+                return null;
+            }
+        }, Reuse.Singleton);
         _container.Register<ISiteRemote, GarmeVan.Modules.SiteRemote.SiteRemote>(Reuse.Singleton);
         _container.Register<KeyboardActivityMonitor, KeyboardActivityMonitor>(Reuse.Singleton);
         _container.RegisterInstance(_messageClient.GetProxy<IGarmeVanServiceUsers>());

@@ -1,12 +1,17 @@
+using System;
 using System.Collections;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using GarmeVan.Common;
 using GarmeVan.Common.Contracts.Service;
 using GarmeVan.Common.RawInput;
+using GarmeVan.Modules.Contracts.SiteRemote;
 using GarmeVan.Executer;
 using GarmeVan.Startup.Sensors;
 using GarmeVan.Startup.Ui.ViewModels.Dialogs;
+using DryIoc;
 using Xunit;
 
 namespace GarmeVan.Tests.Startup
@@ -52,6 +57,22 @@ namespace GarmeVan.Tests.Startup
             Assert.Equal(42u, input.DeviceId);
             Assert.Equal('A', input.Character);
             Assert.Equal(DeviceInputInfoEvent.KeyUp, input.Event);
+        }
+
+        [Fact]
+        public void J2_SiteRemoteResolvesFromTheSetupToolsContainerWithoutARunningRuntime()
+        {
+            // The install folder's system texts, which the localization loads (not in the tree).
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "Config", "Script", "Strings"));
+            File.WriteAllText(Path.Combine(folder, "Config", "Script", "Strings", "de_systemTexts.xml"), "<StringTable DefaultLocale=\"en\"><Locale Name=\"en\" /></StringTable>");
+            System.Environment.SetEnvironmentVariable("GarmeVanFolder", folder);
+            // As App.OnStartup builds it; ApplicationViewModel (on WPF's SizeToContent) cannot load under Mono: the host's edge.
+            var hostType = typeof(KeyboardActivityMonitor).Assembly.GetType("KioskServiceHost");
+            using var host = (IDisposable)Activator.CreateInstance(hostType, true);
+            var container = (IContainer)hostType.GetField("_container", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host);
+
+            Assert.IsType<GarmeVan.Modules.SiteRemote.SiteRemote>(container.Resolve<ISiteRemote>());
         }
     }
 }
