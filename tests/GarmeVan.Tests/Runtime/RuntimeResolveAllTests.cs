@@ -79,7 +79,9 @@ namespace GarmeVan.Tests.Runtime
             return thread.Join(timeout) ? (true, result, error) : (false, null, null);
         }
 
+        // WPF, user32; a WPF-derived class whose load failed before (018's first proxy scans every loaded assembly's types)
+        // has its fields reported missing.
         private static bool IsHostEdge(Exception e) =>
-            e is TypeLoadException || e is EntryPointNotFoundException || e.ToString().Contains("'Presentation"); // WPF, user32
+            e is TypeLoadException || e is EntryPointNotFoundException || e is MissingFieldException || e.ToString().Contains("'Presentation");
     }
 }
