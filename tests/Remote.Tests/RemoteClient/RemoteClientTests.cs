@@ -260,8 +260,9 @@ namespace Remote.Tests.RemoteClient
         public static void WriteLoaderConfig(string dataDirectory) => File.WriteAllText(LoaderConfigFile,
             new ResourceManager("GarmeVan.Remote.Client.Properties.Resources", typeof(Program).Assembly).GetString("Loader.Config")!.Replace("$(AppCommonDataDirectory)", dataDirectory));
 
-        /// <param name="mainConfig">the product's main configuration file (Loader.config: "$(ProductConfigDirectory)\RemoteClient.config")</param>
-        public RemoteClientService(string mainConfig = "<Configuration />")
+        /// <param name="mainConfig">the product's main configuration file (Loader.config: "$(ProductConfigDirectory)\RemoteClient.config"),
+        /// which must hold the event-log component's element: 044's component requires it</param>
+        public RemoteClientService(string mainConfig = "<Configuration><WindowsEventLogger /></Configuration>")
         {
             // One watchdog a process (Watchdog.Create): made first with the watchdog tests' Linux host, which those tests need in it.
             RuntimeHelpers.RunClassConstructor(typeof(DralevioLonginusClientWatchdog.WatchdogTests).TypeHandle);
@@ -326,7 +327,7 @@ namespace Remote.Tests.RemoteClient
         public void LoaderConfig_StartsEveryComponentWithItsConfiguration()
         {
             using var service = new RemoteClientService("<Configuration><Watchdog><Rules><Rule Name='monitor' IntervalInMs='60000'><TestActions><Action ActionId='ProcessRunningTest'/></TestActions></Rule></Rules></Watchdog>"
-                                                        + "<MonitoredApps><Applications><Application DisplayName='Kiosk'/></Applications></MonitoredApps></Configuration>");
+                                                        + "<MonitoredApps><Applications><Application DisplayName='Kiosk'/></Applications></MonitoredApps><WindowsEventLogger /></Configuration>");
 #pragma warning disable SYSLIB0014
             Assert.NotNull(ServicePointManager.ServerCertificateValidationCallback);
 #pragma warning restore SYSLIB0014
