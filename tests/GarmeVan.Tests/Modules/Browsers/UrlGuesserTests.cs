@@ -19,7 +19,7 @@ namespace GarmeVan.Tests.Modules.Browsers
             {
                 TcpClient client;
                 try { client = await listener.AcceptTcpClientAsync(); }
-                catch (ObjectDisposedException) { return; }
+                catch (InvalidOperationException) { return; } // stopped, also before this accept began ("Not listening")
                 catch (SocketException) { return; }
                 using (client)
                 using (var stream = client.GetStream())
