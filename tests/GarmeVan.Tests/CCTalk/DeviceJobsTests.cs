@@ -234,11 +234,12 @@ namespace GarmeVan.Tests.CCTalk
             }
         }
 
-        // 015-J9: an NV11 note float dispenses from its float and empties the rest to the cashbox.
+        // 015-J9: an NV11 note float dispenses from its float and empties the rest to the cashbox. Its notes move slower
+        // than one event-poll cycle (200 ms plus 50 ms per command): Dispensed/Emptied follow only a seen Dispensing/Emptying.
         [Fact]
         public void NoteFloatDispensesAndEmpties()
         {
-            var nv11 = new Peripheral(5, "Bill Validator") { Manufacturer = "ITL", ProductCode = "NV11", FloatNotes = 4 };
+            var nv11 = new Peripheral(5, "Bill Validator") { Manufacturer = "ITL", ProductCode = "NV11", FloatNotes = 4, PayoutIntervalMs = 400 };
             using (new Bus(29, nv11))
             using (var detector = new DeviceDetector())
             {
