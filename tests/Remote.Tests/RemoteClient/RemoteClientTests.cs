@@ -260,15 +260,17 @@ namespace Remote.Tests.RemoteClient
         public static void WriteLoaderConfig(string dataDirectory) => File.WriteAllText(LoaderConfigFile,
             new ResourceManager("GarmeVan.Remote.Client.Properties.Resources", typeof(Program).Assembly).GetString("Loader.Config")!.Replace("$(AppCommonDataDirectory)", dataDirectory));
 
-        /// <param name="mainConfig">the product's main configuration file (Loader.config: "$(ProductConfigDirectory)\RemoteClient.config"),
-        /// which must hold the event-log component's element: 044's component requires it</param>
-        public RemoteClientService(string mainConfig = "<Configuration><WindowsEventLogger /></Configuration>")
+        /// <param name="mainConfig">the product's main configuration file (Loader.config: "$(ProductConfigDirectory)\RemoteClient.config"); null: none</param>
+        public RemoteClientService(string mainConfig = "<Configuration />")
         {
             // One watchdog a process (Watchdog.Create): made first with the watchdog tests' Linux host, which those tests need in it.
             RuntimeHelpers.RunClassConstructor(typeof(DralevioLonginusClientWatchdog.WatchdogTests).TypeHandle);
             string data = Path.Combine(Directory, "data");
             System.IO.Directory.CreateDirectory(data);
-            File.WriteAllText(data + "\\RemoteClient.config", mainConfig);
+            if (mainConfig != null)
+            {
+                File.WriteAllText(data + "\\RemoteClient.config", mainConfig);
+            }
             WriteLoaderConfig(data);
             try
             {
@@ -327,13 +329,21 @@ namespace Remote.Tests.RemoteClient
         public void LoaderConfig_StartsEveryComponentWithItsConfiguration()
         {
             using var service = new RemoteClientService("<Configuration><Watchdog><Rules><Rule Name='monitor' IntervalInMs='60000'><TestActions><Action ActionId='ProcessRunningTest'/></TestActions></Rule></Rules></Watchdog>"
-                                                        + "<MonitoredApps><Applications><Application DisplayName='Kiosk'/></Applications></MonitoredApps><WindowsEventLogger /></Configuration>");
+                                                        + "<MonitoredApps><Applications><Application DisplayName='Kiosk'/></Applications></MonitoredApps></Configuration>");
 #pragma warning disable SYSLIB0014
             Assert.NotNull(ServicePointManager.ServerCertificateValidationCallback);
 #pragma warning restore SYSLIB0014
             Assert.NotNull(service.Locator.FindService(Type.GetType("Dralevio.Longinus.Client.IOperationSystemEventLogListener, GarmeVan.Remote.Client.Windows", true)));
             Assert.Contains(service.Locator.FindThrow<IWatchdog>().Rules, r => r.Name == "monitor");
             Assert.Contains(service.Locator.FindThrow<IAppTracker>().GetAllInfos(), a => a.UniqueName == "Kiosk");
+        }
+
+        [Fact] // 029 Loader.config with the defaults shipped beside the program: no main configuration in the data directory, every component loaded and activated
+        public void LoaderConfig_StartsEveryComponent_WithoutAMainConfiguration()
+        {
+            using var service = new RemoteClientService(null);
+            Assert.NotNull(service.Locator.FindService(Type.GetType("Dralevio.Longinus.Client.IOperationSystemEventLogListener, GarmeVan.Remote.Client.Windows", true)));
+            Assert.True(((Watchdog)service.Locator.FindThrow<IWatchdog>()).IsRunning());
         }
 
         [Fact] // 029 Machine: the kiosk job pool's keys lie under Local.RemoteClient.IncomingJobs.
