@@ -50,6 +50,9 @@ namespace GarmeVan.Tests.AdBlock
 
         [Theory]
         [InlineData("ads^", "http://cdn.example/adsx/", false)]
+        [InlineData("ads^", "http://adserver.test/ads/", true)]
+        [InlineData("ads^", "http://x.test/adsx/ads/", true)]
+        [InlineData("ads^", "http://x.test/adsx/1", false)]
         [InlineData("|http://popup.example/", "https://popup.example/x", false)]
         [InlineData("swf|", "http://cdn.example/swf/movie.swf", true)]
         public void UrlPatternsHonourSeparatorsAndAnchors(string rule, string request, bool blocked)

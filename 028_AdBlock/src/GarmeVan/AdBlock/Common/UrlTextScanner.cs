@@ -99,14 +99,24 @@ namespace GarmeVan.Adblock.Common
 
         public bool IsMatch(Uri uri)
         {
-            var position = 0;
-            foreach (var matcher in _matchers)
+            // A rule that starts with text (no | or || anchor) is tried again from the text's next place where its chain fails.
+            var first = _matchers.Length > 0 ? _matchers[0] as ContainsMatcher : null;
+            for (var start = 0; start != -1; )
             {
-                position = matcher.IsMatch(uri, position);
-                if (position == -1)
-                    return false;
+                var position = start;
+                start = -1;
+                foreach (var matcher in _matchers)
+                {
+                    position = matcher.IsMatch(uri, position);
+                    if (position == -1)
+                        break;
+                    if (start == -1 && first != null)
+                        start = position - first.Value.Length + 1;
+                }
+                if (position != -1 && (!_atEnd || position == uri.AbsoluteUri.Length))
+                    return true;
             }
-            return !_atEnd || position == uri.AbsoluteUri.Length;
+            return false;
         }
 
         private static int FindSeparator(string text, int startIndex)
