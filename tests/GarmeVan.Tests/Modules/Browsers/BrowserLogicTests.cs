@@ -41,6 +41,7 @@ namespace GarmeVan.Tests.Modules.Browsers
             Assert.Equal("file:///opt/kiosk/start.html", helper.ConvertPossibleContentSchemaUrl("content:///opt/kiosk/start.html"));
             Assert.Equal("file:///C:/kiosk/page.html?x=1#top", helper.ConvertPossibleContentSchemaUrl("content://C:/kiosk/page.html?x=1#top"));
             Assert.Equal("https://a.test/", helper.ConvertPossibleContentSchemaUrl("https://a.test/"));
+            Assert.Equal("file:///C:/" + System.Environment.MachineName + "/page.html", helper.ConvertPossibleContentSchemaUrl("content://C:/@{ComputerName}/page.html"));
 
             string blocked = helper.GetErrorPageDataUri(new PageErrorData { Url = "https://blocked.test/", BlockReason = "1", ResourceType = ErrorPageUriType.MainFrame }, true);
             Assert.StartsWith(BrowserHelper.InternalGarmeVanEdgeErrors, blocked);

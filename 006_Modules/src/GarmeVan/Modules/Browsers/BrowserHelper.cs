@@ -103,7 +103,7 @@ public class BrowserHelper : IBrowserHelper
     }
 
     // Expand variables after creating URL because otherwise we might encode variable parts
-    var expandedUrl = "file:///" + uri.AbsolutePath.TrimStart('/');
+    var expandedUrl = "file:///" + Uri.UnescapeDataString(uri.AbsolutePath).TrimStart('/');
     expandedUrl = this.environment.Expand(expandedUrl);
     if (!string.IsNullOrEmpty(uri.Query))
     {
