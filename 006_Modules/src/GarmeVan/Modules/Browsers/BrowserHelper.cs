@@ -102,8 +102,9 @@ public class BrowserHelper : IBrowserHelper
       return url;
     }
 
-    // Expand variables after creating URL because otherwise we might encode variable parts
-    var expandedUrl = "file:///" + Uri.UnescapeDataString(uri.AbsolutePath).TrimStart('/');
+    // Expand variables after creating URL because otherwise we might encode variable parts; the URL has escaped their markers
+    var path = System.Text.RegularExpressions.Regex.Replace(uri.AbsolutePath, "@%7B.*?%7D|%25[^/]*?%25", m => Uri.UnescapeDataString(m.Value));
+    var expandedUrl = "file:///" + path.TrimStart('/');
     expandedUrl = this.environment.Expand(expandedUrl);
     if (!string.IsNullOrEmpty(uri.Query))
     {
