@@ -252,7 +252,7 @@ namespace GarmeVan.Runtime
             container.Register<IStatesService, StatesService>(Reuse.Singleton);
             container.Register<IBlackboardService, BlackboardService>(Reuse.Singleton);
             container.Register<IClientRegistrationService, ClientRegistrationService>(Reuse.Singleton);
-            container.Register<IPathResolver, GarmeVan.Modules.PathResolver.PathResolver>(Reuse.Singleton);
+            Module<IPathResolver, GarmeVan.Modules.PathResolver.PathResolver>();
             container.Register<GarmeVan.Modules.Hook.NativeInterProcessHook, GarmeVan.Modules.Hook.NativeInterProcessHook>(Reuse.Singleton, made: Parameters.Of.Type<bool>(RequestResolver));
             container.Register<GarmeVan.Modules.Browsers.Edge.EdgeProfileKeepAlive, GarmeVan.Modules.Browsers.Edge.EdgeProfileKeepAlive>(Reuse.Singleton);
             container.Register<GarmeVan.Modules.Browsers.Edge.WebView2Globals, GarmeVan.Modules.Browsers.Edge.WebView2Globals>(Reuse.Singleton);
