@@ -10,7 +10,7 @@ namespace JsonRPC
     /// <summary>
     /// Marks an RPC instance that dies with the client connection that created it.
     /// </summary>
-    public interface IRPCLifeTimeBoundToOwningClientConnection
+    public interface IRPCLifeTimeBoundToOwningClientConnection : IRPCInstance
     {
     }
 

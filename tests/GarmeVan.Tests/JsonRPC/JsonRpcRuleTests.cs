@@ -5,8 +5,10 @@ using System.Threading;
 using JsonRPC;
 using JsonRPC.Exceptions;
 using JsonRPC.ExceptionSerializers;
+using JsonRPC.Reflection;
 using JsonRPC.Windows.NetPipes;
 using JsonRPC.Windows.NetPipes.Authorization;
+using GarmeVan.Modules.Contracts.Audio;
 using GarmeVan.Tests.Service;
 using Xunit;
 
@@ -43,6 +45,16 @@ namespace GarmeVan.Tests.JsonRPC
                 Assert.Equal("greeter", greeter.Name());
                 Assert.Equal("hi", greeter.Greeting);
             }
+        }
+
+        // Issue 35: an instance bound to its owning client connection is an RPC element, so each sound IAudio.CreateSound
+        // returns is published under its own id (006's Sound loads no PresentationCore under Mono: the type info is checked).
+        [Fact]
+        public void EachSoundIsPublishedUnderItsOwnInstanceId()
+        {
+            var sound = RPCTypeInfoDatabase.Get(typeof(ISound));
+            object first = new object(), second = new object();
+            Assert.NotEqual(sound.GetInstanceId(first), sound.GetInstanceId(second));
         }
 
         [Fact]
