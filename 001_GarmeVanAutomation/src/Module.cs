@@ -64,6 +64,7 @@ namespace GarmeVan.Automation
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                Environment.ExitCode = 1;
             }
         }
     }
