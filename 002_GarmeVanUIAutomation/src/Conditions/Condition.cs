@@ -254,7 +254,7 @@ namespace GarmeVan.UIAutomation.Conditions {
                 }
                 
                 if (allKnown)
-                    return false;
+                    return SubConditions.Length == 0;
             }
             
             return null;
