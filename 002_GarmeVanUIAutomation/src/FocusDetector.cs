@@ -110,7 +110,7 @@ public class FocusDetector : IDisposable
         }
 
         var focusChanged = FocusChanged;
-        focusChanged?.Invoke(currentFocusedElement, force);
+        if (focusChanged != null) eventSynchronizationContext.Post(_ => focusChanged(currentFocusedElement, force), null);
     }
 
     public void Stop()
