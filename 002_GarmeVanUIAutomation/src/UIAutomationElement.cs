@@ -944,7 +944,7 @@ namespace GarmeVan.UIAutomation
 
             catch (Exception)
             {
-                return true;
+                return false;
             }
 
             return false;
