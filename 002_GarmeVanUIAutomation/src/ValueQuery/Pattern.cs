@@ -43,7 +43,7 @@ namespace GarmeVan.UIAutomation.ValueQuery
 
         public PatternView<object> Of(UIAutomationElement element)
         {
-            return Of<object>(element);
+            return new PatternView<object>((ValueQueryable)this as Pattern<object> ?? new Pattern<object>(PatternId), element);
         }
 
         public static readonly Pattern<IUIAutomationInvokePattern> Invoke = new Pattern<IUIAutomationInvokePattern>(PatternIds.Invoke);
