@@ -59,7 +59,11 @@ namespace GarmeVan.UIAutomation.ValueQuery
 
             if (rawValue is Array array)
             {
-                return (T)(object)array.OfType<object>().Select(o => ConvertSingleValue(o, element)).ToArray();
+                Array converted = Array.CreateInstance(typeof(T).GetElementType(), array.Length);
+                int index = 0;
+                foreach (object item in array)
+                    converted.SetValue(ConvertSingleValue(item, element), index++);
+                return (T)(object)converted;
             }
 
             return (T)rawValue;
