@@ -18,16 +18,16 @@ namespace GarmeVan.UIAutomation
             if (windowHandle == default)
                 return null;
 
-            // Get thread local from the window (unmanaged)
+            // Get the input locale of the window's thread (unmanaged)
             // https://msdn.microsoft.com/en-us/library/windows/desktop/dd318121.aspx
 
             return AttachedThreadInputAction(windowHandle, () =>
             {
-                var threadLocal = Kernel32.GetThreadLocale();
+                var threadLocal = User32.GetKeyboardLayout(User32.GetWindowThreadProcessId(windowHandle, out _));
 
                 try
                 {
-                    return CultureInfo.GetCultureInfo((int)threadLocal.Value);
+                    return CultureInfo.GetCultureInfo((int)((long)threadLocal & 0xFFFF));
                 }
                 catch
                 {
