@@ -174,7 +174,7 @@ namespace GarmeVan.Service.Modules
 
         private static ManagementObject FindEnabledAdapter(ManagementClass nwAdapterConfigClass, string networkId)
         {
-            var managementObject = nwAdapterConfigClass.GetInstances().OfType<ManagementObject>().FirstOrDefault(t => IsEnabledAdapterNamed(t, networkId));
+            var managementObject = FindFirstAdapter(nwAdapterConfigClass, t => IsEnabledAdapterNamed(t, networkId));
             if (managementObject == null)
             {
                 throw new Exception(NameLookup.ik(-1735652829) + networkId + NameLookup.ik(-1735652857));
@@ -185,13 +185,42 @@ namespace GarmeVan.Service.Modules
 
         private static ManagementObject FindAdapterBySettingId(ManagementClass nwAdapterConfigClass, string networkId)
         {
-            var managementObject = nwAdapterConfigClass.GetInstances().OfType<ManagementObject>().FirstOrDefault(t => HasSettingId(t, networkId));
+            var managementObject = FindFirstAdapter(nwAdapterConfigClass, t => HasSettingId(t, networkId));
             if (managementObject == null)
             {
                 throw new Exception(NameLookup.ik(-1735652829) + networkId + NameLookup.ik(-1735652857));
             }
 
             return managementObject;
+        }
+
+        private static ManagementObject FindFirstAdapter(ManagementClass nwAdapterConfigClass, Func<ManagementObject, bool> predicate)
+        {
+            using (var instances = nwAdapterConfigClass.GetInstances())
+            {
+                foreach (var item in instances.OfType<ManagementObject>())
+                {
+                    bool matches;
+                    try
+                    {
+                        matches = predicate(item);
+                    }
+                    catch
+                    {
+                        item.Dispose();
+                        throw;
+                    }
+
+                    if (matches)
+                    {
+                        return item;
+                    }
+
+                    item.Dispose();
+                }
+            }
+
+            return null;
         }
 
         internal static bool IsEnabledAdapterNamed(ManagementObject managementObject, string networkId)
