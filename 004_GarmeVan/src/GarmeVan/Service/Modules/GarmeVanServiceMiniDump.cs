@@ -36,6 +36,6 @@ public sealed class GarmeVanServiceMiniDump : IGarmeVanServiceMiniDump
         if( !File.Exists( "programs\\ProcDump.exe" ) )
             return;
         var arguments = $"-ma -e 1 -w {processId} \"{dumpFilePath?.Replace( "\"", string.Empty )}\"";
-        Process.Start( "programs\\ProcDump.exe", arguments );
+        Process.Start( "programs\\ProcDump.exe", arguments )?.Dispose();
     }
 }
