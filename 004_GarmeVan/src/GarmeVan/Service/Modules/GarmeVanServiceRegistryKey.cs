@@ -40,10 +40,11 @@ namespace GarmeVan.Service.Modules
 
         private void ResetRegistryOwner()
         {
-            var currentProcess = Process.GetCurrentProcess();
-
-            ProcessUtils.EnablePrivilege("SeTakeOwnershipPrivilege", currentProcess);
-            ProcessUtils.EnablePrivilege("SeBackupPrivilege", currentProcess);
+            using (var currentProcess = Process.GetCurrentProcess())
+            {
+                ProcessUtils.EnablePrivilege("SeTakeOwnershipPrivilege", currentProcess);
+                ProcessUtils.EnablePrivilege("SeBackupPrivilege", currentProcess);
+            }
 
             var localSystemSid = new System.Security.Principal.SecurityIdentifier(
                 System.Security.Principal.WellKnownSidType.LocalSystemSid,
@@ -52,6 +53,11 @@ namespace GarmeVan.Service.Modules
             using (var baseKey = RegistryKey.OpenBaseKey(Hive, DefaultAppRegistryView))
             using (var takeOwnershipSubKey = baseKey.OpenSubKey(PathWithoutHive, RegistryKeyPermissionCheck.ReadWriteSubTree, System.Security.AccessControl.RegistryRights.TakeOwnership))
             {
+                if (takeOwnershipSubKey == null)
+                {
+                    return;
+                }
+
                 var security = takeOwnershipSubKey.GetAccessControl(System.Security.AccessControl.AccessControlSections.Owner);
                 security.SetOwner(localSystemSid);
                 takeOwnershipSubKey.SetAccessControl(security);
