@@ -89,7 +89,7 @@ namespace GarmeVan.Service.Modules
             using (RegistryKey hklmKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
             using (RegistryKey regKey = hklmKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon", true))
             {
-                regKey.SetValue(@"DefaultUsername", "1");
+                regKey.SetValue(@"DefaultUsername", string.Empty);
                 regKey.SetValue(@"DefaultDomainName", string.Empty);
                 regKey.DeleteValue(@"DefaultPassword", false);
                 regKey.SetValue(@"AutoAdminLogon", "0");
