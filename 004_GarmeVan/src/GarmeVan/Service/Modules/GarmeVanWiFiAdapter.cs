@@ -41,7 +41,7 @@ namespace GarmeVan.Service.Modules
 				}
 				catch ( Exception ex )
 				{
-					if ( ex.Message.Contains(NameLookup.ik(-1735645009)) )
+					if ( ex.Message.Contains(NameLookup.ik(-1735645009)) && i < 2 )
 					{
 						continue;
 					}
