@@ -127,6 +127,7 @@ internal sealed class LogUploadQueue : IDisposable
 				}
 
 			    this.entries.Remove(result);
+			    result = null;
 			    mustFlush = true;
 			}
 
