@@ -93,6 +93,8 @@ sealed class PendingUpdateMonitor : IServiceLifecycle, IDisposable
 		{
 			m_CancellationSource?.Cancel();
 		}
+		m_UpdateEvent.Dispose();
+		m_UpdateShutdownEvent.Dispose();
 	}
 
 	private Task MonitorForUpdateAsync(CancellationToken cancellationToken)
@@ -119,8 +121,12 @@ sealed class PendingUpdateMonitor : IServiceLifecycle, IDisposable
 					StartPendingUpdate();
 				}
 			}
-			catch
+			catch (OperationCanceledException)
 			{
+			}
+			catch (Exception ex)
+			{
+				m_Logger.Error("Pending update monitoring failed: " + ex.Message, "Service", LogType.System);
 			}
 		}, cancellationToken);
 	}
@@ -156,14 +162,16 @@ sealed class PendingUpdateMonitor : IServiceLifecycle, IDisposable
 		m_Logger.Info("Restarting System", "Service", LogType.System);
 		if (!m_IsAnyUsernamePwdSet)
 		{
-			Process currentProcess = Process.GetCurrentProcess();
-			if (ProcessUtils.EnablePrivilege("SeShutdownPrivilege", currentProcess))
+			using (Process currentProcess = Process.GetCurrentProcess())
 			{
-				User32.ExitWindowsEx(User32.ExitWindowsFlags.EWX_REBOOT | User32.ExitWindowsFlags.EWX_FORCEIFHUNG, SystemShutDownReason.SHTDN_REASON_FLAG_PLANNED);
-			}
-			else
-			{
-				m_Logger.Error("Couldnt Enable ShutdownPrivileges for System Restart.", "Service", LogType.System);
+				if (ProcessUtils.EnablePrivilege("SeShutdownPrivilege", currentProcess))
+				{
+					User32.ExitWindowsEx(User32.ExitWindowsFlags.EWX_REBOOT | User32.ExitWindowsFlags.EWX_FORCEIFHUNG, SystemShutDownReason.SHTDN_REASON_FLAG_PLANNED);
+				}
+				else
+				{
+					m_Logger.Error("Couldnt Enable ShutdownPrivileges for System Restart.", "Service", LogType.System);
+				}
 			}
 		}
 	}
