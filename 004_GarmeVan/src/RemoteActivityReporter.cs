@@ -18,6 +18,7 @@ internal sealed class RemoteActivityReporter : IDisposable
     private readonly IAppTrackerService _appTrackerService;
     private readonly IMessageLogService _messageLogService;
     private readonly UserSessionManager _userSessionManager;
+    private readonly IGarmeVanServiceLogger _logger;
 
     #endregion Private Fields
 
@@ -36,7 +37,8 @@ internal sealed class RemoteActivityReporter : IDisposable
         _distributor.Replicate += ReplicateStoredLogEntryAsync;
         _distributor.Start();
 
-        logger.LogGenerated += Logger_LogGenerated;
+        _logger = logger;
+        _logger.LogGenerated += Logger_LogGenerated;
     }
 
     #endregion Public Constructors
@@ -51,6 +53,8 @@ internal sealed class RemoteActivityReporter : IDisposable
 
     public void Dispose()
     {
+        _logger.LogGenerated -= Logger_LogGenerated;
+
         // dispose distributor (asynchronous worker thread)
         _distributor.Dispose();
     }
