@@ -147,7 +147,17 @@ internal sealed class ApplicationProcessMonitor : AsyncStartAndStopStateMachine,
         }
 
         // start on task pool thread
-        Task.Run(() => watchdog.Start(application.Config.WatchdogConfig, null));
+        Task.Run(() =>
+        {
+            try
+            {
+                watchdog.Start(application.Config.WatchdogConfig, null);
+            }
+            catch (Exception e)
+            {
+                OnWatchdogOnMainProcessStartFailed(e);
+            }
+        });
         await tcs.Task;
     }
 
