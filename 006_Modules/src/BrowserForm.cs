@@ -1155,7 +1155,10 @@ internal sealed class BrowserForm : Form
 
 	private void OnTabStopSearchRequest(ITab sender, StopSearchAction action)
 	{
-		BeginInvokeOnUi(StopSearch);
+		if (action == StopSearchAction.ClearSelection)
+		{
+			BeginInvokeOnUi(StopSearch);
+		}
 	}
 
 	private void OnTabSearchRequest(ITab sender, string term, SearchDirection searchDirection)
@@ -1230,6 +1233,11 @@ internal sealed class BrowserForm : Form
 			if (!isReleased)
 			{
 				isReleased = true;
+				if (window != null)
+				{
+					window.MovedOrResized -= OnWindowMovedOrResized;
+					window = null;
+				}
 				try
 				{
 					bridge?.Dispose();
@@ -1291,7 +1299,7 @@ internal sealed class BrowserForm : Form
 		CoreWebView2 coreWebView = webView.CoreWebView2;
 		if (coreWebView != null)
 		{
-			coreWebView.ExecuteScriptAsync("window.getSelection && getSelection().toString()");
+			coreWebView.ExecuteScriptAsync("window.getSelection && getSelection().removeAllRanges()");
 		}
 	}
 
