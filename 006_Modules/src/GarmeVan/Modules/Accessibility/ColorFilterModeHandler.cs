@@ -103,6 +103,8 @@ namespace GarmeVan.Modules.Accessibility
                         ? ConvertToInternalColorFilterEnum(value)
                         : GetInternalColorFilter();
 
+                    var originalIsEnabled = IsEnabled();
+                    var originalColorFilter = GetInternalColorFilter();
                     SetPsColorFilterIsEnabled(isEnabled, internalColorFilter);
                     try
                     {
@@ -110,7 +112,7 @@ namespace GarmeVan.Modules.Accessibility
                     }
                     finally
                     {
-                        SetPsColorFilterIsEnabled(IsEnabled(), GetInternalColorFilter());
+                        SetPsColorFilterIsEnabled(originalIsEnabled, originalColorFilter);
                     }
                 }
             }
@@ -132,7 +134,10 @@ namespace GarmeVan.Modules.Accessibility
             info.CreateNoWindow = true;
             info.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
 
-            System.Diagnostics.Process.Start(info)?.WaitForExit();
+            using (var process = System.Diagnostics.Process.Start(info))
+            {
+                process?.WaitForExit();
+            }
         }
     }
 }
