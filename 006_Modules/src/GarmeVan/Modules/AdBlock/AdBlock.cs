@@ -65,7 +65,19 @@ namespace GarmeVan.Modules.AdBlock
             }
             if (!string.IsNullOrEmpty(descriptor.DownloadUrl))
             {
-                await this.EnsurePersistedAsync(ruleSetEntry);
+                try
+                {
+                    await this.EnsurePersistedAsync(ruleSetEntry);
+                }
+                catch
+                {
+                    obj = this.ruleSetsLock;
+                    lock (obj)
+                    {
+                        this.ruleSets.Remove(ruleSetEntry);
+                    }
+                    throw;
+                }
             }
             if (descriptor.Rules != null && descriptor.Rules.Length != 0)
             {
