@@ -28,6 +28,7 @@ namespace GarmeVan.Modules.Applications
         private readonly ISessions _sessions;
 
         private readonly object _thisLock = new object();
+        private readonly object _createLock = new object();
         private ApplicationConfig[] _applicationConfigs = Array.Empty<ApplicationConfig>();
         private bool _initialized;
 
@@ -175,7 +176,7 @@ namespace GarmeVan.Modules.Applications
                     UseShellExecute = config.UseShellExecute
                 };
 
-                Process.Start(processStartInfo);
+                Process.Start(processStartInfo)?.Dispose();
             });
         }
 
@@ -206,28 +207,31 @@ namespace GarmeVan.Modules.Applications
             
             IApplication? instance = null;
 
-            if (!cappps.AllowNewInstance)
+            lock (_createLock)
             {
-                instance = GetApplicationByName(name);
-            }
-
-            if (instance == null)
-            {
-                instance = CreateApplicationByConfig(new ApplicationConfig()
+                if (!cappps.AllowNewInstance)
                 {
-                    Name = name,
-                    StartParameters = new ApplicationStartParameters()
+                    instance = GetApplicationByName(name);
+                }
+
+                if (instance == null)
+                {
+                    instance = CreateApplicationByConfig(new ApplicationConfig()
                     {
-                        Kind = cappps is CreateElectronStartParameters ? ApplicationKind.Electron : ApplicationKind.Executable,
-                        Electron = cappps is CreateElectronStartParameters ? (ElectronApplicationStartParameters) cappps : null,
-                        Executable = cappps is CreateProcessStartParameters ? (ExecutableApplicationStartParameters) cappps : null
-                    },
-                    AdditionalData = additionalApplicationConfig?.AdditionalData,
-                    Authentication = additionalApplicationConfig?.Authentication,
-                    InitialPositionRule = additionalApplicationConfig?.InitialPositionRule,
-                    NeedsAuthorizedUser = additionalApplicationConfig?.NeedsAuthorizedUser ?? false,
-                    WatchdogConfig = additionalApplicationConfig?.WatchdogConfig
-                }, session);
+                        Name = name,
+                        StartParameters = new ApplicationStartParameters()
+                        {
+                            Kind = cappps is CreateElectronStartParameters ? ApplicationKind.Electron : ApplicationKind.Executable,
+                            Electron = cappps is CreateElectronStartParameters ? (ElectronApplicationStartParameters) cappps : null,
+                            Executable = cappps is CreateProcessStartParameters ? (ExecutableApplicationStartParameters) cappps : null
+                        },
+                        AdditionalData = additionalApplicationConfig?.AdditionalData,
+                        Authentication = additionalApplicationConfig?.Authentication,
+                        InitialPositionRule = additionalApplicationConfig?.InitialPositionRule,
+                        NeedsAuthorizedUser = additionalApplicationConfig?.NeedsAuthorizedUser ?? false,
+                        WatchdogConfig = additionalApplicationConfig?.WatchdogConfig
+                    }, session);
+                }
             }
             
 
