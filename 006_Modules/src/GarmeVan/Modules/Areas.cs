@@ -112,7 +112,6 @@ namespace GarmeVan.Modules
                 lock(areasLock)
                 {
                     name = area.Name;
-                    ((Area)area).Dispose();
                     areas.Remove(name);
                     var areaMap = nameMap.ToArray();
 
