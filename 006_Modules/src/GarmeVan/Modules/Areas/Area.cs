@@ -316,6 +316,7 @@ namespace GarmeVan.Modules.Areas
 
                 this.disposed = true;
                 this._areaChanged = null;
+                this.areas.ScreenBoundsChanged -= new ScreenBoundsChangedEventHandler(this.OnScreenBoundsChanged);
                 this.Parent = null;
                 foreach (Area _child in this._children.ToArray())
                 {
