@@ -415,7 +415,10 @@ namespace GarmeVan.Modules.Audio
                     handler?.Invoke(internalDevice);
                 }
                 else
+                {
                     internalDevice.SetState(mmdevice.DeviceState);
+                    mmdevice.Dispose();
+                }
             }
         }
 
@@ -457,6 +460,7 @@ namespace GarmeVan.Modules.Audio
             if (!e.TryGetDevice(out MMDevice mmdevice))
                 return;
             RemoveInternalDevice(mmdevice);
+            mmdevice.Dispose();
         }
 
         public bool IsInitialized
@@ -514,7 +518,7 @@ namespace GarmeVan.Modules.Audio
             TaskCompletionSource<object> CompletionSource = new TaskCompletionSource<object>();
             object soundSyncRoot = new object();
             SpeechSynthesizer speechSynthesizer = new SpeechSynthesizer();
-            speechSynthesizer.SpeakCompleted += (o, args) => FinishSpeech();
+            speechSynthesizer.SpeakCompleted += (o, args) => FinishSpeech(args.Error);
             speechSynthesizer.SetOutputToDefaultAudioDevice();
             speechSynthesizer.Rate = settings.Rate;
             PromptBuilder promptBuilder = new PromptBuilder(CultureInfo.GetCultureInfo(
@@ -541,6 +545,7 @@ namespace GarmeVan.Modules.Audio
                 {
                     SpeechSynthesizer speechSynthesizer2 = speechSynthesizer;
                     speechSynthesizer2?.SpeakAsyncCancelAll();
+                    speechSynthesizer2?.Dispose();
                     speechSynthesizer = null;
                 }
             }
