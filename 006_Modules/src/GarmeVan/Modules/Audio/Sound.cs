@@ -13,6 +13,8 @@ namespace GarmeVan.Modules.Audio
         private MediaPlayer player;
         private float volume, speed;
         private readonly object tso = new object();
+        private readonly IAudio audio;
+        private Action<Exception> pending;
         private SharedDispatcher dispatcher = KnownSharedDispatchers.Utility(StringResolver.GetString(-1889606021));
 
         public Sound(PlayAudioSettings settings, IAudio audio)
@@ -20,6 +22,7 @@ namespace GarmeVan.Modules.Audio
             speed = settings.SpeedRatio;
             volume = settings.Volume;
             file = settings.FilePath;
+            this.audio = audio;
             audio.DefaultPlaybackDeviceChanged += OnPlaybackDeviceChanged;
         }
 
@@ -30,12 +33,12 @@ namespace GarmeVan.Modules.Audio
 
         public void Stop()
         {
-            lock (tso)
-                dispatcher?.Invoke(() =>
-                {
+            dispatcher?.Invoke(() =>
+            {
+                lock (tso)
                     if (player is not null)
                         player.Stop();
-                }, null, StringResolver.GetString(-1889605992), StringResolver.GetString(-1889606021), 37);
+            }, null, StringResolver.GetString(-1889605992), StringResolver.GetString(-1889606021), 37);
         }
 
         public void Reload()
@@ -44,6 +47,7 @@ namespace GarmeVan.Modules.Audio
             {
                 lock (tso)
                     Reset();
+                CompletePending(null);
             }, null, StringResolver.GetString(-1889605997), StringResolver.GetString(-1889606021), 46);
         }
 
@@ -62,6 +66,8 @@ namespace GarmeVan.Modules.Audio
             player.MediaOpened += OnMediaOpened;
 
             player.MediaEnded += (_, _) => Ended?.Invoke(this);
+            player.MediaEnded += (_, _) => CompletePending(null);
+            player.MediaFailed += (_, e) => CompletePending(e.ErrorException);
 
             player.Open(new Uri(file));
 
@@ -82,12 +88,13 @@ namespace GarmeVan.Modules.Audio
                     if (volume == value)
                         return;
                     volume = value;
-                    dispatcher?.Invoke(() =>
-                    {
+                }
+                dispatcher?.Invoke(() =>
+                {
+                    lock (tso)
                         if (player is not null)
                             player.Volume = volume;
-                    }, null, StringResolver.GetString(-1889605920), StringResolver.GetString(-1889606021), 85);
-                }
+                }, null, StringResolver.GetString(-1889605920), StringResolver.GetString(-1889606021), 85);
             }
         }
 
@@ -105,12 +112,13 @@ namespace GarmeVan.Modules.Audio
                     if (speed == value)
                         return;
                     speed = value;
-                    dispatcher?.Invoke(() =>
-                    {
+                }
+                dispatcher?.Invoke(() =>
+                {
+                    lock (tso)
                         if (player is not null)
                             player.SpeedRatio = speed;
-                    }, null, StringResolver.GetString(-1889605899), StringResolver.GetString(-1889606021), 108);
-                }
+                }, null, StringResolver.GetString(-1889605899), StringResolver.GetString(-1889606021), 108);
             }
         }
 
@@ -126,16 +134,13 @@ namespace GarmeVan.Modules.Audio
                 else
                     dispatcher.InvokeAsync(() =>
                     {
-                        void OnMediaEnded(object sender, EventArgs e) => Complete(null);
-                        void OnMediaFailed(object sender, ExceptionEventArgs e) => Complete(e.ErrorException);
 
                         lock (tso)
                         {
                             if (!EnsurePlayer())
                                 player.Stop();
 
-                            player.MediaEnded += OnMediaEnded;
-                            player.MediaFailed += OnMediaFailed;
+                            pending += Complete;
 
                             player.Play();
                         }
@@ -162,21 +167,40 @@ namespace GarmeVan.Modules.Audio
         {
             base.Dispose();
 
+            audio.DefaultPlaybackDeviceChanged -= OnPlaybackDeviceChanged;
+
+            SharedDispatcher closingDispatcher;
             lock (tso)
             {
-                dispatcher?.Invoke(() =>
+                closingDispatcher = dispatcher;
+                dispatcher = null;
+            }
+            closingDispatcher?.Invoke(() =>
+            {
+                lock (tso)
                 {
                     player?.Close();
-                }, null, StringResolver.GetString(-1889605846), StringResolver.GetString(-1889606021), 163);
-                dispatcher?.Dispose();
-                dispatcher = null;
-                player = null;
-            }
+                    player = null;
+                }
+            }, null, StringResolver.GetString(-1889605846), StringResolver.GetString(-1889606021), 163);
+            closingDispatcher?.Dispose();
+            CompletePending(null);
         }
 
         private void OnMediaOpened(object _, EventArgs __)
         {
             player.IsMuted = false;
+        }
+
+        private void CompletePending(Exception exception)
+        {
+            Action<Exception> complete;
+            lock (tso)
+            {
+                complete = pending;
+                pending = null;
+            }
+            complete?.Invoke(exception);
         }
 
         private void Reset()
