@@ -31,6 +31,11 @@ namespace GarmeVan.Modules.Browsers.Edge.HostObjects
         private void Dispose(object sender, Microsoft.Web.WebView2.Core.CoreWebView2ContentLoadingEventArgs e)
         {
             // dispose all clients when a new web page is loading
+            if (_owner.HasFrame())
+                _owner.frame.ContentLoading -= Dispose;
+            else
+                _owner.webView.ContentLoading -= Dispose;
+
             lock (_createdClientsLock)
             {
                 foreach (var client in _createdClients)
