@@ -52,6 +52,8 @@ namespace GarmeVan.Modules.Browsers
         /// </summary>
         private bool monitoring;
 
+        private int monitorGeneration;
+
         private readonly AsyncValueGetter<SingleSignOnCapabilities[]> capabilitiesGetter;
 
         private SingleSignOnCapabilitiesChangedEventHandler capabilitiesChanged;
@@ -293,6 +295,7 @@ namespace GarmeVan.Modules.Browsers
         private async void StartMonitorLocalIntranetSecurityZone()
         {
             this.monitoring = true;
+            var generation = ++this.monitorGeneration;
             do
             {
                 // Fetches fresh capabilities outside the lock, so the lock is held only while
@@ -327,12 +330,12 @@ namespace GarmeVan.Modules.Browsers
 
                 // Skips the wait when monitoring was stopped during the poll, so the loop ends at
                 // once.
-                if (this.monitoring)
+                if (this.monitoring && generation == this.monitorGeneration)
                 {
                     await Task.Delay(TimeSpan.FromSeconds(10)).ConfigureAwait(false);
                 }
             }
-            while (this.monitoring);
+            while (this.monitoring && generation == this.monitorGeneration);
         }
 
         #endregion
