@@ -44,7 +44,7 @@ namespace GarmeVan.Modules.Browsers
                     }
 
                     using (var responseStream = response.GetResponseStream())
-                    using (var readStream = new StreamReader(responseStream, Encoding.Default))
+                    using (var readStream = new StreamReader(responseStream, GetResponseEncoding(response)))
                     {
                         JArray searchResult = JArray.Parse(await readStream.ReadToEndAsync().ConfigureAwait(false));
 
@@ -88,6 +88,21 @@ namespace GarmeVan.Modules.Browsers
 
             // we cannot use legacy because we need the relevance of each suggestion, which is missing in those urls
             return @"https://suggestqueries.google.com/complete/search?output=chrome&hl=" + encodedLanguage + @"&q=" + encodedInput;
+        }
+
+        /// <summary>
+        /// Returns the encoding declared by the response, or UTF-8 when none or an unknown one is declared.
+        /// </summary>
+        private static Encoding GetResponseEncoding(HttpWebResponse response)
+        {
+            try
+            {
+                return string.IsNullOrEmpty(response.CharacterSet) ? Encoding.UTF8 : Encoding.GetEncoding(response.CharacterSet);
+            }
+            catch (ArgumentException)
+            {
+                return Encoding.UTF8;
+            }
         }
 
         /// <summary>
