@@ -171,7 +171,15 @@ namespace GarmeVan.Modules.Browsers
                 request.Timeout = 2000;
                 request.Method = "HEAD"; // to only retrieve headers and not whole request!
 
-                using (await request.GetResponseAsync().ConfigureAwait(false))
+                var responseTask = request.GetResponseAsync();
+
+                if (await Task.WhenAny(responseTask, Task.Delay(request.Timeout)).ConfigureAwait(false) != responseTask)
+                {
+                    request.Abort();
+                    return false;
+                }
+
+                using (await responseTask.ConfigureAwait(false))
                 {
                     return true;
                 }
