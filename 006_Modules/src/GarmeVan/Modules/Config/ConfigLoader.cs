@@ -108,23 +108,35 @@ namespace GarmeVan.Modules.Config
         {
             var errors = new List<string>();
             var warnings = new List<string>();
-            JsonSettings.Error += (o, e) =>
+            EventHandler<Newtonsoft.Json.Serialization.ErrorEventArgs> onError = (o, e) =>
             {
                 errors.Add(e.ErrorContext.Error.Message);
                 e.ErrorContext.Handled = true;
             };
 
-            var config = rawConfig.ToObject<GarmeVanConfigWithMetaData>(JsonSettings);
-            InternalUpgradeConfig(config);
-            config.Json = JObject.FromObject(config, JsonSettings);
+            GarmeVanConfigWithMetaData config;
+            lock (JsonSettings)
+            {
+                JsonSettings.Error += onError;
+                try
+                {
+                    config = rawConfig.ToObject<GarmeVanConfigWithMetaData>(JsonSettings);
+                    InternalUpgradeConfig(config);
+                    config.Json = JObject.FromObject(config, JsonSettings);
+                }
+                finally
+                {
+                    JsonSettings.Error -= onError;
+                }
+            }
             config.Json.Remove("system");
             config.Json.Remove("ui");
             config.Json.Remove("setting");
             config.Json.Remove("contentPlayer");
             config.ConfigurationDescription = description;
             config.LoadErrors = errors.ToArray();
-            config.LoadWarnings = warnings.ToArray();
             LogWarningForMissingPropertiesThatShouldBeSet(config, warnings);
+            config.LoadWarnings = warnings.ToArray();
 
             return config;
         }
