@@ -42,7 +42,7 @@ namespace GarmeVan.Modules.Debug
             if (openInNewWindow)
             {
                 var indexFilePathIndex = urlString.IndexOf(@"Assets/UI", System.StringComparison.InvariantCultureIgnoreCase);
-                urlString = urlString.Substring(indexFilePathIndex + 1);
+                urlString = urlString.Substring(indexFilePathIndex);
                 string baseUrl;
                 if (engine == BrowserEngineType.AppContainer)
                 {
