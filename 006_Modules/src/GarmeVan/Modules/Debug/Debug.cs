@@ -91,15 +91,17 @@ namespace GarmeVan.Modules.Debug
 
         public void Dispose()
         {
+            DebugWindow debugWindow;
             lock (mSync)
             {
-                if (mDebugWindow == null)
+                debugWindow = mDebugWindow;
+                if (debugWindow == null)
                 {
                     return;
                 }
-
-                mDebugWindow.Dispatcher.Invoke(CloseWindow);
             }
+
+            debugWindow.Dispatcher.Invoke(debugWindow.Close);
         }
 
         private void CreateWindow()
@@ -120,11 +122,6 @@ namespace GarmeVan.Modules.Debug
                     mDebugWindow = debugWindow;
                 }
             });
-        }
-
-        private void CloseWindow()
-        {
-            mDebugWindow.Close();
         }
     }
 }
