@@ -334,7 +334,10 @@ namespace GarmeVan.Modules.Debug
 			{
 				runtime.Started += InitializeGarmeVanComponents;
 			}
-			InitializeGarmeVanComponents();
+			else
+			{
+				InitializeGarmeVanComponents();
+			}
 			base.DataContext = this;
 			debug.DebugWindowVisibilityChanged += OnDebugWindowVisibilityChanged;
 			debug.DebugDevToolsWindowVisibilityChanged += OnDebugDevToolsWindowVisibilityChanged;
@@ -631,6 +634,8 @@ namespace GarmeVan.Modules.Debug
 			accessibility.Magnification.EnabledChanged -= OnMagnifierEnabledChanged;
 			accessibility.ScreenReader.EnabledChanged -= OnScreenReaderEnabledChanged;
 			logger.LogGenerated -= OnServiceLog;
+			devTools.UnitRegistered -= OnDevToolCapableUnitRegistered;
+			devTools.UnitUnregistered -= OnDevToolCapableUnsetRegistered;
 			topMostDevTools.Dispose();
 			debug.IsDebugWindowVisible = false;
 		}
