@@ -83,7 +83,7 @@ namespace GarmeVan.Modules.Debug
 
         private bool IsAllowed(LogEntry logEntry)
         {
-            this.isSpecialLogger = this.isSpecialLogger ?? !this.KnownFacilities.Contains(logEntry.Facility);
+            this.isSpecialLogger = !this.KnownFacilities.Contains(logEntry.Facility);
             var facilitiesForbidden = ForbiddenFacilities.Contains(logEntry.Facility) || (this.isSpecialLogger.GetValueOrDefault() && !this.AllowUnknownFacilities);
             var levelsForbidden = ForbiddenLogLevels.Contains(logEntry.Level);
             var typesForbidden = ForbiddenLogTypes.Contains(logEntry.Type);
