@@ -168,7 +168,7 @@ namespace GarmeVan.Modules.Devices
 							newDevices.Add(device);
 					}
 				}
-			});
+			}).ConfigureAwait(false);
 
 			var startTasks = new List<Task>();
 			foreach (IDevice device in newDevices)
@@ -334,8 +334,9 @@ namespace GarmeVan.Modules.Devices
 				{
 					LoadDeviceAssembly(file);
 				}
-				catch
+				catch (Exception exception)
 				{
+					logger.Error("Could not load device assembly " + file + ": " + exception.Message);
 				}
 			}
 		}
