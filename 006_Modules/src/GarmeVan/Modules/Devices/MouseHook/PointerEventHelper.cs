@@ -27,7 +27,7 @@ namespace GarmeVan.Modules.Devices.MouseHook
 
 		public static int GetX(IntPtr lparam)
 		{
-			return PointerEventHelper.LoWord(lparam);
+			return (short)PointerEventHelper.LoWord(lparam);
 		}
 
 		public static int GetY(IntPtr lparam)
