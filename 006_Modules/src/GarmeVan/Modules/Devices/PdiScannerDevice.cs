@@ -445,7 +445,6 @@ namespace GarmeVan.Modules.Devices
 			this.currentPageScans.Add(scanResult);
 
 			this.OnBarCodeScanned(scanResult);
-			scanResult.waitHandle.WaitOne(this.ResponseTimeoutInMilliseconds);
 		}
 
 		private void PageEndCallback(int context, nint firstPointer, nint secondPointer, ref int value, nint userData)
