@@ -20,12 +20,16 @@ namespace GarmeVan.Modules.Devices
         protected override async Task OnStart()
         {
             await _deviceStartedEvent.ToTask().ConfigureAwait(false);
-            if (_errorMessage != null) throw new Exception(_errorMessage);
+            _deviceStartedEvent.Reset();
+            var errorMessage = _errorMessage;
+            _errorMessage = null;
+            if (errorMessage != null) throw new Exception(errorMessage);
         }
 
         protected override async Task OnStop()
         {
             await _deviceStoppedEvent.ToTask().ConfigureAwait(false);
+            _deviceStoppedEvent.Reset();
         }
         public override void Dispose()
         {
