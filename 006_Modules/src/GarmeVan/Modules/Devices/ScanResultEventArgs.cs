@@ -5,6 +5,7 @@ namespace GarmeVan.Modules.Devices
     public class ScanResultEventArgs : IScanResultEventArgs
     {
         private bool _isValid;
+        private bool _disposed;
         private readonly string _data;
         internal readonly ManualResetEvent waitHandle = new ManualResetEvent(false);
 
@@ -25,6 +26,7 @@ namespace GarmeVan.Modules.Devices
             {
                 waitHandle.Set();
                 waitHandle.Dispose();
+                _disposed = true;
             }
         }
 
@@ -46,7 +48,7 @@ namespace GarmeVan.Modules.Devices
             lock (this)
             {
                 IsValid = isValid;
-                if (waitHandle == null) return;
+                if (_disposed) return;
                 waitHandle.Set();
             }
         }
