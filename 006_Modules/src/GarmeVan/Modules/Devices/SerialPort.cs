@@ -42,7 +42,7 @@ public class SerialPort : SensorBase<SerialPortConfig, SerialPortSensorData>
       _singleTaskProcessor = new SingleTaskProcessor(@"Serial port fire event processor");
 
       _serialPort = new UnboundSerialPortFinder().FindAsync(DeviceConfig.SerialPortFinderConfig).GetAwaiter().GetResult() ?? throw new InvalidOperationException(@"Could not find serial port for " + DeviceRegistrationData.Name + @" with type " + DeviceRegistrationData.Type + @" on any port");
-      Port = byte.Parse(_serialPort.PortName.Replace(@"COM", string.Empty));
+      Port = byte.TryParse(_serialPort.PortName.Replace(@"COM", string.Empty), out var port) ? port : (byte)0;
       _termination = _serialPort.Encoding.GetBytes(_serialPort.NewLine);
 
       if (!DeviceConfig.ComPort.HasValue && string.IsNullOrEmpty(DeviceConfig.VendorId) && string.IsNullOrEmpty(DeviceConfig.ProductId))
@@ -110,7 +110,7 @@ public class SerialPort : SensorBase<SerialPortConfig, SerialPortSensorData>
           return;
         }
 
-        _receiveBuffer.AddRange(buffer);
+        _receiveBuffer.AddRange(buffer.Take(read));
 
         var lines = ProcessBytes();
         if (lines.Count > 0)
@@ -119,9 +119,9 @@ public class SerialPort : SensorBase<SerialPortConfig, SerialPortSensorData>
         }
       }
     }
-    catch
+    catch (Exception ex)
     {
-      // ignored
+      Logger.Warn(string.Format(@"Error while receiving data of sensor {0} with type {1}: {2}", DeviceRegistrationData.Name, DeviceRegistrationData.Type, ex.Message), null, LogType.Device);
     }
   }
 
@@ -176,6 +176,11 @@ public class SerialPort : SensorBase<SerialPortConfig, SerialPortSensorData>
         else
         {
           // terminator not found, resetting 
+          if (currentTerminationIndex > 0)
+          {
+            // continue searching right after the previous start
+            i = index;
+          }
           currentTerminationIndex = 0;
           index = -1;
         }
