@@ -18,7 +18,8 @@ namespace GarmeVan.Modules.Devices.TF2000
         /// </summary>
         public TF2000Device()
         {
-            USBConnect(out var deviceId);
+            if (!USBConnect(out var deviceId))
+                throw new InvalidOperationException($"Could not connect to the TF2000 device (error {GetLastLibErr()}).");
             HaltKBSends(true);
             DeviceId = deviceId;
         }
