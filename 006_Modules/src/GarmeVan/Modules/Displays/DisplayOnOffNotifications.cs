@@ -177,6 +177,13 @@ namespace GarmeVan.Modules.Displays
         /// </summary>
         public void Dispose()
         {
+            handleScreenSaverPower?.Dispose();
+            handleMonitorPower?.Dispose();
+            if (dispatcher != null)
+            {
+                dispatcher.PostMessage -= DispatcherOnPostMessage;
+            }
+
             dispatcher?.Dispose();
             dispatcher = null;
         }
