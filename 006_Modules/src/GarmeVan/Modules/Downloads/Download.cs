@@ -410,7 +410,7 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 					}
 					catch (IOException ex2)
 					{
-						if (!ex2.Message.Contains("it is being used by another process."))
+						if (i == 9 || !ex2.Message.Contains("it is being used by another process."))
 						{
 							throw;
 						}
