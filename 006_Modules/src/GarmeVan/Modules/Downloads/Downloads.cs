@@ -252,7 +252,10 @@ namespace GarmeVan.Modules.Downloads
             }
             catch
             {
-                return null;
+                lock (_downloadsLock)
+                {
+                    return urlFilters.FirstOrDefault(a => a.Block && a.Filter.Url == "*");
+                }
             }
             lock (_downloadsLock)
             {
