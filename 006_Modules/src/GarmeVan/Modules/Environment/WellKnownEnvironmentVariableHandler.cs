@@ -258,10 +258,10 @@ namespace GarmeVan.Modules.Environment
 
         private bool CanHandle(string variable)
         {
-            // Enum.TryParse runs with ignoreCase false, so enum names must match in case here,
-            // even though GetExpandedVariable matches ignoring case. The two literal names are
+            // Enum.TryParse runs with ignoreCase true, matching GetExpandedVariable, which also
+            // ignores case. The two literal names are
             // accepted in any case.
-            if (Enum.TryParse(variable, false, out WellKnownEnvironmentVariables _) || VariableNameIs(variable, "SKUser") || VariableNameIs(variable, "SKTempDir"))
+            if (Enum.TryParse(variable, true, out WellKnownEnvironmentVariables _) || VariableNameIs(variable, "SKUser") || VariableNameIs(variable, "SKTempDir"))
             {
                 return true;
             }
