@@ -126,7 +126,11 @@ namespace GarmeVan.Modules.FileSystem
                 {
                     // The logo is loaded and scaled only when the extractor reports a path that
                     // exists; otherwise the fixed-name fallback below is returned.
-                    return CreateDataUri(ResizeImage(System.Drawing.Image.FromFile(path), settings.PreferedSize, settings.PreferedSize));
+                    using (var source = System.Drawing.Image.FromFile(path))
+                    using (var resized = ResizeImage(source, settings.PreferedSize, settings.PreferedSize))
+                    {
+                        return CreateDataUri(resized);
+                    }
                 }
             }
             return fileIcon.GetDataUri(@"GarmeVan", settings);
@@ -168,7 +172,12 @@ namespace GarmeVan.Modules.FileSystem
             {
                 if (System.IO.File.Exists(path))
                 {
-                    var dataUri = CreateDataUri(ResizeImage(System.Drawing.Image.FromFile(path), settings.PreferedSize, settings.PreferedSize));
+                    string dataUri;
+                    using (var source = System.Drawing.Image.FromFile(path))
+                    using (var resized = ResizeImage(source, settings.PreferedSize, settings.PreferedSize))
+                    {
+                        dataUri = CreateDataUri(resized);
+                    }
                     return new Logo
                     {
                         BackgroundColor = logo.BackgroundColor,
