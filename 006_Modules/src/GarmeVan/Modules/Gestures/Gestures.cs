@@ -32,6 +32,14 @@ namespace GarmeVan.Modules.Gestures
 		/// <inheritdoc/>
 		public void Dispose()
 		{
+			if (mouseDevice != null)
+				mouseDevice.DataGenerated -= OnPointerDevice_DataGenerated;
+			mouseDevice = null;
+			subscribedToMouse = false;
+
+			foreach (Gesture gesture in gestures.Values)
+				gesture.Dispose();
+			gestures.Clear();
 		}
 
 		/// <inheritdoc/>
