@@ -135,7 +135,7 @@ namespace GarmeVan.Modules.Images
         {
             return Task.Run(() =>
             {
-                using var memStream = new MemoryStream(Convert.FromBase64String(base64));
+                var memStream = new MemoryStream(Convert.FromBase64String(base64));
                 lock (_lockObject)
                 {
                     Bitmap.Dispose();
@@ -216,7 +216,7 @@ namespace GarmeVan.Modules.Images
 
                 lock (_lockObject)
                 {
-                    var bitmap = new Bitmap(newWidth, newHeight, Bitmap.PixelFormat);
+                    var bitmap = new Bitmap(newWidth, newHeight, (Bitmap.PixelFormat & PixelFormat.Indexed) != 0 ? PixelFormat.Format32bppArgb : Bitmap.PixelFormat);
                     bitmap.SetResolution(Bitmap.HorizontalResolution, Bitmap.VerticalResolution);
 
                     using (Graphics graphics = Graphics.FromImage(bitmap))
