@@ -85,7 +85,7 @@ namespace GarmeVan.Modules.Localization
         }
 
         public string[] AvailableLanguages { get => availableLanguages; set => availableLanguages = value; }
-        public ILoadedStringTable[] LoadedStringTables => loadedStringTables.Values.ToArray();
+        public ILoadedStringTable[] LoadedStringTables { get { lock (lockObject) return loadedStringTables.Values.ToArray(); } }
 
         public string SystemLanguage => CultureInfo.CurrentCulture.Name;
 
@@ -186,9 +186,9 @@ namespace GarmeVan.Modules.Localization
             }
         }
 
-        public string[] UsedStringIds => loadedStringTables.SelectMany(a => a.Value.UsedStringIds.Select(b => a.Key + "@" + b)).ToArray();
+        public string[] UsedStringIds { get { lock (lockObject) return loadedStringTables.SelectMany(a => a.Value.UsedStringIds.Select(b => a.Key + "@" + b)).ToArray(); } }
 
-        public string[] UnusedStringIds => loadedStringTables.SelectMany(a => a.Value.UnusedStringIds.Select(b => a.Key + "@" + b)).ToArray();
+        public string[] UnusedStringIds { get { lock (lockObject) return loadedStringTables.SelectMany(a => a.Value.UnusedStringIds.Select(b => a.Key + "@" + b)).ToArray(); } }
 
         public PlainCultureInfo GetCulture(string languageCode)
         {
