@@ -131,7 +131,7 @@ namespace GarmeVan.Modules.Memory
       /// <inheritdoc />
       public void PrintCurrentValues()
       {
-         Task.Run(() => PrintValues(Values));
+         Task.Run(() => { var values = Values; lock (_locker) PrintValues(values); });
       }
 
       private void CheckState()
@@ -479,7 +479,7 @@ namespace GarmeVan.Modules.Memory
                Match match;
                if (commandLine == null) return;
 
-               match = Regex.Match(commandLine, "-script \"(.*)\"");
+               match = Regex.Match(commandLine, "-script \"(.*?)\"");
                if (match.Success)
                {
                   type = match.Groups[1].Value;
