@@ -42,6 +42,7 @@ namespace GarmeVan.Modules.PlugAndPlay
             var devBroadcastDeviceInterfaceBuffer = Marshal.AllocHGlobal(devBroadcastDeviceInterface.Size);
             Marshal.StructureToPtr(devBroadcastDeviceInterface, devBroadcastDeviceInterfaceBuffer, true);
             s_deviceNotificationHandle = User32.RegisterDeviceNotification(windowHandle, devBroadcastDeviceInterfaceBuffer, User32.DEVICE_NOTIFY.DEVICE_NOTIFY_WINDOW_HANDLE);
+            Marshal.FreeHGlobal(devBroadcastDeviceInterfaceBuffer);
         }
         public static void UnregisterUsbDeviceNotification()
         {
