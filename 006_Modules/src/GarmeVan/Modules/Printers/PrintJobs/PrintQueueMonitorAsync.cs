@@ -27,10 +27,17 @@ namespace GarmeVan.Modules.Printers.PrintJobs
 
         protected override void StopMonitoring()
         {
+            System.Threading.ManualResetEvent finishedEvent;
             lock (SyncRoot)
             {
                 _cancellationEvent?.Set();
-                _finishedEvent?.WaitOne();
+                finishedEvent = _finishedEvent;
+            }
+
+            finishedEvent?.WaitOne();
+
+            lock (SyncRoot)
+            {
                 _finishedEvent?.Dispose();
                 _cancellationEvent?.Dispose();
 
