@@ -129,12 +129,14 @@ namespace GarmeVan.Modules.Printers.PrintJobs
             var info = (PRINTER_NOTIFY_INFO)changeInfo;
             if (info.Flags == PRINTER_NOTIFY_INFO_DISCARDED)
             {
+                changeInfo.Dispose();
                 notifyOptions.Flags = PRINTER_NOTIFY_OPTIONS_FLAG.PRINTER_NOTIFY_OPTIONS_REFRESH;
                 var refreshed = WinSpool.FindNextPrinterChangeNotification(changeHandle, out change, notifyOptions, out changeInfo);
                 notifyOptions.Flags = default(PRINTER_NOTIFY_OPTIONS_FLAG);
 
                 if (!refreshed || changeInfo.IsNull)
                 {
+                    changeInfo.Dispose();
                     return;
                 }
 
@@ -145,6 +147,7 @@ namespace GarmeVan.Modules.Printers.PrintJobs
                                                   WinSpool.PRINTER_CHANGE.PRINTER_CHANGE_DELETE_JOB | WinSpool.PRINTER_CHANGE.PRINTER_CHANGE_WRITE_JOB;
             if ((change & JobChanges) == 0)
             {
+                changeInfo.Dispose();
                 return; // only jobs
             }
             // https://docs.microsoft.com/en-us/windows/win32/printdocs/printer-notify-info-data
@@ -175,10 +178,18 @@ namespace GarmeVan.Modules.Printers.PrintJobs
 
                 JobCreated?.Invoke(_printer, printJob);
             }
+            changeInfo.Dispose();
         }
 
         private void OnJobDeleted(IPrinter printer, IPrintJob job)
         {
+            lock (SyncRoot)
+            {
+                foreach (var entry in _printJobs.Where(p => p.Value == job).ToList())
+                {
+                    _printJobs.Remove(entry.Key);
+                }
+            }
             JobDeleted?.Invoke(printer, job);
         }
 
