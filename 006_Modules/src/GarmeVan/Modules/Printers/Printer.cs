@@ -177,7 +177,7 @@ public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
             return;
         }
 
-        if (Status != PrintQueueStatus.Paused)
+        if ((Status & PrintQueueStatus.Paused) == 0)
         {
             return;
         }
@@ -610,7 +610,7 @@ public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
 
     private void StopMonitoring()
     {
-        if (Config.KeepPausedAfterGarmeVanExit)
+        if (!Config.KeepPausedAfterGarmeVanExit)
         {
             try
             {
