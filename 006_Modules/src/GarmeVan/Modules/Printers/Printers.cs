@@ -169,7 +169,8 @@ namespace GarmeVan.Modules.Printers
             var printerName = printJobSettings?.PrinterName;
             if (!string.IsNullOrEmpty(printerName))
             {
-                return GetPrinterByName(printJobSettings.PrinterName)
+                return (GetPrinterByName(printJobSettings.PrinterName)
+                        ?? throw new ArgumentException($"Printer '{printerName}' is not available."))
                     .PrintPdf(filePath, printJobSettings, password);
             }
 
@@ -182,7 +183,8 @@ namespace GarmeVan.Modules.Printers
             var printerName = printJobSettings?.PrinterName;
             if (!string.IsNullOrEmpty(printerName))
             {
-                return GetPrinterByName(printJobSettings.PrinterName)
+                return (GetPrinterByName(printJobSettings.PrinterName)
+                        ?? throw new ArgumentException($"Printer '{printerName}' is not available."))
                     .PrintPdfData(pdfData, printJobSettings, password);
             }
 
@@ -196,7 +198,9 @@ namespace GarmeVan.Modules.Printers
             var printerName = printJobSettings?.PrinterName;
             if (!string.IsNullOrEmpty(printerName))
             {
-                return GetPrinterByName(printJobSettings.PrinterName).PrintImage(image, printJobSettings);
+                return (GetPrinterByName(printJobSettings.PrinterName)
+                        ?? throw new ArgumentException($"Printer '{printerName}' is not available."))
+                    .PrintImage(image, printJobSettings);
             }
 
             return new ImagePrintJob(image, logger, null, printJobSettings).Print();
@@ -246,7 +250,7 @@ namespace GarmeVan.Modules.Printers
                         RangeType = PrintRangeType.All,
                         NumberOfCopies = 1,
                         Landscape = false,
-                        PrinterName = defaultPrinter.Name,
+                        PrinterName = defaultPrinter?.Name,
                         Margins = garmeVanConfig.Printing.Margins
                     };
                     return result;
@@ -345,8 +349,9 @@ namespace GarmeVan.Modules.Printers
                 printer.JobCompleted += Printer_JobCompleted;
                 result = printer;
             }
-            catch
+            catch (Exception ex)
             {
+                logger.Error($"Failed to initialize printer '{name}': {ex}", type: LogType.Trace);
                 result = null;
             }
 
