@@ -212,7 +212,10 @@ namespace GarmeVan.Modules.Processes
                 {
                     enqueued = new TrackedProcess(process);
                     if (!ApplyRules(enqueued, rules))
+                    {
+                        enqueued.Dispose();
                         return;
+                    }
 
                     logger.Warn($"The process \"{enqueued.ProcessName} (ID: {enqueued.ProcessId})\" matches to one or multiple rules and is blocked for termination.");
 
@@ -220,6 +223,12 @@ namespace GarmeVan.Modules.Processes
 
                     if (!CheckProcessToBlock(enqueued))
                         processCheckQueue.Add(enqueued);
+                    else
+                        enqueued.Dispose();
+                }
+                else
+                {
+                    process.Dispose();
                 }
 
                 if (!checkPendingProcessQueueTimer.Enabled && CollectionChecks.HasItems(processCheckQueue))
