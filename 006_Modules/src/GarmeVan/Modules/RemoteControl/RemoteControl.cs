@@ -155,7 +155,7 @@ public partial class RemoteControl : IRemoteControl, IDisposable
 		{
 			CreateMouseCursorHighlight();
 		});
-		AddErrorState(GarmeVan.Modules.Contracts.RemoteControl.Errors.Disabled);
+		RemoveErrorStates(GarmeVan.Modules.Contracts.RemoteControl.Errors.Disabled);
 		_logger.Debug(StringResolver.GetString(-1889628725), StringResolver.GetString(-1889629561), LogType.Screen);
 		_debouncer = new EventDebouncer(global::System.TimeSpan.FromSeconds(0.1), true);
 		_mouseMoveDetector = new MouseMoveDetector();
@@ -177,11 +177,11 @@ public partial class RemoteControl : IRemoteControl, IDisposable
 		});
 		_mouseMoveDetector?.Dispose();
 		_mouseMoveDetector = null;
+		CloseActiveSession();
 		_connection?.Dispose();
 		_connection = null;
 		_debouncer.Dispose();
 		_debouncer = null;
-		CloseActiveSession();
 	}
 
 	private void SendSessionClosedAndCloseConnection(bool sendSessionClosed)
