@@ -169,7 +169,7 @@ namespace GarmeVan.Modules.RemoteControl
                 break;
             }
 
-            var errorImage = (Bitmap)Image.FromFile("Files/site_message_error.png");
+            using var errorImage = (Bitmap)Image.FromFile("Files/site_message_error.png");
             var scaledError = errorImage.ToImageSource();
             UpdateCode(scaledError, BitmapScalingMode.HighQuality);
 
