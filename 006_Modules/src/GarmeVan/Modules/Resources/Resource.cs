@@ -55,7 +55,15 @@ namespace GarmeVan.Modules.Resources
 
         public override void Dispose()
         {
-            Remove().GetAwaiter().GetResult();
+            var removeTask = Remove();
+            try
+            {
+                removeTask.GetAwaiter().GetResult();
+            }
+            catch (Exception) when (removeTask.IsFaulted)
+            {
+                // The failure is reported through the task returned by Remove.
+            }
             base.Dispose();
         }
 
