@@ -163,6 +163,8 @@ namespace GarmeVan.Modules.Sessions
                 m_currentCleanupPriority = Int32.MaxValue;
 
                 RequestCleanup();
+                foreach (var entry in m_resourcesToRemoveWhenEnding)
+                    entry.Resource.Removed -= RemoveResourceToRemoveWhenEnding;
                 m_resourcesToRemoveWhenEnding.Clear();
 
                 PreSessionEnding?.Invoke();
