@@ -50,11 +50,20 @@ namespace GarmeVan.Modules.SiteRemote.Jobs
 
         public override void Abort()
         {
+            bool claimed;
+            lock (this)
+            {
+                claimed = !hasFinished;
+                hasFinished = true;
+            }
+
             watchdog.Stop();
 
-            SetResult(JobErrors.JSJ_E_EXECUTESCRIPT_ABORTED, E_ABORT, "Aborted by site remote service");
-
-            Finished();
+            if (claimed)
+            {
+                SetResult(JobErrors.JSJ_E_EXECUTESCRIPT_ABORTED, E_ABORT, "Aborted by site remote service");
+                FireJobCompleted();
+            }
         }
 
         public override void Execute(Dictionary<string, string> arguments)
@@ -95,10 +104,17 @@ namespace GarmeVan.Modules.SiteRemote.Jobs
 
         private void Watchdog_Finished(bool wasFailure)
         {
-            if (!hasFinished)
+            bool claimed;
+            lock (this)
+            {
+                claimed = !hasFinished;
+                hasFinished = true;
+            }
+
+            if (claimed)
             {
                 SetResult(JobErrors.JSJ_E_EXECUTESCRIPT_ABORTED, E_ABORT, "Script host stopped unexpectedly");
-                Finished();
+                FireJobCompleted();
             }
 
             this.messageServer.Dispose();
