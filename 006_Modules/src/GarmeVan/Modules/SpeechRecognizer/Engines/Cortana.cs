@@ -22,7 +22,7 @@ namespace GarmeVan.Modules.SpeechRecognizer.Engines
         {
             try
             {
-                var mediaCapture = new MediaCapture();
+                using var mediaCapture = new MediaCapture();
                 var settings = new MediaCaptureInitializationSettings();
                 settings.StreamingCaptureMode = StreamingCaptureMode.Audio;
                 await mediaCapture.InitializeAsync(settings);
@@ -87,7 +87,10 @@ namespace GarmeVan.Modules.SpeechRecognizer.Engines
 
                 await cortanaRecognizer.ContinuousRecognitionSession.StartAsync();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                TriggerLogGenerated(LogEntry.Error($"Error while starting cortana listening. {ex}", nameof(Cortana)));
+            }
         }
 
         protected override void StartListening()
