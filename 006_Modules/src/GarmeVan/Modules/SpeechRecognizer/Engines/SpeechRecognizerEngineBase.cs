@@ -98,7 +98,7 @@ namespace GarmeVan.Modules.SpeechRecognizer.Engines
                     }
                 }
 
-                IsListeningChanged?.Invoke(isListening);
+                IsListeningChanged?.Invoke(value);
             }
         }
 
