@@ -221,12 +221,13 @@ namespace GarmeVan.Modules.Timers
         private void StartTimer()
         {
             _startTime = DateTime.UtcNow - TimeSpan.FromSeconds(_durationInSeconds - _remainingSeconds);
-            _timer = new System.Timers.Timer {Interval = _remainingSeconds * 1000};
+            var timer = new System.Timers.Timer {Interval = Math.Max(_remainingSeconds * 1000, double.Epsilon)};
+            _timer = timer;
             _timer.Elapsed += (_, __) =>
             {
                 lock (_sync)
                 {
-                    if (_timer == null)
+                    if (_timer == null || _timer != timer)
                         return;
 
                     if (_autoRestart)
