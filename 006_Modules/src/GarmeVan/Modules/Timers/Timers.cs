@@ -21,6 +21,12 @@ namespace GarmeVan.Modules.Timers
 
         public void Dispose()
         {
+            lock (_sync)
+            {
+                foreach (var timer in _timers.ToArray())
+                    ((Timer)timer).Dispose();
+                _timers.Clear();
+            }
         }
 
         public event TimerTriggeredEventHandler Triggered
