@@ -20,6 +20,7 @@ public class ToastMessage : RPCLifeTimeAwareInstance, INotifyPropertyChanged, IT
   private bool clickCommandExecuted;
   private bool isFadingOut;
   private bool wasShown;
+  private bool isRemoved;
   private bool autoWidth;
   private int priority;
   private string title;
@@ -165,7 +166,7 @@ public class ToastMessage : RPCLifeTimeAwareInstance, INotifyPropertyChanged, IT
   {
     lock (this.syncRoot)
     {
-      if (!this.wasShown)
+      if (!this.wasShown || this.isRemoved)
         return;
       if (allowFadeOut)
         this.IsFadingOut = true;
@@ -182,6 +183,9 @@ public class ToastMessage : RPCLifeTimeAwareInstance, INotifyPropertyChanged, IT
 
   private void ForceRemove()
   {
+    if (this.isRemoved)
+      return;
+    this.isRemoved = true;
     ToastMessageEventHandler closed = this.Closed;
     if (closed != null)
       closed((IToastMessage) this);
