@@ -19,12 +19,12 @@ public class ToastMessages : IToastMessages, IDisposable
 
   public void Dispose()
   {
+    ToastMessagesView window;
     lock (this.syncRoot)
-    {
-      if (this.mainWindow == null)
-        return;
-      this.mainWindow.Dispatcher.Invoke((Action) (() => this.mainWindow.ForceClose()));
-    }
+      window = this.mainWindow;
+    if (window == null)
+      return;
+    window.Dispatcher.Invoke((Action) (() => window.ForceClose()));
   }
 
   public IToastMessage Create()
