@@ -82,6 +82,7 @@ namespace GarmeVan.Modules.ToastMessages
 
         private void OnClosed(object? sender, EventArgs e)
         {
+            this.areas.AreaCreated -= this.OnAreaCreated;
             if (this.workArea != null)
             {
                 this.workArea.AreaChanged -= this.WorkAreaOnAreaChanged;
