@@ -92,7 +92,7 @@ namespace GarmeVan.Modules.UI.Dialogs.Base
         private static string ReplaceStrings(string text, string key, string value, RegexOptions options)
         {
             string pattern = Regex.Escape("@" + key) + "\\b";
-            return Regex.Replace(text, pattern, value, options);
+            return Regex.Replace(text, pattern, value?.Replace("$", "$$"), options);
         }
     }
 }
