@@ -38,6 +38,7 @@ public partial class AdministrationDialog : GarmeVanWindow, IComponentConnector
     private readonly IWindowBlocker _windowBlocker;
     private readonly IResources _resources;
     private DispatcherTimer _timer;
+    private int _focusLoopId;
     private bool _passwordUserInput;
     private IInputElement _prevFocusedElement;
     private bool _prevIsEnabled, _prevIsExpanded;
@@ -134,6 +135,8 @@ public partial class AdministrationDialog : GarmeVanWindow, IComponentConnector
     private void OnClosed(object s, EventArgs e)
     {
         _viewModel.CancelPendingOperations();
+        _timer?.Stop();
+        _focusLoopId++;
 
         _viewModel.LogAudit("AdministrationDialog closed", null);
 
@@ -252,8 +255,9 @@ public partial class AdministrationDialog : GarmeVanWindow, IComponentConnector
     private async void ResetFocus()
     {
         var isFirstRun = true;
+        var loopId = ++_focusLoopId;
 
-        while (_viewModel.IsLoggedIn == false)
+        while (_viewModel.IsLoggedIn == false && loopId == _focusLoopId)
         {
             if (IsActive || isFirstRun)
             {
@@ -371,8 +375,9 @@ public partial class AdministrationDialog : GarmeVanWindow, IComponentConnector
 
             HandleActivatedApplicationWindows(app);
         }
-        catch
+        catch (Exception ex)
         {
+            _viewModel.LogAudit($"BtnShowTaskManager failed: {ex.Message}", null);
         }
     }
 
@@ -393,8 +398,9 @@ public partial class AdministrationDialog : GarmeVanWindow, IComponentConnector
 
             HandleActivatedApplicationWindows(app);
         }
-        catch
+        catch (Exception ex)
         {
+            _viewModel.LogAudit($"BtnShowWindowsSettings failed: {ex.Message}", null);
         }
     }
 
@@ -408,14 +414,16 @@ public partial class AdministrationDialog : GarmeVanWindow, IComponentConnector
             {
                 Name = nameof(BtnShowDateTimeSettings_OnClick),
                 FilePath = _environment.Expand(@"control.exe"),
+                Arguments = "timedate.cpl",
                 AutoStart = false,
                 UseShellExecute = true
             }, typeof(AdministrationDialog).FullName, _config);
 
             HandleActivatedApplicationWindows(app);
         }
-        catch
+        catch (Exception ex)
         {
+            _viewModel.LogAudit($"BtnShowDateTimeSettings failed: {ex.Message}", null);
         }
     }
 
@@ -435,8 +443,9 @@ public partial class AdministrationDialog : GarmeVanWindow, IComponentConnector
 
             HandleActivatedApplicationWindows(app);
         }
-        catch
+        catch (Exception ex)
         {
+            _viewModel.LogAudit($"BtnShowFirewallSettings failed: {ex.Message}", null);
         }
     }
 
@@ -495,8 +504,9 @@ public partial class AdministrationDialog : GarmeVanWindow, IComponentConnector
 
             Close();
         }
-        catch
+        catch (Exception ex)
         {
+            _viewModel.LogAudit($"BtnShowApplicationConfigurator failed: {ex.Message}", null);
         }
     }
 
