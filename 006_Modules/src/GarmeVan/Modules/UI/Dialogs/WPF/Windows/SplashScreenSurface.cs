@@ -45,6 +45,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows
             this.DataContext = this;
 
             runtime.StartupProgressChanged += this.OnStartupProgressChanged;
+            this.Closed += (sender, args) => runtime.StartupProgressChanged -= this.OnStartupProgressChanged;
             this.UpdateStartupProgress(runtime.StartupProgress);
 
             this._startTime = DateTime.UtcNow;
@@ -168,7 +169,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows
                 return string.Empty;
             }
 
-            var configuration = "(" + artifactVersion;
+            var configuration = "(" + artifactVersion + ")";
             return configuration;
         }
     }
