@@ -87,6 +87,12 @@ namespace GarmeVan.Modules.UI
         /// </summary>
         public void Dispose()
         {
+            lock (syncRoot)
+            {
+                windows.MovedOrResized -= RestoreWindow;
+                restorationCounter = 0;
+            }
+
             RestoreMinimizedTaskbarWindows();
         }
 
