@@ -339,7 +339,7 @@ namespace GarmeVan.Modules.UI
         private void UpdateWithPalette(Palette palette)
         {
             string value;
-            JObject jobj = JObject.FromObject(palette, JsonRPC.JsonSerializerHelper.DefaultSerializer);
+            JObject jobj = palette == null ? new JObject() : JObject.FromObject(palette, JsonRPC.JsonSerializerHelper.DefaultSerializer);
             JObject defaultColors = LoadDefaultColors();
             if (defaultColors == null)
                 return;
@@ -381,6 +381,11 @@ namespace GarmeVan.Modules.UI
             }
             else
             {
+                if (path.Split(new[] { " -> " }, StringSplitOptions.None).Contains(key))
+                {
+                    _logger.Error("Theme color '" + path + " -> " + key + "' references itself. A black color is used as a fallback.");
+                    return "#000000";
+                }
                 path = path + " -> " + key;
             }
             JToken value = themeColors[key];
