@@ -150,6 +150,7 @@ namespace GarmeVan.Modules.VideoCapturing
 		/// <inheritdoc />
 		public override void Dispose()
 		{
+			(this.motionDetection as IDisposable)?.Dispose();
 			lock (this.bitmapLock)
 			{
 				this.device.Dispose();
