@@ -342,7 +342,7 @@ namespace GarmeVan.Modules.VirtualKeyboard.Ui.ViewModels
                     if( vk != default( VirtualKey ) )
                     {
                         act = vk.ToString();
-                        if( act.ToLowerInvariant().StartsWith( "key" ) && act.Length > 1 && char.IsDigit( act[1] ) )
+                        if( act.ToLowerInvariant().StartsWith( "key" ) && act.Length > 3 && char.IsDigit( act[3] ) )
                             label = act;
                         else
                         {
