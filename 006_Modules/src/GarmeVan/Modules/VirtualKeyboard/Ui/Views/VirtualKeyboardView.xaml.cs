@@ -207,6 +207,8 @@ namespace GarmeVan.Modules.VirtualKeyboard.Ui.Views
 			this.virtualKeyboardModule.Expanded -= this.OnExpandModeChanged;
 			this.virtualKeyboardModule.Docked -= this.OnDockModeChanged;
 			this.virtualKeyboardModule.Undocked -= this.OnDockModeChanged;
+			this.sessionsModule.Default.SessionEnding -= this.OnSessionEnding;
+			this.area.AreaChanged -= this.OnAreaChanged;
 
 			viewModel.Dispose();
 			ledStatusTimer.Stop();
@@ -225,7 +227,12 @@ namespace GarmeVan.Modules.VirtualKeyboard.Ui.Views
 				Priority = -99,
 				ParentName = nameof( Contracts.Areas.Data.BuiltInAreas.Desktop )
 			} );
-			this.area.AreaChanged += _ => this.Dispatch( this.UpdatePositionFromArea );
+			this.area.AreaChanged += this.OnAreaChanged;
+		}
+
+		private void OnAreaChanged( IArea _ )
+		{
+			this.Dispatch( this.UpdatePositionFromArea );
 		}
 
 		protected override void OnSourceInitialized( EventArgs e )
