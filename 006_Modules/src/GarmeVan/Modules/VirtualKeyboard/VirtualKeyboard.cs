@@ -137,7 +137,7 @@ namespace GarmeVan.Modules.VirtualKeyboard
 				var rightScanCode = rightVirtualKey != 0 ? MapVirtualKey((uint)rightVirtualKey, MAPVK.VK_TO_VSC) & 0xFF : 0;
 
 				var actualState = User32Compatibility.GetKeyState((int)criticalCheck);
-				if (actualState != 0)
+				if ((actualState & 0x8000) != 0)
 					return true;
 
 				// then we want the key and have to check our destined stream
