@@ -145,6 +145,8 @@ public class SiteClassificator : ISiteClassificator, IGarmeVanModule, IDisposabl
     {
         lock (_lockSiteClassificator)
         {
+            _websiteClassificator?.Dispose();
+            _websiteClassificator = null;
             _databaseFile?.Dispose();
             _databaseFile = null;
         }
