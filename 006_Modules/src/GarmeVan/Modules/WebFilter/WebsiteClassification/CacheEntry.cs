@@ -52,7 +52,7 @@ namespace GarmeVan.Modules.WebFilter.WebsiteClassification
 			}
 
 			// Child frame matches or no matches at all
-			return new Classification(true, null);
+			return result ?? new Classification(true, null);
 		}
 
 		public void AddChildFrame(CacheEntry frame)
