@@ -76,20 +76,20 @@ namespace GarmeVan.Modules.WebFilter.WebsiteClassification
 					var addCategoryCommand = new SQLiteCommand("INSERT INTO ForbiddenCategories (Category) VALUES (?)",
 						_connection, transaction);
 
-					addCategoryCommand.Parameters.Add(new SQLiteParameter("param", (object) 255));
 					addCategoryCommand.Parameters.Add(new SQLiteParameter("param", ""));
+					addCategoryCommand.Parameters.Add(new SQLiteParameter("param", (object) 255));
 					addCategoryCommand.ExecuteNonQuery();
 
 					addCategoryCommand.Parameters.Clear();
-					addCategoryCommand.Parameters.Add(new SQLiteParameter("param", (object) 1));
 					addCategoryCommand.Parameters.Add(new SQLiteParameter("param", "/"));
+					addCategoryCommand.Parameters.Add(new SQLiteParameter("param", (object) 1));
 					addCategoryCommand.ExecuteNonQuery();
 
 					foreach (var category in value)
 					{
 						addCategoryCommand.Parameters.Clear();
-						addCategoryCommand.Parameters.Add(new SQLiteParameter("param", (object) 0));
 						addCategoryCommand.Parameters.Add(new SQLiteParameter("param", category));
+						addCategoryCommand.Parameters.Add(new SQLiteParameter("param", (object) 0));
 						addCategoryCommand.ExecuteNonQuery();
 					}
 
@@ -136,8 +136,9 @@ namespace GarmeVan.Modules.WebFilter.WebsiteClassification
 				command.Parameters.Add(new SQLiteParameter("param", (object) 0));
 				command.Parameters.Add(new SQLiteParameter("param", parsedKeyword));
 				command.Parameters.Add(new SQLiteParameter("param", parsedKey));
-				command.ExecuteReader();
+				command.ExecuteNonQuery();
 				transaction.Commit();
+				_matches = null;
 			}
 		}
 
@@ -234,7 +235,7 @@ namespace GarmeVan.Modules.WebFilter.WebsiteClassification
 
 			var command = new SQLiteCommand(
 				"SELECT Site,Keyword,Category,IsRegex,Options FROM KeywordData WHERE IsWildcard=0 AND Keyword IN (" +
-				CreateQuestionCategories(result.Length), _connection);
+				CreateQuestionCategories(result.Length) + ")", _connection);
 
 			for (var i = 0; i < result.Length; i++)
 			{
@@ -251,11 +252,11 @@ namespace GarmeVan.Modules.WebFilter.WebsiteClassification
 			if (count > 0)
 			{
 				var pindex = 0;
-				sb.Append("?" + pindex);
+				sb.Append("?");
 				var ii = count - 1;
 				while (ii > 0)
 				{
-					sb.Append(",?" + pindex);
+					sb.Append(",?");
 					ii--;
 					pindex++;
 				}
