@@ -134,6 +134,7 @@ namespace GarmeVan.Modules.Windows.NotificationIcons
       var window = notificationIcon.Window;
       if (window == null)
       {
+        notificationIcon.Dispose();
         return;
       }
 
