@@ -150,7 +150,7 @@ namespace GarmeVan.Modules.Windows
             get => windowAreaRestrictionRule?.AreaRestrictionConfig;
             set
             {
-                if (IsDestroyed)
+                if (IsDestroyed && value is not null)
                 {
                     return;
                 }
@@ -276,7 +276,7 @@ namespace GarmeVan.Modules.Windows
                     }
                 }
 
-                var image = ExtractWindowIcon();
+                using var image = ExtractWindowIcon();
 
                 if (image is null)
                 {
@@ -762,6 +762,13 @@ namespace GarmeVan.Modules.Windows
         /// <inheritdoc/>
         public override void Dispose()
         {
+            internalWindow.Activated -= ActivatedCallback;
+            internalWindow.Deactivated -= DeactivatedCallback;
+            internalWindow.Hidden -= HiddenCallback;
+            internalWindow.IsTaskbarWindowChanged -= IsTaskbarWindowChangedCallback;
+            internalWindow.MovedOrResized -= MovedOrResizedCallback;
+            internalWindow.Showed -= ShowedCallback;
+            internalWindow.TitleChanged -= TitleChangedCallback;
             this.AreaRestriction = null;
             base.Dispose();
         }
