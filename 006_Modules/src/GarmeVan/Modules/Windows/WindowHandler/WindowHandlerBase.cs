@@ -21,6 +21,7 @@ public abstract class WindowHandlerBase<TRule> : IWindowHandler<TRule>, IDisposa
     private bool _enabled;
     private bool _rulesNeedSorting;
     private float _checkAfterCreationDelayInSeconds;
+    private readonly TimeSpan? _delayBeforeHandling;
     private readonly System.Threading.Timer _recheckTimer;
 
     protected WindowHandlerBase(IWindows windows,
@@ -31,6 +32,7 @@ public abstract class WindowHandlerBase<TRule> : IWindowHandler<TRule>, IDisposa
         var name = GetType().Name;
         _dispatcher = SharedDispatchers.GetSharedDispatcher(name, name, false);
         _windows = windows;
+        _delayBeforeHandling = delayBeforeHandling;
 
         if ((windowHandlerTrigger & WindowHandlerTrigger.Creation) == WindowHandlerTrigger.Creation)
         {
@@ -241,6 +243,11 @@ public abstract class WindowHandlerBase<TRule> : IWindowHandler<TRule>, IDisposa
 
     private async Task HandleWindow(IWindow window, TimeSpan? delay)
     {
+        if (_delayBeforeHandling != null)
+        {
+            await Task.Delay(_delayBeforeHandling.Value);
+        }
+
         if (delay != null)
         {
             await Task.Delay(delay.Value);
