@@ -200,6 +200,11 @@ namespace GarmeVan.Modules.Windows
                 {
                     return true;
                 }
+                // Skip windows whose class does not match the passed class name
+                if (!string.Equals(NativeWin32.NativeMethods.GetClassName(hwnd, 256), className, StringComparison.OrdinalIgnoreCase))
+                {
+                    return true;
+                }
                 // Found one
                 childOrOwnedWindows.Add(hwnd);
                 return true;
