@@ -44,6 +44,7 @@ internal sealed class ImagePrintJob : PrintJobBase
         }
         catch (Exception)
         {
+            throw;
         }
     }
 }
