@@ -894,7 +894,7 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
     get
     {
       if (this.HasUI)
-        return this.m_Settings.Ui.ShowDownloadsButton.Value;
+        return this.m_Settings.Ui.ShowDownloadsButton.GetValueOrDefault();
       return false;
     }
   }
