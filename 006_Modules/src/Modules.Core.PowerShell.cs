@@ -65,7 +65,7 @@ internal sealed class PowerCommandJob : SiteRemoteJobBase
             }
         }
 
-        if (_command == Command.None || _command > Command.Last)
+        if (_command <= Command.None || _command > Command.Last)
         {
             SetResult(((parameters.ContainsKey(("Command"))) ? (32) : (1)));
 
@@ -95,7 +95,7 @@ internal sealed class PowerCommandJob : SiteRemoteJobBase
             case Command.Shutdown:
                 runtime.Exit(new ExitSettings()
                 {
-                    Type = ExitType.Restart,
+                    Type = ExitType.Shutdown,
                     Target = ExitTarget.GarmeVanClient,
                     Reason = "SiteRemote job" + Name + " succeeded."
                 });
@@ -103,7 +103,7 @@ internal sealed class PowerCommandJob : SiteRemoteJobBase
             case Command.ShutdownMachine:
                 runtime.Exit(new ExitSettings()
                 {
-                    Type = ExitType.Restart,
+                    Type = ExitType.Shutdown,
                     Target = ExitTarget.Computer,
                     Reason = "SiteRemote job" + Name + " succeeded."
                 });
