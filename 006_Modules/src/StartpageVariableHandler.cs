@@ -75,7 +75,10 @@ internal sealed class StartpageVariableHandler : DictionaryVariableHandler
 
 		private void OnContentServiceStateChanged(object sender, EventArgs e)
 		{
-			UpdateServerInfo();
+			lock (syncRoot)
+			{
+				UpdateServerInfo();
+			}
 		}
 
 		private string GetServerUrl()
