@@ -224,7 +224,13 @@ internal sealed class WatchdogController : IDisposable
 					return;
 				}
 			}
-			await actionTask.ConfigureAwait(continueOnCapturedContext: false);
+			try
+			{
+				await actionTask.ConfigureAwait(continueOnCapturedContext: false);
+			}
+			catch (Exception)
+			{
+			}
 			await Task.Run((Action)StopActionTask).ConfigureAwait(continueOnCapturedContext: false);
 		}
 	}
