@@ -73,6 +73,7 @@ internal abstract class WatchdogHostBase : ModuleBase
 
     public override void Dispose()
     {
+        WatchdogController toDispose;
         lock (syncRoot)
         {
             if (controller != null)
@@ -80,9 +81,11 @@ internal abstract class WatchdogHostBase : ModuleBase
                 controller.AllProcessesExited -= OnAllProcessesExited;
             }
 
-            controller?.Dispose();
+            toDispose = controller;
             controller = null;
         }
+
+        toDispose?.Dispose();
     }
 
     protected override async Task StartCoreAsync()
