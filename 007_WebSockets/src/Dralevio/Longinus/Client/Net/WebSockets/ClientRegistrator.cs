@@ -118,8 +118,10 @@ namespace Dralevio.Longinus.Client.Net.WebSockets
                 {
                     try
                     {
-                        var request = new ClientDataCommand(machineGuid.Value, registrationToken);
-                        await commandSender.SendCommandAsync(request);
+                        using (var request = new ClientDataCommand(machineGuid.Value, registrationToken))
+                        {
+                            await commandSender.SendCommandAsync(request);
+                        }
                     }
                     catch (Exception ex)
                     {
