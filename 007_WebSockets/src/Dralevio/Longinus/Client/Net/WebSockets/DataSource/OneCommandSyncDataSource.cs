@@ -4,8 +4,8 @@
  * AddCommandAsync takes the one-slot semaphore, stores the command and receiver address, resets
  * the event and raises HasData. The transport then reads Target, Address, TryGetData and
  * GetResultType, and reports back through DataProcessed, DataProcessingFailed or
- * DataSendingFailed. Each of those ends in completeCommand, which empties the slot, sets the event
- * and frees the semaphore for the next caller. Failures are kept in c_exception and rethrown on
+ * DataSendingFailed. Each of those ends in completeCommand, which empties the slot and sets the
+ * event; the caller then frees the semaphore for the next caller. Failures are kept in c_exception and rethrown on
  * the caller's side after the wait.
  */
 using System;
@@ -33,7 +33,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.DataSource
     /// </summary>
     private readonly AsyncManualResetEvent c_dataProcessedEvent = new AsyncManualResetEvent( false, allowInliningAwaiters: false );
     /// <summary>
-    /// Count of one keeps a single command in flight; only completeCommand releases it.
+    /// Count of one keeps a single command in flight; only AddCommandAsync releases it, after completeCommand.
     /// </summary>
     private readonly SemaphoreSlim c_oneCommandLock = new( 1 );
     private readonly TimeSpan c_executionTimeout;
@@ -58,7 +58,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.DataSource
       // caller can wait up to 60 s in all. Cancellation throws here without taking the lock.
       if( !await c_oneCommandLock.WaitAsync( c_executionTimeout, c_cancellationToken ) )
         throw new System.TimeoutException( "Timeout waiting for command lock" );
-      // Holds because completeCommand empties the slot before it releases the lock.
+      // Holds because completeCommand empties the slot before the lock is released.
       Microsoft.Assumes.Null( c_singleCommand );
       c_singleCommand = command;
       c_address = receiverAddress;
@@ -80,6 +80,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.DataSource
         // The slot is emptied and the lock freed even on timeout, so later commands are not
         // blocked.
         completeCommand();
+        c_oneCommandLock.Release();
         throw;
       }
       catch( Exception ex )
@@ -87,12 +88,15 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.DataSource
         // Also reached on cancellation; the command is completed the same way before rethrowing.
         Log.Error( ex, "Exception registering command: {exception}. Command: {command}", ex.Message, command );
         completeCommand();
+        c_oneCommandLock.Release();
         throw;
       }
       // Set by a callback before completeCommand signalled the event, so it is visible once the
       // wait returns.
-      if( c_exception != null )
-        throw c_exception;
+      var exception = c_exception;
+      c_oneCommandLock.Release();
+      if( exception != null )
+        throw exception;
     }
 
     #region IBlockable
@@ -168,7 +172,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.DataSource
     }
 
     /// <summary>
-    /// Must run exactly once per command so that the semaphore count returns to one. The slot is
+    /// Empties the slot and wakes the waiting caller, which then frees the semaphore. The slot is
     /// cleared and HasData updated before the event is set, so the woken caller sees an empty slot.
     /// </summary>
     private void completeCommand()
@@ -176,7 +180,6 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.DataSource
       c_singleCommand = default;
       UpdateHasData( HasData );
       c_dataProcessedEvent.Set();
-      c_oneCommandLock.Release();
     }
   }
 }
