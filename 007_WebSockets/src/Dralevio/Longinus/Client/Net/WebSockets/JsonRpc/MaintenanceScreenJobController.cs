@@ -91,6 +91,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.JsonRpc
         {
             _isFailed = true;
             _isNotStopped = false;
+            _maintenanceScreenManager.Deactivate();
             _log.Info( "Deactivate because job sequence failure detected" );
         }
 
