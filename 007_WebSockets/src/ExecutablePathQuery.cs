@@ -160,13 +160,16 @@ internal sealed class ExecutablePathQuery : ClientCommandBase
 		{
 			var path = this.localSettings.ReadString(Registry.Local.Key + Registry.Root.Key + paths[i], (string)null);
 			if (path != null)
+			{
+				is64BitView = false;
 				return path;
+			}
 			if (is64BitView)
 			{
 				path = this.localSettings.ReadString(Registry.Local.Key + Registry.Root.Key + @"Wow6432Node\" + paths[i], (string)null);
 				if (path != null)
 				{
-					is64BitView = false;
+					is64BitView = true;
 					return ExecutablePathQuery.AdjustSystemDirectory(this.environmentDescription, path);
 				}
 			}
