@@ -128,7 +128,15 @@ namespace GarmeVan.Shell.Protectors
 				}
 			
                 // First clear controls
+                var oldControls = new Control[_imageWindow.Controls.Count];
+                _imageWindow.Controls.CopyTo(oldControls, 0);
                 _imageWindow.Controls.Clear();
+                foreach (var oldControl in oldControls)
+                {
+                    var oldImage = (oldControl as PictureBox)?.Image;
+                    oldControl.Dispose();
+                    oldImage?.Dispose();
+                }
 
                 var backgroundColor = Color.White;
                 var enableBackgroundImage = true;
