@@ -137,6 +137,7 @@ namespace GarmeVan.Shell.Protectors
 
                 bool success = User32.SetWindowPos(Handle, HWND.HWND_BOTTOM, 0, 0, 0, 0, User32.SetWindowPosFlags.SWP_NOMOVE | User32.SetWindowPosFlags.SWP_NOACTIVATE | User32.SetWindowPosFlags.SWP_NOSIZE);
             });
+            this.ResumeLayout(false);
 
             this.SuspendLayout();
             // 
