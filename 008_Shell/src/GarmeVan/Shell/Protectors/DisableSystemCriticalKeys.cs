@@ -50,7 +50,7 @@ namespace GarmeVan.Shell.Protectors
                 {
                     isBlocked = true;
                 }
-                else if (key == Keys.Escape && isEscCleared)
+                else if (key == Keys.Escape && isEscCleared && (User32.GetAsyncKeyState((int)Keys.ControlKey) & 0x8000) != 0)
                 {
                     isBlocked = true;
                 }
