@@ -151,6 +151,12 @@ namespace GarmeVan.Shell
 
                 ConnectToServiceCompleted(true);
 
+                if (everythingIsReady)
+                {
+                    watchdogSupervisor.SetEmergencyMode(emergencyMode);
+                    return;
+                }
+
                 var exitSettings = new ExitSettings();
                 exitSettings.Target = ExitTarget.Shell;
                 exitSettings.Type = ExitType.Normal;
@@ -428,6 +434,7 @@ namespace GarmeVan.Shell
                 LogToService(LogLevel.LOG_DEBUG, "Ponger was started", "ShellController.cs", LogType.CLogMisc);
             }
 
+            SystemEventsWatcher.SessionEnding -= OnSessionEnding;
             SystemEventsWatcher.SessionEnding += OnSessionEnding;
         }
 
