@@ -720,7 +720,7 @@ internal sealed class WatchdogSupervisor : IDisposable
 		if (SystemParametersInfo(SPI.SPI_GETHIGHCONTRAST, out HIGHCONTRAST info5))
 		{
 			mStartupHighContrast = info5;
-			info5.dwFlags &= ~HFC.HCF_HOTKEYACTIVE;
+			info5.dwFlags &= ~HCF.HCF_HOTKEYACTIVE;
 			SystemParametersInfo(SPI.SPI_SETHIGHCONTRAST, ref info5, false, true);
 		}
 	}

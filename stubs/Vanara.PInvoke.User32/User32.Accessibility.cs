@@ -1,6 +1,6 @@
 // Stand-in for the Vanara.PInvoke.User32 package (not served by NuGet here): the accessibility settings
 // (sticky, filter, toggle and mouse keys, high contrast) that the shell reads and writes through
-// SystemParametersInfo, GetSystemMetrics and the low-level keyboard hook flags, declared with DllImport as the real wrapper does. On Linux the calls reach no
+// SystemParametersInfo, GetSystemMetrics, GetAsyncKeyState and the low-level keyboard hook flags, declared with DllImport as the real wrapper does. On Linux the calls reach no
 // Windows: that is the host's edge.
 using System;
 using System.Runtime.InteropServices;
@@ -13,6 +13,9 @@ namespace Vanara.PInvoke
         public static extern int GetSystemMetrics(SystemMetric nIndex);
 
         public enum SystemMetric { SM_CLEANBOOT = 67 }
+
+        [DllImport(Lib)]
+        public static extern short GetAsyncKeyState(int vKey);
 
         [Flags]
         public enum LLKHF : uint { LLKHF_EXTENDED = 0x01, LLKHF_INJECTED = 0x10, LLKHF_ALTDOWN = 0x20, LLKHF_UP = 0x80 }
@@ -87,7 +90,7 @@ namespace Vanara.PInvoke
         public struct HIGHCONTRAST
         {
             public uint cbSize;
-            public HFC dwFlags;
+            public HCF dwFlags;
             public IntPtr lpszDefaultScheme;
         }
 
@@ -104,6 +107,6 @@ namespace Vanara.PInvoke
         public enum MKF : uint { MKF_HOTKEYACTIVE = 0x4 }
 
         [Flags]
-        public enum HFC : uint { HCF_HOTKEYACTIVE = 0x4 }
+        public enum HCF : uint { HCF_HOTKEYACTIVE = 0x4 }
     }
 }
