@@ -103,13 +103,14 @@ namespace Dralevio.Longinus.Client.Net
         [NotNull]
         public IEnumerator<T> GetEnumerator()
         {
-            return this.list.GetEnumerator();
+            lock(this.list)
+                return ((IEnumerable<T>)this.list.ToArray()).GetEnumerator();
         }
 
         [NotNull]
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            return this.list.GetEnumerator();
+            return this.GetEnumerator();
         }
     }
 }
