@@ -28,6 +28,7 @@ namespace GarmeVan.Plugin.Teltemex.DeviceCommandsSystem
                 SubType = SubType,
                 Type = Type,
                 UseAddress = UseAddress,
+                IsOptionalResponse = IsOptionalResponse,
             };
 
         public Dictionary<string, Command<TResult>[]> ResponseGroups => Responses.GroupBy(r => r.Group)
