@@ -122,7 +122,8 @@ namespace GarmeVan.Plugin.Teltemex.Devices.Commands
             .WithName("RequestUidByTagNumber")
             .WithHeader("X{Address}B")
             .WithParameter("UID?#{in:tagNumber:D:1:65535}")
-            .WithResponse(TagByUidDetectedResponse);
+            .WithResponse(TagByUidDetectedResponse)
+            .WithResponse(MakeErrorResult<TriggerData>());
 
         public static readonly Command<TriggerData> RequestTagNumber = new Command<TriggerData>()
             .WithName("RequestTagNumber")
