@@ -106,7 +106,7 @@ namespace GarmeVan.Plugin.Teltemex.Devices
 					}
 					return XEye100SensorData.FromRaw(data);
 				}
-				if (data == 1)
+				if (data == 0)
 				{
 					TeltemexDataGeneratedEventHandler noPersonInZone = this.NoPersonInZone;
 					if (noPersonInZone != null)
