@@ -97,6 +97,7 @@ namespace GarmeVan.Plugin.Teltemex
 					disposable.Dispose();
 				}
 
+				actionDisposables.Clear();
 				Address = 0;
 			}
 		}
