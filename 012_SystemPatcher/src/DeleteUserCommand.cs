@@ -38,9 +38,11 @@ internal sealed class DeleteUserCommand : ServiceCommandBase<DeleteUserOptions>
         {
             exists = await UsersService.UserExists(userToDelete).ConfigureAwait(false);
         }
-        catch
+        catch (Exception ex)
         {
-            // ignore
+            LogError($"Error while checking if user '{userToDelete}' exists.");
+            LogError(ex.ToString());
+            return CommandReturnCode.UnableToDeleteUser;
         }
 
         if (exists)
