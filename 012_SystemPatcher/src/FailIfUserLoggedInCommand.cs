@@ -29,9 +29,9 @@ internal sealed class FailIfUserLoggedInCommand : ServiceCommandBase<FailWhenSkU
                 {
                     CurrentLocale = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName
                 };
-                var caption = stringTable.GetString("Unable to perform operation, because a GarmeVan user is logged in.");
+                var caption = System.Windows.Forms.Application.ProductName;
                 MessageBoxPresenter.Show(
-                    stringTable.GetString("显示系统补丁程序的帮助，并且可以列出与应用程序交互所需的所有verb或command。"),
+                    stringTable.GetString("Unable to perform operation, because a GarmeVan user is logged in."),
                     caption,
                     System.Windows.Forms.MessageBoxIcon.Hand,
                     null);
