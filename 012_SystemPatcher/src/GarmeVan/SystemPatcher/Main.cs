@@ -192,7 +192,7 @@ namespace GarmeVan.SystemPatcher
             {
                 garmeVanServiceLogger.Error("SystemPatcher: VerifyCredentials indicates our local user is not valid on GarmeVan users, attempting to repair... (InvalidReason: " + $"{result.InvalidReason ?? "null"}" + ")", nameof(Main));
 
-                FixBadCredentials fixBadCredentials = new FixBadCredentials(garmeVanServiceUsers, garmeVanServiceLogger, stringTable);
+                using FixBadCredentials fixBadCredentials = new FixBadCredentials(garmeVanServiceUsers, garmeVanServiceLogger, stringTable);
                 fixBadCredentials.UserCredentials = credentials;
                 if (fixBadCredentials.ShowDialog(this) != DialogResult.OK)
                 {
@@ -297,7 +297,7 @@ namespace GarmeVan.SystemPatcher
             catch (Exception ex)
             {
                 garmeVanServiceLogger.Error("SystemPatcher: Exception during GetDefaultSystemSecuritySettings: " + $"{credentials}: '{ex}'", nameof(Main));
-                return SystemSecuritySettings.Unprotected;
+                throw;
             }
         }
 
@@ -343,7 +343,15 @@ namespace GarmeVan.SystemPatcher
                 ApplyProgress.ApplySettings applySettings = new ApplyProgress.ApplySettings();
                 if (rbStandard.Checked)
                 {
-                    applySettings.Settings = GetDefaultSystemSecuritySettings();
+                    try
+                    {
+                        applySettings.Settings = GetDefaultSystemSecuritySettings();
+                    }
+                    catch (Exception ex)
+                    {
+                        _ = MessageBox.Show(ex.Message, stringTable.GetString("text.atencao"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        return;
+                    }
                 }
                 else
                 {
