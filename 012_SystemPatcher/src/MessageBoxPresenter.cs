@@ -22,7 +22,7 @@ internal static class MessageBoxPresenter
         else
             form.Show();
         
-        MessageBox.Show(text, caption, MessageBoxButtons.OK, icon);
+        MessageBox.Show(form, text, caption, MessageBoxButtons.OK, icon);
 
         form.Close();
     }
