@@ -57,6 +57,10 @@ namespace Dralevio.Longinus.Common.Applications
             {
                 defNsMgr.AddNamespace(outputDocPrefix = "__def", outputDocNamespaceUri);
             }
+            else if (outputDocPrefix.Length != 0)
+            {
+                defNsMgr.AddNamespace(outputDocPrefix, outputDocNamespaceUri);
+            }
             foreach (XmlNode diffNode in diffDoc.DocumentElement.ChildNodes)
             {
                 nodeName = diffNode.Name;
@@ -80,7 +84,7 @@ namespace Dralevio.Longinus.Common.Applications
                 if (outputNodes.Count == 0)
                     currentNode = GetNodeFromXpathUsingOwnerDocument(outputDoc, xpath, outputDocPrefix, outputDocNamespaceUri);
                 else if (nodeName == "appendTextNode")
-                    currentNode = ReloadNode(outputNodes[0], xpath);
+                    currentNode = outputNodes[0];
                 else
                     currentNode = outputNodes[0];
 
@@ -127,7 +131,7 @@ namespace Dralevio.Longinus.Common.Applications
             int index;
             for (; (index = xpath.IndexOfAny(new char[] { '/', '[' }, beginIndex)) != -1; beginIndex = index + 1)
             {
-                if (beginIndex != 0 && xpath[beginIndex] != '@')
+                if (index != beginIndex && xpath[beginIndex] != '@')
                 {
                     xPath.Append(outputDocPrefix);
                 }
@@ -137,7 +141,7 @@ namespace Dralevio.Longinus.Common.Applications
 
             if (beginIndex != xpath.Length)
             {
-                if (beginIndex != 0 && xpath[beginIndex] != '@')
+                if (xpath[beginIndex] != '@')
                 {
                     xPath.Append(outputDocPrefix);
                 }
