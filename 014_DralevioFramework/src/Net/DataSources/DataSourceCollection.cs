@@ -54,7 +54,7 @@ namespace Dralevio.Framework.Net.DataSources
 		{
 			this.CheckDisposed();
 			DateTime now = DateTime.UtcNow;
-			return this.sources.Min(e => e.CanBeBlocked && e.Blocked > now ? e.Blocked - now : e.Source.NextDataTime);
+			return this.sources.Select(e => e.CanBeBlocked && e.Blocked > now ? e.Blocked - now : e.Source.NextDataTime).DefaultIfEmpty(TimeSpan.MaxValue).Min();
 		}
 
 		/// <summary>
