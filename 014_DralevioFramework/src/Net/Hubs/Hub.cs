@@ -173,7 +173,7 @@ namespace Dralevio.Framework.Net.Hubs
         var identifable = securityContext as IIdentifable;
 
         if (identifable != null)
-          client2Processor.Remove(identifable.ClientId);
+          client2Processor.Remove(new KeyValuePair<int, IHubClientProcessor<IHubClient>>(identifable.ClientId, machine));
 
         machineProcessorClosed.SafeInvoke(machine);
 
