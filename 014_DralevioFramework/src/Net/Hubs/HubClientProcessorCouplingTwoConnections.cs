@@ -280,9 +280,16 @@ namespace Dralevio.Framework.Net.Hubs
 
 		private async Task FireFailAsyncInternalAsync()
 		{
-			await clientConnection.StopReceivingAsync();
+			try
+			{
+				await clientConnection.StopReceivingAsync();
 
-			await serverConnection.StopReceivingAsync();
+				await serverConnection.StopReceivingAsync();
+			}
+			finally
+			{
+				await this.failedAsync.SafeWhenInvokeAll<IHubClientProcessor<IHubClient>>(this);
+			}
 		}
 	}
 }
