@@ -238,7 +238,8 @@ namespace Dralevio.Framework.Net.Hubs
 
                 socket.SafeDispose(null);
                 sendLock.SafeDispose(null);
-                executor.SafeDispose(null);
+                if (executor != DefaultExecutor)
+                    executor.SafeDispose(null);
                 Log.Info("Transport has been closed.");
             }
         }
@@ -283,6 +284,15 @@ namespace Dralevio.Framework.Net.Hubs
                     // Waiting for data.
                     if (socket.Available == 0)
                     {
+                        if (socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0)
+                        {
+                            Log.Info("Remote host has closed the connection.");
+                            TryStopStrategyStandardOperations();
+                            await InvokeClosedHandlers(new ClosedEventArgs(false, 0, "Closed by remote host."))
+                                .ConfigureAwait(false);
+                            return;
+                        }
+
                         await Task.Delay(200);
                         continue;
                     }
@@ -310,6 +320,8 @@ namespace Dralevio.Framework.Net.Hubs
                         error = ex;
                     }).ConfigureAwait(false);
                 }
+
+                token.ThrowIfCancellationRequested();
             }
             catch (OperationCanceledException)
             {
