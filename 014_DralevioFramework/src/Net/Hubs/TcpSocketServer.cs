@@ -91,14 +91,20 @@ namespace Dralevio.Framework.Net.Hubs {
                 this.Log.Debug("entered while loop");
                 Socket socket = await this.listener.AcceptSocketAsync().ConfigureAwait(false);
                 this.Log.Debug("accepted connection request");
+                _ = Task.Run(async () => {
                 try {
                     ISecurityContext context = await this.securityPolicy.AuthenticateAsync(socket, cancellationToken).ConfigureAwait(false);
                     await this.ConnectAndNotifyASync(socket, context).ConfigureAwait(false);
                 }
                 catch (AuthenticationException ex) {
-                    this.Log.Debug(ex, "connection to {0} has not been authenticated", ex.Message);
+                    this.Log.Debug(ex, "connection to {0} has not been authenticated", socket.RemoteEndPoint);
                     socket.Close();
                 }
+                catch (Exception ex) {
+                    this.Log.Warn(ex, "connection has not been established. {0}", ex.Message);
+                    socket.Close();
+                }
+                });
             }
             catch (ObjectDisposedException) {
                 this.Log.Debug("listener has been stopped while waiting for connection");
