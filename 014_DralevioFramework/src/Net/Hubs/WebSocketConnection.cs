@@ -76,13 +76,14 @@ namespace Dralevio.Framework.Net.Hubs
 
         void CancelTokens()
         {
-            if (receivingTokenSource != null && !receivingTokenSource.IsCancellationRequested)
+            var tokenSource = Interlocked.Exchange(ref receivingTokenSource, null);
+
+            if (tokenSource != null && !tokenSource.IsCancellationRequested)
             {
-                receivingTokenSource.Cancel();
+                tokenSource.Cancel();
             }
 
-            receivingTokenSource.SafeDispose();
-            receivingTokenSource = null;
+            tokenSource.SafeDispose();
             receivingTask = null;
 
             if (sendTokenSource != null && !sendTokenSource.IsCancellationRequested)
