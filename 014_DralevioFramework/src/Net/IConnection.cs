@@ -83,7 +83,7 @@ namespace Dralevio.Framework.Net
           break;
 
         case System.Net.Sockets.SocketError.HostUnreachable:
-          reason = ConnectingFailedReason.NameResolutionFailure;
+          reason = ConnectingFailedReason.ConnectFailure;
           errorMessage = "The destination host is unreachable.";
           break;
 
