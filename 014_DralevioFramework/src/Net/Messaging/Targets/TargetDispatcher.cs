@@ -157,7 +157,7 @@ namespace Dralevio.Framework.Net.Messaging.Targets
                     StopCancellationToken)
                     .ConfigureAwait(false);
             },
-            StopCancellationToken,
+            System.Threading.CancellationToken.None,
             TaskCreationOptions.None,
             _scheduler);
         }
