@@ -44,7 +44,7 @@ namespace Dralevio.Framework.Net.Messaging.Targets
 
         public Func<object, string> Serializer => mSerializer;
 
-        public bool IsBusy => mConcurrency > mInitialMaxConcurrency;
+        public bool IsBusy => mConcurrency >= mInitialMaxConcurrency;
 
         public int Concurrency => mConcurrency;
 
