@@ -67,10 +67,19 @@ namespace Dralevio.Framework.Net.Messaging
 			this.arrayPool = bufferPool;
 		}
 
-		public override Task CloseAsync()
+		public override async Task CloseAsync()
 		{
+			await base.CloseAsync().ConfigureAwait(false);
+			try
+			{
+				await this.sendSemaphore.WaitAsync().ConfigureAwait(false);
+			}
+			catch (ObjectDisposedException)
+			{
+				return;
+			}
+
 			this.sendSemaphore.Dispose();
-			return base.CloseAsync();
 		}
 
 		public void Reconnect()
@@ -252,7 +261,14 @@ namespace Dralevio.Framework.Net.Messaging
 
 			using var sendCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(timeoutCancellationToken, this.StopCancellationToken);
 			var sendCancellationToken = sendCancellationTokenSource.Token;
-			await this.sendSemaphore.WaitAsync(sendCancellationToken).ConfigureAwait(false);
+			try
+			{
+				await this.sendSemaphore.WaitAsync(sendCancellationToken).ConfigureAwait(false);
+			}
+			catch (ObjectDisposedException)
+			{
+				throw new OperationCanceledException("Client is closed", sendCancellationToken);
+			}
 			try
 			{
 				this.Log.Trace($"SEND STARTED: ({message.Count} bytes)");
