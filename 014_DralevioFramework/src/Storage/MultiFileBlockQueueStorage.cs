@@ -209,7 +209,7 @@ namespace Dralevio.Framework.Storage
                         count -= items.Count - remainingItems.Count();
                         if (firstBlockNumber == lastBlockNumber)
                         {
-                            activeFileItemCount = 0;
+                            activeFileItemCount = remainingItems.Length;
                         }
                         break;
                     }
@@ -391,7 +391,7 @@ namespace Dralevio.Framework.Storage
                 }
                 catch (IOException ex)
                 {
-                    if (tryCount > 1)
+                    if (tryCount > 0)
                     {
                         log.Error("Data corruption could be possible, file will be deleted and service initialized in busty mode.");
                     }
