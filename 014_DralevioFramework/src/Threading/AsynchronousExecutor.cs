@@ -25,14 +25,28 @@ namespace Dralevio.Framework.Threading
         public async Task ExecuteAsync(CancellationToken token, TaskScheduler scheduler, Func<Task> action, Action<Exception> propagateErrorCallback)
         {
             await semaphore.WaitAsync().ConfigureAwait(false);
-            await Task.Factory.StartNew(() => action().ContinueWith(e =>
+            var attached = false;
+            try
+            {
+                await Task.Factory.StartNew(() =>
+                {
+                    var continuation = action().ContinueWith(e =>
+                    {
+                        semaphore.Release();
+                        if (e.IsFaulted)
+                        {
+                            propagateErrorCallback(e.Exception);
+                        }
+                    }, CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, scheduler);
+                    attached = true;
+                    return continuation;
+                }, token, TaskCreationOptions.None, scheduler);
+            }
+            catch when (!attached)
             {
                 semaphore.Release();
-                if (e.IsFaulted)
-                {
-                    propagateErrorCallback(e.Exception);
-                }
-            }, CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, scheduler), token, TaskCreationOptions.None, scheduler);
+                throw;
+            }
         }
     }
 }
