@@ -4,7 +4,11 @@ namespace CCTalk.Commands.Payout
 {
     public static class DispenseHopperCoins
     {
-        public static bool Execute(byte[] secureData, byte numberOfCoins, ICommandContext commandContext) => command.Execute(commandContext, new CommandPayload {SecureData = secureData, NumberOfCoins = numberOfCoins}).ReceivedResponse;
+        public static bool Execute(byte[] secureData, byte numberOfCoins, ICommandContext commandContext)
+        {
+            var response = command.Execute(commandContext, new CommandPayload {SecureData = secureData, NumberOfCoins = numberOfCoins});
+            return response.ReceivedResponse && response.Success;
+        }
         
         private static readonly Command<CommandPayload, Response, Header, Header> command = new Command<CommandPayload, Response, Header, Header>(Header.DispenseHopperCoins);
         
