@@ -320,6 +320,8 @@ namespace CCTalk.Commands.SmartHopper
                 }
 
                 Denominations = denominations.ToArray();
+                ValueDispensed = Denominations.Sum(d => d.Dispensed);
+                ValueRequested = Denominations.Sum(d => d.Requested);
             }
 
             public override string ToString()
