@@ -176,7 +176,7 @@ public class DeviceDetector : IDisposable
             return new DeviceDetectionResult { Devices = devices.ToArray(), PortDetectionResult = null };
         }
 
-        lock (cachedResults)
+        lock (syncRoot)
         {
             if (!cachedResults.TryGetValue(settings.ComPort.Value, out result))
             {
@@ -209,7 +209,7 @@ public class DeviceDetector : IDisposable
     {
         PortDetectionResult result;
 
-        lock (cachedResults)
+        lock (syncRoot)
         {
             if (!cachedResults.TryGetValue(comPort, out result))
             {
@@ -424,6 +424,7 @@ public class PortDetectionResult : IDisposable
                              catch (Exception)
                              {
                                  Port?.Dispose();
+                                 Port = null;
                              }
                          });
 
