@@ -29,6 +29,7 @@ namespace CCTalk.Devices
         {
             Address = address;
             Port = port;
+            IsEcho = isEcho;
             EncryptionKey = encryptionKey;
         }
 
