@@ -47,7 +47,10 @@ namespace CCTalk
         {
             if (!disposed)
             {
-                Stop();
+                if (disposing)
+                {
+                    Stop();
+                }
 
                 disposed = true;
             }
