@@ -63,14 +63,14 @@ public class ResponseFrame<THeaderType> : Frame<THeaderType>
         try
         {
             byte readBytes = 0;
-            var buffer = new byte[256];
+            var buffer = new byte[5 + byte.MaxValue];
 
             readBytes = ReadHeader(port, readBytes, buffer);
             readBytes = ReadData(port, readBytes, buffer);
             readBytes = ReadChecksum(port, readBytes, buffer);
 
             //	Trim buffer to only constain the actual bytes read.
-            Array.Resize(ref buffer, readBytes);
+            Array.Resize(ref buffer, 5 + buffer[1]);
 
             RawBytes = (byte[])buffer.Clone();
             byte[] rawBytesBeforeDecrypt = null;
