@@ -160,7 +160,7 @@ namespace GarmeVan.WPF.Controls {
 
 			// Relative paths are resolved against the entry assembly's folder, so icons/a.svg is
 			// looked up next to the executable.
-			if (!Path.IsPathRooted(source)) {
+			if (!source.Contains("://") && !Path.IsPathRooted(source)) {
 				source = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), source);
 			}
 
@@ -287,6 +287,7 @@ namespace GarmeVan.WPF.Controls {
 
 			var ms = new MemoryStream();
 			bitmap.Save(ms, ImageFormat.Png);
+			bitmap.Dispose();
 
 			var result = new BitmapImage();
 
