@@ -59,6 +59,11 @@ namespace Dralevio.Framework.JsonRpc
 
         private Func<ISecurityContext, MessageContext, RpcProcessorBase> GetCreator(Request request)
         {
+            if (request.Method == null)
+            {
+                return null;
+            }
+
             this.callers.TryGetValue(request.Method, out var creator);
             return creator;
         }
