@@ -115,9 +115,17 @@ namespace JsonRPC
                 resource.ResourceFreed -= Resource_ResourceFreed;
                 this.allResourceReferences.Remove(resource);
 
-                foreach(var connectionReferences in this.resourceReferencesByClientConnection.Values)
+                foreach(var pair in this.resourceReferencesByClientConnection.ToArray())
                 {
+                    var connectionReferences = pair.Value;
                     connectionReferences.ResourceReferences.Remove(resource);
+
+                    if (!connectionReferences.ResourceReferences.Any())
+                    {
+                        this.resourceReferencesByClientConnection.Remove(pair.Key);
+
+                        pair.Key.Disconnected -= this.OnClientConnectionDisconnected;
+                    }
                 }
             }
         }
