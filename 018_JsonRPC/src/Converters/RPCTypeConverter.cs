@@ -20,26 +20,35 @@ namespace JsonRPC.Converters
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
+            object idValue = reader.Value;
+
             if (reader.TokenType == JsonToken.StartObject)
             {
-                while (reader.Read())
+                idValue = null;
+
+                while (reader.Read() && reader.TokenType != JsonToken.EndObject)
                 {
                     if (reader.TokenType == JsonToken.PropertyName &&
                         reader.Value.ToString() == WellKnownConstants.UniqueIdentifierFieldName)
                     {
                         // advance the reader by one
                         reader.Read();
-                        break;
+                        idValue = reader.Value;
+                    }
+                    else if (reader.TokenType == JsonToken.PropertyName)
+                    {
+                        reader.Read();
+                        reader.Skip();
                     }
                 }
             }
 
-            if (reader.Value == null)
+            if (idValue == null)
             {
                 return null;
             }
 
-            var instance = reader.Value.ToString();
+            var instance = idValue.ToString();
 
             return messageHandler.FindRegisteredInstance(instance);
         }
