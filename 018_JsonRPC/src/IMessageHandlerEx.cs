@@ -230,7 +230,9 @@ namespace JsonRPC
                     if (parameterInfo.ParameterType.IsValueType)
                     {
                         if (parameterInfo.ParameterType.IsEnum)
-                            return Enum.GetValues(parameterInfo.ParameterType).GetValue(0);
+                            return parameterInfo.DefaultValue == null
+                                ? Enum.GetValues(parameterInfo.ParameterType).GetValue(0)
+                                : Enum.ToObject(parameterInfo.ParameterType, parameterInfo.DefaultValue);
 
                         if (parameterInfo.DefaultValue == null)
                             return Activator.CreateInstance(parameterInfo.ParameterType);
