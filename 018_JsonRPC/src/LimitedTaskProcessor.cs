@@ -14,7 +14,7 @@ namespace JsonRPC
         public LimitedTaskProcessor(string name, int maxNumberOfConcurrentTasks = 1)
         {
             this.name = name;
-            if (maxNumberOfConcurrentTasks < Int32.MaxValue && maxNumberOfConcurrentTasks != 1)
+            if (maxNumberOfConcurrentTasks < Int32.MaxValue)
             {
                 this.semaphore = new SemaphoreSlim(maxNumberOfConcurrentTasks);
             }
@@ -32,16 +32,26 @@ namespace JsonRPC
         {
             var tcs = new TaskCompletionSource<T>();
 
-            void handler(Task _)
+            void handler(Task wait)
             {
+                if (wait.IsCanceled)
+                {
+                    tcs.SetCanceled();
+                    return;
+                }
+
+                Task task;
                 try
                 {
-                    this.CurrentTask = eneueInternal();
+                    this.CurrentTask = task = eneueInternal();
                 }
-                finally
+                catch
                 {
                     this.semaphore.Release();
+                    throw;
                 }
+
+                task.ContinueWith(done => this.semaphore.Release(), TaskScheduler.Default);
             }
 
             Task eneueInternal()
