@@ -16,6 +16,7 @@ namespace JsonRPC
         public event MessageCapableInstanceDescriptorEventHandler UnregisteringCompleted;
 
         private bool isUnregistering;
+        private bool unregisteringCompletedRaised;
         public bool IsUnregistering
         {
             get
@@ -219,8 +220,9 @@ namespace JsonRPC
 
             lock (this.syncRoot)
             {
-                if (this.isUnregistering && this.clientConnectionUsingThisInstance.Count == 0)
+                if (this.isUnregistering && !this.unregisteringCompletedRaised && this.clientConnectionUsingThisInstance.Count == 0)
                 {
+                    this.unregisteringCompletedRaised = true;
                     this.UnregisteringCompleted?.Invoke(this);
                 }
             }
@@ -231,10 +233,11 @@ namespace JsonRPC
             lock (this.syncRoot)
             {
                 this.isUnregistering = true;
-            }
-            if (this.clientConnectionUsingThisInstance.Count == 0)
-            {
-                this.UnregisteringCompleted?.Invoke(this);
+                if (!this.unregisteringCompletedRaised && this.clientConnectionUsingThisInstance.Count == 0)
+                {
+                    this.unregisteringCompletedRaised = true;
+                    this.UnregisteringCompleted?.Invoke(this);
+                }
             }
         }
 
