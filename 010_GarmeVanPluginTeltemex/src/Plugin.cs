@@ -165,7 +165,7 @@ namespace GarmeVan.Plugin.Teltemex
 			{
 				throw new InvalidOperationException("Unable to find an unused COM port for plugin '" + this.PluginConfiguration.Name + "' (" + this.PluginConfiguration.Type + "). Either no port is available or all ports are in use.");
 			}
-			byte num = byte.Parse(this.TeltemexSerialPort.PortName.Replace("COM", string.Empty));
+			byte num = byte.TryParse(this.TeltemexSerialPort.PortName.Replace("COM", string.Empty), out byte port) ? port : (byte)0;
 			if (!this.Configuration.ComPort.HasValue && string.IsNullOrEmpty(this.Configuration.VendorId) && string.IsNullOrEmpty(this.Configuration.ProductId))
 			{
 				this.logger.Warn(string.Format("Plugin '{0}' ({1}) will use the automatically detected COM port {2} on this system, because no explicit COM port was configured.", this.PluginConfiguration.Name, this.PluginConfiguration.Type, num), null, LogType.UserActivity, null);
