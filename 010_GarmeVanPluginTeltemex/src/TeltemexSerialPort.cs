@@ -32,7 +32,7 @@ namespace GarmeVan.Plugin.Teltemex
 
 		public string PortName => serialPort.PortName;
 
-		public byte Port => byte.Parse(PortName.Replace("COM", string.Empty));
+		public byte Port => byte.TryParse(PortName.Replace("COM", string.Empty), out byte port) ? port : (byte)0;
 
 		public int CommandTimeOutInMs => plugin.Configuration.CommandTimeoutMs;
 
