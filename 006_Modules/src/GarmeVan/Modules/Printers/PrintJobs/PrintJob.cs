@@ -336,6 +336,7 @@ namespace GarmeVan.Modules.Printers.PrintJobs
 
 		protected override void StopMonitoring()
 		{
+			System.Threading.Thread monitorThread;
 			lock (SyncRoot)
 			{
 				if (m_monitorThread == null)
@@ -343,7 +344,11 @@ namespace GarmeVan.Modules.Printers.PrintJobs
 					return;
 				}
 				m_stopEvent.Set();
-				m_monitorThread.Join();
+				monitorThread = m_monitorThread;
+			}
+			monitorThread.Join();
+			lock (SyncRoot)
+			{
 				m_monitorThread = null;
 				m_stopEvent.Dispose();
 			}
