@@ -20,7 +20,7 @@ internal sealed class ContextMenuBuilder : ContextMenuOptions
         ShowSearch = popupsAllowed && CallShow(contextMenu.ShowSearch, showAll, ui.ShowTabBar.Value || ui.ShowNewWindowButton.Value);
         ShowOpenLinkInNewWindow = allowNewWindows && CallShow(contextMenu.ShowOpenLinkInNewWindow, showAll, ui.ShowNewWindowButton.Value);
         ShowOpenLinkInNewTab = allowNewTabs && CallShow(contextMenu.ShowOpenLinkInNewTab, showAll, ui.ShowTabBar.Value);
-        ShowDownload = configuration.Downloads.Enabled && CallShow(contextMenu.ShowDownload, showAll, ui.ShowDownloadsButton.Value);
+        ShowDownload = configuration.Downloads.Enabled && CallShow(contextMenu.ShowDownload, showAll, ui.ShowDownloadsButton.GetValueOrDefault());
         ShowOpenImageInNewTab = allowNewTabs && CallShow(contextMenu.ShowOpenImageInNewTab, showAll, ui.ShowTabBar.Value);
         ShowCopyImage = CallShow(contextMenu.ShowCopyImage, showAll, true);
         ShowCopy = CallShow(contextMenu.ShowCopy, showAll, true);
