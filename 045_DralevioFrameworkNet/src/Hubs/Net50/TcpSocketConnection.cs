@@ -196,7 +196,8 @@ namespace Dralevio.Framework.Net.Hubs.Net50
 
                 this.socket.SafeDispose();
                 this.sendSemaphore.SafeDispose();
-                this.executor.SafeDispose();
+                if (this.executor != DefaultExecutor)
+                    this.executor.SafeDispose();
             }
 
             this.Log.Info("The client and all resources are disposed.");
