@@ -205,7 +205,8 @@ namespace Dralevio.Framework.Net.Hubs
                 _webSocket = null;
                 _sendLocker.SafeDispose();
                 _sendLocker = null;
-                _executor.SafeDispose();
+                if (_executor != _defaultExecutor)
+                    _executor.SafeDispose();
                 _executor = null;
 
                 _log.Info(@"Connection Disposed.");
