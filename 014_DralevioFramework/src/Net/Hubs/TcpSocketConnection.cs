@@ -252,11 +252,12 @@ namespace Dralevio.Framework.Net.Hubs
 
         private void TryStopStrategyStandardOperations()
         {
-            if (receivingTokenSource != null && !receivingTokenSource.IsCancellationRequested)
-                receivingTokenSource.Cancel();
+            var tokenSource = Interlocked.Exchange(ref receivingTokenSource, null);
 
-            receivingTokenSource.SafeDispose(null);
-            receivingTokenSource = null;
+            if (tokenSource != null && !tokenSource.IsCancellationRequested)
+                tokenSource.Cancel();
+
+            tokenSource.SafeDispose(null);
             receivingTask = null;
 
             if (sendTokenSource != null && !sendTokenSource.IsCancellationRequested)
