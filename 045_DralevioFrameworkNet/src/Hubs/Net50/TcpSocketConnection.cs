@@ -213,13 +213,14 @@ namespace Dralevio.Framework.Net.Hubs.Net50
 
         private void TryCancelReceiveToken()
         {
-            if (this.receivingTokenSource != null && !this.receivingTokenSource.IsCancellationRequested)
+            var tokenSource = Interlocked.Exchange(ref this.receivingTokenSource, null);
+
+            if (tokenSource != null && !tokenSource.IsCancellationRequested)
             {
-                this.receivingTokenSource.Cancel();
+                tokenSource.Cancel();
             }
 
-            this.receivingTokenSource.SafeDispose();
-            this.receivingTokenSource = null;
+            tokenSource.SafeDispose();
             this.receiveTask = null;
 
             if (this.sendTokenSource != null && !this.sendTokenSource.IsCancellationRequested)
