@@ -70,10 +70,19 @@ namespace Dralevio.Framework.Net.Messaging.Net50
             this.bufferPool = bufferPool;
         }
 
-        public override Task CloseAsync()
+        public override async Task CloseAsync()
         {
+            await base.CloseAsync().ConfigureAwait(false);
+            try
+            {
+                await this.sendSemaphore.WaitAsync().ConfigureAwait(false);
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
+
             this.sendSemaphore.Dispose();
-            return base.CloseAsync();
         }
 
         public void Reconnect()
@@ -446,7 +455,14 @@ namespace Dralevio.Framework.Net.Messaging.Net50
 
         sendTimeoutToken.Token.Register(TimeoutCancel);
         using var linkedSendTokenSource = CancellationTokenSource.CreateLinkedTokenSource(sendTimeoutToken.Token, StopCancellationToken);
-        await sendSemaphore.WaitAsync(linkedSendTokenSource.Token).ConfigureAwait(false);
+        try
+        {
+            await sendSemaphore.WaitAsync(linkedSendTokenSource.Token).ConfigureAwait(false);
+        }
+        catch (ObjectDisposedException)
+        {
+            throw new OperationCanceledException("Client is closed", linkedSendTokenSource.Token);
+        }
         try
         {
             this.Log.Trace("Sending {0} bytes...", message.Count);
