@@ -137,16 +137,25 @@ public class TcpSocketServer<TConnection> : AsyncProcessorBase, IConnectionServe
             club = await listener.AcceptSocketAsync(cancellationToken).ConfigureAwait(false);
             Log.Debug($"{nameof(TcpSocketServer<TConnection>)} Conneciton accepted.");
 
+            var accepted = club;
+            _ = Task.Run(async () =>
+            {
             try
             {
-                var context = await securityPolicy.AuthenticateAsync(club, cancellationToken).ConfigureAwait(false);
-                await ProcessNewConnectionClub(club, context).ConfigureAwait(false);
+                var context = await securityPolicy.AuthenticateAsync(accepted, cancellationToken).ConfigureAwait(false);
+                await ProcessNewConnectionClub(accepted, context).ConfigureAwait(false);
             }
             catch (AuthenticationException e)
             {
                 Log.Debug(e, $"{nameof(TcpSocketServer<TConnection>)}, AuthenticationException: {{0}}", e.Message);
-                club.Close();
+                accepted.Close();
             }
+            catch (Exception e)
+            {
+                Log.Warn(e, $"{nameof(TcpSocketServer<TConnection>)} AcceptConnection Error: {{0}}", e.Message);
+                accepted.Close();
+            }
+            });
 
             club = null;
         }
