@@ -104,7 +104,7 @@ public abstract class Frame
         }
         else if (checksumType == ChecksumType.Crc16)
         {
-            var crcBufferData = new byte[256];
+            var crcBufferData = new byte[3 + byte.MaxValue];
             crcBufferData[0] = toSend[0];
             crcBufferData[1] = toSend[1];
             crcBufferData[2] = toSend[3];
