@@ -118,6 +118,31 @@ namespace GarmeVan.Tests.CCTalk
             }
         }
 
+        // 229: error code 138 is inhibited coin 11, 159 inhibited coin 32.
+        [Fact]
+        public void NamesInhibitedCoinErrors()
+        {
+            var coins = new Peripheral(2, "Coin Acceptor");
+            coins.MoneyIds[11] = "EU050A";
+            using (new Bus(36, coins))
+            using (var detector = new DeviceDetector())
+            {
+                var device = Find(36, 2, detector);
+                device.AddFeatureSets();
+                var seen = new List<string>();
+                device.GetFeatureSet<CoinAcceptorFeatureSet>().MoneyError += (s, code) => seen.Add(code.ToString());
+                device.Start();
+                WaitFor(() => coins.EventPolls > 0);
+                device.Stop();
+                coins.RaiseError(138);
+                coins.RaiseError(159);
+                device.Start();
+                WaitFor(() => seen.Count == 2);
+                device.Stop();
+                Assert.Equal(new[] { "InhibitedCoin11", "InhibitedCoin32" }, seen);
+            }
+        }
+
         // A hopper that stops paying: time-out, then emergency stop leaves the rest unpaid.
         [Fact]
         public void StalledPayoutTimesOut()

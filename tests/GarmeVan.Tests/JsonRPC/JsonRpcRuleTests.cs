@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using JsonRPC;
@@ -10,6 +11,7 @@ using JsonRPC.Windows.NetPipes;
 using JsonRPC.Windows.NetPipes.Authorization;
 using GarmeVan.Modules.Contracts.Audio;
 using GarmeVan.Tests.Service;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace GarmeVan.Tests.JsonRPC
@@ -31,6 +33,30 @@ namespace GarmeVan.Tests.JsonRPC
     {
         public string Name() => "greeter";
         public string Greeting => "hi";
+    }
+
+    public enum Pace { Slow, Normal, Fast }
+
+    [RPC("runner")]
+    public interface IRunner
+    {
+        [RPCMethod] string Run(Pace pace = Pace.Fast);
+    }
+
+    public class Runner : IRunner
+    {
+        public string Run(Pace pace = Pace.Fast) => pace.ToString();
+    }
+
+    [RPC("tally")]
+    public interface ITally
+    {
+        [RPCMethod] int Remaining(INumbers[] lists);
+    }
+
+    public class Tally : ITally
+    {
+        public int Remaining(INumbers[] lists) => lists.Sum(l => l.Remaining ?? 0);
     }
 
     public class JsonRpcRuleTests
@@ -55,6 +81,35 @@ namespace GarmeVan.Tests.JsonRPC
             var sound = RPCTypeInfoDatabase.Get(typeof(ISound));
             object first = new object(), second = new object();
             Assert.NotEqual(sound.GetInstanceId(first), sound.GetInstanceId(second));
+        }
+
+        // A call that leaves out an optional enum argument runs with the argument's declared default.
+        [Fact]
+        public void LeftOutEnumArgumentTakesItsDefault()
+        {
+            using (var rpc = new RpcFixture())
+            {
+                rpc.Server.Handler.RegisterInstance(new Runner());
+                Assert.Equal("Fast", rpc.Client.Request<string>("runner.run"));
+            }
+        }
+
+        // Handed-out results passed back in a list, as the server wrote them, resolve each to its instance.
+        [Fact]
+        public void HandedOutResultsPassedBackInAListResolveToTheirInstances()
+        {
+            using (var rpc = new RpcFixture())
+            {
+                rpc.Server.Handler.RegisterInstance(new Tally());
+                rpc.Proxy.Numbers(2);
+                rpc.Proxy.Numbers(3);
+                var references = rpc.Calc.Handed.Select(n => new JObject
+                {
+                    [WellKnownConstants.UniqueIdentifierFieldName] = RPCTypeInfoDatabase.Get(typeof(Numbers)).GetInstanceId(n),
+                    [WellKnownConstants.RPCTypeFieldName] = RPCTypeInfoDatabase.Get(typeof(Numbers)).TypeName,
+                }).ToArray();
+                Assert.Equal(5, rpc.Client.Request<int>("tally.remaining", new object[] { references }));
+            }
         }
 
         [Fact]

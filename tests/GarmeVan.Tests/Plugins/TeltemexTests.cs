@@ -163,6 +163,20 @@ namespace GarmeVan.Tests.Plugins
             }
         }
 
+        // 010-J6: the zone sensor's 0 means nobody is in a zone; any other value is the zone a person is in.
+        [Fact]
+        public void XEye100ReportsNobodyOnZeroAndTheZoneOtherwise()
+        {
+            using (var bus = new Bus(61, new Module(1, "XY100")))
+            using (var host = new PluginHost())
+            {
+                Load(host, 61);
+                var eye = host.Register<XEye100>("eye", "Teltemex.XEye100", new { Address = 1 });
+                Assert.Equal(1, Wait<byte>(set => { eye.PersonInZoneDetected += z => set(z); bus.Send("X001A[1]"); }));
+                Assert.True(Wait<bool>(set => { eye.NoPersonInZone += () => set(true); bus.Send("X001A[0]"); }));
+            }
+        }
+
         // 010-J7: the two-line pick-up event (tag line, then state line) gives the tag.
         [Fact]
         public void XRangeReportsPickedUpTag()
@@ -195,6 +209,21 @@ namespace GarmeVan.Tests.Plugins
                 var range = host.Register<XRange2>("rfid", "Teltemex.XRange2", new { Address = 1 });
                 Assert.Equal("04A1B2C3", range.RequestUid());
                 Assert.Equal("NOTAG", Assert.Throws<InvalidOperationException>(() => range.RequestTagNumber()).Message);
+            }
+        }
+
+        // 010-J8: a UID request for a tag number reports the reader's ERROR reply as the other requests do.
+        [Fact]
+        public void XRange2ReportsAnErrorToAUidRequestByTagNumber()
+        {
+            var reader = new Module(1, "XRDR2");
+            reader.Replies["UID?#7"] = "ERROR=NOTAG";
+            using (new Bus(62, reader))
+            using (var host = new PluginHost())
+            {
+                Load(host, 62);
+                var range = host.Register<XRange2>("rfid", "Teltemex.XRange2", new { Address = 1 });
+                Assert.Equal("NOTAG", Assert.Throws<InvalidOperationException>(() => range.RequestUid(7)).Message);
             }
         }
 

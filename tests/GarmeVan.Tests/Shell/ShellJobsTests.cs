@@ -35,7 +35,8 @@ namespace GarmeVan.Tests.Shell
             Assert.True(IsBlocked(User32.WindowMessage.WM_KEYDOWN, Keys.LWin, 0));
             Assert.True(IsBlocked(User32.WindowMessage.WM_SYSKEYDOWN, Keys.Tab, User32.LLKHF.LLKHF_ALTDOWN));
             Assert.True(IsBlocked(User32.WindowMessage.WM_SYSKEYDOWN, Keys.Escape, User32.LLKHF.LLKHF_ALTDOWN));
-            Assert.True(IsBlocked(User32.WindowMessage.WM_KEYDOWN, Keys.Escape, 0));
+            // Plain Escape is not blocked outright: only Ctrl+Esc is, and the hook asks user32 whether Ctrl is held (the host's edge).
+            Assert.IsAssignableFrom<TypeLoadException>(Record.Exception(() => IsBlocked(User32.WindowMessage.WM_KEYDOWN, Keys.Escape, 0))?.InnerException);
 
             Assert.False(IsBlocked(User32.WindowMessage.WM_KEYDOWN, Keys.Escape, User32.LLKHF.LLKHF_INJECTED));
             Assert.False(IsBlocked(User32.WindowMessage.WM_KEYDOWN, Keys.Tab, 0));

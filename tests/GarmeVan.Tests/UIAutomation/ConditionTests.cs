@@ -25,6 +25,17 @@ namespace GarmeVan.Tests.UIAutomation
         }
 
         [Fact]
+        public void AnyWithoutSubConditionsFoldsToWhatTestGives()
+        {
+            var condition = new Condition { Type = ConditionType.Any, SubConditions = Array.Empty<Condition>() };
+            var context = new ConditionContext(null);
+
+            Assert.True(condition.Test(null, context));
+            Assert.Equal(ConditionType.True, condition.Optimize(context).Type);
+            Assert.Equal(ConditionType.False, F.Not(condition).Optimize(context).Type);
+        }
+
+        [Fact]
         public void RemoteCallersBuildConditionsThroughTheFactory()
         {
             // The screen reader hands ConditionFactory.Instance on as IScreenReader.ConditionFactory; the runtime's bridge calls it.

@@ -109,5 +109,28 @@ namespace Remote.Tests.DralevioFramework
             await relay.StopAsync();
             await server.StopAsync(CancellationToken.None);
         }
+
+        [Fact]
+        public async Task FrameworkTcpConnectionReportsThePeersClose()
+        {
+            var port = StandInServer.FreePort();
+            var server = new TcpSocketServer<IHubConnection>(new TcpSocketConnectionFactory(TaskScheduler.Default, Dralevio.Framework.Buffers.UnbufferedArrayPool<byte>.Default),
+                new AllowingAllSecurityPolicy<System.Net.Sockets.Socket>(), new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, port));
+            var accepted = new TaskCompletionSource<IHubConnection>();
+            server.ConnectionAcceptedAsync += e => { accepted.TrySetResult(e.Connection); return Task.CompletedTask; };
+            await server.StartAsync(CancellationToken.None);
+            using var peer = new System.Net.Sockets.TcpClient();
+            await peer.ConnectAsync(System.Net.IPAddress.Loopback, port);
+            var connection = await accepted.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            var closed = new TaskCompletionSource<ClosedEventArgs>();
+            connection.ClosedAsync += e => { closed.TrySetResult(e); return Task.CompletedTask; };
+            await connection.StartReceivingAsync();
+
+            peer.Close();
+
+            await closed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            await connection.CloseAsync();
+            await server.StopAsync(CancellationToken.None);
+        }
     }
 }

@@ -72,6 +72,17 @@ namespace LonginusCommonWindows
             Assert.Equal("<Config mode=\"ab\" user=\"kiosk\"><A>new</A></Config>", output.OuterXml);
         }
 
+        [Fact] // 013-J3: appendTextNode on an element appends to its text
+        public void MergeAppendsToAnElementsText()
+        {
+            var output = new XmlDocument();
+            output.LoadXml("<Config><Path>C:\\Kiosk</Path></Config>");
+            var diff = new XmlDocument();
+            diff.LoadXml("<Diff><appendTextNode xpath='/Config/Path' value=';D:\\Apps'/></Diff>");
+            ConfigurationHelper.Merge(output, diff);
+            Assert.Equal("<Config><Path>C:\\Kiosk;D:\\Apps</Path></Config>", output.OuterXml);
+        }
+
         [Fact] // 013-J4: created by type name as the component loader does
         public void TrustAllComponentAcceptsCertificatesUntilDisposed()
         {

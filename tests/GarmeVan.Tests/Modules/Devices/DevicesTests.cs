@@ -143,6 +143,30 @@ namespace GarmeVan.Tests.Modules.Devices
             }
         }
 
+        // J121: a remote device whose remote side reported an error starts again once the remote side reports it started.
+        [Fact]
+        public void RemoteDeviceStartsAgainAfterReportedError()
+        {
+            using (var devices = CreateRegistry(new MessageHandler()))
+            {
+                var site = (IsolatedWebSite)devices.RegisterDevice(new DeviceRegistrationData { Name = "site", Type = "IsolatedWebSite", StartMode = DeviceStartMode.AutomaticAndIgnoreErrors });
+                try
+                {
+                    site.ReportDeviceError("page not loaded");
+                    Assert.True(SpinWait.SpinUntil(() => site.State == DeviceState.Error, 3000));
+
+                    var start = site.Start();
+                    site.ReportDeviceStarted();
+                    Assert.True(start.Wait(3000));
+                    Assert.Equal(DeviceState.Started, site.State);
+                }
+                finally
+                {
+                    site.ReportDeviceStopped();
+                }
+            }
+        }
+
         // J122: a card put into the (stand-in WinRT) reader and taken out is reported as added, then removed.
         [Fact]
         public void SmartCardReaderReportsCards()

@@ -148,6 +148,46 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.Single(adBlock.RuleSets);
         }
 
+        [Fact] // 006-J133: a rule set whose download failed is fetched again by the next load
+        public async Task AdBlockRetriesFailedDownload()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            Task server = Task.Run(async () =>
+            {
+                for (int served = 0; served < 2; served++)
+                {
+                    using (var client = await listener.AcceptTcpClientAsync())
+                    using (var stream = client.GetStream())
+                    {
+                        var reader = new StreamReader(stream);
+                        while (!string.IsNullOrEmpty(await reader.ReadLineAsync())) { }
+                        string body = served == 0 ? "" : "|https://ads.example^\n";
+                        var answer = System.Text.Encoding.ASCII.GetBytes((served == 0 ? "HTTP/1.1 503 Service Unavailable" : "HTTP/1.1 200 OK") +
+                            "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body);
+                        await stream.WriteAsync(answer, 0, answer.Length);
+                    }
+                }
+            });
+            try
+            {
+                using var host = new Part2Host();
+                var adBlock = host.Module<IAdBlock, GarmeVan.Modules.AdBlock.AdBlock>();
+                // the stand-in hidden strings give every rule set the same cache file: start without it
+                var cache = (string)typeof(GarmeVan.Modules.AdBlock.AdBlock).GetField("cacheDirectory", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(adBlock);
+                foreach (var file in Directory.GetFiles(cache)) File.Delete(file);
+                var ruleSet = new AdBlockRuleSetConfig { Name = "remote", DownloadUrl = "http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port + "/" + Guid.NewGuid().ToString("N") + ".txt" };
+                await Assert.ThrowsAnyAsync<Exception>(() => adBlock.LoadRuleSetAsync(ruleSet));
+                await adBlock.LoadRuleSetAsync(ruleSet);
+                var page = new Uri("https://news.example/");
+                Assert.True(adBlock.FindBlockRule(new BlockRuleRequest(page, new Uri("https://ads.example/a.js"), ResourceType.Script, true)).Block);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
         [Fact] // 006-J162: a plug-in found under Plugins\<type>\plugin.json is created by the container, initialised and published
         public void PluginLoadsFromItsManifest()
         {

@@ -58,6 +58,20 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.Null(timers.Find("t"));
         }
 
+        [Fact] // 006-J150: a running timer set to no time left triggers at once instead of throwing
+        public async Task RunningTimerSetToNoTimeLeftTriggers()
+        {
+            using var host = new Part2Host();
+            var timers = host.Module<ITimers, GarmeVan.Modules.Timers.Timers>();
+            var timer = timers.Create("t", 60f);
+            var triggered = new TaskCompletionSource<ITimer>();
+            timers.Triggered += t => triggered.TrySetResult(t);
+            timer.Start();
+            timer.RemainingSeconds = 0;
+            Assert.Same(triggered.Task, await Task.WhenAny(triggered.Task, Task.Delay(5000)));
+            Assert.Equal(TimerState.Stopped, timer.State);
+        }
+
         [Fact] // 006-J151: load, resize, data URI in the image's own format, save by extension
         public async Task ImageResizesAndEncodes()
         {
@@ -74,6 +88,19 @@ namespace GarmeVan.Tests.Modules.Part2
             var jpg = Path.ChangeExtension(file, ".jpg");
             await image.Save(jpg, ImageFileType.Auto);
             using (var saved = System.Drawing.Image.FromFile(jpg)) Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg, saved.RawFormat);
+        }
+
+        [Fact] // 006-J151: a GIF (indexed colours) resizes too
+        public async Task GifImageResizes()
+        {
+            using var host = new Part2Host();
+            var images = host.Module<IImages, GarmeVan.Modules.Images.Images>();
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".gif");
+            using (var bitmap = new Bitmap(40, 20)) bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Gif);
+            var image = await images.LoadFromFile(file);
+            await image.Resize(20, 10);
+            Assert.Equal(20, image.Width);
+            Assert.Equal(10, image.Height);
         }
 
         [Fact] // 006-J160: PBKDF2 password hashes verify; the given password encrypts and decrypts
