@@ -512,13 +512,15 @@ namespace JsonRPC {
                 LazyLoader loader = this.lazyLoaders.FirstOrDefault(l => method.InstanceId == l.SingletonInstanceId);
                 if (loader == null)
                     return; // instance already loaded or does not need loader.
-                this.lazyLoaderLock.EnterWriteLock();
-                this.lazyLoaders.Remove(loader);
-                this.lazyLoaderLock.ExitWriteLock();
                 try {
                     loader.Loader();
                 } catch (Exception ex) {
                     throw new Exception("Unable to lazy load '" + loader.SingletonInstanceId + "' needed by '" + method.MemberName + "'.", ex);
+                }
+                if (this.registeredInstances.ContainsKey(loader.SingletonInstanceId)) {
+                    this.lazyLoaderLock.EnterWriteLock();
+                    this.lazyLoaders.Remove(loader);
+                    this.lazyLoaderLock.ExitWriteLock();
                 }
             } catch (Exception ex) {
                 throw new Exception("Unable to lazy load module needed by '" + method.InstanceId + "." + method.MemberName + "'.", ex);
