@@ -113,8 +113,9 @@ namespace JsonRPC
 				var serialized = JsonConvert.SerializeObject(result, typeof(Messages.Client.MethodCallResponse), JsonSerializerHelper.DefaultSerializerSettings);
 				connection.Send(serialized);
 			}
-			catch
+			catch (Exception exception)
 			{
+				ClientError?.Invoke(this, connection, exception);
 			}
 		}
 
