@@ -44,7 +44,8 @@ namespace JsonRPC.Proxies {
         }
 
         private ProxyMemberInfo FindMember(string name) {
-            var realName = name.Substring(name.IndexOf('_') + 1);
+            var hasAccessorPrefix = name.StartsWith("get_", StringComparison.Ordinal) || name.StartsWith("set_", StringComparison.Ordinal) || name.StartsWith("add_", StringComparison.Ordinal) || name.StartsWith("remove_", StringComparison.Ordinal);
+            var realName = hasAccessorPrefix ? name.Substring(name.IndexOf('_') + 1) : name;
 
             // Try to find methods
             MemberDescriptor member = this.RPCTypeInfo.MethodDescriptors.FirstOrDefault(m => m.Member.Name == realName) as MemberDescriptor;
