@@ -77,17 +77,21 @@ namespace JsonRPC.Proxies {
                     return;
                 }
 
-                if (result != null && ResultType.IsEnum) {
-                    if (result is string) {
-                        Result = (TResult)Enum.Parse(ResultType, result.ToString());
+                try {
+                    if (result != null && ResultType.IsEnum) {
+                        if (result is string) {
+                            Result = (TResult)Enum.Parse(ResultType, result.ToString());
 
+                        } else {
+                            Result = (TResult)Enum.ToObject(ResultType, result);
+                        }
+                    } else if (result is IConvertible) {
+                        Result = (TResult)Convert.ChangeType(result, ResultType);
                     } else {
-                        Result = (TResult)Enum.ToObject(ResultType, result);
+                        Result = (TResult)result;
                     }
-                } else if (result is IConvertible) {
-                    Result = (TResult)Convert.ChangeType(result, ResultType);
-                } else {
-                    Result = (TResult)result;
+                } catch (Exception ex) {
+                    this.Exception = ex;
                 }
 
                 isFinished = true;
