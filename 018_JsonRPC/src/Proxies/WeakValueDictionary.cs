@@ -98,7 +98,7 @@ namespace JsonRPC.Proxies {
             }
 
             // Raise event
-            metadata.Finalized(metadata.Key);
+            metadata.Finalized?.Invoke(metadata.Key);
         }
 
         /// <summary>Provides simple metadata containter for a specified key and owner</summary>
