@@ -41,7 +41,7 @@ namespace JsonRPC.Reflection
 				.ToArray();
 		}
 
-		public bool DontWait => rpcAttribute.DontWait;
+		public bool DontWait => rpcAttribute?.DontWait ?? false;
 
 		public override string ToString()
 		{
