@@ -77,6 +77,9 @@ namespace JsonRPC
 		{
 			base.Dispose();
 
+			lock (SyncRoot)
+				_result.Dispose();
+
 			ResourceFreed?.Invoke(this);
 		}
 	}
