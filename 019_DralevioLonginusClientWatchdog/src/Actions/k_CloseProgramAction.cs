@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.Threading;
 using NLog;
@@ -48,6 +49,7 @@ namespace Dralevio.Longinus.Client.Watchdog.Actions
             }
 
             // Kill all processes in the Rule's process list.
+            bool lb_AllKilled = true;
             foreach ( Process lk_Process in Rule.Processes )
             {
                 try
@@ -58,9 +60,16 @@ namespace Dralevio.Longinus.Client.Watchdog.Actions
                         lk_Process.WaitForExit( 60 * 1000 );
                     }
                 }
-                catch
+                catch ( Exception ex )
                 {
+                    lb_AllKilled = false;
+                    Log.Warn("Could not kill process for rule \"{0}\": {1}", SafeRuleName, ex.Message);
                 }
+            }
+
+            if ( !lb_AllKilled )
+            {
+                return false;
             }
 
             //
