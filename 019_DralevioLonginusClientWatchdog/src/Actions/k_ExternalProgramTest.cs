@@ -47,6 +47,14 @@ namespace Dralevio.Longinus.Client.Watchdog.Actions
             {
                 if (!lr_Process.WaitForExit(30000))
                 {
+                    try
+                    {
+                        lr_Process.Kill();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // process has already exited
+                    }
                     throw new Exception("External program timed out.");
                 }
 
