@@ -167,7 +167,7 @@ namespace Dralevio.Longinus.Client.Watchdog.Actions
             ak_Arguments.TryGetValue("WorkingDirectory", out var ls_WorkingDirectory);
             if (!ak_Arguments.TryGetValue("Arguments", out var ls_Arguments))
                 ls_Arguments = string.Empty;
-            var lb_IsMainProcess = ak_Arguments.TryGetValue("IsMainProcess", out _);
+            var lb_IsMainProcess = ak_Arguments.TryGetValue("IsMainProcess", out var ls_IsMainProcess) && (string.IsNullOrEmpty(ls_IsMainProcess) || ls_IsMainProcess.ToLowerInvariant() == "true");
             if (!ak_Arguments.TryGetValue("StartupTimeInMs", out var ls_StartupTimeInMs))
                 throw new ArgumentException("Argument \"StartupTimeInMs\" is missing.");
             if (!int.TryParse(ls_StartupTimeInMs, out var li_StartupTimeInMs))
