@@ -80,7 +80,13 @@ namespace Dralevio.Longinus.Client.Watchdog
 		/// </summary>
 		public IEnumerable<IRule> Rules
 		{
-			get { return rules.Keys; }
+			get
+			{
+				lock (rules)
+				{
+					return new List<IRule>(rules.Keys);
+				}
+			}
 		}
 
 		#region Pinging app access
@@ -117,9 +123,12 @@ namespace Dralevio.Longinus.Client.Watchdog
 			}
 
 			Log.Info("AddRule: name - '{0}', interval - '{1}'", ak_Rule.Name, ak_Rule.Interval);
-			var lk_Event = mk_Scheduler.AddPeriodicEvent(RuleCallback, ak_Rule, DateTime.UtcNow, ak_Rule.Interval);
-			ak_Rule.Watchdog = this;
-			rules.Add(ak_Rule, lk_Event);
+			lock (rules)
+			{
+				var lk_Event = mk_Scheduler.AddPeriodicEvent(RuleCallback, ak_Rule, DateTime.UtcNow, ak_Rule.Interval);
+				ak_Rule.Watchdog = this;
+				rules.Add(ak_Rule, lk_Event);
+			}
 		}
 
 		/// <summary>
@@ -129,7 +138,10 @@ namespace Dralevio.Longinus.Client.Watchdog
 		/// <returns>True if rule contained, otherwise false.</returns>
 		public bool ContainsRule(IRule ak_Rule)
 		{
-			return rules.ContainsKey(ak_Rule);
+			lock (rules)
+			{
+				return rules.ContainsKey(ak_Rule);
+			}
 		}
 
 		/// <summary>
@@ -137,11 +149,14 @@ namespace Dralevio.Longinus.Client.Watchdog
 		/// </summary>
 		public void Clear()
 		{
-			foreach (var lk_Event in rules.Values)
+			lock (rules)
 			{
-				mk_Scheduler.RemoveEvent(lk_Event);
+				foreach (var lk_Event in rules.Values)
+				{
+					mk_Scheduler.RemoveEvent(lk_Event);
+				}
+				rules.Clear();
 			}
-			rules.Clear();
 		}
 
 		public bool DeregisterAction(string as_ActionId)
@@ -202,13 +217,17 @@ namespace Dralevio.Longinus.Client.Watchdog
 
 		private bool RemoveRuleAndAwaitCompletedState(IRule ak_Rule, bool waitTillRuleWillBeCompleted)
 		{
-			if (!rules.TryGetValue(ak_Rule, out var ev))
+			ISchedulerEvent ev;
+			lock (rules)
 			{
-				return false;
-			}
+				if (!rules.TryGetValue(ak_Rule, out ev))
+				{
+					return false;
+				}
 
-			mk_Scheduler.RemoveEvent(ev);
-			rules.Remove(ak_Rule);
+				mk_Scheduler.RemoveEvent(ev);
+				rules.Remove(ak_Rule);
+			}
 
 			if (waitTillRuleWillBeCompleted)
 			{
