@@ -77,7 +77,7 @@ namespace Dralevio.Longinus.Client.Watchdog
 		{
 			var lk_KeyValue = ak_EventArgs as EventArgs<string, string, object>;
 
-			if (lk_KeyValue == null)
+			if (lk_KeyValue == null || mk_ConfigArguments == null)
 				return;
 
 			if (lk_KeyValue.Value1 == mk_ConfigArguments.Name && lk_KeyValue.Value2 == mk_ConfigArguments.Path)
@@ -100,53 +100,60 @@ namespace Dralevio.Longinus.Client.Watchdog
 			{
 				foreach (var lk_RuleConfig in lk_Config.Rules)
 				{
-					IRule lk_Rule = new k_Rule();
-					lk_Rule.Name = lk_RuleConfig.Name;
-					lk_Rule.ApplicationName = lk_RuleConfig.ApplicationName;
-					lk_Rule.SendSessionCommands = lk_RuleConfig.SendSessionCommands;
-					lk_Rule.Interval = TimeSpan.FromMilliseconds(lk_RuleConfig.IntervalInMs);
-
-					if (lk_RuleConfig.FailureActions != null)
+					try
 					{
-						foreach (var lk_ActionConfig in lk_RuleConfig.FailureActions)
-						{
-							var lk_Action  = mk_Watchdog.CreateAction(lk_ActionConfig.ActionId);
-							lk_Action.Initialize(new k_ActionConfigurationView(lk_ActionConfig), mk_Watchdog);
-							lk_Rule.AddFailureAction(lk_Action);
-						}
-					}
+						IRule lk_Rule = new k_Rule();
+						lk_Rule.Name = lk_RuleConfig.Name;
+						lk_Rule.ApplicationName = lk_RuleConfig.ApplicationName;
+						lk_Rule.SendSessionCommands = lk_RuleConfig.SendSessionCommands;
+						lk_Rule.Interval = TimeSpan.FromMilliseconds(lk_RuleConfig.IntervalInMs);
 
-					if (lk_RuleConfig.PreparationActions != null)
+						if (lk_RuleConfig.FailureActions != null)
+						{
+							foreach (var lk_ActionConfig in lk_RuleConfig.FailureActions)
+							{
+								var lk_Action  = mk_Watchdog.CreateAction(lk_ActionConfig.ActionId);
+								lk_Action.Initialize(new k_ActionConfigurationView(lk_ActionConfig), mk_Watchdog);
+								lk_Rule.AddFailureAction(lk_Action);
+							}
+						}
+
+						if (lk_RuleConfig.PreparationActions != null)
+						{
+							foreach (var lk_ActionConfig in lk_RuleConfig.PreparationActions)
+							{
+								var lk_Action = mk_Watchdog.CreateAction(lk_ActionConfig.ActionId);
+								lk_Action.Initialize(new k_ActionConfigurationView(lk_ActionConfig), mk_Watchdog);
+								lk_Rule.AddPreparationAction(lk_Action);
+							}
+						}
+
+						if (lk_RuleConfig.SuccessActions != null)
+						{
+							foreach (var lk_ActionConfig in lk_RuleConfig.SuccessActions)
+							{
+								var lk_Action = mk_Watchdog.CreateAction(lk_ActionConfig.ActionId);
+								lk_Action.Initialize(new k_ActionConfigurationView(lk_ActionConfig), mk_Watchdog);
+								lk_Rule.AddSuccessAction(lk_Action);
+							}
+						}
+
+						if (lk_RuleConfig.TestActions != null)
+						{
+							foreach (var lk_ActionConfig in lk_RuleConfig.TestActions)
+							{
+								var lk_Action = mk_Watchdog.CreateAction(lk_ActionConfig.ActionId);
+								lk_Action.Initialize(new k_ActionConfigurationView(lk_ActionConfig), mk_Watchdog);
+								lk_Rule.AddTestAction(lk_Action);
+							}
+						}
+
+						mk_Watchdog.AddRule(lk_Rule);
+					}
+					catch (Exception ex)
 					{
-						foreach (var lk_ActionConfig in lk_RuleConfig.PreparationActions)
-						{
-							var lk_Action = mk_Watchdog.CreateAction(lk_ActionConfig.ActionId);
-							lk_Action.Initialize(new k_ActionConfigurationView(lk_ActionConfig), mk_Watchdog);
-							lk_Rule.AddPreparationAction(lk_Action);
-						}
+						Log.Error(ex, "Rule \"" + lk_RuleConfig.Name + "\" could not be loaded: " + ex.Message);
 					}
-
-					if (lk_RuleConfig.SuccessActions != null)
-					{
-						foreach (var lk_ActionConfig in lk_RuleConfig.SuccessActions)
-						{
-							var lk_Action = mk_Watchdog.CreateAction(lk_ActionConfig.ActionId);
-							lk_Action.Initialize(new k_ActionConfigurationView(lk_ActionConfig), mk_Watchdog);
-							lk_Rule.AddSuccessAction(lk_Action);
-						}
-					}
-
-					if (lk_RuleConfig.TestActions != null)
-					{
-						foreach (var lk_ActionConfig in lk_RuleConfig.TestActions)
-						{
-							var lk_Action = mk_Watchdog.CreateAction(lk_ActionConfig.ActionId);
-							lk_Action.Initialize(new k_ActionConfigurationView(lk_ActionConfig), mk_Watchdog);
-							lk_Rule.AddTestAction(lk_Action);
-						}
-					}
-
-					mk_Watchdog.AddRule(lk_Rule);
 				}
 			}
 		}
