@@ -32,11 +32,14 @@ namespace Dralevio.Common.Collections.Generic
     public void PushLast(T item)
     {
       Node newNode = new Node(item);
+      Node last;
       do
       {
-        newNode.Next = this.head.Next;
+        last = this.head;
+        while (last.Next != null)
+          last = last.Next;
       }
-      while (!CAS(ref this.head.Next, newNode.Next, newNode));
+      while (!CAS(ref last.Next, null, newNode));
     }
 
     public T Pop()
@@ -86,20 +89,26 @@ namespace Dralevio.Common.Collections.Generic
 
     public void Insert(int index, T item)
     {
-      Node p = this.head;
-      Node n = this.head.Next;
-      while (index != 0 && n != null)
-      {
-        p = n;
-        n = n.Next;
-        --index;
-      }
-      if (n == null && index != 0)
-        throw new IndexOutOfRangeException();
-
       Node nn = new Node(item);
-      nn.Next = n;
-      p.Next = nn;
+      Node p;
+      Node n;
+      do
+      {
+        int i = index;
+        p = this.head;
+        n = this.head.Next;
+        while (i != 0 && n != null)
+        {
+          p = n;
+          n = n.Next;
+          --i;
+        }
+        if (n == null && i != 0)
+          throw new IndexOutOfRangeException();
+
+        nn.Next = n;
+      }
+      while (!CAS(ref p.Next, n, nn));
     }
 
     public void RemoveAt(int index)
@@ -110,18 +119,23 @@ namespace Dralevio.Common.Collections.Generic
         return;
       }
 
-      Node p = this.head;
-      Node n = this.head.Next;
-      while (index != 0 && n != null)
+      Node p;
+      Node n;
+      do
       {
-        p = n;
-        n = n.Next;
-        --index;
+        int i = index;
+        p = this.head;
+        n = this.head.Next;
+        while (i != 0 && n != null)
+        {
+          p = n;
+          n = n.Next;
+          --i;
+        }
+        if (n == null)
+          throw new IndexOutOfRangeException();
       }
-      if (n == null)
-        throw new IndexOutOfRangeException();
-
-      p.Next = n.Next;
+      while (!CAS(ref p.Next, n, n.Next));
     }
 
     public T this[int index]
@@ -197,18 +211,22 @@ namespace Dralevio.Common.Collections.Generic
 
     public bool Remove(T item)
     {
-      Node p = this.head;
-      Node n = this.head.Next;
-      while (n != null && !object.Equals(n.Item, item))
+      Node p;
+      Node n;
+      do
       {
-        p = n;
-        n = n.Next;
+        p = this.head;
+        n = this.head.Next;
+        while (n != null && !object.Equals(n.Item, item))
+        {
+          p = n;
+          n = n.Next;
+        }
+
+        if (n == null)
+          return false;
       }
-
-      if (n == null)
-        return false;
-
-      p.Next = n.Next;
+      while (!CAS(ref p.Next, n, n.Next));
       return true;
     }
 
