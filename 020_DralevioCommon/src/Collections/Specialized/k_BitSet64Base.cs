@@ -250,6 +250,7 @@ namespace Dralevio.Common.Collections.Specialized {
       var ls_Mask = ak_Reader.GetAttribute("mask");
       if (ls_Mask != null)
         this.Mask = XmlConvert.ToUInt64(ls_Mask);
+      ak_Reader.Skip();
     }  // ReadXml
 
     public void WriteXml(XmlWriter ak_Writer) {
