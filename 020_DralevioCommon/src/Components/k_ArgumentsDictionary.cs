@@ -31,6 +31,13 @@ namespace Dralevio.Common.Components
     public void ReadXml(XmlReader ak_Reader)
     {
       mk_Arguments = new Dictionary<string, string> ();
+      ak_Reader.MoveToContent();
+      bool lb_WrapperEmpty = ak_Reader.IsEmptyElement;
+      ak_Reader.Read();
+      if (lb_WrapperEmpty)
+      {
+        return;
+      }
       while (ak_Reader.NodeType != XmlNodeType.EndElement)
       {
         if (ak_Reader.NodeType == XmlNodeType.Element &&
@@ -39,9 +46,16 @@ namespace Dralevio.Common.Components
           string s_ArgumentName = ak_Reader.GetAttribute("Name");
           string s_ArgumentValue = ak_Reader.GetAttribute("Value");
           bool lb_ContentRead = false;
-          if (s_ArgumentValue == null && !ak_Reader.IsEmptyElement)
+          if (!ak_Reader.IsEmptyElement)
           {
-            s_ArgumentValue = ak_Reader.ReadElementContentAsString();
+            if (s_ArgumentValue == null)
+            {
+              s_ArgumentValue = ak_Reader.ReadElementContentAsString();
+            }
+            else
+            {
+              ak_Reader.Skip();
+            }
             lb_ContentRead = true;
           }
           if (s_ArgumentName != null)
@@ -58,6 +72,7 @@ namespace Dralevio.Common.Components
           return;
         }
       }
+      ak_Reader.ReadEndElement();
     }
 
     public void WriteXml(XmlWriter ak_Writer)
