@@ -21,6 +21,7 @@ namespace Dralevio.Common.Components {
       // if specified use configuration lookup only
       if (!string.IsNullOrEmpty(ms_ConfigurationName)) {
         ms_ConfigurationPath = ak_Reader.GetAttribute("ConfigurationPath");
+        ak_Reader.Skip();
       } else {
         // else use inline configuration
         var lk_Serializer = new XmlSerializer(typeof(TArguments));
