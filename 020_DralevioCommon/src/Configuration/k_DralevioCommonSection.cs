@@ -51,7 +51,7 @@ namespace Dralevio.Common.Configuration
 
     public bool IsMacroMapEnabled
     {
-      get { return MacroMapSettings != null; }
+      get { return MacroMapSettings != null && MacroMapSettings.ElementInformation.IsPresent; }
     }
 
     [ConfigurationProperty(MacroMapSettingsName, IsRequired = false)]
