@@ -76,7 +76,7 @@ namespace Dralevio.Common.Configuration
         {
           return mk_Parent.Type.AssemblyQualifiedName;
         }
-        return mk_Parent.Type.Name;
+        return mk_Parent.Type.FullName;
       }
 
       public override object ConvertFrom(ITypeDescriptorContext ak_Context, System.Globalization.CultureInfo ak_Culture,
@@ -127,6 +127,11 @@ namespace Dralevio.Common.Configuration
 
     protected override void DeserializeElement(XmlReader ak_Reader, bool ab_SerializeCollectionKey)
     {
+      string ls_File = ak_Reader.GetAttribute(FileName);
+      if (ls_File != null)
+      {
+        this[FileProp] = ls_File;
+      }
       k_TypeConverter.Default.mk_Parent = this;
       try
       {
