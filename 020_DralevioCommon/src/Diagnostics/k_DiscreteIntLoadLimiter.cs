@@ -120,18 +120,18 @@ namespace Dralevio.Common.Diagnostics
       {
         return 0.0f;
       }
-      // Before the buffer fills, mi_NIndex is 0, so this is the first event. A query at exactly
-      // that entry's time returns infinity, and this check runs before the fill test.
-      var lr_Diff = ar_Time - mk_EventTimes[mi_NIndex];
-      if (lr_Diff.Ticks == 0L)
-      {
-        return Single.PositiveInfinity;
-      }
       if (mk_EventTimes.Count != mk_EventTimes.Capacity)
       {
         // Partial fill: the ratio is count over limit. For example, 2 events with MaxLoad 4 give
         // 0.5.
         return (Single)mk_EventTimes.Count / MaxLoad;
+      }
+      // Once the buffer is full, mi_NIndex points at the oldest event. A query at exactly
+      // that entry's time returns infinity, and this check runs after the fill test.
+      var lr_Diff = ar_Time - mk_EventTimes[mi_NIndex];
+      if (lr_Diff.Ticks == 0L)
+      {
+        return Single.PositiveInfinity;
       }
       // Full buffer: the ratio is Span over the age of the oldest event. With Span 10 s, an oldest
       // event 5 s old gives 2.0, and one 20 s old gives 0.5.
@@ -171,9 +171,9 @@ namespace Dralevio.Common.Diagnostics
     /// <returns>True if not overloaded, false if overloaded</returns>
     public bool TryLoad(Int32 ai_Count, DateTime ar_Time)
     {
-      // The do-while records at least one timestamp even when ai_Count is 0 or negative. A count
+      // The loop records no timestamp when ai_Count is 0 or negative. A count
       // larger than the capacity wraps the ring repeatedly and leaves it filled with ar_Time.
-      do
+      while (ai_Count-- > 0)
       {
         if (mk_EventTimes.Count < mk_EventTimes.Capacity)
         {
@@ -187,7 +187,7 @@ namespace Dralevio.Common.Diagnostics
             mi_NIndex = 0;
           }
         }
-      } while (--ai_Count > 0);
+      }
       // The check runs after recording, so events from a rejected call stay in the buffer.
       return !GetOverloaded(ar_Time);
     }
