@@ -64,10 +64,10 @@ namespace Dralevio.Common.Diagnostics
     public int GetLoadBalance(DateTime ar_Time)
     {
       var lf_Expired = GetExpiredBalance(ar_Time);
-      // The current balance is the stored value minus the drain so far, truncated and subtracted
-      // from 1. For example, a stored 3.0 with 1.5 drained gives 1.5, which truncates to 1 and
-      // returns 0.
-      return 1-(Int32)(mf_LastLoadBalance-lf_Expired);
+      // The current balance is the stored value minus the drain so far, truncated and never below
+      // 0. For example, a stored 3.0 with 1.5 drained gives 1.5, which truncates to 1 and
+      // returns 1.
+      return (Int32)Math.Max(mf_LastLoadBalance-lf_Expired, 0f);
     }
 
     /// <summary>
