@@ -169,12 +169,14 @@ namespace Dralevio.Common.FileSystem {
 			if (!Exists(ai_BackupId))
 				throw new InvalidOperationException("Currently there is no backup with id " + ai_BackupId);
 
+			byte[] restoredContent = Read(ai_BackupId);
+
 			// Backup current settings
 			Backup();
 
 			// Restore
 			ai_BackupId++;
-			File.Copy(GetFileName(ai_BackupId), GetFileName(0));
+			File.WriteAllBytes(GetFileName(0), restoredContent);
 		}
 
 		public Stream OpenRead(int ai_Id)
@@ -226,7 +228,7 @@ namespace Dralevio.Common.FileSystem {
 			return new FileStream
 				   (
 				   GetFileName(0),
-				   FileMode.CreateNew,
+				   FileMode.Create,
 				   FileAccess.Write,
 				   FileShare.Read,
 				   1024 * 64
