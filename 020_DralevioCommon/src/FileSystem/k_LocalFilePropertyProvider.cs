@@ -214,7 +214,7 @@ namespace Dralevio.Common.FileSystem
 
         public IEnumerable<string> GetChildren(string as_ParentPhysPath, string as_SearchPattern)
         {
-            return Directory.GetFileSystemEntries(as_ParentPhysPath);
+            return Directory.GetFileSystemEntries(as_ParentPhysPath, as_SearchPattern);
         }
 
         public void CreateDirectory(string as_DestPhysPath)
@@ -326,7 +326,7 @@ namespace Dralevio.Common.FileSystem
             }
             catch (IOException)
             {
-                if (!ab_Overwrite) throw;
+                if (!ab_Overwrite || !File.Exists(as_SrcPhysPath)) throw;
                 
                 DeleteFile(as_DestPhysPath);
             }
