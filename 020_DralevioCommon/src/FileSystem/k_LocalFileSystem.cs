@@ -39,8 +39,8 @@ namespace Dralevio.Common.FileSystem
 
       public k_NameFilter(string as_NameFilter)
       {
-        string ls_RegExPattern = as_NameFilter.Replace(
-          ".", @"\.").Replace("*", ".*").Replace("?", ".");
+        string ls_RegExPattern = Regex.Escape(as_NameFilter).Replace(
+          @"\*", ".*").Replace(@"\?", ".");
 
         mk_RegEx = new Regex("^" + ls_RegExPattern + "$",
           RegexOptions.Singleline | RegexOptions.IgnoreCase);
@@ -710,7 +710,7 @@ namespace Dralevio.Common.FileSystem
       as_DestPath = ((IFileSystem)this).RemoveTrailingSeparator(as_DestPath);
 
       IFileItem lk_SrcPhysItem = mk_Provider.GetDirectory(GetPhysicalPath(as_SrcPath));
-      if (!ab_Overwrite && !lk_SrcPhysItem.IsEmpty) {
+      if (!ab_Overwrite && mk_Provider.TryLoadAttributes(GetPhysicalPath(as_DestPath), out _)) {
         throw new IOException($"Directory {as_DestPath} already exists");
       }
       return _TryCopyMoveFileSystemInfo(lk_SrcPhysItem, as_SrcPath, GetPhysicalPath(as_DestPath), as_DestPath,
