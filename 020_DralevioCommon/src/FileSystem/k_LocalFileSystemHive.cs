@@ -154,7 +154,11 @@ namespace Dralevio.Common.FileSystem
       // The root is compared as a case-insensitive prefix. The result is the remainder after it:
       // "D:\data\a.txt" gives "\a.txt", and the root alone gives an empty string.
       if (as_PhysPath.Length < ms_RootDirectory.Length
-        || !as_PhysPath.Substring(0, ms_RootDirectory.Length).Equals(ms_RootDirectory, StringComparison.OrdinalIgnoreCase))
+        || !as_PhysPath.Substring(0, ms_RootDirectory.Length).Equals(ms_RootDirectory, StringComparison.OrdinalIgnoreCase)
+        || (as_PhysPath.Length > ms_RootDirectory.Length
+          && as_PhysPath[ms_RootDirectory.Length] != DirectorySeparatorChar
+          && as_PhysPath[ms_RootDirectory.Length] != Path.DirectorySeparatorChar
+          && as_PhysPath[ms_RootDirectory.Length] != Path.AltDirectorySeparatorChar))
       {
         throw new UnauthorizedAccessException("Access to requested physical path '" + as_PhysPath + "' is denied");
       }
