@@ -312,9 +312,9 @@ namespace Dralevio.Common.FileSystem
         {
           throw new InvalidOperationException("Setting directory length is not supported");
         }
-        // FileMode.Truncate empties the file before SetLength runs. The file therefore ends up
-        // exactly value bytes long, and its previous content is discarded.
-        using (var lk_FileStream = new FileStream(mk_Info.FullName, FileMode.Truncate, FileAccess.ReadWrite, FileShare.None))
+        // FileMode.Open keeps the existing content, and SetLength then makes the file end up
+        // exactly value bytes long, keeping content up to that length.
+        using (var lk_FileStream = new FileStream(mk_Info.FullName, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
         {
           lk_FileStream.SetLength(value);
         }
