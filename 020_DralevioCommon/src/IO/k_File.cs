@@ -70,7 +70,7 @@ namespace Dralevio.Common.IO
 
 		public static void SetFileSize(string as_PhysPath, long al_NewSize)
 		{
-			using (var lk_FileStream = new FileStream(as_PhysPath, FileMode.Truncate, FileAccess.ReadWrite, FileShare.None))
+			using (var lk_FileStream = new FileStream(as_PhysPath, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
 				lk_FileStream.SetLength(al_NewSize);
 		}
 
