@@ -31,7 +31,7 @@ namespace Dralevio.Common.LogMessages
                 if (mk_LastMessageList.Count < mk_LastMessageList.Capacity) {
                     mk_LastMessageList.Add(lk_LogMessage);
                 }
-                else {
+                else if (mk_LastMessageList.Count > 0) {
                     mk_LastMessageList[mi_FirstMessageIndex] = lk_LogMessage;
                     if (++mi_FirstMessageIndex == mk_LastMessageList.Count)
                         mi_FirstMessageIndex = 0;
@@ -94,7 +94,7 @@ namespace Dralevio.Common.LogMessages
         public IEnumerable<ILogMessage> LastMessages {
 			get {
 				lock (mk_LastMessageList)
-					return mk_LastMessageList.ToArray();
+					return mk_LastMessageList.Skip(mi_FirstMessageIndex).Concat(mk_LastMessageList.Take(mi_FirstMessageIndex)).ToArray();
 			}
 		}
 	}
