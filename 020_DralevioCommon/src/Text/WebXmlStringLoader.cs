@@ -138,7 +138,7 @@ namespace Dralevio.Common.Text
 				alreadyTranslatedCultures.Add(translation.Lcid);
 			}
 
-			foreach (int lcid in context.Lcids.Except(alreadyTranslatedCultures))
+			foreach (int lcid in (context.Lcids ?? Enumerable.Empty<int>()).Except(alreadyTranslatedCultures))
 			{
 				if (lcid != 0xFFFF)
 				{
