@@ -114,8 +114,9 @@ namespace Dralevio.Common.Text {
 
     private static string GetMissingString(int ai_Id) {
       try {
-        var eventLog = new EventLog {Source = "SiteRemote Server"};
-        eventLog.WriteEntry($"Missing String [ID: {ai_Id}]", EventLogEntryType.Error);
+        using (var eventLog = new EventLog {Source = "SiteRemote Server"}) {
+          eventLog.WriteEntry($"Missing String [ID: {ai_Id}]", EventLogEntryType.Error);
+        }
       } catch {
       }
 
