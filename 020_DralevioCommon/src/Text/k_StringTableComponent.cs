@@ -71,7 +71,9 @@ namespace Dralevio.Common.Text {
       base.Initialize(ak_SvLocator, ak_Arguments);
       mk_TimeFormatter = null;
 
-      TryRegister<ITimeFormatter>(this);
+      if (mk_Settings.TimeFormatter != null) {
+        TryRegister<ITimeFormatter>(this);
+      }
 
       // Create the string table instance.
 
@@ -113,7 +115,7 @@ namespace Dralevio.Common.Text {
 
       // Instantiate all loaders and add them to the table.
 
-      foreach (var lk_LoaderArgs in mk_Settings.Loaders) {
+      foreach (var lk_LoaderArgs in mk_Settings.Loaders ?? new r_LoaderArguments[0]) {
         var lk_LoaderType = Type.GetType(lk_LoaderArgs.Type, true);
 
 
