@@ -191,10 +191,10 @@ namespace Dralevio.Common.Text
 								info.TryAddMetaProperty("Description", subreader.ReadString());
 								break;
 							case "Width":
-								info.TryAddMetaProperty("Width", subreader.ReadElementContentAsInt());
+								info.TryAddMetaProperty("Width", XmlConvert.ToInt32(subreader.ReadString()));
 								break;
 							case "Expandable":
-								info.IsExpandable = subreader.ReadElementContentAsBoolean();
+								info.IsExpandable = XmlConvert.ToBoolean(subreader.ReadString());
 								break;
 						}
 					}
