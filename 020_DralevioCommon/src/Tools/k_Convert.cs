@@ -414,7 +414,7 @@ namespace Dralevio.Common.Tools
 				throw new ArgumentOutOfRangeException("ai_OffsetOut");
 			}
 
-			using (System.IO.MemoryStream l_InputStream = new System.IO.MemoryStream(ak_InArray, false))
+			using (System.IO.MemoryStream l_InputStream = new System.IO.MemoryStream(ak_InArray, ai_OffsetIn, ai_Length, false))
 			{
 				//k_BitStream is using a MemoryStream as the input stream
 			k_BitStream l_BitStream = new k_BitStream(l_InputStream);
