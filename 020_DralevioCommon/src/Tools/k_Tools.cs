@@ -65,7 +65,7 @@ namespace Dralevio.Common.Tools
             int l_Minutes = l_Result.Minute % ai_Minutes;
             if (l_Minutes != 0)
             {
-                if (l_Minutes < (ai_Minutes / 2))
+                if (l_Minutes * 2 < ai_Minutes)
                     l_Result = l_Result.AddMinutes(-l_Minutes);
                 else
                     l_Result = l_Result.AddMinutes(ai_Minutes - l_Minutes);
