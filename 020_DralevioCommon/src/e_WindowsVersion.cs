@@ -26,6 +26,6 @@ namespace Dralevio.Common
     Win11       = 0x20000,
     WinServer   = 0x40000,
 
-    All         = 0xFFFF
+    All         = 0x7FFFF
   }
 }
