@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
+using System.Threading;
 
 namespace Dralevio.Common
 {
@@ -85,7 +86,10 @@ namespace Dralevio.Common
 			{
 				var userVariables = _userVariables;
 				if( userVariables is null )
-					userVariables = _userVariables = new Dictionary<string, string>();
+				{
+					Interlocked.CompareExchange( ref _userVariables, new Dictionary<string, string>(), null );
+					userVariables = _userVariables;
+				}
 				return userVariables;
 			}
 		}
@@ -254,7 +258,11 @@ namespace Dralevio.Common
 			}
 
 			// Check from hash-table
-			if( _userVariables is not null && _userVariables.TryGetValue( name, out value ) ) return true;
+			var userVariables = _userVariables;
+			if( userVariables is not null )
+			{
+				lock( userVariables ) { if( userVariables.TryGetValue( name, out value ) ) return true; }
+			}
 
 			// Check enum
 			try
@@ -316,7 +324,7 @@ namespace Dralevio.Common
 				if(TryGetUserVariable(varName, out var replacementValue))
 				{
 					value = value.Substring(0, index) + replacementValue + value.Substring(ei + 1);
-					index += replacementValue.Length;
+					index += replacementValue?.Length ?? 0;
 				}
 				else
 				{
