@@ -24,11 +24,14 @@ namespace Dralevio.Common
               case "street2": lk_GeoAddress.Street2 = ak_XmlReader.ReadElementContentAsString(); break;
               case "latitude": lk_GeoAddress.Latitude = ak_XmlReader.ReadElementContentAsDouble(); break;
               case "longitude": lk_GeoAddress.Longitude = ak_XmlReader.ReadElementContentAsDouble(); break;
-              default: ak_XmlReader.Read(); break;
+              default: ak_XmlReader.Skip(); break;
             }
           }
           catch (XmlException)
-          { }
+          {
+            if (ak_XmlReader.NodeType == XmlNodeType.EndElement && ak_XmlReader.Name is "latitude" or "longitude")
+              ak_XmlReader.Read();
+          }
         }
         else
         {
