@@ -15,7 +15,8 @@ namespace Dralevio.Common
 
 		internal static bool IsServer(e_WindowsVersion version)
 		{
-			return version == e_WindowsVersion.Win2003 || version == e_WindowsVersion.Win2008 || version == e_WindowsVersion.Win7Server || version == e_WindowsVersion.Win2012;
+			return version == e_WindowsVersion.Win2003 || version == e_WindowsVersion.Win2008 || version == e_WindowsVersion.Win7Server || version == e_WindowsVersion.Win2012 ||
+				version == e_WindowsVersion.Win2012RC2 || version == e_WindowsVersion.Win2016 || version == e_WindowsVersion.WinServer;
 		}
 
 
@@ -363,6 +364,7 @@ namespace Dralevio.Common
 			}
 			else
 			{
+				str = string.Join(" ", str.Split(' ').Where(w => w.Length != 0 && !char.IsDigit(w[0])).ToArray());
 				str = str.Replace(' ', '_');
 				return (e_WindowsProductType)Enum.Parse(typeof(e_WindowsProductType), str);
 			}
