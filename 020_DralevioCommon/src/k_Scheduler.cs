@@ -143,7 +143,7 @@ namespace Dralevio.Common
 							var utcNow = _dateTimeProvider.UtcNow;
 
 							currentWaitTimeout = eventEntry.Event.NextRun - utcNow;
-							if (eventEntry.Event.IsPeriodic() && Math.Abs(currentWaitTimeout.TotalMilliseconds) > eventEntry.Event.Interval.TotalMilliseconds * 2)
+							if (eventEntry.Event.IsPeriodic() && -currentWaitTimeout.TotalMilliseconds > eventEntry.Event.Interval.TotalMilliseconds * 2)
 							{
 								SetNextRunToFutureCloseToUtcNow();
 								currentWaitTimeout = new TimeSpan(0);
