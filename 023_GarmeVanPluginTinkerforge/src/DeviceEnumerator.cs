@@ -89,7 +89,7 @@ namespace GarmeVan.Plugin.Tinkerforge
                 }
                 catch
                 {
-                    return Array.Empty<DeviceIndentity>();
+                    return devices.OrderBy(d => d.Position).ToArray();
                 }
                 finally 
                 {
