@@ -60,14 +60,6 @@ namespace GarmeVan.Plugin.Tinkerforge.Devices
     {
         public AirQuality(DeviceRegistrationData deviceRegistrationData, IContainer container) : base(deviceRegistrationData, container)
         {
-            bricklet.AirPressureCallback += this.Bricklet_AirPressureCallback;
-            bricklet.HumidityCallback += this.Bricklet_HumidityCallback;
-            bricklet.IAQIndexCallback +=this.Bricklet_IAQIndexCallback;
-            bricklet.TemperatureCallback += this.Bricklet_TemperatureCallback;
-            bricklet.SetAirPressureCallbackConfiguration(100, true, 'x', 0, 0);
-            bricklet.SetHumidityCallbackConfiguration(100, true, 'x', 0, 0);
-            bricklet.SetIAQIndexCallbackConfiguration(100, true);
-            bricklet.SetTemperatureCallbackConfiguration(100, true, 'x', 0, 0);
         }
 
         protected override void OnStart()
