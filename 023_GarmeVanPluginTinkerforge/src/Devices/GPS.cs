@@ -13,7 +13,7 @@ namespace GarmeVan.Plugin.Tinkerforge.Devices
         /// <summary>
         /// EPE
         /// </summary>
-        private int Epe;
+        public int Epe;
 
         /// <summary>
         /// Direction
@@ -23,7 +23,7 @@ namespace GarmeVan.Plugin.Tinkerforge.Devices
         /// <summary>
         /// HDOP
         /// </summary>
-        private int Hdop;
+        public int Hdop;
 
         /// <summary>
         /// Latitude
@@ -43,12 +43,12 @@ namespace GarmeVan.Plugin.Tinkerforge.Devices
         /// <summary>
         /// PDOP
         /// </summary>
-        private int Pdop;
+        public int Pdop;
 
         /// <summary>
         /// VDOP
         /// </summary>
-        private int Vdop;
+        public int Vdop;
 
         public GPSCoordinates()
         {
@@ -76,14 +76,14 @@ namespace GarmeVan.Plugin.Tinkerforge.Devices
         /// Satelite informations
         /// 0 = No Fix / 2 = 2D Fix / 3 = 3D Fix
         /// </summary>
-        private byte Fix;
+        public byte Fix;
 
-        private byte SatellitesUsed;
+        public byte SatellitesUsed;
 
         /// <summary>
         /// Number of satellites in view.
         /// </summary>
-        private byte SatellitesView;
+        public byte SatellitesView;
 
         public GPSStatus()
         {
