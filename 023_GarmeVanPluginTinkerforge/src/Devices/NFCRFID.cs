@@ -49,6 +49,7 @@ namespace GarmeVan.Plugin.Tinkerforge.Devices
             get
             {
                 bricklet.GetTagID(out var tagType, out var idLength, out var tagId);
+                System.Array.Resize(ref tagId, idLength);
                 return new NFCTagId(tagType, tagId);
             }
         }
