@@ -11,6 +11,10 @@ namespace GarmeVan.Plugin.Tinkerforge.Devices
         private byte identifier;
         private short temperature;
 
+        public byte Humidity => humidity;
+        public byte Identifier => identifier;
+        public short Temperature => temperature;
+
         public WeatherSensorData(byte identifier, short temperature, byte humidity)
         {
             this.identifier = identifier;
@@ -29,6 +33,15 @@ namespace GarmeVan.Plugin.Tinkerforge.Devices
         private short temperature;
         private byte windDirection;
         private long windSpeed;
+
+        public bool BatteryLow => batteryLow;
+        public long GustSpeed => gustSpeed;
+        public byte Humidity => humidity;
+        public byte Identifier => identifier;
+        public long Rain => rain;
+        public short Temperature => temperature;
+        public byte WindDirection => windDirection;
+        public long WindSpeed => windSpeed;
 
         public WeatherStationData(byte identifier, short temperature, byte humidity, long windSpeed, long gustSpeed, long rain, byte windDirection, bool batteryLow)
         {
