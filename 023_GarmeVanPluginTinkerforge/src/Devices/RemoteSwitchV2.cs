@@ -23,11 +23,11 @@ namespace GarmeVan.Plugin.Tinkerforge.Devices
 
     public class RemoteStatusB
     {
-        private long Address;
-        byte DimValue;
-        int Repeats;
-        byte SwitchTo;
-        byte Unit;
+        public long Address;
+        public byte DimValue;
+        public int Repeats;
+        public byte SwitchTo;
+        public byte Unit;
 
         public RemoteStatusB(long address, byte unit, byte switchTo, byte dimValue, int repeats)
         {
@@ -41,10 +41,10 @@ namespace GarmeVan.Plugin.Tinkerforge.Devices
 
     public class RemoteStatusC
     {
-        byte DeviceCode;
-        int Repeats;
-        byte SwitchTo;
-        char SystemCode;
+        public byte DeviceCode;
+        public int Repeats;
+        public byte SwitchTo;
+        public char SystemCode;
 
         public RemoteStatusC(char systemCode, byte deviceCode, byte switchTo, int repeats)
         {
