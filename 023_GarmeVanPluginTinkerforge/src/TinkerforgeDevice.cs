@@ -75,7 +75,7 @@ namespace GarmeVan.Plugin.Tinkerforge
 
         private string FindDeviceUid(Plugin plugin, IDevices devices)
         {
-            var occupiedUids = devices.All.OfType<ITinkerforgeDevice>().Select(d => d.Uid).ToArray();
+            var occupiedUids = devices.All.OfType<ITinkerforgeDevice>().Where(d => !ReferenceEquals(d, this)).Select(d => d.Uid).ToArray();
             if (!string.IsNullOrEmpty(DeviceConfig.Uid))
             {
                 if (occupiedUids.Contains(DeviceConfig.Uid))
