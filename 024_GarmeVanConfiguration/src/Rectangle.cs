@@ -82,7 +82,7 @@ namespace GarmeVan.Configuration
         public override bool Equals(
             Object obj)
         {
-            return (Rectangle)obj == this;
+            return obj is Rectangle && (Rectangle)obj == this;
         }
 
         public override int GetHashCode()
