@@ -88,7 +88,7 @@ namespace GarmeVan.Configuration
 			{
 				return false;
 			}
-			if (WindowAreaRestrictMode == other.WindowAreaRestrictMode && WindowAreaMode == other.WindowAreaMode && AreaName == other.AreaName)
+			if (WindowAreaRestrictMode == other.WindowAreaRestrictMode && WindowAreaMode == other.WindowAreaMode && AreaName == other.AreaName && (WindowAreaMode == GarmeVan.Configuration.WindowAreaMode.UseAreaName || object.Equals(RawArea, other.RawArea)))
 			{
 				return AllowMinimizing == other.AllowMinimizing;
 			}
