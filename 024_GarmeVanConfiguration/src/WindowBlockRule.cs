@@ -19,7 +19,7 @@ namespace GarmeVan.Configuration
         public bool Equals(IWindowRule other)
         {
             return this.UseOnlyOnce == other.UseOnlyOnce && this.Priority == other.Priority
-                && this.Filter.Equals(other.Filter);
+                && object.Equals(this.Filter, other.Filter);
         }
 
         public int CompareTo(IWindowRule other)
