@@ -129,6 +129,11 @@ namespace WindowSpy
         private void isOrHasComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             filter.Is = (string)isOrHasComboBox.SelectedItem != "has";
+            var selected = (string)(filter.Is ? type0ComboBox.SelectedItem : type1ComboBox.SelectedItem);
+            if (selected != null)
+            {
+                filter.Type = selected;
+            }
             UpdateVisibilities();
         }
 
