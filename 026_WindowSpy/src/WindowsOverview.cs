@@ -83,8 +83,8 @@ namespace WindowSpy
 
             UpdateNode(nodeState, parentNode != null);
 
-            window.Showed += _ => onUIThread(() => UpdateNode(nodeState, parentNode != null));
-            window.Hidden += _ => onUIThread(() => UpdateNode(nodeState, parentNode != null));
+            window.Showed += _ => onUIThread(() => UpdateNode(nodeState, parentNode != null, true));
+            window.Hidden += _ => onUIThread(() => UpdateNode(nodeState, parentNode != null, true));
             window.Destroyed += _ => onUIThread(() => UpdateNode(nodeState, parentNode != null));
             window.TitleChanged += _ => onUIThread(() => UpdateNode(nodeState, parentNode != null));
             window.Activated += _ => onUIThread(() => UpdateNode(nodeState, parentNode != null));
@@ -277,22 +277,26 @@ namespace WindowSpy
             var classBrush = new SolidBrush(Color.DarkGreen);
 
             if (isSelected)
-                backGroundBrush = new SolidBrush(Color.LightSkyBlue);
+                using (var old = backGroundBrush) backGroundBrush = new SolidBrush(Color.LightSkyBlue);
             else if (isDestroyed)
-                backGroundBrush = new SolidBrush(Color.FromArgb(32, Color.Red));
+                using (var old = backGroundBrush) backGroundBrush = new SolidBrush(Color.FromArgb(32, Color.Red));
             else if (isHidden)
             {
-                handleBrush = new SolidBrush(Color.FromArgb(128, handleBrush.Color));
-                titleBrush = new SolidBrush(Color.FromArgb(128, titleBrush.Color));
-                classBrush = new SolidBrush(Color.FromArgb(128, classBrush.Color));
+                using (var old = handleBrush) handleBrush = new SolidBrush(Color.FromArgb(128, old.Color));
+                using (var old = titleBrush) titleBrush = new SolidBrush(Color.FromArgb(128, old.Color));
+                using (var old = classBrush) classBrush = new SolidBrush(Color.FromArgb(128, old.Color));
             }
             else if (isActivated)
-                backGroundBrush = new SolidBrush(Color.FromArgb(32, Color.Green));
+                using (var old = backGroundBrush) backGroundBrush = new SolidBrush(Color.FromArgb(32, Color.Green));
 
             e.Graphics.FillRectangle(backGroundBrush, backgroundRect);
             e.Graphics.DrawString(handleStr, nodeFont, handleBrush, handleRect);
             e.Graphics.DrawString(titleStr, nodeFont, titleBrush, titleRect);
             e.Graphics.DrawString(classStr, nodeFont, classBrush, classRect);
+            backGroundBrush.Dispose();
+            handleBrush.Dispose();
+            titleBrush.Dispose();
+            classBrush.Dispose();
             if (isSelected)
             {
                 using (var p = new Pen(Color.Black))
