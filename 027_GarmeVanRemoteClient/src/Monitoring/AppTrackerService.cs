@@ -110,9 +110,10 @@ public sealed class AppTrackerService : AppTracker.AppTrackerBase
         var result = new GetRunningStateStampResponse();
         try
         {
-            bool hasStamp = _appTracker.GetRunningStateStamp(appName).HasValue;
+            var stamp = _appTracker.GetRunningStateStamp(appName);
+            bool hasStamp = stamp.HasValue;
             if (hasStamp)
-                result.TimeStamp = Google.Protobuf.WellKnownTypes.Timestamp.FromDateTime(DateTime.UtcNow);
+                result.TimeStamp = Google.Protobuf.WellKnownTypes.Timestamp.FromDateTimeOffset(stamp.Value);
             return Task.FromResult(result);
         }
         finally
