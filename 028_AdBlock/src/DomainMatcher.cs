@@ -24,6 +24,9 @@ internal sealed class DomainMatcher : UriMatcher
         if (Domain.Length > uri.Host.Length)
             return -1;
 
+        if (Domain.Length > 0 && Domain.Length < uri.Host.Length && Domain[0] != '.' && uri.Host[uri.Host.Length - Domain.Length - 1] != '.')
+            return -1;
+
         if (StringMatchExtensions.EqualsAt(Domain, uri.Host.Substring(uri.Host.Length - Domain.Length), 0))
             return uri.Scheme.Length + 3 + uri.Host.Length;
         return -1;
