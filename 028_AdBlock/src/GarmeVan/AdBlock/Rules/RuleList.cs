@@ -202,7 +202,7 @@ namespace GarmeVan.Adblock.Rules
                         if (DateTime.TryParseExact(
                             line.Substring(11).Replace(" UTC", string.Empty).Trim(),
                             new[] { "d MMM yyyy HH:mm", "d MMM yyyy" },
-                            null,
+                            CultureInfo.InvariantCulture,
                             DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal,
                             out var updatedUtc))
                         {
