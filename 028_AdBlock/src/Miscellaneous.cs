@@ -18,12 +18,12 @@ internal static class StringMatchExtensions {
             return false;
         }
         var i = 0;
-        do {
+        while (i < otherLen) {
             if (str[index + i] != other[i]) {
                 return false;
             }
             i += 1;
-        } while (i < otherLen);
+        }
         return true;
     }
 
@@ -34,13 +34,13 @@ internal static class StringMatchExtensions {
             return false;
         }
         var i = 0;
-        do {
+        while (i < otherLen) {
             if (char.ToUpperInvariant(str[index + i]) !=
                 char.ToUpperInvariant(other[i])) {
                 return false;
             }
             i += 1;
-        } while (i < otherLen);
+        }
         return true;
     }
 }
