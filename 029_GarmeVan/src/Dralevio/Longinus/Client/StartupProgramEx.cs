@@ -23,7 +23,7 @@ namespace Dralevio.Longinus.Client
         [MarshalAs(UnmanagedType.LPWStr)] string lpCommandLine,
         [MarshalAs(UnmanagedType.LPWStr)] string lpCurrentDirectory);
 
-    [DllImport(LibraryName, EntryPoint = "CreateRemoteSessionProcessEx", CharSet = CharSet.Unicode, ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport(LibraryName, EntryPoint = "CreateRemoteSessionProcessEx", CharSet = CharSet.Unicode, ExactSpelling = true, CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [return: MarshalAs(UnmanagedType.I4)]
     internal static extern int CreateRemoteSessionProcessEx(
         uint dwSessionId,
@@ -86,13 +86,14 @@ namespace Dralevio.Longinus.Client
           commandline,
           currentProcessInfo.WorkingDirectory,
           out int processId);
+      int lastError = Marshal.GetLastWin32Error();
 
       var resultMsg = result == 0 ? "successfully" : "failed";
-      Log.Debug($"CreateRemoteSessionProcess for Session {sessionId} - \'{commandline}\'{resultMsg} (Code = {result}), LastError = {Marshal.GetLastWin32Error()}");
+      Log.Debug($"CreateRemoteSessionProcess for Session {sessionId} - \'{commandline}\'{resultMsg} (Code = {result}), LastError = {lastError}");
 
       if (0 != result)
       {
-        Win32Exception win32Exception = new Win32Exception();
+        Win32Exception win32Exception = new Win32Exception(lastError);
 
         if (win32Exception.NativeErrorCode != 0)
           throw win32Exception;
