@@ -76,7 +76,7 @@ namespace GarmeVan.Remote.Client
                 {
                     Type = "string",
                     Format = "date-time",
-                    Example = new OpenApiDate(DateTime.UtcNow)
+                    Example = new OpenApiDateTime(DateTimeOffset.UtcNow)
                 });
 
                 c.DescribeAllParametersInCamelCase();
