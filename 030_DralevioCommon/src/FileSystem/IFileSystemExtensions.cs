@@ -13,7 +13,9 @@ namespace Dralevio.Common.FileSystem {
 
         public static Image GetAssociatedImage(this IFileSystem fs, String as_FileType, Int32 ai_Width, Int32 ai_Height) {
             using (Icon icon = Icon.ExtractAssociatedIcon(as_FileType)) {
-                return icon.ToBitmap();
+                using (Bitmap bitmap = icon.ToBitmap()) {
+                    return new Bitmap(bitmap, ai_Width, ai_Height);
+                }
             }
         }
     }
