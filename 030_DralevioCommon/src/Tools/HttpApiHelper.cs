@@ -41,6 +41,10 @@ namespace Dralevio.Common.Tools
                 if (result == 0)
                 {
                     outputConfigInfo = (TConfigInfo)Marshal.PtrToStructure(queryResultPtr, typeof(TConfigInfo));
+                    if (outputConfigInfo is HTTP_SERVICE_CONFIG_SSL_SET sslSet)
+                    {
+                        outputConfigInfo = (TConfigInfo)(object)CopySslConfigSet(sslSet);
+                    }
                 }
 
                 return result;
@@ -49,6 +53,20 @@ namespace Dralevio.Common.Tools
             {
                 Marshal.FreeHGlobal(queryResultPtr);
             }
+        }
+
+        private static HTTP_SERVICE_CONFIG_SSL_SET CopySslConfigSet(HTTP_SERVICE_CONFIG_SSL_SET configSet)
+        {
+            var addrBytes = new byte[Marshal.SizeOf(typeof(sockaddr))];
+            Marshal.Copy(configSet.KeyDesc.pIpPort, addrBytes, 0, addrBytes.Length);
+            var hashBytes = new byte[configSet.ParamDesc.SslHashLength];
+            Marshal.Copy(configSet.ParamDesc.pSslHash, hashBytes, 0, hashBytes.Length);
+
+            configSet.KeyDesc.pIpPort = Marshal.AllocHGlobal(addrBytes.Length);
+            Marshal.Copy(addrBytes, 0, configSet.KeyDesc.pIpPort, addrBytes.Length);
+            configSet.ParamDesc.pSslHash = Marshal.AllocHGlobal(hashBytes.Length);
+            Marshal.Copy(hashBytes, 0, configSet.ParamDesc.pSslHash, hashBytes.Length);
+            return configSet;
         }
 
         private static List<TConfigInfo> GetAllServiceConfigs<TConfigInfo>(HTTP_SERVICE_CONFIG_ID configId, IInputQuery inputQuery)
@@ -130,6 +148,11 @@ namespace Dralevio.Common.Tools
         private static IntPtr BuildSockaddr(short family, int port, IPAddress address)
         {
             var size = Marshal.SizeOf(typeof(sockaddr));
+            var isV6 = family == (short)System.Net.Sockets.AddressFamily.InterNetworkV6;
+            if (isV6)
+            {
+                size = Math.Max(size, 28); // sizeof(sockaddr_in6)
+            }
             var ptr = Marshal.AllocHGlobal(size);
             //https://msdn.microsoft.com/en-us/library/windows/desktop/aa490002.aspx
 
@@ -138,7 +161,7 @@ namespace Dralevio.Common.Tools
             var ushortPort = (ushort)IPAddress.HostToNetworkOrder((short)port);
             Marshal.WriteInt16(ptr, 2, (short)ushortPort);
             var ipBytes = address.GetAddressBytes();
-            var ipPtr = IncIntPtr(ptr, 4);
+            var ipPtr = IncIntPtr(ptr, isV6 ? 8 : 4);
             Marshal.Copy(ipBytes, 0, ipPtr, ipBytes.Length);
             return ptr;
         }
@@ -147,7 +170,7 @@ namespace Dralevio.Common.Tools
         {
             var configSet = new HTTP_SERVICE_CONFIG_SSL_SET
             {
-                KeyDesc = {pIpPort = BuildSockaddr(AF_INET, port, address)},
+                KeyDesc = {pIpPort = BuildSockaddr((short)(address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? (int)System.Net.Sockets.AddressFamily.InterNetworkV6 : AF_INET), port, address)},
             };
 
             if (certificateHash != null)
@@ -241,7 +264,17 @@ namespace Dralevio.Common.Tools
         public static IEnumerable<SslCertificateInfo> GetSslCertificates()
         {
             var configQuery = new HTTP_SERVICE_CONFIG_SSL_QUERY { QueryDesc = HTTP_SERVICE_CONFIG_QUERY_TYPE.HttpServiceConfigQueryNext };
-            return GetAllServiceConfigs<HTTP_SERVICE_CONFIG_SSL_SET>(HTTP_SERVICE_CONFIG_ID.HttpServiceConfigSSLCertInfo, configQuery).Select(CreateSslCertificateInfo).ToList();
+            return GetAllServiceConfigs<HTTP_SERVICE_CONFIG_SSL_SET>(HTTP_SERVICE_CONFIG_ID.HttpServiceConfigSSLCertInfo, configQuery).Select(s =>
+            {
+                try
+                {
+                    return CreateSslCertificateInfo(s);
+                }
+                finally
+                {
+                    FreeSslConfigSet(s);
+                }
+            }).ToList();
         }
 
         //https://support.microsoft.com/kb/926457
