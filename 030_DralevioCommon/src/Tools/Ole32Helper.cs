@@ -104,7 +104,7 @@ namespace Dralevio.Common.Tools
         public static object CreateComInstance(Guid clsId, Guid interfaceId, bool isServer)
         {
             var ptrInstance = IntPtr.Zero;
-            int result = CoCreateInstance(ref clsId, IntPtr.Zero, isServer ? CLSCTX.CLSCTX_INPROC_HANDLER : CLSCTX.CLSCTX_INPROC_SERVER, ref interfaceId, ref ptrInstance);
+            int result = CoCreateInstance(ref clsId, IntPtr.Zero, isServer ? CLSCTX.CLSCTX_INPROC_SERVER : CLSCTX.CLSCTX_INPROC_HANDLER, ref interfaceId, ref ptrInstance);
             if (result != 0)
             {
                 Marshal.ThrowExceptionForHR(result);
