@@ -135,6 +135,10 @@ namespace Dralevio.Common.Tools
         public static string GetStringResource(string physPath, int id)
         {
             var moduleHandle = LoadLibraryEx(physPath, IntPtr.Zero, LoadLibraryExFlags.DONT_RESOLVE_DLL_REFERENCES | LoadLibraryExFlags.LOAD_LIBRARY_AS_DATAFILE);
+            if (moduleHandle == IntPtr.Zero)
+            {
+                return null;
+            }
 
             try
             {
