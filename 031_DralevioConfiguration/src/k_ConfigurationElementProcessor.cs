@@ -163,12 +163,16 @@ namespace Dralevio.Configuration
 
                 // The second lock stores the dictionary only if no other thread stored one in the
                 // meantime. If one was stored, the stored dictionary stays and this call returns
-                // the one it built itself from the same reflection data.
+                // that stored dictionary.
                 lock (SyncRoot)
                 {
                     if (!GlobalPropertiesStore.TryGetValue(ak_ElementType, out Dictionary<string, k_ConfigurationProperty> lk_Check))
                     {
                         GlobalPropertiesStore.Add(ak_ElementType, lk_ClassProperties);
+                    }
+                    else
+                    {
+                        lk_ClassProperties = lk_Check;
                     }
                 }
             }
@@ -786,7 +790,7 @@ namespace Dralevio.Configuration
                     }
                     catch
                     {
-                        throw new k_ConfigurationErrorsException("Could not convert \"" + lk_OutputVariable.ToString() + "\" to an element of the enumeration \"" + ak_Property.Type.FullName + "\"");
+                        throw new k_ConfigurationErrorsException("Could not convert \"" + lk_OutputVariable?.ToString() + "\" to an element of the enumeration \"" + ak_Property.Type.FullName + "\"");
                     }
                 }
                 else
@@ -859,7 +863,7 @@ namespace Dralevio.Configuration
                         // States are created here only for values that exist, and each child
                         // processor repeats the walk for its own element properties.
                         k_PropertyState lk_CreatedPropertyState = GetOrCreateState(lk_Property.Key, lk_Property.Value);
-                        lk_CreatedPropertyState.ElementProcessor.RecursivelyCreateProcessors(lk_CreatedPropertyState.Object);
+                        lk_CreatedPropertyState.ElementProcessor.RecursivelyCreateProcessors(lk_SubObject);
                     }
                 }
             }
@@ -1064,7 +1068,7 @@ namespace Dralevio.Configuration
                             }
                             catch (ArgumentException ex)
                             {
-                                throw new k_ConfigurationErrorsException("Validation of property \"" + lk_PropertyPair.Key + "\" failed for value \"" + ak_Object.ToString() + "\":\n" + ex.ToString());
+                                throw new k_ConfigurationErrorsException("Validation of property \"" + lk_PropertyPair.Key + "\" failed for value \"" + lk_Val.ToString() + "\":\n" + ex.ToString());
                             }
                         }
 
