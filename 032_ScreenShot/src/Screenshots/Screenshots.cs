@@ -79,9 +79,17 @@ namespace ScreenShot.Screenshots
 					Bitmap resizedBitmap = width > 0 && height > 0 ? ResizeImage(bitmap, width, height) : bitmap;
 					// Creates the output folder first, so Save does not fail on a missing
 					// directory.
-					Directory.CreateDirectory(Path.GetDirectoryName(filePath));
-					resizedBitmap.Save(filePath, codec, encoderParams);
-					resizedBitmap.Dispose();
+					try
+					{
+						string directory = Path.GetDirectoryName(filePath);
+						if(!string.IsNullOrEmpty(directory))
+							Directory.CreateDirectory(directory);
+						resizedBitmap.Save(filePath, codec, encoderParams);
+					}
+					finally
+					{
+						resizedBitmap.Dispose();
+					}
 				}
 			}
 		}
