@@ -26,11 +26,11 @@ static class AccessibilityDescriptions
 
         double? min = null, max = null;
 
-        if (props.TryGetValue("aria-valuemin", out var s_min))
-            min = double.Parse(s_min, CultureInfo.InvariantCulture);
+        if (props.TryGetValue("aria-valuemin", out var s_min) && double.TryParse(s_min, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var v_min))
+            min = v_min;
 
-        if (props.TryGetValue("aria-valuemax", out var s_max))
-            max = double.Parse(s_max, CultureInfo.InvariantCulture);
+        if (props.TryGetValue("aria-valuemax", out var s_max) && double.TryParse(s_max, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var v_max))
+            max = v_max;
 
         if (min == null && max == null)
         {
