@@ -41,7 +41,7 @@ internal abstract class ControlTypeWatcher
         for (int j = 0; j < results.Length; j++)
         {
             var current = results[j];
-            if (!current.HasResult) break;
+            if (!current.HasResult) continue;
             for (int i = j + 1; i < results.Length; i++)
             {
                 var result = results[i];
