@@ -204,11 +204,12 @@ namespace GarmeVan.ScreenReader.Addons
                 do
                 {
                     var element = await ScreenReaderHost.FindNextElementByConditionAsync(condition, args.SearchDirection, next, args.CancellationToken);
-                    if (element == null || _findElementRequest == null)
+                    var handler = _findElementRequest;
+                    if (element == null || handler == null)
                         return new FindElementResponse(element);
 
                     var innerArgs = new FindElementRequest(element, args);
-                    this._findElementRequest(this, innerArgs);
+                    handler(this, innerArgs);
                     var response = await innerArgs.GetTask();
                     if (response?.Element != null)
                         return response;
@@ -217,10 +218,11 @@ namespace GarmeVan.ScreenReader.Addons
                 } while (true);
             }
             
-            if (_findElementRequest == null)
+            var findElementRequest = _findElementRequest;
+            if (findElementRequest == null)
                 return null;
             
-            this._findElementRequest(this, args);
+            findElementRequest(this, args);
             return await args.GetTask();
         }
 
@@ -320,8 +322,11 @@ namespace GarmeVan.ScreenReader.Addons
             if (CanSpeakCondition != null)
                 properties.AddRange(CanSpeakCondition.NeededProperties);
 
-            foreach (var searchTargetWithCondition in this._findElementResponsibilityConditions)
-                properties.AddRange(searchTargetWithCondition.Value.NeededProperties);
+            lock (_syncLock)
+            {
+                foreach (var searchTargetWithCondition in this._findElementResponsibilityConditions)
+                    properties.AddRange(searchTargetWithCondition.Value.NeededProperties);
+            }
 
             return properties.Distinct().ToArray();
         }
