@@ -56,6 +56,7 @@ namespace GarmeVan.ScreenReader.Debug
 			this.elementProxy = elementProxy;
 
 			this.properties = new BindingList<ElementProperty>();
+			var boundProperties = this.properties;
 
 			this.propertiesListBox.DataSource = null;
 
@@ -181,10 +182,14 @@ namespace GarmeVan.ScreenReader.Debug
 						if (property.ImportantToScreenReader)
 							property.CalculateAsync( elementProxy, cancellationToken, this.AfterMainThread );
 
-						this.properties.Add( property );
+						boundProperties.Add( property );
 					}
 
-					this.AfterMainThread( () => this.propertiesListBox.DataSource = this.properties );
+					this.AfterMainThread( () =>
+					{
+						if (!cancellationToken.IsCancellationRequested)
+							this.propertiesListBox.DataSource = boundProperties;
+					} );
 
 					var commands = await GarmeVan.ScreenReader.Addons.AddonHelper.SpeakElementRequestAsync( addons, elementProxy, null, null, cancellationToken );
 
@@ -535,7 +540,7 @@ namespace GarmeVan.ScreenReader.Debug
 			this.buttonRefresh.TabIndex = 3;
 			this.buttonRefresh.Text = "Refresh";
 			this.buttonRefresh.UseVisualStyleBackColor = true;
-			this.buttonRefresh.Click += new System.EventHandler(this.buttonFocus_Click);
+			this.buttonRefresh.Click += new System.EventHandler(this.buttonRefresh_Click);
 			// 
 			// buttonFocus
 			// 
@@ -545,7 +550,7 @@ namespace GarmeVan.ScreenReader.Debug
 			this.buttonFocus.TabIndex = 2;
 			this.buttonFocus.Text = "Focus element";
 			this.buttonFocus.UseVisualStyleBackColor = true;
-			this.buttonFocus.Click += new System.EventHandler(this.buttonShowOrigin_Click);
+			this.buttonFocus.Click += new System.EventHandler(this.buttonFocus_Click);
 			// 
 			// buttonShowOrigin
 			// 
