@@ -29,6 +29,7 @@ namespace GarmeVan.ScreenReader.Debug
         private void InitializeData()
         {
             var task = Task.Run(GetElementTreeAsync);
+            task.ContinueWith(t => System.Diagnostics.Trace.TraceError(t.Exception?.ToString()), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private async Task GetElementTreeAsync()
