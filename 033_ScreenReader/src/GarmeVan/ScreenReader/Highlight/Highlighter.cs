@@ -96,7 +96,7 @@ namespace GarmeVan.ScreenReader.Highlight
             {
                 boundsProviderChange = !Equals( newBoundsProvider, _boundsProvider );
                 configChange = newConfig != null
-                               && _config == newConfig;
+                               && _config != newConfig;
 
 
                 if ( !boundsProviderChange
