@@ -268,7 +268,7 @@ public sealed class ScreenReader : IScreenReader, ILogGenerator, IDisposable
 
     internal void ForwardLogEntry(LogEntry logEntry)
     {
-        logEntry.Facility = " (Screen Reader UI)" + logEntry.Facility;
+        logEntry.Facility = logEntry.Facility + " (Screen Reader UI)";
         this.LogGenerated?.Invoke(logEntry);
     }
 
@@ -472,7 +472,7 @@ public sealed class ScreenReader : IScreenReader, ILogGenerator, IDisposable
                 debugWindow.Closed += (_, _) =>
                 {
                     lock (this._addonsLock)
-                        debugWindow = null;
+                        this._debugWindowThread = null;
 
                     if (shutdownWhenClosed)
                         this.Shutdown();
