@@ -73,7 +73,7 @@ namespace GarmeVan.ScreenReader
             {
                 int hashCode = Origin != null ? Origin.GetHashCode() : 0;
                 hashCode = (hashCode * 397) ^ (int)Direction;
-                hashCode = ((hashCode * 397) ^ SearchTarget?.GetHashCode()) ?? 0;
+                hashCode = (hashCode * 397) ^ (SearchTarget?.GetHashCode() ?? 0);
                 hashCode = (hashCode * 397) ^ (FocusElement != null ? FocusElement.GetHashCode() : 0);
 
                 return hashCode;
