@@ -206,6 +206,7 @@ namespace GarmeVan.ScreenReader.Speech.SpeakCommands
                 && Equals(GetTextExtraction(), other.GetTextExtraction())
                 && Text == other.Text
                 && MustTranslate == other.MustTranslate
+                && SayAs == other.SayAs
                 && Language == other.Language
                 && PauseLengthInSeconds.Equals(other.PauseLengthInSeconds)
                 && AudioFilePath == other.AudioFilePath;
@@ -239,6 +240,7 @@ namespace GarmeVan.ScreenReader.Speech.SpeakCommands
                 hashCode = (hashCode * 397) ^ (GetTextExtraction() != null ? GetTextExtraction().GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (Text != null ? Text.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ MustTranslate.GetHashCode();
+                hashCode = (hashCode * 397) ^ (int)SayAs;
                 hashCode = (hashCode * 397) ^ (Language != null ? Language.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ PauseLengthInSeconds.GetHashCode();
                 hashCode = (hashCode * 397) ^ (AudioFilePath != null ? AudioFilePath.GetHashCode() : 0);
