@@ -19,7 +19,7 @@ namespace GarmeVan.ScreenReader.Speech
         public string Pattern
         {
             get => m_Pattern;
-            set => m_Pattern = value;
+            set { lock (this) { m_Pattern = value; m_Regex = null; } }
         }
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace GarmeVan.ScreenReader.Speech
         public bool IgnoreCase
         {
             get => m_IgnoreCase;
-            set => m_IgnoreCase = value;
+            set { lock (this) { m_IgnoreCase = value; m_Regex = null; } }
         }
 
         /// <summary>
