@@ -106,8 +106,11 @@ namespace GarmeVan.ScreenReader.Utility
             get
             {
                 // Returns a copy.
-                IShortcut[] temp = this.keyboardShortcuts.ToArray();
-                return temp;
+                lock (this.keyboardShortcutsLock)
+                {
+                    IShortcut[] temp = this.keyboardShortcuts.ToArray();
+                    return temp;
+                }
             } // Getter
         } // Property Shortcuts
 
