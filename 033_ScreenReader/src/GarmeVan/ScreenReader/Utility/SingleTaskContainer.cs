@@ -24,6 +24,10 @@ namespace GarmeVan.ScreenReader.Utility
         /// The current running task.
         /// </summary>
         private Task runningTask = Task.CompletedTask;
+        /// <summary>
+        /// The linked token source created for the task being queued, if any.
+        /// </summary>
+        private CancellationTokenSource pendingLinkedTokenSource;
 
         /// <summary>
         /// Gets the currently running task.
@@ -72,7 +76,8 @@ namespace GarmeVan.ScreenReader.Utility
                 }
 
                 // Replace currently running task with a task that starts after the running task has finished
-                this.runningTask = this.runningTask.ContinueWith(_ => creator(cancellationToken), cancellationToken).Unwrap();
+                this.runningTask = this.runningTask.ContinueWith(_ => creator(cancellationToken), cancellationToken, TaskContinuationOptions.LazyCancellation, TaskScheduler.Current).Unwrap();
+                this.DisposeLinkedTokenSourceWhenDone(this.runningTask);
 
                 return this.runningTask;
             } // lock
@@ -91,8 +96,9 @@ namespace GarmeVan.ScreenReader.Utility
                 }
 
                 // Replace currently running task with a task that starts after the running task has finished
-                Task<T> task = this.runningTask.ContinueWith(_ => taskCreator(cancellationToken), cancellationToken).Unwrap();
+                Task<T> task = this.runningTask.ContinueWith(_ => taskCreator(cancellationToken), cancellationToken, TaskContinuationOptions.LazyCancellation, TaskScheduler.Current).Unwrap();
                 this.runningTask = task;
+                this.DisposeLinkedTokenSourceWhenDone(task);
 
                 return task;
             } // lock
@@ -144,11 +150,25 @@ namespace GarmeVan.ScreenReader.Utility
             {
                 // Obtain a new cancellation token source that will stop the task when a new token source (from another call) is obtained,
                 // or when the user's CancellationToken is cancelled.
-                cancellationToken = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, options.CancellationToken).Token;
+                this.pendingLinkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, options.CancellationToken);
+                cancellationToken = this.pendingLinkedTokenSource.Token;
             }
 
             return true;
         } // method TryGetCancellationToken
+
+        /// <summary>
+        /// Disposes the linked token source of the queued task, if any, once that task has finished.
+        /// </summary>
+        private void DisposeLinkedTokenSourceWhenDone(Task task)
+        {
+            var linkedTokenSource = this.pendingLinkedTokenSource;
+            this.pendingLinkedTokenSource = null;
+            if (linkedTokenSource != null)
+            {
+                task.ContinueWith(_ => linkedTokenSource.Dispose(), TaskScheduler.Default);
+            }
+        }
 
         #endregion Run
 
