@@ -43,6 +43,7 @@ internal sealed class MultiLazyAsyncGenerator : ControlTypeWatcher
             nameSpeech,
             helpTextSpeech,
             controlTypesSpeech,
+            selectionItemSpeech,
         };
     }
 }
