@@ -54,7 +54,7 @@ internal sealed class TimerRoleSpeechGenerator : ControlTypeWatcher
             {
                 if (isInTimerRole)
                 {
-                    speechSettings.SayAs = SayAs.Date;
+                    speechSettings.SayAs = SayAs.Time;
                 }
 
                 return speechSettings;
