@@ -71,13 +71,20 @@ internal sealed class TranslationCache
             if (!_translatedStrings.TryGetValue(stringId, out task))
                 _translatedStrings[stringId] = task = FetchStringAsync(stringId, cancellationToken);
         }
-        var result = await task;
-        if (result == null)
+        string result = null;
+        try
         {
-            lock (_translatedStringsLock)
+            result = await task;
+        }
+        finally
+        {
+            if (result == null)
             {
-                if (_translatedStrings.TryGetValue(stringId, out var current) && current == task)
-                    _translatedStrings.Remove(stringId);
+                lock (_translatedStringsLock)
+                {
+                    if (_translatedStrings.TryGetValue(stringId, out var current) && current == task)
+                        _translatedStrings.Remove(stringId);
+                }
             }
         }
         return result;
