@@ -44,7 +44,7 @@ internal sealed class JsonRpcHandler<T> : IJsonRpc<T>
             var methodName = aliasArray[0];
             var method = targetType.GetMethod(char.ToUpperInvariant(methodName[0]) + methodName.Substring(1));
 
-            var methodArguments = method.GetParameters().Zip(arguments,
+            var methodArguments = method.GetParameters().Zip(arguments ?? new JToken[0],
                 (parameterInfo, argument) => argument.ToObject(parameterInfo.ParameterType, _jsonSerializer)).ToArray();
 
             var result = method.Invoke(target, methodArguments);
