@@ -71,7 +71,10 @@ internal sealed partial class ContentService : GarmeVan.Content.IGarmeVanContent
 	{
 		if (id != null)
 		{
-			this._clientSettingsObserver.Add(id.Value);
+			lock (this._clientSettingsObserver)
+			{
+				this._clientSettingsObserver.Add(id.Value);
+			}
 		}
 	}
 
@@ -142,7 +145,16 @@ internal sealed partial class ContentService : GarmeVan.Content.IGarmeVanContent
 	private void Watcher_ChangedClientSetting(object sender, FileSystemEventArgs e)
 	{
 		JObject clientSettings = this.GetClientSettings();
-		foreach (int num in this._clientSettingsObserver)
+		if (clientSettings == null)
+		{
+			return;
+		}
+		int[] observers;
+		lock (this._clientSettingsObserver)
+		{
+			observers = this._clientSettingsObserver.ToArray();
+		}
+		foreach (int num in observers)
 		{
 			this._rpc.EmitCallback(num, new object[]
 			{
