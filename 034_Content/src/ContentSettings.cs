@@ -25,6 +25,6 @@ internal sealed class ContentSettings : GarmeVan.Content.IConfiguration
 	}
 	public override int GetHashCode()
 	{
-		return (((((91 + this.RemoteUrl.GetHashCode()) * 7 + this.ContentFilesFolder.GetHashCode()) * 7 + this.MachineGuid.GetHashCode()) * 7 + this.MachineToken.GetHashCode()) * 7 + this.TeamAppRoot.GetHashCode()) * 7 + this.ValidateServerCertificate.GetHashCode();
+		return (((((91 + (this.RemoteUrl == null ? 0 : this.RemoteUrl.GetHashCode())) * 7 + (this.ContentFilesFolder == null ? 0 : this.ContentFilesFolder.GetHashCode())) * 7 + (this.MachineGuid == null ? 0 : this.MachineGuid.GetHashCode())) * 7 + (this.MachineToken == null ? 0 : this.MachineToken.GetHashCode())) * 7 + (this.TeamAppRoot == null ? 0 : this.TeamAppRoot.GetHashCode())) * 7 + this.ValidateServerCertificate.GetHashCode();
 	}
 }
