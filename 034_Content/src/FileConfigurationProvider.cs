@@ -286,7 +286,7 @@ internal sealed class FileConfigurationProvider : IConfigurationProvider, IDispo
 		{
 			ThrowIfJobCanceled();
 			ServiceDiagnostics.Failure(throwOnCancel ? EmbeddedStrings.Lookup(-1726074021) : EmbeddedStrings.Lookup(-1726074104), exc);
-			result = null;
+			result = throwOnCancel ? null : _remoteSettings;
 		}
 		finally
 		{
