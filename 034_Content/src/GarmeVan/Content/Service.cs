@@ -74,16 +74,16 @@ namespace GarmeVan.Content {
                     ServiceDiagnostics.Run("Init()", Init);
                     _serviceInitialized = true;
                 }
-                logger.Info("{1}: Init service OK", stopWatch.Elapsed);
+                logger.Info("{0}: Init service OK", stopWatch.Elapsed);
 
                 ServiceDiagnostics.Run("Broker.Start()", _broker.Start);
-                logger.Info("{1}: _broker.Start OK", stopWatch.Elapsed);
+                logger.Info("{0}: _broker.Start OK", stopWatch.Elapsed);
 
                 ServiceDiagnostics.Run("listener.Start", _listener.Start);
                 StartListener();
 
                 base.OnStart(args);
-                logger.Info("{1}: base.OnStart OK", stopWatch.Elapsed);
+                logger.Info("{0}: base.OnStart OK", stopWatch.Elapsed);
             }
             catch (Exception ex) {
                 ExitCode = ErrorExceptionInService;
