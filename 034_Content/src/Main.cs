@@ -37,7 +37,7 @@ sealed partial class ServiceHost : ServiceProgramBase<global::GarmeVan.Content.S
 
             Logger.Info("Startup Process {ProcessId}, Version {Version}", Process.GetCurrentProcess().Id, typeof(ServiceHost).Assembly.GetName().Version);                
             Logger.Info("Environment Is64BitOperatingSystem={Is64BitOperatingSystem}, Is64BitProcess={Is64BitProcess}, UserInteractive={UserInteractive}, OSVersion={OSVersion}, JsonRPCVersion={JsonRPCVersion}, NetPipeClientVersion={NetPipeClientVersion}",
-                Environment.Is64BitOperatingSystem, Environment.Is64BitProcess, Environment.UserInteractive, Environment.Version, typeof(MessageClient).Assembly.GetName().Version, typeof(NetPipeClient).Assembly.GetName().Version);
+                Environment.Is64BitOperatingSystem, Environment.Is64BitProcess, Environment.UserInteractive, Environment.OSVersion, typeof(MessageClient).Assembly.GetName().Version, typeof(NetPipeClient).Assembly.GetName().Version);
             Logger.Info("ModuleVersionIds {0} {1} {2}", typeof(ServiceHost).Module.ModuleVersionId, typeof(MessageClient).Module.ModuleVersionId, typeof(NetPipeClient).Module.ModuleVersionId);
 
             var service = new global::GarmeVan.Content.Service();
