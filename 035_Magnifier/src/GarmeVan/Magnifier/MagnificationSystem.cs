@@ -68,7 +68,7 @@ namespace GarmeVan.Magnifier
                     if ( _showWindow == value )
                         return;
                     _showWindow = value;
-                    if ( !Enabled ) return;
+                    if ( Enabled )
                     if ( _showWindow )
                         InitializeNotFullscreen();
                     else
@@ -110,8 +110,7 @@ namespace GarmeVan.Magnifier
                     if ( _factor == value )
                         return;
                     _factor = Math.Max( 0.1f, value );
-                    if ( !Enabled )
-                        return;
+                    if ( Enabled )
                     if ( ShowWindow )
                         _magWindow.Factor = _factor;
                     else
@@ -148,6 +147,7 @@ namespace GarmeVan.Magnifier
         {
             // Reset the fullscreen magnification
             MagSetFullscreenTransform( magLevel: 1.0f, xOffset: 0, yOffset: 0 );
+            MagSetInputTransform( false, new RECT(), new RECT() );
 
             // Display the magnifier window used to show the magnifier
             _magWindow = new MagnifierWindow();
@@ -241,7 +241,7 @@ namespace GarmeVan.Magnifier
                 if ( _showWindow )
                     _magWindow.FireMousePositionChanged( x, y );
                 else
-                    FullscreenTransform();
+                    FullscreenTransform( x, y );
             }
         }
 
