@@ -36,9 +36,10 @@ namespace GarmeVan.Magnifier
 
             try
             {
-                while (!refreshTokenSource.IsCancellationRequested)
+                var band = magBand;
+                while (!cancellationToken.IsCancellationRequested)
                 {
-                    User32.InvalidateRect(magBand, (PRECT) null, true);
+                    User32.InvalidateRect(band, (PRECT) null, true);
                     await Task.Delay(TimeSpan.FromMilliseconds(refreshRateInMilliseconds), cancellationToken);
                 }
             }
@@ -51,7 +52,8 @@ namespace GarmeVan.Magnifier
         private void StartRefreshTimer()
         {
             refreshTokenSource = new CancellationTokenSource();
-            Task.Run(RefreshMagWindowTimerContainer);
+            var token = refreshTokenSource.Token;
+            Task.Run(() => RefreshMagWindowTimer(token));
         }
 
         private void StopRefreshTimer()
@@ -203,12 +205,6 @@ namespace GarmeVan.Magnifier
             var posY = Math.Max(workingArea.Top, Math.Min(cursorPoint.Y - windowSize / 2, workingArea.Bottom - windowSize));
 
             return new Point(posX, posY);
-        }
-        
-        private Task RefreshMagWindowTimerContainer()
-        {
-            var refreshLoop = RefreshMagWindowTimer(refreshTokenSource.Token);
-            return refreshLoop;
         }
     }
 }
