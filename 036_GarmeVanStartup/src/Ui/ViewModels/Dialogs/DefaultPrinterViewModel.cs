@@ -94,14 +94,17 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
                 var userSids = FileAccessHelper.GetUserSecurityIdentifiers(userInfo);
 
                 // http://msdn.microsoft.com/en-us/library/windows/desktop/aa394363(v=vs.85).aspx
-                var printQuery = new ManagementObjectSearcher("SELECT * FROM Win32_Printer");
-
-                var managementObjects = printQuery.Get().OfType<ManagementObject>();
+                using (var printQuery = new ManagementObjectSearcher("SELECT * FROM Win32_Printer"))
+                using (var printerCollection = printQuery.Get())
+                {
+                var managementObjects = printerCollection.OfType<ManagementObject>();
 
                 var printerInfos = new List<RawPrinterInformation>();
 
                 foreach (var printer in managementObjects)
                 {
+                    using (printer)
+                    {
                     var name = (string)printer["Name"];
 
                     var isDefault = false;
@@ -153,9 +156,9 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
                             continue;
                         }
 
-                        var accessMask = (uint)access[i]["AccessMask"];
-                        var isAllow = accessMask == 0;
-                        var isDeny = accessMask == 1;
+                        var aceType = (uint)access[i]["AceType"];
+                        var isAllow = aceType == 0;
+                        var isDeny = aceType == 1;
 
                         if (isAllow)
                         {
@@ -170,9 +173,11 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
                     }
 
                     printerInfos.Add(new RawPrinterInformation(name, isDefault));
+                    }
                 }
 
                 return printerInfos.ToArray();
+                }
             });
         }
 
