@@ -210,17 +210,17 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
 			var isDuplicate2 = false;
 			var isDuplicate3 = false;
 
-			if (key1 == key2)
+			if (key1 == key2 && key1 != 0)
 			{
 				isDuplicate1 = isDuplicate2 = true;
 			}
 
-			if (key1 == key3)
+			if (key1 == key3 && key1 != 0)
 			{
 				isDuplicate1 = isDuplicate3 = true;
 			}
 
-			if (key2 == key3)
+			if (key2 == key3 && key2 != 0)
 			{
 				isDuplicate2 = isDuplicate3 = true;
 			}
