@@ -115,6 +115,7 @@ public sealed class AutoStartSettingsViewModel : ApplicationPageViewModel
                 this.DeactivateKeyboard = false;
             }
             
+            this.OnPropertyChanged(nameof(this.AutoLogon));
             this.OnPropertyChanged(nameof(this.DeactivateKeyboardToggleEnabled));
             this.OnPropertyChanged(nameof(this.AutoLogonSettingsEnabled));
             this.OnPropertyChanged(nameof(this.KeyboardSettingsEnabled));
@@ -126,7 +127,7 @@ public sealed class AutoStartSettingsViewModel : ApplicationPageViewModel
     
     public bool AutoLogonSettingsEnabled => this.AutoLogon && !this.AutoStartRestrictedUser;
 
-    public bool DeactivateKeyboardToggleEnabled => !this.AutoStartRestrictedUser;
+    public bool DeactivateKeyboardToggleEnabled => !this.AutoStartRestrictedUser && this.AutoLogon;
     
     public bool KeyboardSettingsEnabled => this.DeactivateKeyboard;
 
