@@ -78,6 +78,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Pages
                 {
                     if (_isPerformingHostVerification)
                     {
+                        _debounceHostVerification.Invoke();
                         return;
                     }
 
@@ -263,6 +264,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Pages
             catch (TimeoutException)
             {
                 await OnRegisterCommandCreate(replaceIfExists: false);
+                return;
             }
             catch (OperationCanceledException ex)
             {
