@@ -138,7 +138,14 @@ public sealed class ApplicationViewModel : GarmeVanWindowViewModelBase
     {
       while (true)
       {
-        AutoRegistrationStatus status = this.siteRemote.AutoRegistrationStatus;
+        AutoRegistrationStatus status = null;
+        try
+        {
+          status = this.siteRemote?.AutoRegistrationStatus;
+        }
+        catch (Exception)
+        {
+        }
         if (status == null)
           break;
         if (status.LoginDataAvailable && status.FailedCount > 0)
@@ -151,7 +158,13 @@ public sealed class ApplicationViewModel : GarmeVanWindowViewModelBase
 
     while (true)
     {
-      await this.TriggerRegistrationDataCheck();
+      try
+      {
+        await this.TriggerRegistrationDataCheck();
+      }
+      catch (Exception)
+      {
+      }
       await Task.Delay(TimeSpan.FromSeconds(1.0));
     }
   }
@@ -204,7 +217,7 @@ public sealed class ApplicationViewModel : GarmeVanWindowViewModelBase
   {
     while (this.BlockBackground)
       await Task.Delay(TimeSpan.FromSeconds(1.0));
-    await Application.Current.Dispatcher.InvokeAsync(() => this.UpdateCurrentPageAsync());
+    await await Application.Current.Dispatcher.InvokeAsync(() => this.UpdateCurrentPageAsync());
   }
 
   private async Task UpdateCurrentPageAsync()
