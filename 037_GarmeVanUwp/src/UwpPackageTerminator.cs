@@ -12,6 +12,7 @@ namespace GarmeVan.Uwp
 
         public static bool TerminatePackage(string packageName)
         {
+            var terminated = false;
             foreach (var processDiagnosticInfo in GetProcessDiagnosticInfosForPackage(packageName))
             {
                 try
@@ -21,7 +22,7 @@ namespace GarmeVan.Uwp
                         process.Kill();
                     }
 
-                    return true;
+                    terminated = true;
                 }
                 catch
                 {
@@ -29,7 +30,7 @@ namespace GarmeVan.Uwp
                 }
             }
 
-            return false;
+            return terminated;
         }
 
         private static ProcessDiagnosticInfo[] GetProcessDiagnosticInfosForPackage(string packageName)
