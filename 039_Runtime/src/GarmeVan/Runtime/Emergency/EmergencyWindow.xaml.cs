@@ -115,9 +115,9 @@ namespace GarmeVan.Runtime.Emergency
 				contentService.ConfigurationChanged += ContentService_ConfigurationChanged;
 				contentService.ContentUpdated += ContentService_ContentUpdated;
 			}
-			catch
+			catch (Exception ex)
 			{
-				_logger.Error("Error while adding IContentService handlers.");
+				_logger.Error("Error while adding IContentService handlers. " + ex);
 			}
 		}
 
