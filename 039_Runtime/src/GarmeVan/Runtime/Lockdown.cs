@@ -60,7 +60,8 @@ public sealed class Lockdown : ILockdown
     {
         lock (lockObject)
         {
-            _reasons.RemoveAll(a => a.Id == id);
+            if (_reasons.RemoveAll(a => a.Id == id) == 0)
+                return;
 
             if (_reasons.Count is 0)
                 Ended?.Invoke();
