@@ -238,7 +238,7 @@ namespace GarmeVan.Runtime
         private void CreateProcessDump(string byWhom)
         {
             if (!RegistryAccess.IsBeta
-                && !_config!.Debug.CreateProcessDumpOnFailure)
+                && _config?.Debug.CreateProcessDumpOnFailure != true)
             {
                 _logger?.Info($"Not triggering minidump creation :(");
             }
