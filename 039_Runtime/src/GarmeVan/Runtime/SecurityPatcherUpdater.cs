@@ -112,7 +112,7 @@ namespace GarmeVan.Runtime
             this.AddRegistryRules(systemSecuritySettings, registryPolicyAndExecutableList);
 
             // Check if global security settings changed since the last verification
-            if (!JToken
+            if (currentSystemSecuritySettings.Type == SystemSecuritySettingsType.DeviceSettings || !JToken
                     .DeepEquals(JToken.FromObject(currentSystemSecuritySettings),
                         JToken.FromObject(systemSecuritySettings)))
                 return await this.ApplySettingsAsync(systemSecuritySettings).ConfigureAwait(false);
