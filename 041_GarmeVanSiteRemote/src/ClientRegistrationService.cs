@@ -107,7 +107,7 @@ public sealed class ClientRegistrationService : HttpServiceClientBase, IClientRe
 
             return new UnregisterResult { 
                 Success = jsonResult.Success,
-                Error = new Error() { Code = jsonResult.ErrorCode, Message = jsonResult.ErrorMessage }
+                Error = !jsonResult.Success ? new Error() { Code = jsonResult.ErrorCode, Message = jsonResult.ErrorMessage } : null
             };
         });
     }
