@@ -336,6 +336,7 @@ namespace GarmeVan.Watchdog
 					if (isSuspended == true)
 					{
 						wasActiveBeforeSuspend = pongTimer == null || pongTimer.Enabled == true;
+						pongTimer?.Stop();
 					}
 					else if (pongTimer != null)
 					{
