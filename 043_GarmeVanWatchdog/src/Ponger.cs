@@ -158,6 +158,7 @@ namespace GarmeVan.Watchdog
                 }
 
                 // Not Started
+                Stop();
                 return false;
             }
         }
@@ -383,7 +384,7 @@ namespace GarmeVan.Watchdog
             var component = AddPingableComponent(() =>
             {
                 var actionDescription = connection.CurrentActionDescription;
-                if (actionDescription.Length > 50)
+                if (actionDescription != null && actionDescription.Length > 50)
                     actionDescription = actionDescription.Substring(0, 50);
 
                 var currentActionDescription = string.IsNullOrEmpty(actionDescription) ? StringResources.GetString(-1765359885) : actionDescription;
