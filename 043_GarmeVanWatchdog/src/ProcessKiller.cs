@@ -147,6 +147,7 @@ namespace GarmeVan.Watchdog
                     Kernel32.SetConsoleCtrlHandler(null, true);
 
                     Kernel32.GenerateConsoleCtrlEvent(Kernel32.CTRL_EVENT.CTRL_C_EVENT, 0);
+                    p.WaitForExit((int)config.TimeToWaitForExit.TotalMilliseconds);
                     
                     Kernel32.FreeConsole();
                     Kernel32.SetConsoleCtrlHandler(null, false);
