@@ -104,6 +104,9 @@ namespace GarmeVan.Watchdog.ProcessWatcher
 
                 _cancellation.Cancel();
                 ProcessHelpers.NewProcessDetected.NewProcessDetected -= OnNewProcessDetected;
+
+                foreach (var listedProcess in _listOfProcesses) listedProcess.Dispose();
+                _listOfProcesses.Clear();
             }
         }
 
@@ -114,8 +117,13 @@ namespace GarmeVan.Watchdog.ProcessWatcher
                 if (!_cancellation.TryAddReference(out var cancellation)) return;
                 lock (_listOfProcesses)
                 {
-                    process = GetActualProcessInstance(process);
-                    if (_listOfProcesses.Contains(process)) return;
+                    var actual = GetActualProcessInstance(process);
+                    if (_listOfProcesses.Contains(actual))
+                    {
+                        _cancellation.RemoveReference();
+                        if (!ReferenceEquals(actual, process)) process.Dispose();
+                        return;
+                    }
                     _listOfProcesses.Add(process);
                 }
 
