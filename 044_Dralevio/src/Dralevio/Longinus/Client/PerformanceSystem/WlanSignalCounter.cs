@@ -30,16 +30,7 @@ internal sealed class WlanSignalCounter(WlanClient wlanClient, long instance_id,
                 {
                     if (wlanInterface.InterfaceState != WlanInterfaceState.Connected)
                         continue;
-                    var currentProfile = wlanInterface.CurrentConnection.wlanAssociationAttributes.dot11Ssid;
-                    var bssEntries = wlanInterface.GetNetworkBssList();
-
-                    foreach (var bssEntry in bssEntries)
-                    {
-                        if (currentProfile.Equals(bssEntry.dot11Ssid))
-                        {
-                            return bssEntry.linkQuality;
-                        }
-                    }
+                    return wlanInterface.CurrentConnection.wlanAssociationAttributes.wlanSignalQuality;
                 }
                 catch (Exception e)
                 {
