@@ -38,6 +38,8 @@ namespace Dralevio.Longinus.Client
 
         private Boolean m_Disposed;
 
+        private Boolean m_Stopped;
+
         private Boolean m_EventRecordWrittenEnabled;
 
         private readonly Object m_Lock = new Object();
@@ -71,15 +73,23 @@ namespace Dralevio.Longinus.Client
 
         public void Start()
         {
-            if (m_Watchers != null)
-                return;
+            lock (m_Lock)
+            {
+                m_Stopped = false;
+                if (m_Watchers != null)
+                {
+                    foreach (var watcher in m_Watchers)
+                        watcher.SetListening(true);
+                    return;
+                }
+            }
 
             ThreadPool.QueueUserWorkItem(SetupWorkItem);
         }
 
         public Boolean IsRunning()
         {
-            return m_Watchers != null;
+            return m_Watchers != null && !m_Stopped;
         }
 
         public void Stop()
@@ -89,6 +99,7 @@ namespace Dralevio.Longinus.Client
 
             lock (m_Lock)
             {
+                m_Stopped = true;
                 foreach (var watcher in m_Watchers)
                     watcher.SetListening(false);
             }
@@ -107,6 +118,9 @@ namespace Dralevio.Longinus.Client
 
             lock (m_Lock)
             {
+                if (m_Disposed)
+                    return;
+
                 var watchers = new List<SourceListener>();
                 var newChannels = new List<String>();
                 foreach (var channel in m_Channels)
