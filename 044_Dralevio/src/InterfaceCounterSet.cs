@@ -46,7 +46,7 @@ internal sealed class InterfaceCounterSet : k_CounterBase
         }
         catch
         {
-            _performanceCounters = null;
+            Close();
             throw;
         }
     }
@@ -67,7 +67,7 @@ internal sealed class InterfaceCounterSet : k_CounterBase
     {
         if (_performanceCounters != null)
             foreach (var counter in _performanceCounters)
-                counter.Dispose();
+                counter?.Dispose();
 
         _performanceCounters = null;
     }
