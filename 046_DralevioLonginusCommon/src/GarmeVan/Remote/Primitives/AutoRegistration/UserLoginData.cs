@@ -30,7 +30,7 @@ namespace GarmeVan.Remote.Primitives.AutoRegistration
             }
             set
             {
-                PasswordHashBase64 = System.Convert.ToBase64String(value);
+                PasswordHashBase64 = value != null ? System.Convert.ToBase64String(value) : null;
             }
         }
 
