@@ -112,7 +112,24 @@ public abstract class ColorBase : IEquatable<ColorBase>
 
     public static T Parse<T>(string text, ColorBase fallback = null) where T : ColorBase
     {
-        return (T)ParseInternal(text, fallback);
+        return ConvertTo<T>(ParseInternal(text, fallback));
+    }
+
+    private static T ConvertTo<T>(ColorBase color) where T : ColorBase
+    {
+        if (color is T typed)
+        {
+            return typed;
+        }
+        if (typeof(T) == typeof(RgbColor))
+        {
+            return (T)(ColorBase)color.ToRGB();
+        }
+        if (typeof(T) == typeof(HslColor))
+        {
+            return (T)(ColorBase)color.ToHSL();
+        }
+        return (T)color;
     }
 
     public static bool TryParse<T>(string text, out T result) where T : ColorBase
@@ -122,7 +139,7 @@ public abstract class ColorBase : IEquatable<ColorBase>
         {
             return false;
         }
-        result = (T)parsed;
+        result = ConvertTo<T>(parsed);
         return true;
     }
 
