@@ -34,7 +34,15 @@ namespace GarmeVan.Common.Contracts
 
         public override int GetHashCode()
         {
-            return Salt.GetHashCode() ^ Key.GetHashCode();
+            unchecked
+            {
+                int hash = 17;
+                foreach (var b in Salt)
+                    hash = hash * 31 + b;
+                foreach (var b in Key)
+                    hash = hash * 31 + b;
+                return hash;
+            }
         }
     }
 }
