@@ -14,6 +14,7 @@ namespace GarmeVan.Common.Contracts.Logger
     public static class ILoggerExtensions
     {
         static System.Threading.Tasks.Task _loggingTask = System.Threading.Tasks.Task.FromResult(0);
+        static readonly object _loggingLock = new object();
         public static string GetClientConnectionInfo(this ClientConnection connection)
         {
             if (connection is IClientConnectionProcessIdProvider ipi)
@@ -56,7 +57,7 @@ namespace GarmeVan.Common.Contracts.Logger
                 {
                     var clientConnectionInfo = GetClientConnectionInfo(b);
                     var authorizatorInfo = GetIdentityInfo(c);
-                    lock (_loggingTask)
+                    lock (_loggingLock)
                     {
                         _loggingTask = _loggingTask.ContinueWith(t =>
                         {
@@ -71,7 +72,7 @@ namespace GarmeVan.Common.Contracts.Logger
                 server.ClientDisconnected += (a, b) =>
                 {
                     var clientConnectionInfo = GetClientConnectionInfo(b);
-                    lock (_loggingTask)
+                    lock (_loggingLock)
                     {
                         _loggingTask = _loggingTask.ContinueWith(t =>
                         {
@@ -83,7 +84,7 @@ namespace GarmeVan.Common.Contracts.Logger
                 server.ClientConnected += (a, b) =>
                 {
                     var clientConnectionInfo = GetClientConnectionInfo(b);
-                    lock (_loggingTask)
+                    lock (_loggingLock)
                     {
                         _loggingTask = _loggingTask.ContinueWith(t =>
                         {
@@ -102,7 +103,7 @@ namespace GarmeVan.Common.Contracts.Logger
                         if (!request.Method.Contains("LoggingServer.WriteLog"))
                         {
                             var clientConnectionInfo = GetClientConnectionInfo(ClientConnection.Current);
-                            lock (_loggingTask)
+                            lock (_loggingLock)
                             {
                                 _loggingTask = _loggingTask.ContinueWith(t =>
                                 {
@@ -119,7 +120,7 @@ namespace GarmeVan.Common.Contracts.Logger
                     if (response != null)
                     {
                         var clientConnectionInfo = GetClientConnectionInfo(ClientConnection.Current);
-                        lock (_loggingTask)
+                        lock (_loggingLock)
                         {
                             _loggingTask = _loggingTask.ContinueWith(t =>
                             {
