@@ -35,6 +35,7 @@ namespace GarmeVan.Common.Contracts.Service
 
 		public DirectoryAccessRight(DirectoryAccessRight other)
 		{
+			IsGenerated = other.IsGenerated;
 			Path = other.Path;
 			Read = other.Read;
 			Write = other.Write;
