@@ -67,7 +67,7 @@ namespace GarmeVan.Common.Contracts.Service
         {
             if (string.IsNullOrEmpty(arg))
             {
-                throw new ArgumentNullException(MessageStrings.Something_cannot_be_null_or_empty, name);
+                throw new ArgumentNullException(name, MessageStrings.Something_cannot_be_null_or_empty);
             }
             return arg;
         }
