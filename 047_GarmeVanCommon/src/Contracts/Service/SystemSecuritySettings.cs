@@ -21,6 +21,8 @@ namespace GarmeVan.Common.Contracts.Service
         public SystemSecuritySettings() { }
         public SystemSecuritySettings(SystemSecuritySettings other)
         {
+            UserDisplayName = other.UserDisplayName;
+            UserPassword = other.UserPassword;
             Type = other.Type;
             foreach (RegistryPolicyGroup registryPolicyGroup in other.RegistryPolicyGroups)
             {
