@@ -17,6 +17,6 @@ internal sealed class ExecutableAccessComparer : IEqualityComparer<ExecutableAcc
   {
     if (obj == null)
       return 0;
-    return obj.Guid.GetHashCode();
+    return obj.Path == null ? obj.Guid.GetHashCode() : StringComparer.InvariantCultureIgnoreCase.GetHashCode(obj.Path);
   }
 }
