@@ -30,9 +30,15 @@ namespace GarmeVan.Common.FileSystem
 		{
 			return Task.Run(() =>
 			{
-				CopyInternal(source, destination, progressHandler);
-				progressHandler?.ReportProgress(progressHandler.Total, progressHandler.Total);
-				progressHandler?.Dispose();
+				try
+				{
+					CopyInternal(source, destination, progressHandler);
+					progressHandler?.ReportProgress(progressHandler.Total, progressHandler.Total);
+				}
+				finally
+				{
+					progressHandler?.Dispose();
+				}
 			});
 		}
 
@@ -83,9 +89,15 @@ namespace GarmeVan.Common.FileSystem
 		{
 			return Task.Run(() =>
 			{
-				DeleteInternal(path, recursive, progressHandler);
-				progressHandler?.ReportProgress(progressHandler.Total, progressHandler.Total);
-				progressHandler?.Dispose();
+				try
+				{
+					DeleteInternal(path, recursive, progressHandler);
+					progressHandler?.ReportProgress(progressHandler.Total, progressHandler.Total);
+				}
+				finally
+				{
+					progressHandler?.Dispose();
+				}
 			});
 		}
 
@@ -93,7 +105,7 @@ namespace GarmeVan.Common.FileSystem
 		{
 			if (IsDirectory(path))
 			{
-				if (progressHandler != null)
+				if (progressHandler != null && recursive)
 				{
 					var entries = Directory.GetFiles(path, "*", SearchOption.AllDirectories);
 					var cur = 0;
@@ -122,10 +134,16 @@ namespace GarmeVan.Common.FileSystem
 		{
 			return Task.Run(() =>
 			{
-				var res = EnumerateInternal(path, searchPattern, searchInSubDirectories, progressHandler);
-				progressHandler?.ReportProgress(progressHandler.Current, progressHandler.Current);
-				progressHandler?.Dispose();
-				return res;
+				try
+				{
+					var res = EnumerateInternal(path, searchPattern, searchInSubDirectories, progressHandler);
+					progressHandler?.ReportProgress(progressHandler.Current, progressHandler.Current);
+					return res;
+				}
+				finally
+				{
+					progressHandler?.Dispose();
+				}
 			});
 		}
 
@@ -195,9 +213,15 @@ namespace GarmeVan.Common.FileSystem
 		{
 			return Task.Run(() =>
 			{
-				MoveInternal(sourcePath, destinationPath, progressHandler);
-				progressHandler?.ReportProgress(progressHandler.Total, progressHandler.Total);
-				progressHandler?.Dispose();
+				try
+				{
+					MoveInternal(sourcePath, destinationPath, progressHandler);
+					progressHandler?.ReportProgress(progressHandler.Total, progressHandler.Total);
+				}
+				finally
+				{
+					progressHandler?.Dispose();
+				}
 			});
 		}
 
