@@ -61,7 +61,10 @@ namespace GarmeVan.Common.JsonRpc
             {
                 try
                 {
-                    return Process.GetProcessById (processId).WaitForExit ((int)timeout.TotalMilliseconds);
+                    using (Process process = Process.GetProcessById (processId))
+                    {
+                        return process.WaitForExit ((int)timeout.TotalMilliseconds);
+                    }
                 }
                 catch
                 {
