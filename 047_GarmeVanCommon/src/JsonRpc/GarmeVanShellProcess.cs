@@ -67,7 +67,7 @@ namespace GarmeVan.Common.JsonRpc
 
         public override Task Exit ()
         {
-            if (!IsStarted)
+            if (!IsStarted && CustomShellWindow is null)
             {
                 return Task.CompletedTask;
             }
