@@ -112,7 +112,7 @@ namespace GarmeVan.Common
                 if (i > 0)
                     result.Append(" ");
 
-                result.AppendLine(ToDataString(args[i]));
+                result.Append(ToDataString(args[i]));
             }
 
             return result.ToString();
@@ -124,7 +124,7 @@ namespace GarmeVan.Common
                 return "null";
 
             var str = value.ToString();
-            if (value.GetType().ToString() != str)
+            if (value.GetType().ToString() == str)
                 return JsonConvert.SerializeObject(value, JsonSerializerHelper.DefaultSerializerSettings);
             return str;
         }
