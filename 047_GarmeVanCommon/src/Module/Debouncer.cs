@@ -78,7 +78,7 @@ namespace GarmeVan.Common.Module {
                   action.Invoke();
                 }
               }, tokenSrc.Token )
-              .ContinueWith( _ => {
+              .ContinueWith( prev => {
                 // Thread synchronization: It is possible that the cancellation is requested by a different thread.
                 // So use a lock to make sure exactly one of the threads disposes the cancellation token source.
                 lock ( syncObject ) {
@@ -87,6 +87,9 @@ namespace GarmeVan.Common.Module {
                 }
 
                 tokenSrc.Dispose();
+
+                if ( prev.IsFaulted )
+                  throw prev.Exception!;
               } );
 
         tasks.Add( task );
