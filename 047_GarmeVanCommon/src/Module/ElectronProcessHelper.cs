@@ -215,7 +215,7 @@ namespace GarmeVan.Common.Module
                 if (!string.IsNullOrEmpty(LogFilePath))
                 {
                     AppendArgument(arguments, "-l");
-                    AppendArgument(arguments, "--log-file=" + LogFilePath.Replace("/", @"\"));
+                    AppendArgument(arguments, "--log-file=\"" + LogFilePath.Replace("/", @"\") + "\"");
                 }
 
                 if (!string.IsNullOrEmpty(AdditionalArguments))
