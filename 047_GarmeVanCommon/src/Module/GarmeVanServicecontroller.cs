@@ -58,7 +58,9 @@ namespace GarmeVan.Common.Module
             {
                 foreach (var serviceName in GarmeVanServiceNames)
                 {
-                    if (GetServiceController(serviceName).Status != ServiceControllerStatus.Running)
+                    var controller = GetServiceController(serviceName);
+                    controller.Refresh();
+                    if (controller.Status != ServiceControllerStatus.Running)
                         return false;
                 }
 
