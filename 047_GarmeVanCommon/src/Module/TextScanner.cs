@@ -40,6 +40,13 @@ namespace GarmeVan.Common.Module
             foreach (var term in terms)
             {
                 var nextTermsStart = termsStart;
+                if (previousIsWildcard && !term.IsWildcard && ReferenceEquals(term, terms[terms.Count - 1]))
+                {
+                    // A final term after a wildcard has to sit at the end of the text
+                    var end = text.Length - term.Term.Length;
+                    return end >= termsStart && text.IndexOf(term.Term, end) == end;
+                }
+
                 if (!IsMatchTarget(term, ref nextTermsStart, text, previousIsWildcard))
                 {
                     return false;
