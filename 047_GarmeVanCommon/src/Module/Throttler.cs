@@ -13,6 +13,8 @@ namespace GarmeVan.Common.Module
 
         private Action nextAction;
 
+        private TaskCompletionSource<object> pendingTcs;
+
         public Throttler(TimeSpan throttleTime)
         {
             this.throttleTime = throttleTime;
@@ -26,6 +28,12 @@ namespace GarmeVan.Common.Module
             {
                 if (isThrottled)
                 {
+                    var previous = pendingTcs;
+                    pendingTcs = tcs;
+                    if (previous != null)
+                    {
+                        CompleteWith(previous, tcs.Task);
+                    }
                     nextAction = () =>
                     {
                         try
@@ -54,6 +62,8 @@ namespace GarmeVan.Common.Module
                             {
                                 nextAction();
                                 nextAction = null;
+                                pendingTcs?.TrySetResult(null);
+                                pendingTcs = null;
                             }
                         }
                     }
@@ -94,6 +104,8 @@ namespace GarmeVan.Common.Module
                            {
                                nextAction();
                                nextAction = null;
+                               pendingTcs?.TrySetResult(null);
+                               pendingTcs = null;
                            }
                        }
                    }
@@ -108,7 +120,28 @@ namespace GarmeVan.Common.Module
             lock (throttleLock)
             {
                 nextAction = null;
+                pendingTcs?.TrySetCanceled();
+                pendingTcs = null;
             }
+        }
+
+        private static void CompleteWith(TaskCompletionSource<object> target, Task source)
+        {
+            source.ContinueWith(t =>
+            {
+                if (t.IsFaulted)
+                {
+                    target.TrySetException(t.Exception.InnerExceptions);
+                }
+                else if (t.IsCanceled)
+                {
+                    target.TrySetCanceled();
+                }
+                else
+                {
+                    target.TrySetResult(null);
+                }
+            });
         }
     }
 }
