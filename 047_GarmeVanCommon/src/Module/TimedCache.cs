@@ -32,16 +32,19 @@ namespace GarmeVan.Common.Module
         {
             get
             {
-                var now = DateTime.UtcNow;
-                if (now - _timestamp > _cacheTimeout || null == _cachedData)
-                    Refresh(now);
-                TData data;
-                if (!_cachedData.TryGetValue(id, out data) || !Check(data))
+                lock(this)
                 {
-                    Refresh(now);
-                    _cachedData.TryGetValue(id, out data);
+                    var now = DateTime.UtcNow;
+                    if (now - _timestamp > _cacheTimeout || null == _cachedData)
+                        Refresh(now);
+                    TData data;
+                    if (!_cachedData.TryGetValue(id, out data) || !Check(data))
+                    {
+                        Refresh(now);
+                        _cachedData.TryGetValue(id, out data);
+                    }
+                    return _cachedData[id];
                 }
-                return _cachedData[id];
             }
         }
 
