@@ -55,6 +55,7 @@ namespace GarmeVan.Common
             }
 
             this.AssignHandle(safeHWND.DangerousGetHandle());
+            safeHWND.SetHandleAsInvalid();
         }
 
         /// <summary>
