@@ -60,10 +60,15 @@ namespace GarmeVan.Common
 
         private void InternalTimerOnElapsed(object sender, ElapsedEventArgs elapsedEventArgs)
         {
-            _elapsed?.Invoke(sender, elapsedEventArgs);
-
-            // we are done, so we can enable the timer again.
-            _timer.Start();
+            try
+            {
+                _elapsed?.Invoke(sender, elapsedEventArgs);
+            }
+            finally
+            {
+                // we are done, so we can enable the timer again.
+                _timer.Start();
+            }
         }
     }
 }
