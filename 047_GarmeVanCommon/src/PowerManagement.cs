@@ -107,7 +107,8 @@ namespace GarmeVan.Common
             {
                 if (PowrProf.PowerReadACValueIndex(HKEY.NULL, ref schemeGuid, ref subGroup, ref powerGuid, ref savedValue) == 0)
                 {
-                    PowrProf.PowerWriteACValueIndex(HKEY.NULL, ref schemeGuid, ref subGroup, ref powerGuid, value);
+                    if (PowrProf.PowerWriteACValueIndex(HKEY.NULL, ref schemeGuid, ref subGroup, ref powerGuid, value) != 0)
+                        return false;
                     PowrProf.PowerSetActiveScheme(HKEY.NULL, ref schemeGuid);
 
                     return true;
