@@ -70,7 +70,7 @@ namespace GarmeVan.Common
                 {
                 }
 
-                _timer = new NoReentrantTimer(TimeSpan.FromMinutes(1));
+                _timer = new NoReentrantTimer(TimeSpan.FromMilliseconds(_updateTimeInMs));
                 _timer.Elapsed += (sender, args) =>
                 {
                     lock (_stopStartSyncLock)
@@ -99,6 +99,10 @@ namespace GarmeVan.Common
 
                 _timer.Dispose();
                 _timer = null;
+
+                foreach (var performanceCounter in _performanceCounters)
+                    performanceCounter.Dispose();
+                _performanceCounters.Clear();
 
                 this.OnStopped();
             }
@@ -189,6 +193,7 @@ namespace GarmeVan.Common
             foreach (var oldPerformanceCounter in oldPerformanceCounters)
             {
                 oldPerformanceCounter.Dispose();
+                _performanceCounters.Remove(oldPerformanceCounter);
             }
 
             this.OnPerformanceDataGathered(processPerformanceValues);
