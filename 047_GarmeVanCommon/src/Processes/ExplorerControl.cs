@@ -222,16 +222,17 @@ namespace GarmeVan.Common.Processes
 
 			OnLogGenerated(LogEntry.Debug("Trying to create shell: " + shellExe + " using system", LogSource, LogType.GarmeVanGeneric));
 
-			var psi = new Process()
+			using (var psi = new Process()
 			{
 				StartInfo =
 				{
 					FileName = shellExe,
 					UseShellExecute = true
 				}
-			};
-
-			psi.Start();
+			})
+			{
+				psi.Start();
+			}
 		}
 
 		private bool IsThereShell()
