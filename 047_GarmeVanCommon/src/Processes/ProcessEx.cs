@@ -44,7 +44,7 @@ namespace GarmeVan.Common.Processes
                     {
                         result = true;
                     }
-                    else
+                    else if (useWaitTest)
                     {
                         var processWaitHandle = new WaitHandleFromHprocess(process);
 
@@ -118,8 +118,9 @@ namespace GarmeVan.Common.Processes
         {
             object syncRoot = new object();
             bool raisedCallback = false;
+            CancellationTokenRegistration registration = default(CancellationTokenRegistration);
 
-            cancellationToken.Register(delegate
+            registration = cancellationToken.Register(delegate
             {
                 lock (syncRoot)
                 {
@@ -147,6 +148,8 @@ namespace GarmeVan.Common.Processes
 
                     Task.Run(delegate { callback(that); });
                 }
+
+                registration.Dispose();
             }
 
             void RaiseIfExited()
