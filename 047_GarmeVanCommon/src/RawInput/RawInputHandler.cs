@@ -39,6 +39,7 @@ namespace GarmeVan.Common.RawInput
                     }
                     catch
                     {
+                        throw;
                     }
                 }
             }
@@ -69,6 +70,7 @@ namespace GarmeVan.Common.RawInput
                     }
                     catch
                     {
+                        throw;
                     }
                 }
             }
