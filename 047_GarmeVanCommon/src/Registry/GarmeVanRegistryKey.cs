@@ -76,7 +76,14 @@ namespace GarmeVan.Common.Registry
 		/// <returns></returns>
 		public IRegistryKey GetParent()
 		{
-			string parentPath = Path.Substring(0, Path.LastIndexOf('\\'));
+			int separatorIndex = Path.LastIndexOf('\\');
+
+			if (separatorIndex < 0)
+			{
+				return null;
+			}
+
+			string parentPath = Path.Substring(0, separatorIndex);
 
 			return parentPath.IndexOf('\\') != -1 ? CreateInstanceFromPath(parentPath) : null;
 		}
@@ -90,7 +97,7 @@ namespace GarmeVan.Common.Registry
 		{
 			return PerformWithKey(k =>
 			{
-				using RegistryKey subkey = k.CreateSubKey(subKeyName);
+				using RegistryKey subkey = k?.CreateSubKey(subKeyName);
 
 				return subkey == null ? null : CreateInstanceFromPath(Path + '\\' + subKeyName);
 			}, true);
@@ -155,12 +162,12 @@ namespace GarmeVan.Common.Registry
 
 		public string[] GetValueNames()
 		{
-			return PerformWithKey(k => k.GetValueNames(), false);
+			return PerformWithKey(k => k?.GetValueNames() ?? Array.Empty<string>(), false);
 		}
 
 		public RegistryValueKind GetValueKind(string valueName)
 		{
-			return PerformWithKey(k => k.GetValueKind(valueName), false);
+			return PerformWithKey(k => k?.GetValueKind(valueName) ?? RegistryValueKind.None, false);
 		}
 
 		public bool GetBoolValue(string valueName, bool defaultValue)
