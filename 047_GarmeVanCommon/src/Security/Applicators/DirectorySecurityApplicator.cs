@@ -52,7 +52,7 @@ namespace GarmeVan.Common.Security.Applicators
                     return;
                 }
 
-                if (IsSubFolder(fullPath, profilePath))
+                if (IsSubFolder(profilePath, fullPath))
                 {
                     wellknownAuthenticatedUserAdded = true;
                 }
@@ -182,7 +182,8 @@ namespace GarmeVan.Common.Security.Applicators
 			var parentFullpath = Path.GetFullPath(parentPath).TrimEnd(new [] {Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar});
 			var childFullpath = Path.GetFullPath(childPath).TrimEnd(new [] {Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar});
 
-			return string.Equals(parentFullpath, childFullpath, StringComparison.InvariantCultureIgnoreCase);
+			return string.Equals(parentFullpath, childFullpath, StringComparison.InvariantCultureIgnoreCase)
+				|| childFullpath.StartsWith(parentFullpath + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase);
 		}
 
         internal static bool DisabledInheritance(NativeObjectSecurity securityDescriptor)
