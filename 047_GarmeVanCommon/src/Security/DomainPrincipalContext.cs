@@ -61,9 +61,15 @@ namespace GarmeVan.Common.Security
                 var userCannotChangePassword = user.UserCannotChangePassword;
                 user.UserCannotChangePassword = false;
                 user.Save();
-                user.ChangePassword(password, newPassword);
-                user.UserCannotChangePassword = userCannotChangePassword;
-                user.Save();
+                try
+                {
+                    user.ChangePassword(password, newPassword);
+                }
+                finally
+                {
+                    user.UserCannotChangePassword = userCannotChangePassword;
+                    user.Save();
+                }
             }
         }
 
@@ -76,9 +82,15 @@ namespace GarmeVan.Common.Security
                 var userCannotChangePassword = user.UserCannotChangePassword;
                 user.UserCannotChangePassword = false;
                 user.Save();
-                user.SetPassword(newPassword);
-                user.UserCannotChangePassword = userCannotChangePassword;
-                user.Save();
+                try
+                {
+                    user.SetPassword(newPassword);
+                }
+                finally
+                {
+                    user.UserCannotChangePassword = userCannotChangePassword;
+                    user.Save();
+                }
             }
         }
 
@@ -145,7 +157,7 @@ namespace GarmeVan.Common.Security
             foreach (var sFile in files)
             {
                 FileAttributes attributes = File.GetAttributes(sFile);
-                if ((attributes & FileAttributes.Hidden) == FileAttributes.Hidden)
+                if ((attributes & (FileAttributes.Hidden | FileAttributes.ReadOnly)) != 0)
                 {
                     // Make the file RW
                     attributes = RemoveAttribute(attributes, FileAttributes.Hidden);
@@ -187,6 +199,10 @@ namespace GarmeVan.Common.Security
                 return profileKey.GetValue("ProfileImagePath") as string;
             }
             catch { return null; }
+            finally
+            {
+                profileKey?.Dispose();
+            }
         }
     }
 }
