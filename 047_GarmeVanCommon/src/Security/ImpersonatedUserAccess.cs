@@ -66,9 +66,9 @@ namespace GarmeVan.Common.Security
             {
                 throw w32Exp;
             }
-            catch
+            catch (Exception ex)
             {
-                throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
+                throw new System.ComponentModel.Win32Exception(ex.Message, ex);
             }
         }
 
@@ -112,9 +112,13 @@ namespace GarmeVan.Common.Security
             {
                 throw w32Exp;
             }
-            catch
+            catch (Exception ex)
             {
-                throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
+                throw new System.ComponentModel.Win32Exception(ex.Message, ex);
+            }
+            finally
+            {
+                identity?.Dispose();
             }
         }
 
