@@ -12,9 +12,10 @@ namespace GarmeVan.Common.Security.Patcher
 			base.Apply();
 			logger.Verbose("Creating directory " + transformedFilePath, null, LogType.GarmeVanGeneric, null);
 
+			var existed = Directory.Exists(transformedFilePath);
 			var backupData = Create();
 
-			return AllowRevoke ? backupData : null;
+			return AllowRevoke && !existed ? backupData : null;
 		}
 
 		public override void Revoke(JObject backupData)
