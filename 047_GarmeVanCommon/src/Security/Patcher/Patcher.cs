@@ -78,6 +78,7 @@ namespace GarmeVan.Common.Security.Patcher
 
 		public void ApplyPatch()
 		{
+			List<Exception> errors = new List<Exception>();
 			if (!Directory.Exists(backupDirectory))
 			{
 				Directory.CreateDirectory(backupDirectory);
@@ -97,16 +98,22 @@ namespace GarmeVan.Common.Security.Patcher
 					}
 					continue;
 				}
-				catch
+				catch (Exception ex)
 				{
+					errors.Add(ex);
 					continue;
 				}
 			}
 			SavePatchBackupData();
+			if (errors.Count > 0)
+			{
+				throw new AggregateException(errors);
+			}
 		}
 
 		public void RevokePatch()
 		{
+			List<Exception> errors = new List<Exception>();
 			foreach (PatchElement item in patchElements.AsEnumerable().Reverse())
 			{
 				PatchBackupData patchBackupData = patches.FirstOrDefault((PatchBackupData f) => f.Id == item.Id);
@@ -120,12 +127,17 @@ namespace GarmeVan.Common.Security.Patcher
 					patches.Remove(patchBackupData);
 					continue;
 				}
-				catch
+				catch (Exception ex)
 				{
+					errors.Add(ex);
 					continue;
 				}
 			}
 			SavePatchBackupData();
+			if (errors.Count > 0)
+			{
+				throw new AggregateException(errors);
+			}
 		}
 
 		private void SavePatchBackupData()
@@ -150,6 +162,7 @@ namespace GarmeVan.Common.Security.Patcher
 			}
 			catch
 			{
+				File.Copy(path, path + ".unreadable", true);
 				patches = new List<PatchBackupData>();
 			}
 		}
