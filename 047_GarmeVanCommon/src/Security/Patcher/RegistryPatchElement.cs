@@ -63,7 +63,7 @@ namespace GarmeVan.Common.Security.Patcher
 		{
 			JObject jObject = new JObject();
 			RegistryValueKind valueKind = src.GetValueKind(name);
-			object value = src.GetValue(name);
+			object value = src.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
 			jObject[StringTable.Get(-1790883545)] = (JToken)valueKind.ToString();
 			jObject[StringTable.Get(-1790875586)] = GetJTokenValue(valueKind, value);
 			return jObject;
@@ -79,8 +79,10 @@ namespace GarmeVan.Common.Security.Patcher
 			}
 			foreach (System.Collections.Generic.KeyValuePair<string, JToken> item in jObject2)
 			{
-				RegistryKey dst2 = dst.CreateSubKey(item.Key);
-				BackupToRegistryKeyTree((JObject)item.Value, dst2);
+				using (RegistryKey dst2 = dst.CreateSubKey(item.Key))
+				{
+					BackupToRegistryKeyTree((JObject)item.Value, dst2);
+				}
 			}
 		}
 
