@@ -30,7 +30,7 @@ namespace GarmeVan.Common.Security.Patcher
                     }
 
                     logger.Verbose(string.Format("Create subkey {0}\\{1}", Hive, Key), null, LogType.GarmeVanGeneric);
-                    a.CreateSubKey(Key);
+                    using (a.CreateSubKey(Key)) { }
                     setRegistryKeyBackup.WasNewSubTree = true;
                 }
                 else
@@ -47,6 +47,7 @@ namespace GarmeVan.Common.Security.Patcher
                     {
                         if (CreateOnly)
                         {
+                            targetKey.Dispose();
                             return null;
                         }
 
