@@ -20,6 +20,10 @@ namespace Vanara.PInvoke
         [DllImport(Lib, SetLastError = true)]
         public static extern SC_LOCK LockServiceDatabase(SafeSC_HANDLE hSCManager);
 
+        [DllImport(Lib, SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool UnlockServiceDatabase(SC_LOCK ScLock);
+
         [DllImport(Lib, SetLastError = true, CharSet = CharSet.Auto)]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool ChangeServiceConfig2(SafeSC_HANDLE hService, ServiceConfigOption dwInfoLevel, ref SERVICE_FAILURE_ACTIONS lpInfo);

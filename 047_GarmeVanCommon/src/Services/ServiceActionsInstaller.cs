@@ -68,6 +68,9 @@ namespace GarmeVan.Common.Services
         if(l.IsNull)
           throw new Exception("Cannot lock service database.");
 
+        try
+        {
+
         using var svc = AdvApi32.OpenService(hnd, serviceName, AdvApi32.ServiceAccessTypes.SERVICE_ALL_ACCESS);
         if(svc.IsInvalid)
           throw new Exception("Cannot open service.");
@@ -109,6 +112,11 @@ namespace GarmeVan.Common.Services
           if(!AdvApi32.ChangeServiceConfig2(svc, AdvApi32.ServiceConfigOption.SERVICE_CONFIG_FAILURE_ACTIONS, ref sfa))
             throw new Exception($"Service actions could not be set.");
 
+        }
+        }
+        finally
+        {
+          AdvApi32.UnlockServiceDatabase(l);
         }
       }
       finally
