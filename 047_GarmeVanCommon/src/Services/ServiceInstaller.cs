@@ -21,7 +21,7 @@ namespace GarmeVan.Common.Services
       action.Parameters.Add(au.ly(-1790887226), entryAssembly.Location);
       for (int index = 1; index < args.Length; ++index)
       {
-        string[] strArray = args[index].TrimStart('-', '/').Split('=');
+        string[] strArray = args[index].TrimStart('-', '/').Split(new char[] { '=' }, 2);
         string key = strArray[0].ToLowerInvariant();
         string str = strArray.Length > 1 ? strArray[1] : string.Empty;
         action.Parameters.Add(key, str);
