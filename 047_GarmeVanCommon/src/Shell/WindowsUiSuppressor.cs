@@ -243,7 +243,7 @@ namespace GarmeVan.Common.Shell
 
             if (className == classNameSystemTaskList || className == classNameShellIeDdeEvent)
             {
-                Vanara.PInvoke.User32.SendMessage(hwnd, Vanara.PInvoke.User32.WindowMessage.WM_SYSCOMMAND);
+                Vanara.PInvoke.User32.SendMessage(hwnd, Vanara.PInvoke.User32.WindowMessage.WM_SYSCOMMAND, new IntPtr((long)Vanara.PInvoke.User32.SysCommand.SC_CLOSE));
 
                 this.logGenerated?.Invoke(LogEntry.Debug("WindowsUiSuppressor received task list...", nameof(WindowsUiSuppressor)));
                 return;
@@ -320,7 +320,7 @@ namespace GarmeVan.Common.Shell
 
                 foreach (Vanara.PInvoke.HWND taskListHwnd in toBeClosed)
                 {
-                    Vanara.PInvoke.User32.SendMessage(taskListHwnd, Vanara.PInvoke.User32.WindowMessage.WM_SYSCOMMAND);
+                    Vanara.PInvoke.User32.SendMessage(taskListHwnd, Vanara.PInvoke.User32.WindowMessage.WM_SYSCOMMAND, new IntPtr((long)Vanara.PInvoke.User32.SysCommand.SC_CLOSE));
                 }
 
                 // Close Windows Explorer windows
