@@ -64,13 +64,13 @@ namespace GarmeVan.Common.StringTable.Serialization
         {
             using (var fs = File.OpenRead(path))
             {
-                var ser = XmlSerializer.FromTypes(new []{typeof(StringTable)})[0];
+                var ser = new XmlSerializer(typeof(StringTable));
                 var data = (StringTable) ser.Deserialize(fs);
 
                 var locales = new Dictionary<string, Locale>();
 
                 // some legacy files use xml schema inclusion
-                foreach (var locale in data.Locales)
+                foreach (var locale in data.Locales ?? Array.Empty<Locale>())
                 {
                     locale.Update();
                     Locale oldLocale;
