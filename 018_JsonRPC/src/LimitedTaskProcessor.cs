@@ -60,7 +60,7 @@ namespace JsonRPC
                        {
                            if (t.IsFaulted)
                            {
-                               tcs.SetException(t.Exception);
+                               tcs.SetException(t.Exception.InnerExceptions);
                            }
                            else if (t.IsCanceled)
                            {
