@@ -159,7 +159,7 @@ namespace Dralevio.Framework.Net.Messaging.Net50
             {
                 try
                 {
-                    this.Log.Info("Connecting to {0} (Attempt {1}) with user {2}", uri, attemptNumber, this.connectionCredentials.GetCredential(uri, string.Empty).UserName);
+                    this.Log.Info("Connecting to {0} (Attempt {1}) with user {2}", uri, attemptNumber, this.connectionCredentials?.GetCredential(uri, string.Empty)?.UserName);
                     this.webSocket = new ClientWebSocket();
                     this.webSocket.Options.Credentials = this.connectionCredentials;
 
@@ -309,8 +309,8 @@ namespace Dralevio.Framework.Net.Messaging.Net50
             };
             using var cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellation);
             cancellationTokenSource.CancelAfter(10000);
-            var messageInvoker = new HttpMessageInvoker(clientHandler);
-            var httpResponse = await messageInvoker.SendAsync(request, cancellationTokenSource.Token).ConfigureAwait(false);
+            using var messageInvoker = new HttpMessageInvoker(clientHandler);
+            using var httpResponse = await messageInvoker.SendAsync(request, cancellationTokenSource.Token).ConfigureAwait(false);
 
             if (httpResponse.IsSuccessStatusCode)
             {
@@ -444,7 +444,7 @@ namespace Dralevio.Framework.Net.Messaging.Net50
             Reconnect();
             try
             {
-                this.webSocket.Abort();
+                webSocket.Abort();
             }
             catch (Exception ex)
             {
