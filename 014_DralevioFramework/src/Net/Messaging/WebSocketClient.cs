@@ -140,7 +140,7 @@ namespace Dralevio.Framework.Net.Messaging
 			{
 				try
 				{
-					this.Log.Info($"Connecting to {uri} (Number:{number}) as {this.connectionCredentials.GetCredential(uri, string.Empty).UserName}");
+					this.Log.Info($"Connecting to {uri} (Number:{number}) as {this.connectionCredentials?.GetCredential(uri, string.Empty)?.UserName}");
 					this.clientWebSocket = new ClientWebSocket();
 					this.clientWebSocket.Options.Credentials = this.connectionCredentials;
 					using (var timeoutCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(stopCancellationToken))
@@ -257,7 +257,7 @@ namespace Dralevio.Framework.Net.Messaging
 
 			using var timeoutCancellationTokenSource = new CancellationTokenSource((int)WebSocketClient.ConnectionTimeout.TotalMilliseconds);
 			var timeoutCancellationToken = timeoutCancellationTokenSource.Token;
-			timeoutCancellationToken.Register(this.ResetConnection);
+			timeoutCancellationToken.Register(() => this.ResetConnection(clientWebSocket));
 
 			using var sendCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(timeoutCancellationToken, this.StopCancellationToken);
 			var sendCancellationToken = sendCancellationTokenSource.Token;
@@ -376,13 +376,13 @@ namespace Dralevio.Framework.Net.Messaging
 			this.Log.Info($"Closed");
 		}
 
-		private void ResetConnection()
+		private void ResetConnection(ClientWebSocket clientWebSocket)
 		{
 			this.Reconnect();
 
 			try
 			{
-				this.clientWebSocket.Abort();
+				clientWebSocket.Abort();
 			}
 			catch (Exception exception)
 			{
