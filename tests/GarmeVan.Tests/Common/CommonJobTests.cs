@@ -144,6 +144,14 @@ namespace GarmeVan.Tests.Common
             Assert.False(child.Exists);
         }
 
+        [Fact] // 047-J3: a key not yet created lists no values; a hive key has no parent
+        public void RegistryKeyNotYetCreatedListsNoValues()
+        {
+            var missing = new GarmeVanRegistryKey(@"HKCU\Software\GarmeVan.Tests\" + Guid.NewGuid().ToString("N"));
+            Assert.Empty(missing.GetValueNames());
+            Assert.Null(new GarmeVanRegistryKey("HKCU").GetParent());
+        }
+
         [Fact] // 047-J4: the autologon password is encrypted at rest and read back
         public void StartupSettingsEncryptAutologonPassword()
         {
@@ -199,6 +207,44 @@ namespace GarmeVan.Tests.Common
                 Thread.Sleep(500);
             }
             Assert.Equal(1, calls);
+        }
+
+        [Fact] // 047-J19: the last term after a wildcard matches at the end of the text, also where it occurs before
+        public void TextScannerMatchesTheLastTermAtTheEnd()
+        {
+            Assert.True(new TextScanner("*.de").IsMatch("www.de-shop.de"));
+            Assert.False(new TextScanner("*.de").IsMatch("www.de-shop.com"));
+        }
+
+        [Fact] // 047-J11: programs are compared by path; one the runtime made from content has no Guid
+        public void SecurityChangesCompareProgramsByPath()
+        {
+            var before = new SystemSecuritySettings { Type = SystemSecuritySettingsType.Default };
+            before.Programs.Add(new ExecutableAccess { Path = @"C:\kiosk\tool.exe", Guid = "a", Denied = true });
+            var after = new SystemSecuritySettings { Type = SystemSecuritySettingsType.Default };
+            after.Programs.Add(new ExecutableAccess { IsGenerated = true, Path = @"C:\Kiosk\Tool.exe", Denied = true });
+            after.Programs.Add(new ExecutableAccess { IsGenerated = true, Path = @"C:\kiosk\other.exe", Denied = true });
+
+            var changes = new SystemSecurityChanges(before, after);
+
+            Assert.Equal(@"C:\kiosk\other.exe", Assert.Single(changes.AddedPrograms).Path);
+            Assert.Empty(changes.RemovedPrograms);
+        }
+
+        [Fact] // 047: the no-reentrant timer fires again after a handler threw once
+        public void NoReentrantTimerFiresAgainAfterAHandlerThrew()
+        {
+            var calls = 0;
+            using (var timer = new NoReentrantTimer(TimeSpan.FromMilliseconds(50)))
+            {
+                timer.Elapsed += (sender, args) =>
+                {
+                    if (Interlocked.Increment(ref calls) == 1)
+                        throw new InvalidOperationException("once");
+                };
+                timer.Start();
+                WaitUntil(() => calls >= 2);
+            }
         }
 
         [Fact] // 047-J14: exit watch on a started process, once; a cancelled wait ends without the process

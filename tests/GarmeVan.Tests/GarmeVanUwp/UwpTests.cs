@@ -78,6 +78,22 @@ namespace GarmeVan.Tests.GarmeVanUwp
             }
         }
 
+        [Fact] // 037-J5: a package that runs several processes ends with all of them
+        public void TerminatesEveryProcessOfAPackage()
+        {
+            ProcessDiagnosticInfo.StandInPackagedProcesses.Clear();
+            using (var first = Process.Start("sleep", "30"))
+            using (var second = Process.Start("sleep", "30"))
+            {
+                ProcessDiagnosticInfo.StandInPackagedProcesses[(uint)first.Id] = App.Id.FamilyName;
+                ProcessDiagnosticInfo.StandInPackagedProcesses[(uint)second.Id] = App.Id.FamilyName;
+                Assert.True(UwpPackageTerminator.TerminatePackage("Contoso.App"));
+                Assert.True(first.WaitForExit(5000));
+                Assert.True(second.WaitForExit(5000));
+            }
+            ProcessDiagnosticInfo.StandInPackagedProcesses.Clear();
+        }
+
         [Fact] // 037-J6: only packages with a logo are listed
         public void ListsThePackagesWithALogo()
         {

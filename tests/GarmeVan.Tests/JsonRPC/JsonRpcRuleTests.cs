@@ -94,6 +94,19 @@ namespace GarmeVan.Tests.JsonRPC
             }
         }
 
+        // A lazily registered instance whose first load fails is loaded again by the next call.
+        [Fact]
+        public void LazyInstanceWhoseFirstLoadFailsLoadsOnTheNextCall()
+        {
+            using (var rpc = new RpcFixture())
+            {
+                var loads = 0;
+                rpc.Server.Handler.RegisterLazyInstance<IRunner>(() => ++loads == 1 ? throw new InvalidOperationException("not ready") : new Runner());
+                Assert.ThrowsAny<Exception>(() => rpc.Client.Request<string>("runner.run"));
+                Assert.Equal("Fast", rpc.Client.Request<string>("runner.run"));
+            }
+        }
+
         // Handed-out results passed back in a list, as the server wrote them, resolve each to its instance.
         [Fact]
         public void HandedOutResultsPassedBackInAListResolveToTheirInstances()

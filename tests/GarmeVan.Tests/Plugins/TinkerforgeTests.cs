@@ -108,5 +108,34 @@ namespace GarmeVan.Tests.Plugins
                 Assert.Equal(new byte[] { 4, 161 }, nfc.ReaderTagID.TagID);
             }
         }
+
+        // 023-J6: the air quality device takes its bricklet on start; its temperature callback becomes the event.
+        [Fact]
+        public void AirQualityDeviceReportsTemperature()
+        {
+            using (var brickd = Daemon())
+            using (var host = new PluginHost())
+            {
+                brickd.Add("Q1", "0", 'f', BrickletAirQuality.DEVICE_IDENTIFIER);
+                Load(host, brickd);
+                var air = host.Register<AirQuality>("air", "Tinkerforge.AirQuality", new { });
+                Assert.Equal(2300, Wait<int>(set => { air.TemperatureChanged += t => set(t); brickd.Raise("Q1", "Temperature", 2300); }));
+            }
+        }
+
+        // 023-J7: a device with a configured uid starts again after a stop, on the same bricklet.
+        [Fact]
+        public void DeviceWithUidStartsAgainAfterStop()
+        {
+            using (var brickd = Daemon())
+            using (var host = new PluginHost())
+            {
+                Load(host, brickd);
+                var device = host.Register<Temperature>("t2", "Tinkerforge.Temperature", new { Uid = "T2" });
+                device.Stop().Wait(5000);
+                Assert.True(device.Start().Wait(5000));
+                Assert.Equal("T2", device.Identity.Uid);
+            }
+        }
     }
 }

@@ -23,6 +23,33 @@ namespace GarmeVan.Tests.Runtime
                     : base.Invoke(method, args);
         }
 
+        /// <summary>The content service answers the directory-access configuration only.</summary>
+        public class DirAccessContent : HostFake<IContentService>
+        {
+            protected override object Invoke(MethodInfo method, object[] args) =>
+                method.Name == nameof(IContentService.GetConfigurationByName) && (string)args[0] == "settings.dir-access.V1"
+                    ? new ContentProjectConfiguration { Data = JObject.Parse("{ 'Rows': [ { 'Fields': [ 'C:\\\\kiosk\\\\data', true, false, false, '1' ] } ] }") }
+                    : base.Invoke(method, args);
+        }
+
+        /// <summary>039-J6: settings that already hold what the content gives (and a display name) are left as they are: no restart.</summary>
+        [Fact]
+        public async Task SettingsTheContentAlreadyGaveNeedNoRestart()
+        {
+            HostFake<IGarmeVanServiceSystem>.New(out var system).Answers["get_GarmeVanUserCredentials"] = new UserCredentials("kiosk", "secret");
+            var users = HostFake<IGarmeVanServiceUsers>.New(out var usersProxy);
+            users.Answers["VerifyCredentials"] = Task.FromResult(new CredentialsVerificationResult { Valid = true });
+            var current = new SystemSecuritySettings { Type = SystemSecuritySettingsType.Default, UserDisplayName = "Kiosk" };
+            current.DirectoryAccessRights.Add(new DirectoryAccessRight { IsGenerated = true, Path = @"C:\kiosk\data", Read = true, x64 = true });
+            users.Answers["GetSystemSecuritySettings"] = Task.FromResult(current);
+            using var host = new RuntimeHost(new object[] { system, usersProxy }, new object[] { System.Reflection.DispatchProxy.Create<IContentService, DirAccessContent>() });
+
+            var result = await (Task<UpdateSecuritySettingsResult>)typeof(Module).GetMethod("UpdateSecuritySettings", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host.Module, null);
+
+            Assert.Equal(UpdateSecuritySettingsResult.NoRestartNeeded, result);
+            Assert.DoesNotContain(users.Calls, c => c.Name == "ApplySystemSecuritySettings");
+        }
+
         /// <summary>039-J6: a content file-access row changes the GarmeVan user's settings: they are applied and the runtime must restart.</summary>
         [Fact]
         public async Task ChangedPoliciesAreAppliedAndNeedARestart()

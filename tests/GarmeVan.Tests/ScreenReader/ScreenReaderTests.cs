@@ -58,6 +58,38 @@ namespace GarmeVan.Tests.ScreenReader
         }
 
         [Fact]
+        public void QueuedTasksRunOneAfterAnother()
+        {
+            var container = new SingleTaskContainer();
+            var started = new TaskCompletionSource<bool>();
+            var release = new TaskCompletionSource<bool>();
+            container.Run(async _ => { started.SetResult(true); await release.Task; });
+            Assert.True(started.Task.Wait(5000));
+            container.Run(_ => Task.CompletedTask);
+            var third = container.Run(_ => Task.CompletedTask);
+
+            Assert.False(third.Wait(500));
+            release.SetResult(true);
+            Assert.True(third.Wait(5000));
+        }
+
+        [Fact]
+        public async Task AFailedTranslationIsRequestedAgain()
+        {
+            var translations = new TranslationCache();
+            var requests = 0;
+            translations.TranslationRequested += request =>
+            {
+                if (++requests == 1)
+                    throw new InvalidOperationException();
+                request.Respond("Taste");
+            };
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => translations.GetStringAsync("key"));
+            Assert.Equal("Taste", await translations.GetStringAsync("key"));
+        }
+
+        [Fact]
         public void HighlightRingsSurroundTheElement()
         {
             using var bitmap = new Bitmap(40, 40);

@@ -41,6 +41,16 @@ namespace GarmeVan.Tests.Startup
         }
 
         [Fact]
+        public void J5_ASingleComboCanBeAppliedWithTheSecondLeftEmpty()
+        {
+            var first = new KeyCombo { Keys = new[] { ScanCode.Escape, ScanCode.D1, ScanCode.D2, ScanCode.None } };
+            var dialog = new EmergencyKeyboardDriverKeyComboViewModel(new[] { first }, null, null, null, null);
+
+            Assert.False(dialog.HasErrors);
+            Assert.True(dialog.ApplyCommand.CanExecute(null));
+        }
+
+        [Fact]
         public void J9_KeyboardInputOfTheExecuterReachesTheActivityMonitorWithItsDeviceId()
         {
             // As App.OnStartup joins them: raw input from the executer's child arrives at its host-side handler.

@@ -147,6 +147,27 @@ namespace DralevioCommon
             Assert.Equal(new byte[] { 7 }, File.ReadAllBytes(path));
         }
 
+        [Fact] // Restore of the oldest backup used to delete it before copying it back
+        public void FileBackupRestoresItsOldestBackup()
+        {
+            var path = Path.Combine(TempDir(), "c.xml");
+            File.WriteAllText(path, "1");
+            var backup = new k_FileBackup(path, 2);
+            backup.Write(new byte[] { (byte)'2' });
+            backup.Write(new byte[] { (byte)'3' });
+            backup.Restore(2);
+            Assert.Equal("1", File.ReadAllText(path));
+        }
+
+        [Fact] // a new file size used to empty the file first
+        public void SetFileSizeKeepsTheFileContent()
+        {
+            var path = Path.Combine(TempDir(), "a.txt");
+            File.WriteAllText(path, "abcdef");
+            Dralevio.Common.IO.k_File.SetFileSize(path, 3);
+            Assert.Equal("abc", File.ReadAllText(path));
+        }
+
         [Fact] // 020-J6
         public void StringTableLoadsTextsAndMarksMissingOnes()
         {

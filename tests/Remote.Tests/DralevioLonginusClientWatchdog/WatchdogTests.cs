@@ -184,6 +184,16 @@ namespace DralevioLonginusClientWatchdog
             }
         }
 
+        [Fact] // StartProgram with IsMainProcess false keeps the started process out of the rule
+        public void StartProgramWithIsMainProcessFalseKeepsNoProcess()
+        {
+            var rule = Rule("j4b");
+            rule.AddTestAction(Action("ProcessRunningTest"));
+            rule.AddFailureAction(Action("StartProgram", "FileName", SleepCopy("wdj4bsleep"), "Arguments", "1", "StartupTimeInMs", "0", "IsMainProcess", "false"));
+            Assert.False(rule.Execute());
+            Assert.Equal(0, rule.ProcessCount);
+        }
+
         [Fact] // 019-J6: the ping test fails once an app's pings stop growing
         public void PingTestFailsWhenPingsStop()
         {
