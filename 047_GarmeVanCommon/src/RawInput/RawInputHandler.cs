@@ -33,14 +33,7 @@ namespace GarmeVan.Common.RawInput
             {
                 lock (_sync)
                 {
-                    try
-                    {
-                        GetRemoteRawInputHandler().KeyboardDataReceived += value;
-                    }
-                    catch
-                    {
-                        throw;
-                    }
+                    GetRemoteRawInputHandler().KeyboardDataReceived += value;
                 }
             }
             remove
@@ -64,14 +57,7 @@ namespace GarmeVan.Common.RawInput
             {
                 lock (_sync)
                 {
-                    try
-                    {
-                        GetRemoteRawInputHandler().MouseDataReceived += value;
-                    }
-                    catch
-                    {
-                        throw;
-                    }
+                    GetRemoteRawInputHandler().MouseDataReceived += value;
                 }
             }
             remove
