@@ -37,6 +37,7 @@ namespace GarmeVan.Common
             using (var client = new HttpClient())
             {
                 var response = await client.GetAsync(uri).ConfigureAwait(false);
+                response.EnsureSuccessStatusCode();
                 return await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
             }
         }
