@@ -17,15 +17,6 @@ namespace GarmeVan.Windows
         private Process m_ProcessFound;
         private HWND m_UwpWindowHandle;
         private bool m_WasCheckedAlready;
-        private static readonly int ApplicationFrameHostrocessId;
-
-        static FindUwpProcessHelper() {
-            // UWP application host
-            Process[] localByNameProcesses = Process.GetProcessesByName("ApplicationFrameHost");
-            using (var disposableProcesses = localByNameProcesses.ToMultiDisposable()) {
-                ApplicationFrameHostrocessId = disposableProcesses.FirstOrDefault()?.Id ?? 0;
-            }
-        }
 
         /// <summary>
         ///     Ctor
@@ -74,9 +65,14 @@ namespace GarmeVan.Windows
                 }
                 else {
                     m_WasCheckedAlready = true;
+                    // UWP application host
+                    int applicationFrameHostProcessId;
+                    using (var disposableProcesses = Process.GetProcessesByName("ApplicationFrameHost").ToMultiDisposable()) {
+                        applicationFrameHostProcessId = disposableProcesses.FirstOrDefault()?.Id ?? 0;
+                    }
                     EnumChildWindows(m_HostWindowHandle, (x, _) => {
                         uint windowProcessId = NativeMethods.GetWindowProcessId(x);
-                        if (windowProcessId != ApplicationFrameHostrocessId) {
+                        if (windowProcessId != applicationFrameHostProcessId) {
                             m_ProcessFound = Process.GetProcessById((int)windowProcessId);
                             m_UwpWindowHandle = x;
                             return false;
