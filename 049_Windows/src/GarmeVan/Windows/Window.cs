@@ -473,7 +473,7 @@ namespace GarmeVan.Windows
                     }
 
                     _isDestroyed = value;
-                    _mainProcess?.Dispose();
+                    _mainProcess = null;
                     _uwpProcess?.Dispose();
                     _uwpProcess = null;
                     _ = Task.Run(RaiseDestroyedEvent);
@@ -518,6 +518,11 @@ namespace GarmeVan.Windows
 
                 _ = NativeMethods.EnumPropsEx(Hwnd.DangerousGetHandle(), (hwnd, _propNamePtr, dataHandle, lParam) =>
                 {
+                    if (((ulong)_propNamePtr.ToInt64() >> 16) == 0)
+                    {
+                        return 1;
+                    }
+
                     var propName = Marshal.PtrToStringAnsi(_propNamePtr);
                     if (propName == null)
                     {
@@ -913,7 +918,7 @@ namespace GarmeVan.Windows
         {
             get
             {
-                var windowIcon = ExtractWindowIcon();
+                using var windowIcon = ExtractWindowIcon();
                 if (windowIcon == null)
                 {
                     return null;
@@ -991,7 +996,9 @@ namespace GarmeVan.Windows
 
             try
             {
-                image = new Bitmap(Icon.FromHandle(icon).ToBitmap(), 32, 32);
+                using var sourceIcon = Icon.FromHandle(icon);
+                using var sourceBitmap = sourceIcon.ToBitmap();
+                image = new Bitmap(sourceBitmap, 32, 32);
                 hasConverted = true;
             }
             catch
