@@ -84,10 +84,15 @@ namespace GarmeVan.Windows
 
         public void EndObservation()
         {
-            foreach (WinEventHook hook in eventHooks)
+            observerDispatcher.Invoke(() =>
             {
-                hook.Dispose();
-            }
+                foreach (WinEventHook hook in eventHooks)
+                {
+                    hook.Dispose();
+                }
+
+                eventHooks.Clear();
+            });
         }
 
         void StartEventHook(User32.EventConstant eventConst, Action<HWND> action)
