@@ -400,7 +400,7 @@ namespace GarmeVan.Windows
         {
             lock (objActiveWindowLock)
             {
-                if (lastActiveWindow != null)
+                if (lastActiveWindow != null && lastActiveWindow != window)
                 {
                     // deactivate current
                     lastActiveWindow.Refresh(false);
