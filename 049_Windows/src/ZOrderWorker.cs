@@ -108,8 +108,9 @@ internal abstract class ZOrderWorker : IZOrderHandler, IDisposable, ILogGenerato
 		{
 			foreach (var info in zOrderInfos.ToArray())
 			{
-				RemoveZOrderRule(info.Window);
+				info.Window.Destroyed -= infoWindow_Destroyed;
 			}
+			zOrderInfos.Clear();
 		}
 	}
 
