@@ -189,7 +189,7 @@ namespace GarmeVan.WPF.Controls {
 
 		async Task<Stream> GetDataStreamFromUri(string uri) {
 			using (var httpClient = new HttpClient()) {
-				return await (await httpClient.GetAsync(uri).ConfigureAwait(false)).Content.ReadAsStreamAsync().ConfigureAwait(false);
+				return await (await httpClient.GetAsync(uri).ConfigureAwait(false)).EnsureSuccessStatusCode().Content.ReadAsStreamAsync().ConfigureAwait(false);
 			}
 		}
 
