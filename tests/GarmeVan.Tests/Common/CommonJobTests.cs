@@ -374,6 +374,30 @@ namespace GarmeVan.Tests.Common
             Assert.Throws<ArgumentException>(() => MiniDumpHelper.MiniDumpException(logging, Path.Combine("..", "a.dmp"), 1, IntPtr.Zero, 1, IntPtr.Zero));
         }
 
+        [Fact] // 047: a remote path the server answers with 404 raises, as a missing local file does, instead of giving the error page as content
+        public void VirtualFileSystemRaisesOnAnErrorStatus()
+        {
+            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            port.Start();
+            var prefix = $"http://127.0.0.1:{((System.Net.IPEndPoint)port.LocalEndpoint).Port}/";
+            port.Stop();
+            using (var listener = new System.Net.HttpListener())
+            {
+                listener.Prefixes.Add(prefix);
+                listener.Start();
+                var served = System.Threading.Tasks.Task.Run(() =>
+                {
+                    var context = listener.GetContext();
+                    context.Response.StatusCode = 404;
+                    var body = System.Text.Encoding.UTF8.GetBytes("not found");
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                });
+                Assert.Throws<System.Net.Http.HttpRequestException>(() => VirtualFileSystem.GetContent(prefix + "settings.json"));
+                Assert.True(served.Wait(5000));
+            }
+        }
+
         [Fact] // 047-J20: runtime flags under HKCU\Software\GarmeVan
         public void RegistryAccessRunModeRoundTrips()
         {
