@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
@@ -68,6 +69,36 @@ namespace GarmeVan.Tests.WindowSpy
 
                 view.Close();
                 Assert.Null(Get<WindowCreatedEventHandler>(windows, "Created"));
+            }
+        }
+
+        // 049: an activate event for the window that is already the active one (restoring it sends minimize-end, then
+        // foreground) leaves it active; the event log shows no Deactivated for it.
+        [Fact]
+        public void EventLogShowsNoDeactivationWhenActiveWindowIsActivatedAgain()
+        {
+            var windows = (GarmeVan.Windows.Windows)FormatterServices.GetUninitializedObject(typeof(GarmeVan.Windows.Windows));
+            var window = MakeWindow("Notepad", "Untitled");
+            var hwnd = new Vanara.PInvoke.HWND(new IntPtr(0x1234));
+            Set(window, "_hwnd", hwnd);
+            Set(window, "_refreshLock", new object());
+            Set(window, "_isFullyProcessed", true);
+            Set(windows, "objWindowLock", new object());
+            Set(windows, "objActiveWindowLock", new object());
+            Set(windows, "windows", new System.Collections.Generic.Dictionary<Vanara.PInvoke.HWND, Window> { { hwnd, window } });
+            window.Activated += (WindowActivatedEventHandler)Delegate.CreateDelegate(typeof(WindowActivatedEventHandler), windows, "OnWindow_Activated_RaiseEvent");
+            var onEvent = typeof(GarmeVan.Windows.Windows).GetMethod("OnWindowsWatcher_Event", BindingFlags.NonPublic | BindingFlags.Instance);
+            using (var view = new WindowEventsView(windows))
+            {
+                view.Show();
+                Get<ToolStripMenuItem>(view, "listenToEventsMenuItem").PerformClick();
+                onEvent.Invoke(windows, new object[] { hwnd, WindowWatchFlags.Activate });
+                onEvent.Invoke(windows, new object[] { hwnd, WindowWatchFlags.Activate });
+
+                var list = Get<ListBox>(view, "listBox1");
+                Assert.DoesNotContain(list.Items.Cast<string>(), item => item.EndsWith("Deactivated"));
+                Assert.True(window.IsActivated);
+                view.Close();
             }
         }
     }
