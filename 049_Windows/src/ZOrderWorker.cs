@@ -106,7 +106,7 @@ internal abstract class ZOrderWorker : IZOrderHandler, IDisposable, ILogGenerato
 
 		lock (syncLock)
 		{
-			foreach (var info in zOrderInfos.ToArray())
+			foreach (var info in zOrderInfos)
 			{
 				info.Window.Destroyed -= infoWindow_Destroyed;
 			}
