@@ -9,7 +9,7 @@ namespace Dralevio.Common.Linq
 	{
 #pragma warning disable 801
 
-        [Obsolete("Method1 is deprecated, please use ToList instead.")]
+        [Obsolete("AsList is deprecated, please use ToList instead.")]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public static IList<T> AsList<T>( this IEnumerable<T> data )
 		{
@@ -20,7 +20,7 @@ namespace Dralevio.Common.Linq
 			return lk_DataAsList;
 		}
 
-        [Obsolete("Method1 is deprecated, please use ToArray instead.")]
+        [Obsolete("AsArray is deprecated, please use ToArray instead.")]
         [EditorBrowsable(EditorBrowsableState.Never)]
 		public static T[] AsArray<T>( this IEnumerable<T> data )
 		{
