@@ -1,8 +1,5 @@
 using System;
-using System.Runtime.CompilerServices;
 using Microsoft;
-using Microsoft.CSharp.RuntimeBinder;
-using Binder = Microsoft.CSharp.RuntimeBinder.Binder;
 
 namespace Dralevio.Framework.Net.DataSources
 {
@@ -18,8 +15,7 @@ namespace Dralevio.Framework.Net.DataSources
 		{
 			Requires.NotNull(source, nameof(source));
 
-			object obj = responseData;
-			Requires.NotNull(obj, nameof(obj));
+			Requires.NotNull(responseData, nameof(responseData));
 
 			this.Source = source;
 			this.ResponseData = responseData;
