@@ -51,15 +51,15 @@ namespace Dralevio.Framework.Diagnostic
         internal static ILogger GetCurrentClassLogger(int skipAmount)
         {
             var className = GetClassFullName(3);
-            var num = 0;
-            for (var index = 0; index < skipAmount && num != -1 && num + 1 < className.Length; ++index)
+            var dotIndex = 0;
+            for (var index = 0; index < skipAmount && dotIndex != -1 && dotIndex + 1 < className.Length; ++index)
             {
-                num = className.IndexOf('.', num + 1);
+                dotIndex = className.IndexOf('.', dotIndex + 1);
             }
 
-            if (num != -1)
+            if (dotIndex != -1)
             {
-                className = className.Substring(num + 1);
+                className = className.Substring(dotIndex + 1);
             }
 
             return new NLogLogger(global::NLog.LogManager.GetLogger(className), null);
