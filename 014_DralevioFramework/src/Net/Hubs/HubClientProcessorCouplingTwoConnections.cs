@@ -29,12 +29,12 @@ namespace Dralevio.Framework.Net.Hubs
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool isShuttingDown;
 
-		public HubClientProcessorCouplingTwoConnections(ISecurityContext context, IHubClient hubClient, IHubConnection clientConnection, IHubConnection connection2) : base(context.LogFactory.Create("HubClientProcessorCouplingTwoConnections"))
+		public HubClientProcessorCouplingTwoConnections(ISecurityContext context, IHubClient hubClient, IHubConnection clientConnection, IHubConnection serverConnection) : base(context.LogFactory.Create("HubClientProcessorCouplingTwoConnections"))
 		{
 			executionContext = context;
 			this.hubClient = hubClient;
 			this.clientConnection = clientConnection;
-			this.serverConnection = connection2;
+			this.serverConnection = serverConnection;
 
 			Interlocked.Increment(ref processorCount);
 
@@ -45,27 +45,27 @@ namespace Dralevio.Framework.Net.Hubs
 		{
 			add
 			{
-				Func<IHubClientProcessor<IHubClient>, Task> value2;
-				Func<IHubClientProcessor<IHubClient>, Task> source = failedAsync;
+				Func<IHubClientProcessor<IHubClient>, Task> initial;
+				Func<IHubClientProcessor<IHubClient>, Task> current = failedAsync;
 				do
 				{
-					value2 = source;
-					Func<IHubClientProcessor<IHubClient>, Task> destination = (Func<IHubClientProcessor<IHubClient>, Task>)Delegate.Combine(value2, value);
-					source = Interlocked.CompareExchange(ref failedAsync, destination, value2);
+					initial = current;
+					Func<IHubClientProcessor<IHubClient>, Task> updated = (Func<IHubClientProcessor<IHubClient>, Task>)Delegate.Combine(initial, value);
+					current = Interlocked.CompareExchange(ref failedAsync, updated, initial);
 				}
-				while (source != value2);
+				while (current != initial);
 			}
 			remove
 			{
-				Func<IHubClientProcessor<IHubClient>, Task> value2;
-				Func<IHubClientProcessor<IHubClient>, Task> source = failedAsync;
+				Func<IHubClientProcessor<IHubClient>, Task> initial;
+				Func<IHubClientProcessor<IHubClient>, Task> current = failedAsync;
 				do
 				{
-					value2 = source;
-					Func<IHubClientProcessor<IHubClient>, Task> destination = (Func<IHubClientProcessor<IHubClient>, Task>)Delegate.Remove(value2, value);
-					source = Interlocked.CompareExchange(ref failedAsync, destination, value2);
+					initial = current;
+					Func<IHubClientProcessor<IHubClient>, Task> updated = (Func<IHubClientProcessor<IHubClient>, Task>)Delegate.Remove(initial, value);
+					current = Interlocked.CompareExchange(ref failedAsync, updated, initial);
 				}
-				while (source != value2);
+				while (current != initial);
 			}
 		}
 
@@ -157,8 +157,8 @@ namespace Dralevio.Framework.Net.Hubs
 			{
 				if (Log.IsTraceEnabled)
 				{
-					var data2 = ByteArrayToString(data);
-					Log.Trace("Redirecting {data} ", data2);
+					var hexData = ByteArrayToString(data);
+					Log.Trace("Redirecting {data} ", hexData);
 				}
 
 				await this.serverConnection.SendAsync(data).ConfigureAwait(false);
@@ -188,8 +188,8 @@ namespace Dralevio.Framework.Net.Hubs
 
 			if (Log.IsTraceEnabled)
 			{
-				var data2 = ByteArrayToString(data);
-				Log.Trace("<= {data}", data2);
+				var hexData = ByteArrayToString(data);
+				Log.Trace("<= {data}", hexData);
 			}
 			
 			await this.clientConnection.SendAsync(data);
