@@ -43,7 +43,7 @@ namespace Dralevio.Framework.Storage
 
         public void Save(T unitToSave)
         {
-            if ((object)unitToSave == null)
+            if (unitToSave == null)
             {
                 if (File.Exists(_filename))
                 {

@@ -11,7 +11,7 @@ namespace Dralevio.Common.Collections.Generic
   {
     static bool CAS(ref Node location, Node comparand, Node newValue)
     {
-      return (object)comparand == (object)Interlocked.CompareExchange(ref location, newValue, comparand);
+      return comparand == Interlocked.CompareExchange(ref location, newValue, comparand);
     }
 
     public LockFreeStack()
