@@ -56,8 +56,7 @@ namespace Dralevio.Common.Components {
     }
 
     public static IConfiguration TryGetConfiguration(this IServiceLocator ak_SvLocator, string as_ConfigurationName) {
-      var lk_Configuration = ak_SvLocator.GetConfigurationManager().GetConfiguration(as_ConfigurationName);
-      return lk_Configuration;
+      return ak_SvLocator.GetConfigurationManager().GetConfiguration(as_ConfigurationName);
     }
 
     public static TElement GetConfigurationElement<TElement>(this IServiceLocator ak_SvLocator, string as_ConfigurationName, string as_ElementPath) 

@@ -10,24 +10,18 @@ namespace Dralevio.Common.IO
 		public static long CalcDirectorySize(string as_PhysPath)
 		{
 			var lk_DirInfo = new DirectoryInfo(as_PhysPath);
-			var li_Size = CalcDirectorySize(lk_DirInfo, true, null, null);
-
-			return li_Size;
+			return CalcDirectorySize(lk_DirInfo, true, null, null);
 		}
 
 		public static long CalcDirectorySize(string as_PhysPath, bool ab_Recursive)
 		{
 			var lk_DirInfo = new DirectoryInfo(as_PhysPath);
-			var li_Size = CalcDirectorySize(lk_DirInfo, ab_Recursive, null, null);
-
-			return li_Size;
+			return CalcDirectorySize(lk_DirInfo, ab_Recursive, null, null);
 		}
 
 		public static long CalcDirectorySize(DirectoryInfo ak_SrcPhysDirInfo)
 		{
-			var li_Size = CalcDirectorySize(ak_SrcPhysDirInfo, true, null, null);
-
-			return li_Size;
+			return CalcDirectorySize(ak_SrcPhysDirInfo, true, null, null);
 		}
 
 		public static long CalcDirectorySize(DirectoryInfo ak_SrcPhysDirInfo, bool ab_Recursive, Func<FileInfo, bool> fileFilter = null, Func<DirectoryInfo, bool> directoryFilter = null)
@@ -64,8 +58,7 @@ namespace Dralevio.Common.IO
 
 		public static long GetFileSize2(string as_PhysPath)
 		{
-			var li_FileSize = new FileInfo(as_PhysPath).Length;
-			return li_FileSize;
+			return new FileInfo(as_PhysPath).Length;
 		}
 
 		public static void SetFileSize(string as_PhysPath, long al_NewSize)
@@ -108,8 +101,7 @@ namespace Dralevio.Common.IO
 
         public static e_ProcessorArchitecture GetFileArchitecture(string as_PhysPath)
         {
-            var lk_Architecture = PEImageHelper.GetArchitecture(as_PhysPath);
-            return lk_Architecture;
+            return PEImageHelper.GetArchitecture(as_PhysPath);
         }
 
         public static bool TryGetFileArchitecture(string as_PhysPath, out e_ProcessorArchitecture ae_Architecture) {

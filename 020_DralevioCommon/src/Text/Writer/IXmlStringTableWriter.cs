@@ -248,8 +248,7 @@ namespace Dralevio.Common.Text.Writer
 			if (_attributes.Count == 0)
 				return 1;
 
-			int maxId = _attributes.Select(attr => int.Parse(attr.Value)).Max();
-			return maxId;
+			return _attributes.Select(attr => int.Parse(attr.Value)).Max();
 		}
 
 		/// <summary>
