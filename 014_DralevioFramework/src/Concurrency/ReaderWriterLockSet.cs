@@ -27,14 +27,12 @@ namespace Dralevio.Framework.Concurrency
 
         public async Task<IDisposable> AquireReadLockAsync(TKey id, CancellationToken cancellationToken = default)
         {
-            var readLock = await GetLock(id).ReadLockAsync(cancellationToken);
-            return readLock;
+            return await GetLock(id).ReadLockAsync(cancellationToken);
         }
 
         public async Task<IDisposable> AquireWriteLockAsync(TKey id, CancellationToken cancellationToken = default)
         {
-            var writeLock = await GetLock(id).WriteLockAsync(cancellationToken);
-            return writeLock;
+            return await GetLock(id).WriteLockAsync(cancellationToken);
         }
 
         private static AsyncReaderWriterLock FactoryMethod(TKey _)
