@@ -5,7 +5,7 @@ namespace Dralevio.Common.Encryption
   internal interface IProtector
   {
 
-    byte[] Protect(byte[] userData, byte[] optionalEntrypy, DataProtectionScope scope);
+    byte[] Protect(byte[] userData, byte[] optionalEntropy, DataProtectionScope scope);
 
     byte[] Unprotect(byte[] encryptedData, byte[] optionalEntropy, DataProtectionScope scope);
   }
