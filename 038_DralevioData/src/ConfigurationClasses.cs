@@ -22,7 +22,7 @@ namespace Dralevio.Data
 			{
 				if (string.IsNullOrEmpty(ms_ConnectionString))
 				{
-					InitConnectinString();
+					InitConnectionString();
 				}
 
 				return ms_ConnectionString;
@@ -87,10 +87,10 @@ namespace Dralevio.Data
 		}
 
 		/// <summary>
-		/// Init the ConnectinString property
+		/// Init the ConnectionString property
 		/// Decrypt the encrypted part if nessesary
 		/// </summary>
-		private void InitConnectinString()
+		private void InitConnectionString()
 		{
 			string pw;
 			if (Encrypted && !string.IsNullOrEmpty(pw = GetPW(ms_ConnectionStringEncrypted)))
