@@ -307,7 +307,7 @@ namespace Dralevio.Framework.Net.Hubs.Net50
                 return;
             }
 
-            var unpackedException = exception is AggregateException aggregrateException ? aggregrateException.Flatten().InnerException : null;
+            var unpackedException = exception is AggregateException aggregateException ? aggregateException.Flatten().InnerException : null;
             unpackedException ??= exception;
 
             throw unpackedException;

@@ -278,9 +278,9 @@ namespace Dralevio.Framework.Net.Messaging.Net50
         {
             while (ex != null)
             {
-                if (ex is T exectionValue)
+                if (ex is T exceptionValue)
                 {
-                    exception = exectionValue;
+                    exception = exceptionValue;
                     return true;
                 }
 
