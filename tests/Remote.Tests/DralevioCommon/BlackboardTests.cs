@@ -8,7 +8,7 @@ namespace DralevioCommon
 {
     public class BlackboardTests
     {
-        [Fact] // 020-J13: prefixed boards, search, change handlers, changes since a version (deletions as null)
+        [Fact] // prefixed boards, search, change handlers, changes since a version (deletions as null)
         public void BlackboardKeepsEntriesAndReportsChanges()
         {
             var manager = new k_BlackboardManager();

@@ -47,7 +47,7 @@ namespace DralevioCommon
             return new k_Application(env);
         }
 
-        [Fact] // 020-J1: service table, locator and a component reading its settings through a configuration link
+        [Fact] // service table, locator and a component reading its settings through a configuration link
         public void ComponentTakesLinkedSettingsFromConfigurationManager()
         {
             var app = NewApplication(TempDir(), "<Configuration><App name='linked'/></Configuration>");
@@ -64,7 +64,7 @@ namespace DralevioCommon
             Assert.Throws<k_ConfigurationNotFoundException>(() => app.GetConfiguration("Missing"));
         }
 
-        [Fact] // 020-J2
+        [Fact]
         public void BrokerCallsHandlersByPriority()
         {
             var broker = new k_EventBroker();
@@ -76,7 +76,7 @@ namespace DralevioCommon
             Assert.Equal(new[] { "high1", "low1" }, calls);
         }
 
-        [Fact] // 020-J3: events run at their time; a callback fault is reported through EventException
+        [Fact] // events run at their time; a callback fault is reported through EventException
         public void SchedulerRunsEventsAndReportsFaults()
         {
             var scheduler = new k_Scheduler(new DateTimeProvider());
@@ -97,7 +97,7 @@ namespace DralevioCommon
             }
         }
 
-        [Fact] // 020-J4
+        [Fact]
         public void EnvironmentExpandsApplicationMacros()
         {
             var dir = TempDir();
@@ -106,7 +106,7 @@ namespace DralevioCommon
             Assert.Equal("Product 1.2", env.ExpandUserVariables("$(ProductName) $(ProductVersion)"));
         }
 
-        [Fact] // 020-J5 and 031-J4: default configuration from the application's file; its raw file replaced with a backup
+        [Fact] // default configuration from the application's file; its raw file replaced with a backup
         public void ConfigurationManagerComponentReadsAppConfigAndReplacesFile()
         {
             var dir = TempDir();
@@ -122,7 +122,7 @@ namespace DralevioCommon
             Assert.Throws<k_ConfigurationNotFoundException>(() => app.FindThrow<IConfigFileManager>().GetConfigFile("Other"));
         }
 
-        [Fact] // 020-J1/J5: components loaded from loader XML and activated by set; their services found through the application
+        [Fact] // components loaded from loader XML and activated by set; their services found through the application
         public void LoaderActivatesComponentSets()
         {
             var dir = TempDir();
@@ -168,7 +168,7 @@ namespace DralevioCommon
             Assert.Equal("abc", File.ReadAllText(path));
         }
 
-        [Fact] // 020-J6
+        [Fact]
         public void StringTableLoadsTextsAndMarksMissingOnes()
         {
             var path = Path.Combine(TempDir(), "s.stringtable");
@@ -179,7 +179,7 @@ namespace DralevioCommon
             Assert.Equal("Missing String [ID: 99]", table.Load(99, 1033));
         }
 
-        [Fact] // 020-J7
+        [Fact]
         public void MessageLogKeepsLastMessages()
         {
             var log = new k_MessageLog("app", 2);
@@ -192,7 +192,7 @@ namespace DralevioCommon
             Assert.True(written.Wait(5000));
         }
 
-        [Fact] // 020-J8
+        [Fact]
         public void LocalFileSystemGetsAndSearchesFiles()
         {
             var dir = TempDir();
@@ -206,7 +206,7 @@ namespace DralevioCommon
             Assert.False(fs.TryGet(Path.Combine(dir, "none"), out _));
         }
 
-        [Fact] // 020-J8: a file's checksum, asked alone or with its file-system properties (the provider kept only its size)
+        [Fact] // a file's checksum, asked alone or with its file-system properties (the provider kept only its size)
         public void LocalFileSystemGetsChecksumAloneOrWithFileSystemProperties()
         {
             var path = Path.Combine(TempDir(), "a.txt");
@@ -217,7 +217,7 @@ namespace DralevioCommon
             Assert.Equal((0x024D0127u, 3L), (info.Checksum, info.Length));
         }
 
-        [Fact] // 020-J8/J11: the Standard properties of a text file shorter than a DOS header: no architecture (PEImageHelper read past its end)
+        [Fact] // the Standard properties of a text file shorter than a DOS header: no architecture (PEImageHelper read past its end)
         public void LocalFileSystemGetsStandardPropertiesOfShortTextFile()
         {
             var path = Path.Combine(TempDir(), "short.txt");
@@ -226,7 +226,7 @@ namespace DralevioCommon
             Assert.Equal((3L, false), (info.Length, info.HasArchitecture));
         }
 
-        [Fact] // 020-J9
+        [Fact]
         public void ProtectedDataRoundTrips()
         {
             var protectedText = ProtectedDataHelper.Protect("secret");
@@ -234,7 +234,7 @@ namespace DralevioCommon
             Assert.Equal("secret", ProtectedDataHelper.Unprotect(protectedText));
         }
 
-        [Fact] // 020-J10: type-table values round trip
+        [Fact] // type-table values round trip
         public void SerializerRoundTripsTypedValues()
         {
             IBinarySerializer serializer = k_SerializerFactory<k_FormatterBinarySerializer>.Instance.Create();
@@ -244,7 +244,7 @@ namespace DralevioCommon
             Assert.Equal(id, serializer.Deserialize(typeof(Guid), serializer.Serialize(typeof(Guid), id)));
         }
 
-        [Fact] // 020-J12
+        [Fact]
         public void CommonSectionReadsMacroMapSettings()
         {
             var path = Path.Combine(TempDir(), "app.config");
@@ -256,7 +256,7 @@ namespace DralevioCommon
             Assert.Equal("GV", section.MacroMapSettings.Substitutions.Cast<Dralevio.Common.Configuration.k_NameValueConfigurationElement>().Single(e => e.Name == "Product").Value);
         }
 
-        [Fact] // 020-J11
+        [Fact]
         public void Base32AndLoadLimiter()
         {
             Assert.Equal("N2", k_Convert.ToBase32String(new byte[] { 0x66 }));

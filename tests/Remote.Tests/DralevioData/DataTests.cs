@@ -12,7 +12,7 @@ namespace DralevioData
     [Collection("DataTools")]
     public class DataTests
     {
-        [Fact] // 038-J1 and 038-J2: component set up from its loader arguments and the connection strings of the configuration
+        [Fact] // component set up from its loader arguments and the connection strings of the configuration
         public void DataComponentRegistersProviderFromProtectedConnectionString()
         {
             var secret = ProtectedDataHelper.Protect("pw");
@@ -39,7 +39,7 @@ namespace DralevioData
             Assert.Null(k_DataTools.DbDataProvider);
         }
 
-        [Fact] // 038-J2: the settings write themselves as XML and read back
+        [Fact] // the settings write themselves as XML and read back
         public void ConnectionStringSettingsRoundTripAsXml()
         {
             var settings = new k_ConnectionStringSettings { Items = new System.Collections.Generic.Dictionary<string, k_ConnectionStringSetting> { ["Default"] = new k_ConnectionStringSetting { ConnectionString = "Data Source=db" } } };
@@ -51,7 +51,7 @@ namespace DralevioData
             Assert.False(back.Items["Default"].Encrypted);
         }
 
-        [Fact] // 038-J3: fields are tracked as changed; writing reaches the database host through k_DataTools
+        [Fact] // fields are tracked as changed; writing reaches the database host through k_DataTools
         public void RecordTracksChangesAndNeedsProvider()
         {
             var schema = new k_TableSchema("Orders", new[] { new k_ColumnSchema("Id"), new k_ColumnSchema("Name") }, 0, new[] { 0, 1 });

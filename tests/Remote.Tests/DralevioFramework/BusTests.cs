@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Remote.Tests.DralevioFramework
 {
-    // 014-J2: the request/response bus over 045's WebSocket client, as 007's ClientSession joins them.
+    // The request/response bus over 045's WebSocket client, as 007's ClientSession joins them.
     public class BusTests
     {
         internal static MessageBus ClientBus(Uri uri, Guid machine, out WebSocketClient client)

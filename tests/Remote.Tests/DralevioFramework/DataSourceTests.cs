@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Remote.Tests.DralevioFramework
 {
-    // 014-J5: the data-source pump over the bus. The program's subclass (017 JsonRpcDataSourceProcessor) stops at the
+    // The data-source pump over the bus. The program's subclass (017 JsonRpcDataSourceProcessor) stops at the
     // hidden StringPool, so the pump runs here through a plain subclass that sends each datum as it is.
     public class DataSourceTests
     {

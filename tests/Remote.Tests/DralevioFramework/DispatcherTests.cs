@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Remote.Tests.DralevioFramework
 {
-    // 014-J4: TargetDispatcher serves the server's requests, wired as 007's ConnectionJobHost does.
+    // TargetDispatcher serves the server's requests, wired as 007's ConnectionJobHost does.
     public class DispatcherTests
     {
         private static async Task<(MessageBus server, TargetDispatcher<MessageRequest, MessageResponse> dispatcher, MessageBus client)> ConnectAsync(

@@ -16,7 +16,6 @@ using Xunit;
 
 namespace Remote.Tests.DralevioFramework
 {
-    // 014-J1, J6, J7, J8, J13.
     public class FrameworkJobsTests
     {
         public enum Color { DarkRed, Blue }

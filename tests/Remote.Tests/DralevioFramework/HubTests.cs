@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Remote.Tests.DralevioFramework
 {
-    // 014-J9 (the framework's own WebSocketClient) and 014-J10 (Hub over WebSocketServer).
+    // The framework's own WebSocketClient, and Hub over WebSocketServer.
     public class HubTests
     {
         [Fact]

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Remote.Tests.DralevioFramework
 {
-    // 014-J11 (WebServer + Router) and 014-J12 (RestApiUtils) on loopback.
+    // WebServer + Router, and RestApiUtils, on loopback.
     public class WebServerTests : IController, IDisposable
     {
         public class Part

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Remote.Tests.DralevioFramework
 {
-    // 014-J3: the binary wire format of the message bus.
+    // The binary wire format of the message bus.
     public class WireFormatTests
     {
         private static readonly MessageBinarySerializer<MessageRequest, MessageResponse> Serializer =

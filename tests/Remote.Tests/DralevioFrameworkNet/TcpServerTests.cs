@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Remote.Tests.DralevioFrameworkNet
 {
-    // 045-J2 (async TCP server and connections) and 045-J3 (composed connection server) on loopback.
+    // Async TCP server and connections, and the composed connection server, on loopback.
     public class TcpServerTests
     {
         internal static (TcpSocketServer<IHubConnection> server, int port) NewServer()

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Remote.Tests.DralevioFrameworkNet
 {
-    // 045-J1: the WebSocket transport to the management server (its bus round trip runs in DralevioFramework/BusTests).
+    // The WebSocket transport to the management server (its bus round trip runs in DralevioFramework/BusTests).
     public class WebSocketClientTests
     {
         [Fact]

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Remote.Tests.Nsq
 {
-    // 011-J1 (NsqSender), 011-J2 (NsqReceiver), 011-J3 (LoggerAdapter) through the NsqSharp stub and the nsqd stand-in.
+    // NsqSender, NsqReceiver and LoggerAdapter through the NsqSharp stub and the nsqd stand-in.
     public class NsqTests
     {
         private static (ILogger logger, MemoryTarget memory) Logger()
