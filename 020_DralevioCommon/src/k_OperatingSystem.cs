@@ -426,25 +426,25 @@ namespace Dralevio.Common
 				productType == e_WindowsProductType.Standard_A_Server_Core;
 		}
 
-		public k_OperatingSystem(OperatingSystem operatingSystem, e_ProcessorArchitecture achitecture, e_WindowsProductType productType)
+		public k_OperatingSystem(OperatingSystem operatingSystem, e_ProcessorArchitecture architecture, e_WindowsProductType productType)
 		{
 			if (operatingSystem == null)
 				throw new ArgumentNullException("operatingSystem");
 
 			_operatingSystem = operatingSystem;
 			_windowsVersion = MakeWindowsVersion(operatingSystem.Platform, operatingSystem.Version, IsServer(productType));
-			_architecture = achitecture;
+			_architecture = architecture;
 			_productType = productType;
 		}
 
 
-		public k_OperatingSystem(OperatingSystem operatingSystem, e_ProcessorArchitecture achitecture, string displayName)
-			: this(operatingSystem, achitecture, ParseProductTypeName(displayName))
+		public k_OperatingSystem(OperatingSystem operatingSystem, e_ProcessorArchitecture architecture, string displayName)
+			: this(operatingSystem, architecture, ParseProductTypeName(displayName))
 		{ }
 
 
-		public k_OperatingSystem(OperatingSystem operatingSystem, e_ProcessorArchitecture achitecture)
-			: this(operatingSystem, achitecture, default(e_WindowsProductType))
+		public k_OperatingSystem(OperatingSystem operatingSystem, e_ProcessorArchitecture architecture)
+			: this(operatingSystem, architecture, default(e_WindowsProductType))
 		{ }
 
 		#region IOperatingSystem Members
