@@ -188,7 +188,7 @@ namespace Dralevio.Framework.Net.Hubs
 
 		private Task OnConnectionClosedAsync(IHubClient connection)
 		{
-			Log.Info("Connection {Args} closed", System.Array.Empty<object>());
+			Log.Info("Connection {Args} closed");
 			return FailedAsync.SafeWhenInvokeAll(this);
 		}
 
