@@ -46,9 +46,9 @@ namespace Dralevio.Net.Messaging.Nsq
 		{
 			Requires.NotNull(messages, nameof(messages));
 
-			return Task.WhenAll(messages.Select(@as =>
+			return Task.WhenAll(messages.Select(message =>
 			{
-				return SendAsync(@as);
+				return SendAsync(message);
 			}));
 		}
 
