@@ -166,7 +166,7 @@ namespace Dralevio.Framework.Net.DataSources
                 {
                     if (_bus.IsActive)
                     {
-                        delayTime = TimeSpan.FromMilliseconds(200);
+                        delayTime = TimeSpan.FromMilliseconds(minDelayInMs);
                         var source = GetRelevantSource();
                         if (source == null)
                         {
