@@ -102,7 +102,7 @@ namespace Dralevio.Framework.Net.Hubs
 			{
 				foreach (var processor in processors.Where(p => p is IDisposableAsync))
 				{
-					Log.Trace("Closing {Processor}", new object[] { processor.GetType().Name });
+					Log.Trace("Closing {Processor}", processor.GetType().Name);
 					await ((IDisposableAsync)processor).SafeDisposeAsync(null).ConfigureAwait(false);
 				}
 			}
@@ -137,18 +137,18 @@ namespace Dralevio.Framework.Net.Hubs
 			// Subscribe to events
 			this.hubClient.ConnectionClosedAsync += OnConnectionClosedAsync;
 
-			Log.Trace("Starting {Context}", new object[] { ExecutionContext });
+			Log.Trace("Starting {Context}", ExecutionContext);
 
 			if (processors != null)
 			{
 				foreach (var processor in processors)
 				{
-					Log.Trace("Starting {Processor}", new object[] { processor.GetType().Name });
+					Log.Trace("Starting {Processor}", processor.GetType().Name);
 					await processor.StartAsync().ConfigureAwait(false);
 				}
 			}
 
-			Log.Trace("Started {Context}", new object[] { ExecutionContext });
+			Log.Trace("Started {Context}", ExecutionContext);
 		}
 
 		public virtual async Task StopAsync()
@@ -167,19 +167,19 @@ namespace Dralevio.Framework.Net.Hubs
 			// Unsubscribe to events
 			hubClient.ConnectionClosedAsync -= OnConnectionClosedAsync;
 
-			Log.Trace("Stopping {Context}", new object[] { ExecutionContext });
+			Log.Trace("Stopping {Context}", ExecutionContext);
 
 			if (processors != null)
 			{
 				// Stop the processors in reverse order
 				foreach (var processor in processors.Reverse())
 				{
-					Log.Trace("Stopping {Processor}", new object[] { processor.GetType().Name });
+					Log.Trace("Stopping {Processor}", processor.GetType().Name);
 					await processor.StopAsync().ConfigureAwait(false);
 				}
 			}
 
-			Log.Debug("Stopped {Context}", new object[] { ExecutionContext });
+			Log.Debug("Stopped {Context}", ExecutionContext);
 		}
 
 		#endregion
