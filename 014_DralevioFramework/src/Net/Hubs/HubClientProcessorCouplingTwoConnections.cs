@@ -200,7 +200,7 @@ namespace Dralevio.Framework.Net.Hubs
 			}
 		}
 
-		private Task HubClient_ConnectionClosedAsync(IHubClient seam)
+		private Task HubClient_ConnectionClosedAsync(IHubClient client)
 		{
 			Log.Info("on ConnectionClosed");
 
