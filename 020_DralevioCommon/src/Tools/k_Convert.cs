@@ -618,13 +618,13 @@ namespace Dralevio.Common.Tools
 				return temp;
 			}
 
-			int temp2 = temp / 76;
+			int lineBreakCount = temp / 76;
 			if ((temp % 76) == 0)
 			{
-				temp2--;
+				lineBreakCount--;
 			}
 
-			return temp + (temp2 * 2);
+			return temp + (lineBreakCount * 2);
 		}
 
 		private static int CalculateBackOutputLength(int ai_InputLength)
