@@ -11,13 +11,13 @@ namespace Dralevio.Framework.JsonRpc
 		where TData : IDataCollector
 		where TResult : ResponseResult
 	{
-		public JsonRpcDataSourceProcessor(ILoggerFactory loggerFactory, IDataSourceMessageBus bus, ITextSerializer dataSerializer, ISendingPolicy reconnectionPolicy, TaskScheduler schedular)
-			: base(StringPool.GetString(1697692967), loggerFactory, bus, dataSerializer, reconnectionPolicy, schedular)
+		public JsonRpcDataSourceProcessor(ILoggerFactory loggerFactory, IDataSourceMessageBus bus, ITextSerializer dataSerializer, ISendingPolicy reconnectionPolicy, TaskScheduler scheduler)
+			: base(StringPool.GetString(1697692967), loggerFactory, bus, dataSerializer, reconnectionPolicy, scheduler)
 		{
 		}
 
-		public JsonRpcDataSourceProcessor(ILogger logger, IDataSourceMessageBus bus, ITextSerializer dataSerializer, ISendingPolicy reconnectionPolicy, TaskScheduler schedular)
-			: base(logger, bus, dataSerializer, reconnectionPolicy, schedular)
+		public JsonRpcDataSourceProcessor(ILogger logger, IDataSourceMessageBus bus, ITextSerializer dataSerializer, ISendingPolicy reconnectionPolicy, TaskScheduler scheduler)
+			: base(logger, bus, dataSerializer, reconnectionPolicy, scheduler)
 		{
 		}
 

@@ -17,12 +17,12 @@ namespace Dralevio.Framework.JsonRpc
         protected readonly ILogger Log;
         protected readonly MessageContext messageContext;
 
-        protected RpcProcessorBase(MessageContext messageContext, string logFacilty = null)
+        protected RpcProcessorBase(MessageContext messageContext, string logFacility = null)
         {
             Requires.NotNull(messageContext.Context, nameof(messageContext.Context));
 
             this.messageContext = messageContext;
-            this.Log = messageContext.Context.LogFactory.Create(logFacilty ?? "jsonrpc");
+            this.Log = messageContext.Context.LogFactory.Create(logFacility ?? "jsonrpc");
         }
 
         public async Task<ResponseResult> Process(ITextSerializer serializer, object parameters)
