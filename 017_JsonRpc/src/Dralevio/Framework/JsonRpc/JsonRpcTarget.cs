@@ -50,11 +50,11 @@ namespace Dralevio.Framework.JsonRpc
             this.callers.Add(commandName, creator);
         }
 
-        public bool Remove(string commnadName)
+        public bool Remove(string commandName)
         {
-            Requires.NotNullOrEmpty(commnadName, nameof(commnadName));
+            Requires.NotNullOrEmpty(commandName, nameof(commandName));
 
-            return this.callers.Remove(commnadName);
+            return this.callers.Remove(commandName);
         }
 
         private Func<ISecurityContext, MessageContext, RpcProcessorBase> GetCreator(Request request)
