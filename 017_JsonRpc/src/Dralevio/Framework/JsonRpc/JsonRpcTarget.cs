@@ -37,8 +37,7 @@ namespace Dralevio.Framework.JsonRpc
         {
             Requires.NotNull(context, nameof(context));
 
-            var ctx = context.LogFactory.Create("jsonrpc");
-            return HandleAsyncImpl(ctx, context, messageContext, jsonRequest);
+            return HandleAsyncImpl(context.LogFactory.Create("jsonrpc"), context, messageContext, jsonRequest);
         }
         #endregion
 
