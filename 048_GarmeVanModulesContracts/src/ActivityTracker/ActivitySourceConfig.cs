@@ -11,8 +11,7 @@ namespace GarmeVan.Modules.Contracts.ActivityTracker
         {
             get
             {
-                List<ActivitySourceSensorConfig> result = this.activationSensors;
-                return result;
+                return this.activationSensors;
             }
 
             set
@@ -25,8 +24,7 @@ namespace GarmeVan.Modules.Contracts.ActivityTracker
         {
             get
             {
-                List<ActivitySourceSensorConfig> result = this.deactivationSensors;
-                return result;
+                return this.deactivationSensors;
             }
 
             set

@@ -8,8 +8,7 @@ namespace GarmeVan.Modules.Contracts.ActivityTracker
         {
             get
             {
-                string result = this.name;
-                return result;
+                return this.name;
             }
 
             set

@@ -11,8 +11,7 @@ namespace GarmeVan.Modules.Contracts.Applications
         {
             get
             {
-                IApplication result = this.application;
-                return result;
+                return this.application;
             }
 
             set
@@ -25,8 +24,7 @@ namespace GarmeVan.Modules.Contracts.Applications
         {
             get
             {
-                WatchdogProcessRelationship result = this.processRelationship;
-                return result;
+                return this.processRelationship;
             }
 
             set

@@ -12,8 +12,7 @@ namespace GarmeVan.Modules.Contracts.Applications
         {
             get
             {
-                string result = this.name;
-                return result;
+                return this.name;
             }
 
             set
@@ -26,8 +25,7 @@ namespace GarmeVan.Modules.Contracts.Applications
         {
             get
             {
-                bool result = this.autoStart;
-                return result;
+                return this.autoStart;
             }
 
             set
@@ -40,8 +38,7 @@ namespace GarmeVan.Modules.Contracts.Applications
         {
             get
             {
-                bool result = this.allowNewInstance;
-                return result;
+                return this.allowNewInstance;
             }
 
             set

@@ -12,8 +12,7 @@ namespace GarmeVan.Modules.Contracts.Applications
         {
             get
             {
-                string result = this.arguments;
-                return result;
+                return this.arguments;
             }
 
             set
@@ -26,8 +25,7 @@ namespace GarmeVan.Modules.Contracts.Applications
         {
             get
             {
-                string result = this.filePath;
-                return result;
+                return this.filePath;
             }
 
             set
@@ -40,8 +38,7 @@ namespace GarmeVan.Modules.Contracts.Applications
         {
             get
             {
-                string result = this.workingDirectory;
-                return result;
+                return this.workingDirectory;
             }
 
             set
@@ -54,8 +51,7 @@ namespace GarmeVan.Modules.Contracts.Applications
         {
             get
             {
-                string result = this.verb;
-                return result;
+                return this.verb;
             }
 
             set
@@ -68,8 +64,7 @@ namespace GarmeVan.Modules.Contracts.Applications
         {
             get
             {
-                bool result = this.useShellExecute;
-                return result;
+                return this.useShellExecute;
             }
 
             set

@@ -14,8 +14,7 @@ namespace GarmeVan.Modules.Contracts.Areas
         {
             string format = EncryptedStrings.GetString(-9543560);
             int monitorIndex = index;
-            string result = string.Format(format, monitorIndex);
-            return result;
+            return string.Format(format, monitorIndex);
         }
     }
 }

@@ -9,8 +9,7 @@ namespace GarmeVan.Modules.Contracts.Audio
         {
             get
             {
-                string result = this.filePath;
-                return result;
+                return this.filePath;
             }
 
             set
@@ -23,8 +22,7 @@ namespace GarmeVan.Modules.Contracts.Audio
         {
             get
             {
-                float result = this.speedRatio;
-                return result;
+                return this.speedRatio;
             }
 
             set

@@ -8,8 +8,7 @@ namespace GarmeVan.Modules.Contracts.Audio
         {
             get
             {
-                float result = this.volume;
-                return result;
+                return this.volume;
             }
 
             set

@@ -11,8 +11,7 @@ namespace GarmeVan.Modules.Contracts.Audio
         {
             get
             {
-                string result = this.text;
-                return result;
+                return this.text;
             }
 
             set
@@ -25,8 +24,7 @@ namespace GarmeVan.Modules.Contracts.Audio
         {
             get
             {
-                string result = this.ssml;
-                return result;
+                return this.ssml;
             }
 
             set
@@ -39,8 +37,7 @@ namespace GarmeVan.Modules.Contracts.Audio
         {
             get
             {
-                string result = this.language;
-                return result;
+                return this.language;
             }
 
             set
@@ -53,8 +50,7 @@ namespace GarmeVan.Modules.Contracts.Audio
         {
             get
             {
-                int result = this.rate;
-                return result;
+                return this.rate;
             }
 
             set

@@ -13,8 +13,7 @@ namespace GarmeVan.Modules.Contracts.BasicAuthenticationAutomations
         {
             get
             {
-                long result = this.Filter.Priority;
-                return result;
+                return this.Filter.Priority;
             }
         }
 
@@ -22,8 +21,7 @@ namespace GarmeVan.Modules.Contracts.BasicAuthenticationAutomations
         {
             UrlFilter filter = this.Filter;
             Uri target = uri;
-            bool result = filter.IsMatching(target);
-            return result;
+            return filter.IsMatching(target);
         }
 
         public void EnsureState(Func<string, string> valueExpander)
@@ -50,8 +48,7 @@ namespace GarmeVan.Modules.Contracts.BasicAuthenticationAutomations
         public bool Equals(IUrlFilter other)
         {
             IUrlFilter candidate = other;
-            bool result = this.Equals(candidate as Automation);
-            return result;
+            return this.Equals(candidate as Automation);
         }
 
         public bool Equals(Automation other)
