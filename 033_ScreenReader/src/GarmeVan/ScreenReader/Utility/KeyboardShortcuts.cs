@@ -108,8 +108,7 @@ namespace GarmeVan.ScreenReader.Utility
                 // Returns a copy.
                 lock (this.keyboardShortcutsLock)
                 {
-                    IShortcut[] temp = this.keyboardShortcuts.ToArray();
-                    return temp;
+                    return this.keyboardShortcuts.ToArray();
                 }
             } // Getter
         } // Property Shortcuts
@@ -231,8 +230,7 @@ namespace GarmeVan.ScreenReader.Utility
             {
                 get
                 {
-                    VirtualKey[] keys = this.keys;
-                    return keys;
+                    return this.keys;
                 }
             }
 
@@ -240,8 +238,7 @@ namespace GarmeVan.ScreenReader.Utility
             {
                 get
                 {
-                    bool result = this.eatAllKeys;
-                    return result;
+                    return this.eatAllKeys;
                 }
             }
 
@@ -257,8 +254,7 @@ namespace GarmeVan.ScreenReader.Utility
                 if (!this.state.ContainsKey(key))
                     return false;
 
-                bool pressed = this.state[key];
-                return pressed;
+                return this.state[key];
             }
 
             /// <summary>
@@ -320,8 +316,7 @@ namespace GarmeVan.ScreenReader.Utility
                     return false;
 
                 // Only return true if all values are true
-                bool pressed = this.state.All(x => x.Value);
-                return pressed;
+                return this.state.All(x => x.Value);
             }
         }
 

@@ -20,8 +20,7 @@ namespace GarmeVan.ScreenReader.Utility
         {
             get
             {
-                bool? result = this.returnRunningTaskIfNotFree;
-                return result;
+                return this.returnRunningTaskIfNotFree;
             }
             set
             {
@@ -39,8 +38,7 @@ namespace GarmeVan.ScreenReader.Utility
         {
             get
             {
-                object result = this.returnRunningTaskIfEqual;
-                return result;
+                return this.returnRunningTaskIfEqual;
             }
             set
             {
