@@ -76,14 +76,14 @@ namespace JsonRPC
                 try
                 {
                     // Invoke the implementation method.
-                    var returnResult3 = invoker(source, convertedParameters);
+                    var returnResult = invoker(source, convertedParameters);
 
-                    that.MarkRpcInstanceUsage(returnResult3, ClientConnection.Current);
+                    that.MarkRpcInstanceUsage(returnResult, ClientConnection.Current);
 
-                    if (returnResult3 is IConnectionDependentResource connectionDependentResource)
+                    if (returnResult is IConnectionDependentResource connectionDependentResource)
                         that.RegisterConnectionDependentResourceUsage(connectionDependentResource, ClientConnection.Current);
 
-                    parameterDelegate.DynamicInvoke(returnResult3, null);
+                    parameterDelegate.DynamicInvoke(returnResult, null);
                 }
                 catch(Exception ex)
                 {
@@ -113,9 +113,7 @@ namespace JsonRPC
 
             var convertedParameters = ConvertParameters(parameterInfos, parameters.Skip(1).ToArray(), that);
 
-            object returnResult = invoker(source, convertedParameters);
-
-            var task = (Task)returnResult;
+            var task = (Task)invoker(source, convertedParameters);
 
             if (task == null)
             {
@@ -152,10 +150,10 @@ namespace JsonRPC
                         return;
                     }
 
-                    object returnResult2 = null;
+                    object returnResult = null;
                     try
                     {
-                        returnResult2 = task.GetType().GetProperty("Result").GetValue(task);
+                        returnResult = task.GetType().GetProperty("Result").GetValue(task);
                     }
                     catch (Exception ex)
                     {
@@ -163,12 +161,12 @@ namespace JsonRPC
                         return;
                     }
 
-                    that.MarkRpcInstanceUsage(returnResult2, ClientConnection.Current);
+                    that.MarkRpcInstanceUsage(returnResult, ClientConnection.Current);
 
-                    if (returnResult2 is IConnectionDependentResource connectionDependentResource)
+                    if (returnResult is IConnectionDependentResource connectionDependentResource)
                         that.RegisterConnectionDependentResourceUsage(connectionDependentResource, ClientConnection.Current);
 
-                    parameterDelegate.DynamicInvoke(returnResult2, null);
+                    parameterDelegate.DynamicInvoke(returnResult, null);
                 }
                 finally
                 {
