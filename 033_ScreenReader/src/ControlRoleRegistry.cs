@@ -8,7 +8,7 @@ static class ControlRoleRegistry
     public static readonly ToggleSpeechType CheckBox = new ToggleSpeechType();
     public static readonly ComboBoxGenerator ComboBox = new ComboBoxGenerator();
     public static readonly EditFieldSpeechType Edit = new EditFieldSpeechType();
-    public static readonly NameAndControlTypesGenerator2 Hyperlink = new NameAndControlTypesGenerator2();
+    public static readonly HyperlinkGenerator Hyperlink = new HyperlinkGenerator();
     public static readonly HelpTextControlSpeechType Image = new HelpTextControlSpeechType();
     public static readonly MultiLazyAsyncGenerator ListItem = new MultiLazyAsyncGenerator();
     public static readonly FullSpeechControlTypeGenerator List = new FullSpeechControlTypeGenerator();
@@ -20,7 +20,7 @@ static class ControlRoleRegistry
     public static readonly ControlTypesGenerator ScrollBar = new ControlTypesGenerator();
     public static readonly ValuePatternSpeechType Slider = new ValuePatternSpeechType();
     public static readonly NameValueRangeSpeechGenerator Spinner = new NameValueRangeSpeechGenerator();
-    public static readonly NameAndControlTypesGenerator3 StatusBar = new NameAndControlTypesGenerator3();
+    public static readonly StatusBarGenerator StatusBar = new StatusBarGenerator();
     public static readonly NameControlTypesGenerator Tab = new NameControlTypesGenerator();
     public static readonly SelectionItemSettingsGenerator TabItem = new SelectionItemSettingsGenerator();
     public static readonly TimerRoleSpeechGenerator Text = new TimerRoleSpeechGenerator();

@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 using GarmeVan.UIAutomation;
 using GarmeVan.ScreenReader.Speech.SpeechControlTypes;
 
-sealed class NameAndControlTypesGenerator3 : ControlTypeWatcher
+sealed class StatusBarGenerator : ControlTypeWatcher
 {
     protected override Task<SpeechNode[]> CollectResultsAsync(SpeechControlTypeGenerateSettings sender, SpeechGenerator.Settings settings)
     {

@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 using GarmeVan.ScreenReader.Speech.SpeechControlTypes;
 
 // The name, then the control type when there is a name (hyperlinks).
-internal sealed class NameAndControlTypesGenerator2 : ControlTypeWatcher
+internal sealed class HyperlinkGenerator : ControlTypeWatcher
 {
     protected override Task<SpeechNode[]> CollectResultsAsync(
         SpeechControlTypeGenerateSettings generateInfo, SpeechGenerator.Settings criteria)
