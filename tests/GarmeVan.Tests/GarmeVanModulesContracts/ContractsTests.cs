@@ -23,7 +23,7 @@ namespace GarmeVan.Tests.GarmeVanModulesContracts
 {
     public class ContractsTests
     {
-        // 048-J1: every named [RPC] contract yields its type info and a client proxy, as MessageClient.GetProxy<I…>() needs.
+        // Every named [RPC] contract yields its type info and a client proxy, as MessageClient.GetProxy<I…>() needs.
         [Fact]
         public void EveryRpcContractYieldsTypeInfoAndProxy()
         {
@@ -42,7 +42,7 @@ namespace GarmeVan.Tests.GarmeVanModulesContracts
             }
         }
 
-        // 048-J2: a key input matches the filter with the same key, modifiers and direction.
+        // A key input matches the filter with the same key, modifiers and direction.
         [Fact]
         public void KeyFilterMatchesSameKeyModifiersAndDirection()
         {
@@ -65,7 +65,7 @@ namespace GarmeVan.Tests.GarmeVanModulesContracts
             Assert.False(new KeyboardDriverKeyBlockingCombination().IsForbidden(true, true, true, true, true));
         }
 
-        // 048-J3: a URL filter matches after its values are expanded.
+        // A URL filter matches after its values are expanded.
         [Fact]
         public void UrlBlockFilterMatchesAfterExpansion()
         {
@@ -90,7 +90,7 @@ namespace GarmeVan.Tests.GarmeVanModulesContracts
             Assert.Null(none.Match);
         }
 
-        // 048-J4: a window matches on class, title and its child windows.
+        // A window matches on class, title and its child windows.
         [Fact]
         public void WindowFilterMatchesClassTitleAndChildren()
         {
@@ -107,7 +107,7 @@ namespace GarmeVan.Tests.GarmeVanModulesContracts
             Assert.True(filter.IsMatching(window, children));
         }
 
-        // 048-J4, control id: the test reaches user32 (the host), absent here.
+        // Control id: the test reaches user32 (the host), absent here.
         [Fact]
         public void WindowFilterControlIdAsksUser32()
         {
@@ -115,7 +115,7 @@ namespace GarmeVan.Tests.GarmeVanModulesContracts
             Assert.ThrowsAny<Exception>(() => new WindowFilter { ControlId = 1 }.IsMatching(window, new Children(window)));
         }
 
-        // 048-J5: a response keeps the headers and content of the web response it is made from (HTTP's own
+        // A response keeps the headers and content of the web response it is made from (HTTP's own
         // members are read from Mono's HttpWebResponse, which lacks IsMutuallyAuthenticated: a file response here).
         [Fact]
         public void NetworkResponseKeepsWebResponse()
