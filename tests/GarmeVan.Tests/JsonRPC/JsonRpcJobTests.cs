@@ -10,7 +10,7 @@ namespace GarmeVan.Tests.JsonRPC
 {
     public class JsonRpcJobTests
     {
-        [Fact] // 018-J1, J2, J3: server publishes an [RPC] object over a pipe, a client calls it through a proxy
+        [Fact] // Server publishes an [RPC] object over a pipe, a client calls it through a proxy
         public void ProxyCallsMethodPropertyEventAndTaskOverNamedPipe()
         {
             using (var rpc = new RpcFixture())
@@ -33,7 +33,7 @@ namespace GarmeVan.Tests.JsonRPC
             }
         }
 
-        [Fact] // 018-J4: a handed-out result pages its values and is freed when its client disconnects
+        [Fact] // A handed-out result pages its values and is freed when its client disconnects
         public void StreamableResultPagesAndDiesWithItsClient()
         {
             using (var rpc = new RpcFixture())
@@ -50,7 +50,7 @@ namespace GarmeVan.Tests.JsonRPC
             }
         }
 
-        [Fact] // 018-J5: a server exception comes back to the caller with its type and message
+        [Fact] // A server exception comes back to the caller with its type and message
         public void ServerExceptionIsRethrownAtCaller()
         {
             using (var rpc = new RpcFixture())

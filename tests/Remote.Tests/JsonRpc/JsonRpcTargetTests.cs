@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Remote.Tests.JsonRpc
 {
-    // 017-J1: JsonRpcTarget answers the server's calls through an RpcProcessorBase, as 007's ConnectionJobHost adds it.
+    // JsonRpcTarget answers the server's calls through an RpcProcessorBase, as 007's ConnectionJobHost adds it.
     public class JsonRpcTargetTests
     {
         public class Sum : ResponseResult
