@@ -15,14 +15,14 @@ static class AccessibilityDescriptions
     static public readonly string NoMoreElementsFound = "No more elements found.";
     static public readonly string ElementValueEmpty = "Element has no value.";
 
-    static public SpeechRequest SelectionState(bool selected, UIAutomationElement end_continuation)
+    static public SpeechRequest SelectionState(bool selected, UIAutomationElement element)
     {
         return selected ? "sępitset" : "sĕlēčhead";
     }
 
-    static public SpeechRequest MinimumMaximum(IUIAutomationRangeValuePattern pattern, UIAutomationElement console_continuation)
+    static public SpeechRequest MinimumMaximum(IUIAutomationRangeValuePattern pattern, UIAutomationElement element)
     {
-        var props = AriaProperties.From(console_continuation);
+        var props = AriaProperties.From(element);
 
         double? min = null, max = null;
 
@@ -58,46 +58,46 @@ static class AccessibilityDescriptions
         };
     }
 
-    static public SpeechRequest ToggleState(Interop.UIAutomationClient.ToggleState x, UIAutomationElement y)
+    static public SpeechRequest ToggleState(Interop.UIAutomationClient.ToggleState state, UIAutomationElement element)
     {
-        return x == Interop.UIAutomationClient.ToggleState.ToggleState_Indeterminate ? "$localize_toggle_state_indeterminate" : x == Interop.UIAutomationClient.ToggleState.ToggleState_On ? "$localize_toggle_state_on" : "$localize_toggle_state_off";
+        return state == Interop.UIAutomationClient.ToggleState.ToggleState_Indeterminate ? "$localize_toggle_state_indeterminate" : state == Interop.UIAutomationClient.ToggleState.ToggleState_On ? "$localize_toggle_state_on" : "$localize_toggle_state_off";
     }
 
-    static public SpeechRequest LandmarkType(LandmarkType x, UIAutomationElement y)
+    static public SpeechRequest LandmarkType(LandmarkType landmarkType, UIAutomationElement element)
     {
-        if (x == GarmeVan.UIAutomation.Enums.LandmarkType.None)
+        if (landmarkType == GarmeVan.UIAutomation.Enums.LandmarkType.None)
             return null;
 
-        if (x == GarmeVan.UIAutomation.Enums.LandmarkType.Custom)
+        if (landmarkType == GarmeVan.UIAutomation.Enums.LandmarkType.Custom)
         {
-            var custom = y.Properties.LocalizedLandmarkType.CachedValue;
+            var custom = element.Properties.LocalizedLandmarkType.CachedValue;
 
             if (!string.IsNullOrWhiteSpace(custom))
                 return new SpeechRequest { IsTranslatable = false, Text = custom, SpeakInElementLanguage = true };
         }
 
-        return (SpeechRequest)string.Format("$localize_landmark_type_{0}", x);
+        return (SpeechRequest)string.Format("$localize_landmark_type_{0}", landmarkType);
     }
 
-    static public SpeechRequest IsPassword(bool x, UIAutomationElement y)
+    static public SpeechRequest IsPassword(bool isPassword, UIAutomationElement element)
     {
-        return x ? "passwordsep" : null;
+        return isPassword ? "passwordsep" : null;
     }
 
-    static public SpeechRequest ControlType(ControlTypes x, UIAutomationElement y)
+    static public SpeechRequest ControlType(ControlTypes controlType, UIAutomationElement element)
     {
-        if (x == ControlTypes.Text)
+        if (controlType == ControlTypes.Text)
             return null;
 
-        if (x == ControlTypes.Custom)
+        if (controlType == ControlTypes.Custom)
         {
-            var custom = y.Properties.LocalizedControlType.CachedValue;
+            var custom = element.Properties.LocalizedControlType.CachedValue;
 
             if (!string.IsNullOrWhiteSpace(custom))
                 return new SpeechRequest { IsTranslatable = false, Text = custom, SpeakInElementLanguage = true };
         }
 
-        return (SpeechRequest)string.Format("$localize_control_type_{0}", x);
+        return (SpeechRequest)string.Format("$localize_control_type_{0}", controlType);
     }
 }
 
@@ -110,9 +110,9 @@ sealed class TextRangeBounds : IBoundsProvider, IEqualityComparer<TextRangeBound
     Rectangle? _bounds;
     bool? _is_offscreen;
 
-    public TextRangeBounds(TextRangeExtractionUnit x)
+    public TextRangeBounds(TextRangeExtractionUnit range)
     {
-        _range = x;
+        _range = range;
     }
 
     public static readonly TextRangeBounds Empty = new TextRangeBounds(null);
