@@ -45,16 +45,16 @@ static class ControlRoleRegistry
     public static readonly NameAndControlTypesSettingsGenerator SemanticZoom = new NameAndControlTypesSettingsGenerator();
     public static readonly EmptyControlTypesGenerator AppBar = new EmptyControlTypesGenerator();
 
-    public static ControlTypeWatcher Get(UIAutomationElement x)
+    public static ControlTypeWatcher Get(UIAutomationElement element)
     {
-        if (x == null) return null;
+        if (element == null) return null;
 
-        return Get(x.Properties.ControlType.Value);
+        return Get(element.Properties.ControlType.Value);
     }
 
-    public static ControlTypeWatcher Get(ControlTypes x)
+    public static ControlTypeWatcher Get(ControlTypes controlType)
     {
-        switch (x)
+        switch (controlType)
         {
             case ControlTypes.Button:
                 return Button;
