@@ -88,14 +88,14 @@ namespace GarmeVan.ScreenReader.Speech
             }
         }
 
-        private static object GetProperty(object x, string proprtyName)
+        private static object GetProperty(object instance, string propertyName)
         {
-            return x.GetType().GetProperty(proprtyName, BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(x);
+            return instance.GetType().GetProperty(propertyName, BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(instance);
         }
 
-        private static object GetField(object x, string fieldName)
+        private static object GetField(object instance, string fieldName)
         {
-            return x.GetType().GetField(fieldName, BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(x);
+            return instance.GetType().GetField(fieldName, BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(instance);
         }
     }
 }
