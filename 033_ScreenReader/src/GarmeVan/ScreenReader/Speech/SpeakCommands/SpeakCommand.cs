@@ -31,9 +31,9 @@ namespace GarmeVan.ScreenReader.Speech.SpeakCommands
             return m_TextRangeExtraction;
         }
 
-        internal void SetTextExtraction(TextRangeExtraction x)
+        internal void SetTextExtraction(TextRangeExtraction textRangeExtraction)
         {
-            m_TextRangeExtraction = x;
+            m_TextRangeExtraction = textRangeExtraction;
         }
 
         public string Text
