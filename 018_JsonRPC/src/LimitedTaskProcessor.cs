@@ -43,7 +43,7 @@ namespace JsonRPC
                 Task task;
                 try
                 {
-                    this.CurrentTask = task = eneueInternal();
+                    this.CurrentTask = task = enqueueInternal();
                 }
                 catch
                 {
@@ -54,7 +54,7 @@ namespace JsonRPC
                 task.ContinueWith(done => this.semaphore.Release(), TaskScheduler.Default);
             }
 
-            Task eneueInternal()
+            Task enqueueInternal()
             {
                 return Task.Run(action, ct).ContinueWith(t =>
                        {
@@ -75,7 +75,7 @@ namespace JsonRPC
 
             if (this.semaphore == null)
             {
-                this.CurrentTask = eneueInternal();
+                this.CurrentTask = enqueueInternal();
             }
             else
             {
