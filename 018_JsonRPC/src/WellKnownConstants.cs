@@ -13,7 +13,7 @@ namespace JsonRPC
         /// <summary>
         /// The property name containing the adress of the server of a message.
         /// </summary>
-        public const string ServerAdressFieldName = "$serverAddress";
+        public const string ServerAddressFieldName = "$serverAddress";
 
         /// <summary>
         /// The property name containing the instance id of the server.
