@@ -58,8 +58,7 @@ namespace GarmeVan.ScreenReader.Addons
             return Task.Run(async () =>
             {
                 List<Addon> responsibleAddons = new List<Addon>();
-                Addon[] addons2 = addons.Cast<Addon>().ToArray();
-                foreach (Addon addon in addons2)
+                foreach (Addon addon in addons.Cast<Addon>().ToArray())
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     if (await addon.IsResponsible(element, cancellationToken))
@@ -91,10 +90,10 @@ namespace GarmeVan.ScreenReader.Addons
         {
             settings = settings ?? new SpeakSettings();
 
-            Addon[] addons2 = addons.Cast<Addon>().ToArray();
-            for (int i = 0; i < addons2.Length; i++)
+            Addon[] concreteAddons = addons.Cast<Addon>().ToArray();
+            for (int i = 0; i < concreteAddons.Length; i++)
             {
-                if (await addons2[i].CanSpeakAsync(element, settings.SpeakMode, cancellationToken))
+                if (await concreteAddons[i].CanSpeakAsync(element, settings.SpeakMode, cancellationToken))
                 {
                     return true;
                 }
@@ -109,10 +108,10 @@ namespace GarmeVan.ScreenReader.Addons
 
             try
             {
-                Addon[] addons2 = addons.Cast<Addon>().ToArray();
-                for (int i = 0; i < addons2.Length; i++)
+                Addon[] concreteAddons = addons.Cast<Addon>().ToArray();
+                for (int i = 0; i < concreteAddons.Length; i++)
                 {
-                    Addon addon = addons2[i];
+                    Addon addon = concreteAddons[i];
                     cancellationToken.ThrowIfCancellationRequested();
                     using (var cts = new RPCCancellationTokenSource(cancellationToken))
                     {
