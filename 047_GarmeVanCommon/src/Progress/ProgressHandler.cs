@@ -8,13 +8,13 @@ namespace GarmeVan.Common.Progress
     {
         protected readonly object syncRoot = new object();
 
-        private ProgressChangedEventHandler m_progressChaned;
+        private ProgressChangedEventHandler m_progressChanged;
 
         private int m_total;
         private int m_current;
 
         private bool m_mustCancelled;
-        private CancellationTokenSource m_MustCancelled = new CancellationTokenSource();
+        private CancellationTokenSource m_cancellationTokenSource = new CancellationTokenSource();
 
         private ConnectionDependentResourceFreedEventHandler m_resourceFreed;
         private ShouldCancelEventHandler m_shouldCancel;
@@ -29,29 +29,29 @@ namespace GarmeVan.Common.Progress
         {
             add
             {
-                ProgressChangedEventHandler current = m_progressChaned;
-                ProgressChangedEventHandler delegate2;
+                ProgressChangedEventHandler current = m_progressChanged;
+                ProgressChangedEventHandler previous;
                 do
                 {
-                    delegate2 = current;
-                    var delegate3 =
-                        (ProgressChangedEventHandler) Delegate.Combine((Delegate) delegate2, (Delegate) value);
-                    current = System.Threading.Interlocked.CompareExchange(ref m_progressChaned, delegate3,
-                        delegate2);
-                } while ((object) current != (object) delegate2);
+                    previous = current;
+                    var updated =
+                        (ProgressChangedEventHandler) Delegate.Combine(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref m_progressChanged, updated,
+                        previous);
+                } while (!ReferenceEquals(current, previous));
             }
             remove
             {
-                ProgressChangedEventHandler current = m_progressChaned;
-                ProgressChangedEventHandler delegate2;
+                ProgressChangedEventHandler current = m_progressChanged;
+                ProgressChangedEventHandler previous;
                 do
                 {
-                    delegate2 = current;
-                    var delegate3 =
-                        (ProgressChangedEventHandler) Delegate.Remove((Delegate) delegate2, (Delegate) value);
-                    current = System.Threading.Interlocked.CompareExchange(ref m_progressChaned, delegate3,
-                        delegate2);
-                } while ((object) current != (object) delegate2);
+                    previous = current;
+                    var updated =
+                        (ProgressChangedEventHandler) Delegate.Remove(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref m_progressChanged, updated,
+                        previous);
+                } while (!ReferenceEquals(current, previous));
             }
         }
 
@@ -73,7 +73,7 @@ namespace GarmeVan.Common.Progress
             {
                 Total = max;
                 Current = current;
-                m_progressChaned?.Invoke(current, Total, extraInformation);
+                m_progressChanged?.Invoke(current, Total, extraInformation);
             }
         }
 
@@ -92,7 +92,7 @@ namespace GarmeVan.Common.Progress
 
                 m_shouldCancel?.Invoke();
 
-                m_MustCancelled.Cancel();
+                m_cancellationTokenSource.Cancel();
             }
         }
 
@@ -104,7 +104,7 @@ namespace GarmeVan.Common.Progress
 
         public CancellationToken CancellationToken
         {
-            get => m_MustCancelled.Token;
+            get => m_cancellationTokenSource.Token;
         }
 
         #endregion
@@ -122,7 +122,7 @@ namespace GarmeVan.Common.Progress
 
             m_resourceFreed?.Invoke(this);
 
-            m_MustCancelled.Dispose();
+            m_cancellationTokenSource.Dispose();
         }
 
         public event ConnectionDependentResourceFreedEventHandler ResourceFreed
@@ -130,28 +130,28 @@ namespace GarmeVan.Common.Progress
             add
             {
                 ConnectionDependentResourceFreedEventHandler current = m_resourceFreed;
-                ConnectionDependentResourceFreedEventHandler delegate2;
+                ConnectionDependentResourceFreedEventHandler previous;
                 do
                 {
-                    delegate2 = current;
-                    var delegate3 =
-                        (ConnectionDependentResourceFreedEventHandler) Delegate.Combine((Delegate) delegate2,
-                            (Delegate) value);
-                    current = System.Threading.Interlocked.CompareExchange(ref m_resourceFreed, delegate3, delegate2);
-                } while ((object) current != (object) delegate2);
+                    previous = current;
+                    var updated =
+                        (ConnectionDependentResourceFreedEventHandler) Delegate.Combine(previous,
+                            value);
+                    current = System.Threading.Interlocked.CompareExchange(ref m_resourceFreed, updated, previous);
+                } while (!ReferenceEquals(current, previous));
             }
             remove
             {
                 ConnectionDependentResourceFreedEventHandler current = m_resourceFreed;
-                ConnectionDependentResourceFreedEventHandler delegate2;
+                ConnectionDependentResourceFreedEventHandler previous;
                 do
                 {
-                    delegate2 = current;
-                    var delegate3 =
-                        (ConnectionDependentResourceFreedEventHandler) Delegate.Remove((Delegate) delegate2,
-                            (Delegate) value);
-                    current = System.Threading.Interlocked.CompareExchange(ref m_resourceFreed, delegate3, delegate2);
-                } while ((object) current != (object) delegate2);
+                    previous = current;
+                    var updated =
+                        (ConnectionDependentResourceFreedEventHandler) Delegate.Remove(previous,
+                            value);
+                    current = System.Threading.Interlocked.CompareExchange(ref m_resourceFreed, updated, previous);
+                } while (!ReferenceEquals(current, previous));
             }
         }
 
@@ -160,25 +160,25 @@ namespace GarmeVan.Common.Progress
             add
             {
                 ShouldCancelEventHandler current = m_shouldCancel;
-                ShouldCancelEventHandler delegate2;
+                ShouldCancelEventHandler previous;
                 do
                 {
-                    delegate2 = current;
-                    var delegate3 = (ShouldCancelEventHandler) Delegate.Combine((Delegate) delegate2, (Delegate) value);
-                    current = System.Threading.Interlocked.CompareExchange(ref m_shouldCancel, delegate3, delegate2);
-                } while ((object) current != (object) delegate2);
+                    previous = current;
+                    var updated = (ShouldCancelEventHandler) Delegate.Combine(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref m_shouldCancel, updated, previous);
+                } while (!ReferenceEquals(current, previous));
             }
             remove
             {
                 ShouldCancelEventHandler current = m_shouldCancel;
-                ShouldCancelEventHandler delegate2;
+                ShouldCancelEventHandler previous;
                 do
                 {
-                    delegate2 = current;
-                    var delegate3 =
-                        (ShouldCancelEventHandler) Delegate.Remove((Delegate) delegate2, (Delegate) value);
-                    current = System.Threading.Interlocked.CompareExchange(ref m_shouldCancel, delegate3, delegate2);
-                } while ((object) current != (object) delegate2);
+                    previous = current;
+                    var updated =
+                        (ShouldCancelEventHandler) Delegate.Remove(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref m_shouldCancel, updated, previous);
+                } while (!ReferenceEquals(current, previous));
             }
         }
 
