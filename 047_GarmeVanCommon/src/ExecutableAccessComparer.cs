@@ -6,7 +6,7 @@ internal sealed class ExecutableAccessComparer : IEqualityComparer<ExecutableAcc
 {
   public bool Equals(ExecutableAccess x, ExecutableAccess y)
   {
-    if ((object) x == (object) y)
+    if (ReferenceEquals(x, y))
       return true;
     if (x == null || y == null)
       return false;

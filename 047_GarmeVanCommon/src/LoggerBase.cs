@@ -41,7 +41,7 @@ namespace GarmeVan.Common
                     LogGeneratedEventHandler newLogGenerated = (LogGeneratedEventHandler)Delegate.Combine(comparand, value);
                     handler = System.Threading.Interlocked.CompareExchange(ref _LogGenerated, newLogGenerated, comparand);
                 }
-                while ((object)handler != (object)comparand);
+                while (!ReferenceEquals(handler, comparand));
             }
 
             remove
@@ -54,7 +54,7 @@ namespace GarmeVan.Common
                     LogGeneratedEventHandler newLogGenerated = (LogGeneratedEventHandler)Delegate.Remove(comparand, value);
                     handler = System.Threading.Interlocked.CompareExchange(ref _LogGenerated, newLogGenerated, comparand);
                 }
-                while ((object)handler != (object)comparand);
+                while (!ReferenceEquals(handler, comparand));
             }
         }
 

@@ -30,25 +30,25 @@ namespace GarmeVan.Common.Processes
         private void AddHandler(OnNewProcessDetectedEventHandler handler)
         {
             OnNewProcessDetectedEventHandler current = m_delegate;
-            OnNewProcessDetectedEventHandler newDelegate;
+            OnNewProcessDetectedEventHandler previous;
             do
             {
-                newDelegate = current;
-                var new_ = (OnNewProcessDetectedEventHandler) Delegate.Combine(newDelegate, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref m_delegate, new_, newDelegate);
-            } while ((object) current != (object) newDelegate);
+                previous = current;
+                var updated = (OnNewProcessDetectedEventHandler) Delegate.Combine(previous, handler);
+                current = System.Threading.Interlocked.CompareExchange(ref m_delegate, updated, previous);
+            } while (!ReferenceEquals(current, previous));
         }
 
         private void RemoveHandler(OnNewProcessDetectedEventHandler handler)
         {
             OnNewProcessDetectedEventHandler current = m_delegate;
-            OnNewProcessDetectedEventHandler newDelegate;
+            OnNewProcessDetectedEventHandler previous;
             do
             {
-                newDelegate = current;
-                var new_ = (OnNewProcessDetectedEventHandler) Delegate.Remove(newDelegate, handler);
-                current = System.Threading.Interlocked.CompareExchange(ref m_delegate, new_, newDelegate);
-            } while ((object) current != (object) newDelegate);
+                previous = current;
+                var updated = (OnNewProcessDetectedEventHandler) Delegate.Remove(previous, handler);
+                current = System.Threading.Interlocked.CompareExchange(ref m_delegate, updated, previous);
+            } while (!ReferenceEquals(current, previous));
         }
 
         public event OnNewProcessDetectedEventHandler NewProcessDetected
