@@ -29,18 +29,16 @@ namespace GarmeVan.Common.Processes
             {
                 if (process.IsInvalid)
                 {
-                    bool hasExited = that.HasExited;
-                    result = hasExited;
+                    result = that.HasExited;
                 }
                 else if (process.IsNull)
                 {
-                    bool flag = true;
-                    result = flag;
+                    result = true;
                 }
                 else
                 {
-                    if (Kernel32.GetExitCodeProcess(process.DangerousGetHandle(), out uint number) &&
-                        number != 259U)
+                    if (Kernel32.GetExitCodeProcess(process.DangerousGetHandle(), out uint exitCode) &&
+                        exitCode != 259U)
                     {
                         result = true;
                     }
@@ -79,7 +77,7 @@ namespace GarmeVan.Common.Processes
                             return;
                         }
 
-                        if (Kernel32.GetExitCodeProcess(process.DangerousGetHandle(), out uint num) && num != 259U)
+                        if (Kernel32.GetExitCodeProcess(process.DangerousGetHandle(), out uint exitCode) && exitCode != 259U)
                         {
                             return;
                         }
@@ -236,7 +234,7 @@ namespace GarmeVan.Common.Processes
         {
             var result = default(bool);
 
-            bool flag = false;
+            bool sameSoFar = false;
 
             try
             {
@@ -250,31 +248,31 @@ namespace GarmeVan.Common.Processes
                 }
                 else
                 {
-                    flag = a.Id == b.Id;
+                    sameSoFar = a.Id == b.Id;
 
-                    if (!flag)
+                    if (!sameSoFar)
                     {
                         result = false;
                     }
                     else
                     {
-                        flag = a.StartTime == b.StartTime;
+                        sameSoFar = a.StartTime == b.StartTime;
 
-                        if (!flag)
+                        if (!sameSoFar)
                         {
                             result = false;
                         }
                         else
                         {
-                            flag = a.MachineName == b.MachineName;
-                            result = flag;
+                            sameSoFar = a.MachineName == b.MachineName;
+                            result = sameSoFar;
                         }
                     }
                 }
             }
             catch
             {
-                result = flag;
+                result = sameSoFar;
             }
 
             return result;
@@ -297,7 +295,7 @@ namespace GarmeVan.Common.Processes
             Kernel32.SafeHPROCESS process = Kernel32.OpenProcess(
                 ACCESS_MASK.SYNCHRONIZE | (ACCESS_MASK)(uint) Kernel32.ProcessAccess.PROCESS_QUERY_INFORMATION,
                 false,
-                unchecked((uint) otherProcessId));
+                (uint) otherProcessId);
 
             if (process.IsInvalid || process.IsNull)
             {
@@ -309,8 +307,7 @@ namespace GarmeVan.Common.Processes
                 if (!Kernel32.GetProcessTimes(process, out var lpCreationTime, out System.Runtime.InteropServices.ComTypes.FILETIME _, out System.Runtime.InteropServices.ComTypes.FILETIME _,
                     out System.Runtime.InteropServices.ComTypes.FILETIME _))
                 {
-                    bool flag = true;
-                    result = flag;
+                    result = true;
                 }
                 else
                 {
