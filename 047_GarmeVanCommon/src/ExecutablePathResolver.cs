@@ -13,22 +13,21 @@ internal static class ExecutablePathResolver
   {
     x86ProbeDirs = new List<string>();
     x64ProbeDirs = new List<string>();
-    List<string> stringList1 = Environment.Is64BitOperatingSystem ? x64ProbeDirs : x86ProbeDirs;
-    List<string> stringList2 = Environment.Is64BitOperatingSystem ? x86ProbeDirs : x64ProbeDirs;
-    string[] strArray = new string[1]{ au.ly(-1790884895) };
-    string[] dirs = strArray;
-    string folderPath1 = Environment.Is64BitOperatingSystem ? Environment.GetFolderPath(Environment.SpecialFolder.System) : Environment.GetFolderPath(Environment.SpecialFolder.SystemX86);
-    stringList1.Add(folderPath1);
+    List<string> nativeProbeDirs = Environment.Is64BitOperatingSystem ? x64ProbeDirs : x86ProbeDirs;
+    List<string> otherProbeDirs = Environment.Is64BitOperatingSystem ? x86ProbeDirs : x64ProbeDirs;
+    string[] dirs = new string[1]{ au.ly(-1790884895) };
+    string systemDir = Environment.Is64BitOperatingSystem ? Environment.GetFolderPath(Environment.SpecialFolder.System) : Environment.GetFolderPath(Environment.SpecialFolder.SystemX86);
+    nativeProbeDirs.Add(systemDir);
     foreach (string str in dirs)
-      stringList1.Add(Path.Combine(folderPath1, str));
+      nativeProbeDirs.Add(Path.Combine(systemDir, str));
     if (Environment.Is64BitOperatingSystem)
     {
-      string folderPath2 = Environment.GetFolderPath(Environment.SpecialFolder.SystemX86);
-      stringList2.Add(folderPath2);
+      string systemX86Dir = Environment.GetFolderPath(Environment.SpecialFolder.SystemX86);
+      otherProbeDirs.Add(systemX86Dir);
       foreach (string str in dirs)
-        stringList2.Add(Path.Combine(folderPath2, str));
+        otherProbeDirs.Add(Path.Combine(systemX86Dir, str));
     }
-    stringList1.Add(Environment.GetFolderPath(Environment.SpecialFolder.Windows));
+    nativeProbeDirs.Add(Environment.GetFolderPath(Environment.SpecialFolder.Windows));
     string[] programFilesDirs = new string[13]
     {
     au.ly(-1790885090),
@@ -45,16 +44,16 @@ internal static class ExecutablePathResolver
     au.ly(-1790885839),
     au.ly(-1790885854)
     };
-    string folderPath3 = Environment.Is64BitOperatingSystem ? Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) : Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
-    stringList1.Add(folderPath3);
+    string programFilesDir = Environment.Is64BitOperatingSystem ? Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) : Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
+    nativeProbeDirs.Add(programFilesDir);
     for (int index = 0; index < programFilesDirs.Length; ++index)
-      stringList1.Add(Path.Combine(folderPath3, programFilesDirs[index]));
+      nativeProbeDirs.Add(Path.Combine(programFilesDir, programFilesDirs[index]));
     if (!Environment.Is64BitOperatingSystem)
       return;
-    string folderPath4 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
-    stringList2.Add(folderPath4);
+    string programFilesX86Dir = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
+    otherProbeDirs.Add(programFilesX86Dir);
     for (int index = 0; index < programFilesDirs.Length; ++index)
-      stringList2.Add(Path.Combine(folderPath4, programFilesDirs[index]));
+      otherProbeDirs.Add(Path.Combine(programFilesX86Dir, programFilesDirs[index]));
   }
 
   public static string Expand(
@@ -62,12 +61,8 @@ internal static class ExecutablePathResolver
     bool is64Bit,
     ImpersonatedUserAccess impersonatedAccess)
   {
-    string str1 = str;
-    bool flag = is64Bit;
-    ImpersonatedUserAccess access = impersonatedAccess;
-    string input = MakeX86X64Substitutions(str1, flag);
-    ImpersonatedUserAccess impersonatedUserAccess = access;
-    return MacroResolver.Expand(input, impersonatedUserAccess);
+    string input = MakeX86X64Substitutions(str, is64Bit);
+    return MacroResolver.Expand(input, impersonatedAccess);
   }
 
   public static bool TryGetPathToFilename(
@@ -91,10 +86,10 @@ internal static class ExecutablePathResolver
         {
           if (subKey == null)
             return false;
-          object c0 = subKey.GetValue((string) null);
-          if (c0 == null)
+          object value = subKey.GetValue(null);
+          if (value == null)
             return false;
-          fullName = (string) c0;
+          fullName = (string) value;
         }
       }
     }
@@ -104,13 +99,10 @@ internal static class ExecutablePathResolver
     return false;
   }
 
-  public static string MakeX86X64Substitutions(string A_0, bool A_1)
+  public static string MakeX86X64Substitutions(string path, bool is64Bit)
   {
-    string str1 = A_0;
-    bool flag = A_1;
-    if (!flag)
+    if (!is64Bit)
     {
-      string str2 = str1;
       string oldValue1 = au.ly(-1790885588);
       string newValue1 = au.ly(-1790885566);
       string oldValue2 = au.ly(-1790885478);
@@ -121,10 +113,8 @@ internal static class ExecutablePathResolver
       string newValue4 = au.ly(-1790885509);
       string oldValue5 = au.ly(-1790885622);
       string newValue5 = au.ly(-1790882150);
-      string str3 = str2.Replace(oldValue1, newValue1).Replace(oldValue2, newValue2).Replace(oldValue3, newValue3).Replace(oldValue4, newValue4).Replace(oldValue5, newValue5);
-      return str3;
+      return path.Replace(oldValue1, newValue1).Replace(oldValue2, newValue2).Replace(oldValue3, newValue3).Replace(oldValue4, newValue4).Replace(oldValue5, newValue5);
     }
-    string str4 = str1;
     string oldValue6 = au.ly(-1790885478);
     string newValue6 = au.ly(-1790885489);
     string oldValue7 = au.ly(-1790885458);
@@ -133,12 +123,11 @@ internal static class ExecutablePathResolver
     string newValue8 = au.ly(-1790885489);
     string oldValue9 = au.ly(-1790885622);
     string newValue9 = au.ly(-1790885431);
-    string str5 = str4.Replace(oldValue6, newValue6).Replace(oldValue7, newValue7).Replace(oldValue8, newValue8).Replace(oldValue9, newValue9);
-    return str5;
+    return path.Replace(oldValue6, newValue6).Replace(oldValue7, newValue7).Replace(oldValue8, newValue8).Replace(oldValue9, newValue9);
   }
 
   public static IEnumerable<string> GetProbeDirs(bool fApplyX64Subs)
   {
-    return fApplyX64Subs ? (IEnumerable<string>) ExecutablePathResolver.x64ProbeDirs : (IEnumerable<string>) ExecutablePathResolver.x86ProbeDirs;
+    return fApplyX64Subs ? ExecutablePathResolver.x64ProbeDirs : ExecutablePathResolver.x86ProbeDirs;
   }
 }
