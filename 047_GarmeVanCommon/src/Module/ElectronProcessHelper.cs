@@ -37,13 +37,13 @@ namespace GarmeVan.Common.Module
                     return quantityOfInstances;
                 }
 
-                var num = startingPort;
-                while (InstanceCounter.Contains(num) || !IsPortFree(num))
+                var port = startingPort;
+                while (InstanceCounter.Contains(port) || !IsPortFree(port))
                 {
-                    num++;
+                    port++;
                 }
-                InstanceCounter.Add(num);
-                return num;
+                InstanceCounter.Add(port);
+                return port;
             }
         }
 

@@ -65,8 +65,8 @@ namespace GarmeVan.Common.Shell.CustomShell
         return true;
       LogGenerated?.Invoke(LogEntry.Verbose(au.ly(-1790887600), au.ly(-1790878575)));
       SaveMinimizedMetrics();
-      bool flag = NativeWin32.NativeMethods.SetShellWindow(Handle);
-      if (flag)
+      bool shellWindowSet = NativeWin32.NativeMethods.SetShellWindow(Handle);
+      if (shellWindowSet)
       {
         User32.SendNotifyMessage(HWND.HWND_BROADCAST, CustomShellWindow.shellHookMessage, IntPtr.Zero, IntPtr.Zero);
         User32.CHANGEFILTERSTRUCT changefilterstruct = new User32.CHANGEFILTERSTRUCT()
@@ -76,13 +76,13 @@ namespace GarmeVan.Common.Shell.CustomShell
         User32.ChangeWindowMessageFilterEx((HWND) Handle, 74U, User32.MessageFilterExAction.MSGF_ALLOW, ref changefilterstruct);
       }
       User32.SendNotifyMessage(User32.GetDesktopWindow(), 1024U, IntPtr.Zero, IntPtr.Zero);
-      if (!flag)
+      if (!shellWindowSet)
       {
         LogGenerated?.Invoke(LogEntry.Verbose(au.ly(-1790887569), au.ly(-1790878575)));
         RestoreMinimizedMetrics();
       }
       LogGenerated?.Invoke(LogEntry.Verbose(au.ly(-1790892326), au.ly(-1790878575)));
-      return flag;
+      return shellWindowSet;
     }
 
     private void SaveMinimizedMetrics()
