@@ -38,22 +38,21 @@ namespace GarmeVan.Common.Security.Patcher
 		protected static JObject BackupFromRegistryKeyTree(RegistryKey src)
 		{
 			JObject jObject = new JObject();
-			JObject jObject2;
-			JObject jObject3;
-			jObject[StringTable.Get(-1790883526)] = (JToken)(jObject2 = new JObject());
-			jObject[StringTable.Get(-1790880425)] = (JToken)(jObject3 = new JObject());
+			JObject values;
+			JObject subKeys;
+			jObject[StringTable.Get(-1790883526)] = (values = new JObject());
+			jObject[StringTable.Get(-1790880425)] = (subKeys = new JObject());
 			string[] valueNames = src.GetValueNames();
-			foreach (string text in valueNames)
+			foreach (string valueName in valueNames)
 			{
-				JObject jObject4 = BackupFromRegistryValue(src, text);
-				jObject2.Add(text, (JToken)jObject4);
+				values.Add(valueName, BackupFromRegistryValue(src, valueName));
 			}
 			string[] subKeyNames = src.GetSubKeyNames();
-			foreach (string text2 in subKeyNames)
+			foreach (string subKeyName in subKeyNames)
 			{
-				using (RegistryKey src2 = src.OpenSubKey(text2))
+				using (RegistryKey subKey = src.OpenSubKey(subKeyName))
 				{
-					jObject3.Add(text2, (JToken)BackupFromRegistryKeyTree(src2));
+					subKeys.Add(subKeyName, BackupFromRegistryKeyTree(subKey));
 				}
 			}
 			return jObject;
@@ -71,17 +70,17 @@ namespace GarmeVan.Common.Security.Patcher
 
 		protected static void BackupToRegistryKeyTree(JObject src, RegistryKey dst)
 		{
-			JObject jObject = (JObject)src[StringTable.Get(-1790883526)];
-			JObject jObject2 = (JObject)src[StringTable.Get(-1790880425)];
-			foreach (System.Collections.Generic.KeyValuePair<string, JToken> value in jObject)
+			JObject values = (JObject)src[StringTable.Get(-1790883526)];
+			JObject subKeys = (JObject)src[StringTable.Get(-1790880425)];
+			foreach (System.Collections.Generic.KeyValuePair<string, JToken> value in values)
 			{
 				BackupToRegistryTreeValue(dst, value.Key, (JObject)value.Value);
 			}
-			foreach (System.Collections.Generic.KeyValuePair<string, JToken> item in jObject2)
+			foreach (System.Collections.Generic.KeyValuePair<string, JToken> item in subKeys)
 			{
-				using (RegistryKey dst2 = dst.CreateSubKey(item.Key))
+				using (RegistryKey subKey = dst.CreateSubKey(item.Key))
 				{
-					BackupToRegistryKeyTree((JObject)item.Value, dst2);
+					BackupToRegistryKeyTree((JObject)item.Value, subKey);
 				}
 			}
 		}
