@@ -24,12 +24,12 @@ namespace GarmeVan.Common.Contracts.Service
             {
                 oldSettings = new SystemSecuritySettings();
             }
-            varRegistryPolicyGroupsChanges(oldSettings.RegistryPolicyGroups, newSettings.RegistryPolicyGroups);
-            varDirectoryAccessRightsChanges(oldSettings.DirectoryAccessRights, newSettings.DirectoryAccessRights);
-            varProgramsChanges(oldSettings.Programs, newSettings.Programs);
-            varVisibleDrivesChanges(oldSettings.VisibleDrives, newSettings.VisibleDrives);
+            CollectRegistryPolicyGroupsChanges(oldSettings.RegistryPolicyGroups, newSettings.RegistryPolicyGroups);
+            CollectDirectoryAccessRightsChanges(oldSettings.DirectoryAccessRights, newSettings.DirectoryAccessRights);
+            CollectProgramsChanges(oldSettings.Programs, newSettings.Programs);
+            CollectVisibleDrivesChanges(oldSettings.VisibleDrives, newSettings.VisibleDrives);
         }
-        private void varVisibleDrivesChanges(bool[] a, bool[] b)
+        private void CollectVisibleDrivesChanges(bool[] a, bool[] b)
         {
             bool hasChanges = false;
             for (int index = 0; index < a.Length && !hasChanges; hasChanges = a[index] != b[index], index++) ;
@@ -39,24 +39,24 @@ namespace GarmeVan.Common.Contracts.Service
                 System.Array.Copy(b, VisibleDrives, b.Length);
             }
         }
-        private void varProgramsChanges(List<ExecutableAccess> a, List<ExecutableAccess> b)
+        private void CollectProgramsChanges(List<ExecutableAccess> a, List<ExecutableAccess> b)
         {
-            IEnumerable<ExecutableAccess> currentAllowedPrograms = a.Where(to => to.Denied);
-            IEnumerable<ExecutableAccess> newAlloedPrograms = b.Where(to => to.Denied);
+            IEnumerable<ExecutableAccess> currentDeniedPrograms = a.Where(to => to.Denied);
+            IEnumerable<ExecutableAccess> newDeniedPrograms = b.Where(to => to.Denied);
 
-            IEnumerable<ExecutableAccess> removedAllowedPrograms = currentAllowedPrograms.Except(newAlloedPrograms, new ExecutableAccessComparer());
-            IEnumerable<ExecutableAccess> addedAllowedPrograms = newAlloedPrograms.Except(currentAllowedPrograms, new ExecutableAccessComparer());
+            IEnumerable<ExecutableAccess> removedDeniedPrograms = currentDeniedPrograms.Except(newDeniedPrograms, new ExecutableAccessComparer());
+            IEnumerable<ExecutableAccess> addedDeniedPrograms = newDeniedPrograms.Except(currentDeniedPrograms, new ExecutableAccessComparer());
 
-            foreach (ExecutableAccess to in removedAllowedPrograms)
+            foreach (ExecutableAccess to in removedDeniedPrograms)
             {
                 RemovedPrograms.Add(to);
             }
-            foreach (ExecutableAccess to in addedAllowedPrograms)
+            foreach (ExecutableAccess to in addedDeniedPrograms)
             {
                 AddedPrograms.Add(to);
             }
         }       
-        private void varDirectoryAccessRightsChanges(List<DirectoryAccessRight> a, List<DirectoryAccessRight> b)
+        private void CollectDirectoryAccessRightsChanges(List<DirectoryAccessRight> a, List<DirectoryAccessRight> b)
         {
             IEnumerable<DirectoryAccessRight> removedDirectoryAccessRights = a.Except(b, new DirectoryAccessRightEqualityComparer());
             IEnumerable<DirectoryAccessRight> addedDirectoryAccessRights = b.Except(a, new DirectoryAccessRightEqualityComparer());
@@ -83,7 +83,7 @@ namespace GarmeVan.Common.Contracts.Service
                 ModifiedDirectoryAccessRights.Add(ar);
             }
         }        
-        private void varRegistryPolicyGroupsChanges(List<RegistryPolicyGroup> a, List<RegistryPolicyGroup> b)
+        private void CollectRegistryPolicyGroupsChanges(List<RegistryPolicyGroup> a, List<RegistryPolicyGroup> b)
         {
             IEnumerable<RegistryPolicy> enabledRegistryPolicies1 = a.SelectMany(to => to.Policies).Where(add => add.Enabled); ;
             IEnumerable<RegistryPolicy> enabledRegistryPolicies2 = b.SelectMany(to => to.Policies).Where(to => to.Enabled);
