@@ -10,38 +10,38 @@ namespace GarmeVan.Common.Services
   [RunInstaller(true)]
   public class ServiceInstaller : Installer, IDisposable
   {
-    private readonly ServiceProcessInstaller spi;
-    private readonly System.ServiceProcess.ServiceInstaller si;
+    private readonly ServiceProcessInstaller processInstaller;
+    private readonly System.ServiceProcess.ServiceInstaller windowsServiceInstaller;
     private readonly ServiceActionsInstaller failActions;
 
     public ServiceInstaller(ServiceBase service, params string[] args)
     {
-      InstallContext action = new InstallContext();
+      InstallContext context = new InstallContext();
       Assembly entryAssembly = Assembly.GetEntryAssembly();
-      action.Parameters.Add(au.ly(-1790887226), entryAssembly.Location);
+      context.Parameters.Add(au.ly(-1790887226), entryAssembly.Location);
       for (int index = 1; index < args.Length; ++index)
       {
-        string[] strArray = args[index].TrimStart('-', '/').Split(new char[] { '=' }, 2);
-        string key = strArray[0].ToLowerInvariant();
-        string str = strArray.Length > 1 ? strArray[1] : string.Empty;
-        action.Parameters.Add(key, str);
+        string[] keyAndValue = args[index].TrimStart('-', '/').Split(new char[] { '=' }, 2);
+        string key = keyAndValue[0].ToLowerInvariant();
+        string value = keyAndValue.Length > 1 ? keyAndValue[1] : string.Empty;
+        context.Parameters.Add(key, value);
       }
-      Context = action;
-      spi = new ServiceProcessInstaller();
-      spi.Account = ServiceAccount.LocalSystem;
-      spi.Username = null;
-      spi.Password = null;
-      Installers.Add(spi);
-      si = new System.ServiceProcess.ServiceInstaller();
-      si.ServiceName = service.ServiceName;
-      si.StartType = ServiceStartMode.Automatic;
-      Installers.Add(si);
+      Context = context;
+      processInstaller = new ServiceProcessInstaller();
+      processInstaller.Account = ServiceAccount.LocalSystem;
+      processInstaller.Username = null;
+      processInstaller.Password = null;
+      Installers.Add(processInstaller);
+      windowsServiceInstaller = new System.ServiceProcess.ServiceInstaller();
+      windowsServiceInstaller.ServiceName = service.ServiceName;
+      windowsServiceInstaller.StartType = ServiceStartMode.Automatic;
+      Installers.Add(windowsServiceInstaller);
       failActions = new ServiceActionsInstaller(service.ServiceName);
       failActions.ResetPeriod = 86400U;
       failActions.Actions.Add(new Action(ActionType.Restart, 0));
       failActions.Actions.Add(new Action(ActionType.Restart, 0));
       failActions.Actions.Add(new Action(ActionType.Restart, 0));
-      Installers.Add((Installer) failActions);
+      Installers.Add(failActions);
     }
 
     internal static int Install(ServiceBase service, string[] args)
@@ -51,8 +51,8 @@ namespace GarmeVan.Common.Services
         using (ServiceInstaller serviceInstaller = new ServiceInstaller(service, args))
         {
           Hashtable savedState = new Hashtable();
-          serviceInstaller.Install((IDictionary) savedState);
-          serviceInstaller.Commit((IDictionary) savedState);
+          serviceInstaller.Install(savedState);
+          serviceInstaller.Commit(savedState);
         }
         return 0;
       }
@@ -68,7 +68,7 @@ namespace GarmeVan.Common.Services
       try
       {
         using (ServiceInstaller serviceInstaller = new ServiceInstaller(service, args))
-          serviceInstaller.Uninstall((IDictionary) null);
+          serviceInstaller.Uninstall(null);
         return 0;
       }
       catch (Exception ex)
@@ -80,9 +80,9 @@ namespace GarmeVan.Common.Services
 
     protected override void OnBeforeInstall(IDictionary savedState)
     {
-      string userName = (string) null;
-      string password = (string) null;
-      string dependsOn = (string) null;
+      string userName = null;
+      string password = null;
+      string dependsOn = null;
       foreach (DictionaryEntry parameter in Context.Parameters)
       {
         string key = (string) parameter.Key;
@@ -98,27 +98,27 @@ namespace GarmeVan.Common.Services
       if (userName != null)
       {
         if (userName.Equals(au.ly(-1790887336), StringComparison.InvariantCultureIgnoreCase))
-          spi.Account = ServiceAccount.LocalService;
+          processInstaller.Account = ServiceAccount.LocalService;
         else if (userName.Equals(au.ly(-1790887304), StringComparison.InvariantCultureIgnoreCase))
         {
-          spi.Account = ServiceAccount.NetworkService;
+          processInstaller.Account = ServiceAccount.NetworkService;
         }
         else
         {
-          spi.Account = ServiceAccount.User;
-          spi.Username = userName;
-          spi.Password = password;
+          processInstaller.Account = ServiceAccount.User;
+          processInstaller.Username = userName;
+          processInstaller.Password = password;
         }
       }
       if (!string.IsNullOrEmpty(dependsOn))
-        si.ServicesDependedOn = dependsOn.Split(',');
+        windowsServiceInstaller.ServicesDependedOn = dependsOn.Split(',');
       base.OnBeforeInstall(savedState);
     }
 
     protected override void OnAfterInstall(IDictionary savedState)
     {
       base.OnAfterInstall(savedState);
-      using (ServiceController serviceController = new ServiceController(si.ServiceName))
+      using (ServiceController serviceController = new ServiceController(windowsServiceInstaller.ServiceName))
       {
         serviceController.Start();
         serviceController.Close();
@@ -127,7 +127,7 @@ namespace GarmeVan.Common.Services
 
     protected override void OnBeforeUninstall(IDictionary savedState)
     {
-      using (ServiceController serviceController = new ServiceController(si.ServiceName))
+      using (ServiceController serviceController = new ServiceController(windowsServiceInstaller.ServiceName))
       {
         if (serviceController.Status != ServiceControllerStatus.Stopped)
         {
