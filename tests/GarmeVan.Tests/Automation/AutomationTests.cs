@@ -14,7 +14,7 @@ namespace GarmeVan.Tests.Automation
     [Collection("GarmeVan.Service pipe")]
     public class AutomationTests
     {
-        // 001-J1: /ss <file> after the service wait (SCM, host's edge): the encrypted file is read, decrypted and handed to the
+        // /ss <file> after the service wait (SCM, host's edge): the encrypted file is read, decrypted and handed to the
         // service's startup module, whose failure text (the Windows logon check of the autologon user, host's edge) is printed.
         [Fact]
         public void StartupSettingsFileIsAppliedThroughTheServicePipe()

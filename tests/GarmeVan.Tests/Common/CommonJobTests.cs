@@ -44,7 +44,7 @@ namespace GarmeVan.Tests.Common
 
     public class CommonJobTests
     {
-        [Fact] // 047-J1, J2, J5: the service's IFileSystem contract over a named pipe; LogRPCSystem logs the connect
+        [Fact] // The service's IFileSystem contract over a named pipe; LogRPCSystem logs the connect
         public void FileSystemContractServedOverNamedPipe()
         {
             var name = "GarmeVan.Tests." + Guid.NewGuid().ToString("N");
@@ -83,7 +83,7 @@ namespace GarmeVan.Tests.Common
             Assert.Contains(logger.Entries.ToArray(), e => e.Text.EndsWith(" connected.") && e.Facility == LogFacilities.Rpc);
         }
 
-        [Fact] // 047-J2: a copy the client cancelled through its progress handler stops before copying
+        [Fact] // A copy the client cancelled through its progress handler stops before copying
         public void FileSystemCopyStopsWhenCancelled()
         {
             var name = "GarmeVan.Tests." + Guid.NewGuid().ToString("N");
@@ -121,7 +121,7 @@ namespace GarmeVan.Tests.Common
             Assert.True(condition());
         }
 
-        [Fact] // 047-J3: registry key object on Mono's registry
+        [Fact] // Registry key object on Mono's registry
         public void RegistryKeyCreatesReadsAndDeletes()
         {
             var key = new GarmeVanRegistryKey("HKCU").CreateSubKey(@"Software\GarmeVan.Tests\" + Guid.NewGuid().ToString("N"));
@@ -144,7 +144,7 @@ namespace GarmeVan.Tests.Common
             Assert.False(child.Exists);
         }
 
-        [Fact] // 047-J3: a key not yet created lists no values; a hive key has no parent
+        [Fact] // A key not yet created lists no values; a hive key has no parent
         public void RegistryKeyNotYetCreatedListsNoValues()
         {
             var missing = new GarmeVanRegistryKey(@"HKCU\Software\GarmeVan.Tests\" + Guid.NewGuid().ToString("N"));
@@ -152,7 +152,7 @@ namespace GarmeVan.Tests.Common
             Assert.Null(new GarmeVanRegistryKey("HKCU").GetParent());
         }
 
-        [Fact] // 047-J4: the autologon password is encrypted at rest and read back
+        [Fact] // The autologon password is encrypted at rest and read back
         public void StartupSettingsEncryptAutologonPassword()
         {
             var settings = new StartupSettings
@@ -172,7 +172,7 @@ namespace GarmeVan.Tests.Common
             Assert.Equal("secret", StartupSettings.FromJson(settings.ToJson(false), false, null).AutoLogonCredentials.Password);
         }
 
-        [Fact] // 047-J17: a string missing in the current locale comes from the default locale and is reported
+        [Fact] // A string missing in the current locale comes from the default locale and is reported
         public void StringTableFallsBackToDefaultLocale()
         {
             var file = Path.GetTempFileName();
@@ -193,7 +193,7 @@ namespace GarmeVan.Tests.Common
             Assert.Empty(table.UnusedStringIds);
         }
 
-        [Fact] // 047-J19: wildcard search and the debouncer's single call after quiet time
+        [Fact] // Wildcard search and the debouncer's single call after quiet time
         public void TextScannerAndDebouncer()
         {
             Assert.True(new TextScanner("kio*mode").IsMatch("Kiosk Mode"));
@@ -209,14 +209,14 @@ namespace GarmeVan.Tests.Common
             Assert.Equal(1, calls);
         }
 
-        [Fact] // 047-J19: the last term after a wildcard matches at the end of the text, also where it occurs before
+        [Fact] // The last term after a wildcard matches at the end of the text, also where it occurs before
         public void TextScannerMatchesTheLastTermAtTheEnd()
         {
             Assert.True(new TextScanner("*.de").IsMatch("www.de-shop.de"));
             Assert.False(new TextScanner("*.de").IsMatch("www.de-shop.com"));
         }
 
-        [Fact] // 047-J11: programs are compared by path; one the runtime made from content has no Guid
+        [Fact] // Programs are compared by path; one the runtime made from content has no Guid
         public void SecurityChangesCompareProgramsByPath()
         {
             var before = new SystemSecuritySettings { Type = SystemSecuritySettingsType.Default };
@@ -247,7 +247,7 @@ namespace GarmeVan.Tests.Common
             }
         }
 
-        [Fact] // 047-J14: exit watch on a started process, once; a cancelled wait ends without the process
+        [Fact] // Exit watch on a started process, once; a cancelled wait ends without the process
         public void ProcessExitIsWatchedOnceAndWaitCanBeCancelled()
         {
             using (var sleeper = System.Diagnostics.Process.Start("sleep", "5"))
@@ -270,7 +270,7 @@ namespace GarmeVan.Tests.Common
             }
         }
 
-        [Fact] // 047-J15, J18: device ids from VID/PID text, colours between HSL and RGB
+        [Fact] // Device ids from VID/PID text, colours between HSL and RGB
         public void DeviceIdAndColourConversions()
         {
             Assert.Equal(0x046DC31Cu, DeviceHelper.GenerateDeviceId(new KeyboardDeviceIdentificator("keyboard", "0x046D", "0xC31C")));
@@ -281,11 +281,11 @@ namespace GarmeVan.Tests.Common
             Assert.Equal(System.Drawing.Color.FromArgb(0, 128, 0).ToArgb(), back.ToArgb());
         }
 
-        [Fact] // 047-J5: the shipped config/nlog.config takes what a program logs into its file under the logging root
+        [Fact] // The shipped config/nlog.config takes what a program logs into its file under the logging root
         public void NLogConfigurationWritesProgramLogFile()
         {
             GarmeVan.Common.NLogConfiguration.Initialize();
-            var text = "047-J5 " + Guid.NewGuid();
+            var text = "NLog " + Guid.NewGuid();
             NLog.LogManager.GetLogger("tests").Info(text);
             NLog.LogManager.Flush();
 
@@ -295,7 +295,7 @@ namespace GarmeVan.Tests.Common
             Assert.Contains(text, File.ReadAllText(file));
         }
 
-        [Fact] // 047-J9: RawInputHandler hands its subscribers the keyboard data the remote raw-input host raises
+        [Fact] // RawInputHandler hands its subscribers the keyboard data the remote raw-input host raises
         public void RawInputHandlerForwardsRemoteKeyboardData()
         {
             var name = "GarmeVan.Tests." + Guid.NewGuid().ToString("N");
@@ -326,7 +326,7 @@ namespace GarmeVan.Tests.Common
             }
         }
 
-        [Fact] // 047-J10: the driver's emergency combos are stored under HKLM (the IOCTL is skipped without the driver)
+        [Fact] // The driver's emergency combos are stored under HKLM (the IOCTL is skipped without the driver)
         public void KeyboardDriverStoresTwoEmergencyCombos()
         {
             var driver = new KeyboardDriverForAdminAccess();
@@ -349,7 +349,7 @@ namespace GarmeVan.Tests.Common
             }
         }
 
-        [Fact] // 047-J11: a %{sf:…} macro in a security setting's path is replaced by the registry value it names
+        [Fact] // A %{sf:…} macro in a security setting's path is replaced by the registry value it names
         public void MacroResolverExpandsRegistryMacro()
         {
             var key = @"HKEY_CURRENT_USER\Software\GarmeVan.Tests\" + Guid.NewGuid().ToString("N");
@@ -365,7 +365,7 @@ namespace GarmeVan.Tests.Common
             }
         }
 
-        [Fact] // 047-J12: the service writes exception dumps only into the logging folder, under a plain file name
+        [Fact] // The service writes exception dumps only into the logging folder, under a plain file name
         public void MiniDumpRefusesPathsOutsideTheLoggingFolder()
         {
             var logging = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "GarmeVan", "Logging");
@@ -398,7 +398,7 @@ namespace GarmeVan.Tests.Common
             }
         }
 
-        [Fact] // 047-J20: runtime flags under HKCU\Software\GarmeVan
+        [Fact] // Runtime flags under HKCU\Software\GarmeVan
         public void RegistryAccessRunModeRoundTrips()
         {
             var before = RegistryAccess.RunMode;

@@ -9,7 +9,7 @@ namespace GarmeVan.Tests.Executer
     public class ExecuterJobsTests
     {
         [Fact]
-        public void J2_ChildSubscribesToShouldExitOnItsExecuterPipe()
+        public void ChildSubscribesToShouldExitOnItsExecuterPipe()
         {
             var subscribed = new TaskCompletionSource<bool>();
             var executer = new GarmeVan.Executer.Executer();

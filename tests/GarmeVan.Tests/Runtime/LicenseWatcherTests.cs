@@ -14,7 +14,7 @@ namespace GarmeVan.Tests.Runtime
     public class LicenseWatcherTests
     {
         /// <summary>
-        /// 039-J7, behind the licence check: the watcher is built from the runtime's container as
+        /// Behind the licence check: the watcher is built from the runtime's container as
         /// ConnectToServerAndStartLicenseWatcher builds it, but without areas (its watermark waits on WPF's utility dispatcher
         /// under Mono). Started, it grants nothing: its checks are the hidden bytecode, so the runtime's mode stays as it was.
         /// While the local API (029) answers that the device is not registered, the status it queries is NotRegistered.

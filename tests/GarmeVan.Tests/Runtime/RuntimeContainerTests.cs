@@ -8,7 +8,7 @@ namespace GarmeVan.Tests.Runtime
 {
     public class RuntimeContainerTests
     {
-        /// <summary>039-J3 through the container the runtime builds: the lockdown it serves keeps its reasons.</summary>
+        /// <summary>Through the container the runtime builds: the lockdown it serves keeps its reasons.</summary>
         [Fact]
         public void PreparedContainerServesTheLockdown()
         {

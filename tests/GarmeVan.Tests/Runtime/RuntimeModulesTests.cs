@@ -14,7 +14,7 @@ namespace GarmeVan.Tests.Runtime
 {
     public class RuntimeModulesTests
     {
-        /// <summary>006-J155 over the runtime's pipe: an image file's application icon is its PNG thumbnail (ApplicationIcon hands executables to FileIcon).</summary>
+        /// <summary>Over the runtime's pipe: an image file's application icon is its PNG thumbnail (ApplicationIcon hands executables to FileIcon).</summary>
         [Fact]
         public void ApplicationIconOfAnImageIsItsPngThumbnail()
         {

@@ -13,7 +13,7 @@ namespace GarmeVan.Tests.Runtime
     public class RuntimeScriptTests
     {
         /// <summary>
-        /// 039-J4: StartRuntimeScript starts the RuntimeScript and waits for its Ready() on the runtime's pipe. There is no
+        /// StartRuntimeScript starts the RuntimeScript and waits for its Ready() on the runtime's pipe. There is no
         /// Electron here, so the watchdog's start fails (the system session is not begun, so that exit counts as expected);
         /// the test then calls Ready() as the RuntimeScript process does.
         /// </summary>

@@ -25,7 +25,7 @@ namespace GarmeVan.Tests.Runtime
         static RuntimeStartTests() => RuntimeHelpers.RunClassConstructor(typeof(RuntimeHost).TypeHandle);
 
         /// <summary>
-        /// 039-J1: the start steps of Module.Run, in Run's order, against stand-ins of the service, the content service and
+        /// The start steps of Module.Run, in Run's order, against stand-ins of the service, the content service and
         /// the shell on their MessageServerNames pipes. Run itself is not called: SetupPonger waits without end for the
         /// shell's pinger (its pipe name is a hidden string), and ConnectToServerAndStartLicenseWatcher opens a WPF
         /// WaitDialog first (Mono has no PresentationFramework), so neither it nor the licence watcher behind it runs here.

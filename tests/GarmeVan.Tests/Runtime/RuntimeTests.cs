@@ -69,7 +69,7 @@ namespace GarmeVan.Tests.Runtime
 
     public class RuntimeTests
     {
-        /// <summary>039-J2: the runtime the container serves reports itself running; Exit() without settings tells the shell the settings it fills in and ends the system session.</summary>
+        /// <summary>The runtime the container serves reports itself running; Exit() without settings tells the shell the settings it fills in and ends the system session.</summary>
         [Fact]
         public void ExitTellsTheShellTheFilledInSettings()
         {

@@ -32,7 +32,7 @@ namespace GarmeVan.Tests.Runtime
                     : base.Invoke(method, args);
         }
 
-        /// <summary>039-J6: settings that already hold what the content gives (and a display name) are left as they are: no restart.</summary>
+        /// <summary>Settings that already hold what the content gives (and a display name) are left as they are: no restart.</summary>
         [Fact]
         public async Task SettingsTheContentAlreadyGaveNeedNoRestart()
         {
@@ -50,7 +50,7 @@ namespace GarmeVan.Tests.Runtime
             Assert.DoesNotContain(users.Calls, c => c.Name == "ApplySystemSecuritySettings");
         }
 
-        /// <summary>039-J6: a content file-access row changes the GarmeVan user's settings: they are applied and the runtime must restart.</summary>
+        /// <summary>A content file-access row changes the GarmeVan user's settings: they are applied and the runtime must restart.</summary>
         [Fact]
         public async Task ChangedPoliciesAreAppliedAndNeedARestart()
         {
