@@ -18,10 +18,10 @@ namespace GarmeVan.Automation
         public void Run()
         {
             var args = Environment.GetCommandLineArgs().Skip(1).ToArray();
-            MainAsync(args);
+            HandleArguments(args);
         }
 
-        private void MainAsync(string[] args)
+        private void HandleArguments(string[] args)
         {
             using (var ctrl = new GarmeVanServiceController())
             {
