@@ -34,12 +34,12 @@ namespace GarmeVan.Common.Colors
 
 		public override RgbColor ToRGB()
 		{
-			var context = new Bag { hslColor = this, a = this.Saturation * Math.Min(this.Lightness, 1f - this.Lightness) };
+			var context = new RgbComponentContext { hslColor = this, a = this.Saturation * Math.Min(this.Lightness, 1f - this.Lightness) };
 
 			return new RgbColor(
-				components(0f, ref context),
-				components(8f, ref context),
-				components(4f, ref context),
+				RgbComponent(0f, ref context),
+				RgbComponent(8f, ref context),
+				RgbComponent(4f, ref context),
 				this.Alpha);
 		}
 
@@ -510,15 +510,15 @@ namespace GarmeVan.Common.Colors
 			return true;
 		}
 
-		private byte components(float n, ref Bag hslColor)
+		private byte RgbComponent(float n, ref RgbComponentContext context)
 		{
 			var k = (n + Hue / 30f) % 12f;
 
-			return (byte)Math.Round((Lightness - hslColor.a * Math.Max(Math.Min(k - 3f, Math.Min(9f - k, 1f)), -1f)) * 255f);
+			return (byte)Math.Round((Lightness - context.a * Math.Max(Math.Min(k - 3f, Math.Min(9f - k, 1f)), -1f)) * 255f);
 		}
 
 		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
-		private struct Bag
+		private struct RgbComponentContext
 		{
 			public HslColor hslColor;
 			public float a;
