@@ -20,19 +20,19 @@ namespace GarmeVan.Common.Security.Patcher
 				{
 					if (AllowRevoke)
 					{
-						using (Microsoft.Win32.RegistryKey key3 = baseKey.OpenSubKey(Key))
+						using (Microsoft.Win32.RegistryKey subKey = baseKey.OpenSubKey(Key))
 						{
-							deleteRegistryBackup.Tree = RegistryPatchElement.BackupFromRegistryKeyTree(key3);
+							deleteRegistryBackup.Tree = RegistryPatchElement.BackupFromRegistryKeyTree(subKey);
 						}
 					}
-					logger.Verbose(string.Format(StringTable.Get(-1790883700), (object)Hive, (object)Key), null, GarmeVan.Common.Contracts.Logger.LogType.GarmeVanGeneric, null);
+					logger.Verbose(string.Format(StringTable.Get(-1790883700), Hive, Key), null, GarmeVan.Common.Contracts.Logger.LogType.GarmeVanGeneric, null);
 					baseKey.DeleteSubKeyTree(Key);
 				}
 				else
 				{
-					using (Microsoft.Win32.RegistryKey key2 = baseKey.OpenSubKey(Key, writable: true))
+					using (Microsoft.Win32.RegistryKey writableKey = baseKey.OpenSubKey(Key, writable: true))
 					{
-						if (key2 != null)
+						if (writableKey != null)
 						{
 							if (AllowRevoke)
 							{
@@ -41,10 +41,10 @@ namespace GarmeVan.Common.Security.Patcher
 									deleteRegistryBackup.Value = RegistryPatchElement.BackupFromRegistryValue(key, Name);
 								}
 							}
-							logger.Verbose(string.Format(StringTable.Get(-1790883643), (object)Hive, (object)Key, (object)Name), null, GarmeVan.Common.Contracts.Logger.LogType.GarmeVanGeneric, null);
-							if (key2.GetValue(Name) != null)
+							logger.Verbose(string.Format(StringTable.Get(-1790883643), Hive, Key, Name), null, GarmeVan.Common.Contracts.Logger.LogType.GarmeVanGeneric, null);
+							if (writableKey.GetValue(Name) != null)
 							{
-								key2.DeleteValue(Name);
+								writableKey.DeleteValue(Name);
 							}
 						}
 					}
@@ -56,23 +56,23 @@ namespace GarmeVan.Common.Security.Patcher
 		public override void Revoke(JObject backupData)
 		{
 			base.Revoke(backupData);
-			DeleteRegistryKeyBackup deleteRegistryBackup = ((JToken)backupData).ToObject<DeleteRegistryKeyBackup>();
+			DeleteRegistryKeyBackup deleteRegistryBackup = backupData.ToObject<DeleteRegistryKeyBackup>();
 			DoWithBaseKey(delegate(Microsoft.Win32.RegistryKey baseKey)
 			{
 				if (Name == null)
 				{
 					if (AllowRevoke)
 					{
-						logger.Verbose(string.Format(StringTable.Get(-1790883837), (object)Hive, (object)Key), null, GarmeVan.Common.Contracts.Logger.LogType.GarmeVanGeneric, null);
-						using (Microsoft.Win32.RegistryKey key2 = baseKey.CreateSubKey(Key))
+						logger.Verbose(string.Format(StringTable.Get(-1790883837), Hive, Key), null, GarmeVan.Common.Contracts.Logger.LogType.GarmeVanGeneric, null);
+						using (Microsoft.Win32.RegistryKey subKey = baseKey.CreateSubKey(Key))
 						{
-							RegistryPatchElement.BackupToRegistryKeyTree(deleteRegistryBackup.Tree, key2);
+							RegistryPatchElement.BackupToRegistryKeyTree(deleteRegistryBackup.Tree, subKey);
 						}
 					}
 				}
 				else if (AllowRevoke)
 				{
-					logger.Verbose(string.Format(StringTable.Get(-1790883747), (object)Hive, (object)Key, (object)Name), null, GarmeVan.Common.Contracts.Logger.LogType.GarmeVanGeneric, null);
+					logger.Verbose(string.Format(StringTable.Get(-1790883747), Hive, Key, Name), null, GarmeVan.Common.Contracts.Logger.LogType.GarmeVanGeneric, null);
 					using (Microsoft.Win32.RegistryKey key = baseKey.OpenSubKey(Key, writable: true))
 					{
 						RegistryPatchElement.BackupToRegistryTreeValue(key, Name, deleteRegistryBackup.Value);

@@ -17,29 +17,29 @@ namespace GarmeVan.Common.Security.Patcher
 
             SetRegistryKeyBackup setRegistryKeyBackup = new SetRegistryKeyBackup();
 
-            return DoWithBaseKey(a =>
+            return DoWithBaseKey(baseKey =>
             {
                 if (Name == null)
                 {
-                    using (var s = a.OpenSubKey(Key, true))
+                    using (var existingKey = baseKey.OpenSubKey(Key, true))
                     {
-                        if (s != null)
+                        if (existingKey != null)
                         {
                             return null;
                         }
                     }
 
                     logger.Verbose(string.Format("Create subkey {0}\\{1}", Hive, Key), null, LogType.GarmeVanGeneric);
-                    using (a.CreateSubKey(Key)) { }
+                    using (baseKey.CreateSubKey(Key)) { }
                     setRegistryKeyBackup.WasNewSubTree = true;
                 }
                 else
                 {
-                    var targetKey = a.OpenSubKey(Key, true);
+                    var targetKey = baseKey.OpenSubKey(Key, true);
                     if (targetKey == null)
                     {
                         setRegistryKeyBackup.WasNewSubTree = true;
-                        targetKey = a.CreateSubKey(Key);
+                        targetKey = baseKey.CreateSubKey(Key);
                     }
 
                     var oldValue = targetKey.GetValue(Name);
@@ -60,7 +60,7 @@ namespace GarmeVan.Common.Security.Patcher
 
                     var val = GetValue(ValueKind, Value);
                     logger.Verbose(string.Format("Set {0}\\{1}\\{2} -> {3}", Hive, Key, Name, val), null, LogType.GarmeVanGeneric);
-                    using (var targetKeyX = targetKey)
+                    using (targetKey)
                     {
                         targetKey.SetValue(Name, val);
                     }
@@ -78,16 +78,16 @@ namespace GarmeVan.Common.Security.Patcher
 
             var setRegistryKeyBackup = backupData.ToObject<SetRegistryKeyBackup>();
 
-            DoWithBaseKey(a =>
+            DoWithBaseKey(baseKey =>
             {
                 if (setRegistryKeyBackup.WasNewSubTree)
                 {
                     logger.Verbose(string.Format("Remove subkey {0}\\{1}", Hive, Key), null, LogType.GarmeVanGeneric);
-                    a.DeleteSubKey(Key);
+                    baseKey.DeleteSubKey(Key);
                 }
                 else if (Name != null)
                 {
-                    using (var targetKey = a.OpenSubKey(Key, true))
+                    using (var targetKey = baseKey.OpenSubKey(Key, true))
                     {
                         if (targetKey != null)
                         {
