@@ -111,13 +111,13 @@ namespace GarmeVan.Common
 			RegisteredWaitHandle registeredWaitHandle = ThreadPool.RegisterWaitForSingleObject(handle, delegate(object state, bool _)
 			{
 				tcs.SetResult(null);
-				RegisteredWaitHandle registeredWaitHandle2;
+				RegisteredWaitHandle registered;
 				do
 				{
-					registeredWaitHandle2 = Interlocked.CompareExchange<RegisteredWaitHandle>(ref shared, null, null);
+					registered = Interlocked.CompareExchange<RegisteredWaitHandle>(ref shared, null, null);
 				}
-				while (null == registeredWaitHandle2);
-				registeredWaitHandle2.Unregister(null);
+				while (null == registered);
+				registered.Unregister(null);
 			}, null, -1, true);
 			Interlocked.CompareExchange<RegisteredWaitHandle>(ref shared, registeredWaitHandle, null);
 			return tcs.Task;

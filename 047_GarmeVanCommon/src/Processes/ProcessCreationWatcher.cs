@@ -94,14 +94,12 @@ namespace GarmeVan.Common.Processes
 
             try
             {
-                System.Diagnostics.Process process =
+                result =
                     System.Diagnostics.Process.GetProcessById((int) (uint) win32Process.Properties[au.ly(-1790884137)].Value);
-                result = process;
             }
             catch
             {
-                System.Diagnostics.Process process2 = null;
-                result = process2;
+                result = null;
             }
 
             return result;
