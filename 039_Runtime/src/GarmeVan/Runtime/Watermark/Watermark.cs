@@ -9,7 +9,7 @@ namespace GarmeVan.Runtime.Watermark
     {
         private readonly SharedDispatcher _dispatcher;
         private readonly IAreas _areas;
-        private readonly object _obj = new object();
+        private readonly object _syncRoot = new object();
         private readonly List<WatermarkWindow> _watermarkWindows = new List<WatermarkWindow>();
         private bool _visible;
         private bool _showInitiated;
@@ -31,7 +31,7 @@ namespace GarmeVan.Runtime.Watermark
                 return;
             }
 
-            lock (_obj)
+            lock (_syncRoot)
             {
                 _workArea = null;
                 this.Hide();
@@ -45,7 +45,7 @@ namespace GarmeVan.Runtime.Watermark
                 return;
             }
 
-            lock (_obj)
+            lock (_syncRoot)
             {
                 _workArea = area;
                 if (_showInitiated)
@@ -57,7 +57,7 @@ namespace GarmeVan.Runtime.Watermark
 
         public void Show()
         {
-            lock (_obj)
+            lock (_syncRoot)
             {
                 _dispatcher.Invoke(showWatermarkWindows);
             }
@@ -65,7 +65,7 @@ namespace GarmeVan.Runtime.Watermark
 
         public void Hide()
         {
-            lock (_obj)
+            lock (_syncRoot)
             {
                 _dispatcher.Invoke(hideWatermarkWindows);
             }
