@@ -30,9 +30,9 @@ namespace GarmeVan.Common.Shell
 
     #region ILogGenerator
 
-    private void ShellOnLogGenerated(LogEntry obj)
+    private void ShellOnLogGenerated(LogEntry logEntry)
     {
-      Log(obj);
+      Log(logEntry);
     }
 
     #endregion
