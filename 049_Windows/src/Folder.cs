@@ -7,7 +7,7 @@ using Vanara.PInvoke;
 /// <summary>
 /// Represents a window that groups other windows.
 /// </summary>
-internal sealed class ZOrderWindowGroup : ZOrderNode2
+internal sealed class ZOrderWindowGroup : ZOrderNodeBase
 {
 	public int ChangeCount;
 
@@ -35,7 +35,7 @@ internal sealed class ZOrderWindowGroup : ZOrderNode2
 /// <summary>
 /// Represents an abstract window that can contain child windows.
 /// </summary>
-internal abstract class ZOrderNode2
+internal abstract class ZOrderNodeBase
 {
 	/// <summary>
 	/// The stack position of the window in its parent window.

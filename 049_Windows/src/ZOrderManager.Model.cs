@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GarmeVan.Windows.ZOrder;
 
-internal sealed class ZOrderNode : ZOrderNode2
+internal sealed class ZOrderNode : ZOrderNodeBase
 {
   public ZOrderNode Parent;
   public ZOrderInfo Info;
