@@ -122,17 +122,17 @@ sealed class ZOrderManager : ZOrderWorker
                     continue;
                 }
 
-                if (!anchorChains.TryGetValue(group.Key, out ZOrderWindowGroup? chain2))
+                if (!anchorChains.TryGetValue(group.Key, out ZOrderWindowGroup? anchorChain))
                 {
                     LogDebug($"New chain for anchor {group.Key}");
-                    chain2 = new ZOrderWindowGroup() { Anchor = group.Key };
-                    anchorChains.Add(group.Key, chain2);
-                    _chainList.Add(chain2);
+                    anchorChain = new ZOrderWindowGroup() { Anchor = group.Key };
+                    anchorChains.Add(group.Key, anchorChain);
+                    _chainList.Add(anchorChain);
                 }
 
                 foreach (var node in group)
                 {
-                    chain2.Children.Add(node);
+                    anchorChain.Children.Add(node);
                 }
             }
         }
