@@ -17,8 +17,7 @@ namespace GarmeVan.Windows
 
         public override string ToString()
         {
-            nint test = Value;
-            return string.Format("[name={0}, value={1}, isWceString={2}]", Name, (long)test, IsWide);
+            return string.Format("[name={0}, value={1}, isWceString={2}]", Name, (long)Value, IsWide);
         }
     }
 }
