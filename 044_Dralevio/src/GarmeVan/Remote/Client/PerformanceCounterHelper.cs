@@ -52,7 +52,7 @@ namespace GarmeVan.Remote.Client
 
             else if (
                 (counterDef.CategoryName.EqualsCI(k_BaseDefinitions.CategoryNameTCPIPv4) && counterDef.CounterName.EqualsCI(k_BaseDefinitions.CounterNameTCPEstablishedConnections)))
-                return new BatteryCounter2(refValue, counterDef);
+                return new BatteryLifeCounter(refValue, counterDef);
             else if (
                 (counterDef.CategoryName.EqualsCI(k_BaseDefinitions.CategoryNameTCPIPv6) && counterDef.CounterName.EqualsCI(k_BaseDefinitions.CounterNameTCPEstablishedConnections)))
                 return new BatteryCounter(refValue, counterDef);

@@ -4,11 +4,11 @@ using System.Windows.Forms;
 /// <summary>
 /// Battery Information provider using SystemInformation
 /// </summary>
-internal sealed class BatteryCounter2 : k_CounterBase
+internal sealed class BatteryLifeCounter : k_CounterBase
 {
     #region Constructor
 
-    public BatteryCounter2(long p_lInstanceId, ICounterDefinition p_counterDefinition)
+    public BatteryLifeCounter(long p_lInstanceId, ICounterDefinition p_counterDefinition)
         : base(p_lInstanceId, p_counterDefinition)
     {
     }
