@@ -37,10 +37,10 @@ internal static class DelegateFactory
         methodBuilder.SetImplementationFlags(methodBuilder.GetMethodImplementationFlags() | System.Reflection.MethodImplAttributes.PreserveSig);
 
         var finishedType = typeBuilder.CreateType();
-        var methodInfo2 = finishedType.GetMethod(functionName);
+        var nativeMethodInfo = finishedType.GetMethod(functionName);
 
         // create delegate from method info
-        return (T)(object)Delegate.CreateDelegate(typeof(T), methodInfo2, throwOnBindFailure: true);
+        return (T)(object)Delegate.CreateDelegate(typeof(T), nativeMethodInfo, throwOnBindFailure: true);
     }
     #endregion Public Static Methods
 }
