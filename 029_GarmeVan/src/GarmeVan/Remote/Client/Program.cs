@@ -48,10 +48,7 @@ namespace GarmeVan.Remote.Client
                 // in Main.
                 return ExecuteInstallerCommands(args);
             }
-            Log.Info("Starting as {0}", new object[]
-            {
-                WindowsServiceHelpers.IsWindowsService() ? "Service" : "Console"
-            });
+            Log.Info("Starting as {0}", WindowsServiceHelpers.IsWindowsService() ? "Service" : "Console");
             SetUnhandledExceptionHandler();
             // RunAsync starts the host and its task completes when the host shuts down, so
             // awaiting it below covers the whole service run.
@@ -63,11 +60,11 @@ namespace GarmeVan.Remote.Client
             catch (TaskCanceledException)
             {
                 // A cancelled run counts as an orderly stop and still returns 0.
-                Log.Info("Service stopped.", Array.Empty<object>());
+                Log.Info("Service stopped.");
             }
             catch (Exception ex)
             {
-                Log.Fatal(ex, "Service stopped unexpectedly", Array.Empty<object>());
+                Log.Fatal(ex, "Service stopped unexpectedly");
                 return 1;
             }
             return 0;
@@ -101,10 +98,7 @@ namespace GarmeVan.Remote.Client
                     // The chosen port is logged and written to the registry before Kestrel listens
                     // on it.
                     int nextUnusedTcpPort = PortHelper.GetNextUnusedTcpPort(5900, 100);
-                    Log.Info("Hosting using port {0}", new object[]
-                    {
-                        nextUnusedTcpPort
-                    });
+                    Log.Info("Hosting using port {0}", nextUnusedTcpPort);
                     WritePortInRegistry(nextUnusedTcpPort);
                     // ListenLocalhost binds only the loopback interfaces, so other machines cannot
                     // reach the API directly.
@@ -157,7 +151,7 @@ namespace GarmeVan.Remote.Client
         private static void UnhandledExceptionHandler(object sender, UnhandledExceptionEventArgs e)
         {
             // The handler only logs; it does not stop the runtime from terminating.
-            Log.Fatal("Unhandled exception: " + e.ExceptionObject.ToString(), Array.Empty<object>());
+            Log.Fatal("Unhandled exception: " + e.ExceptionObject.ToString());
         }
 
         private static int ExecuteInstallerCommands(string[] arguments)
@@ -175,7 +169,7 @@ namespace GarmeVan.Remote.Client
 #pragma warning disable CA1416 // running windows specific code as this client is supposed to run just in Windows environment
                 k_ServiceInstaller.AddServiceSettings();
 #pragma warning restore CA1416 // running windows specific code as this client is supposed to run just in Windows environment
-                Log.Info("Added service settings", Array.Empty<object>());
+                Log.Info("Added service settings");
                 return 0;
             }
             if (string.Equals(arguments[1], "removeEnvironement", StringComparison.OrdinalIgnoreCase) || string.Equals(arguments[1], "removeSettings", StringComparison.OrdinalIgnoreCase))
@@ -183,7 +177,7 @@ namespace GarmeVan.Remote.Client
 #pragma warning disable CA1416 // running windows specific code as this client is supposed to run just in Windows environment
                 k_ServiceInstaller.RemoveServiceSettings();
 #pragma warning restore CA1416 // running windows specific code as this client is supposed to run just in Windows environment
-                Log.Info("Removed service settings", Array.Empty<object>());
+                Log.Info("Removed service settings");
                 return 0;
             }
             return 1;
@@ -191,8 +185,7 @@ namespace GarmeVan.Remote.Client
 
         static Program()
         {
-            LoggerFactory @default = LoggerFactory.Default;
-            Log = @default.Create("Service");
+            Log = LoggerFactory.Default.Create("Service");
         }
     }
 }

@@ -40,15 +40,15 @@ namespace GarmeVan.Remote.Client
 
         public static void AddServiceSettings()
         {
-            Log.Info("Adding firewall exceptions...", Array.Empty<object>());
+            Log.Info("Adding firewall exceptions...");
             InstallFirewallExceptions();
-            Log.Info("Allowing SAS generation (Ctrl-Alt-Del)...", Array.Empty<object>());
+            Log.Info("Allowing SAS generation (Ctrl-Alt-Del)...");
             AllowSoftwareSASGeneration();
             // Loaded after the firewall and policy steps because both directory steps that follow
             // read their paths from it.
             IProductEnvironmentDescription productEnvironmentDescription = LoadEnvironment();
             CreateDirectories(productEnvironmentDescription, new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null));
-            Log.Info("Setting user access rights to the sync-folder...", Array.Empty<object>());
+            Log.Info("Setting user access rights to the sync-folder...");
             SetSyncFolderRights(productEnvironmentDescription);
         }
 
@@ -176,7 +176,7 @@ namespace GarmeVan.Remote.Client
                 // error, is written to both Trace and Log, and loading continues with defaults
                 // instead of failing.
                 Trace.TraceWarning(ex.ToString());
-                Log.Warn(ex, ex.Message, Array.Empty<object>());
+                Log.Warn(ex, ex.Message);
                 productSettings = new ProductSettings();
                 // The defaults use $(Name) tokens, the same form SetSyncFolderRights passes to
                 // ExpandPath. They chain through each other: the config files lie in
@@ -259,7 +259,7 @@ namespace GarmeVan.Remote.Client
             }
             catch (Exception ex)
             {
-                Log.Warn(ex, "Error while cleaning registry", Array.Empty<object>());
+                Log.Warn(ex, "Error while cleaning registry");
             }
         }
         [SupportedOSPlatform("Windows")]
@@ -292,8 +292,7 @@ namespace GarmeVan.Remote.Client
 
         static k_ServiceInstaller()
         {
-            LoggerFactory @default = LoggerFactory.Default;
-            Log = @default.Create("ServiceInstaller");
+            Log = LoggerFactory.Default.Create("ServiceInstaller");
         }
     }
 
