@@ -40,8 +40,8 @@ namespace GarmeVan.Remote.Client
         {
             // Only the first argument is checked, case-insensitively, so "/COMMAND addSettings"
             // selects installer mode but "x /command" does not.
-            bool flag = args.Any() && (string.Equals(args.First(), "/command", StringComparison.OrdinalIgnoreCase) || string.Equals(args.First(), "-command", StringComparison.OrdinalIgnoreCase));
-            if (flag)
+            bool isInstallerCommand = args.Any() && (string.Equals(args.First(), "/command", StringComparison.OrdinalIgnoreCase) || string.Equals(args.First(), "-command", StringComparison.OrdinalIgnoreCase));
+            if (isInstallerCommand)
             {
                 // Installer mode returns before the unhandled-exception handler is attached and
                 // before any host is built, so exceptions from the installer calls are not caught

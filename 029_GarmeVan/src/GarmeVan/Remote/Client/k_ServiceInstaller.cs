@@ -267,8 +267,8 @@ namespace GarmeVan.Remote.Client
         {
             // Only Windows major version 6 or later is changed; on older systems the method
             // returns with nothing written.
-            bool flag = Environment.OSVersion.Version.Major >= 6;
-            if (!flag)
+            bool isVersion6OrLater = Environment.OSVersion.Version.Major >= 6;
+            if (!isVersion6OrLater)
             {
                 return;
             }
@@ -282,10 +282,10 @@ namespace GarmeVan.Remote.Client
                 }
                 // The value defaults to 0 when absent. Only the lowest bit is set and the other
                 // bits are kept, so 0 becomes 1 and 2 becomes 3, while 1 or 3 are left unwritten.
-                int num = (int)registryKey.GetValue("SoftwareSASGeneration", 0);
-                if ((num & 1) == 0)
+                int softwareSASGeneration = (int)registryKey.GetValue("SoftwareSASGeneration", 0);
+                if ((softwareSASGeneration & 1) == 0)
                 {
-                    registryKey.SetValue("SoftwareSASGeneration", num |= 1);
+                    registryKey.SetValue("SoftwareSASGeneration", softwareSASGeneration |= 1);
                 }
             }
         }
