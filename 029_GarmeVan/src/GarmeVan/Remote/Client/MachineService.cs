@@ -449,8 +449,7 @@ namespace GarmeVan.Remote.Client
 
         Object IServiceLocator.FindService(Type serviceType)
         {
-            Object result = this.Machine.FindService(serviceType);
-            return result;
+            return this.Machine.FindService(serviceType);
         }
 
         #endregion
@@ -463,7 +462,7 @@ namespace GarmeVan.Remote.Client
 
         #region Events
 
-        private void OnMachineRegistered(Machine arg1, ServerInfo info)
+        private void OnMachineRegistered(Machine machine, ServerInfo info)
         {
             try
             {
@@ -488,7 +487,7 @@ namespace GarmeVan.Remote.Client
             }
         }
 
-        private void OnMachineUnregistered(Machine obj)
+        private void OnMachineUnregistered(Machine machine)
         {
             try
             {
@@ -519,15 +518,13 @@ namespace GarmeVan.Remote.Client
                 return null;
             }
 
-            String result = Path.Combine(companyAppDataFolder, String.Format(productName, machineNr));
-            return result;
+            return Path.Combine(companyAppDataFolder, String.Format(productName, machineNr));
         }
 
         private static XmlDocument ReadConfiguration()
         {
             String lsFilePath = typeof(MachineService).Assembly.Location + ".loader.config";
-            XmlDocument lx_Document = File.Exists(lsFilePath) ? ReadConfiguration(lsFilePath) : ReadConfigurationFromResource();
-            return lx_Document;
+            return File.Exists(lsFilePath) ? ReadConfiguration(lsFilePath) : ReadConfigurationFromResource();
         }
 
         private static XmlDocument ReadConfiguration(String as_FilePath)
