@@ -74,9 +74,9 @@ namespace Dralevio.Longinus.Client.Monitoring
         var configurationManager = serviceLocator.GetConfigurationManager();
         if (args.MonitoredAppsConfig != null && args.MonitoredAppsConfigPath != null)
         {
-          var v = configurationManager.GetConfiguration(args.MonitoredAppsConfig);
-          if (v != null)
-            monitoredAppsConfiguration = v.GetElement<k_MonitoredAppsConfiguration>(args.MonitoredAppsConfigPath);
+          var configuration = configurationManager.GetConfiguration(args.MonitoredAppsConfig);
+          if (configuration != null)
+            monitoredAppsConfiguration = configuration.GetElement<k_MonitoredAppsConfiguration>(args.MonitoredAppsConfigPath);
         }
       }
       monitoredApps = monitoredAppsConfiguration?.Applications ?? Enumerable.Empty<k_ApplicationConfiguration>();
