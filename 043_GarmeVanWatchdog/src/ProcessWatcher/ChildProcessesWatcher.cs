@@ -42,8 +42,7 @@ namespace GarmeVan.Watchdog.ProcessWatcher
         {
             if (!_considerProcessTreeIntact)
                 return false;
-            var info = processInfo;
-            if ((long)info.ParentProcessId == _parentProcessId)
+            if (processInfo.ParentProcessId == _parentProcessId)
                 return CheckProcessTreeIntact();
             return false;
         }
