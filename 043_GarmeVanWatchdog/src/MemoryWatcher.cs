@@ -139,7 +139,7 @@ namespace GarmeVan.Watchdog
 					firstLimitIssueTime = DateTime.UtcNow;
 				}
 
-				if (firstLimitIssueTime.Value + TimeSpan.FromSeconds((double)config.TimeoutInSeconds) < DateTime.UtcNow)
+				if (firstLimitIssueTime.Value + TimeSpan.FromSeconds(config.TimeoutInSeconds) < DateTime.UtcNow)
 				{
 					LimitReached?.Invoke(privateMemorySum);
 				}
