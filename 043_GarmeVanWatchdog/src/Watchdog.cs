@@ -870,7 +870,7 @@ namespace GarmeVan.Watchdog
 
         private string GetProcessDescription(Process appProcess)
         {
-            string argv0 = null;
+            string commandLine = null;
             string path = null;
             string pid = null;
 
@@ -884,7 +884,7 @@ namespace GarmeVan.Watchdog
 
             try
             {
-                argv0 = ProcessEx.GetCommandLine(appProcess);
+                commandLine = ProcessEx.GetCommandLine(appProcess);
             }
             catch
             {
@@ -909,9 +909,9 @@ namespace GarmeVan.Watchdog
             if (!string.IsNullOrEmpty(path))
             {
                 _ = sb.Append("Executable file of process: '" + path + "'");
-                if (!string.IsNullOrEmpty(argv0))
+                if (!string.IsNullOrEmpty(commandLine))
                 {
-                    _ = sb.Append(", command line: " + argv0);
+                    _ = sb.Append(", command line: " + commandLine);
                 }
             }
 
