@@ -958,8 +958,7 @@ namespace GarmeVan.Windows
                     var uwpLogofilePath = UwpLogoExtractor.GetLogoFilePathFromPackageLocation(Path.GetDirectoryName(NativeMethods.GetProcessPathFromWindowHandle(UwpWindowHandle)), 32, false);
                     if (!string.IsNullOrWhiteSpace(uwpLogofilePath))
                     {
-                        var bm = Image.FromFile(uwpLogofilePath);
-                        return bm;
+                        return Image.FromFile(uwpLogofilePath);
                     }
                 }
 
