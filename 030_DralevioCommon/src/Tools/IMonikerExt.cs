@@ -37,8 +37,7 @@ namespace Dralevio.Common.Tools
         public static string GetFriendlyName(this IMoniker moniker)
         {
             var properties = moniker.GetProperties();
-            var result = (string)properties["FriendlyName"];
-            return result;
+            return (string)properties["FriendlyName"];
         }
         public static T BindToStorage<T>(this IMoniker moniker)
         {
