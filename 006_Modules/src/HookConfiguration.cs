@@ -43,27 +43,27 @@ internal sealed class HookConfiguration : IHookConfiguration, IDisposable, INati
     {
         add
         {
-            ConfigurationChangedEventHandler configurationChangedEventHandler = configurationChanged;
-            ConfigurationChangedEventHandler configurationChangedEventHandler2;
+            ConfigurationChangedEventHandler current = configurationChanged;
+            ConfigurationChangedEventHandler expected;
             do
             {
-                configurationChangedEventHandler2 = configurationChangedEventHandler;
-                ConfigurationChangedEventHandler value2 = (ConfigurationChangedEventHandler)Delegate.Combine(configurationChangedEventHandler2, value);
-                configurationChangedEventHandler = Interlocked.CompareExchange(ref configurationChanged, value2, configurationChangedEventHandler2);
+                expected = current;
+                ConfigurationChangedEventHandler updated = (ConfigurationChangedEventHandler)Delegate.Combine(expected, value);
+                current = Interlocked.CompareExchange(ref configurationChanged, updated, expected);
             }
-            while ((object)configurationChangedEventHandler != configurationChangedEventHandler2);
+            while ((object)current != expected);
         }
         remove
         {
-            ConfigurationChangedEventHandler configurationChangedEventHandler = configurationChanged;
-            ConfigurationChangedEventHandler configurationChangedEventHandler2;
+            ConfigurationChangedEventHandler current = configurationChanged;
+            ConfigurationChangedEventHandler expected;
             do
             {
-                configurationChangedEventHandler2 = configurationChangedEventHandler;
-                ConfigurationChangedEventHandler value2 = (ConfigurationChangedEventHandler)Delegate.Remove(configurationChangedEventHandler2, value);
-                configurationChangedEventHandler = Interlocked.CompareExchange(ref configurationChanged, value2, configurationChangedEventHandler2);
+                expected = current;
+                ConfigurationChangedEventHandler updated = (ConfigurationChangedEventHandler)Delegate.Remove(expected, value);
+                current = Interlocked.CompareExchange(ref configurationChanged, updated, expected);
             }
-            while ((object)configurationChangedEventHandler != configurationChangedEventHandler2);
+            while ((object)current != expected);
         }
     }
 

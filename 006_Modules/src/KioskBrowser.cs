@@ -153,27 +153,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserPropertyChangedEventHandler<ITab> propertyChangedEventHandler1 = this.m_ActiveTabChangedEvent;
-      BrowserPropertyChangedEventHandler<ITab> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<ITab> current = this.m_ActiveTabChangedEvent;
+      BrowserPropertyChangedEventHandler<ITab> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<ITab> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<ITab>) Delegate.Combine((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<ITab>>(ref this.m_ActiveTabChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<ITab> updated = (BrowserPropertyChangedEventHandler<ITab>) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<ITab>>(ref this.m_ActiveTabChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserPropertyChangedEventHandler<ITab> propertyChangedEventHandler1 = this.m_ActiveTabChangedEvent;
-      BrowserPropertyChangedEventHandler<ITab> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<ITab> current = this.m_ActiveTabChangedEvent;
+      BrowserPropertyChangedEventHandler<ITab> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<ITab> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<ITab>) Delegate.Remove((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<ITab>>(ref this.m_ActiveTabChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<ITab> updated = (BrowserPropertyChangedEventHandler<ITab>) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<ITab>>(ref this.m_ActiveTabChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
   }
 
@@ -181,27 +181,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler1 = this.m_IsVisibleChangedEvent;
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<bool> current = this.m_IsVisibleChangedEvent;
+      BrowserPropertyChangedEventHandler<bool> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<bool>) Delegate.Combine((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_IsVisibleChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<bool> updated = (BrowserPropertyChangedEventHandler<bool>) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_IsVisibleChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler1 = this.m_IsVisibleChangedEvent;
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<bool> current = this.m_IsVisibleChangedEvent;
+      BrowserPropertyChangedEventHandler<bool> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<bool>) Delegate.Remove((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_IsVisibleChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<bool> updated = (BrowserPropertyChangedEventHandler<bool>) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_IsVisibleChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
   }
 
@@ -209,27 +209,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserPropertyChangedEventHandler<Rectangle> propertyChangedEventHandler1 = this.m_BoundsChangedEvent;
-      BrowserPropertyChangedEventHandler<Rectangle> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<Rectangle> current = this.m_BoundsChangedEvent;
+      BrowserPropertyChangedEventHandler<Rectangle> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<Rectangle> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<Rectangle>) Delegate.Combine((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<Rectangle>>(ref this.m_BoundsChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<Rectangle> updated = (BrowserPropertyChangedEventHandler<Rectangle>) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<Rectangle>>(ref this.m_BoundsChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserPropertyChangedEventHandler<Rectangle> propertyChangedEventHandler1 = this.m_BoundsChangedEvent;
-      BrowserPropertyChangedEventHandler<Rectangle> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<Rectangle> current = this.m_BoundsChangedEvent;
+      BrowserPropertyChangedEventHandler<Rectangle> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<Rectangle> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<Rectangle>) Delegate.Remove((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<Rectangle>>(ref this.m_BoundsChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<Rectangle> updated = (BrowserPropertyChangedEventHandler<Rectangle>) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<Rectangle>>(ref this.m_BoundsChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
   }
 
@@ -237,27 +237,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserPropertyChangedEventHandler<Rectangle> propertyChangedEventHandler1 = this.m_ActualBoundsChangedEvent;
-      BrowserPropertyChangedEventHandler<Rectangle> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<Rectangle> current = this.m_ActualBoundsChangedEvent;
+      BrowserPropertyChangedEventHandler<Rectangle> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<Rectangle> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<Rectangle>) Delegate.Combine((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<Rectangle>>(ref this.m_ActualBoundsChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<Rectangle> updated = (BrowserPropertyChangedEventHandler<Rectangle>) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<Rectangle>>(ref this.m_ActualBoundsChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserPropertyChangedEventHandler<Rectangle> propertyChangedEventHandler1 = this.m_ActualBoundsChangedEvent;
-      BrowserPropertyChangedEventHandler<Rectangle> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<Rectangle> current = this.m_ActualBoundsChangedEvent;
+      BrowserPropertyChangedEventHandler<Rectangle> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<Rectangle> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<Rectangle>) Delegate.Remove((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<Rectangle>>(ref this.m_ActualBoundsChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<Rectangle> updated = (BrowserPropertyChangedEventHandler<Rectangle>) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<Rectangle>>(ref this.m_ActualBoundsChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
   }
 
@@ -265,27 +265,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler1 = this.m_AllowPrintingChangedEvent;
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<bool> current = this.m_AllowPrintingChangedEvent;
+      BrowserPropertyChangedEventHandler<bool> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<bool>) Delegate.Combine((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_AllowPrintingChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<bool> updated = (BrowserPropertyChangedEventHandler<bool>) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_AllowPrintingChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler1 = this.m_AllowPrintingChangedEvent;
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<bool> current = this.m_AllowPrintingChangedEvent;
+      BrowserPropertyChangedEventHandler<bool> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<bool>) Delegate.Remove((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_AllowPrintingChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<bool> updated = (BrowserPropertyChangedEventHandler<bool>) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_AllowPrintingChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
   }
 
@@ -293,27 +293,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler1 = this.m_IsReadyChangedEvent;
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<bool> current = this.m_IsReadyChangedEvent;
+      BrowserPropertyChangedEventHandler<bool> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<bool>) Delegate.Combine((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_IsReadyChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<bool> updated = (BrowserPropertyChangedEventHandler<bool>) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_IsReadyChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler1 = this.m_IsReadyChangedEvent;
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<bool> current = this.m_IsReadyChangedEvent;
+      BrowserPropertyChangedEventHandler<bool> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<bool>) Delegate.Remove((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_IsReadyChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<bool> updated = (BrowserPropertyChangedEventHandler<bool>) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_IsReadyChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
   }
 
@@ -321,27 +321,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserPropertyChangedEventHandler<long> propertyChangedEventHandler1 = this.m_WindowHandleChangedEvent;
-      BrowserPropertyChangedEventHandler<long> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<long> current = this.m_WindowHandleChangedEvent;
+      BrowserPropertyChangedEventHandler<long> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<long> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<long>) Delegate.Combine((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<long>>(ref this.m_WindowHandleChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<long> updated = (BrowserPropertyChangedEventHandler<long>) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<long>>(ref this.m_WindowHandleChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserPropertyChangedEventHandler<long> propertyChangedEventHandler1 = this.m_WindowHandleChangedEvent;
-      BrowserPropertyChangedEventHandler<long> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<long> current = this.m_WindowHandleChangedEvent;
+      BrowserPropertyChangedEventHandler<long> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<long> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<long>) Delegate.Remove((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<long>>(ref this.m_WindowHandleChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<long> updated = (BrowserPropertyChangedEventHandler<long>) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<long>>(ref this.m_WindowHandleChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
   }
 
@@ -349,27 +349,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserPropertyChangedEventHandler<string> propertyChangedEventHandler1 = this.m_TitleChangedEvent;
-      BrowserPropertyChangedEventHandler<string> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<string> current = this.m_TitleChangedEvent;
+      BrowserPropertyChangedEventHandler<string> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<string> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<string>) Delegate.Combine((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<string>>(ref this.m_TitleChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<string> updated = (BrowserPropertyChangedEventHandler<string>) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<string>>(ref this.m_TitleChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserPropertyChangedEventHandler<string> propertyChangedEventHandler1 = this.m_TitleChangedEvent;
-      BrowserPropertyChangedEventHandler<string> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<string> current = this.m_TitleChangedEvent;
+      BrowserPropertyChangedEventHandler<string> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<string> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<string>) Delegate.Remove((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<string>>(ref this.m_TitleChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<string> updated = (BrowserPropertyChangedEventHandler<string>) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<string>>(ref this.m_TitleChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
   }
 
@@ -377,27 +377,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserTabAddedEventHandler tabAddedEventHandler1 = this.m_TabAdded;
-      BrowserTabAddedEventHandler tabAddedEventHandler2;
+      BrowserTabAddedEventHandler current = this.m_TabAdded;
+      BrowserTabAddedEventHandler expected;
       do
       {
-        tabAddedEventHandler2 = tabAddedEventHandler1;
-        BrowserTabAddedEventHandler tabAddedEventHandler3 = (BrowserTabAddedEventHandler) Delegate.Combine((Delegate) tabAddedEventHandler2, (Delegate) value);
-        tabAddedEventHandler1 = Interlocked.CompareExchange<BrowserTabAddedEventHandler>(ref this.m_TabAdded, tabAddedEventHandler3, tabAddedEventHandler2);
+        expected = current;
+        BrowserTabAddedEventHandler updated = (BrowserTabAddedEventHandler) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserTabAddedEventHandler>(ref this.m_TabAdded, updated, expected);
       }
-      while (tabAddedEventHandler1 != tabAddedEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserTabAddedEventHandler tabAddedEventHandler1 = this.m_TabAdded;
-      BrowserTabAddedEventHandler tabAddedEventHandler2;
+      BrowserTabAddedEventHandler current = this.m_TabAdded;
+      BrowserTabAddedEventHandler expected;
       do
       {
-        tabAddedEventHandler2 = tabAddedEventHandler1;
-        BrowserTabAddedEventHandler tabAddedEventHandler3 = (BrowserTabAddedEventHandler) Delegate.Remove((Delegate) tabAddedEventHandler2, (Delegate) value);
-        tabAddedEventHandler1 = Interlocked.CompareExchange<BrowserTabAddedEventHandler>(ref this.m_TabAdded, tabAddedEventHandler3, tabAddedEventHandler2);
+        expected = current;
+        BrowserTabAddedEventHandler updated = (BrowserTabAddedEventHandler) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserTabAddedEventHandler>(ref this.m_TabAdded, updated, expected);
       }
-      while (tabAddedEventHandler1 != tabAddedEventHandler2);
+      while (current != expected);
     }
   }
 
@@ -405,27 +405,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserTabRemovedEventHandler tabRemovedEventHandler1 = this.m_TabRemoved;
-      BrowserTabRemovedEventHandler tabRemovedEventHandler2;
+      BrowserTabRemovedEventHandler current = this.m_TabRemoved;
+      BrowserTabRemovedEventHandler expected;
       do
       {
-        tabRemovedEventHandler2 = tabRemovedEventHandler1;
-        BrowserTabRemovedEventHandler tabRemovedEventHandler3 = (BrowserTabRemovedEventHandler) Delegate.Combine((Delegate) tabRemovedEventHandler2, (Delegate) value);
-        tabRemovedEventHandler1 = Interlocked.CompareExchange<BrowserTabRemovedEventHandler>(ref this.m_TabRemoved, tabRemovedEventHandler3, tabRemovedEventHandler2);
+        expected = current;
+        BrowserTabRemovedEventHandler updated = (BrowserTabRemovedEventHandler) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserTabRemovedEventHandler>(ref this.m_TabRemoved, updated, expected);
       }
-      while (tabRemovedEventHandler1 != tabRemovedEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserTabRemovedEventHandler tabRemovedEventHandler1 = this.m_TabRemoved;
-      BrowserTabRemovedEventHandler tabRemovedEventHandler2;
+      BrowserTabRemovedEventHandler current = this.m_TabRemoved;
+      BrowserTabRemovedEventHandler expected;
       do
       {
-        tabRemovedEventHandler2 = tabRemovedEventHandler1;
-        BrowserTabRemovedEventHandler tabRemovedEventHandler3 = (BrowserTabRemovedEventHandler) Delegate.Remove((Delegate) tabRemovedEventHandler2, (Delegate) value);
-        tabRemovedEventHandler1 = Interlocked.CompareExchange<BrowserTabRemovedEventHandler>(ref this.m_TabRemoved, tabRemovedEventHandler3, tabRemovedEventHandler2);
+        expected = current;
+        BrowserTabRemovedEventHandler updated = (BrowserTabRemovedEventHandler) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserTabRemovedEventHandler>(ref this.m_TabRemoved, updated, expected);
       }
-      while (tabRemovedEventHandler1 != tabRemovedEventHandler2);
+      while (current != expected);
     }
   }
 
@@ -433,27 +433,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserClosedEventHandler closedEventHandler1 = this.m_ClosedEvent;
-      BrowserClosedEventHandler closedEventHandler2;
+      BrowserClosedEventHandler current = this.m_ClosedEvent;
+      BrowserClosedEventHandler expected;
       do
       {
-        closedEventHandler2 = closedEventHandler1;
-        BrowserClosedEventHandler closedEventHandler3 = (BrowserClosedEventHandler) Delegate.Combine((Delegate) closedEventHandler2, (Delegate) value);
-        closedEventHandler1 = Interlocked.CompareExchange<BrowserClosedEventHandler>(ref this.m_ClosedEvent, closedEventHandler3, closedEventHandler2);
+        expected = current;
+        BrowserClosedEventHandler updated = (BrowserClosedEventHandler) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserClosedEventHandler>(ref this.m_ClosedEvent, updated, expected);
       }
-      while (closedEventHandler1 != closedEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserClosedEventHandler closedEventHandler1 = this.m_ClosedEvent;
-      BrowserClosedEventHandler closedEventHandler2;
+      BrowserClosedEventHandler current = this.m_ClosedEvent;
+      BrowserClosedEventHandler expected;
       do
       {
-        closedEventHandler2 = closedEventHandler1;
-        BrowserClosedEventHandler closedEventHandler3 = (BrowserClosedEventHandler) Delegate.Remove((Delegate) closedEventHandler2, (Delegate) value);
-        closedEventHandler1 = Interlocked.CompareExchange<BrowserClosedEventHandler>(ref this.m_ClosedEvent, closedEventHandler3, closedEventHandler2);
+        expected = current;
+        BrowserClosedEventHandler updated = (BrowserClosedEventHandler) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserClosedEventHandler>(ref this.m_ClosedEvent, updated, expected);
       }
-      while (closedEventHandler1 != closedEventHandler2);
+      while (current != expected);
     }
   }
 
@@ -461,27 +461,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserClosedEventHandler closedEventHandler1 = this.m_ClosingEvent;
-      BrowserClosedEventHandler closedEventHandler2;
+      BrowserClosedEventHandler current = this.m_ClosingEvent;
+      BrowserClosedEventHandler expected;
       do
       {
-        closedEventHandler2 = closedEventHandler1;
-        BrowserClosedEventHandler closedEventHandler3 = (BrowserClosedEventHandler) Delegate.Combine((Delegate) closedEventHandler2, (Delegate) value);
-        closedEventHandler1 = Interlocked.CompareExchange<BrowserClosedEventHandler>(ref this.m_ClosingEvent, closedEventHandler3, closedEventHandler2);
+        expected = current;
+        BrowserClosedEventHandler updated = (BrowserClosedEventHandler) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserClosedEventHandler>(ref this.m_ClosingEvent, updated, expected);
       }
-      while (closedEventHandler1 != closedEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserClosedEventHandler closedEventHandler1 = this.m_ClosingEvent;
-      BrowserClosedEventHandler closedEventHandler2;
+      BrowserClosedEventHandler current = this.m_ClosingEvent;
+      BrowserClosedEventHandler expected;
       do
       {
-        closedEventHandler2 = closedEventHandler1;
-        BrowserClosedEventHandler closedEventHandler3 = (BrowserClosedEventHandler) Delegate.Remove((Delegate) closedEventHandler2, (Delegate) value);
-        closedEventHandler1 = Interlocked.CompareExchange<BrowserClosedEventHandler>(ref this.m_ClosingEvent, closedEventHandler3, closedEventHandler2);
+        expected = current;
+        BrowserClosedEventHandler updated = (BrowserClosedEventHandler) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserClosedEventHandler>(ref this.m_ClosingEvent, updated, expected);
       }
-      while (closedEventHandler1 != closedEventHandler2);
+      while (current != expected);
     }
   }
 
@@ -489,27 +489,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserTabNavigatedEventHandler navigatedEventHandler1 = this.m_NavigatedEvent;
-      BrowserTabNavigatedEventHandler navigatedEventHandler2;
+      BrowserTabNavigatedEventHandler current = this.m_NavigatedEvent;
+      BrowserTabNavigatedEventHandler expected;
       do
       {
-        navigatedEventHandler2 = navigatedEventHandler1;
-        BrowserTabNavigatedEventHandler navigatedEventHandler3 = (BrowserTabNavigatedEventHandler) Delegate.Combine((Delegate) navigatedEventHandler2, (Delegate) value);
-        navigatedEventHandler1 = Interlocked.CompareExchange<BrowserTabNavigatedEventHandler>(ref this.m_NavigatedEvent, navigatedEventHandler3, navigatedEventHandler2);
+        expected = current;
+        BrowserTabNavigatedEventHandler updated = (BrowserTabNavigatedEventHandler) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserTabNavigatedEventHandler>(ref this.m_NavigatedEvent, updated, expected);
       }
-      while (navigatedEventHandler1 != navigatedEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserTabNavigatedEventHandler navigatedEventHandler1 = this.m_NavigatedEvent;
-      BrowserTabNavigatedEventHandler navigatedEventHandler2;
+      BrowserTabNavigatedEventHandler current = this.m_NavigatedEvent;
+      BrowserTabNavigatedEventHandler expected;
       do
       {
-        navigatedEventHandler2 = navigatedEventHandler1;
-        BrowserTabNavigatedEventHandler navigatedEventHandler3 = (BrowserTabNavigatedEventHandler) Delegate.Remove((Delegate) navigatedEventHandler2, (Delegate) value);
-        navigatedEventHandler1 = Interlocked.CompareExchange<BrowserTabNavigatedEventHandler>(ref this.m_NavigatedEvent, navigatedEventHandler3, navigatedEventHandler2);
+        expected = current;
+        BrowserTabNavigatedEventHandler updated = (BrowserTabNavigatedEventHandler) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserTabNavigatedEventHandler>(ref this.m_NavigatedEvent, updated, expected);
       }
-      while (navigatedEventHandler1 != navigatedEventHandler2);
+      while (current != expected);
     }
   }
 
@@ -517,27 +517,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserTabNavigatingEventHandler navigatingEventHandler1 = this.m_NavigatingEvent;
-      BrowserTabNavigatingEventHandler navigatingEventHandler2;
+      BrowserTabNavigatingEventHandler current = this.m_NavigatingEvent;
+      BrowserTabNavigatingEventHandler expected;
       do
       {
-        navigatingEventHandler2 = navigatingEventHandler1;
-        BrowserTabNavigatingEventHandler navigatingEventHandler3 = (BrowserTabNavigatingEventHandler) Delegate.Combine((Delegate) navigatingEventHandler2, (Delegate) value);
-        navigatingEventHandler1 = Interlocked.CompareExchange<BrowserTabNavigatingEventHandler>(ref this.m_NavigatingEvent, navigatingEventHandler3, navigatingEventHandler2);
+        expected = current;
+        BrowserTabNavigatingEventHandler updated = (BrowserTabNavigatingEventHandler) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserTabNavigatingEventHandler>(ref this.m_NavigatingEvent, updated, expected);
       }
-      while (navigatingEventHandler1 != navigatingEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserTabNavigatingEventHandler navigatingEventHandler1 = this.m_NavigatingEvent;
-      BrowserTabNavigatingEventHandler navigatingEventHandler2;
+      BrowserTabNavigatingEventHandler current = this.m_NavigatingEvent;
+      BrowserTabNavigatingEventHandler expected;
       do
       {
-        navigatingEventHandler2 = navigatingEventHandler1;
-        BrowserTabNavigatingEventHandler navigatingEventHandler3 = (BrowserTabNavigatingEventHandler) Delegate.Remove((Delegate) navigatingEventHandler2, (Delegate) value);
-        navigatingEventHandler1 = Interlocked.CompareExchange<BrowserTabNavigatingEventHandler>(ref this.m_NavigatingEvent, navigatingEventHandler3, navigatingEventHandler2);
+        expected = current;
+        BrowserTabNavigatingEventHandler updated = (BrowserTabNavigatingEventHandler) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserTabNavigatingEventHandler>(ref this.m_NavigatingEvent, updated, expected);
       }
-      while (navigatingEventHandler1 != navigatingEventHandler2);
+      while (current != expected);
     }
   }
 
@@ -545,27 +545,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserTabNavigationFailedEventHandler navigationFailedEventHandler1 = this.m_NavigationFailedEvent;
-      BrowserTabNavigationFailedEventHandler navigationFailedEventHandler2;
+      BrowserTabNavigationFailedEventHandler current = this.m_NavigationFailedEvent;
+      BrowserTabNavigationFailedEventHandler expected;
       do
       {
-        navigationFailedEventHandler2 = navigationFailedEventHandler1;
-        BrowserTabNavigationFailedEventHandler navigationFailedEventHandler3 = (BrowserTabNavigationFailedEventHandler) Delegate.Combine((Delegate) navigationFailedEventHandler2, (Delegate) value);
-        navigationFailedEventHandler1 = Interlocked.CompareExchange<BrowserTabNavigationFailedEventHandler>(ref this.m_NavigationFailedEvent, navigationFailedEventHandler3, navigationFailedEventHandler2);
+        expected = current;
+        BrowserTabNavigationFailedEventHandler updated = (BrowserTabNavigationFailedEventHandler) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserTabNavigationFailedEventHandler>(ref this.m_NavigationFailedEvent, updated, expected);
       }
-      while (navigationFailedEventHandler1 != navigationFailedEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserTabNavigationFailedEventHandler navigationFailedEventHandler1 = this.m_NavigationFailedEvent;
-      BrowserTabNavigationFailedEventHandler navigationFailedEventHandler2;
+      BrowserTabNavigationFailedEventHandler current = this.m_NavigationFailedEvent;
+      BrowserTabNavigationFailedEventHandler expected;
       do
       {
-        navigationFailedEventHandler2 = navigationFailedEventHandler1;
-        BrowserTabNavigationFailedEventHandler navigationFailedEventHandler3 = (BrowserTabNavigationFailedEventHandler) Delegate.Remove((Delegate) navigationFailedEventHandler2, (Delegate) value);
-        navigationFailedEventHandler1 = Interlocked.CompareExchange<BrowserTabNavigationFailedEventHandler>(ref this.m_NavigationFailedEvent, navigationFailedEventHandler3, navigationFailedEventHandler2);
+        expected = current;
+        BrowserTabNavigationFailedEventHandler updated = (BrowserTabNavigationFailedEventHandler) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserTabNavigationFailedEventHandler>(ref this.m_NavigationFailedEvent, updated, expected);
       }
-      while (navigationFailedEventHandler1 != navigationFailedEventHandler2);
+      while (current != expected);
     }
   }
 
@@ -573,27 +573,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserTabPropertyChangedEventHandler<string> propertyChangedEventHandler1 = this.m_UrlChangedEvent;
-      BrowserTabPropertyChangedEventHandler<string> propertyChangedEventHandler2;
+      BrowserTabPropertyChangedEventHandler<string> current = this.m_UrlChangedEvent;
+      BrowserTabPropertyChangedEventHandler<string> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserTabPropertyChangedEventHandler<string> propertyChangedEventHandler3 = (BrowserTabPropertyChangedEventHandler<string>) Delegate.Combine((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserTabPropertyChangedEventHandler<string>>(ref this.m_UrlChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserTabPropertyChangedEventHandler<string> updated = (BrowserTabPropertyChangedEventHandler<string>) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserTabPropertyChangedEventHandler<string>>(ref this.m_UrlChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserTabPropertyChangedEventHandler<string> propertyChangedEventHandler1 = this.m_UrlChangedEvent;
-      BrowserTabPropertyChangedEventHandler<string> propertyChangedEventHandler2;
+      BrowserTabPropertyChangedEventHandler<string> current = this.m_UrlChangedEvent;
+      BrowserTabPropertyChangedEventHandler<string> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserTabPropertyChangedEventHandler<string> propertyChangedEventHandler3 = (BrowserTabPropertyChangedEventHandler<string>) Delegate.Remove((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserTabPropertyChangedEventHandler<string>>(ref this.m_UrlChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserTabPropertyChangedEventHandler<string> updated = (BrowserTabPropertyChangedEventHandler<string>) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserTabPropertyChangedEventHandler<string>>(ref this.m_UrlChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
   }
 
@@ -601,27 +601,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler1 = this.m_ShowSearchBarChangedEvent;
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<bool> current = this.m_ShowSearchBarChangedEvent;
+      BrowserPropertyChangedEventHandler<bool> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<bool>) Delegate.Combine((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_ShowSearchBarChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<bool> updated = (BrowserPropertyChangedEventHandler<bool>) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_ShowSearchBarChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler1 = this.m_ShowSearchBarChangedEvent;
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<bool> current = this.m_ShowSearchBarChangedEvent;
+      BrowserPropertyChangedEventHandler<bool> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<bool>) Delegate.Remove((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_ShowSearchBarChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<bool> updated = (BrowserPropertyChangedEventHandler<bool>) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_ShowSearchBarChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
   }
 
@@ -1354,27 +1354,27 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     add
     {
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler1 = this.m_IsFullscreenChangedEvent;
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<bool> current = this.m_IsFullscreenChangedEvent;
+      BrowserPropertyChangedEventHandler<bool> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<bool>) Delegate.Combine((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_IsFullscreenChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<bool> updated = (BrowserPropertyChangedEventHandler<bool>) Delegate.Combine(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_IsFullscreenChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
     remove
     {
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler1 = this.m_IsFullscreenChangedEvent;
-      BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler2;
+      BrowserPropertyChangedEventHandler<bool> current = this.m_IsFullscreenChangedEvent;
+      BrowserPropertyChangedEventHandler<bool> expected;
       do
       {
-        propertyChangedEventHandler2 = propertyChangedEventHandler1;
-        BrowserPropertyChangedEventHandler<bool> propertyChangedEventHandler3 = (BrowserPropertyChangedEventHandler<bool>) Delegate.Remove((Delegate) propertyChangedEventHandler2, (Delegate) value);
-        propertyChangedEventHandler1 = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_IsFullscreenChangedEvent, propertyChangedEventHandler3, propertyChangedEventHandler2);
+        expected = current;
+        BrowserPropertyChangedEventHandler<bool> updated = (BrowserPropertyChangedEventHandler<bool>) Delegate.Remove(expected, value);
+        current = Interlocked.CompareExchange<BrowserPropertyChangedEventHandler<bool>>(ref this.m_IsFullscreenChangedEvent, updated, expected);
       }
-      while (propertyChangedEventHandler1 != propertyChangedEventHandler2);
+      while (current != expected);
     }
   }
 

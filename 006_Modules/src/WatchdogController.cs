@@ -36,27 +36,27 @@ internal sealed class WatchdogController : IDisposable
 	{
 		add
 		{
-			WatchdogProcessEventHandler watchdogProcessEventHandler = processStarted;
-			WatchdogProcessEventHandler watchdogProcessEventHandler2;
+			WatchdogProcessEventHandler current = processStarted;
+			WatchdogProcessEventHandler expected;
 			do
 			{
-				watchdogProcessEventHandler2 = watchdogProcessEventHandler;
-				WatchdogProcessEventHandler value2 = (WatchdogProcessEventHandler)Delegate.Combine(watchdogProcessEventHandler2, value);
-				watchdogProcessEventHandler = Interlocked.CompareExchange(ref processStarted, value2, watchdogProcessEventHandler2);
+				expected = current;
+				WatchdogProcessEventHandler updated = (WatchdogProcessEventHandler)Delegate.Combine(expected, value);
+				current = Interlocked.CompareExchange(ref processStarted, updated, expected);
 			}
-			while ((object)watchdogProcessEventHandler != watchdogProcessEventHandler2);
+			while ((object)current != expected);
 		}
 		remove
 		{
-			WatchdogProcessEventHandler watchdogProcessEventHandler = processStarted;
-			WatchdogProcessEventHandler watchdogProcessEventHandler2;
+			WatchdogProcessEventHandler current = processStarted;
+			WatchdogProcessEventHandler expected;
 			do
 			{
-				watchdogProcessEventHandler2 = watchdogProcessEventHandler;
-				WatchdogProcessEventHandler value2 = (WatchdogProcessEventHandler)Delegate.Remove(watchdogProcessEventHandler2, value);
-				watchdogProcessEventHandler = Interlocked.CompareExchange(ref processStarted, value2, watchdogProcessEventHandler2);
+				expected = current;
+				WatchdogProcessEventHandler updated = (WatchdogProcessEventHandler)Delegate.Remove(expected, value);
+				current = Interlocked.CompareExchange(ref processStarted, updated, expected);
 			}
-			while ((object)watchdogProcessEventHandler != watchdogProcessEventHandler2);
+			while ((object)current != expected);
 		}
 	}
 
@@ -64,27 +64,27 @@ internal sealed class WatchdogController : IDisposable
 	{
 		add
 		{
-			WatchdogAllProcessesExitedEventHandler watchdogAllProcessesExitedEventHandler = allProcessesExited;
-			WatchdogAllProcessesExitedEventHandler watchdogAllProcessesExitedEventHandler2;
+			WatchdogAllProcessesExitedEventHandler current = allProcessesExited;
+			WatchdogAllProcessesExitedEventHandler expected;
 			do
 			{
-				watchdogAllProcessesExitedEventHandler2 = watchdogAllProcessesExitedEventHandler;
-				WatchdogAllProcessesExitedEventHandler value2 = (WatchdogAllProcessesExitedEventHandler)Delegate.Combine(watchdogAllProcessesExitedEventHandler2, value);
-				watchdogAllProcessesExitedEventHandler = Interlocked.CompareExchange(ref allProcessesExited, value2, watchdogAllProcessesExitedEventHandler2);
+				expected = current;
+				WatchdogAllProcessesExitedEventHandler updated = (WatchdogAllProcessesExitedEventHandler)Delegate.Combine(expected, value);
+				current = Interlocked.CompareExchange(ref allProcessesExited, updated, expected);
 			}
-			while ((object)watchdogAllProcessesExitedEventHandler != watchdogAllProcessesExitedEventHandler2);
+			while ((object)current != expected);
 		}
 		remove
 		{
-			WatchdogAllProcessesExitedEventHandler watchdogAllProcessesExitedEventHandler = allProcessesExited;
-			WatchdogAllProcessesExitedEventHandler watchdogAllProcessesExitedEventHandler2;
+			WatchdogAllProcessesExitedEventHandler current = allProcessesExited;
+			WatchdogAllProcessesExitedEventHandler expected;
 			do
 			{
-				watchdogAllProcessesExitedEventHandler2 = watchdogAllProcessesExitedEventHandler;
-				WatchdogAllProcessesExitedEventHandler value2 = (WatchdogAllProcessesExitedEventHandler)Delegate.Remove(watchdogAllProcessesExitedEventHandler2, value);
-				watchdogAllProcessesExitedEventHandler = Interlocked.CompareExchange(ref allProcessesExited, value2, watchdogAllProcessesExitedEventHandler2);
+				expected = current;
+				WatchdogAllProcessesExitedEventHandler updated = (WatchdogAllProcessesExitedEventHandler)Delegate.Remove(expected, value);
+				current = Interlocked.CompareExchange(ref allProcessesExited, updated, expected);
 			}
-			while ((object)watchdogAllProcessesExitedEventHandler != watchdogAllProcessesExitedEventHandler2);
+			while ((object)current != expected);
 		}
 	}
 

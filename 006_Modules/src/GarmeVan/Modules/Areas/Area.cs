@@ -110,27 +110,27 @@ namespace GarmeVan.Modules.Areas
         {
             add
             {
-                AreaChangedEventHandler changedEventHandler = this._areaChanged;
-                AreaChangedEventHandler comparand;
+                AreaChangedEventHandler current = this._areaChanged;
+                AreaChangedEventHandler expected;
                 do
                 {
-                    comparand = changedEventHandler;
-                    AreaChangedEventHandler value2 = (AreaChangedEventHandler)Delegate.Combine(comparand, value);
-                    changedEventHandler = System.Threading.Interlocked.CompareExchange(ref this._areaChanged, value2, comparand);
+                    expected = current;
+                    AreaChangedEventHandler updated = (AreaChangedEventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this._areaChanged, updated, expected);
                 }
-                while (changedEventHandler != comparand);
+                while (current != expected);
             }
             remove
             {
-                AreaChangedEventHandler changedEventHandler = this._areaChanged;
-                AreaChangedEventHandler comparand;
+                AreaChangedEventHandler current = this._areaChanged;
+                AreaChangedEventHandler expected;
                 do
                 {
-                    comparand = changedEventHandler;
-                    AreaChangedEventHandler value2 = (AreaChangedEventHandler)Delegate.Remove(comparand, value);
-                    changedEventHandler = System.Threading.Interlocked.CompareExchange(ref this._areaChanged, value2, comparand);
+                    expected = current;
+                    AreaChangedEventHandler updated = (AreaChangedEventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this._areaChanged, updated, expected);
                 }
-                while (changedEventHandler != comparand);
+                while (current != expected);
             }
         }
 

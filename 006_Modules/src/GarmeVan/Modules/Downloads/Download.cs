@@ -104,27 +104,27 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 	{
 		add
 		{
-			DownloadUpdatedEventHandler downloadUpdatedEventHandler = interrupted;
-			DownloadUpdatedEventHandler downloadUpdatedEventHandler2;
+			DownloadUpdatedEventHandler current = interrupted;
+			DownloadUpdatedEventHandler expected;
 			do
 			{
-				downloadUpdatedEventHandler2 = downloadUpdatedEventHandler;
-				DownloadUpdatedEventHandler value2 = (DownloadUpdatedEventHandler)Delegate.Combine(downloadUpdatedEventHandler2, value);
-				downloadUpdatedEventHandler = Interlocked.CompareExchange(ref interrupted, value2, downloadUpdatedEventHandler2);
+				expected = current;
+				DownloadUpdatedEventHandler updated = (DownloadUpdatedEventHandler)Delegate.Combine(expected, value);
+				current = Interlocked.CompareExchange(ref interrupted, updated, expected);
 			}
-			while ((object)downloadUpdatedEventHandler != downloadUpdatedEventHandler2);
+			while ((object)current != expected);
 		}
 		remove
 		{
-			DownloadUpdatedEventHandler downloadUpdatedEventHandler = interrupted;
-			DownloadUpdatedEventHandler downloadUpdatedEventHandler2;
+			DownloadUpdatedEventHandler current = interrupted;
+			DownloadUpdatedEventHandler expected;
 			do
 			{
-				downloadUpdatedEventHandler2 = downloadUpdatedEventHandler;
-				DownloadUpdatedEventHandler value2 = (DownloadUpdatedEventHandler)Delegate.Remove(downloadUpdatedEventHandler2, value);
-				downloadUpdatedEventHandler = Interlocked.CompareExchange(ref interrupted, value2, downloadUpdatedEventHandler2);
+				expected = current;
+				DownloadUpdatedEventHandler updated = (DownloadUpdatedEventHandler)Delegate.Remove(expected, value);
+				current = Interlocked.CompareExchange(ref interrupted, updated, expected);
 			}
-			while ((object)downloadUpdatedEventHandler != downloadUpdatedEventHandler2);
+			while ((object)current != expected);
 		}
 	}
 
@@ -132,27 +132,27 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 	{
 		add
 		{
-			DownloadUpdatedEventHandler downloadUpdatedEventHandler = cancelled;
-			DownloadUpdatedEventHandler downloadUpdatedEventHandler2;
+			DownloadUpdatedEventHandler current = cancelled;
+			DownloadUpdatedEventHandler expected;
 			do
 			{
-				downloadUpdatedEventHandler2 = downloadUpdatedEventHandler;
-				DownloadUpdatedEventHandler value2 = (DownloadUpdatedEventHandler)Delegate.Combine(downloadUpdatedEventHandler2, value);
-				downloadUpdatedEventHandler = Interlocked.CompareExchange(ref cancelled, value2, downloadUpdatedEventHandler2);
+				expected = current;
+				DownloadUpdatedEventHandler updated = (DownloadUpdatedEventHandler)Delegate.Combine(expected, value);
+				current = Interlocked.CompareExchange(ref cancelled, updated, expected);
 			}
-			while ((object)downloadUpdatedEventHandler != downloadUpdatedEventHandler2);
+			while ((object)current != expected);
 		}
 		remove
 		{
-			DownloadUpdatedEventHandler downloadUpdatedEventHandler = cancelled;
-			DownloadUpdatedEventHandler downloadUpdatedEventHandler2;
+			DownloadUpdatedEventHandler current = cancelled;
+			DownloadUpdatedEventHandler expected;
 			do
 			{
-				downloadUpdatedEventHandler2 = downloadUpdatedEventHandler;
-				DownloadUpdatedEventHandler value2 = (DownloadUpdatedEventHandler)Delegate.Remove(downloadUpdatedEventHandler2, value);
-				downloadUpdatedEventHandler = Interlocked.CompareExchange(ref cancelled, value2, downloadUpdatedEventHandler2);
+				expected = current;
+				DownloadUpdatedEventHandler updated = (DownloadUpdatedEventHandler)Delegate.Remove(expected, value);
+				current = Interlocked.CompareExchange(ref cancelled, updated, expected);
 			}
-			while ((object)downloadUpdatedEventHandler != downloadUpdatedEventHandler2);
+			while ((object)current != expected);
 		}
 	}
 
@@ -160,27 +160,27 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 	{
 		add
 		{
-			DownloadUpdatedEventHandler downloadUpdatedEventHandler = completed;
-			DownloadUpdatedEventHandler downloadUpdatedEventHandler2;
+			DownloadUpdatedEventHandler current = completed;
+			DownloadUpdatedEventHandler expected;
 			do
 			{
-				downloadUpdatedEventHandler2 = downloadUpdatedEventHandler;
-				DownloadUpdatedEventHandler value2 = (DownloadUpdatedEventHandler)Delegate.Combine(downloadUpdatedEventHandler2, value);
-				downloadUpdatedEventHandler = Interlocked.CompareExchange(ref completed, value2, downloadUpdatedEventHandler2);
+				expected = current;
+				DownloadUpdatedEventHandler updated = (DownloadUpdatedEventHandler)Delegate.Combine(expected, value);
+				current = Interlocked.CompareExchange(ref completed, updated, expected);
 			}
-			while ((object)downloadUpdatedEventHandler != downloadUpdatedEventHandler2);
+			while ((object)current != expected);
 		}
 		remove
 		{
-			DownloadUpdatedEventHandler downloadUpdatedEventHandler = completed;
-			DownloadUpdatedEventHandler downloadUpdatedEventHandler2;
+			DownloadUpdatedEventHandler current = completed;
+			DownloadUpdatedEventHandler expected;
 			do
 			{
-				downloadUpdatedEventHandler2 = downloadUpdatedEventHandler;
-				DownloadUpdatedEventHandler value2 = (DownloadUpdatedEventHandler)Delegate.Remove(downloadUpdatedEventHandler2, value);
-				downloadUpdatedEventHandler = Interlocked.CompareExchange(ref completed, value2, downloadUpdatedEventHandler2);
+				expected = current;
+				DownloadUpdatedEventHandler updated = (DownloadUpdatedEventHandler)Delegate.Remove(expected, value);
+				current = Interlocked.CompareExchange(ref completed, updated, expected);
 			}
-			while ((object)downloadUpdatedEventHandler != downloadUpdatedEventHandler2);
+			while ((object)current != expected);
 		}
 	}
 
@@ -216,27 +216,27 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 	{
 		add
 		{
-			DownloadSeenEventHandler downloadSeenEventHandler = seen;
-			DownloadSeenEventHandler downloadSeenEventHandler2;
+			DownloadSeenEventHandler current = seen;
+			DownloadSeenEventHandler expected;
 			do
 			{
-				downloadSeenEventHandler2 = downloadSeenEventHandler;
-				DownloadSeenEventHandler value2 = (DownloadSeenEventHandler)Delegate.Combine(downloadSeenEventHandler2, value);
-				downloadSeenEventHandler = Interlocked.CompareExchange(ref seen, value2, downloadSeenEventHandler2);
+				expected = current;
+				DownloadSeenEventHandler updated = (DownloadSeenEventHandler)Delegate.Combine(expected, value);
+				current = Interlocked.CompareExchange(ref seen, updated, expected);
 			}
-			while ((object)downloadSeenEventHandler != downloadSeenEventHandler2);
+			while ((object)current != expected);
 		}
 		remove
 		{
-			DownloadSeenEventHandler downloadSeenEventHandler = seen;
-			DownloadSeenEventHandler downloadSeenEventHandler2;
+			DownloadSeenEventHandler current = seen;
+			DownloadSeenEventHandler expected;
 			do
 			{
-				downloadSeenEventHandler2 = downloadSeenEventHandler;
-				DownloadSeenEventHandler value2 = (DownloadSeenEventHandler)Delegate.Remove(downloadSeenEventHandler2, value);
-				downloadSeenEventHandler = Interlocked.CompareExchange(ref seen, value2, downloadSeenEventHandler2);
+				expected = current;
+				DownloadSeenEventHandler updated = (DownloadSeenEventHandler)Delegate.Remove(expected, value);
+				current = Interlocked.CompareExchange(ref seen, updated, expected);
 			}
-			while ((object)downloadSeenEventHandler != downloadSeenEventHandler2);
+			while ((object)current != expected);
 		}
 	}
 

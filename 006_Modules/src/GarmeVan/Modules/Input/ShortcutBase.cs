@@ -16,27 +16,27 @@ namespace GarmeVan.Modules.Input
         {
             add
             {
-                ShortcutActivatedEventHandler shortcutActivatedEventHandler = this.m_Activated;
-                ShortcutActivatedEventHandler shortcutActivatedEventHandler2;
+                ShortcutActivatedEventHandler current = this.m_Activated;
+                ShortcutActivatedEventHandler expected;
                 do
                 {
-                    shortcutActivatedEventHandler2 = shortcutActivatedEventHandler;
-                    ShortcutActivatedEventHandler value2 = (ShortcutActivatedEventHandler)Delegate.Combine(shortcutActivatedEventHandler2, value);
-                    shortcutActivatedEventHandler = System.Threading.Interlocked.CompareExchange<ShortcutActivatedEventHandler>(ref this.m_Activated, value2, shortcutActivatedEventHandler2);
+                    expected = current;
+                    ShortcutActivatedEventHandler updated = (ShortcutActivatedEventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange<ShortcutActivatedEventHandler>(ref this.m_Activated, updated, expected);
                 }
-                while (shortcutActivatedEventHandler != shortcutActivatedEventHandler2);
+                while (current != expected);
             }
             remove
             {
-                ShortcutActivatedEventHandler shortcutActivatedEventHandler = this.m_Activated;
-                ShortcutActivatedEventHandler shortcutActivatedEventHandler2;
+                ShortcutActivatedEventHandler current = this.m_Activated;
+                ShortcutActivatedEventHandler expected;
                 do
                 {
-                    shortcutActivatedEventHandler2 = shortcutActivatedEventHandler;
-                    ShortcutActivatedEventHandler value2 = (ShortcutActivatedEventHandler)Delegate.Remove(shortcutActivatedEventHandler2, value);
-                    shortcutActivatedEventHandler = System.Threading.Interlocked.CompareExchange<ShortcutActivatedEventHandler>(ref this.m_Activated, value2, shortcutActivatedEventHandler2);
+                    expected = current;
+                    ShortcutActivatedEventHandler updated = (ShortcutActivatedEventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange<ShortcutActivatedEventHandler>(ref this.m_Activated, updated, expected);
                 }
-                while (shortcutActivatedEventHandler != shortcutActivatedEventHandler2);
+                while (current != expected);
             }
         }
 

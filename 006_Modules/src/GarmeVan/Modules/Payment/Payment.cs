@@ -138,27 +138,27 @@ namespace GarmeVan.Modules.Payment
 		{
 			add
 			{
-				TransactionCreatedEventHandler transactionCreatedEventHandler = this.transactionCreatedHandler;
-				TransactionCreatedEventHandler transactionCreatedEventHandler2;
+				TransactionCreatedEventHandler current = this.transactionCreatedHandler;
+				TransactionCreatedEventHandler expected;
 				do
 				{
-					transactionCreatedEventHandler2 = transactionCreatedEventHandler;
-					TransactionCreatedEventHandler value2 = (TransactionCreatedEventHandler)Delegate.Combine(transactionCreatedEventHandler2, value);
-					transactionCreatedEventHandler = Interlocked.CompareExchange<TransactionCreatedEventHandler>(ref this.transactionCreatedHandler, value2, transactionCreatedEventHandler2);
+					expected = current;
+					TransactionCreatedEventHandler updated = (TransactionCreatedEventHandler)Delegate.Combine(expected, value);
+					current = Interlocked.CompareExchange<TransactionCreatedEventHandler>(ref this.transactionCreatedHandler, updated, expected);
 				}
-				while (transactionCreatedEventHandler != transactionCreatedEventHandler2);
+				while (current != expected);
 			}
 			remove
 			{
-				TransactionCreatedEventHandler transactionCreatedEventHandler = this.transactionCreatedHandler;
-				TransactionCreatedEventHandler transactionCreatedEventHandler2;
+				TransactionCreatedEventHandler current = this.transactionCreatedHandler;
+				TransactionCreatedEventHandler expected;
 				do
 				{
-					transactionCreatedEventHandler2 = transactionCreatedEventHandler;
-					TransactionCreatedEventHandler value2 = (TransactionCreatedEventHandler)Delegate.Remove(transactionCreatedEventHandler2, value);
-					transactionCreatedEventHandler = Interlocked.CompareExchange<TransactionCreatedEventHandler>(ref this.transactionCreatedHandler, value2, transactionCreatedEventHandler2);
+					expected = current;
+					TransactionCreatedEventHandler updated = (TransactionCreatedEventHandler)Delegate.Remove(expected, value);
+					current = Interlocked.CompareExchange<TransactionCreatedEventHandler>(ref this.transactionCreatedHandler, updated, expected);
 				}
-				while (transactionCreatedEventHandler != transactionCreatedEventHandler2);
+				while (current != expected);
 			}
 		}
 
@@ -166,27 +166,27 @@ namespace GarmeVan.Modules.Payment
 		{
 			add
 			{
-				TransactionCancelledEventHandler transactionCancelledEventHandler = this.transactionCancelledHandler;
-				TransactionCancelledEventHandler transactionCancelledEventHandler2;
+				TransactionCancelledEventHandler current = this.transactionCancelledHandler;
+				TransactionCancelledEventHandler expected;
 				do
 				{
-					transactionCancelledEventHandler2 = transactionCancelledEventHandler;
-					TransactionCancelledEventHandler value2 = (TransactionCancelledEventHandler)Delegate.Combine(transactionCancelledEventHandler2, value);
-					transactionCancelledEventHandler = Interlocked.CompareExchange<TransactionCancelledEventHandler>(ref this.transactionCancelledHandler, value2, transactionCancelledEventHandler2);
+					expected = current;
+					TransactionCancelledEventHandler updated = (TransactionCancelledEventHandler)Delegate.Combine(expected, value);
+					current = Interlocked.CompareExchange<TransactionCancelledEventHandler>(ref this.transactionCancelledHandler, updated, expected);
 				}
-				while (transactionCancelledEventHandler != transactionCancelledEventHandler2);
+				while (current != expected);
 			}
 			remove
 			{
-				TransactionCancelledEventHandler transactionCancelledEventHandler = this.transactionCancelledHandler;
-				TransactionCancelledEventHandler transactionCancelledEventHandler2;
+				TransactionCancelledEventHandler current = this.transactionCancelledHandler;
+				TransactionCancelledEventHandler expected;
 				do
 				{
-					transactionCancelledEventHandler2 = transactionCancelledEventHandler;
-					TransactionCancelledEventHandler value2 = (TransactionCancelledEventHandler)Delegate.Remove(transactionCancelledEventHandler2, value);
-					transactionCancelledEventHandler = Interlocked.CompareExchange<TransactionCancelledEventHandler>(ref this.transactionCancelledHandler, value2, transactionCancelledEventHandler2);
+					expected = current;
+					TransactionCancelledEventHandler updated = (TransactionCancelledEventHandler)Delegate.Remove(expected, value);
+					current = Interlocked.CompareExchange<TransactionCancelledEventHandler>(ref this.transactionCancelledHandler, updated, expected);
 				}
-				while (transactionCancelledEventHandler != transactionCancelledEventHandler2);
+				while (current != expected);
 			}
 		}
 
@@ -194,27 +194,27 @@ namespace GarmeVan.Modules.Payment
 		{
 			add
 			{
-				TransactionCompletedEventHandler transactionCompletedEventHandler = this.transactionCompletedHandler;
-				TransactionCompletedEventHandler transactionCompletedEventHandler2;
+				TransactionCompletedEventHandler current = this.transactionCompletedHandler;
+				TransactionCompletedEventHandler expected;
 				do
 				{
-					transactionCompletedEventHandler2 = transactionCompletedEventHandler;
-					TransactionCompletedEventHandler value2 = (TransactionCompletedEventHandler)Delegate.Combine(transactionCompletedEventHandler2, value);
-					transactionCompletedEventHandler = Interlocked.CompareExchange<TransactionCompletedEventHandler>(ref this.transactionCompletedHandler, value2, transactionCompletedEventHandler2);
+					expected = current;
+					TransactionCompletedEventHandler updated = (TransactionCompletedEventHandler)Delegate.Combine(expected, value);
+					current = Interlocked.CompareExchange<TransactionCompletedEventHandler>(ref this.transactionCompletedHandler, updated, expected);
 				}
-				while (transactionCompletedEventHandler != transactionCompletedEventHandler2);
+				while (current != expected);
 			}
 			remove
 			{
-				TransactionCompletedEventHandler transactionCompletedEventHandler = this.transactionCompletedHandler;
-				TransactionCompletedEventHandler transactionCompletedEventHandler2;
+				TransactionCompletedEventHandler current = this.transactionCompletedHandler;
+				TransactionCompletedEventHandler expected;
 				do
 				{
-					transactionCompletedEventHandler2 = transactionCompletedEventHandler;
-					TransactionCompletedEventHandler value2 = (TransactionCompletedEventHandler)Delegate.Remove(transactionCompletedEventHandler2, value);
-					transactionCompletedEventHandler = Interlocked.CompareExchange<TransactionCompletedEventHandler>(ref this.transactionCompletedHandler, value2, transactionCompletedEventHandler2);
+					expected = current;
+					TransactionCompletedEventHandler updated = (TransactionCompletedEventHandler)Delegate.Remove(expected, value);
+					current = Interlocked.CompareExchange<TransactionCompletedEventHandler>(ref this.transactionCompletedHandler, updated, expected);
 				}
-				while (transactionCompletedEventHandler != transactionCompletedEventHandler2);
+				while (current != expected);
 			}
 		}
 

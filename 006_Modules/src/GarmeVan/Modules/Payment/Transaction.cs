@@ -89,27 +89,27 @@ namespace GarmeVan.Modules.Payment
 		{
 			add
 			{
-				TransactionCancelledEventHandler transactionCancelledEventHandler = this.cancelledHandler;
-				TransactionCancelledEventHandler transactionCancelledEventHandler2;
+				TransactionCancelledEventHandler current = this.cancelledHandler;
+				TransactionCancelledEventHandler expected;
 				do
 				{
-					transactionCancelledEventHandler2 = transactionCancelledEventHandler;
-					TransactionCancelledEventHandler value2 = (TransactionCancelledEventHandler)Delegate.Combine(transactionCancelledEventHandler2, value);
-					transactionCancelledEventHandler = Interlocked.CompareExchange<TransactionCancelledEventHandler>(ref this.cancelledHandler, value2, transactionCancelledEventHandler2);
+					expected = current;
+					TransactionCancelledEventHandler updated = (TransactionCancelledEventHandler)Delegate.Combine(expected, value);
+					current = Interlocked.CompareExchange<TransactionCancelledEventHandler>(ref this.cancelledHandler, updated, expected);
 				}
-				while (transactionCancelledEventHandler != transactionCancelledEventHandler2);
+				while (current != expected);
 			}
 			remove
 			{
-				TransactionCancelledEventHandler transactionCancelledEventHandler = this.cancelledHandler;
-				TransactionCancelledEventHandler transactionCancelledEventHandler2;
+				TransactionCancelledEventHandler current = this.cancelledHandler;
+				TransactionCancelledEventHandler expected;
 				do
 				{
-					transactionCancelledEventHandler2 = transactionCancelledEventHandler;
-					TransactionCancelledEventHandler value2 = (TransactionCancelledEventHandler)Delegate.Remove(transactionCancelledEventHandler2, value);
-					transactionCancelledEventHandler = Interlocked.CompareExchange<TransactionCancelledEventHandler>(ref this.cancelledHandler, value2, transactionCancelledEventHandler2);
+					expected = current;
+					TransactionCancelledEventHandler updated = (TransactionCancelledEventHandler)Delegate.Remove(expected, value);
+					current = Interlocked.CompareExchange<TransactionCancelledEventHandler>(ref this.cancelledHandler, updated, expected);
 				}
-				while (transactionCancelledEventHandler != transactionCancelledEventHandler2);
+				while (current != expected);
 			}
 		}
 
@@ -117,27 +117,27 @@ namespace GarmeVan.Modules.Payment
 		{
 			add
 			{
-				TransactionCompletedEventHandler transactionCompletedEventHandler = this.completedHandler;
-				TransactionCompletedEventHandler transactionCompletedEventHandler2;
+				TransactionCompletedEventHandler current = this.completedHandler;
+				TransactionCompletedEventHandler expected;
 				do
 				{
-					transactionCompletedEventHandler2 = transactionCompletedEventHandler;
-					TransactionCompletedEventHandler value2 = (TransactionCompletedEventHandler)Delegate.Combine(transactionCompletedEventHandler2, value);
-					transactionCompletedEventHandler = Interlocked.CompareExchange<TransactionCompletedEventHandler>(ref this.completedHandler, value2, transactionCompletedEventHandler2);
+					expected = current;
+					TransactionCompletedEventHandler updated = (TransactionCompletedEventHandler)Delegate.Combine(expected, value);
+					current = Interlocked.CompareExchange<TransactionCompletedEventHandler>(ref this.completedHandler, updated, expected);
 				}
-				while (transactionCompletedEventHandler != transactionCompletedEventHandler2);
+				while (current != expected);
 			}
 			remove
 			{
-				TransactionCompletedEventHandler transactionCompletedEventHandler = this.completedHandler;
-				TransactionCompletedEventHandler transactionCompletedEventHandler2;
+				TransactionCompletedEventHandler current = this.completedHandler;
+				TransactionCompletedEventHandler expected;
 				do
 				{
-					transactionCompletedEventHandler2 = transactionCompletedEventHandler;
-					TransactionCompletedEventHandler value2 = (TransactionCompletedEventHandler)Delegate.Remove(transactionCompletedEventHandler2, value);
-					transactionCompletedEventHandler = Interlocked.CompareExchange<TransactionCompletedEventHandler>(ref this.completedHandler, value2, transactionCompletedEventHandler2);
+					expected = current;
+					TransactionCompletedEventHandler updated = (TransactionCompletedEventHandler)Delegate.Remove(expected, value);
+					current = Interlocked.CompareExchange<TransactionCompletedEventHandler>(ref this.completedHandler, updated, expected);
 				}
-				while (transactionCompletedEventHandler != transactionCompletedEventHandler2);
+				while (current != expected);
 			}
 		}
 

@@ -189,27 +189,27 @@ public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
     {
         add
         {
-            JobChangedEventHandler jobChangedEventHandler = jobChangedHandler;
-            JobChangedEventHandler jobChangedEventHandler2;
+            JobChangedEventHandler current = jobChangedHandler;
+            JobChangedEventHandler expected;
             do
             {
-                jobChangedEventHandler2 = jobChangedEventHandler;
-                JobChangedEventHandler value2 = (JobChangedEventHandler)Delegate.Combine(jobChangedEventHandler2, value);
-                jobChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref jobChangedHandler, value2, jobChangedEventHandler2);
+                expected = current;
+                JobChangedEventHandler updated = (JobChangedEventHandler)Delegate.Combine(expected, value);
+                current = System.Threading.Interlocked.CompareExchange(ref jobChangedHandler, updated, expected);
             }
-            while (jobChangedEventHandler != jobChangedEventHandler2);
+            while (current != expected);
         }
         remove
         {
-            JobChangedEventHandler jobChangedEventHandler = jobChangedHandler;
-            JobChangedEventHandler jobChangedEventHandler2;
+            JobChangedEventHandler current = jobChangedHandler;
+            JobChangedEventHandler expected;
             do
             {
-                jobChangedEventHandler2 = jobChangedEventHandler;
-                JobChangedEventHandler value2 = (JobChangedEventHandler)Delegate.Remove(jobChangedEventHandler2, value);
-                jobChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref jobChangedHandler, value2, jobChangedEventHandler2);
+                expected = current;
+                JobChangedEventHandler updated = (JobChangedEventHandler)Delegate.Remove(expected, value);
+                current = System.Threading.Interlocked.CompareExchange(ref jobChangedHandler, updated, expected);
             }
-            while (jobChangedEventHandler != jobChangedEventHandler2);
+            while (current != expected);
         }
     }
 
@@ -217,27 +217,27 @@ public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
     {
         add
         {
-            JobCreatedEventHandler jobCreatedEventHandler = jobCreatedHandler;
-            JobCreatedEventHandler jobCreatedEventHandler2;
+            JobCreatedEventHandler current = jobCreatedHandler;
+            JobCreatedEventHandler expected;
             do
             {
-                jobCreatedEventHandler2 = jobCreatedEventHandler;
-                JobCreatedEventHandler value2 = (JobCreatedEventHandler)Delegate.Combine(jobCreatedEventHandler2, value);
-                jobCreatedEventHandler = System.Threading.Interlocked.CompareExchange(ref jobCreatedHandler, value2, jobCreatedEventHandler2);
+                expected = current;
+                JobCreatedEventHandler updated = (JobCreatedEventHandler)Delegate.Combine(expected, value);
+                current = System.Threading.Interlocked.CompareExchange(ref jobCreatedHandler, updated, expected);
             }
-            while (jobCreatedEventHandler != jobCreatedEventHandler2);
+            while (current != expected);
         }
         remove
         {
-            JobCreatedEventHandler jobCreatedEventHandler = jobCreatedHandler;
-            JobCreatedEventHandler jobCreatedEventHandler2;
+            JobCreatedEventHandler current = jobCreatedHandler;
+            JobCreatedEventHandler expected;
             do
             {
-                jobCreatedEventHandler2 = jobCreatedEventHandler;
-                JobCreatedEventHandler value2 = (JobCreatedEventHandler)Delegate.Remove(jobCreatedEventHandler2, value);
-                jobCreatedEventHandler = System.Threading.Interlocked.CompareExchange(ref jobCreatedHandler, value2, jobCreatedEventHandler2);
+                expected = current;
+                JobCreatedEventHandler updated = (JobCreatedEventHandler)Delegate.Remove(expected, value);
+                current = System.Threading.Interlocked.CompareExchange(ref jobCreatedHandler, updated, expected);
             }
-            while (jobCreatedEventHandler != jobCreatedEventHandler2);
+            while (current != expected);
         }
     }
 
@@ -245,27 +245,27 @@ public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
     {
         add
         {
-            JobDeletedEventHandler jobDeletedEventHandler = jobDeletedHandler;
-            JobDeletedEventHandler jobDeletedEventHandler2;
+            JobDeletedEventHandler current = jobDeletedHandler;
+            JobDeletedEventHandler expected;
             do
             {
-                jobDeletedEventHandler2 = jobDeletedEventHandler;
-                JobDeletedEventHandler value2 = (JobDeletedEventHandler)Delegate.Combine(jobDeletedEventHandler2, value);
-                jobDeletedEventHandler = System.Threading.Interlocked.CompareExchange(ref jobDeletedHandler, value2, jobDeletedEventHandler2);
+                expected = current;
+                JobDeletedEventHandler updated = (JobDeletedEventHandler)Delegate.Combine(expected, value);
+                current = System.Threading.Interlocked.CompareExchange(ref jobDeletedHandler, updated, expected);
             }
-            while (jobDeletedEventHandler != jobDeletedEventHandler2);
+            while (current != expected);
         }
         remove
         {
-            JobDeletedEventHandler jobDeletedEventHandler = jobDeletedHandler;
-            JobDeletedEventHandler jobDeletedEventHandler2;
+            JobDeletedEventHandler current = jobDeletedHandler;
+            JobDeletedEventHandler expected;
             do
             {
-                jobDeletedEventHandler2 = jobDeletedEventHandler;
-                JobDeletedEventHandler value2 = (JobDeletedEventHandler)Delegate.Remove(jobDeletedEventHandler2, value);
-                jobDeletedEventHandler = System.Threading.Interlocked.CompareExchange(ref jobDeletedHandler, value2, jobDeletedEventHandler2);
+                expected = current;
+                JobDeletedEventHandler updated = (JobDeletedEventHandler)Delegate.Remove(expected, value);
+                current = System.Threading.Interlocked.CompareExchange(ref jobDeletedHandler, updated, expected);
             }
-            while (jobDeletedEventHandler != jobDeletedEventHandler2);
+            while (current != expected);
         }
     }
 
@@ -273,27 +273,27 @@ public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
     {
         add
         {
-            JobCompletedEventHandler jobCompletedEventHandler = jobCompletedHandler;
-            JobCompletedEventHandler jobCompletedEventHandler2;
+            JobCompletedEventHandler current = jobCompletedHandler;
+            JobCompletedEventHandler expected;
             do
             {
-                jobCompletedEventHandler2 = jobCompletedEventHandler;
-                JobCompletedEventHandler value2 = (JobCompletedEventHandler)Delegate.Combine(jobCompletedEventHandler2, value);
-                jobCompletedEventHandler = System.Threading.Interlocked.CompareExchange(ref jobCompletedHandler, value2, jobCompletedEventHandler2);
+                expected = current;
+                JobCompletedEventHandler updated = (JobCompletedEventHandler)Delegate.Combine(expected, value);
+                current = System.Threading.Interlocked.CompareExchange(ref jobCompletedHandler, updated, expected);
             }
-            while (jobCompletedEventHandler != jobCompletedEventHandler2);
+            while (current != expected);
         }
         remove
         {
-            JobCompletedEventHandler jobCompletedEventHandler = jobCompletedHandler;
-            JobCompletedEventHandler jobCompletedEventHandler2;
+            JobCompletedEventHandler current = jobCompletedHandler;
+            JobCompletedEventHandler expected;
             do
             {
-                jobCompletedEventHandler2 = jobCompletedEventHandler;
-                JobCompletedEventHandler value2 = (JobCompletedEventHandler)Delegate.Remove(jobCompletedEventHandler2, value);
-                jobCompletedEventHandler = System.Threading.Interlocked.CompareExchange(ref jobCompletedHandler, value2, jobCompletedEventHandler2);
+                expected = current;
+                JobCompletedEventHandler updated = (JobCompletedEventHandler)Delegate.Remove(expected, value);
+                current = System.Threading.Interlocked.CompareExchange(ref jobCompletedHandler, updated, expected);
             }
-            while (jobCompletedEventHandler != jobCompletedEventHandler2);
+            while (current != expected);
         }
     }
 

@@ -126,28 +126,28 @@ namespace GarmeVan.Modules.UI
         {
             add
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = visibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = visibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Combine(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref visibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref visibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
 
             remove
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = visibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = visibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Remove(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref visibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref visibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
         }
 
@@ -181,28 +181,28 @@ namespace GarmeVan.Modules.UI
         {
             add
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = startMenuVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = startMenuVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Combine(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref startMenuVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref startMenuVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
 
             remove
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = startMenuVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = startMenuVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Remove(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref startMenuVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref startMenuVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
         }
 
@@ -236,28 +236,28 @@ namespace GarmeVan.Modules.UI
         {
             add
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = itemsInTaskbarVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = itemsInTaskbarVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Combine(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref itemsInTaskbarVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref itemsInTaskbarVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
 
             remove
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = itemsInTaskbarVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = itemsInTaskbarVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Remove(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref itemsInTaskbarVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref itemsInTaskbarVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
         }
 
@@ -291,28 +291,28 @@ namespace GarmeVan.Modules.UI
         {
             add
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = clockVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = clockVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Combine(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref clockVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref clockVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
 
             remove
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = clockVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = clockVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Remove(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref clockVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref clockVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
         }
 
@@ -346,28 +346,28 @@ namespace GarmeVan.Modules.UI
         {
             add
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = audioVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = audioVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Combine(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref audioVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref audioVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
 
             remove
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = audioVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = audioVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Remove(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref audioVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref audioVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
         }
 
@@ -401,28 +401,28 @@ namespace GarmeVan.Modules.UI
         {
             add
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = languageVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = languageVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Combine(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref languageVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref languageVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
 
             remove
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = languageVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = languageVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Remove(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref languageVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref languageVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
         }
 
@@ -456,28 +456,28 @@ namespace GarmeVan.Modules.UI
         {
             add
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = virtualKeyboardVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = virtualKeyboardVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Combine(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref virtualKeyboardVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref virtualKeyboardVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
 
             remove
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = virtualKeyboardVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = virtualKeyboardVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Remove(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref virtualKeyboardVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref virtualKeyboardVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
         }
 
@@ -511,28 +511,28 @@ namespace GarmeVan.Modules.UI
         {
             add
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = sessionTimeVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = sessionTimeVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Combine(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref sessionTimeVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref sessionTimeVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
 
             remove
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = sessionTimeVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = sessionTimeVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Remove(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref sessionTimeVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref sessionTimeVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
         }
 
@@ -566,28 +566,28 @@ namespace GarmeVan.Modules.UI
         {
             add
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = showToggleDesktopVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = showToggleDesktopVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Combine(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref showToggleDesktopVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref showToggleDesktopVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
 
             remove
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = showToggleDesktopVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = showToggleDesktopVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Remove(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref showToggleDesktopVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref showToggleDesktopVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
         }
 
@@ -621,28 +621,28 @@ namespace GarmeVan.Modules.UI
         {
             add
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = batteryVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = batteryVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Combine(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref batteryVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref batteryVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
 
             remove
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = batteryVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = batteryVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Remove(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref batteryVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref batteryVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
         }
 
@@ -676,28 +676,28 @@ namespace GarmeVan.Modules.UI
         {
             add
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = wifiVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = wifiVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Combine(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref wifiVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref wifiVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
 
             remove
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = wifiVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = wifiVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Remove(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref wifiVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref wifiVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
         }
 
@@ -731,28 +731,28 @@ namespace GarmeVan.Modules.UI
         {
             add
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = notificationIconsVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = notificationIconsVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Combine(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref notificationIconsVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref notificationIconsVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
 
             remove
             {
-                VisibilityChangedEventHandler visibilityChangedEventHandler = notificationIconsVisibilityChanged;
-                VisibilityChangedEventHandler visibilityChangedEventHandler2;
+                VisibilityChangedEventHandler current = notificationIconsVisibilityChanged;
+                VisibilityChangedEventHandler expected;
                 do
                 {
-                    visibilityChangedEventHandler2 = visibilityChangedEventHandler;
-                    VisibilityChangedEventHandler value2 = (VisibilityChangedEventHandler)Delegate.Remove(visibilityChangedEventHandler2, value);
-                    visibilityChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref notificationIconsVisibilityChanged, value2, visibilityChangedEventHandler2);
+                    expected = current;
+                    VisibilityChangedEventHandler updated = (VisibilityChangedEventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref notificationIconsVisibilityChanged, updated, expected);
                 }
-                while (visibilityChangedEventHandler != visibilityChangedEventHandler2);
+                while (current != expected);
             }
         }
 
