@@ -629,24 +629,15 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     get
     {
-      bool lockTaken = false;
-      try
+      lock (this.m_SyncLock)
       {
-        Monitor.Enter(this.m_SyncLock, ref lockTaken);
         return this.m_ShowSearchBar;
-      }
-      finally
-      {
-        if (lockTaken)
-          Monitor.Exit(this.m_SyncLock);
       }
     }
     set
     {
-      bool lockTaken = false;
-      try
+      lock (this.m_SyncLock)
       {
-        Monitor.Enter(this.m_SyncLock, ref lockTaken);
         if (value == this.m_ShowSearchBar)
           return;
         this.m_ShowSearchBar = value;
@@ -655,20 +646,13 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
           return;
         barChangedEvent((IBrowser) this, value);
       }
-      finally
-      {
-        if (lockTaken)
-          Monitor.Exit(this.m_SyncLock);
-      }
     }
   }
 
   public ITab CreateTab(BrowserTabCreateSettings settings)
   {
-    bool lockTaken = false;
-    try
+    lock (this.m_SyncLock)
     {
-      Monitor.Enter(this.m_SyncLock, ref lockTaken);
       if (this.m_IsDestroyed)
         return (ITab) null;
       if (Enumerable.Any<ITab>(this.Tabs) && (this.m_Settings is HeadlessBrowserSettings || this.m_Settings is UiBrowserSettings && this.m_Browsers.CheckTabLimitReached()))
@@ -677,11 +661,6 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
       itab.IsActive = settings.Activate || this.m_TabList.Count == 1;
       this.UpdateIsReady();
       return itab;
-    }
-    finally
-    {
-      if (lockTaken)
-        Monitor.Exit(this.m_SyncLock);
     }
   }
 
@@ -725,10 +704,8 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
 
   private void ActivateTabByOffset(int offset)
   {
-    bool lockTaken = false;
-    try
+    lock (this.m_SyncLock)
     {
-      Monitor.Enter(this.m_SyncLock, ref lockTaken);
       if (this.m_TabList.Count <= 1)
         return;
       int num = this.m_TabList.IndexOf(this.ActiveTab) + offset;
@@ -737,11 +714,6 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
       while (num < 0)
         num += this.m_TabList.Count;
       this.m_TabList[num].IsActive = true;
-    }
-    finally
-    {
-      if (lockTaken)
-        Monitor.Exit(this.m_SyncLock);
     }
   }
 
@@ -989,24 +961,15 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     get
     {
-      bool lockTaken = false;
-      try
+      lock (this.m_SyncLock)
       {
-        Monitor.Enter(this.m_SyncLock, ref lockTaken);
         return this.m_IsVisible;
-      }
-      finally
-      {
-        if (lockTaken)
-          Monitor.Exit(this.m_SyncLock);
       }
     }
     set
     {
-      bool lockTaken = false;
-      try
+      lock (this.m_SyncLock)
       {
-        Monitor.Enter(this.m_SyncLock, ref lockTaken);
         if (this.m_IsVisible == value)
           return;
         this.m_IsVisible = value;
@@ -1014,11 +977,6 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
         if (visibleChangedEvent == null)
           return;
         visibleChangedEvent((IBrowser) this, this.m_IsVisible);
-      }
-      finally
-      {
-        if (lockTaken)
-          Monitor.Exit(this.m_SyncLock);
       }
     }
   }
@@ -1382,16 +1340,9 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     get
     {
-      bool lockTaken = false;
-      try
+      lock (this.m_SyncLock)
       {
-        Monitor.Enter(this.m_SyncLock, ref lockTaken);
         return this.m_FullscreenSettings != null;
-      }
-      finally
-      {
-        if (lockTaken)
-          Monitor.Exit(this.m_SyncLock);
       }
     }
     set

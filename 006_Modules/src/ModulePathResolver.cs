@@ -12,12 +12,9 @@ internal sealed class ModulePathResolver
 
 		public string GetModulePath()
 		{
-			object obj = syncRoot;
-			bool flag = false;
 			string result;
-			try
+			lock (syncRoot)
 			{
-				Monitor.Enter(obj, ref flag);
 				if (!isResolved)
 				{
 					isResolved = true;
@@ -29,24 +26,14 @@ internal sealed class ModulePathResolver
 				}
 				result = modulePath;
 			}
-			finally
-			{
-				if (flag)
-				{
-					Monitor.Exit(obj);
-				}
-			}
 			return result;
 		}
 
 		public Task<string> ResolveAsync()
 		{
-			object obj = syncRoot;
-			bool flag = false;
 			Task<string> result;
-			try
+			lock (syncRoot)
 			{
-				Monitor.Enter(obj, ref flag);
 				if (resolveTask != null)
 				{
 					result = resolveTask;
@@ -56,13 +43,6 @@ internal sealed class ModulePathResolver
 					string modulePath = GetModulePath();
 					resolveTask = ((modulePath != null || status != 5 || fallbackResolver == null) ? Task.FromResult<string>(modulePath) : ResolveWithFallbackAsync());
 					result = resolveTask;
-				}
-			}
-			finally
-			{
-				if (flag)
-				{
-					Monitor.Exit(obj);
 				}
 			}
 			return result;

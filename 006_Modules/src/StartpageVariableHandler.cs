@@ -48,12 +48,9 @@ internal sealed class StartpageVariableHandler : DictionaryVariableHandler
 
 		private IContentService GetContentService()
 		{
-			object obj = syncRoot;
-			bool flag = false;
 			IContentService result;
-			try
+			lock (syncRoot)
 			{
-				Monitor.Enter(obj, ref flag);
 				IContentService contentService = cachedContentService;
 				if (contentService == null)
 				{
@@ -62,13 +59,6 @@ internal sealed class StartpageVariableHandler : DictionaryVariableHandler
 					cachedContentService = resolvedContentService;
 				}
 				result = cachedContentService;
-			}
-			finally
-			{
-				if (flag)
-				{
-					Monitor.Exit(obj);
-				}
 			}
 			return result;
 		}
@@ -83,24 +73,14 @@ internal sealed class StartpageVariableHandler : DictionaryVariableHandler
 
 		private string GetServerUrl()
 		{
-			object obj = syncRoot;
-			bool flag = false;
 			string result;
-			try
+			lock (syncRoot)
 			{
-				Monitor.Enter(obj, ref flag);
 				if (serverUrl == null)
 				{
 					UpdateServerInfo();
 				}
 				result = serverUrl;
-			}
-			finally
-			{
-				if (flag)
-				{
-					Monitor.Exit(obj);
-				}
 			}
 			return result;
 		}

@@ -17,11 +17,8 @@ namespace GarmeVan.Modules.Payment
 
 		public void Dispose()
 		{
-			object @lock = this.syncRoot;
-			bool lockTaken = false;
-			try
+			lock (this.syncRoot)
 			{
-				Monitor.Enter(@lock, ref lockTaken);
 				foreach (ICurrency currency in this.currencies)
 				{
 					((Currency)currency).Dispose();
@@ -31,33 +28,16 @@ namespace GarmeVan.Modules.Payment
 					((Transaction)transaction).Dispose();
 				}
 			}
-			finally
-			{
-				if (lockTaken)
-				{
-					Monitor.Exit(@lock);
-				}
-			}
 		}
 
 		public ICurrency[] Currencies
 		{
 			get
 			{
-				object @lock = this.syncRoot;
-				bool lockTaken = false;
 				ICurrency[] result;
-				try
+				lock (this.syncRoot)
 				{
-					Monitor.Enter(@lock, ref lockTaken);
 					result = this.currencies.ToArray();
-				}
-				finally
-				{
-					if (lockTaken)
-					{
-						Monitor.Exit(@lock);
-					}
 				}
 				return result;
 			}
@@ -67,20 +47,10 @@ namespace GarmeVan.Modules.Payment
 		{
 			get
 			{
-				object @lock = this.syncRoot;
-				bool lockTaken = false;
 				ICurrency result;
-				try
+				lock (this.syncRoot)
 				{
-					Monitor.Enter(@lock, ref lockTaken);
 					result = this.currencies.FirstOrDefault((ICurrency c) => c.IsDefault);
-				}
-				finally
-				{
-					if (lockTaken)
-					{
-						Monitor.Exit(@lock);
-					}
 				}
 				return result;
 			}
@@ -90,20 +60,10 @@ namespace GarmeVan.Modules.Payment
 		{
 			get
 			{
-				object @lock = this.syncRoot;
-				bool lockTaken = false;
 				ITransaction[] result;
-				try
+				lock (this.syncRoot)
 				{
-					Monitor.Enter(@lock, ref lockTaken);
 					result = this.transactions.ToArray();
-				}
-				finally
-				{
-					if (lockTaken)
-					{
-						Monitor.Exit(@lock);
-					}
 				}
 				return result;
 			}
@@ -113,22 +73,12 @@ namespace GarmeVan.Modules.Payment
 		{
 			get
 			{
-				object @lock = this.syncRoot;
-				bool lockTaken = false;
 				ITransaction[] result;
-				try
+				lock (this.syncRoot)
 				{
-					Monitor.Enter(@lock, ref lockTaken);
 					result = (from t in this.transactions
 						where t.Status == TransactionStatus.Pending
 						select t).ToArray<ITransaction>();
-				}
-				finally
-				{
-					if (lockTaken)
-					{
-						Monitor.Exit(@lock);
-					}
 				}
 				return result;
 			}
@@ -220,23 +170,13 @@ namespace GarmeVan.Modules.Payment
 
 		public void CancelPendingTransactions()
 		{
-			object @lock = this.syncRoot;
-			bool lockTaken = false;
-			try
+			lock (this.syncRoot)
 			{
-				Monitor.Enter(@lock, ref lockTaken);
 				foreach (ITransaction transaction in from t in this.Transactions
 					where t.Status == TransactionStatus.Pending
 					select t)
 				{
 					transaction.Cancel();
-				}
-			}
-			finally
-			{
-				if (lockTaken)
-				{
-					Monitor.Exit(@lock);
 				}
 			}
 		}
@@ -278,12 +218,9 @@ namespace GarmeVan.Modules.Payment
 
 		public ICurrency RegisterCurrency(string name, string symbol, decimal conversionRatioToDefault, bool isDefault)
 		{
-			object @lock = this.syncRoot;
-			bool lockTaken = false;
 			ICurrency result;
-			try
+			lock (this.syncRoot)
 			{
-				Monitor.Enter(@lock, ref lockTaken);
 				if (isDefault && this.DefaultCurrency != null)
 				{
 					throw new InvalidOperationException("Cannot register a default currency when one has already been registered");
@@ -292,35 +229,18 @@ namespace GarmeVan.Modules.Payment
 				this.currencies.Add(currency);
 				result = currency;
 			}
-			finally
-			{
-				if (lockTaken)
-				{
-					Monitor.Exit(@lock);
-				}
-			}
 			return result;
 		}
 
 		public void RemoveCurrency(ICurrency currency)
 		{
-			object @lock = this.syncRoot;
-			bool lockTaken = false;
-			try
+			lock (this.syncRoot)
 			{
-				Monitor.Enter(@lock, ref lockTaken);
 				if (!this.currencies.Remove(currency))
 				{
 					return;
 				}
 				((IDisposable)currency).Dispose();
-			}
-			finally
-			{
-				if (lockTaken)
-				{
-					Monitor.Exit(@lock);
-				}
 			}
 		}
 

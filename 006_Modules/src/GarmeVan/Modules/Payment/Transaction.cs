@@ -155,11 +155,8 @@ namespace GarmeVan.Modules.Payment
 
 		public void Cancel()
 		{
-			object @lock = this.syncRoot;
-			bool lockTaken = false;
-			try
+			lock (this.syncRoot)
 			{
-				Monitor.Enter(@lock, ref lockTaken);
 				if (this.Status != TransactionStatus.Pending)
 				{
 					return;
@@ -172,22 +169,12 @@ namespace GarmeVan.Modules.Payment
 					transactionCancelledEventHandler(this);
 				}
 			}
-			finally
-			{
-				if (lockTaken)
-				{
-					Monitor.Exit(@lock);
-				}
-			}
 		}
 
 		public void Complete(JToken data)
 		{
-			object @lock = this.syncRoot;
-			bool lockTaken = false;
-			try
+			lock (this.syncRoot)
 			{
-				Monitor.Enter(@lock, ref lockTaken);
 				if (this.Status != TransactionStatus.Pending)
 				{
 					return;
@@ -201,23 +188,13 @@ namespace GarmeVan.Modules.Payment
 					transactionCompletedEventHandler(this);
 				}
 			}
-			finally
-			{
-				if (lockTaken)
-				{
-					Monitor.Exit(@lock);
-				}
-			}
 		}
 
 		public bool ClaimUsage()
 		{
-			object @lock = this.syncRoot;
-			bool lockTaken = false;
 			bool result;
-			try
+			lock (this.syncRoot)
 			{
-				Monitor.Enter(@lock, ref lockTaken);
 				if (this.usageClaimed)
 				{
 					result = false;
@@ -228,24 +205,14 @@ namespace GarmeVan.Modules.Payment
 					result = true;
 				}
 			}
-			finally
-			{
-				if (lockTaken)
-				{
-					Monitor.Exit(@lock);
-				}
-			}
 			return result;
 		}
 
 		public override string ToString()
 		{
-			object @lock = this.syncRoot;
-			bool lockTaken = false;
 			string result;
-			try
+			lock (this.syncRoot)
 			{
-				Monitor.Enter(@lock, ref lockTaken);
 				if (this.Currency.IsDefault)
 				{
 					result = string.Format("Transaction '{0}' €{1}, in {2}, {3}", new object[]
@@ -267,13 +234,6 @@ namespace GarmeVan.Modules.Payment
 						this.payment.ConvertValue(this.Currency, this.Value, null) * 0.01m,
 						this.DefaultCurrency
 					});
-				}
-			}
-			finally
-			{
-				if (lockTaken)
-				{
-					Monitor.Exit(@lock);
 				}
 			}
 			return result;
