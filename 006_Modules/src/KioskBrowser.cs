@@ -99,11 +99,8 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     bool isUi = settings is UiBrowserSettings;
     bool isEmbedded = settings.ParentWindowHandle.HasValue && settings.ParentWindowHandle.Value > 0;
-    int num = KioskBrowser.m_InstanceIdCounter.Next;
-    string str1 = "c_{0}_{1}_{2:X5}";
-    string str2 = isEmbedded ? "wp" : "ws";
-    string str3 = isUi ? "h" : "w";
-    return string.Format(str1, (object) str2, (object) str3, (object) num);
+    int number = KioskBrowser.m_InstanceIdCounter.Next;
+    return string.Format("c_{0}_{1}_{2:X5}", isEmbedded ? "wp" : "ws", isUi ? "h" : "w", number);
   }
 
   private void OnWorkAreaChanged()
@@ -116,7 +113,7 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
     BrowserPropertyChangedEventHandler<Rectangle> actualBoundsChangedEvent = this.m_ActualBoundsChangedEvent;
     if (actualBoundsChangedEvent == null)
       return;
-    actualBoundsChangedEvent((IBrowser) this, this.ActualBounds);
+    actualBoundsChangedEvent(this, this.ActualBounds);
   }
 
   public void WaitUntilReady()
@@ -644,7 +641,7 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
         BrowserPropertyChangedEventHandler<bool> barChangedEvent = this.m_ShowSearchBarChangedEvent;
         if (barChangedEvent == null)
           return;
-        barChangedEvent((IBrowser) this, value);
+        barChangedEvent(this, value);
       }
     }
   }
@@ -708,12 +705,12 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
     {
       if (this.m_TabList.Count <= 1)
         return;
-      int num = this.m_TabList.IndexOf(this.ActiveTab) + offset;
-      while (num >= this.m_TabList.Count)
-        num -= this.m_TabList.Count;
-      while (num < 0)
-        num += this.m_TabList.Count;
-      this.m_TabList[num].IsActive = true;
+      int index = this.m_TabList.IndexOf(this.ActiveTab) + offset;
+      while (index >= this.m_TabList.Count)
+        index -= this.m_TabList.Count;
+      while (index < 0)
+        index += this.m_TabList.Count;
+      this.m_TabList[index].IsActive = true;
     }
   }
 
@@ -732,7 +729,7 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
         this.m_IsDestroyed = true;
         BrowserClosedEventHandler closingEvent = this.m_ClosingEvent;
         if (closingEvent != null)
-          closingEvent((IBrowser) this);
+          closingEvent(this);
       }
     }
     this.m_Areas.WorkAreaChanged -= new WorkAreaChangedEventHandler(this.OnWorkAreaChanged);
@@ -888,7 +885,7 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
         BrowserPropertyChangedEventHandler<bool> printingChangedEvent = this.m_AllowPrintingChangedEvent;
         if (printingChangedEvent == null)
           return;
-        printingChangedEvent((IBrowser) this, this.m_AllowPrinting);
+        printingChangedEvent(this, this.m_AllowPrinting);
       }
     }
   }
@@ -976,7 +973,7 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
         BrowserPropertyChangedEventHandler<bool> visibleChangedEvent = this.m_IsVisibleChangedEvent;
         if (visibleChangedEvent == null)
           return;
-        visibleChangedEvent((IBrowser) this, this.m_IsVisible);
+        visibleChangedEvent(this, this.m_IsVisible);
       }
     }
   }
@@ -1004,13 +1001,13 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
         if (this.m_Bounds == value)
           return;
         this.m_Bounds = value;
-        this.m_BoundsChangedEvent?.Invoke((IBrowser) this, this.m_Bounds);
+        this.m_BoundsChangedEvent?.Invoke(this, this.m_Bounds);
         if (this.IsFullscreen)
           return;
         BrowserPropertyChangedEventHandler<Rectangle> changedEvent = this.m_ActualBoundsChangedEvent;
         if (changedEvent == null)
           return;
-        changedEvent((IBrowser) this, this.ActualBounds);
+        changedEvent(this, this.ActualBounds);
       }
     }
   }
@@ -1052,7 +1049,7 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
           return;
         this.m_WindowHandle = value;
         this.m_Window = this.m_Browsers.WindowService.FindByHandle(this.m_WindowHandle);
-        this.m_WindowHandleChangedEvent?.Invoke((IBrowser) this, this.m_WindowHandle);
+        this.m_WindowHandleChangedEvent?.Invoke(this, this.m_WindowHandle);
         this.UpdateIsReady();
       }
     }
@@ -1077,13 +1074,13 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
       if (!this.m_IsDestroyed)
       {
         this.m_IsDestroyed = true;
-        this.m_ClosingEvent?.Invoke((IBrowser) this);
+        this.m_ClosingEvent?.Invoke(this);
       }
       foreach (ITab tab in this.Tabs)
         tab.Close();
       if (this.m_UrlBlockFilters != null)
         this.m_Browsers.UrlBlockerService.RemoveFilterSet(this.m_UrlBlockFilters);
-      this.m_ClosedEvent?.Invoke((IBrowser) this);
+      this.m_ClosedEvent?.Invoke(this);
     }
     base.Dispose();
   }
@@ -1097,8 +1094,8 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     if (!isActive)
       return;
-    this.m_ActiveTabChangedEvent?.Invoke((IBrowser) this, tab);
-    this.m_TitleChangedEvent?.Invoke((IBrowser) this, this.Title);
+    this.m_ActiveTabChangedEvent?.Invoke(this, tab);
+    this.m_TitleChangedEvent?.Invoke(this, this.Title);
     this.m_UrlChangedEvent?.Invoke(tab, tab.Url);
   }
 
@@ -1116,7 +1113,7 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     if (this.m_TitleChangedEvent == null)
       return;
-    this.m_TitleChangedEvent((IBrowser) this, this.Title);
+    this.m_TitleChangedEvent(this, this.Title);
   }
 
   private void OnTabUrlChanged(ITab tab, string url)
@@ -1175,15 +1172,15 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
     {
       if (this.m_IsReady)
         return;
-      bool flag1 = !this.HasUI || this.HasUI && this.m_WindowHandle != 0L;
-      bool flag2 = Enumerable.Any<ITab>((IEnumerable<ITab>) this.Tabs, (Func<ITab, bool>) (a => a.WindowHandle != 0L));
-      this.m_IsReady = flag1 && flag2;
+      bool windowReady = !this.HasUI || this.HasUI && this.m_WindowHandle != 0L;
+      bool tabWindowReady = this.Tabs.Any(a => a.WindowHandle != 0L);
+      this.m_IsReady = windowReady && tabWindowReady;
       if (!this.m_IsReady)
         return;
       BrowserPropertyChangedEventHandler<bool> isReadyChangedEvent = this.m_IsReadyChangedEvent;
       if (isReadyChangedEvent == null)
         return;
-      isReadyChangedEvent((IBrowser) this, true);
+      isReadyChangedEvent(this, true);
     }
   }
 
@@ -1201,8 +1198,8 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
       tab.UrlChanged += new BrowserTabPropertyChangedEventHandler<string>(this.OnTabUrlChanged);
       if (!this.HasUI)
         tab.BoundsChanged += new BrowserTabPropertyChangedEventHandler<Rectangle>(this.OnTabBoundsChanged);
-      this.m_TabList.Add((ITab) tab);
-      this.m_TabAdded?.Invoke((IBrowser) this, (ITab) tab);
+      this.m_TabList.Add(tab);
+      this.m_TabAdded?.Invoke(this, tab);
     }
   }
 
@@ -1220,20 +1217,20 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
       tab.UrlChanged -= new BrowserTabPropertyChangedEventHandler<string>(this.OnTabUrlChanged);
       if (!this.HasUI)
         tab.BoundsChanged -= new BrowserTabPropertyChangedEventHandler<Rectangle>(this.OnTabBoundsChanged);
-      int num = this.m_TabList.IndexOf((ITab) tab);
-      this.m_TabList.Remove((ITab) tab);
-      this.m_TabRemoved?.Invoke((IBrowser) this, (ITab) tab);
+      int index = this.m_TabList.IndexOf(tab);
+      this.m_TabList.Remove(tab);
+      this.m_TabRemoved?.Invoke(this, tab);
       if (this.m_IsDisposed || this.m_IsDestroyed)
         return;
       if (tab.IsActive)
       {
-        --num;
-        if (num < 0)
-          num = 0;
-        else if (num >= this.m_TabList.Count)
-          num = this.m_TabList.Count - 1;
-        if (num >= 0 && num < this.m_TabList.Count)
-          this.m_TabList[num].IsActive = true;
+        --index;
+        if (index < 0)
+          index = 0;
+        else if (index >= this.m_TabList.Count)
+          index = this.m_TabList.Count - 1;
+        if (index >= 0 && index < this.m_TabList.Count)
+          this.m_TabList[index].IsActive = true;
       }
       if (this.m_TabList.Count != 0)
         return;
@@ -1384,11 +1381,11 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
       }
       BrowserPropertyChangedEventHandler<bool> changedEvent = this.m_IsFullscreenChangedEvent;
       if (changedEvent != null)
-        changedEvent((IBrowser) this, this.IsFullscreen);
+        changedEvent(this, this.IsFullscreen);
       BrowserPropertyChangedEventHandler<Rectangle> propertyChangedEventHandler = this.m_ActualBoundsChangedEvent;
       if (propertyChangedEventHandler == null)
         return;
-      propertyChangedEventHandler((IBrowser) this, this.ActualBounds);
+      propertyChangedEventHandler(this, this.ActualBounds);
     }
   }
 
@@ -1414,16 +1411,14 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     if (this.m_Settings.StartSize != null)
       return (int) this.m_Settings.StartSize.ToPixels(false).X;
-    int num = (int) Math.Max(1024.0, (double) this.m_Browsers.AreaService.WorkArea.Bounds.Width * 0.75);
-    return num;
+    return (int) Math.Max(1024.0, this.m_Browsers.AreaService.WorkArea.Bounds.Width * 0.75);
   }
 
   private int GetDefaultHeight()
   {
     if (this.m_Settings.StartSize != null)
       return (int) this.m_Settings.StartSize.ToPixels(false).Y;
-    int num = (int) Math.Max(768.0, (double) this.m_Browsers.AreaService.WorkArea.Bounds.Height * 0.75);
-    return num;
+    return (int) Math.Max(768.0, this.m_Browsers.AreaService.WorkArea.Bounds.Height * 0.75);
   }
 
   private int GetDefaultX()
@@ -1433,8 +1428,8 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
     int count = this.m_Browsers.UiBrowsers.Count<IBrowser>((Func<IBrowser, bool>) (a => !a.IsEmbedded));
     Rectangle bounds = this.m_Browsers.AreaService.WorkArea.Bounds;
     Rectangle rectangle = this.m_Browsers.AreaService.PrimaryMonitor.Bounds;
-    float num = (float) (count % 5 * rectangle.Height) * 0.03f;
-    return bounds.Left + bounds.Width / 2 - this.m_Settings.Width.Value / 2 + (int) num;
+    float offset = (float) (count % 5 * rectangle.Height) * 0.03f;
+    return bounds.Left + bounds.Width / 2 - this.m_Settings.Width.Value / 2 + (int) offset;
   }
 
   private int GetDefaultY()
@@ -1444,8 +1439,8 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
     int count = this.m_Browsers.UiBrowsers.Count<IBrowser>((Func<IBrowser, bool>) (a => !a.IsEmbedded));
     Rectangle bounds = this.m_Browsers.AreaService.WorkArea.Bounds;
     Rectangle rectangle = this.m_Browsers.AreaService.PrimaryMonitor.Bounds;
-    float num1 = (float) (count % 5 * rectangle.Height) * 0.03f;
-    return bounds.Top + bounds.Height / 2 - this.m_Settings.Height.Value / 2 + (int) num1;
+    float offset = (float) (count % 5 * rectangle.Height) * 0.03f;
+    return bounds.Top + bounds.Height / 2 - this.m_Settings.Height.Value / 2 + (int) offset;
   }
 
   private void CloseFullscreenExitView()
