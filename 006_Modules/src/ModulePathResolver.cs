@@ -55,8 +55,7 @@ internal sealed class ModulePathResolver
 			try
 			{
 				string text = await Task.Run<string>(fallbackResolver).ConfigureAwait(false);
-				object obj = syncRoot;
-				lock (obj)
+				lock (syncRoot)
 				{
 					modulePath = (string.IsNullOrEmpty(text) ? null : text);
 					result = modulePath;

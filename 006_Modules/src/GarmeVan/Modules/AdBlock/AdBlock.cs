@@ -32,8 +32,7 @@ namespace GarmeVan.Modules.AdBlock
         {
             get
             {
-                object obj = this.ruleSetsLock;
-                lock (obj)
+                lock (this.ruleSetsLock)
                 {
                     return (from a in this.ruleSets
                             select a.Descriptor).ToArray<ExistingRuleSetDescriptor>();
@@ -43,9 +42,8 @@ namespace GarmeVan.Modules.AdBlock
 
         public async Task<ExistingRuleSetDescriptor> LoadRuleSetAsync(AdBlockRuleSetConfig descriptor)
         {
-            object obj = this.ruleSetsLock;
             RuleSetEntry ruleSetEntry;
-            lock (obj)
+            lock (this.ruleSetsLock)
             {
                 ruleSetEntry = this.FindItem(descriptor);
                 if (ruleSetEntry != null)
@@ -71,8 +69,7 @@ namespace GarmeVan.Modules.AdBlock
                 }
                 catch
                 {
-                    obj = this.ruleSetsLock;
-                    lock (obj)
+                    lock (this.ruleSetsLock)
                     {
                         this.ruleSets.Remove(ruleSetEntry);
                     }
@@ -81,8 +78,7 @@ namespace GarmeVan.Modules.AdBlock
             }
             if (descriptor.Rules != null && descriptor.Rules.Length != 0)
             {
-                obj = this.ruleSetsLock;
-                lock (obj)
+                lock (this.ruleSetsLock)
                 {
                     foreach (string rule in descriptor.Rules)
                     {
@@ -95,8 +91,7 @@ namespace GarmeVan.Modules.AdBlock
 
         public void RemoveRuleSet(AdBlockRuleSetConfig descriptor)
         {
-            object obj = this.ruleSetsLock;
-            lock (obj)
+            lock (this.ruleSetsLock)
             {
                 RuleSetEntry item = this.FindItem(descriptor);
                 this.ruleSets.Remove(item);
@@ -106,8 +101,7 @@ namespace GarmeVan.Modules.AdBlock
         public BlockingRuleResult[] FindBlockRules(BlockRuleRequest request)
         {
             List<BlockingRuleResult> list = new List<BlockingRuleResult>();
-            object obj = this.ruleSetsLock;
-            lock (obj)
+            lock (this.ruleSetsLock)
             {
                 foreach (RuleSetEntry ruleSetEntry in this.ruleSets)
                 {
@@ -210,8 +204,7 @@ namespace GarmeVan.Modules.AdBlock
         public ContentFilterRuleResult[] FindContentFilterRules(ContentFilterRuleRequest request)
         {
             List<ContentFilterRuleResult> list = new List<ContentFilterRuleResult>();
-            object obj = this.ruleSetsLock;
-            lock (obj)
+            lock (this.ruleSetsLock)
             {
                 foreach (RuleSetEntry ruleSetEntry in this.ruleSets)
                 {
@@ -280,8 +273,7 @@ namespace GarmeVan.Modules.AdBlock
                     {
                         string text = await streamReader.ReadToEndAsync();
                         File.WriteAllText(filePath, text);
-                        object obj = this.ruleSetsLock;
-                        lock (obj)
+                        lock (this.ruleSetsLock)
                         {
                             ruleSet.Descriptor.LocalFilePath = filePath;
                         }
@@ -295,8 +287,7 @@ namespace GarmeVan.Modules.AdBlock
         {
             return Task.Run(delegate ()
             {
-                object obj = this.ruleSetsLock;
-                lock (obj)
+                lock (this.ruleSetsLock)
                 {
                     ruleSet.Rules.Clear();
                     ruleSet.Rules.ReadFromFile(ruleSet.Descriptor.LocalFilePath);
@@ -310,8 +301,7 @@ namespace GarmeVan.Modules.AdBlock
 
         private RuleSetEntry FindItem(AdBlockRuleSetConfig descriptor)
         {
-            object obj = this.ruleSetsLock;
-            lock (obj)
+            lock (this.ruleSetsLock)
             {
                 return (from a in this.ruleSets
                         where a.Descriptor.Name == descriptor.Name
@@ -351,8 +341,7 @@ namespace GarmeVan.Modules.AdBlock
         {
             return Task.Run(delegate ()
             {
-                object obj = this.ruleSetsLock;
-                lock (obj)
+                lock (this.ruleSetsLock)
                 {
                     string[] keepFiles = (from a in this.ruleSets
                                           select this.LocalFileName(a.Descriptor)).Where(a => a != null).ToArray<string>();
