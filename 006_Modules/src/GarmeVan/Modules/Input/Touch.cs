@@ -82,20 +82,20 @@ namespace GarmeVan.Modules.Input
         {
             this.m_Dispatcher.Invoke(delegate
             {
-                int num = 2147483647;
-                int num2 = -2147483648;
-                int num3 = 2147483647;
-                int num4 = -2147483648;
+                int left = int.MaxValue;
+                int right = int.MinValue;
+                int top = int.MaxValue;
+                int bottom = int.MinValue;
                 Screen[] allScreens = Screen.AllScreens;
                 for (int i = 0; i < allScreens.Length; i++)
                 {
                     Screen screen = allScreens[i];
-                    num = Math.Min(num, screen.Bounds.Left);
-                    num2 = Math.Max(num2, screen.Bounds.Right);
-                    num3 = Math.Min(num3, screen.Bounds.Top);
-                    num4 = Math.Max(num4, screen.Bounds.Bottom);
+                    left = Math.Min(left, screen.Bounds.Left);
+                    right = Math.Max(right, screen.Bounds.Right);
+                    top = Math.Min(top, screen.Bounds.Top);
+                    bottom = Math.Max(bottom, screen.Bounds.Bottom);
                 }
-                this.CreateCovers(new System.Drawing.Rectangle(num, num3, num2 - num, num4 - num3));
+                this.CreateCovers(new System.Drawing.Rectangle(left, top, right - left, bottom - top));
             });
         }
 
