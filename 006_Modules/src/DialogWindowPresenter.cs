@@ -75,14 +75,14 @@ internal sealed class DialogWindowPresenter<T0>
     {
         window.Activate();
         ((UIElement)window).Focus();
-        bool flag = window.Topmost;
-        if (flag)
+        bool wasTopmost = window.Topmost;
+        if (wasTopmost)
         {
             window.Topmost = false;
         }
 
         window.Topmost = true;
-        window.Topmost = flag;
+        window.Topmost = wasTopmost;
         if (windows != null)
         {
             IntPtr handle = new WindowInteropHelper(window).Handle;

@@ -17,25 +17,25 @@ internal sealed class DownloadHandler
     {
         add
         {
-            var finished = finishedHandler;
-            DownloadFinishedHandler obj;
+            var current = finishedHandler;
+            DownloadFinishedHandler expected;
             do
             {
-                obj = finished;
-                DownloadFinishedHandler value2 = obj + value;
-                finished = System.Threading.Interlocked.CompareExchange(ref finishedHandler, value2, obj);
-            } while ((object)finished != obj);
+                expected = current;
+                DownloadFinishedHandler updated = expected + value;
+                current = System.Threading.Interlocked.CompareExchange(ref finishedHandler, updated, expected);
+            } while ((object)current != expected);
         }
         remove
         {
-            var finished = finishedHandler;
-            DownloadFinishedHandler obj;
+            var current = finishedHandler;
+            DownloadFinishedHandler expected;
             do
             {
-                obj = finished;
-                DownloadFinishedHandler value2 = obj - value;
-                finished = System.Threading.Interlocked.CompareExchange(ref finishedHandler, value2, obj);
-            } while ((object)finished != obj);
+                expected = current;
+                DownloadFinishedHandler updated = expected - value;
+                current = System.Threading.Interlocked.CompareExchange(ref finishedHandler, updated, expected);
+            } while ((object)current != expected);
         }
     }
 

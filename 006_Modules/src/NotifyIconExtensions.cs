@@ -8,7 +8,7 @@ internal static class NotifyIconExtensions
 {
     public static string ToStringEx(this INotifyIconData data)
     {
-        object[] obj = new object[5]
+        object[] args = new object[5]
         {
             data.Hwnd,
             null,
@@ -27,8 +27,8 @@ internal static class NotifyIconExtensions
             arg = data.GuidItem.ToString();
         }
 
-        obj[1] = arg;
-        return string.Format(StringResolver.GetString(-1889650550), obj);
+        args[1] = arg;
+        return string.Format(StringResolver.GetString(-1889650550), args);
     }
 
     public static NotifyIconMessage ConstructNotifyIconData(in CopyDataStruct copyData)
@@ -86,10 +86,10 @@ internal static class NotifyIconExtensions
         long value2 = intPtr.ToInt64();
         intPtr = Marshal.OffsetOf<T>(StringResolver.GetString(-1889650446));
         long value3 = intPtr.ToInt64();
-        int num = Marshal.SizeOf<T>();
+        int structSize = Marshal.SizeOf<T>();
         if ((long)size != value && (long)size != value2 && (long)size != value3)
         {
-            return (long)size >= num;
+            return (long)size >= structSize;
         }
 
         return true;

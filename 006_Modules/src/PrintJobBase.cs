@@ -60,38 +60,38 @@ internal abstract class PrintJobBase
 			if (printSettings != null)
 			{
 				printDocument.DocumentName = printSettings.Name;
-				int num = 1;
-				int val = int.MaxValue;
+				int fromPage = 1;
+				int toPage = int.MaxValue;
 				if (printSettings.RangeType == SUD.PrintRangeType.Ranges)
 				{
-					num = printSettings.PageRanges[0].From;
-					val = printSettings.PageRanges[0].To;
-					if (val <= 0)
+					fromPage = printSettings.PageRanges[0].From;
+					toPage = printSettings.PageRanges[0].To;
+					if (toPage <= 0)
 					{
-						val = int.MaxValue;
+						toPage = int.MaxValue;
 					}
-					if (num > val)
+					if (fromPage > toPage)
 					{
-						num = val;
+						fromPage = toPage;
 					}
 				}
 				if (noPrinter)
 				{
 					if (printSettings.PageRanges.Length != 0)
 					{
-						val = printSettings.PageRanges[0].To;
+						toPage = printSettings.PageRanges[0].To;
 					}
-					if (val == int.MaxValue)
+					if (toPage == int.MaxValue)
 					{
-						val = 0;
+						toPage = 0;
 					}
 				}
-				if (num > val)
+				if (fromPage > toPage)
 				{
-					num = val;
+					fromPage = toPage;
 				}
-				printDocument.FromPage = num;
-				printDocument.ToPage = val;
+				printDocument.FromPage = fromPage;
+				printDocument.ToPage = toPage;
 				switch (printSettings.RangeType)
 				{
 				case SUD.PrintRangeType.CurrentPage:

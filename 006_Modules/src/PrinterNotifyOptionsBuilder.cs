@@ -17,16 +17,16 @@ internal sealed class PrinterNotifyOptionsBuilder
             throw new InvalidOperationException(StringResolver.GetString(-1889631371));
         }
 
-        int num = Marshal.SizeOf<short>();
+        int fieldSize = Marshal.SizeOf<short>();
         WinSpool.PRINTER_NOTIFY_OPTIONS_TYPE result = new WinSpool.PRINTER_NOTIFY_OPTIONS_TYPE
         {
             Type = notifyType.Value,
             Count = (uint)fields.Count,
-            pFields = Marshal.AllocHGlobal(num * fields.Count)
+            pFields = Marshal.AllocHGlobal(fieldSize * fields.Count)
         };
         for (int i = 0; i < fields.Count; i++)
         {
-            Marshal.WriteInt16(result.pFields, num * i, fields[i]);
+            Marshal.WriteInt16(result.pFields, fieldSize * i, fields[i]);
         }
 
         return result;
@@ -81,20 +81,20 @@ internal sealed class PrinterNotifyOptionsBuilder
         IEnumerable<PrinterNotifyOptionsBuilder> builders,
         WinSpool.PRINTER_NOTIFY_OPTIONS_FLAG flags = 0)
     {
-        int num = Marshal.SizeOf<WinSpool.PRINTER_NOTIFY_OPTIONS_TYPE>();
-        int num2 = builders.Count();
+        int typeSize = Marshal.SizeOf<WinSpool.PRINTER_NOTIFY_OPTIONS_TYPE>();
+        int count = builders.Count();
         WinSpool.PRINTER_NOTIFY_OPTIONS result = new WinSpool.PRINTER_NOTIFY_OPTIONS
         {
             Version = 2u,
-            Count = (uint)num2,
+            Count = (uint)count,
             Flags = flags,
-            pTypes = Marshal.AllocHGlobal(num2 * num)
+            pTypes = Marshal.AllocHGlobal(count * typeSize)
         };
-        long num3 = result.pTypes.ToInt64();
+        long address = result.pTypes.ToInt64();
         foreach (PrinterNotifyOptionsBuilder item in builders)
         {
-            Marshal.StructureToPtr(item.Get(), new IntPtr(num3), fDeleteOld: false);
-            num3 += num;
+            Marshal.StructureToPtr(item.Get(), new IntPtr(address), fDeleteOld: false);
+            address += typeSize;
         }
 
         return result;

@@ -29,10 +29,10 @@ namespace GarmeVan.Modules.Areas
                 do
                 {
                     comparand = positionOrSizeChangedEventHandler;
-                    AppBarPositionOrSizeChangedEventHandler value2;
+                    AppBarPositionOrSizeChangedEventHandler updated;
 
-                    value2 = (AppBarPositionOrSizeChangedEventHandler)Delegate.Combine(comparand, value);
-                    positionOrSizeChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref AppBarPositionOrSizeChangedEvent, value2, comparand);
+                    updated = (AppBarPositionOrSizeChangedEventHandler)Delegate.Combine(comparand, value);
+                    positionOrSizeChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref AppBarPositionOrSizeChangedEvent, updated, comparand);
                 } while (positionOrSizeChangedEventHandler != comparand);
             }
             remove
@@ -43,9 +43,9 @@ namespace GarmeVan.Modules.Areas
                 do
                 {
                     comparand = positionOrSizeChangedEventHandler;
-                    AppBarPositionOrSizeChangedEventHandler value2;
-                    value2 = (AppBarPositionOrSizeChangedEventHandler)Delegate.Remove(comparand, value);
-                    positionOrSizeChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref AppBarPositionOrSizeChangedEvent, value2, comparand);
+                    AppBarPositionOrSizeChangedEventHandler updated;
+                    updated = (AppBarPositionOrSizeChangedEventHandler)Delegate.Remove(comparand, value);
+                    positionOrSizeChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref AppBarPositionOrSizeChangedEvent, updated, comparand);
                 }
                 while (positionOrSizeChangedEventHandler != comparand);
             }
@@ -66,10 +66,10 @@ namespace GarmeVan.Modules.Areas
             Shell32.APPBARDATA abd = default;
             abd.cbSize = (uint)Marshal.SizeOf(abd);
             abd.hWnd = this.hwnd;
-            uint num = User32.RegisterWindowMessage($"APPBAR_MESSAGE_CALLBACK_{new Guid()}");
-            abd.uCallbackMessage = num;
+            uint callbackMessage = User32.RegisterWindowMessage($"APPBAR_MESSAGE_CALLBACK_{new Guid()}");
+            abd.uCallbackMessage = callbackMessage;
             Shell32.SHAppBarMessage(Shell32.ABM.ABM_NEW, ref abd);
-            return num;
+            return callbackMessage;
         }
 
         private void RemoveAppBar()

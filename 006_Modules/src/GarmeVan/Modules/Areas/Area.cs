@@ -268,24 +268,24 @@ namespace GarmeVan.Modules.Areas
                     switch (area.DockType)
                     {
                         case AreaDockType.Left:
-                            int num1 = (int)area.Size.ToPixels(screenRect.Width).Value;
-                            area.Bounds = new Rectangle(screenRect.Left, screenRect.Top, num1, screenRect.Height);
-                            screenRect = new Rectangle(screenRect.Left + num1, screenRect.Top, screenRect.Width - num1, screenRect.Height);
+                            int leftWidth = (int)area.Size.ToPixels(screenRect.Width).Value;
+                            area.Bounds = new Rectangle(screenRect.Left, screenRect.Top, leftWidth, screenRect.Height);
+                            screenRect = new Rectangle(screenRect.Left + leftWidth, screenRect.Top, screenRect.Width - leftWidth, screenRect.Height);
                             break;
                         case AreaDockType.Right:
-                            int num2 = (int)area.Size.ToPixels(screenRect.Width).Value;
-                            area.Bounds = new Rectangle(screenRect.Right - num2, screenRect.Top, num2, screenRect.Height);
-                            screenRect = new Rectangle(screenRect.Left, screenRect.Top, screenRect.Width - num2, screenRect.Height);
+                            int rightWidth = (int)area.Size.ToPixels(screenRect.Width).Value;
+                            area.Bounds = new Rectangle(screenRect.Right - rightWidth, screenRect.Top, rightWidth, screenRect.Height);
+                            screenRect = new Rectangle(screenRect.Left, screenRect.Top, screenRect.Width - rightWidth, screenRect.Height);
                             break;
                         case AreaDockType.Top:
-                            int num3 = (int)area.Size.ToPixels(screenRect.Height).Value;
-                            area.Bounds = new Rectangle(screenRect.Left, screenRect.Top, screenRect.Width, num3);
-                            screenRect = new Rectangle(screenRect.Left, screenRect.Top + num3, screenRect.Width, screenRect.Height - num3);
+                            int topHeight = (int)area.Size.ToPixels(screenRect.Height).Value;
+                            area.Bounds = new Rectangle(screenRect.Left, screenRect.Top, screenRect.Width, topHeight);
+                            screenRect = new Rectangle(screenRect.Left, screenRect.Top + topHeight, screenRect.Width, screenRect.Height - topHeight);
                             break;
                         case AreaDockType.Bottom:
-                            int num4 = (int)area.Size.ToPixels(screenRect.Height).Value;
-                            area.Bounds = new Rectangle(screenRect.Left, screenRect.Bottom - num4, screenRect.Width, num4);
-                            screenRect = new Rectangle(screenRect.Left, screenRect.Top, screenRect.Width, screenRect.Height - num4);
+                            int bottomHeight = (int)area.Size.ToPixels(screenRect.Height).Value;
+                            area.Bounds = new Rectangle(screenRect.Left, screenRect.Bottom - bottomHeight, screenRect.Width, bottomHeight);
+                            screenRect = new Rectangle(screenRect.Left, screenRect.Top, screenRect.Width, screenRect.Height - bottomHeight);
                             break;
                         case AreaDockType.None:
                             area.Bounds = area.Bounds;

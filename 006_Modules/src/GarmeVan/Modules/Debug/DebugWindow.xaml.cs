@@ -275,13 +275,12 @@ namespace GarmeVan.Modules.Debug
 			while (gatherRPCTraffic)
 			{
 				await Task.Delay(TimeSpan.FromSeconds(1.0));
-				Entry[] array = messageServer.Statistics?.Collect();
-				if (array == null)
+				Entry[] entries = messageServer.Statistics?.Collect();
+				if (entries == null)
 				{
 					break;
 				}
-				Entry[] array2 = array;
-				foreach (Entry entry in array2)
+				foreach (Entry entry in entries)
 				{
 					RPCTrafficEntryViewModel item = new RPCTrafficEntryViewModel(entry);
 					GatheredRPCTraffic.Add(item);
@@ -407,11 +406,11 @@ namespace GarmeVan.Modules.Debug
 					LogViewerViewModel.ForbiddenLogTypes.Add(item4);
 				}
 			}
-			LogEntry[] array = localLogger.CachedLogEntries.Where(IsNotIgnoredFacility).ToArray();
-			int num = Math.Max(0, array.Length - 500);
-			if (num > 0)
+			LogEntry[] entries = localLogger.CachedLogEntries.Where(IsNotIgnoredFacility).ToArray();
+			int skipped = Math.Max(0, entries.Length - 500);
+			if (skipped > 0)
 			{
-				array = new LogEntry[1]
+				entries = new LogEntry[1]
 				{
 					new LogEntry
 					{
@@ -419,12 +418,11 @@ namespace GarmeVan.Modules.Debug
 						Level = LogLevel.Information,
 						Type = LogType.Runtime,
 						TimeUTC = DateTime.UtcNow,
-						Text = string.Format(StringResolver.GetString(-1889612483), num)
+						Text = string.Format(StringResolver.GetString(-1889612483), skipped)
 					}
-				}.Concat(array.Skip(num)).ToArray();
+				}.Concat(entries.Skip(skipped)).ToArray();
 			}
-			LogEntry[] array2 = array;
-			foreach (LogEntry a in array2)
+			foreach (LogEntry a in entries)
 			{
 				LogViewerViewModel.AddLogEntry(a);
 			}
@@ -774,8 +772,7 @@ namespace GarmeVan.Modules.Debug
 			case 2:
 				((Button)target).Click += delegate(object sender, RoutedEventArgs a)
 				{
-					object obj = sender;
-					((DevToolCapableUnitViewModel)((Button)obj).DataContext).Toggle();
+					((DevToolCapableUnitViewModel)((Button)sender).DataContext).Toggle();
 				};
 				break;
 			case 23:
@@ -816,16 +813,16 @@ namespace GarmeVan.Modules.Debug
 
 		private void TriggerLogEntryCollection()
 		{
-			LogEntry[] array;
-			bool flag = false;
+			LogEntry[] entries;
+			bool hasMore = false;
 			lock (gatheredLogEntries)
 			{
-				array = gatheredLogEntries.Take(10).ToArray();
-				gatheredLogEntries.RemoveRange(0, array.Length);
-				flag = gatheredLogEntries.Count > 0;
+				entries = gatheredLogEntries.Take(10).ToArray();
+				gatheredLogEntries.RemoveRange(0, entries.Length);
+				hasMore = gatheredLogEntries.Count > 0;
 			}
-			LogViewerViewModel.AddLogEntries(array);
-			if (flag)
+			LogViewerViewModel.AddLogEntries(entries);
+			if (hasMore)
 			{
 				NotifyGatheredLogEntry();
 			}

@@ -22,43 +22,42 @@ namespace GarmeVan.Modules.Devices
 			this.DeviceRegistrationData = registrationData;
 		}
 
-		private void OnEcssmStateChanged(StartStopStates obj)
+		private void OnEcssmStateChanged(StartStopStates state)
 		{
-			StartStopStates startStopStates = obj;
-			if (startStopStates == StartStopStates.Stopping)
+			if (state == StartStopStates.Stopping)
 			{
 				this.Logger.Verbose("Device \"" + this.Name + "\" of type " + this.Type + " is stopping", null, LogType.Devices, null);
 			}
-			else if (startStopStates == StartStopStates.Started)
+			else if (state == StartStopStates.Started)
 			{
 				this.Logger.Debug("Device \"" + this.Name + "\" of type " + this.Type + " is ready", null, LogType.Devices, null);
 			}
-			else if (startStopStates == StartStopStates.Starting)
+			else if (state == StartStopStates.Starting)
 			{
 				this.Logger.Verbose("Device \"" + this.Name + "\" of type " + this.Type + " is starting", null, LogType.Devices, null);
 			}
-			else if (obj == StartStopStates.Stopped)
+			else if (state == StartStopStates.Stopped)
 			{
 				this.Logger.Debug("Device \"" + this.Name + "\" of type " + this.Type + " is stopped", null, LogType.Devices, null);
 			}
-			this.readyTaskHandler.IsReady = (obj == StartStopStates.Started);
+			this.readyTaskHandler.IsReady = (state == StartStopStates.Started);
 			DeviceStateEventHandler deviceStateEventHandler = this.StateChanged;
 			if (deviceStateEventHandler == null)
 			{
 				return;
 			}
-			deviceStateEventHandler(this, DeviceBaseRoot.ToDeviceState(obj));
+			deviceStateEventHandler(this, DeviceBaseRoot.ToDeviceState(state));
 		}
 
-		private void OnEcssmErrorReceived(Exception obj)
+		private void OnEcssmErrorReceived(Exception error)
 		{
-			this.Logger.Error("Device \"" + this.Name + "\" of type " + this.Type + " reported error: " + obj.Message, null, LogType.Devices, null);
+			this.Logger.Error("Device \"" + this.Name + "\" of type " + this.Type + " reported error: " + error.Message, null, LogType.Devices, null);
 			DeviceErrorEventHandler errorReceived = this.Error;
 			if (errorReceived == null)
 			{
 				return;
 			}
-			errorReceived(this, obj);
+			errorReceived(this, error);
 		}
 
 		private void OnEcssmStarting(EventControlledAsyncStartAndStopStateMachine.AsyncEventArgs e)

@@ -320,11 +320,11 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 				return;
 			}
 			long ticks = DateTime.UtcNow.Ticks;
-			long num = totalDownloadedBytes - DownloadedBytes;
-			long ticks2 = ticks - LastModifiedDateTicks;
-			if (ticks2 > 0)
+			long bytesSinceUpdate = totalDownloadedBytes - DownloadedBytes;
+			long elapsedTicks = ticks - LastModifiedDateTicks;
+			if (elapsedTicks > 0)
 			{
-				bytesPerSecond.Add((long)((double)num / TimeSpan.FromTicks(ticks2).TotalSeconds));
+				bytesPerSecond.Add((long)((double)bytesSinceUpdate / TimeSpan.FromTicks(elapsedTicks).TotalSeconds));
 				if (bytesPerSecond.Count > 20)
 				{
 					bytesPerSecond.RemoveAt(0);
@@ -361,22 +361,22 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 
 	private void UpdateBytesPerSecondMedian()
 	{
-		long[] array = bytesPerSecond.ToArray();
-		Array.Sort(array);
-		int num = array.Length;
-		if (num == 0)
+		long[] sorted = bytesPerSecond.ToArray();
+		Array.Sort(sorted);
+		int count = sorted.Length;
+		if (count == 0)
 		{
 			BytesPerSecond = 0L;
 		}
-		else if (num % 2 == 0)
+		else if (count % 2 == 0)
 		{
-			long num2 = array[num / 2 - 1];
-			long num3 = array[num / 2];
-			BytesPerSecond = (long)((double)(num2 + num3) / 2.0);
+			long lower = sorted[count / 2 - 1];
+			long upper = sorted[count / 2];
+			BytesPerSecond = (long)((double)(lower + upper) / 2.0);
 		}
 		else
 		{
-			BytesPerSecond = array[num / 2];
+			BytesPerSecond = sorted[count / 2];
 		}
 	}
 

@@ -192,13 +192,13 @@ namespace GarmeVan.Modules.Input
                 case User32.WindowMessage.WM_SYSKEYDOWN:
                 case User32.WindowMessage.WM_SYSKEYUP:
                     {
-                        bool flag2 = windowMessage == User32.WindowMessage.WM_KEYDOWN || windowMessage == User32.WindowMessage.WM_SYSKEYDOWN;
+                        bool isKeyDown = windowMessage == User32.WindowMessage.WM_KEYDOWN || windowMessage == User32.WindowMessage.WM_SYSKEYDOWN;
                         User32.VK vKey = (User32.VK)kBDLLHOOKSTRUCT.vkCode;
                         bool isAlt = (User32Compatibility.GetAsyncKeyState(18) & 0x8000) != 0;
                         bool isShift = (User32Compatibility.GetAsyncKeyState(16) & 0x8000) != 0;
                         bool isExtended = ((int)kBDLLHOOKSTRUCT.flags & 0x20) == 32;
                         char keyChar = Convert.ToChar(User32.MapVirtualKey((uint)vKey, User32.MAPVK.MAPVK_VK_TO_CHAR) & 0x7FFFFFFFu);
-                        KeyInput key = new KeyInput((GarmeVan.Common.VirtualKey)vKey, kBDLLHOOKSTRUCT.scanCode, keyChar, isExtended, isAlt, isShift, flag2);
+                        KeyInput key = new KeyInput((GarmeVan.Common.VirtualKey)vKey, kBDLLHOOKSTRUCT.scanCode, keyChar, isExtended, isAlt, isShift, isKeyDown);
                         if (IsBlockedKey(key))
                         {
                             HintUserActivity();
@@ -230,30 +230,30 @@ namespace GarmeVan.Modules.Input
                 case User32.WindowMessage.WM_SYSKEYDOWN:
                 case User32.WindowMessage.WM_SYSKEYUP:
                     {
-                        bool flag = false;
+                        bool eatKey = false;
                         GarmeVan.Common.VirtualKey virtualKey = (GarmeVan.Common.VirtualKey)kBDLLHOOKSTRUCT.vkCode;
-                        bool flag2 = windowMessage == User32.WindowMessage.WM_KEYDOWN || windowMessage == User32.WindowMessage.WM_SYSKEYDOWN;
+                        bool isKeyDown = windowMessage == User32.WindowMessage.WM_KEYDOWN || windowMessage == User32.WindowMessage.WM_SYSKEYDOWN;
                         lock (lockObj)
                         {
                             AdvancedShortcut[] array = shortcuts.Values.Where(a => a.IsAdvanced && a.MatchesDeviceId(inputDeviceId)).Select(a => (AdvancedShortcut)a).ToArray();
-                            flag = array.Any(a => a.HasPressedKeysEatingRemaining());
-                            AdvancedShortcut[] array2 = array;
-                            foreach (AdvancedShortcut advancedShortcut in array2)
+                            eatKey = array.Any(a => a.HasPressedKeysEatingRemaining());
+                            AdvancedShortcut[] shortcutsToCheck = array;
+                            foreach (AdvancedShortcut advancedShortcut in shortcutsToCheck)
                             {
-                                if (flag2)
+                                if (isKeyDown)
                                 {
                                     if (advancedShortcut.HandleKeyDown(virtualKey) == AdvancedShortcut.EatKeyResult.Eat)
                                     {
-                                        flag = true;
+                                        eatKey = true;
                                     }
                                 }
                                 else if (advancedShortcut.HandleKeyUp(virtualKey) == AdvancedShortcut.EatKeyResult.Eat)
                                 {
-                                    flag = true;
+                                    eatKey = true;
                                 }
                             }
                         }
-                        if (flag)
+                        if (eatKey)
                         {
                             HintUserActivity();
                             return new IntPtr(1);

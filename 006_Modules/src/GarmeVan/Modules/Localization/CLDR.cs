@@ -91,16 +91,16 @@ namespace GarmeVan.Modules.Localization
 
         public string ReplaceSymbols(string text, string languageId)
         {
-            int num;
+            int length;
             if (text == null)
             {
-                num = 0;
+                length = 0;
             }
             else
             {
-                num = text.Length;
+                length = text.Length;
             }
-            return this.ReplaceSymbols(text, languageId, 0, num);
+            return this.ReplaceSymbols(text, languageId, 0, length);
         }
 
         public string ReplaceSymbols(string text, string languageId, int offset, int length)
@@ -121,23 +121,23 @@ namespace GarmeVan.Modules.Localization
         private string ReplaceSymbols(string input, Dictionary<string, string> symbols, int position, int length)
         {
             StringBuilder stringBuilder = new StringBuilder();
-            int num = position;
-            while (num < length)
+            int index = position;
+            while (index < length)
             {
-                bool flag = false;
+                bool replaced = false;
                 foreach (KeyValuePair<string, string> current in symbols)
                 {
-                    if (this.ReplaceSymbol(current, input, num, stringBuilder, length))
+                    if (this.ReplaceSymbol(current, input, index, stringBuilder, length))
                     {
-                        num += current.Key.Length;
-                        flag = true;
+                        index += current.Key.Length;
+                        replaced = true;
                         break;
                     }
                 }
-                if (!flag)
+                if (!replaced)
                 {
-                    stringBuilder.Append(input[num]);
-                    num++;
+                    stringBuilder.Append(input[index]);
+                    index++;
                 }
             }
             return stringBuilder.ToString();

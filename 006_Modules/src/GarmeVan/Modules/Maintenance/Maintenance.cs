@@ -81,7 +81,7 @@ namespace GarmeVan.Modules.Maintenance
 			}
 			this.Suspended?.Invoke();
 			GetDisplays().ReportDisplaysOff();
-			int num;
+			bool suspended;
 			if (wakeUpInSeconds > 0)
 			{
 				using WakeFromStandby wakeFromStandby = new WakeFromStandby();
@@ -90,13 +90,13 @@ namespace GarmeVan.Modules.Maintenance
 					_logger.Warn($"Failed to set wake-up timer: {e}");
 				};
 				wakeFromStandby.SetWakeUpTime(DateTime.Now + TimeSpan.FromSeconds(wakeUpInSeconds));
-				num = (PowrProf.SetSuspendState(hibernate: false, forceCritical: true, disableWakeEvent: false) ? 1 : 0);
+				suspended = PowrProf.SetSuspendState(hibernate: false, forceCritical: true, disableWakeEvent: false);
 			}
 			else
 			{
-				num = (PowrProf.SetSuspendState(hibernate: false, forceCritical: true, disableWakeEvent: false) ? 1 : 0);
+				suspended = PowrProf.SetSuspendState(hibernate: false, forceCritical: true, disableWakeEvent: false);
 			}
-			if (num == 0)
+			if (!suspended)
 			{
 				_logger.Warn($"Standby request could not be executed: {Kernel32.GetLastError()}", StringResolver.GetString(-1889602374), LogType.SystemResume, null);
 			}
@@ -132,18 +132,7 @@ namespace GarmeVan.Modules.Maintenance
 
 		public void Dispose()
 		{
-			MessageClient messageClient = _messageClient;
-			bool? obj;
-			if (messageClient == null)
-			{
-				obj = null;
-			}
-			else
-			{
-				bool isStarted = messageClient.IsStarted;
-				obj = isStarted;
-			}
-			if (obj.GetValueOrDefault())
+			if (_messageClient?.IsStarted == true)
 			{
 				_messageClient.GetProxy<IGarmeVanServiceSystem>().RestorePowerManagementSettings();
 			}

@@ -140,16 +140,16 @@ namespace GarmeVan.Modules.Plugins
 
         private void ParsePluginManifest(string fileName)
         {
-            var obj = JToken.Parse(File.ReadAllText(fileName)).ToObject<PluginManifest>();
+            var manifest = JToken.Parse(File.ReadAllText(fileName)).ToObject<PluginManifest>();
 
-            obj.Directory = Path.GetDirectoryName(fileName);
+            manifest.Directory = Path.GetDirectoryName(fileName);
 
-            obj.Type = obj.Type ?? Path.GetFileNameWithoutExtension(obj.Directory);
-            obj.AssemblyPath = string.IsNullOrWhiteSpace(obj.AssemblyPath) ? null : Path.GetFullPath(Path.Combine(obj.Directory, obj.AssemblyPath));
-            obj.JavaScriptModulePath = string.IsNullOrWhiteSpace(obj.JavaScriptModulePath) ? null : Path.GetFullPath(Path.Combine(obj.Directory, obj.JavaScriptModulePath));
-            obj.InitializationScriptPath = string.IsNullOrWhiteSpace(obj.InitializationScriptPath) ? null : Path.GetFullPath(Path.Combine(obj.Directory, obj.InitializationScriptPath));
+            manifest.Type = manifest.Type ?? Path.GetFileNameWithoutExtension(manifest.Directory);
+            manifest.AssemblyPath = string.IsNullOrWhiteSpace(manifest.AssemblyPath) ? null : Path.GetFullPath(Path.Combine(manifest.Directory, manifest.AssemblyPath));
+            manifest.JavaScriptModulePath = string.IsNullOrWhiteSpace(manifest.JavaScriptModulePath) ? null : Path.GetFullPath(Path.Combine(manifest.Directory, manifest.JavaScriptModulePath));
+            manifest.InitializationScriptPath = string.IsNullOrWhiteSpace(manifest.InitializationScriptPath) ? null : Path.GetFullPath(Path.Combine(manifest.Directory, manifest.InitializationScriptPath));
 
-            _manifests.Add(obj);
+            _manifests.Add(manifest);
         }
 
         private PluginManifest TryFindManifest(PluginConfig configuration)

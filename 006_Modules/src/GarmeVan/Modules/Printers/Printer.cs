@@ -589,16 +589,16 @@ public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
 
     private void checkForResumingPrinter()
     {
-        bool flag;
+        bool canResume;
         if (Config.Limits.Enabled)
         {
-            flag = Jobs.Any((IPrintJob job) => !job.IsDeleting && !job.IsDeleted && !job.IsPrinting && !job.IsPrinted && job.HasSpooled && !job.IsPaused && ((PrintJob)job).IsConfirmed);
+            canResume = Jobs.Any((IPrintJob job) => !job.IsDeleting && !job.IsDeleted && !job.IsPrinting && !job.IsPrinted && job.HasSpooled && !job.IsPaused && ((PrintJob)job).IsConfirmed);
         }
         else
         {
-            flag = true;
+            canResume = true;
         }
-        if (flag)
+        if (canResume)
         {
             Resume();
         }

@@ -57,11 +57,11 @@ namespace GarmeVan.Modules.ScriptRunner
 
                 var strBuilder = new StringBuilder();
 
-                foreach (var obj in psDataCollection)
+                foreach (var output in psDataCollection)
                 {
-                    if(obj != null)
+                    if(output != null)
                     {
-                        var outputItemText = obj.ToString();
+                        var outputItemText = output.ToString();
                         strBuilder.AppendLine(outputItemText);
                     }
                 }

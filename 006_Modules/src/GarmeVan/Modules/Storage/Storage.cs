@@ -180,11 +180,11 @@ namespace GarmeVan.Modules.Storage
                             cleanUp = false;
                         }
 
-                        var obj = JObject.Parse(contents);
+                        var json = JObject.Parse(contents);
 
-                        var name = obj["Name"].Value<string>();
-                        var value = obj["Value"];
-                        var permanentEvenAfterCleanup = obj["PermanentEvenAfterCleanup"]?.Value<bool>() ?? false;
+                        var name = json["Name"].Value<string>();
+                        var value = json["Value"];
+                        var permanentEvenAfterCleanup = json["PermanentEvenAfterCleanup"]?.Value<bool>() ?? false;
 
                         var entry = InternalCreate(name, value, uuid, false, permanentEvenAfterCleanup);
                         if (cleanUp)

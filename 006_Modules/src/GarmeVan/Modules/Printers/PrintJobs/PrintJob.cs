@@ -211,29 +211,29 @@ namespace GarmeVan.Modules.Printers.PrintJobs
 			bool hasSpooled = IsSpooling;
 			bool isDeletedBefore = IsDeleted;
 			bool isCompletedBefore = IsComplete || IsPrinted;
-			bool flag = false;
+			bool changed = false;
 			PRINTER_NOTIFY_INFO_DATA[] array = data;
 			for (int i = 0; i < array.Length; i++)
 			{
-				PRINTER_NOTIFY_INFO_DATA pRINTER_NOTIFY_INFO_DATA = array[i];
-				flag = UpdateField(pRINTER_NOTIFY_INFO_DATA) || flag;
+				PRINTER_NOTIFY_INFO_DATA item = array[i];
+				changed = UpdateField(item) || changed;
 			}
-			if (!flag)
+			if (!changed)
 			{
 				return;
 			}
-			bool flag2 = !isCompletedBefore && (IsComplete || IsPrinted);
-			bool flag3 = !isDeletedBefore && IsDeleted;
+			bool completedNow = !isCompletedBefore && (IsComplete || IsPrinted);
+			bool deletedNow = !isDeletedBefore && IsDeleted;
 			if (hasSpooled && !IsSpooling)
 			{
 				ConfirmPrintJob();
 			}
 			Changed?.Invoke(Printer, this);
-			if (flag2)
+			if (completedNow)
 			{
 				Completed?.Invoke(Printer, this);
 			}
-			if (flag3)
+			if (deletedNow)
 			{
 				Deleted?.Invoke(Printer, this);
 			}
@@ -369,9 +369,9 @@ namespace GarmeVan.Modules.Printers.PrintJobs
 				pOptions = PrinterNotifyOptionsBuilder.CreatePrinterNotifyOptions(default(Vanara.PInvoke.WinSpool.PRINTER_NOTIFY_OPTIONS_FLAG), new PrinterNotifyOptionsBuilder[] { jobNotifyFields });
 				hChange = Vanara.PInvoke.WinSpool.FindFirstPrinterChangeNotification(hPrinter, Vanara.PInvoke.WinSpool.PRINTER_CHANGE.PRINTER_CHANGE_JOB, default(Vanara.PInvoke.WinSpool.PRINTER_NOTIFY_CATEGORY), ref pOptions);
 				using PrintQueueMonitorBase.NotificationWaitHandle waitHandle = new PrintQueueMonitorBase.NotificationWaitHandle(new Microsoft.Win32.SafeHandles.SafeWaitHandle(hChange.DangerousGetHandle(), ownsHandle: false));
-				bool flag = false;
+				bool stopped = false;
 				System.Threading.WaitHandle[] waitHandles = new System.Threading.WaitHandle[2] { waitHandle, m_stopEvent };
-				while (!flag)
+				while (!stopped)
 				{
 					if (System.Threading.WaitHandle.WaitAny(waitHandles, int.MaxValue) == 0)
 					{
@@ -379,7 +379,7 @@ namespace GarmeVan.Modules.Printers.PrintJobs
 					}
 					else
 					{
-						flag = true;
+						stopped = true;
 					}
 				}
 				Vanara.PInvoke.WinSpool.FindClosePrinterChangeNotification(hChange);
