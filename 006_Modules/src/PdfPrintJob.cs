@@ -1,132 +1,75 @@
 using System;
-using System.Diagnostics;
-using System.Drawing;
-using System.Drawing.Imaging;
-using System.Drawing.Printing;
 using System.IO;
-using System.Runtime.InteropServices;
-using Docnet.Core;
-using Docnet.Core.Models;
-using Docnet.Core.Readers;
 using GarmeVan.Configuration;
+using GarmeVan.Modules.Contracts.Logger;
+using GarmeVan.Modules.Contracts.Printers;
 using GarmeVan.Modules.Contracts.Environment;
-using Rectangle = System.Drawing.Rectangle;
 
-/// <summary>
-/// A PDF document to print: handed to the configured executable (Executable), or its pages rendered
-/// (PDFium through Docnet.Core) and drawn on the printer's pages (Dedicated, Internal).
-/// </summary>
-internal sealed class PdfPrintJob : PrintDocumentWrapper
+internal sealed class PdfPrintJob : PrintJobBase
 {
-    private readonly byte[] content;
-    private readonly PrintingConfig printingConfig;
-    private readonly IEnvironment environment;
-    private readonly string executablePath;
-    private readonly string argumentsTemplate;
-    private readonly string hostName;
-    private IDocReader docReader;
-    private int nextPage;
-    private int lastPage;
+    private readonly string _filePath;
+    private MemoryStream _contentStream;
+    private PrintDocumentWrapper _pdfPrinter;
 
-    public PdfPrintJob(Stream content, PrintingConfig printingConfig, IEnvironment environment, string executablePath, string argumentsTemplate, string hostName)
-        : this(content, printingConfig, environment, hostName)
+    private readonly IEnvironment environment_;
+    private readonly PrintingConfig printingConfig_;
+    private readonly string hostName_;
+
+    private PdfPrintJob(ILogger logger, IPrinter printer, PrintJobSettings settings, IEnvironment environment, PrintingConfig printingConfig, string hostName)
+        : base(logger, printer, settings, false)
     {
-        this.executablePath = executablePath;
-        this.argumentsTemplate = argumentsTemplate;
+        environment_ = environment;
+        printingConfig_ = printingConfig;
+        hostName_ = hostName;
     }
 
-    public PdfPrintJob(Stream content, PrintingConfig printingConfig, IEnvironment environment, string hostName)
-        : this(content, printingConfig, hostName)
+    public PdfPrintJob(byte[] content, ILogger logger, IPrinter printer, PrintJobSettings settings, IEnvironment environment, PrintingConfig printingConfig, string hostName)
+        : this(logger, printer, settings, environment, printingConfig, hostName)
     {
-        this.environment = environment;
+        environment_ = environment;
+        _contentStream = new MemoryStream(content);
     }
 
-    public PdfPrintJob(Stream content, PrintingConfig printingConfig, string hostName)
+    public PdfPrintJob(string filePath, ILogger logger, IPrinter printer, PrintJobSettings settings, IEnvironment environment, PrintingConfig printingConfig, string hostName)
+        : this(logger, printer, settings, environment, printingConfig, hostName)
     {
-        using (var memory = new MemoryStream())
-        {
-            content.Position = 0;
-            content.CopyTo(memory);
-            this.content = memory.ToArray();
-        }
-
-        this.printingConfig = printingConfig;
-        this.hostName = hostName;
-        PrintDocument.BeginPrint += OnBeginPrint;
-        PrintDocument.PrintPage += OnPrintPage;
+        _filePath = filePath;
     }
 
-    public override void Print()
+    protected override void ConfigureAndPrint()
     {
-        if (string.IsNullOrEmpty(executablePath))
+        if (!string.IsNullOrEmpty(_filePath))
         {
-            base.Print();
-            return;
-        }
-
-        // Executable: the PDF goes to a temporary file; {0} in the template is that file, {1} the printer, {2} the host.
-        string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pdf");
-        File.WriteAllBytes(file, content);
-        try
-        {
-            string path = environment?.Expand(executablePath) ?? executablePath;
-            string arguments = string.Format(argumentsTemplate ?? "\"{0}\"", file, PrinterName, hostName);
-            using (var process = Process.Start(new ProcessStartInfo(path, arguments) { UseShellExecute = false, CreateNoWindow = true }))
+            // Copy file content to our internal memory stream
+            using (var source = File.OpenRead(_filePath))
             {
-                process.WaitForExit();
-                if (process.ExitCode != 0)
-                {
-                    throw new InvalidOperationException($"{path} exited with {process.ExitCode}");
-                }
-            }
-        }
-        finally
-        {
-            File.Delete(file);
-        }
-    }
-
-    private void OnBeginPrint(object sender, PrintEventArgs e)
-    {
-        docReader?.Dispose();
-        var bounds = PrintDocument.DefaultPageSettings.Bounds;
-        docReader = DocLib.Instance.GetDocReader(content, new PageDimensions(bounds.Width * 3, bounds.Height * 3));
-        int count = docReader.GetPageCount();
-        bool some = PrinterSettings.PrintRange == PrintRange.SomePages;
-        nextPage = some ? Math.Max(FromPage, 1) - 1 : 0;
-        lastPage = some ? Math.Min(ToPage, count) - 1 : count - 1;
-    }
-
-    private void OnPrintPage(object sender, PrintPageEventArgs e)
-    {
-        if (nextPage > lastPage)
-        {
-            e.HasMorePages = false;
-            return;
-        }
-
-        using (var page = docReader.GetPageReader(nextPage))
-        {
-            int width = page.GetPageWidth();
-            int height = page.GetPageHeight();
-            byte[] bgra = page.GetImage();
-            using (var bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb))
-            {
-                var data = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
-                Marshal.Copy(bgra, 0, data.Scan0, bgra.Length);
-                bitmap.UnlockBits(data);
-                e.Graphics.FillRectangle(Brushes.White, e.MarginBounds);
-                e.Graphics.DrawImage(bitmap, e.MarginBounds);
+                _contentStream = new MemoryStream();
+                source.CopyTo(_contentStream);
+                _contentStream.Position = 0;
             }
         }
 
-        nextPage++;
-        e.HasMorePages = nextPage <= lastPage;
+        switch (printingConfig_.Pdf.Type)
+        {
+            case PdfPrintingType.Executable: 
+                _pdfPrinter = new PdfPrintDocument(_contentStream, printingConfig_, environment_, printingConfig_.Pdf.ExecutablePath, printingConfig_.Pdf.ExecutableArgumentsTemplate, hostName_);
+                break;
+            case PdfPrintingType.Dedicated:
+                _pdfPrinter = new PdfPrintDocument(_contentStream, printingConfig_, environment_, hostName_);
+                break;
+            case PdfPrintingType.Internal:
+                _pdfPrinter = new PdfPrintDocument(_contentStream, printingConfig_, hostName_);
+                break;
+            default:
+                throw new ArgumentOutOfRangeException();
+        }
+        
+        ConfigureAndPrint(_pdfPrinter);
     }
 
-    public override void Dispose()
+    protected override void OnDispose()
     {
-        docReader?.Dispose();
-        base.Dispose();
+        _pdfPrinter?.Dispose();
+        _contentStream?.Dispose();
     }
 }

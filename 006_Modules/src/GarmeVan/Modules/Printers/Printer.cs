@@ -436,7 +436,7 @@ public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
         string password)
     {
         settings = createDefaultPrintSettings(settings);
-        PdfPrintJob2 pdfPrintJob =
+        PdfPrintJob pdfPrintJob =
             new(filePath, log, this, settings, printerManager.environment, printerManager.printingConfig, password);
         return pdfPrintJob.Print();
     }
@@ -445,7 +445,7 @@ public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
         string password)
     {
         settings = createDefaultPrintSettings(settings);
-        PdfPrintJob2 pdfPrintJob =
+        PdfPrintJob pdfPrintJob =
             new(pdfData, log, this, settings, printerManager.environment, printerManager.printingConfig, password);
         return pdfPrintJob.Print();
     }

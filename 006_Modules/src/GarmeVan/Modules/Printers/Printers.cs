@@ -174,7 +174,7 @@ namespace GarmeVan.Modules.Printers
                     .PrintPdf(filePath, printJobSettings, password);
             }
 
-            return new PdfPrintJob2(filePath, logger, null, printJobSettings, environment, printingConfig, password)
+            return new PdfPrintJob(filePath, logger, null, printJobSettings, environment, printingConfig, password)
                 .Print();
         }
 
@@ -188,7 +188,7 @@ namespace GarmeVan.Modules.Printers
                     .PrintPdfData(pdfData, printJobSettings, password);
             }
 
-            return new PdfPrintJob2(pdfData, logger, null, printJobSettings, environment, printingConfig, password)
+            return new PdfPrintJob(pdfData, logger, null, printJobSettings, environment, printingConfig, password)
                 .Print();
         }
 
