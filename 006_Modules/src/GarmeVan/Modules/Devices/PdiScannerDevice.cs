@@ -475,7 +475,7 @@ namespace GarmeVan.Modules.Devices
 				}
 				else
 				{
-					direction = scanCompleted.PreferedEjectDirection;
+					direction = scanCompleted.PreferredEjectDirection;
 
 					foreach (var imprintEntry in scanCompleted.ImprintEntries)
 					{

@@ -9,7 +9,7 @@ namespace GarmeVan.Modules.Devices
         private readonly bool _allValid;
         private readonly ManualResetEvent _ejectEvent = new ManualResetEvent(false);
         private readonly List<ImprintEntry> _imprintEntries = new List<ImprintEntry>();
-        private pd_eject_directions _preferedEjectDirection = pd_eject_directions.PD_EJECT_DIRECTION_BACK;
+        private pd_eject_directions _preferredEjectDirection = pd_eject_directions.PD_EJECT_DIRECTION_BACK;
 
         public ScanCompletedEventArgs(bool allValid)
         {
@@ -21,7 +21,7 @@ namespace GarmeVan.Modules.Devices
             return _ejectEvent.WaitOne(milliseconds);
         }
 
-        public pd_eject_directions PreferedEjectDirection => _preferedEjectDirection;
+        public pd_eject_directions PreferredEjectDirection => _preferredEjectDirection;
         public IEnumerable<ImprintEntry> ImprintEntries => _imprintEntries;
 
         public void Dispose()
@@ -33,13 +33,13 @@ namespace GarmeVan.Modules.Devices
 
         public void EjectFront()
         {
-            _preferedEjectDirection = pd_eject_directions.PD_EJECT_DIRECTION_FRONT_HOLD;
+            _preferredEjectDirection = pd_eject_directions.PD_EJECT_DIRECTION_FRONT_HOLD;
             _ejectEvent.Set();
         }
 
         public void EjectBack()
         {
-            _preferedEjectDirection = pd_eject_directions.PD_EJECT_DIRECTION_BACK;
+            _preferredEjectDirection = pd_eject_directions.PD_EJECT_DIRECTION_BACK;
             _ejectEvent.Set();
         }
 
