@@ -138,19 +138,19 @@ namespace GarmeVan.Modules.UI.Dialogs
     {
       var dialog = _container.New<TDialog>(Made.Of(parameters: Parameters.Of.Type<TDialogSettings>(b => settings)),
         registrySharing: RegistrySharing.CloneButKeepCache);
-      Ad(dialog);
+      Add(dialog);
       return dialog;
     }
 
     private TDialog Create<TDialog>() where TDialog : IDialog
     {
       var dialog = _container.New<TDialog>(registrySharing: RegistrySharing.CloneButKeepCache);
-      Ad(dialog);
+      Add(dialog);
 
       return dialog;
     }
 
-    private void Ad(IDialog dialog)
+    private void Add(IDialog dialog)
     {
       lock (_dialogsLock)
       {
