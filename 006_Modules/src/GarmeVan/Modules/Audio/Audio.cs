@@ -543,9 +543,9 @@ namespace GarmeVan.Modules.Audio
                     CompletionSource.TrySetResult(null);
                 lock (soundSyncRoot)
                 {
-                    SpeechSynthesizer speechSynthesizer2 = speechSynthesizer;
-                    speechSynthesizer2?.SpeakAsyncCancelAll();
-                    speechSynthesizer2?.Dispose();
+                    SpeechSynthesizer synthesizer = speechSynthesizer;
+                    synthesizer?.SpeakAsyncCancelAll();
+                    synthesizer?.Dispose();
                     speechSynthesizer = null;
                 }
             }

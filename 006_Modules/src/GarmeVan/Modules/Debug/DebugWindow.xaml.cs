@@ -257,13 +257,12 @@ namespace GarmeVan.Modules.Debug
 						return;
 					}
 					GatheredRPCTraffic.Clear();
-					MessageServer messageServer2 = messageServer;
 					JsonRPC.Statistics.IStatistics statistics = messageServer.Statistics;
 					if (statistics == null)
 					{
 						statistics = new JsonRPC.Statistics.Statistics();
 					}
-					messageServer2.Statistics = statistics;
+					messageServer.Statistics = statistics;
 					CollectRPCTraffic();
 				}
 			}

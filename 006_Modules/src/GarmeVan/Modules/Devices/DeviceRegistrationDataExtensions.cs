@@ -14,14 +14,13 @@ namespace GarmeVan.Modules.Devices
 			{
 				if (that.Config != null)
 				{
-					return (TDeviceConfig)((object)that.Config);
+					return (TDeviceConfig)that.Config;
 				}
-				return (TDeviceConfig)((object)Activator.CreateInstance(typeof(TDeviceConfig)));
+				return (TDeviceConfig)Activator.CreateInstance(typeof(TDeviceConfig));
 			}
 			else
 			{
-				JObject jobject2 = jobject;
-				return (TDeviceConfig)((object)jobject2.ToObject(typeof(TDeviceConfig), JsonSerializerHelper.DefaultSerializer));
+				return (TDeviceConfig)jobject.ToObject(typeof(TDeviceConfig), JsonSerializerHelper.DefaultSerializer);
 			}
 		}
 	}

@@ -188,27 +188,27 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 	{
 		add
 		{
-			DownloadUpdatedEventHandler downloadUpdatedEventHandler = updated;
-			DownloadUpdatedEventHandler downloadUpdatedEventHandler2;
+			DownloadUpdatedEventHandler current = updated;
+			DownloadUpdatedEventHandler expected;
 			do
 			{
-				downloadUpdatedEventHandler2 = downloadUpdatedEventHandler;
-				DownloadUpdatedEventHandler value2 = (DownloadUpdatedEventHandler)Delegate.Combine(downloadUpdatedEventHandler2, value);
-				downloadUpdatedEventHandler = Interlocked.CompareExchange(ref updated, value2, downloadUpdatedEventHandler2);
+				expected = current;
+				DownloadUpdatedEventHandler combined = (DownloadUpdatedEventHandler)Delegate.Combine(expected, value);
+				current = Interlocked.CompareExchange(ref updated, combined, expected);
 			}
-			while ((object)downloadUpdatedEventHandler != downloadUpdatedEventHandler2);
+			while ((object)current != expected);
 		}
 		remove
 		{
-			DownloadUpdatedEventHandler downloadUpdatedEventHandler = updated;
-			DownloadUpdatedEventHandler downloadUpdatedEventHandler2;
+			DownloadUpdatedEventHandler current = updated;
+			DownloadUpdatedEventHandler expected;
 			do
 			{
-				downloadUpdatedEventHandler2 = downloadUpdatedEventHandler;
-				DownloadUpdatedEventHandler value2 = (DownloadUpdatedEventHandler)Delegate.Remove(downloadUpdatedEventHandler2, value);
-				downloadUpdatedEventHandler = Interlocked.CompareExchange(ref updated, value2, downloadUpdatedEventHandler2);
+				expected = current;
+				DownloadUpdatedEventHandler combined = (DownloadUpdatedEventHandler)Delegate.Remove(expected, value);
+				current = Interlocked.CompareExchange(ref updated, combined, expected);
 			}
-			while ((object)downloadUpdatedEventHandler != downloadUpdatedEventHandler2);
+			while ((object)current != expected);
 		}
 	}
 

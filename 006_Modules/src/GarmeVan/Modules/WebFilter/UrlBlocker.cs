@@ -161,26 +161,26 @@ namespace GarmeVan.Modules.WebFilter
 					return;
 				}
 				BlockUnknownUrls = config.DefaultBehavior == FilterBehavior.RestrictedBrowsing;
-				bool flag = config.DefaultBehavior == FilterBehavior.Unrestricted && config.Authentication;
+				bool allowUnfiltered = config.DefaultBehavior == FilterBehavior.Unrestricted && config.Authentication;
 				foreach (GarmeVan.Modules.Contracts.Users.IUser user in users.All)
 				{
-					user.Rights.AllowUnfilteredUrls = flag;
+					user.Rights.AllowUnfilteredUrls = allowUnfiltered;
 				}
-				IEnumerable<UrlBlockFilter> collection = from f in config.GrantedUrls
+				IEnumerable<UrlBlockFilter> granted = from f in config.GrantedUrls
 					select new UrlBlockFilter
 					{
 						Block = false,
 						NeedsAuthorizedUser = false,
 						Filter = f
 					};
-				IEnumerable<UrlBlockFilter> collection2 = from f in config.DeniedUrls
+				IEnumerable<UrlBlockFilter> denied = from f in config.DeniedUrls
 					select new UrlBlockFilter
 					{
 						Block = true,
 						NeedsAuthorizedUser = false,
 						Filter = f
 					};
-				IEnumerable<UrlBlockFilter> collection3 = config.GrantedForUsersUrls.Select(delegate(UrlFilterUserUrlConfig f)
+				IEnumerable<UrlBlockFilter> grantedForUsers = config.GrantedForUsersUrls.Select(delegate(UrlFilterUserUrlConfig f)
 					{
 						UrlBlockFilter urlBlockFilter = new UrlBlockFilter
 						{
@@ -199,9 +199,9 @@ namespace GarmeVan.Modules.WebFilter
 						return urlBlockFilter;
 					});
 				List<UrlBlockFilter> list = new List<UrlBlockFilter>();
-				list.AddRange(collection);
-				list.AddRange(collection2);
-				list.AddRange(collection3);
+				list.AddRange(granted);
+				list.AddRange(denied);
+				list.AddRange(grantedForUsers);
 				AddFilters(list.ToArray());
 				IsInitialized = true;
 			}

@@ -18,7 +18,7 @@ namespace GarmeVan.Modules.Wifi
 
     public bool Equals(WifiAccessPoint other)
     {
-      return (object)this == (object)other || this.Equals(other.connection);
+      return ReferenceEquals(this, other) || this.Equals(other.connection);
     }
 
     public bool Equals(WlanConnection other)

@@ -21,10 +21,9 @@ namespace GarmeVan.Modules.UI.Dialogs.Electron
         {
             if (result == null)
             {
-                PrintDialogResult result2;
-                result = result2 = new PrintDialogResult();
+                result = new PrintDialogResult();
 
-                result2.AllowPrint = false;
+                result.AllowPrint = false;
             }
 
             base.OnClose(ref result);
