@@ -56,8 +56,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
         }
 
         internal System.Action GetInitializedCallback() {
-            var tmp = ((System.Action)(_closeValueActions));
-            return tmp;
+            return _closeValueActions;
         }
         
         internal void SetInitializedCallback(System.Action value) {
@@ -65,8 +64,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
         }
         
         internal System.Action<long> GetLockoutCallback() {
-            var tmp = ((System.Action<long>)(_adFailedActions));
-            return tmp;
+            return _adFailedActions;
         }
         
         internal void SetLockoutCallback(System.Action<long> value) {
@@ -141,8 +139,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
         public string SiteRemoteHostError
         {
             get {
-                var tmp = ((string)(_siteRemoteHostError));
-                return tmp;
+                return _siteRemoteHostError;
             }
             private set {
                 _siteRemoteHostError = value;
@@ -162,8 +159,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
         public bool CanSwitchToSiteRemoteLogin
         {
             get {
-                var tmp = ((bool)(_canSwitchToSiteRemoteLogin));
-                return tmp;
+                return _canSwitchToSiteRemoteLogin;
             }
             private set {
                 _canSwitchToSiteRemoteLogin = value;
@@ -178,8 +174,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
         public bool CanSwitchToSiteRemoteEntraIdLogin
         {
             get {
-                var tmp = ((bool)(_canSwitchToSiteRemoteEntraIdLogin));
-                return tmp;
+                return _canSwitchToSiteRemoteEntraIdLogin;
             }
             private set {
                 _canSwitchToSiteRemoteEntraIdLogin = value;
@@ -194,8 +189,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
         public bool HasSiteRemote
         {
             get {
-                var tmp = ((bool)(_hasSiteRemote));
-                return tmp;
+                return _hasSiteRemote;
             }
             private set {
                 _hasSiteRemote = value;
@@ -235,8 +229,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
         public GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.BaseLoginViewModel[] LoginViewModels
         {
             get {
-                var tmp = ((GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.BaseLoginViewModel[])(_loginViewModels));
-                return tmp;
+                return _loginViewModels;
             }
             private set {
                 _loginViewModels = value;
@@ -246,8 +239,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
         public bool IsCapsLockActive
         {
             get {
-                var tmp = ((bool)(_isCapsLockActive));
-                return tmp;
+                return _isCapsLockActive;
             }
             set {
                 _isCapsLockActive = value;
@@ -258,8 +250,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
         public bool IsLoggingIn
         {
             get {
-                var tmp = ((bool)(_isLoggingIn));
-                return tmp;
+                return _isLoggingIn;
             }
             set {
                 _isLoggingIn = value;
@@ -302,8 +293,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
         public bool IsInitializing
         {
             get {
-                var tmp = ((bool)(_isInitializing));
-                return tmp;
+                return _isInitializing;
             }
             set {
                 _isInitializing = value;
@@ -341,8 +331,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
         public string ErrorText
         {
             get {
-                var tmp = ((string)(_errorText));
-                return tmp;
+                return _errorText;
             }
             set {
                 _errorText = value;
@@ -359,8 +348,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
         public GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.AdministrationRights Rights
         {
             get {
-                var tmp = ((GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.AdministrationRights)(_rights));
-                return tmp;
+                return _rights;
             }
             private set {
                 _rights = value;
@@ -393,8 +381,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
         public int RemainingSecondsForLock
         {
             get {
-                var tmp = ((int)(_remainingSecondsForLock));
-                return tmp;
+                return _remainingSecondsForLock;
             }
             set {
                 _remainingSecondsForLock = value;
@@ -409,8 +396,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
         public bool IsBlocked
         {
             get {
-                var tmp = ((bool)(_isBlocked));
-                return tmp;
+                return _isBlocked;
             }
             set {
                 _isBlocked = value;
@@ -423,8 +409,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
         public GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.BaseLoginViewModel ActiveLoginViewModel
         {
             get {
-                var tmp = ((GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration.BaseLoginViewModel)(_activeLoginViewModel));
-                return tmp;
+                return _activeLoginViewModel;
             }
             set {
                 _activeLoginViewModel = value;
