@@ -96,13 +96,13 @@ namespace GarmeVan.Modules.Areas
 
                 this.parent?._children.Add(this);
 
-                Area comparand = (Area)Root;
-                if (root != comparand && (object)root != this)
+                Area newRoot = (Area)Root;
+                if (root != newRoot && root != this)
                 {
                     ((Area)root).UpdateAreaInfo();
                 }
 
-                comparand.UpdateAreaInfo();
+                newRoot.UpdateAreaInfo();
             }
         }
 

@@ -207,7 +207,7 @@ public class ToastMessage : RPCLifeTimeAwareInstance, INotifyPropertyChanged, IT
     PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
     if (propertyChanged == null)
       return;
-    propertyChanged((object) this, new PropertyChangedEventArgs(name));
+    propertyChanged(this, new PropertyChangedEventArgs(name));
   }
 
   protected static bool HasPropertyChanged(

@@ -13,8 +13,8 @@ namespace GarmeVan.Modules.Windows
       List<IWindow> childWindows = new List<IWindow>();
       Vanara.PInvoke.User32.EnumChildWindows((Vanara.PInvoke.HWND) window.Hwnd, (Vanara.PInvoke.User32.EnumWindowsProc) ((hwnd, data) =>
       {
-        GarmeVan.Windows.Window window1 = new GarmeVan.Windows.Window((GarmeVan.Windows.Windows) null, hwnd);
-        childWindows.Add((IWindow) new GarmeVan.Modules.Windows.Window(window1));
+        GarmeVan.Windows.Window nativeWindow = new GarmeVan.Windows.Window((GarmeVan.Windows.Windows) null, hwnd);
+        childWindows.Add(new GarmeVan.Modules.Windows.Window(nativeWindow));
         return true;
       }), IntPtr.Zero);
       return childWindows;

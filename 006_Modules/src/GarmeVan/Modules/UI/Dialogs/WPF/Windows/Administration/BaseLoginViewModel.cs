@@ -58,7 +58,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
       get
       {
         SimpleCommand loginCommand = this.loginCommand;
-        if ((object) loginCommand == null)
+        if (loginCommand == null)
           loginCommand = this.loginCommand = new SimpleCommand((Func<object, Task>) (async a => await this.owner.Login()), new Func<object, bool>(this.CanUseLoginCommand));
         return loginCommand;
       }
