@@ -1250,9 +1250,9 @@ internal sealed class BrowserForm : Form
 				{
 					certificateErrorsStore.Dispose();
 				}
-				catch (Exception arg2)
+				catch (Exception ex)
 				{
-					logger.Warn($"[{tab.Id}] Unexpectedly cannot detach from event source ({arg2}).");
+					logger.Warn($"[{tab.Id}] Unexpectedly cannot detach from event source ({ex}).");
 				}
 				Close();
 			}

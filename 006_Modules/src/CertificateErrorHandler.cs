@@ -19,8 +19,7 @@ internal sealed class CertificateErrorHandler
         var uri = new Uri(originalUrl);
         this.messageBox = dialogs.CreateCertificateErrorDialog(uri.Host, certificateErrorPrefix);
         var url = browserHelper.RemovePrivacyDataFromUrlWhenNeeded(originalUrl);
-        var certificateErrorPrefix2 = $"{certificateErrorPrefix} {url} {uri.Host} ";
-        this.task = Run(certificateErrorPrefix2);
+        this.task = Run($"{certificateErrorPrefix} {url} {uri.Host} ");
     }
 
     public Task<CertificateDecision> Task => this.task;

@@ -389,20 +389,20 @@ namespace GarmeVan.Modules.Debug
 					LogViewerViewModel.ForbiddenFacilities.Add(text);
 				}
 			}
-			foreach (MenuItem item2 in LogLevelsMenu.Items.OfType<MenuItem>())
+			foreach (MenuItem levelItem in LogLevelsMenu.Items.OfType<MenuItem>())
 			{
-				LogLevel item = (LogLevel)Enum.Parse(typeof(LogLevel), (string)item2.Header);
-				if (!item2.IsChecked)
+				LogLevel level = (LogLevel)Enum.Parse(typeof(LogLevel), (string)levelItem.Header);
+				if (!levelItem.IsChecked)
 				{
-					LogViewerViewModel.ForbiddenLogLevels.Add(item);
+					LogViewerViewModel.ForbiddenLogLevels.Add(level);
 				}
 			}
-			foreach (MenuItem item3 in LogTypesMenu.Items.OfType<MenuItem>())
+			foreach (MenuItem typeItem in LogTypesMenu.Items.OfType<MenuItem>())
 			{
-				LogType item4 = (LogType)Enum.Parse(typeof(LogType), (string)item3.Header);
-				if (!item3.IsChecked)
+				LogType type = (LogType)Enum.Parse(typeof(LogType), (string)typeItem.Header);
+				if (!typeItem.IsChecked)
 				{
-					LogViewerViewModel.ForbiddenLogTypes.Add(item4);
+					LogViewerViewModel.ForbiddenLogTypes.Add(type);
 				}
 			}
 			LogEntry[] entries = localLogger.CachedLogEntries.Where(IsNotIgnoredFacility).ToArray();

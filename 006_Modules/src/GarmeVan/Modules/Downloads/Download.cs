@@ -297,9 +297,9 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 				}
 			}
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			logger.Error("Failed to delete fragments of '" + TargetPath + "'. Error: " + ex2.Message);
+			logger.Error("Failed to delete fragments of '" + TargetPath + "'. Error: " + ex.Message);
 		}
 	}
 
@@ -392,9 +392,8 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 					File.Delete(TargetPath);
 				}
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				Exception ex = ex3;
 				logger.Error("Couldn't delete existing '" + TargetPath + "'. Error: " + ex.Message);
 				SetInterrupted();
 				return;
@@ -408,9 +407,9 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 						File.Move(TemporaryDownloadTargetPath, TargetPath);
 						break;
 					}
-					catch (IOException ex2)
+					catch (IOException ex)
 					{
-						if (i == 9 || !ex2.Message.Contains("it is being used by another process."))
+						if (i == 9 || !ex.Message.Contains("it is being used by another process."))
 						{
 							throw;
 						}
@@ -418,9 +417,9 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 					}
 				}
 			}
-			catch (Exception ex4)
+			catch (Exception ex)
 			{
-				logger.Error("Couldn't move '" + TargetPath + "'. Error: " + ex4.Message);
+				logger.Error("Couldn't move '" + TargetPath + "'. Error: " + ex.Message);
 				SetInterrupted();
 				return;
 			}

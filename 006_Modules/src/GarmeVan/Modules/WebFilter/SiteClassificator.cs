@@ -279,9 +279,9 @@ public class SiteClassificator : ISiteClassificator, IGarmeVanModule, IDisposabl
             ClassificateWebSiteDomains = _config.UseDomains;
             ForbiddenWebSiteClassificationCategories = _config.Categories;
             ContentFilterPatternConfig[] customPatterns = _config.CustomPatterns;
-            foreach (ContentFilterPatternConfig config2 in customPatterns)
+            foreach (ContentFilterPatternConfig pattern in customPatterns)
             {
-                AddCustomKeyword(config2.Pattern, config2.Access == ContentFilterPatternAccessType.Block, config2.Criteria.Title, config2.Criteria.Meta, config2.Criteria.Url, config2.Criteria.Body);
+                AddCustomKeyword(pattern.Pattern, pattern.Access == ContentFilterPatternAccessType.Block, pattern.Criteria.Title, pattern.Criteria.Meta, pattern.Criteria.Url, pattern.Criteria.Body);
             }
             AddExcludeClassificationUrlFilter(new UrlFilter
             {
