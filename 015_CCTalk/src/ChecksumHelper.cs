@@ -40,7 +40,7 @@ public static class ChecksumHelper
 
         for (var byteIdx = 0; byteIdx < (size * 8) + 16; byteIdx++)
         {
-            var flag = (crc & 0x8000) != 0;
+            var highBitSet = (crc & 0x8000) != 0;
 
             crc <<= 1;
             if (byteIdx < (size * 8) && (bytes[byteIdx / 8] & (1 << (7 - (byteIdx % 8)))) > 0)
@@ -48,7 +48,7 @@ public static class ChecksumHelper
                 crc |= 1;
             }
 
-            if (flag)
+            if (highBitSet)
             {
                 crc ^= crcPolynome;
             }

@@ -242,9 +242,9 @@ namespace CCTalk.Devices
 
         public void Start()
         {
-            foreach (var obj in components)
+            foreach (var component in components)
             {
-                obj.OnStart();
+                component.OnStart();
             }
 
             if (components.OfType<IEventPollFeatureSet>().Any())
@@ -255,12 +255,12 @@ namespace CCTalk.Devices
 
         public void Stop()
         {
-            bool flag;
+            bool isListening;
             lock (syncRoot)
             {
-                flag = listenEventThread != null;
+                isListening = listenEventThread != null;
             }
-            if (flag)
+            if (isListening)
             {
                 exitEvent.Set();
                 listenEventThread.Join();
@@ -268,9 +268,9 @@ namespace CCTalk.Devices
                 listenEventThread = null;
                 exitEvent = null;
             }
-            foreach (var obj in components)
+            foreach (var component in components)
             {
-                obj.OnStop();
+                component.OnStop();
             }
         }
 
@@ -294,13 +294,13 @@ namespace CCTalk.Devices
 
         private void ListenEventsThreadProc()
         {
-            var array = components.OfType<IEventPollFeatureSet>().ToArray();
-            var timespan = array.OrderBy(c => c.EventReadInterval).FirstOrDefault().EventReadInterval;
+            var eventPollFeatureSets = components.OfType<IEventPollFeatureSet>().ToArray();
+            var timespan = eventPollFeatureSets.OrderBy(c => c.EventReadInterval).FirstOrDefault().EventReadInterval;
             while (!exitEvent.Wait(timespan))
             {
                 using (Port.Lock())
                 {
-                    foreach (IEventPollFeatureSet device in array)
+                    foreach (IEventPollFeatureSet device in eventPollFeatureSets)
                     {
                         device.OnPollEvents();
                     }
