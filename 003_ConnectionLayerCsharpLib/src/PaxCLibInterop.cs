@@ -63,7 +63,7 @@ namespace Connection.Layer.Csharp.Lib
         internal static extern void MobilePosAdapter_payment(string terminalId, int amount, string idtrx, int onlineFlag, string addDataField47, string addDataField48);
 
         [DllImport("Connection.Layer.C.Lib.dll", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void MobilePosAdapter_cashback(string terminalId, int amount, int cahbackAmount, string idtrx, string payTechFilter, string addDataField47, string addDataField48);
+        internal static extern void MobilePosAdapter_cashback(string terminalId, int amount, int cashbackAmount, string idtrx, string payTechFilter, string addDataField47, string addDataField48);
 
         [DllImport("Connection.Layer.C.Lib.dll", CallingConvention = CallingConvention.Cdecl)]
         internal static extern void MobilePosAdapter_refund(string terminalId, int amount, string idtrx);
