@@ -74,7 +74,6 @@ namespace GarmeVan.Plugin.CCTalk
         {
             get
             {
-                var featureSets = this.featureSets;
                 return featureSets;
             }
         }
