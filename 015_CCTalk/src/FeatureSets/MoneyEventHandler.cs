@@ -1,3 +1,3 @@
 namespace CCTalk.FeatureSets {
-	public delegate void MoneyEventHandler (MoneyFeatureSet featurSet, MoneyInfo moneyInfo, decimal value);
+	public delegate void MoneyEventHandler (MoneyFeatureSet featureSet, MoneyInfo moneyInfo, decimal value);
 }

@@ -18,12 +18,12 @@ namespace GarmeVan.Plugin.CCTalk.FeatureSets
         [RPC(CacheType = CacheType.Never)]
         public event MoneyEventHandler Rejected;
         #endregion
-        private void FeatureSet_Rejected(global::CCTalk.FeatureSets.MoneyFeatureSet featurSet, MoneyInfo moneyInfo, decimal value)
+        private void FeatureSet_Rejected(global::CCTalk.FeatureSets.MoneyFeatureSet featureSet, MoneyInfo moneyInfo, decimal value)
         {
             Rejected?.Invoke(device, moneyInfo, value);
         }
 
-        private void FeatureSet_Accepted(global::CCTalk.FeatureSets.MoneyFeatureSet featurSet, MoneyInfo moneyInfo, decimal value)
+        private void FeatureSet_Accepted(global::CCTalk.FeatureSets.MoneyFeatureSet featureSet, MoneyInfo moneyInfo, decimal value)
         {
             Accepted?.Invoke(device, moneyInfo, value);
         }
