@@ -56,8 +56,7 @@ public class Command<TCommandPayload, TResponseType, TCommandHeaderType, TRespon
                                                                data,
                                                                commandObserverBlock);
 
-            var response = new TResponseType { CommandObserverBlock = commandObserverBlock };
-            TResponseType result = response;
+            var result = new TResponseType { CommandObserverBlock = commandObserverBlock };
 
             byte[] commandBytes = command.AsBytes(port, context.ChecksumType, context.EncryptionKey);
             port.Write(commandBytes, 0, commandBytes.Length);

@@ -69,7 +69,7 @@ public class ResponseFrame<THeaderType> : Frame<THeaderType>
             readBytes = ReadData(port, readBytes, buffer);
             readBytes = ReadChecksum(port, readBytes, buffer);
 
-            //	Trim buffer to only constain the actual bytes read.
+            //	Trim buffer to only contain the actual bytes read.
             Array.Resize(ref buffer, 5 + buffer[1]);
 
             RawBytes = (byte[])buffer.Clone();
