@@ -8,7 +8,7 @@ internal sealed class RemoveServiceSettingsCommand : ServiceCommandBase<RemoveSe
     {
     }
 
-    public override CommandReturnCode Execute(RemoveServiceSettingsOptions i)
+    public override CommandReturnCode Execute(RemoveServiceSettingsOptions opts)
     {
         LogInfo("Removing GarmeVan Service settings (user info, service ACL...)");
         SystemService.RemovePermanentSettings();

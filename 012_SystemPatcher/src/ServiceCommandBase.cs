@@ -13,7 +13,7 @@ internal abstract class ServiceCommandBase<T> : ICommand<T>
     protected readonly IGarmeVanServiceSystem SystemService;
     protected readonly IGarmeVanServiceUsers UsersService;
 
-    public abstract CommandReturnCode Execute(T p0);
+    public abstract CommandReturnCode Execute(T options);
 
     public ServiceCommandBase(MessageClient messageClient)
     {
