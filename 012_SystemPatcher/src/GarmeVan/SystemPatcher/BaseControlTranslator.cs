@@ -28,14 +28,14 @@ public static class BaseControlTranslator
   }
   if (control is DataGridView dataGridView)
   {
-   foreach (DataGridViewColumn item in dataGridView.Columns.OfType<DataGridViewColumn>())
+   foreach (DataGridViewColumn column in dataGridView.Columns.OfType<DataGridViewColumn>())
    {
-    item.HeaderText = Translate(item.HeaderText, translator);
+    column.HeaderText = Translate(column.HeaderText, translator);
    }
   }
-  foreach (Control item2 in control.Controls.OfType<Control>())
+  foreach (Control child in control.Controls.OfType<Control>())
   {
-   Translate(item2, translator);
+   Translate(child, translator);
   }
  }
  private static string Translate(string text, Func<string, string> translator)
