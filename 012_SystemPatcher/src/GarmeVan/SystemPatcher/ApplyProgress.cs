@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Newtonsoft.Json.Linq;
 using GarmeVan.Common.Contracts.Service;
 using GarmeVan.Common.Security.Applicators;
 using GarmeVan.Common.StringTable;
@@ -96,19 +95,18 @@ public sealed class ApplyProgress : Form, IProgress<ProgressData>
  }
  private void UpdateStartupSettingsPassword(UserCredentials credentials, string newPassword)
  {
-  string text = Path.Combine(Directory.GetCurrentDirectory(), "SKStartupSettings.temp", "SKStartupSettings.json");
-  if (!File.Exists(text))
+  string settingsPath = Path.Combine(Directory.GetCurrentDirectory(), "SKStartupSettings.temp", "SKStartupSettings.json");
+  if (!File.Exists(settingsPath))
   {
    return;
   }
-  StartupSettings startupSettings = StartupSettings.FromJson(File.ReadAllText(text), mustDecrypt: true, system.GarmeVanUserCredentials);
+  StartupSettings startupSettings = StartupSettings.FromJson(File.ReadAllText(settingsPath), mustDecrypt: true, system.GarmeVanUserCredentials);
   if (!startupSettings.AutoLogonCredentials.IsSameUser(credentials))
   {
    return;
   }
   startupSettings.AutoLogonCredentials = new UserCredentials(credentials.UserName, newPassword, credentials.Domain);
-  JObject val = startupSettings.ToJson(mustEncrypt: true);
-  File.WriteAllText(text, val.ToString());
+  File.WriteAllText(settingsPath, startupSettings.ToJson(mustEncrypt: true).ToString());
  }
  private void CloseButton_Click(object sender, EventArgs e)
  {
