@@ -245,9 +245,9 @@ namespace GarmeVan.SystemPatcher
             tvwPolicies.ExpandAll();
         }
 
-        private void FillTreeView(List<RegistryPolicyGroup> registryGroupPloicies, TreeNodeCollection nodeCollection)
+        private void FillTreeView(List<RegistryPolicyGroup> registryGroupPolicies, TreeNodeCollection nodeCollection)
         {
-            foreach (var registryPolicyGroup in registryGroupPloicies)
+            foreach (var registryPolicyGroup in registryGroupPolicies)
             {
                 var nodeGroup = new TreeNode();
                 var registryPolicyGroupInfo = new RegistryPolicyGroupInfo(registryPolicyGroup, stringTable, nodeGroup);
@@ -497,7 +497,7 @@ namespace GarmeVan.SystemPatcher
             }
         }
 
-        private void OnButonCancelClicked(object sender, EventArgs e)
+        private void OnButtonCancelClicked(object sender, EventArgs e)
         {
             DialogResult = DialogResult.Cancel;
             Close();
@@ -1717,7 +1717,7 @@ namespace GarmeVan.SystemPatcher
             btCancel.TabIndex = 3;
             btCancel.Text = ResourceStringLoader.GetString(-281654861);
             btCancel.UseVisualStyleBackColor = true;
-            btCancel.Click += OnButonCancelClicked;
+            btCancel.Click += OnButtonCancelClicked;
             // 
             // btApply
             // 

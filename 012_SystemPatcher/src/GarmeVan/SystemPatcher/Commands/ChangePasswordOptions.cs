@@ -29,7 +29,7 @@ namespace GarmeVan.SystemPatcher.Commands
 					"Changes the password of the default GarmeVan user.",
 					new ChangePasswordOptions { NewPassword = "MyNewPW"}
 				);
-				// A command line with fully customized paramters
+				// A command line with fully customized parameters
 				yield return new Example(
 					"Changes the password of the user MySKuser with current password secretpw.",
 					new ChangePasswordOptions { NewPassword = "MyNewPW", UserName = "MySKuser", Password = "secretpw" }

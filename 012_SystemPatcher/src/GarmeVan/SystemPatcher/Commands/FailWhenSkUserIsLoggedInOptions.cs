@@ -9,7 +9,7 @@ namespace GarmeVan.SystemPatcher.Commands
 	public sealed class FailWhenSkUserIsLoggedInOptions
 	{
 		/// <summary>
-		/// Gets or sets wether to display UI.
+		/// Gets or sets whether to display UI.
 		/// </summary>
 		[Option("ui", Required = false, HelpText = "Whether an dialog should be displayed in case of an error.")]
 		public bool Ui { get; set; }
