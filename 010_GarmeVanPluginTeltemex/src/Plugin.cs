@@ -133,18 +133,13 @@ namespace GarmeVan.Plugin.Teltemex
 		
 		public void Dispose()
 		{
-			TeltemexSerialPort teltemexSerialPort = this.TeltemexSerialPort;
-			if (teltemexSerialPort == null)
-			{
-				return;
-			}
-			teltemexSerialPort.Dispose();
+			this.TeltemexSerialPort?.Dispose();
 		}
 
 		
 		private async Task CreateSerialPort()
 		{
-			TeltemexSerialPort teltemexSerialPort = await new FunctionalSerialPortFinder<TeltemexSerialPort>(async delegate(SerialPort serialPortToCheck, byte comPort)
+			this.TeltemexSerialPort = await new FunctionalSerialPortFinder<TeltemexSerialPort>(async delegate(SerialPort serialPortToCheck, byte comPort)
 			{
 				TeltemexSerialPort source = new TeltemexSerialPort(serialPortToCheck, this, this.logger);
 				try
@@ -160,18 +155,17 @@ namespace GarmeVan.Plugin.Teltemex
 				source.Dispose();
 				return null;
 			}).FindAsync(this.SerialPortConfig).ConfigureAwait(false);
-			this.TeltemexSerialPort = teltemexSerialPort;
 			if (this.TeltemexSerialPort == null)
 			{
 				throw new InvalidOperationException("Unable to find an unused COM port for plugin '" + this.PluginConfiguration.Name + "' (" + this.PluginConfiguration.Type + "). Either no port is available or all ports are in use.");
 			}
-			byte num = byte.TryParse(this.TeltemexSerialPort.PortName.Replace("COM", string.Empty), out byte port) ? port : (byte)0;
+			byte portNumber = byte.TryParse(this.TeltemexSerialPort.PortName.Replace("COM", string.Empty), out byte port) ? port : (byte)0;
 			if (!this.Configuration.ComPort.HasValue && string.IsNullOrEmpty(this.Configuration.VendorId) && string.IsNullOrEmpty(this.Configuration.ProductId))
 			{
-				this.logger.Warn(string.Format("Plugin '{0}' ({1}) will use the automatically detected COM port {2} on this system, because no explicit COM port was configured.", this.PluginConfiguration.Name, this.PluginConfiguration.Type, num), null, LogType.UserActivity, null);
+				this.logger.Warn(string.Format("Plugin '{0}' ({1}) will use the automatically detected COM port {2} on this system, because no explicit COM port was configured.", this.PluginConfiguration.Name, this.PluginConfiguration.Type, portNumber), null, LogType.UserActivity, null);
 				return;
 			}
-			this.logger.Info(string.Format("Plugin '{0}' ({1}) will use COM port {2}.", this.PluginConfiguration.Name, this.PluginConfiguration.Type, num), null, LogType.UserActivity, null);
+			this.logger.Info(string.Format("Plugin '{0}' ({1}) will use COM port {2}.", this.PluginConfiguration.Name, this.PluginConfiguration.Type, portNumber), null, LogType.UserActivity, null);
 		}
 
 		
@@ -194,14 +188,14 @@ namespace GarmeVan.Plugin.Teltemex
 			return Task.Run<IDevice[]>(async delegate()
 			{
 				ITeltemexDevice[] alreadyRegisteredDevices = this.devices.All.OfType<ITeltemexDevice>().ToArray<ITeltemexDevice>();
-				IEnumerable<ushort> enumerable = from a in Enumerable.Range((int)startAddress, Math.Max(0, (int)endAddress - (int)startAddress + 1)).Select((int a) => (ushort)a)
+				IEnumerable<ushort> addresses = from a in Enumerable.Range(startAddress, Math.Max(0, endAddress - startAddress + 1)).Select((int a) => (ushort)a)
 				where alreadyRegisteredDevices.All((ITeltemexDevice r) => r.Address != a)
 				select a;
 				List<DeviceRegistrationData> deviceRegistrationConfigs = new List<DeviceRegistrationData>();
-				foreach (ushort num in enumerable)
+				foreach (ushort address in addresses)
 				{
-					string text = await this.GetDeviceTypeAtAddress(num, true).ConfigureAwait(false);
-					if (text == null)
+					string deviceType = await this.GetDeviceTypeAtAddress(address, true).ConfigureAwait(false);
+					if (deviceType == null)
 					{
 						if (!failOnFirstEmptyAddress)
 						{
@@ -211,21 +205,21 @@ namespace GarmeVan.Plugin.Teltemex
 					}
 					TeltemexDeviceConfiguration teltemexDeviceConfiguration = new TeltemexDeviceConfiguration
 					{
-						Address = new ushort?(num),
+						Address = new ushort?(address),
 						PluginName = this.PluginConfiguration.Name
 					};
-					string name = string.Format("Teltemex.{0}@{1}", this.TeltemexSerialPort.PortName, num);
+					string name = string.Format("Teltemex.{0}@{1}", this.TeltemexSerialPort.PortName, address);
 					deviceRegistrationConfigs.Add(new DeviceRegistrationData
 					{
-						Type = text,
+						Type = deviceType,
 						Name = name,
 						Config = JObject.FromObject(teltemexDeviceConfiguration, JsonSerializerHelper.DefaultSerializer)
 					});
 					this.logger.Info(string.Format("Detected device '{0}' ({1}) on address {2} on {3}.", new object[]
 					{
 						name,
-						text.Replace("Teltemex.", string.Empty),
-						num,
+						deviceType.Replace("Teltemex.", string.Empty),
+						address,
 						this.TeltemexSerialPort.PortName
 					}), "Teltemex", LogType.UserActivity, null);
 				}
@@ -237,8 +231,8 @@ namespace GarmeVan.Plugin.Teltemex
 		
 		internal ushort SearchAddressForDevice(string deviceType, string deviceName)
 		{
-			ushort[] array = this.AllDevices.OfType<ITeltemexDevice>().Select((ITeltemexDevice d) => d.Address).ToArray<ushort>();
-			ushort? unusedDeviceAddress = this.FindUnusedDeviceAddressAsync(deviceType, 1, 32, true, array).GetAwaiter().GetResult();
+			ushort[] usedAddresses = this.AllDevices.OfType<ITeltemexDevice>().Select((ITeltemexDevice d) => d.Address).ToArray<ushort>();
+			ushort? unusedDeviceAddress = this.FindUnusedDeviceAddressAsync(deviceType, 1, 32, true, usedAddresses).GetAwaiter().GetResult();
 			if (unusedDeviceAddress == null)
 			{
 				throw new InvalidOperationException("No free address for device '" + deviceName + "' (" + deviceType + ") found on " + this.TeltemexSerialPort.PortName + ".");
@@ -259,17 +253,17 @@ namespace GarmeVan.Plugin.Teltemex
 			return Task.Run<ushort?>(async delegate()
 			{
 				ushort? result = null;
-				foreach (ushort num in from a in Enumerable.Range((int)startAddress, Math.Max(0, (int)endAddress - (int)startAddress + 1)).Select((int a) => (ushort)a)
+				foreach (ushort address in from a in Enumerable.Range(startAddress, Math.Max(0, endAddress - startAddress + 1)).Select((int a) => (ushort)a)
 				where !excludedDevices.Contains(a)
 				select a)
 				{
 					try
 					{
-						if (await this.GetDeviceTypeAtAddress(num, false).ConfigureAwait(false) != deviceType)
+						if (await this.GetDeviceTypeAtAddress(address, false).ConfigureAwait(false) != deviceType)
 						{
 							continue;
 						}
-						result = new ushort?(num);
+						result = new ushort?(address);
 						break;
 					}
 					catch
@@ -293,13 +287,13 @@ namespace GarmeVan.Plugin.Teltemex
 				{
 					return null;
 				}
-				string text = t.GetAwaiter().GetResult().ToString().TrimEnd(Array.Empty<char>());
+				string productCode = t.GetAwaiter().GetResult().ToString().TrimEnd(Array.Empty<char>());
 				string result;
-				if (!this.TryGetDeviceTypeFromProductCode(text, out result))
+				if (!this.TryGetDeviceTypeFromProductCode(productCode, out result))
 				{
 					if (allowLogErrors)
 					{
-						this.logger.Error(string.Format("Unsupported product code '{0}' at address {1} on {2}.", text, address, this.TeltemexSerialPort.PortName), "Teltemex", LogType.UserActivity, null);
+						this.logger.Error(string.Format("Unsupported product code '{0}' at address {1} on {2}.", productCode, address, this.TeltemexSerialPort.PortName), "Teltemex", LogType.UserActivity, null);
 					}
 				}
 				return result;
