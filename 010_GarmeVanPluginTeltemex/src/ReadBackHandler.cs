@@ -37,8 +37,7 @@ namespace GarmeVan.Plugin.Teltemex
 		
 		public void Close()
 		{
-			object obj = this.syncRoot;
-			lock (obj)
+			lock (this.syncRoot)
 			{
 				if (this.isClosed)
 				{
@@ -46,11 +45,7 @@ namespace GarmeVan.Plugin.Teltemex
 				}
 				this.isClosed = true;
 			}
-			Action onClosed = this.OnClosed;
-			if (onClosed != null)
-			{
-				onClosed();
-			}
+			this.OnClosed?.Invoke();
 			this.OnClosed = null;
 		}
 	}
