@@ -168,8 +168,8 @@ namespace GarmeVan.Plugin.Teltemex
 			if (command.Parameters != null)
 			{
 				var i = 0;
-				var paramterNames = command.Parameters.OfType<InputParameter>().Select(p => p.Name);
-				foreach (var parameterName in paramterNames)
+				var parameterNames = command.Parameters.OfType<InputParameter>().Select(p => p.Name);
+				foreach (var parameterName in parameterNames)
 				{
 					parameterDictionary.Add(parameterName, parameters[i++]);
 				}

@@ -34,7 +34,7 @@ namespace GarmeVan.Plugin.Teltemex.Devices
         /// </summary>
         public XEye200PersonInRangeSensorData PersonInRange;
         /// <summary>
-        /// Raw sensor data for measurign device.
+        /// Raw sensor data for measuring device.
         /// </summary>
         public XEye200RawSensorData Raw;
 
