@@ -97,8 +97,7 @@ namespace GarmeVan.Plugin.Tinkerforge
                 {
                     using (var enumerator = new DeviceEnumerator(IPConnection))
                     {
-                        var devices = await enumerator.EnumerateAsync(TimeSpan.FromSeconds(Configuration.EnumerationWaitPeriodInSeconds)).ConfigureAwait(false);
-                        EnumeratedDevices = devices;
+                        EnumeratedDevices = await enumerator.EnumerateAsync(TimeSpan.FromSeconds(Configuration.EnumerationWaitPeriodInSeconds)).ConfigureAwait(false);
                     }
                 }
                 else
