@@ -99,13 +99,13 @@ namespace GarmeVan.Plugin.Tinkerforge
             }
 
             var deviceType = DeviceTypeHelper.GetDeviceType<TTinkerforgeDevice>();
-            var findDevice = availableDevices.FirstOrDefault(identity => identity.DeviceType == deviceType)?.Uid;
-            if (findDevice == null)
+            var foundUid = availableDevices.FirstOrDefault(identity => identity.DeviceType == deviceType)?.Uid;
+            if (foundUid == null)
             {
                 throw new InvalidOperationException($"Unable to find available Tinkerforge device '{deviceType}' for '{Name}'. Either the device does not exist or no unused device slot for the specified type has been found.");
             }
 
-            return findDevice;
+            return foundUid;
         }
     }
 
