@@ -107,7 +107,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Pages
 
     private async Task RunTestModeFeatures()
     {
-      var result = (MessageBoxResult)await Application.DisplayDialog(new EscapePossibilitiesViewModel(TestModeTitleString, m_ConfigLoader, environment, localization, Logger, stringOptions));
+      var result = await Application.DisplayDialog(new EscapePossibilitiesViewModel(TestModeTitleString, m_ConfigLoader, environment, localization, Logger, stringOptions));
       if(result != MessageBoxResult.Ok)
         return;
       try
@@ -151,13 +151,13 @@ namespace GarmeVan.Startup.Ui.ViewModels.Pages
         }
       }
 
-      var result2 = (MessageBoxResult)await Application.DisplayDialog(new EscapePossibilitiesViewModel(AutoStartTitleString, m_ConfigLoader, environment, localization, Logger, stringOptions));
-      if(result2 != MessageBoxResult.Ok)
+      var result = await Application.DisplayDialog(new EscapePossibilitiesViewModel(AutoStartTitleString, m_ConfigLoader, environment, localization, Logger, stringOptions));
+      if(result != MessageBoxResult.Ok)
         return;
-      result2 = (MessageBoxResult)await Application.DisplayDialog(new MessageBoxViewModel(GetString("ConfirmRestart", null), MessageBoxButtons.Yes | MessageBoxButtons.No | MessageBoxButtons.Cancel, MessageBoxButtons.Yes, environment, localization, Logger, stringOptions));
-      if(result2 == MessageBoxResult.Cancel)
+      result = await Application.DisplayDialog(new MessageBoxViewModel(GetString("ConfirmRestart", null), MessageBoxButtons.Yes | MessageBoxButtons.No | MessageBoxButtons.Cancel, MessageBoxButtons.Yes, environment, localization, Logger, stringOptions));
+      if(result == MessageBoxResult.Cancel)
         return;
-      var reboot = result2 == MessageBoxResult.Yes;
+      var reboot = result == MessageBoxResult.Yes;
 
       try
       {
