@@ -99,8 +99,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Pages
                     using (var reader = new StreamReader(stream, Encoding.UTF8))
                     {
                         var jsonString = reader.ReadToEnd();
-                        var array = JArray.Parse(jsonString);
-                        _countries = array.ToObject<Country[]>();
+                        _countries = JArray.Parse(jsonString).ToObject<Country[]>();
                     }
 
                     OnPropertyChanged(nameof(Countries));
