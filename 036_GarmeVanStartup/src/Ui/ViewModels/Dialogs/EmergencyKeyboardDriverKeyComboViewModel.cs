@@ -19,7 +19,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
 	{
 		private readonly ApplicationViewModel _ApplicationViewModel;
 
-		private readonly KeyCombo[] _ChoosenKeys;
+		private readonly KeyCombo[] _ChosenKeys;
 
 		private static readonly ScanCode[] _AllScanCodes = ((ScanCode[])Enum.GetValues(typeof (ScanCode))).OrderBy(e => e.ToString()).ToArray(); //-V3080
 
@@ -34,19 +34,19 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
 		{
 			_ApplicationViewModel = applicationViewModel;
 
-			_ChoosenKeys = initialCombo.Select(kc => new KeyCombo { Keys = kc.Keys.ToArray() }).ToArray();
+			_ChosenKeys = initialCombo.Select(kc => new KeyCombo { Keys = kc.Keys.ToArray() }).ToArray();
 
 			// Create an empty key.
-			Array.Resize(ref _ChoosenKeys, 2);
-			for (var i = 0; i < _ChoosenKeys.Length; i++)
-				_ChoosenKeys[i] = _ChoosenKeys[i] ?? new KeyCombo();
+			Array.Resize(ref _ChosenKeys, 2);
+			for (var i = 0; i < _ChosenKeys.Length; i++)
+				_ChosenKeys[i] = _ChosenKeys[i] ?? new KeyCombo();
 
 			// Create empty scancodes, so they will not be null in the comboboxes.
-			Array.Resize(ref _ChoosenKeys[0].Keys, 4);
-			Array.Resize(ref _ChoosenKeys[1].Keys, 4);
+			Array.Resize(ref _ChosenKeys[0].Keys, 4);
+			Array.Resize(ref _ChosenKeys[1].Keys, 4);
 
-			_ChoosenKeys[0].Keys[3] = 0;
-			_ChoosenKeys[1].Keys[3] = 0;
+			_ChosenKeys[0].Keys[3] = 0;
+			_ChosenKeys[1].Keys[3] = 0;
 
 			AssignProperties();
 		}
@@ -76,10 +76,10 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
 		[PublicAPI]
 		public ScanCode Key00
 		{
-			get => _ChoosenKeys[0].Keys[0];
+			get => _ChosenKeys[0].Keys[0];
 			set
 			{
-				_ChoosenKeys[0].Keys[0] = value;
+				_ChosenKeys[0].Keys[0] = value;
 				OnPropertyChanged(nameof(Key00));
 				AssignProperties();
 			}
@@ -88,10 +88,10 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
 		[PublicAPI]
 		public ScanCode Key01
 		{
-			get => _ChoosenKeys[0].Keys[1];
+			get => _ChosenKeys[0].Keys[1];
 			set
 			{
-				_ChoosenKeys[0].Keys[1] = value;
+				_ChosenKeys[0].Keys[1] = value;
 				OnPropertyChanged(nameof(Key01));
 				AssignProperties();
 			}
@@ -100,10 +100,10 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
 		[PublicAPI]
 		public ScanCode Key02
 		{
-			get => _ChoosenKeys[0].Keys[2];
+			get => _ChosenKeys[0].Keys[2];
 			set
 			{
-				_ChoosenKeys[0].Keys[2] = value;
+				_ChosenKeys[0].Keys[2] = value;
 				OnPropertyChanged(nameof(Key02));
 				AssignProperties();
 			}
@@ -112,10 +112,10 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
 		[PublicAPI]
 		public ScanCode Key10
 		{
-			get => _ChoosenKeys[1].Keys[0];
+			get => _ChosenKeys[1].Keys[0];
 			set
 			{
-				_ChoosenKeys[1].Keys[0] = value;
+				_ChosenKeys[1].Keys[0] = value;
 				OnPropertyChanged(nameof(Key10));
 				AssignProperties();
 			}
@@ -124,10 +124,10 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
 		[PublicAPI]
 		public ScanCode Key11
 		{
-			get => _ChoosenKeys[1].Keys[1];
+			get => _ChosenKeys[1].Keys[1];
 			set
 			{
-				_ChoosenKeys[1].Keys[1] = value;
+				_ChosenKeys[1].Keys[1] = value;
 				OnPropertyChanged(nameof(Key11));
 				AssignProperties();
 			}
@@ -136,17 +136,17 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
 		[PublicAPI]
 		public ScanCode Key12
 		{
-			get => _ChoosenKeys[1].Keys[2];
+			get => _ChosenKeys[1].Keys[2];
 			set
 			{
-				_ChoosenKeys[1].Keys[2] = value;
+				_ChosenKeys[1].Keys[2] = value;
 				OnPropertyChanged(nameof(Key12));
 				AssignProperties();
 			}
 		}
 
 		[PublicAPI]
-		public SimpleCommand ApplyCommand => _OkCommand ?? (_OkCommand = new SimpleCommand(_ => CompleteWith(_ChoosenKeys), _ => !HasErrors));
+		public SimpleCommand ApplyCommand => _OkCommand ?? (_OkCommand = new SimpleCommand(_ => CompleteWith(_ChosenKeys), _ => !HasErrors));
 
 		[PublicAPI]
 		public SimpleCommand CancelCommand => _CancelCommand ?? (_CancelCommand = new SimpleCommand(_ => CompleteWith(null)));

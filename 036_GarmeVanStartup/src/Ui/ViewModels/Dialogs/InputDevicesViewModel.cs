@@ -121,7 +121,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
         public Visibility DevicesVisibility => Devices.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
 
         /// <summary>
-        ///     Define the visibility for the no device informaion
+        ///     Define the visibility for the no device information
         /// </summary>
         public Visibility NoDevicesVisibility => Devices.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
 
@@ -239,7 +239,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
         ///     Initializes a new instance of the <see cref="InputDeviceConfigViewModel" /> class.
         /// </summary>
         /// <param name="name">the name</param>
-        /// <param name="type">The type of keyborad</param>
+        /// <param name="type">The type of keyboard</param>
         /// <param name="config">the config</param>
         /// <param name="owner">The owner.</param>
         public InputDeviceConfigViewModel(string name, string type, EmulatedKeyboardConfig config, InputDevicesViewModel owner)

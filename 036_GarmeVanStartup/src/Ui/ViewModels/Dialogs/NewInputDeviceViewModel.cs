@@ -21,7 +21,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
         private readonly KeyboardActivityMonitor keyboardActivityMonitor;
         private uint deviceId = 0;
         private bool isScanning;
-        private bool isAlphaNumerialTerminationChar;
+        private bool isAlphaNumericTerminationChar;
         private string name = string.Empty;
         private bool omitTerminationChar = false;
         private bool useTerminationChar = true;
@@ -149,10 +149,10 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
 
         public bool IsAlphaNumericTerminationChar
         {
-            get { return isAlphaNumerialTerminationChar; }
+            get { return isAlphaNumericTerminationChar; }
             set
             {
-                isAlphaNumerialTerminationChar = value;
+                isAlphaNumericTerminationChar = value;
                 OnPropertyChanged(nameof(IsAlphaNumericTerminationChar));
                 OnPropertyChanged(nameof(UseTerminationCharVisibility));
             }
