@@ -19,7 +19,7 @@ namespace GarmeVan.Tests.Startup
     public class StartupJobsTests
     {
         [Fact]
-        public void J5_EmergencyKeyCombosFlagDuplicatesAndReturnBothCombos()
+        public void EmergencyKeyCombosFlagDuplicatesAndReturnBothCombos()
         {
             var first = new KeyCombo { Keys = new[] { ScanCode.Escape, ScanCode.D1, ScanCode.D2, ScanCode.None } };
             var dialog = new EmergencyKeyboardDriverKeyComboViewModel(new[] { first }, null, null, null, null);
@@ -41,7 +41,7 @@ namespace GarmeVan.Tests.Startup
         }
 
         [Fact]
-        public void J5_ASingleComboCanBeAppliedWithTheSecondLeftEmpty()
+        public void ASingleComboCanBeAppliedWithTheSecondLeftEmpty()
         {
             var first = new KeyCombo { Keys = new[] { ScanCode.Escape, ScanCode.D1, ScanCode.D2, ScanCode.None } };
             var dialog = new EmergencyKeyboardDriverKeyComboViewModel(new[] { first }, null, null, null, null);
@@ -51,7 +51,7 @@ namespace GarmeVan.Tests.Startup
         }
 
         [Fact]
-        public void J9_KeyboardInputOfTheExecuterReachesTheActivityMonitorWithItsDeviceId()
+        public void KeyboardInputOfTheExecuterReachesTheActivityMonitorWithItsDeviceId()
         {
             // As App.OnStartup joins them: raw input from the executer's child arrives at its host-side handler.
             RawInputHandler.Instance.GetRemoteRawInputHandler = () => RemoteRawInputHandlerExecuter.Instance.RemoteRawInputHandler;
@@ -70,7 +70,7 @@ namespace GarmeVan.Tests.Startup
         }
 
         [Fact]
-        public void J2_SiteRemoteResolvesFromTheSetupToolsContainerWithoutARunningRuntime()
+        public void SiteRemoteResolvesFromTheSetupToolsContainerWithoutARunningRuntime()
         {
             // The install folder's system texts, which the localization loads (not in the tree).
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
