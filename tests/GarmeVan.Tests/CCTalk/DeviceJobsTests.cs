@@ -29,7 +29,7 @@ namespace GarmeVan.Tests.CCTalk
             Assert.True(condition());
         }
 
-        // 015-J1: without an address the port is address-polled; the category filter picks the hopper.
+        // Without an address the port is address-polled; the category filter picks the hopper.
         [Fact]
         public void DetectsDevicesOnPort()
         {
@@ -43,7 +43,7 @@ namespace GarmeVan.Tests.CCTalk
             }
         }
 
-        // 015-J2: identity of a device found by address, in the CRC-16 checksum it answers in.
+        // Identity of a device found by address, in the CRC-16 checksum it answers in.
         [Fact]
         public void ReadsIdentity()
         {
@@ -62,7 +62,7 @@ namespace GarmeVan.Tests.CCTalk
             }
         }
 
-        // 015-J3: feature sets by category, and Start() polls the event buffer until Stop().
+        // Feature sets by category, and Start() polls the event buffer until Stop().
         [Fact]
         public void AddsFeatureSetsAndPolls()
         {
@@ -92,7 +92,7 @@ namespace GarmeVan.Tests.CCTalk
             }
         }
 
-        // 015-J4: coins credited with their coin id, errors reported, coin ids read and written.
+        // Coins credited with their coin id, errors reported, coin ids read and written.
         [Fact]
         public void ReportsCoins()
         {
@@ -119,7 +119,7 @@ namespace GarmeVan.Tests.CCTalk
             }
         }
 
-        // 015-J5: a bill held in escrow, accepted on request (route 154), then credited.
+        // A bill held in escrow, accepted on request (route 154), then credited.
         [Fact]
         public void HoldsBillInEscrowAndCreditsIt()
         {
@@ -146,7 +146,7 @@ namespace GarmeVan.Tests.CCTalk
             }
         }
 
-        // 015-J6: coin inhibit mask and master inhibit reach the device; the master change is announced.
+        // Coin inhibit mask and master inhibit reach the device; the master change is announced.
         [Fact]
         public void SetsInhibits()
         {
@@ -170,7 +170,7 @@ namespace GarmeVan.Tests.CCTalk
             }
         }
 
-        // 015-J7: a payout with the serial number as security bytes, its progress, PIN and emergency stop.
+        // A payout with the serial number as security bytes, its progress, PIN and emergency stop.
         [Fact]
         public void PaysOutCoins()
         {
@@ -200,7 +200,7 @@ namespace GarmeVan.Tests.CCTalk
             }
         }
 
-        // 015-J8: a smart hopper filled, paid out by amount and by denomination, then emptied, with its status events.
+        // A smart hopper filled, paid out by amount and by denomination, then emptied, with its status events.
         [Fact]
         public void SmartHopperPaysAndEmpties()
         {
@@ -234,7 +234,7 @@ namespace GarmeVan.Tests.CCTalk
             }
         }
 
-        // 015-J9: an NV11 note float dispenses from its float and empties the rest to the cashbox. Its notes move slower
+        // An NV11 note float dispenses from its float and empties the rest to the cashbox. Its notes move slower
         // than one event-poll cycle (200 ms plus 50 ms per command): Dispensed/Emptied follow only a seen Dispensing/Emptying.
         [Fact]
         public void NoteFloatDispensesAndEmpties()

@@ -19,7 +19,7 @@ namespace GarmeVan.Tests.ConnectionLayerCsharpLib
             Assert.True(await api.Connect(new ConnectRequest { DeviceIdentifier = (int)DeviceIdentifier.PAX, CommDeviceType = (int)CommDeviceType.CommDeviceSerial, DeviceName = "COM3" }));
         }
 
-        // 003-J1: start-up, connect, then the status as PAXDevice.PosStatus parses it.
+        // Start-up, connect, then the status as PAXDevice.PosStatus parses it.
         [Fact]
         public async Task StartsAndConnects()
         {
@@ -30,7 +30,7 @@ namespace GarmeVan.Tests.ConnectionLayerCsharpLib
             Assert.True(await api.Disconnect());
         }
 
-        // 003-J2: terminal information, text up to the first 0.
+        // Terminal information, text up to the first 0.
         [Fact]
         public async Task ReadsTerminalInformation()
         {
@@ -41,7 +41,7 @@ namespace GarmeVan.Tests.ConnectionLayerCsharpLib
             Assert.Equal("stand-in 1.0", api.GeSoftwareVersion());
         }
 
-        // 003-J3 and J4: a payment gets a new transaction id; its reversal names it; a refund follows.
+        // A payment gets a new transaction id; its reversal names it; a refund follows.
         [Fact]
         public async Task PaysReversesAndRefunds()
         {
@@ -57,7 +57,7 @@ namespace GarmeVan.Tests.ConnectionLayerCsharpLib
             Assert.Equal(40, (await api.Refund(40)).amount);
         }
 
-        // 003-J5 and J6: pre-authorisation, totals, and session close.
+        // Pre-authorisation, totals, and session close.
         [Fact]
         public async Task AuthorizesAndTotals()
         {
@@ -69,7 +69,7 @@ namespace GarmeVan.Tests.ConnectionLayerCsharpLib
             Assert.Equal("0", (await api.HostTotals()).totals);
         }
 
-        // 003-J7 and J8: parameter download for a bank host; card operations.
+        // Parameter download for a bank host; card operations.
         [Fact]
         public async Task DownloadsParametersAndTalksToCard()
         {

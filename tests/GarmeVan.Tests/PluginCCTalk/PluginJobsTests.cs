@@ -54,7 +54,7 @@ namespace GarmeVan.Tests.PluginCCTalk
             }
         }
 
-        // 021-J1: the manifest's assembly is loaded, its plug-in made by the container and its device type known.
+        // The manifest's assembly is loaded, its plug-in made by the container and its device type known.
         [Fact]
         public void LoadsPlugin()
         {
@@ -66,7 +66,7 @@ namespace GarmeVan.Tests.PluginCCTalk
             }
         }
 
-        // 021-J2: the device on its configured port and address starts with its identity; no device there fails the start.
+        // The device on its configured port and address starts with its identity; no device there fails the start.
         [Fact]
         public void StartsDeviceAndReadsIdentity()
         {
@@ -88,7 +88,7 @@ namespace GarmeVan.Tests.PluginCCTalk
             }
         }
 
-        // 021-J3: coins credited and refused reach the RPC feature sets with the device first.
+        // Coins credited and refused reach the RPC feature sets with the device first.
         [Fact]
         public void ReportsCoins()
         {
@@ -135,7 +135,7 @@ namespace GarmeVan.Tests.PluginCCTalk
             }
         }
 
-        // 021-J4: a bill held in escrow is announced, accepted on request and credited; a refused bill is a bill event.
+        // A bill held in escrow is announced, accepted on request and credited; a refused bill is a bill event.
         [Fact]
         public void HoldsBillInEscrow()
         {
@@ -166,7 +166,7 @@ namespace GarmeVan.Tests.PluginCCTalk
             }
         }
 
-        // 021-J5: the coin inhibit mask and the master inhibit are set through the plug-in; the master change is announced.
+        // The coin inhibit mask and the master inhibit are set through the plug-in; the master change is announced.
         [Fact]
         public void SetsInhibits()
         {
@@ -188,7 +188,7 @@ namespace GarmeVan.Tests.PluginCCTalk
             }
         }
 
-        // 021-J6: a hopper pays out with its progress reported, after its PIN; the emergency stop is accepted.
+        // A hopper pays out with its progress reported, after its PIN; the emergency stop is accepted.
         [Fact]
         public void PaysOutCoins()
         {

@@ -77,7 +77,7 @@ namespace GarmeVan.Tests.Plugins
             return value;
         }
 
-        // 010-J1, J2: the plug-in opens its configured port and registers and starts the device found at each address.
+        // The plug-in opens its configured port and registers and starts the device found at each address.
         [Fact]
         public void OpensBusAndDetectsDevices()
         {
@@ -95,7 +95,7 @@ namespace GarmeVan.Tests.Plugins
             }
         }
 
-        // 010-J3: a device registered without address takes the address that holds its type.
+        // A device registered without address takes the address that holds its type.
         [Fact]
         public void DeviceWithoutAddressFindsItsType()
         {
@@ -109,7 +109,7 @@ namespace GarmeVan.Tests.Plugins
             }
         }
 
-        // 010-J4: an input line becomes the state event and sensor data; settings and LED commands are written as lines.
+        // An input line becomes the state event and sensor data; settings and LED commands are written as lines.
         [Fact]
         public void XDotIReportsInputAndDrivesLed()
         {
@@ -131,7 +131,7 @@ namespace GarmeVan.Tests.Plugins
         }
     
 
-        // 010-J5: configured settings are sent at start; pick-up lines become the pick-up events and data.
+        // Configured settings are sent at start; pick-up lines become the pick-up events and data.
         [Fact]
         public void XDotXReportsPickups()
         {
@@ -148,7 +148,7 @@ namespace GarmeVan.Tests.Plugins
             }
         }
 
-        // 010-J6: zone, range and raw-data lines of the presence sensor are parsed into their events.
+        // Zone, range and raw-data lines of the presence sensor are parsed into their events.
         [Fact]
         public void XEye200ParsesPresenceLines()
         {
@@ -163,7 +163,7 @@ namespace GarmeVan.Tests.Plugins
             }
         }
 
-        // 010-J6: the zone sensor's 0 means nobody is in a zone; any other value is the zone a person is in.
+        // The zone sensor's 0 means nobody is in a zone; any other value is the zone a person is in.
         [Fact]
         public void XEye100ReportsNobodyOnZeroAndTheZoneOtherwise()
         {
@@ -177,7 +177,7 @@ namespace GarmeVan.Tests.Plugins
             }
         }
 
-        // 010-J7: the two-line pick-up event (tag line, then state line) gives the tag.
+        // The two-line pick-up event (tag line, then state line) gives the tag.
         [Fact]
         public void XRangeReportsPickedUpTag()
         {
@@ -195,7 +195,7 @@ namespace GarmeVan.Tests.Plugins
             }
         }
 
-        // 010-J8: an RFID request returns the tag's value; an ERROR reply becomes InvalidOperationException.
+        // An RFID request returns the tag's value; an ERROR reply becomes InvalidOperationException.
         [Fact]
         public void XRange2RequestsTagData()
         {
@@ -212,7 +212,7 @@ namespace GarmeVan.Tests.Plugins
             }
         }
 
-        // 010-J8: a UID request for a tag number reports the reader's ERROR reply as the other requests do.
+        // A UID request for a tag number reports the reader's ERROR reply as the other requests do.
         [Fact]
         public void XRange2ReportsAnErrorToAUidRequestByTagNumber()
         {
@@ -227,7 +227,7 @@ namespace GarmeVan.Tests.Plugins
             }
         }
 
-        // 010-J9: the touch line's bit field gives the pressed buttons.
+        // The touch line's bit field gives the pressed buttons.
         [Fact]
         public void XTouchReportsButtons()
         {
@@ -241,7 +241,7 @@ namespace GarmeVan.Tests.Plugins
             }
         }
 
-        // 010-J10: a colour goes out as colour number and RGB in hex; a ramp maps its intensity onto 0..99. (Colour strings
+        // A colour goes out as colour number and RGB in hex; a ramp maps its intensity onto 0..99. (Colour strings
         // in the configuration need 047 HslColor, whose patterns are hidden strings: not reached here.)
         [Fact]
         public void XWaveSendsColorsAndRamps()

@@ -20,8 +20,8 @@ namespace GarmeVan.Tests.SystemPatcher
             (int)typeof(CreateUserCommand).Assembly.GetType("Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)
                 .Invoke(null, new object[] { args });
 
-        // 012-J7/J8: registeroem writes the product's OEM associations into the associations file, unregisteroem takes them
-        // out again. 012-J2 and its error paths: a password change reaches the service's account API (Windows accounts:
+        // registeroem writes the product's OEM associations into the associations file, unregisteroem takes them
+        // out again. With its error paths: a password change reaches the service's account API (Windows accounts:
         // the host's edge) and fails there; a user without password fails before; a missing new password is a parsing
         // error.
         [Fact]
@@ -45,7 +45,7 @@ namespace GarmeVan.Tests.SystemPatcher
             }
         }
 
-        // 012-J3/J5/J10: every id the patcher's dialogs, progress and message boxes read has a text in the string table as
+        // Every id the patcher's dialogs, progress and message boxes read has a text in the string table as
         // its commands load it (the file beside the exe, the current culture's language).
         [Fact]
         public void StringTableHasATextForEveryIdTheDialogsRead()
