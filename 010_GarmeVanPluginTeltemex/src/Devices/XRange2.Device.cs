@@ -289,12 +289,10 @@ namespace GarmeVan.Plugin.Teltemex.Devices
         {
             if (tagNumber == 0)
             {
-                var result = this.Execute<XRange2DeviceCommands.LabelData>(XRange2DeviceCommands.RequestLabel, label);
-                return result?.Text;
+                return this.Execute<XRange2DeviceCommands.LabelData>(XRange2DeviceCommands.RequestLabel, label)?.Text;
             }
 
-            var result2 = this.Execute<XRange2DeviceCommands.LabelData>(XRange2DeviceCommands.RequestLabelByTagNumber, label, tagNumber);
-            return result2?.Text;
+            return this.Execute<XRange2DeviceCommands.LabelData>(XRange2DeviceCommands.RequestLabelByTagNumber, label, tagNumber)?.Text;
         }
 
         [RPC]
