@@ -12,7 +12,7 @@ using System.Resources;
 // To add or remove a member, edit your .ResX file then rerun ResGen
 // with the /str option, or rebuild your VS project.
 [GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "15.0.0.0"), DebuggerNonUserCode]
-internal sealed class Resources2
+internal sealed class Resources
 {
 
     private static ResourceManager resourceMan;
@@ -24,23 +24,23 @@ internal sealed class Resources2
     /// </summary>
     internal static ResourceManager GetResourceManager()
     {
-        if ((Resources2.resourceMan == null))
+        if ((Resources.resourceMan == null))
         {
-            ResourceManager temp = new ResourceManager(StringResolver.GetString(-1377063678), typeof(Resources2).Assembly);
-            Resources2.resourceMan = temp;
+            ResourceManager temp = new ResourceManager(StringResolver.GetString(-1377063678), typeof(Resources).Assembly);
+            Resources.resourceMan = temp;
         }
-        return Resources2.resourceMan;
+        return Resources.resourceMan;
     }
 
     [SuppressMessage("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode", Justification = "Reserved for internal use")]
     internal static CultureInfo GetCulture()
     {
-        return Resources2.resourceCulture;
+        return Resources.resourceCulture;
     }
 
     [SuppressMessage("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode", Justification = "Reserved for internal use")]
     internal static void SetCulture(CultureInfo value)
     {
-        Resources2.resourceCulture = value;
+        Resources.resourceCulture = value;
     }
 }
