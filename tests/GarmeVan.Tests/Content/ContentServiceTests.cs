@@ -49,7 +49,7 @@ namespace GarmeVan.Tests.Content
         private static T Field<T>(object owner, string name) =>
             (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 
-        // 034-J2/J3/J5/J6: the service as Main and OnStart build it (Init, broker, pipe server; OnStart stops at
+        // the service as Main and OnStart build it (Init, broker, pipe server; OnStart stops at
         // RequestAdditionalTime under Mono, and StartListener's client to the absent GarmeVan service is left out: its loss
         // exits the process) with the device registered on the local API at the port 029 writes (RemoteClientContactPort):
         // the node process (stand-in script) runs and reports ready over stdio; the runtime's pipe serves IContentService
@@ -102,7 +102,7 @@ namespace GarmeVan.Tests.Content
             return (content, handler, bootstrap, logger);
         }
 
-        // 034-J4: the node-facing API: dotted names reach properties, a configuration stored by name is served back, also
+        // the node-facing API: dotted names reach properties, a configuration stored by name is served back, also
         // by a new instance (one file per name), and ready is triggered.
         [Fact]
         public void NodeApiStoresConfigurationsByName() => InServiceDomain(StoreConfigurationsByName);
@@ -139,7 +139,7 @@ namespace GarmeVan.Tests.Content
             }
         }
 
-        // 034-J4 error paths: malformed JSON is a parse error (-32700), an unknown method an internal error (-32603).
+        // error paths: malformed JSON is a parse error (-32700), an unknown method an internal error (-32603).
         [Fact]
         public void NodeApiAnswersErrors() => InServiceDomain(AnswerErrors);
 
@@ -160,7 +160,7 @@ namespace GarmeVan.Tests.Content
             }
         }
 
-        // 034-J6: the broker writes the package config when absent and maps the registration: registered gives the machine
+        // the broker writes the package config when absent and maps the registration: registered gives the machine
         // guid and token, unregistered an empty guid (so the node process stops).
         [Theory]
         [InlineData(true)]

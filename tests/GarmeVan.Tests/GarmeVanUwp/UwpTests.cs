@@ -35,7 +35,7 @@ namespace GarmeVan.Tests.GarmeVanUwp
             return dir;
         }
 
-        [Fact] // 037-J1
+        [Fact]
         public void FindsTheLogoAndBackgroundInAPackageFolder()
         {
             Assert.Equal(Path.Combine(Dir, "Assets", "Square44x44Logo.altform-unplated_targetsize-32.png"), UwpLogoExtractor.GetLogoFilePathFromPackageLocation(Dir, 32, false));
@@ -54,19 +54,19 @@ namespace GarmeVan.Tests.GarmeVanUwp
             Assert.Equal(Path.Combine(dir, "Assets", "Logo48.altform-unplated_targetsize-48.png"), UwpLogoExtractor.GetLogoFilePathFromPackageLocation(dir, 32, false));
         }
 
-        [Fact] // 037-J2
+        [Fact]
         public void FindsTheLogoOfAnInstalledPackage()
         {
             Assert.EndsWith("targetsize-32.png", UwpLogoExtractor.GetLogoFilePathForUser(App.Id, "S-1-5-21-1", 32, false));
         }
 
-        [Fact] // 037-J3: an AUMID alone names no package
+        [Fact] // an AUMID alone names no package
         public void RefusesAnAumidForAFullName()
         {
             Assert.Throws<NotSupportedException>(() => NativeUWPMethods.GetFullPackageName("Contoso.App_8wekyb3d8bbwe!App", NativeUWPMethods.UWPPackageIdentifierType.AppUserId));
         }
 
-        [Fact] // 037-J5
+        [Fact]
         public void TerminatesTheProcessesOfAPackageByName()
         {
             using (var process = Process.Start("sleep", "30"))
@@ -78,7 +78,7 @@ namespace GarmeVan.Tests.GarmeVanUwp
             }
         }
 
-        [Fact] // 037-J5: a package that runs several processes ends with all of them
+        [Fact] // a package that runs several processes ends with all of them
         public void TerminatesEveryProcessOfAPackage()
         {
             ProcessDiagnosticInfo.StandInPackagedProcesses.Clear();
@@ -94,7 +94,7 @@ namespace GarmeVan.Tests.GarmeVanUwp
             ProcessDiagnosticInfo.StandInPackagedProcesses.Clear();
         }
 
-        [Fact] // 037-J6: only packages with a logo are listed
+        [Fact] // only packages with a logo are listed
         public void ListsThePackagesWithALogo()
         {
             var scanner = new UwpPackageScanner();

@@ -14,14 +14,14 @@ namespace GarmeVan.Tests.GarmeVanVideoCapturing
             FilterInfoCollection.StandInCameras.Add("Cam A");
         }
 
-        [Fact] // 042-J1
+        [Fact]
         public void ListsTheCameras()
         {
             var devices = new VideoCapturing.VideoCapturing().Devices;
             Assert.Equal(new[] { "Cam A" }, System.Array.ConvertAll(devices, d => d.Name));
         }
 
-        [Fact] // 042-J2: frames are limited to FrameRate; GrabImage hands one frame
+        [Fact] // frames are limited to FrameRate; GrabImage hands one frame
         public async System.Threading.Tasks.Task StreamsFramesAtTheFrameRateAndGrabsOne()
         {
             var capturing = new VideoCapturing.VideoCapturing();
@@ -38,7 +38,7 @@ namespace GarmeVan.Tests.GarmeVanVideoCapturing
                 Assert.Equal(160, image.Width);
         }
 
-        [Fact] // 042-J3, and the camera stays on while motion detection still uses it
+        [Fact] // the camera stays on while motion detection still uses it
         public void DetectsMotionWhileAnyUserHoldsTheCamera()
         {
             var capturing = new VideoCapturing.VideoCapturing();

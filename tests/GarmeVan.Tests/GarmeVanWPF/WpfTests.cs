@@ -16,7 +16,7 @@ namespace GarmeVan.Tests.GarmeVanWPF
             return path;
         }
 
-        [Fact] // 016-J3
+        [Fact]
         public void RendersAnSvgFileToAnImage()
         {
             var path = Svg("viewBox=\"0 0 40 20\"><rect width=\"40\" height=\"20\" fill=\"red\"/>");
@@ -39,7 +39,7 @@ namespace GarmeVan.Tests.GarmeVanWPF
             Assert.Throws<FileNotFoundException>(() => SvgHelper.Load(path));
         }
 
-        [Fact] // 016-J5
+        [Fact]
         public async Task CommandRunsItsAsyncDelegateAndTellsChanges()
         {
             var ran = new TaskCompletionSource<object>();

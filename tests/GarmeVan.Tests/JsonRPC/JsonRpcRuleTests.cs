@@ -73,7 +73,7 @@ namespace GarmeVan.Tests.JsonRPC
             }
         }
 
-        // Issue 35: an instance bound to its owning client connection is an RPC element, so each sound IAudio.CreateSound
+        // An instance bound to its owning client connection is an RPC element, so each sound IAudio.CreateSound
         // returns is published under its own id (006's Sound loads no PresentationCore under Mono: the type info is checked).
         [Fact]
         public void EachSoundIsPublishedUnderItsOwnInstanceId()

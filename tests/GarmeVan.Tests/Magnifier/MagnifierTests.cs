@@ -9,7 +9,7 @@ namespace GarmeVan.Tests.Magnifier
 {
     public class MagnifierTests
     {
-        // 035-J2/J3: enabling the magnifier reaches the Windows magnification API (absent here: the host's edge).
+        // enabling the magnifier reaches the Windows magnification API (absent here: the host's edge).
         [Fact]
         public void EnablingReachesMagnificationApi()
         {

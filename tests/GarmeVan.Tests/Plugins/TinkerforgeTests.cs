@@ -36,7 +36,7 @@ namespace GarmeVan.Tests.Plugins
             return value;
         }
 
-        // 023-J1: connected, (a refused secret only logged), the bricklets are enumerated ordered by position.
+        // connected, (a refused secret only logged), the bricklets are enumerated ordered by position.
         [Fact]
         public void ConnectsAndEnumerates()
         {
@@ -51,7 +51,7 @@ namespace GarmeVan.Tests.Plugins
             }
         }
 
-        // 023-J2, J3: a device takes the bricklet of its type or position; its callback becomes the event and sensor data.
+        // a device takes the bricklet of its type or position; its callback becomes the event and sensor data.
         [Fact]
         public void TemperatureDeviceReportsChanges()
         {
@@ -73,7 +73,7 @@ namespace GarmeVan.Tests.Plugins
             }
         }
 
-        // 023-J4: actuators: the LED colour set is the one read back; a switching request ends in SwitchingDone.
+        // actuators: the LED colour set is the one read back; a switching request ends in SwitchingDone.
         [Fact]
         public void ActuatorsSetAndReport()
         {
@@ -92,7 +92,7 @@ namespace GarmeVan.Tests.Plugins
             }
         }
 
-        // 023-J5: the NFC reader's state callback becomes its state event; the tag id is read from the reader.
+        // the NFC reader's state callback becomes its state event; the tag id is read from the reader.
         [Fact]
         public void NfcReaderReportsState()
         {
@@ -109,7 +109,7 @@ namespace GarmeVan.Tests.Plugins
             }
         }
 
-        // 023-J6: the air quality device takes its bricklet on start; its temperature callback becomes the event.
+        // the air quality device takes its bricklet on start; its temperature callback becomes the event.
         [Fact]
         public void AirQualityDeviceReportsTemperature()
         {
@@ -123,7 +123,7 @@ namespace GarmeVan.Tests.Plugins
             }
         }
 
-        // 023-J7: a device with a configured uid starts again after a stop, on the same bricklet.
+        // a device with a configured uid starts again after a stop, on the same bricklet.
         [Fact]
         public void DeviceWithUidStartsAgainAfterStop()
         {

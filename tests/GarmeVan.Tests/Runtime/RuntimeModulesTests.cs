@@ -34,7 +34,7 @@ namespace GarmeVan.Tests.Runtime
         }
 
         /// <summary>
-        /// Issue 35: the path resolver (garmeVan.pathResolver) is published on the runtime's pipe, as the other modules are: a call
+        /// The path resolver (garmeVan.pathResolver) is published on the runtime's pipe, as the other modules are: a call
         /// reaches its lazy load. Building it stops at the host's edge (its constructor hooks WPF's SvgImage; Mono has no PresentationFramework).
         /// </summary>
         [Fact]

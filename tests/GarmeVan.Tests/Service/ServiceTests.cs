@@ -18,7 +18,7 @@ namespace GarmeVan.Tests.Service
     [Collection("GarmeVan.Service pipe")]
     public class ServiceTests
     {
-        [Fact] // 004-J19: machine shell replacement set and read back over the service pipe (registry)
+        [Fact] // machine shell replacement set and read back over the service pipe (registry)
         public void MachineShellReplacementRoundTripsOverPipe()
         {
             Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon").Dispose();
@@ -32,7 +32,7 @@ namespace GarmeVan.Tests.Service
             }
         }
 
-        [Fact] // 004-J11: the privileged file system writes, lists and reads for a client
+        [Fact] // the privileged file system writes, lists and reads for a client
         public void FileSystemContractWritesAndReadsOverPipe()
         {
             var dir = Path.Combine(Path.GetTempPath(), "gv-fs-" + Guid.NewGuid().ToString("N"));
@@ -48,7 +48,7 @@ namespace GarmeVan.Tests.Service
             Directory.Delete(dir, true);
         }
 
-        [Fact] // 004-J23: a client's log entry reaches the service's log sink; the minimum level filters
+        [Fact] // a client's log entry reaches the service's log sink; the minimum level filters
         public void LogSinkTakesEntriesAndFiltersByLevel()
         {
             using (var service = new ServiceFixture())
@@ -69,7 +69,7 @@ namespace GarmeVan.Tests.Service
             }
         }
 
-        [Fact] // 004-J8: a log entry is replicated to the local remote client at the port 029 writes (RemoteClientContactPort)
+        [Fact] // a log entry is replicated to the local remote client at the port 029 writes (RemoteClientContactPort)
         public void LogEntryIsReplicatedToRemoteClientPort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -105,7 +105,7 @@ namespace GarmeVan.Tests.Service
             }
         }
 
-        [Fact] // 004-J9: at service start a runtime that was seen and never exited cleanly is reported once as a crash
+        [Fact] // at service start a runtime that was seen and never exited cleanly is reported once as a crash
         public void RuntimeCrashIsReportedOnceAtServiceStart()
         {
             var lastSeen = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc);
@@ -129,7 +129,7 @@ namespace GarmeVan.Tests.Service
             }
         }
 
-        [Fact] // 004-J12: emergency key combos written through the service are read back from the driver's settings
+        [Fact] // emergency key combos written through the service are read back from the driver's settings
         public void EmergencyKeyCombosRoundTripOverPipe()
         {
             using (var service = new ServiceFixture())
@@ -144,7 +144,7 @@ namespace GarmeVan.Tests.Service
             }
         }
 
-        [Fact] // 004-J1 stop: the service stopping ends a running GarmeVan process
+        [Fact] // stop: the service stopping ends a running GarmeVan process
         public void ServiceStoppingEndsRunningRuntime()
         {
             var exe = Path.Combine(Path.GetTempPath(), "gv-" + Guid.NewGuid().ToString("N"), "GarmeVan");

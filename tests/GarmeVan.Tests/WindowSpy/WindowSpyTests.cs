@@ -29,7 +29,7 @@ namespace GarmeVan.Tests.WindowSpy
         private static T Get<T>(object owner, string field) =>
             (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 
-        // 026-J2: "has Class ^Notepad$" keeps only such windows; negation inverts; title regexes ignore case.
+        // "has Class ^Notepad$" keeps only such windows; negation inverts; title regexes ignore case.
         [Fact]
         public void FilterMatchesClassAndTitleRegexes()
         {
@@ -45,7 +45,7 @@ namespace GarmeVan.Tests.WindowSpy
             Assert.False(byTitle.IsMatch(notepad));
         }
 
-        // 026-J3: the event log, once listening is switched on, lists the windows' events newest first, drops them when it is off again, and lets go of the
+        // the event log, once listening is switched on, lists the windows' events newest first, drops them when it is off again, and lets go of the
         // events when closed.
         [Fact]
         public void EventLogListsEventsNewestFirstAndUnsubscribes()

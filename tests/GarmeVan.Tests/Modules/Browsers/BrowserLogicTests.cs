@@ -11,7 +11,7 @@ using Xunit;
 
 namespace GarmeVan.Tests.Modules.Browsers
 {
-    // 006-J109 browser helper and 006-J110 certificate errors, with the runtime's environment module; the dialogs are the
+    // browser helper and certificate errors, with the runtime's environment module; the dialogs are the
     // front end's, played here by a stand-in that answers each certificate box as told.
     public class BrowserLogicTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace GarmeVan.Tests.Modules.Browsers
 {
-    // 006-J111: URL guessing against a loopback HTTP server that the requests reach as their proxy; it answers only the
+    // URL guessing against a loopback HTTP server that the requests reach as their proxy; it answers only the
     // hosts it serves and refuses tunnels (https).
     public class UrlGuesserTests
     {

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace GarmeVan.Tests.Modules.Devices
 {
-    // 006 devices: the registry (J117) and a serial-port sensor (J119) on a pseudo-terminal linked as COMn in the working
+    // 006 devices: the registry and a serial-port sensor on a pseudo-terminal linked as COMn in the working
     // directory; the test host preloads the modem-control shim (see GarmeVan.Tests.csproj).
     public class DevicesTests
     {
@@ -83,7 +83,7 @@ namespace GarmeVan.Tests.Modules.Devices
             Name = name, Type = "SerialPort", StartMode = startMode, Config = JObject.Parse("{ComPort: 41, ManualRead: true}")
         };
 
-        // J117: {Name, Type, Config, StartMode} -> device made with its config, published under its RPC name; Manual stays stopped.
+        // {Name, Type, Config, StartMode} -> device made with its config, published under its RPC name; Manual stays stopped.
         [Fact]
         public void RegistersAndPublishesDevice()
         {
@@ -103,7 +103,7 @@ namespace GarmeVan.Tests.Modules.Devices
             }
         }
 
-        // J119: started on the port, a CR LF line from the device is read without its line end; written lines end in CR LF.
+        // started on the port, a CR LF line from the device is read without its line end; written lines end in CR LF.
         [Fact]
         public void SerialPortReadsAndWritesLines()
         {
@@ -126,7 +126,7 @@ namespace GarmeVan.Tests.Modules.Devices
             }
         }
     
-        // J121: a remote device starts when the remote side reports it started; its events become sensor data.
+        // a remote device starts when the remote side reports it started; its events become sensor data.
         [Fact]
         public void RemoteDeviceStartsWhenReported()
         {
@@ -143,7 +143,7 @@ namespace GarmeVan.Tests.Modules.Devices
             }
         }
 
-        // J121: a remote device whose remote side reported an error starts again once the remote side reports it started.
+        // a remote device whose remote side reported an error starts again once the remote side reports it started.
         [Fact]
         public void RemoteDeviceStartsAgainAfterReportedError()
         {
@@ -167,7 +167,7 @@ namespace GarmeVan.Tests.Modules.Devices
             }
         }
 
-        // J122: a card put into the (stand-in WinRT) reader and taken out is reported as added, then removed.
+        // a card put into the (stand-in WinRT) reader and taken out is reported as added, then removed.
         [Fact]
         public void SmartCardReaderReportsCards()
         {
@@ -195,7 +195,7 @@ namespace GarmeVan.Tests.Modules.Devices
         [DllImport("TF2KAPI.dll")]
         private static extern void StandInSetRange(short inRange, short currRange);
 
-        // J120: the Larco mat reports pressed while the (stand-in) TF2000 sensor sees an object in range, then released.
+        // the Larco mat reports pressed while the (stand-in) TF2000 sensor sees an object in range, then released.
         [Fact]
         public void LarcoMatReportsPressure()
         {

@@ -30,7 +30,7 @@ namespace GarmeVan.Tests.Modules.Part1
             return host.Module<IDialogs, Dialogs>();
         }
 
-        [Fact] // 006-J101: a front-end dialog is created, shown, closed empty (Cancel) and forgotten
+        [Fact] // a front-end dialog is created, shown, closed empty (Cancel) and forgotten
         public async Task LoginDialogClosedEmptyIsCancelled()
         {
             using var host = new Part2Host();
@@ -53,7 +53,7 @@ namespace GarmeVan.Tests.Modules.Part1
             Assert.Null(dialogs.FindById(login.Id));
         }
 
-        [Fact] // 006-J101: a dialog bound to the session is removed when the session ends
+        [Fact] // a dialog bound to the session is removed when the session ends
         public void DialogEndsWithItsSession()
         {
             using var host = new Part2Host();
@@ -67,7 +67,7 @@ namespace GarmeVan.Tests.Modules.Part1
             Assert.Equal(DialogCloseResult.Cancel, shown.Result.CloseResult);
         }
 
-        [Fact] // 006-J105: clock visibility changes are told; taskbar windows are minimized and restored
+        [Fact] // clock visibility changes are told; taskbar windows are minimized and restored
         public void TaskbarClockAndMinimizedWindows()
         {
             var window = Fake<IWindow>.New(out var windowProxy)

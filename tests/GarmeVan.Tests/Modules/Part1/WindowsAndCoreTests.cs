@@ -26,7 +26,7 @@ namespace GarmeVan.Tests.Modules.Part1
             return (System.Drawing.Rectangle)args[0];
         }
 
-        [Fact] // 006-J114: a window is shrunk to its area and moved into it; one outside is centred
+        [Fact] // a window is shrunk to its area and moved into it; one outside is centred
         public void RestrictedWindowIsKeptInItsArea()
         {
             var area = new Rectangle(100, 100, 800, 600);
@@ -38,7 +38,7 @@ namespace GarmeVan.Tests.Modules.Part1
         private static NotifyIconData2 TrayData(uint id, string tip, Shell32.NIF flags, Shell32.NIS state = 0) =>
             new NotifyIconData2 { hwnd = 0x1234, uID = id, szTip = tip, uFlags = flags, dwState = state, dwStateMask = state };
 
-        [Fact] // 006-J115: a tray icon copy is matched by window and id; a modify updates its tooltip and hides it
+        [Fact] // a tray icon copy is matched by window and id; a modify updates its tooltip and hides it
         public void TrayIconFollowsTheShellsUpdates()
         {
             Fake<IWindows>.New(out var windows);
@@ -56,7 +56,7 @@ namespace GarmeVan.Tests.Modules.Part1
             Assert.Equal("second", icon.Tooltip);
         }
 
-        [Fact] // 006-J129: the SiteRemote power job "Command.Restart" restarts the runtime; an unknown command fails
+        [Fact] // the SiteRemote power job "Command.Restart" restarts the runtime; an unknown command fails
         public void PowerCommandJobRestartsTheRuntime()
         {
             using var host = new Part2Host();
@@ -71,7 +71,7 @@ namespace GarmeVan.Tests.Modules.Part1
             Assert.Equal(1, unknown.Result);
         }
 
-        [Fact] // 006-J130: %PRODUCTKEY% gives the registration URL of the content server's instance
+        [Fact] // %PRODUCTKEY% gives the registration URL of the content server's instance
         public void ProductKeyVariableGivesTheRegistrationUrl()
         {
             using var host = new Part2Host();
@@ -85,7 +85,7 @@ namespace GarmeVan.Tests.Modules.Part1
             Assert.Null(result.Value);
         }
 
-        [Fact] // 006-J130: an image becomes a PNG data URI (its hidden prefix, then the PNG in base64)
+        [Fact] // an image becomes a PNG data URI (its hidden prefix, then the PNG in base64)
         public void ImageBecomesPngDataUri()
         {
             DataUriSource source = new Bitmap(2, 2);

@@ -33,7 +33,7 @@ namespace GarmeVan.Tests.Modules.Part2
 
     public class HostJobsTests
     {
-        [Fact] // 006-J171: the runtime's logger hands its entries to the service's logger over the pipe and keeps them for the debug window
+        [Fact] // the runtime's logger hands its entries to the service's logger over the pipe and keeps them for the debug window
         public void LoggerWritesToTheServicePipe()
         {
             var name = "GarmeVan.Tests." + Guid.NewGuid().ToString("N");
@@ -51,7 +51,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.Single(logger.CachedLogEntries);
         }
 
-        [Fact] // 006-J161: a key from a full path is created, written and read back (Mono's registry)
+        [Fact] // a key from a full path is created, written and read back (Mono's registry)
         public void RegistryKeyFromPathReadsAndWrites()
         {
             using var host = new Part2Host();
@@ -66,7 +66,7 @@ namespace GarmeVan.Tests.Modules.Part2
             key.Delete();
         }
 
-        [Fact] // 006-J164: the activity timeout makes the user idle and tells the content service (034)
+        [Fact] // the activity timeout makes the user idle and tells the content service (034)
         public void ActivityTrackerTurnsIdleAndTellsContentService()
         {
             using var host = new Part2Host();
@@ -86,7 +86,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.Equal(new[] { true, false }, told);
         }
 
-        [Fact] // 006-J156: the request reaches the server with its method and body; the response gives status and text (Mono lacks WebResponse.IsMutuallyAuthenticated, which 048's NetworkResponse reads: there the run stops)
+        [Fact] // the request reaches the server with its method and body; the response gives status and text (Mono lacks WebResponse.IsMutuallyAuthenticated, which 048's NetworkResponse reads: there the run stops)
         public async Task NetworkRequestFetchesText()
         {
             var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
@@ -119,7 +119,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.Equal("ok", response.TextContent);
         }
 
-        [Fact] // 006-J165: reboot and shutdown are handed to the runtime's exit with their own type and reason
+        [Fact] // reboot and shutdown are handed to the runtime's exit with their own type and reason
         public void MaintenanceExitsThroughTheRuntime()
         {
             using var host = new Part2Host();
@@ -133,7 +133,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.Equal(new[] { "Maintenance Shutdown", "Maintenance Reboot" }, exits.Select(e => e.Reason));
         }
 
-        [Fact] // 006-J157: the WLAN API is the host's: where it is missing, the module lists no access points
+        [Fact] // the WLAN API is the host's: where it is missing, the module lists no access points
         public void WifiWithoutWlanServiceListsNothing()
         {
             using var host = new Part2Host();

@@ -14,7 +14,7 @@ namespace GarmeVan.Tests.Modules.Part2
 {
     public class ScreenScriptPrerequisitesTests
     {
-        [Fact] // 006-J106: the whole screen, and a rectangle of it, as images (Xvfb)
+        [Fact] // the whole screen, and a rectangle of it, as images (Xvfb)
         public async Task ScreenshotCopiesTheScreen()
         {
             using var host = new Part2Host();
@@ -27,7 +27,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.Equal(20, part.Height);
         }
 
-        [Fact] // 006-J154: script kinds without a runner answer NotImplemented; an unknown file kind is refused
+        [Fact] // script kinds without a runner answer NotImplemented; an unknown file kind is refused
         public async Task ScriptRunnerAnswersKindsWithoutRunner()
         {
             using var host = new Part2Host();
@@ -37,7 +37,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.IsType<ArgumentException>(Record.Exception(() => { runner.RunFromFile("script.txt"); }));
         }
 
-        [Fact] // 006-J144: the input-driver check asks the service (004) over its pipe
+        [Fact] // the input-driver check asks the service (004) over its pipe
         public void PrerequisitesAskTheServiceForTheDriver()
         {
             var name = "GarmeVan.Tests." + Guid.NewGuid().ToString("N");
@@ -55,7 +55,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.True(prerequisites.All[1].IsFullfilled);
         }
     
-        [Fact] // 006-J148: a page's request reaches another process's pipe as JSON and its answer comes back as JSON
+        [Fact] // a page's request reaches another process's pipe as JSON and its answer comes back as JSON
         public void MessageClientProxyRequestsOverThePipe()
         {
             var name = "GarmeVan.Tests." + Guid.NewGuid().ToString("N");
@@ -71,7 +71,7 @@ namespace GarmeVan.Tests.Modules.Part2
             proxies.RemoveAll(new[] { proxy });
         }
     
-        [Fact] // 006-J163: the cameras 042 finds (AForge stand-in) hand their frames to the runtime as images
+        [Fact] // the cameras 042 finds (AForge stand-in) hand their frames to the runtime as images
         public async Task VideoCapturingGrabsAnImage()
         {
             if (!AForge.Video.DirectShow.FilterInfoCollection.StandInCameras.Any())

@@ -23,7 +23,7 @@ namespace GarmeVan.Tests.Modules.Part2
 {
     public class SessionsAreasConfigTests
     {
-        [Fact] // 006-J145 (+J146): ending a session cleans up by priority, highest first, then the session ends
+        [Fact] // ending a session cleans up by priority, highest first, then the session ends
         public async Task SessionEndsAfterCleanupByPriority()
         {
             using var host = new Part2Host();
@@ -43,7 +43,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.False(session.IsActive);
         }
 
-        [Fact] // 006-J146: a process's resource and what hangs on it are removed when the process exits; ids are unique
+        [Fact] // a process's resource and what hangs on it are removed when the process exits; ids are unique
         public void ProcessResourceEndsWithItsProcess()
         {
             using var host = new Part2Host();
@@ -60,7 +60,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.Null(resources.GetResource("download"));
         }
 
-        [Fact] // 006-J101: a docked child takes its size from its parent's bounds; aliases find it; disposal deletes each area once
+        [Fact] // a docked child takes its size from its parent's bounds; aliases find it; disposal deletes each area once
         public void AreasDockChildrenAndDeleteOnce()
         {
             using var host = new Part2Host();
@@ -78,7 +78,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.Equal(new[] { KnownAreaNames.Main, "Side" }, deleted.OrderBy(n => n));
         }
 
-        [Fact] // 006-J147: a hub request is answered by its subscriber, or times out
+        [Fact] // a hub request is answered by its subscriber, or times out
         public async Task MessageHubRequestIsAnswered()
         {
             using var host = new Part2Host();
@@ -91,7 +91,7 @@ namespace GarmeVan.Tests.Modules.Part2
             await Assert.ThrowsAnyAsync<Exception>(() => hub.Request(0, 100));
         }
 
-        [Fact] // 006-J141, J142: macros expand; the system texts load, the language is chosen by 039's setter and falls back to the default locale
+        [Fact] // macros expand; the system texts load, the language is chosen by 039's setter and falls back to the default locale
         public void LocalizationFollowsCurrentLanguage()
         {
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -117,7 +117,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.Equal("Hello kiosk", environment.Expand("@{String:Hello}"));
         }
 
-        [Fact] // 006-J140: the file read through the service's file system, the client settings added, content rows merged
+        [Fact] // the file read through the service's file system, the client settings added, content rows merged
         public void ConfigurationLoadsWithContentSettings()
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
@@ -135,7 +135,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.Contains(contentService.Calls, c => c.Name == "GetConfigurationByName" && (string)c.Args[0] == "GarmeVanConfig.config");
         }
 
-        [Fact] // 006-J133: a rule set's blocking and hiding rules answer requests
+        [Fact] // a rule set's blocking and hiding rules answer requests
         public async Task AdBlockFindsRules()
         {
             using var host = new Part2Host();
@@ -148,7 +148,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.Single(adBlock.RuleSets);
         }
 
-        [Fact] // 006-J133: a rule set whose download failed is fetched again by the next load
+        [Fact] // a rule set whose download failed is fetched again by the next load
         public async Task AdBlockRetriesFailedDownload()
         {
             var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
@@ -188,7 +188,7 @@ namespace GarmeVan.Tests.Modules.Part2
             }
         }
 
-        [Fact] // 006-J162: a plug-in found under Plugins\<type>\plugin.json is created by the container, initialised and published
+        [Fact] // a plug-in found under Plugins\<type>\plugin.json is created by the container, initialised and published
         public void PluginLoadsFromItsManifest()
         {
             var type = "TestPlugin" + Guid.NewGuid().ToString("N");

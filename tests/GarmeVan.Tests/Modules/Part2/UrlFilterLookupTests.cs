@@ -11,7 +11,7 @@ namespace GarmeVan.Tests.Modules.Part2
 {
     public class UrlFilterLookupTests
     {
-        [Fact] // 006-J132: object-model access, basic-authentication and page automations answer by the first matching filter
+        [Fact] // object-model access, basic-authentication and page automations answer by the first matching filter
         public void FilterLookupsAnswerByUrl()
         {
             using var host = new GarmeVan.Tests.Runtime.RuntimeHost();

@@ -18,7 +18,7 @@ namespace GarmeVan.Tests.Modules.Part2
 {
     public class WalletTimersImagesCryptoTests
     {
-        [Fact] // 006-J152: currencies, conversion, a transaction completed once and claimed once
+        [Fact] // currencies, conversion, a transaction completed once and claimed once
         public void PaymentWalletConvertsAndCompletesTransactions()
         {
             using var host = new Part2Host();
@@ -41,7 +41,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.False(transaction.ClaimUsage());
         }
 
-        [Fact] // 006-J150: a countdown that triggers and stops; names are unique
+        [Fact] // a countdown that triggers and stops; names are unique
         public async Task TimerCountsDownAndTriggers()
         {
             using var host = new Part2Host();
@@ -58,7 +58,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.Null(timers.Find("t"));
         }
 
-        [Fact] // 006-J150: a running timer set to no time left triggers at once instead of throwing
+        [Fact] // a running timer set to no time left triggers at once instead of throwing
         public async Task RunningTimerSetToNoTimeLeftTriggers()
         {
             using var host = new Part2Host();
@@ -72,7 +72,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.Equal(TimerState.Stopped, timer.State);
         }
 
-        [Fact] // 006-J151: load, resize, data URI in the image's own format, save by extension
+        [Fact] // load, resize, data URI in the image's own format, save by extension
         public async Task ImageResizesAndEncodes()
         {
             using var host = new Part2Host();
@@ -90,7 +90,7 @@ namespace GarmeVan.Tests.Modules.Part2
             using (var saved = System.Drawing.Image.FromFile(jpg)) Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg, saved.RawFormat);
         }
 
-        [Fact] // 006-J151: a GIF (indexed colours) resizes too
+        [Fact] // a GIF (indexed colours) resizes too
         public async Task GifImageResizes()
         {
             using var host = new Part2Host();
@@ -103,7 +103,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.Equal(10, image.Height);
         }
 
-        [Fact] // 006-J160: PBKDF2 password hashes verify; the given password encrypts and decrypts
+        [Fact] // PBKDF2 password hashes verify; the given password encrypts and decrypts
         public void CryptoHashesAndEncrypts()
         {
             using var host = new Part2Host();
@@ -115,7 +115,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.Equal("text", crypto.DecryptString(crypto.EncryptString("text", "pw"), "pw"));
         }
 
-        [Fact] // 006-J134: a user logs in with its password and gets its rights
+        [Fact] // a user logs in with its password and gets its rights
         public void UserRightsFollowLogin()
         {
             using var host = new Part2Host();
@@ -133,7 +133,7 @@ namespace GarmeVan.Tests.Modules.Part2
             Assert.False(users.CanStartApplication("editor"));
         }
 
-        [Fact] // 006-J149: permanent entries are written encrypted and read back by the next storage; a cache clear keeps only those kept even after cleanup
+        [Fact] // permanent entries are written encrypted and read back by the next storage; a cache clear keeps only those kept even after cleanup
         public void StorageKeepsPermanentEntries()
         {
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
