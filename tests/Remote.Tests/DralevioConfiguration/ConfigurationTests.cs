@@ -38,7 +38,7 @@ namespace DralevioConfiguration
             return app;
         }
 
-        [Fact] // 031-J1
+        [Fact]
         public void ElementMapsOntoObjectAndBack()
         {
             var app = Read("<App name='x'><Db host='h'/><Ports><Port>1</Port><Port>2</Port></Ports><Vars><Add Key='a'>v</Add></Vars></App>");
@@ -73,7 +73,7 @@ namespace DralevioConfiguration
             return path;
         }
 
-        [Fact] // 031-J2
+        [Fact]
         public void ConfigurationReadsFromSourceAndWrites()
         {
             var source = new k_ConfigurationSource();
@@ -107,7 +107,7 @@ namespace DralevioConfiguration
             Assert.ThrowsAny<IOException>(() => new k_Configuration { Source = required }.Read());
         }
 
-        [Fact] // 031-J3
+        [Fact]
         public void ManagerFindsElementsOfNamedConfigurations()
         {
             var source = new k_ConfigurationSource();

@@ -61,7 +61,7 @@ namespace DralevioLonginusClientWatchdog
             return path;
         }
 
-        [Fact] // 019-J1: the scheduler runs rules; a failing test sets Error; a throwing rule is removed and reported
+        [Fact] // the scheduler runs rules; a failing test sets Error; a throwing rule is removed and reported
         public void ScheduledRulesReportStateAndDropBrokenRules()
         {
             var error = new ManualResetEventSlim();
@@ -94,7 +94,7 @@ namespace DralevioLonginusClientWatchdog
             }
         }
 
-        [Fact] // 019-J2, 019-J5: rules read from configuration: FindProcess through the host, Reset restarts, Emergency runs its sub-action
+        [Fact] // rules read from configuration: FindProcess through the host, Reset restarts, Emergency runs its sub-action
         public void ConfiguredRuleRestartsWhenItsProcessIsMissing()
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".config");
@@ -147,7 +147,7 @@ namespace DralevioLonginusClientWatchdog
             }
         }
 
-        [Fact] // 019-J3: running, memory and responding tests follow a child process; CloseProgram kills it
+        [Fact] // running, memory and responding tests follow a child process; CloseProgram kills it
         public void ProcessTestsFollowAChildProcessUntilClosed()
         {
             using var child = Process.Start(SleepCopy("wdj3sleep"), "30");
@@ -165,7 +165,7 @@ namespace DralevioLonginusClientWatchdog
             Assert.False(rule.Execute());
         }
 
-        [Fact] // 019-J4: StartProgram starts through the host and keeps the main process in the rule
+        [Fact] // StartProgram starts through the host and keeps the main process in the rule
         public void StartProgramKeepsTheStartedMainProcess()
         {
             var rule = Rule("j4");
@@ -194,7 +194,7 @@ namespace DralevioLonginusClientWatchdog
             Assert.Equal(0, rule.ProcessCount);
         }
 
-        [Fact] // 019-J6: the ping test fails once an app's pings stop growing
+        [Fact] // the ping test fails once an app's pings stop growing
         public void PingTestFailsWhenPingsStop()
         {
             var rule = Rule("j6");
@@ -208,7 +208,7 @@ namespace DralevioLonginusClientWatchdog
             Dog.RemovePingingApp("j6app");
         }
 
-        [Fact] // 019-J7: KillRule removes the named rules and itself last; the ! operator inverts a test
+        [Fact] // KillRule removes the named rules and itself last; the ! operator inverts a test
         public void KillRuleAndNotOperator()
         {
             var victim = Rule("j7victim", false);

@@ -12,7 +12,7 @@ namespace DralevioLonginusCommon
 {
     public class LonginusCommonTests
     {
-        [Fact] // 046-J1
+        [Fact]
         public void ClassPathsNameBlackboardKeys()
         {
             Assert.Equal("CtS.MachineInfo.IPv6Address", k_ClassPath<CtS.MachineInfo.IPv6Address>.FN);
@@ -21,13 +21,13 @@ namespace DralevioLonginusCommon
             Assert.Equal("CtS.SiteRemote.Config.Files./d/app", CtS.SiteRemote.Config.Files.GetContentKey("app"));
         }
 
-        [Fact] // 046-J2
+        [Fact]
         public void SessionMonitorLiesBesideTheClient()
         {
             Assert.Equal(Path.Combine(AppContext.BaseDirectory, "SessionMonitor", "SessionMonitor.exe"), SiteRemoteClientTools.GetSessionMonitorFullPath());
         }
 
-        [Fact] // 046-J3: a job's deadline from its packet; a response holds a result or an error, never both
+        [Fact] // a job's deadline from its packet; a response holds a result or an error, never both
         public void JobInfoAndResponse()
         {
             var info = new k_JobInfo(new k_JobPacket { Timeout = TimeSpan.FromMinutes(5) });
@@ -36,7 +36,7 @@ namespace DralevioLonginusCommon
             Assert.Throws<InvalidOperationException>(() => response.Error = new k_Error());
         }
 
-        [Fact] // 046-J4
+        [Fact]
         public void TorrentPeerStateComparesBitmapsAndCountsProgress()
         {
             var state = new k_TorrentPeerState { BitMap = new byte[] { 1, 0, 1, 1 } };
@@ -45,7 +45,7 @@ namespace DralevioLonginusCommon
             Assert.Equal(75, state.CalculateProgress(0, 3));
         }
 
-        [Fact] // 046-J5
+        [Fact]
         public void StatisticsStreamNamesPerApplication()
         {
             Assert.Equal("Application.Mail.Running.PerHour", StatisticsStreamNames.GetAppRunningPerHour("Mail"));

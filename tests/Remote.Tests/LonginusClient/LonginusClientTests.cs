@@ -38,7 +38,7 @@ namespace LonginusClient
 
     public class LonginusClientTests
     {
-        [Fact] // 022-J1: data for a new stream defines it with the value type of T
+        [Fact] // data for a new stream defines it with the value type of T
         public void StatisticsDataDefinesMissingStreams()
         {
             var streams = new k_StatisticsManager();
@@ -55,7 +55,7 @@ namespace LonginusClient
             Assert.Equal(e_StatisticsValueType.Int32, streams.GetData("uptime").StreamDefinition.ValueType);
         }
 
-        [Fact] // log store for 007-J7: ids for uploaded ranges, equal messages grouped, oldest cut first
+        [Fact] // log store: ids for uploaded ranges, equal messages grouped, oldest cut first
         public void LogManagerDeletesUploadedRangesAndCutsOldest()
         {
             var log = new k_LogManager("client");
@@ -106,14 +106,14 @@ namespace LonginusClient
             Assert.Equal(new[] { e_RegistrationChange.Registered }, changes);
         }
 
-        [Fact] // 022-J2
+        [Fact]
         public void DesktopAndPowerEventsAreHighPriority()
         {
             Assert.True(new k_SessionEventInfo("s", e_SystemActivityEvent.PowerManagementResume).HighPriority);
             Assert.False(new k_SessionEventInfo("s", e_SystemActivityEvent.UserLogon).HighPriority);
         }
 
-        [Fact] // 022-J3: the runtime under %GarmeVanPath% becomes the executable, with its file version
+        [Fact] // the runtime under %GarmeVanPath% becomes the executable, with its file version
         public void GarmeVanApplicationFindsTheRuntime()
         {
             var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -130,7 +130,7 @@ namespace LonginusClient
             Assert.False(app.Start);
         }
 
-        [Fact] // 022-J4: rules with actions, arguments and sub-actions through XML; IntervalInMs is required
+        [Fact] // rules with actions, arguments and sub-actions through XML; IntervalInMs is required
         public void RuleConfigurationRoundTripsThroughXml()
         {
             var rule = new k_RuleConfiguration
@@ -151,7 +151,7 @@ namespace LonginusClient
             Assert.ThrowsAny<Exception>(() => serializer.Deserialize(new StringReader("<k_RuleConfiguration Name='x'/>")));
         }
 
-        [Fact] // 022-J5
+        [Fact]
         public void ApplicationUniqueNameIsExecutableElseDisplayName()
         {
             var app = new k_ApplicationConfiguration { DisplayName = "Shown" };
@@ -160,7 +160,7 @@ namespace LonginusClient
             Assert.Equal("Kiosk.App", app.UniqueName);
         }
 
-        [Fact] // 009-J1: at most maxCapacity items, oldest dropped; removal only from the head
+        [Fact] // at most maxCapacity items, oldest dropped; removal only from the head
         public async Task ClientStorageKeepsNewestAndRemovesInOrder()
         {
             var storage = new ClientStorageBase<string>(2);
@@ -178,7 +178,7 @@ namespace LonginusClient
             Assert.False(storage.TryGetFirst(out _));
         }
 
-        [Fact] // 009-J4: job arguments are looked up regardless of case
+        [Fact] // job arguments are looked up regardless of case
         public void NewJobArgumentsIgnoreCase()
         {
             var args = new NewJobArgs("run", new Dictionary<string, string> { { "Path", "/x" } });

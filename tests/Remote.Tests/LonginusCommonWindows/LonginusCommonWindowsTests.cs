@@ -17,7 +17,7 @@ namespace LonginusCommonWindows
         static k_JobInfo Job(string id, string method, TimeSpan timeout) =>
             new k_JobInfo(new k_JobPacket { Job = new k_Job { Id = id, Method = method }, Timeout = timeout });
 
-        [Fact] // 013-J2: jobs, sent jobs and responses on an in-memory blackboard; handlers by method prefix
+        [Fact] // jobs, sent jobs and responses on an in-memory blackboard; handlers by method prefix
         public void JobPoolMatchesResponsesToJobs()
         {
             var manager = new k_BlackboardManager();
@@ -48,7 +48,7 @@ namespace LonginusCommonWindows
             Assert.True(manager.Get("Jobs.").TryGetValue<int>("Version", out var version) && version == 1);
         }
 
-        [Fact] // 013-J2: a job past its timeout answers with the pool's error; a newer pool version is refused
+        [Fact] // a job past its timeout answers with the pool's error; a newer pool version is refused
         public void JobPastTimeoutGetsErrorResponse()
         {
             var manager = new k_BlackboardManager();
@@ -60,7 +60,7 @@ namespace LonginusCommonWindows
             Assert.ThrowsAny<Exception>(() => new k_BlackboardJobPool(manager, "New."));
         }
 
-        [Fact] // 013-J3
+        [Fact]
         public void MergeAppliesXmlDiff()
         {
             var output = new XmlDocument();
@@ -72,7 +72,7 @@ namespace LonginusCommonWindows
             Assert.Equal("<Config mode=\"ab\" user=\"kiosk\"><A>new</A></Config>", output.OuterXml);
         }
 
-        [Fact] // 013-J3: appendTextNode on an element appends to its text
+        [Fact] // appendTextNode on an element appends to its text
         public void MergeAppendsToAnElementsText()
         {
             var output = new XmlDocument();
@@ -83,7 +83,7 @@ namespace LonginusCommonWindows
             Assert.Equal("<Config><Path>C:\\Kiosk;D:\\Apps</Path></Config>", output.OuterXml);
         }
 
-        [Fact] // 013-J4: created by type name as the component loader does
+        [Fact] // created by type name as the component loader does
         public void TrustAllComponentAcceptsCertificatesUntilDisposed()
         {
             var type = Type.GetType("TrustAllCertificatesComponent, Dralevio.Longinus.Common.Windows", true);

@@ -49,7 +49,7 @@ namespace Remote.Tests.WebSockets
             public bool SetSystemTime(DateTimeOffset time) { Set.Add(time); return true; }
         }
 
-        [Fact] // 007-J5
+        [Fact]
         public void ServerCounterDefinitionsReachTheMonitorWithMonitoredAppsNamed()
         {
             var monitor = new Monitor();
@@ -67,7 +67,7 @@ namespace Remote.Tests.WebSockets
                 monitor.Counters.Select(c => $"{c.CategoryName}/{c.InstanceName}/{c.QueryInterval.TotalSeconds}"));
         }
 
-        [Fact] // 007-J5
+        [Fact]
         public void ServerStatisticsStreamsAreDefinedOnce()
         {
             var statistics = new k_StatisticsManager();
@@ -79,7 +79,7 @@ namespace Remote.Tests.WebSockets
             Assert.Equal(new[] { "uptime:Double", "visits:Int32" }, statistics.GetDefinitions().Select(d => $"{d.Name}:{d.ValueType}").OrderBy(s => s));
         }
 
-        [Fact] // 007-J7: the server's log filter survives a restart
+        [Fact] // the server's log filter survives a restart
         public void LogFilterFromTheServerIsKeptOnTheBlackboard()
         {
             var board = new k_BlackboardManager();
@@ -91,7 +91,7 @@ namespace Remote.Tests.WebSockets
             Assert.NotNull(restarted.GetFilter());
         }
 
-        [Fact] // 007-J8
+        [Fact]
         public void ServerToClientChangesAreAppliedWithTheirTypes()
         {
             var board = new k_BlackboardManager();
@@ -106,7 +106,7 @@ namespace Remote.Tests.WebSockets
             Assert.Equal(new[] { 1, 2 }, IBlackboardManagerExt.GetItem(board, "StC.Ids").Value);
         }
 
-        [Fact] // 007-J11: the server's time is handed to the host only when the clock is off by more than a minute
+        [Fact] // the server's time is handed to the host only when the clock is off by more than a minute
         public void ServerTimeIsSetOnlyWhenTheClockIsOffByOverAMinute()
         {
             var clock = new Clock();
@@ -119,7 +119,7 @@ namespace Remote.Tests.WebSockets
             Assert.Equal(new[] { far.UtcDateTime }, clock.Set.Select(t => t.UtcDateTime));
         }
 
-        [Fact] // 007-J13: the stop job forces the licence verification and finishes
+        [Fact] // the stop job forces the licence verification and finishes
         public async Task StopJobForcesTheLicenceVerification()
         {
             var creator = new ClientJobCreator();
@@ -133,7 +133,7 @@ namespace Remote.Tests.WebSockets
             Assert.Equal(e_JobExecutionState.Finished, job.State);
             Assert.True(licence.NextDataTime <= TimeSpan.Zero);
         }
-        [Fact] // 007-J1: reconnect delays
+        [Fact] // reconnect delays
         public void ReconnectWaitsLongerWhenBusyAndNeverBeyondTwentyMinutes()
         {
             var policy = new ReconnectPolicy();
@@ -144,7 +144,7 @@ namespace Remote.Tests.WebSockets
             Assert.Equal(TimeSpan.FromMinutes(20), policy.GetReconnectDelay(TimeSpan.FromMinutes(25), ConnectingFailedReason.OperationTimedOut));
         }
 
-        [Fact] // 007-J1: a server error that names a retry time in seconds is retried then, any other as the base policy says
+        [Fact] // a server error that names a retry time in seconds is retried then, any other as the base policy says
         public void ServerErrorRetriesAfterTheSecondsItNames()
         {
             ISendingPolicy policy = new ServerRetryPolicy(TimeSpan.Zero, TimeSpan.FromMinutes(5), TimeSpan.FromMinutes(5), TimeSpan.FromMinutes(60), TimeSpan.FromSeconds(600));
