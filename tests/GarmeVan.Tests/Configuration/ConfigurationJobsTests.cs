@@ -11,7 +11,7 @@ namespace GarmeVan.Tests.Configuration
     public class ConfigurationJobsTests
     {
         [Fact]
-        public void J1_ConfigLoadsWithConstructorDefaultsAndRoundTrips()
+        public void ConfigLoadsWithConstructorDefaultsAndRoundTrips()
         {
             var serializer = JsonSerializerHelper.CreateNew(null);
             var json = @"{ ""version"": ""7"", ""applications"": [ { ""name"": ""app"", ""watchdogConfig"": {
@@ -37,7 +37,7 @@ namespace GarmeVan.Tests.Configuration
         }
 
         [Fact]
-        public void J2_UrlFilterMatchesHostWildcardAndEverythingBelowItsPath()
+        public void UrlFilterMatchesHostWildcardAndEverythingBelowItsPath()
         {
             var filter = new UrlFilter { Host = "*.example.org", Path = "/docs" };
             filter.EnsureState(value => value);
@@ -48,7 +48,7 @@ namespace GarmeVan.Tests.Configuration
         }
 
         [Fact]
-        public void J2_HttpExtUrlFilterBecomesAnHttpUrl()
+        public void HttpExtUrlFilterBecomesAnHttpUrl()
         {
             var slashes = new UrlFilter { Url = "http-ext://intranet/*" };
             var backslashes = new UrlFilter { Url = @"http-ext:\\intranet\docs\*" };
@@ -60,7 +60,7 @@ namespace GarmeVan.Tests.Configuration
         }
 
         [Fact]
-        public void J3_IndirectProgramMatchesByNameOrModule()
+        public void IndirectProgramMatchesByNameOrModule()
         {
             Assert.True(new IndirectlyLaunchedProgramConfig { Name = "note*" }.IsMatching("notepad", @"C:\Windows\notepad.exe"));
             Assert.True(new IndirectlyLaunchedProgramConfig { Module = @"C:\apps\*" }.IsMatching("tool", @"C:\apps\tool.exe"));
@@ -68,7 +68,7 @@ namespace GarmeVan.Tests.Configuration
         }
 
         [Fact]
-        public void J4_WindowRulesCompareByValueAndDescribeTheirFilter()
+        public void WindowRulesCompareByValueAndDescribeTheirFilter()
         {
             var filter = new WindowFilter { Title = "Print", Class = "#32770" };
             var rule = new WindowBlockRule { Filter = filter, BlockConfig = new WindowBlockConfig() };
@@ -80,7 +80,7 @@ namespace GarmeVan.Tests.Configuration
         }
 
         [Fact]
-        public void J5_UnitsConvertAndMonitorsMapToDistinctIndices()
+        public void UnitsConvertAndMonitorsMapToDistinctIndices()
         {
             Assert.Equal(2.54, UnitTypeConverter.Convert(1, UnitType.Inch, UnitType.Centimeter), 6);
             Assert.Equal(1000, UnitTypeConverter.Convert(1, UnitType.Millimeter, UnitType.Microns), 6);
@@ -95,7 +95,7 @@ namespace GarmeVan.Tests.Configuration
         }
 
         [Fact]
-        public void J6_WindowStyleMapsToProcessWindowStyleByName()
+        public void WindowStyleMapsToProcessWindowStyleByName()
         {
             Assert.Equal(ProcessWindowStyle.Maximized, EnumConverter<WindowStyle, ProcessWindowStyle>.ToEnum(WindowStyle.Maximized));
             Assert.Equal(ProcessWindowStyle.Hidden, EnumConverter<WindowStyle, ProcessWindowStyle>.ToEnum(WindowStyle.Hidden));

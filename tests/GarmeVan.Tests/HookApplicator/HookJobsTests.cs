@@ -33,7 +33,7 @@ namespace GarmeVan.Tests.HookApplicator
         }
 
         [Fact]
-        public void J1_J2_EditedConfigurationReachesTheSharedStoreAndHookIsNotOperationalWithoutHelper()
+        public void EditedConfigurationReachesTheSharedStoreAndHookIsNotOperationalWithoutHelper()
         {
             var name = "GarmeVanHook." + Guid.NewGuid().ToString("N");
             var hook = new Hook<OneFlagConfiguration>("/nonexistent/hook.dll", new OneFlagConfiguration(), name);

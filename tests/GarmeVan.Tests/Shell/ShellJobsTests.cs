@@ -30,7 +30,7 @@ namespace GarmeVan.Tests.Shell
         }
 
         [Fact]
-        public void J3_CriticalKeysAreBlockedAndOthersPass()
+        public void CriticalKeysAreBlockedAndOthersPass()
         {
             Assert.True(IsBlocked(User32.WindowMessage.WM_KEYDOWN, Keys.LWin, 0));
             Assert.True(IsBlocked(User32.WindowMessage.WM_SYSKEYDOWN, Keys.Tab, User32.LLKHF.LLKHF_ALTDOWN));
@@ -64,7 +64,7 @@ namespace GarmeVan.Tests.Shell
         }
 
         [Fact]
-        public void J3_ProfileIsInitializedOnlyWhenExplorerEndsWithin30SecondsAndStaysGone()
+        public void ProfileIsInitializedOnlyWhenExplorerEndsWithin30SecondsAndStaysGone()
         {
             long now = 0;
             var reverted = 0;

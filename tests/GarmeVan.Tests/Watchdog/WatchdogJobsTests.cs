@@ -48,7 +48,7 @@ namespace GarmeVan.Tests.Watchdog
         }
 
         [Fact]
-        public void J1_FailingProgramIsRestartedUntilItsRestartsAreUsedUp()
+        public void FailingProgramIsRestartedUntilItsRestartsAreUsedUp()
         {
             var started = new List<Process>();
             var finished = new TaskCompletionSource<bool>();
@@ -64,7 +64,7 @@ namespace GarmeVan.Tests.Watchdog
         }
 
         [Fact]
-        public void J1_Rules_NoRestartWithoutAllowRestartsAndAlternativeConfigAfterTheLastRestart()
+        public void Rules_NoRestartWithoutAllowRestartsAndAlternativeConfigAfterTheLastRestart()
         {
             var started = new List<Process>();
             var finished = new TaskCompletionSource<bool>();
@@ -87,7 +87,7 @@ namespace GarmeVan.Tests.Watchdog
         }
 
         [Fact]
-        public void J2_StopKillsTheProgramAndFinishesWithoutError()
+        public void StopKillsTheProgramAndFinishesWithoutError()
         {
             var started = new List<Process>();
             var finished = new TaskCompletionSource<bool>();
@@ -102,7 +102,7 @@ namespace GarmeVan.Tests.Watchdog
         }
 
         [Fact]
-        public void J3_PingerOverThePipeTerminatesTheProgramWhenPongsStop()
+        public void PingerOverThePipeTerminatesTheProgramWhenPongsStop()
         {
             var name = "GarmeVan.Tests." + Guid.NewGuid().ToString("N");
             var config = Shell("exec sleep 30");
@@ -130,7 +130,7 @@ namespace GarmeVan.Tests.Watchdog
         }
 
         [Fact]
-        public void J5_SelfPingerTimesOutOnlyWhileAComponentDoesNotAnswer()
+        public void SelfPingerTimesOutOnlyWhileAComponentDoesNotAnswer()
         {
             var ponger = new Ponger();
             var answering = true;
@@ -150,7 +150,7 @@ namespace GarmeVan.Tests.Watchdog
         }
 
         [Fact]
-        public void J6_MemoryLimitStopsTheProgram()
+        public void MemoryLimitStopsTheProgram()
         {
             var config = Shell("exec sleep 30");
             config.MemoryWatcher = new MemoryWatcherConfig { Enabled = true, MaxMemoryUsageInBytes = 1, WatchIntervalInSeconds = 1, TimeoutInSeconds = 0 };

@@ -34,10 +34,10 @@ namespace Remote.Tests.DralevioFramework
             var memory = new MemoryTarget("mem") { Layout = "${logger}|${level}|${message}|${exception:format=message}|${event-properties:app}" };
             NLog.Config.SimpleConfigurator.ConfigureForTargetLogging(memory, NLog.LogLevel.Trace);
 
-            var log = new LoggerFactory(new Dictionary<string, object> { ["app"] = "kiosk" }).Create("J1");
+            var log = new LoggerFactory(new Dictionary<string, object> { ["app"] = "kiosk" }).Create("tests");
             log.Warn(new InvalidOperationException("boom"), "{0} of {1}", 3, 4);
 
-            Assert.Equal("J1|Warn|3 of 4|boom|kiosk", memory.Logs.Single(l => l.StartsWith("J1|")));
+            Assert.Equal("tests|Warn|3 of 4|boom|kiosk", memory.Logs.Single(l => l.StartsWith("tests|")));
         }
 
         [Fact]
