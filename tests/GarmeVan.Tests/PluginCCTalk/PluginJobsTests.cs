@@ -24,7 +24,7 @@ namespace GarmeVan.Tests.PluginCCTalk
     {
         private sealed class Host : IDisposable
         {
-            private readonly Part2Host host = new Part2Host();
+            private readonly ModulesHost host = new ModulesHost();
             public readonly IDevices Devices;
             public readonly IPlugins Plugins;
             public readonly IPlugin Plugin;

@@ -35,7 +35,7 @@ namespace GarmeVan.Tests.Plugins
             }
         }
 
-        public readonly Part2Host Host = new Part2Host();
+        public readonly ModulesHost Host = new ModulesHost();
         public readonly IDevices Devices;
         public readonly IPlugins Plugins;
 

@@ -28,7 +28,7 @@ namespace GarmeVan.Tests.Runtime
         [Fact]
         public void EveryRegisteredContractResolvesAndTheKnownAreasExist()
         {
-            Part2Host.StartSystemEventsWatcher();
+            ModulesHost.StartSystemEventsWatcher();
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(folder, "Config", "Script", "Strings"));
             File.WriteAllText(Path.Combine(folder, "Config", "Script", "Strings", "de_systemTexts.xml"), "<StringTable DefaultLocale=\"de\"><Locale Name=\"de\"/></StringTable>");

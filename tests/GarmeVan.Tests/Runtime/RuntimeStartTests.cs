@@ -34,7 +34,7 @@ namespace GarmeVan.Tests.Runtime
         [Fact]
         public void StartReportsToTheServiceAppliesThePatcherAndServesTheLockdown()
         {
-            Part2Host.StartSystemEventsWatcher(); // App_Startup's first step
+            ModulesHost.StartSystemEventsWatcher(); // App_Startup's first step
             // The install folder's system texts, which the localization loads (not in the tree).
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(folder, "Config", "Script", "Strings"));

@@ -9,7 +9,7 @@ using GarmeVan.Common.Module;
 using GarmeVan.Modules.Contracts.Sessions;
 using GarmeVan.Runtime;
 using GarmeVan.Tests.Modules;
-using GarmeVan.Tests.Modules.Part2;
+using GarmeVan.Tests.Modules.CoreModules;
 using JsonRPC;
 using JsonRPC.Windows.NetPipes;
 using Xunit;

@@ -18,7 +18,7 @@ namespace GarmeVan.Tests.Modules.Applications
         // The module as the runtime's container builds it: sessions, resources, environment and the five
         // application factories for real; the logger's pipe, the window restrictor and the service's process
         // helper (hosts) are doubles.
-        private readonly Part2Host host = new Part2Host();
+        private readonly ModulesHost host = new ModulesHost();
 
         public void Dispose() => host.Dispose();
 

@@ -20,7 +20,7 @@ namespace GarmeVan.Tests.Modules.Audio
             // The storage module keeps its files under the user-data folder the runtime's environment names.
             System.Environment.SetEnvironmentVariable("KeyLocalUserData", System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N")));
             var config = new GarmeVanConfig { System = new SystemConfig { Audio = new AudioConfig { DefaultPlaybackDeviceRegex = "^Headset" } } };
-            using var host = new Part2Host(config);
+            using var host = new ModulesHost(config);
             host.Container.RegisterInstance<IContainer>(host.Container);
             HostFake<IRuntime>.New(out var runtime);
             host.Container.RegisterInstance(runtime);

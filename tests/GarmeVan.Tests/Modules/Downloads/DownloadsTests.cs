@@ -11,7 +11,7 @@ namespace GarmeVan.Tests.Modules.Downloads
 {
     public class DownloadsTests : System.IDisposable
     {
-        private readonly Part2Host host = new Part2Host();
+        private readonly ModulesHost host = new ModulesHost();
         private readonly HostFake<IDialogs> dialogs;
 
         // Built as the runtime's container builds it; dialogs and browser helper are WPF and browser hosts (fakes).

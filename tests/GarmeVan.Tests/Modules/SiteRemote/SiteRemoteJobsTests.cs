@@ -18,7 +18,7 @@ namespace GarmeVan.Tests.Modules.SiteRemote
             using var api = new LocalApi((m, p) => p == "/Jobs/KIOSK_"
                 ? (200, "{\"jobs\":[{\"id\":\"9\",\"method\":\"KIOSK_FOO\",\"parameters\":{}}]}")
                 : (200, "{\"jobs\":[]}"));
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             host.Container.RegisterInstance(host.Container);
             host.Container.RegisterInstance<IRemoteClientPortResolver>(api);
 

@@ -13,7 +13,7 @@ namespace GarmeVan.Tests.Modules.SiteRemote
     {
         // The facade as the runtime's container builds it, over the 041 services of the remote client's local API
         // (LocalApi on loopback); the management server is its HTTPS stand-in (ManagementServer).
-        private static ISiteRemote CreateSiteRemote(Part2Host host, LocalApi api)
+        private static ISiteRemote CreateSiteRemote(ModulesHost host, LocalApi api)
         {
             host.Container.RegisterInstance<IContainer>(host.Container);
             host.Container.RegisterInstance<IClientRegistrationService>(new ClientRegistrationService(api));
@@ -37,7 +37,7 @@ namespace GarmeVan.Tests.Modules.SiteRemote
                 ? (200, "{\"isRegistered\":true,\"machineGuid\":\"0b6f1c52-52a4-4bd2-8d7c-3b1d5d1f8f2a\",\"registrationTokenBase64\":\"dG9rZW4=\",\"webServicesPort\":" + server.Port
                         + ",\"server\":{\"hostOrIpAddress\":\"localhost\",\"port\":" + server.Port + ",\"validateServerCertificate\":false}}")
                 : (404, "{}"));
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
 
             var teamName = await CreateSiteRemote(host, api).GetTeamNameAsync();
 
@@ -49,7 +49,7 @@ namespace GarmeVan.Tests.Modules.SiteRemote
         public async Task TeamName_OfAnUnregisteredMachineIsNull()
         {
             using var api = new LocalApi((m, p) => (200, "{\"isRegistered\":false}"));
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
 
             Assert.Null(await CreateSiteRemote(host, api).GetTeamNameAsync());
         }

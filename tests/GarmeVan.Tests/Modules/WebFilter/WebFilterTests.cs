@@ -11,11 +11,11 @@ namespace GarmeVan.Tests.Modules.WebFilter
 {
     public class WebFilterTests
     {
-        // The runtime's container (Part2Host) with the users module; the dialogs and the browser helper are WPF and
+        // The runtime's container (ModulesHost) with the users module; the dialogs and the browser helper are WPF and
         // browser hosts (fakes).
-        private static Part2Host CreateHost(GarmeVanConfig config, out HostFake<IDialogs> dialogs)
+        private static ModulesHost CreateHost(GarmeVanConfig config, out HostFake<IDialogs> dialogs)
         {
-            var host = new Part2Host(config);
+            var host = new ModulesHost(config);
             host.Container.RegisterInstance<IContainer>(host.Container);
             host.Module<IUsers, GarmeVan.Modules.Users.Users>();
             dialogs = HostFake<IDialogs>.New(out var dialogsProxy);

@@ -20,7 +20,7 @@ using GarmeVan.Modules.Contracts.Wifi;
 using JsonRPC.Windows.NetPipes;
 using Xunit;
 
-namespace GarmeVan.Tests.Modules.Part2
+namespace GarmeVan.Tests.Modules.CoreModules
 {
     /// <summary>The service's log pipe (004) as the runtime's logger reaches it: what arrives is kept.</summary>
     public sealed class ServiceLogStandIn : LoggerBase, IGarmeVanServiceLogger
@@ -54,7 +54,7 @@ namespace GarmeVan.Tests.Modules.Part2
         [Fact] // a key from a full path is created, written and read back (Mono's registry)
         public void RegistryKeyFromPathReadsAndWrites()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var registry = host.Module<IRegistry, GarmeVan.Modules.Registry.Registry>();
             var name = "GarmeVanTests" + Guid.NewGuid().ToString("N");
             var path = @"HKEY_CURRENT_USER\Software\" + name;
@@ -69,7 +69,7 @@ namespace GarmeVan.Tests.Modules.Part2
         [Fact] // the activity timeout makes the user idle and tells the content service (034)
         public void ActivityTrackerTurnsIdleAndTellsContentService()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var contentService = HostFake<IContentService>.New(out var content);
             HostFake<IDevices>.New(out var devices);
             host.Container.RegisterInstance(content);
@@ -122,7 +122,7 @@ namespace GarmeVan.Tests.Modules.Part2
         [Fact] // reboot and shutdown are handed to the runtime's exit with their own type and reason
         public void MaintenanceExitsThroughTheRuntime()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var runtimeFake = HostFake<IRuntime>.New(out var runtime);
             host.Container.RegisterInstance(runtime);
             var maintenance = host.Module<IMaintenance, GarmeVan.Modules.Maintenance.Maintenance>();
@@ -136,7 +136,7 @@ namespace GarmeVan.Tests.Modules.Part2
         [Fact] // the WLAN API is the host's: where it is missing, the module lists no access points
         public void WifiWithoutWlanServiceListsNothing()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var wifi = host.Module<IWifi, GarmeVan.Modules.Wifi.Wifi>();
             Assert.Empty(wifi.AccessPoints);
             Assert.Empty(wifi.ConnectedAccessPoints);

@@ -7,7 +7,7 @@ using Xunit;
 using BasicAuthentication = GarmeVan.Modules.Contracts.BasicAuthenticationAutomations.Automation;
 using WebPageAutomation = GarmeVan.Modules.Contracts.WebPageAutomations.Automation;
 
-namespace GarmeVan.Tests.Modules.Part2
+namespace GarmeVan.Tests.Modules.CoreModules
 {
     public class UrlFilterLookupTests
     {

@@ -16,13 +16,13 @@ namespace GarmeVan.Tests.Modules
     /// Builds the 006 modules as the runtime's container does (039 registers each module against its 048 contract as a
     /// singleton, with the logger of SetupLogger, its message server's handler, the configuration and the container itself).
     /// </summary>
-    public sealed class Part2Host : IDisposable
+    public sealed class ModulesHost : IDisposable
     {
         public readonly Container Container = new Container(rules => rules.WithoutThrowOnRegisteringDisposableTransient());
         public readonly MessageServer Server = NetPipeServer.MessageServer("GarmeVan.Tests." + Guid.NewGuid().ToString("N"));
         public readonly GarmeVan.Modules.Logger.Logger Logger;
 
-        public Part2Host(GarmeVanConfig config = null)
+        public ModulesHost(GarmeVanConfig config = null)
         {
             // The runtime's logger writes to the service's log pipe; here that client is never started.
             Logger = new GarmeVan.Modules.Logger.Logger(NetPipeClient.MessageClient("GarmeVan.Tests.NoService", "tests")) { CacheLogMessages = true };
@@ -42,7 +42,7 @@ namespace GarmeVan.Tests.Modules
         /// </summary>
         public static void StartSystemEventsWatcher()
         {
-            lock (typeof(Part2Host))
+            lock (typeof(ModulesHost))
             {
                 if (!systemEventsWatcherStarted && System.Environment.UserInteractive)
                     GarmeVan.Common.Module.SystemEventsWatcher.Start();

@@ -14,14 +14,14 @@ using GarmeVan.Modules.Contracts.Users;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-namespace GarmeVan.Tests.Modules.Part2
+namespace GarmeVan.Tests.Modules.CoreModules
 {
     public class WalletTimersImagesCryptoTests
     {
         [Fact] // currencies, conversion, a transaction completed once and claimed once
         public void PaymentWalletConvertsAndCompletesTransactions()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var payment = host.Module<IPayment, GarmeVan.Modules.Payment.Payment>();
             var euro = payment.RegisterCurrency("Euro", "€", 1m, true);
             var token = payment.RegisterCurrency("Token", "T", 0.5m, false);
@@ -44,7 +44,7 @@ namespace GarmeVan.Tests.Modules.Part2
         [Fact] // a countdown that triggers and stops; names are unique
         public async Task TimerCountsDownAndTriggers()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var timers = host.Module<ITimers, GarmeVan.Modules.Timers.Timers>();
             var timer = timers.Create("t", 0.2f);
             Assert.Throws<ArgumentException>(() => timers.Create("t", 1f));
@@ -61,7 +61,7 @@ namespace GarmeVan.Tests.Modules.Part2
         [Fact] // a running timer set to no time left triggers at once instead of throwing
         public async Task RunningTimerSetToNoTimeLeftTriggers()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var timers = host.Module<ITimers, GarmeVan.Modules.Timers.Timers>();
             var timer = timers.Create("t", 60f);
             var triggered = new TaskCompletionSource<ITimer>();
@@ -75,7 +75,7 @@ namespace GarmeVan.Tests.Modules.Part2
         [Fact] // load, resize, data URI in the image's own format, save by extension
         public async Task ImageResizesAndEncodes()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var images = host.Module<IImages, GarmeVan.Modules.Images.Images>();
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
             using (var bitmap = new Bitmap(40, 20)) bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Png);
@@ -93,7 +93,7 @@ namespace GarmeVan.Tests.Modules.Part2
         [Fact] // a GIF (indexed colours) resizes too
         public async Task GifImageResizes()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var images = host.Module<IImages, GarmeVan.Modules.Images.Images>();
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".gif");
             using (var bitmap = new Bitmap(40, 20)) bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Gif);
@@ -106,7 +106,7 @@ namespace GarmeVan.Tests.Modules.Part2
         [Fact] // PBKDF2 password hashes verify; the given password encrypts and decrypts
         public void CryptoHashesAndEncrypts()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var crypto = host.Module<ICryptography, GarmeVan.Modules.Cryptography.Cryptography>();
             var hash = crypto.GeneratePasswordHash("secret");
             Assert.True(crypto.VerifyPasswordHash("secret", hash));
@@ -118,7 +118,7 @@ namespace GarmeVan.Tests.Modules.Part2
         [Fact] // a user logs in with its password and gets its rights
         public void UserRightsFollowLogin()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var users = host.Module<IUsers, GarmeVan.Modules.Users.Users>();
             var user = users.CreateUser("anna", "pw", null);
             user.Rights.AddAllowedApplication("editor");
@@ -138,7 +138,7 @@ namespace GarmeVan.Tests.Modules.Part2
         {
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             System.Environment.SetEnvironmentVariable("KeyLocalUserData", folder);
-            using (var host = new Part2Host())
+            using (var host = new ModulesHost())
             {
                 HostFake<IRuntime>.New(out var runtime);
                 host.Container.RegisterInstance(runtime);
@@ -148,7 +148,7 @@ namespace GarmeVan.Tests.Modules.Part2
                 storage.Create("forever", JToken.FromObject(2), permanent: true, permanentEventAfterCleanup: true);
                 Assert.All(Directory.GetFiles(Path.Combine(folder, "Storage")), f => Assert.DoesNotContain("value", File.ReadAllText(f)));
             }
-            using (var host = new Part2Host())
+            using (var host = new ModulesHost())
             {
                 var runtimeFake = HostFake<IRuntime>.New(out var runtime);
                 host.Container.RegisterInstance(runtime);

@@ -13,11 +13,11 @@ using GarmeVan.Modules.UI;
 using GarmeVan.Modules.UI.Dialogs;
 using Xunit;
 
-namespace GarmeVan.Tests.Modules.Part1
+namespace GarmeVan.Tests.Modules.UiAndWindows
 {
     public class UiTests
     {
-        private static IDialogs BuildDialogs(Part2Host host, out Fake<ISession> session)
+        private static IDialogs BuildDialogs(ModulesHost host, out Fake<ISession> session)
         {
             session = Fake<ISession>.New(out var sessionProxy);
             Fake<ISessions>.New(out var sessions).Answer("get_Default", sessionProxy);
@@ -33,7 +33,7 @@ namespace GarmeVan.Tests.Modules.Part1
         [Fact] // a front-end dialog is created, shown, closed empty (Cancel) and forgotten
         public async Task LoginDialogClosedEmptyIsCancelled()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var dialogs = BuildDialogs(host, out _);
             IDialog created = null, closed = null;
             dialogs.Created += d => created = d;
@@ -56,7 +56,7 @@ namespace GarmeVan.Tests.Modules.Part1
         [Fact] // a dialog bound to the session is removed when the session ends
         public void DialogEndsWithItsSession()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var dialogs = BuildDialogs(host, out var session);
             var login = dialogs.CreateLoginDialog();
             var shown = login.Show();

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 
-namespace GarmeVan.Tests.Modules.Part1
+namespace GarmeVan.Tests.Modules.UiAndWindows
 {
     /// <summary>A collaborator behind its contract: answers the members it is told to, records calls and setters, raises events.</summary>
     public class Fake<T> : DispatchProxy where T : class

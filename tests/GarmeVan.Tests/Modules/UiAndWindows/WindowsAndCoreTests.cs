@@ -14,7 +14,7 @@ using Vanara.PInvoke;
 using Xunit;
 using Rectangle = System.Drawing.Rectangle;
 
-namespace GarmeVan.Tests.Modules.Part1
+namespace GarmeVan.Tests.Modules.UiAndWindows
 {
     public class WindowsAndCoreTests
     {
@@ -59,7 +59,7 @@ namespace GarmeVan.Tests.Modules.Part1
         [Fact] // the SiteRemote power job "Command.Restart" restarts the runtime; an unknown command fails
         public void PowerCommandJobRestartsTheRuntime()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var runtime = Fake<IRuntime>.New(out var runtimeProxy);
             host.Container.RegisterInstance(runtimeProxy);
 
@@ -74,7 +74,7 @@ namespace GarmeVan.Tests.Modules.Part1
         [Fact] // %PRODUCTKEY% gives the registration URL of the content server's instance
         public void ProductKeyVariableGivesTheRegistrationUrl()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             Fake<IContentService>.New(out var content).Answer("get_State", new ContentServiceState { Startpage = "https://server.test/GarmeVan/kiosk1" });
             host.Container.RegisterInstance(content);
             var handler = new StartpageVariableHandler(host.Container);

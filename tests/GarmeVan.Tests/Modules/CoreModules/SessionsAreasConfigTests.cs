@@ -19,14 +19,14 @@ using GarmeVan.Modules.Contracts.Sessions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-namespace GarmeVan.Tests.Modules.Part2
+namespace GarmeVan.Tests.Modules.CoreModules
 {
     public class SessionsAreasConfigTests
     {
         [Fact] // ending a session cleans up by priority, highest first, then the session ends
         public async Task SessionEndsAfterCleanupByPriority()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             host.Module<IResources, GarmeVan.Modules.Resources.Resources>();
             var sessions = host.Module<ISessions, GarmeVan.Modules.Sessions.Sessions>();
             Assert.Equal("DefaultSession", sessions.Default.Name);
@@ -46,7 +46,7 @@ namespace GarmeVan.Tests.Modules.Part2
         [Fact] // a process's resource and what hangs on it are removed when the process exits; ids are unique
         public void ProcessResourceEndsWithItsProcess()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var resources = host.Module<IResources, GarmeVan.Modules.Resources.Resources>();
             using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("sleep", "1") { UseShellExecute = false });
             var owner = resources.CreateProcessResource(process.Id);
@@ -63,8 +63,8 @@ namespace GarmeVan.Tests.Modules.Part2
         [Fact] // a docked child takes its size from its parent's bounds; aliases find it; disposal deletes each area once
         public void AreasDockChildrenAndDeleteOnce()
         {
-            using var host = new Part2Host();
-            Part2Host.StartSystemEventsWatcher();
+            using var host = new ModulesHost();
+            ModulesHost.StartSystemEventsWatcher();
             var areas = host.Module<IAreas, GarmeVan.Modules.Areas.Areas>();
             var main = areas.CreateAreaWithConfig(new AreaConfig { Name = KnownAreaNames.Main, RawArea = new RawArea(0, 0, 1000, 800, UnitMode.Pixel, MonitorReference.None) });
             var side = areas.CreateAreaWithConfig(new AreaConfig { Name = "Side", ParentName = KnownAreaNames.Main, DockType = AreaDockType.Left, Size = new Unit1D(100, UnitMode.Pixel), Aliases = new[] { "Menu" } });
@@ -81,7 +81,7 @@ namespace GarmeVan.Tests.Modules.Part2
         [Fact] // a hub request is answered by its subscriber, or times out
         public async Task MessageHubRequestIsAnswered()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             host.Module<IResources, GarmeVan.Modules.Resources.Resources>();
             var hubs = host.Module<IMessageHubs, GarmeVan.Modules.MessageHubs.MessageHubs>();
             var hub = hubs.Get("orders", true);
@@ -100,7 +100,7 @@ namespace GarmeVan.Tests.Modules.Part2
                 "<StringTable DefaultLocale=\"de\"><Locale Name=\"de\"><String Id=\"Hello\">Hallo</String><String Id=\"Only\">Nur deutsch</String></Locale>" +
                 "<Locale Name=\"en\"><String Id=\"Hello\">Hello @{Computer}</String></Locale></StringTable>");
             System.Environment.SetEnvironmentVariable("GarmeVanFolder", folder);
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var environment = host.Container.Resolve<IEnvironment>();
             environment.RegisterVariableHandler(new GarmeVan.Modules.Environment.DictionaryVariableHandler(new Dictionary<string, Func<string, JToken>> { { "Computer", _ => "kiosk" } }));
             Assert.Equal(Directory.GetCurrentDirectory() + @"\x", environment.Expand("@{ApplicationDirectory}x"));
@@ -125,7 +125,7 @@ namespace GarmeVan.Tests.Modules.Part2
                 " 'ui': { 'taskbar': {}, 'language': { 'availableLanguages': ['de'] } }, 'system': { 'audio': {} }," +
                 " 'security': { 'windowManagement': {}, 'inputRestrictions': {} } }");
             File.WriteAllText(file + ".client", "{ 'defaultPrinter': 'Front desk' }");
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var contentService = HostFake<IContentService>.New(out var content);
             var config = ConfigLoader.LoadConfig(file, file + ".client", new GarmeVan.Common.FileSystem.FileSystem(host.Server.Handler), content);
             Assert.Empty(config.LoadErrors);
@@ -138,7 +138,7 @@ namespace GarmeVan.Tests.Modules.Part2
         [Fact] // a rule set's blocking and hiding rules answer requests
         public async Task AdBlockFindsRules()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var adBlock = host.Module<IAdBlock, GarmeVan.Modules.AdBlock.AdBlock>();
             await adBlock.LoadRuleSetAsync(new AdBlockRuleSetConfig { Name = "local", Rules = new[] { "|https://ads.example^", "news.example##.banner" } });
             var page = new Uri("https://news.example/");
@@ -171,7 +171,7 @@ namespace GarmeVan.Tests.Modules.Part2
             });
             try
             {
-                using var host = new Part2Host();
+                using var host = new ModulesHost();
                 var adBlock = host.Module<IAdBlock, GarmeVan.Modules.AdBlock.AdBlock>();
                 // the stand-in hidden strings give every rule set the same cache file: start without it
                 var cache = (string)typeof(GarmeVan.Modules.AdBlock.AdBlock).GetField("cacheDirectory", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(adBlock);
@@ -195,7 +195,7 @@ namespace GarmeVan.Tests.Modules.Part2
             var folder = Path.Combine(Directory.GetCurrentDirectory(), "Plugins", type);
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "plugin.json"), new JObject { ["assemblyPath"] = typeof(CountingPlugin).Assembly.Location }.ToString());
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var plugins = host.Module<IPlugins, GarmeVan.Modules.Plugins.Plugins>();
             IPlugin loaded = null;
             plugins.PluginLoaded += p => loaded = p;

@@ -10,14 +10,14 @@ using GarmeVan.Modules.Contracts.ScriptRunner;
 using JsonRPC.Windows.NetPipes;
 using Xunit;
 
-namespace GarmeVan.Tests.Modules.Part2
+namespace GarmeVan.Tests.Modules.CoreModules
 {
     public class ScreenScriptPrerequisitesTests
     {
         [Fact] // the whole screen, and a rectangle of it, as images (Xvfb)
         public async Task ScreenshotCopiesTheScreen()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             host.Module<IImages, GarmeVan.Modules.Images.Images>();
             var screenshots = host.Module<IScreenshots, GarmeVan.Modules.Screenshots.Screenshots>();
             var screen = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
@@ -30,7 +30,7 @@ namespace GarmeVan.Tests.Modules.Part2
         [Fact] // script kinds without a runner answer NotImplemented; an unknown file kind is refused
         public async Task ScriptRunnerAnswersKindsWithoutRunner()
         {
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var runner = host.Module<IScriptRunner, GarmeVan.Modules.ScriptRunner.ScriptRunner>();
             await Assert.ThrowsAsync<NotImplementedException>(() => runner.Run("1", ScriptType.JavaScript));
             Assert.IsType<ArgumentException>(Record.Exception(() => { runner.Run("1", ScriptType.Batch); }));
@@ -48,7 +48,7 @@ namespace GarmeVan.Tests.Modules.Part2
             server.Start();
             using var client = NetPipeClient.MessageClient(name, "runtime");
             Assert.True(client.Start(5000, true));
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             host.Container.RegisterInstance<global::JsonRPC.MessageClient>(client);
             var prerequisites = host.Module<IPrerequisites, GarmeVan.Modules.Prerequisites.Prerequisites>();
             Assert.Equal(new[] { "IsAdmin", "IsGarmeVanInputDriverActive" }, prerequisites.All.Select(p => p.Id));
@@ -62,7 +62,7 @@ namespace GarmeVan.Tests.Modules.Part2
             using var server = NetPipeServer.MessageServer(name);
             server.Handler.RegisterInstance(new GarmeVan.Common.FileSystem.FileSystem(server.Handler));
             server.Start();
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             var proxies = host.Module<GarmeVan.Modules.Contracts.MessageClientProxies.IMessageClientProxies, GarmeVan.Modules.MessageClientProxies.MessageClientProxies>();
             var proxy = proxies.Create(name);
             var method = global::JsonRPC.RPCAttribute.GetName(typeof(GarmeVan.Common.FileSystem.IFileSystem)) + ".exists";
@@ -76,7 +76,7 @@ namespace GarmeVan.Tests.Modules.Part2
         {
             if (!AForge.Video.DirectShow.FilterInfoCollection.StandInCameras.Any())
                 AForge.Video.DirectShow.FilterInfoCollection.StandInCameras.Add("Cam A");
-            using var host = new Part2Host();
+            using var host = new ModulesHost();
             host.Module<IImages, GarmeVan.Modules.Images.Images>();
             var capturing = host.Module<GarmeVan.Modules.Contracts.VideoCapturing.IVideoCapturing, GarmeVan.Modules.VideoCapturing.VideoCapturing>();
             var device = capturing.Devices[0];
