@@ -68,18 +68,18 @@ namespace GarmeVan.HookApplicator
 		{
 			get
 			{
-				object obj = this.syncRoot;
-				bool flag = false;
+				object lockObject = this.syncRoot;
+				bool lockTaken = false;
 				try
 				{
-					System.Threading.Monitor.Enter(obj, ref flag);
+					System.Threading.Monitor.Enter(lockObject, ref lockTaken);
 					return this.host.IsOperational;
 				}
 				finally
 				{
-					if (flag)
+					if (lockTaken)
 					{
-						System.Threading.Monitor.Exit(obj);
+						System.Threading.Monitor.Exit(lockObject);
 					}
 				}
 			}
@@ -89,27 +89,27 @@ namespace GarmeVan.HookApplicator
 		{
 			add
 			{
-				InterProcessDllClientCrashedEventHandler interProcessDllClientCrashedEventHandler = this.clientCrashed;
-				InterProcessDllClientCrashedEventHandler interProcessDllClientCrashedEventHandler2;
+				InterProcessDllClientCrashedEventHandler currentHandler = this.clientCrashed;
+				InterProcessDllClientCrashedEventHandler previousHandler;
 				do
 				{
-					interProcessDllClientCrashedEventHandler2 = interProcessDllClientCrashedEventHandler;
-					InterProcessDllClientCrashedEventHandler value2 = (InterProcessDllClientCrashedEventHandler)Delegate.Combine(interProcessDllClientCrashedEventHandler2, value);
-					interProcessDllClientCrashedEventHandler = Interlocked.CompareExchange<InterProcessDllClientCrashedEventHandler>(ref this.clientCrashed, value2, interProcessDllClientCrashedEventHandler2);
+					previousHandler = currentHandler;
+					InterProcessDllClientCrashedEventHandler updatedHandler = (InterProcessDllClientCrashedEventHandler)Delegate.Combine(previousHandler, value);
+					currentHandler = Interlocked.CompareExchange<InterProcessDllClientCrashedEventHandler>(ref this.clientCrashed, updatedHandler, previousHandler);
 				}
-				while (interProcessDllClientCrashedEventHandler != interProcessDllClientCrashedEventHandler2);
+				while (currentHandler != previousHandler);
 			}
 			remove
 			{
-				InterProcessDllClientCrashedEventHandler interProcessDllClientCrashedEventHandler = this.clientCrashed;
-				InterProcessDllClientCrashedEventHandler interProcessDllClientCrashedEventHandler2;
+				InterProcessDllClientCrashedEventHandler currentHandler = this.clientCrashed;
+				InterProcessDllClientCrashedEventHandler previousHandler;
 				do
 				{
-					interProcessDllClientCrashedEventHandler2 = interProcessDllClientCrashedEventHandler;
-					InterProcessDllClientCrashedEventHandler value2 = (InterProcessDllClientCrashedEventHandler)Delegate.Remove(interProcessDllClientCrashedEventHandler2, value);
-					interProcessDllClientCrashedEventHandler = Interlocked.CompareExchange<InterProcessDllClientCrashedEventHandler>(ref this.clientCrashed, value2, interProcessDllClientCrashedEventHandler2);
+					previousHandler = currentHandler;
+					InterProcessDllClientCrashedEventHandler updatedHandler = (InterProcessDllClientCrashedEventHandler)Delegate.Remove(previousHandler, value);
+					currentHandler = Interlocked.CompareExchange<InterProcessDllClientCrashedEventHandler>(ref this.clientCrashed, updatedHandler, previousHandler);
 				}
-				while (interProcessDllClientCrashedEventHandler != interProcessDllClientCrashedEventHandler2);
+				while (currentHandler != previousHandler);
 			}
 		}
 
@@ -117,27 +117,27 @@ namespace GarmeVan.HookApplicator
 		{
 			add
 			{
-				InterProcessDllClientCrashedEventHandler interProcessDllClientCrashedEventHandler = this.clientCrashedAndWontRestart;
-				InterProcessDllClientCrashedEventHandler interProcessDllClientCrashedEventHandler2;
+				InterProcessDllClientCrashedEventHandler currentHandler = this.clientCrashedAndWontRestart;
+				InterProcessDllClientCrashedEventHandler previousHandler;
 				do
 				{
-					interProcessDllClientCrashedEventHandler2 = interProcessDllClientCrashedEventHandler;
-					InterProcessDllClientCrashedEventHandler value2 = (InterProcessDllClientCrashedEventHandler)Delegate.Combine(interProcessDllClientCrashedEventHandler2, value);
-					interProcessDllClientCrashedEventHandler = Interlocked.CompareExchange<InterProcessDllClientCrashedEventHandler>(ref this.clientCrashedAndWontRestart, value2, interProcessDllClientCrashedEventHandler2);
+					previousHandler = currentHandler;
+					InterProcessDllClientCrashedEventHandler updatedHandler = (InterProcessDllClientCrashedEventHandler)Delegate.Combine(previousHandler, value);
+					currentHandler = Interlocked.CompareExchange<InterProcessDllClientCrashedEventHandler>(ref this.clientCrashedAndWontRestart, updatedHandler, previousHandler);
 				}
-				while (interProcessDllClientCrashedEventHandler != interProcessDllClientCrashedEventHandler2);
+				while (currentHandler != previousHandler);
 			}
 			remove
 			{
-				InterProcessDllClientCrashedEventHandler interProcessDllClientCrashedEventHandler = this.clientCrashedAndWontRestart;
-				InterProcessDllClientCrashedEventHandler interProcessDllClientCrashedEventHandler2;
+				InterProcessDllClientCrashedEventHandler currentHandler = this.clientCrashedAndWontRestart;
+				InterProcessDllClientCrashedEventHandler previousHandler;
 				do
 				{
-					interProcessDllClientCrashedEventHandler2 = interProcessDllClientCrashedEventHandler;
-					InterProcessDllClientCrashedEventHandler value2 = (InterProcessDllClientCrashedEventHandler)Delegate.Remove(interProcessDllClientCrashedEventHandler2, value);
-					interProcessDllClientCrashedEventHandler = Interlocked.CompareExchange<InterProcessDllClientCrashedEventHandler>(ref this.clientCrashedAndWontRestart, value2, interProcessDllClientCrashedEventHandler2);
+					previousHandler = currentHandler;
+					InterProcessDllClientCrashedEventHandler updatedHandler = (InterProcessDllClientCrashedEventHandler)Delegate.Remove(previousHandler, value);
+					currentHandler = Interlocked.CompareExchange<InterProcessDllClientCrashedEventHandler>(ref this.clientCrashedAndWontRestart, updatedHandler, previousHandler);
 				}
-				while (interProcessDllClientCrashedEventHandler != interProcessDllClientCrashedEventHandler2);
+				while (currentHandler != previousHandler);
 			}
 		}
 
@@ -161,11 +161,11 @@ namespace GarmeVan.HookApplicator
 
 		private void OnConfigurationChanged(IHookConfiguration changedConfiguration)
 		{
-			object obj = this.syncRoot;
-			bool flag = false;
+			object lockObject = this.syncRoot;
+			bool lockTaken = false;
 			try
 			{
-				System.Threading.Monitor.Enter(obj, ref flag);
+				System.Threading.Monitor.Enter(lockObject, ref lockTaken);
 				InterProcessDllHost dllHost = this.host;
 				if (dllHost != null)
 				{
@@ -174,9 +174,9 @@ namespace GarmeVan.HookApplicator
 			}
 			finally
 			{
-				if (flag)
+				if (lockTaken)
 				{
-					System.Threading.Monitor.Exit(obj);
+					System.Threading.Monitor.Exit(lockObject);
 				}
 			}
 		}
@@ -190,11 +190,11 @@ namespace GarmeVan.HookApplicator
 
 		public void Dispose()
 		{
-			object obj = this.syncRoot;
-			bool flag = false;
+			object lockObject = this.syncRoot;
+			bool lockTaken = false;
 			try
 			{
-				System.Threading.Monitor.Enter(obj, ref flag);
+				System.Threading.Monitor.Enter(lockObject, ref lockTaken);
 				InterProcessDllHost dllHost = this.host;
 				if (dllHost != null)
 				{
@@ -208,9 +208,9 @@ namespace GarmeVan.HookApplicator
 			}
 			finally
 			{
-				if (flag)
+				if (lockTaken)
 				{
-					System.Threading.Monitor.Exit(obj);
+					System.Threading.Monitor.Exit(lockObject);
 				}
 			}
 		}
