@@ -154,9 +154,9 @@ internal sealed partial class ContentService : GarmeVan.Content.IGarmeVanContent
 		{
 			observers = this._clientSettingsObserver.ToArray();
 		}
-		foreach (int num in observers)
+		foreach (int callbackId in observers)
 		{
-			this._rpc.EmitCallback(num, new object[]
+			this._rpc.EmitCallback(callbackId, new object[]
 			{
 				clientSettings
 			});
@@ -168,9 +168,9 @@ internal sealed partial class ContentService : GarmeVan.Content.IGarmeVanContent
 		if (this._running != running)
 		{
 			this._running = running;
-			foreach (int num in this._runningStateObservers)
+			foreach (int callbackId in this._runningStateObservers)
 			{
-				this._rpc.EmitCallback(num, new object[]
+				this._rpc.EmitCallback(callbackId, new object[]
 				{
 					running
 				});
