@@ -36,13 +36,13 @@ public class WmiInstanceData
 
   public override int GetHashCode()
   {
-    var num = 17;
-    num = (num * 23) + (Name ?? "").GetHashCode();
+    var hash = 17;
+    hash = (hash * 23) + (Name ?? "").GetHashCode();
     foreach (var property in Properties)
     {
-      num = (num * 23) + property.GetHashCode();
+      hash = (hash * 23) + property.GetHashCode();
     }
 
-    return num;
+    return hash;
   }
 }

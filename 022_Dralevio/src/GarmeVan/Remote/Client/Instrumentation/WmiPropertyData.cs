@@ -39,14 +39,14 @@ public class WmiPropertyData
   }
   public override int GetHashCode()
   {
-    var num = 17;
-    num = (num * 23) + (Name ?? "").GetHashCode();
-    num = (num * 23) + Type.GetHashCode();
+    var hash = 17;
+    hash = (hash * 23) + (Name ?? "").GetHashCode();
+    hash = (hash * 23) + Type.GetHashCode();
     foreach (var value in Value)
     {
-      num = (num * 23) + value.GetHashCode();
+      hash = (hash * 23) + value.GetHashCode();
     }
 
-    return num;
+    return hash;
   }
 }
