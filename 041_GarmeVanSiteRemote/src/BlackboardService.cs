@@ -54,12 +54,12 @@ public sealed class BlackboardService : HttpServiceClientBase, IBlackboardServic
         {
             var methodUrl = new Uri( BaseHostUrl, "Blackboard/Keys/" + Uri.EscapeDataString(key) );
 
-            var temp = Execute( async () => await HttpClient.GetFromJsonAsync<BlackboardValue>( methodUrl ) );
+            var blackboardValue = Execute( async () => await HttpClient.GetFromJsonAsync<BlackboardValue>( methodUrl ) );
 
             result = new BlackboardEntry
             {
                 Key = key,
-                Value = FromJsonElement( temp.Value )
+                Value = FromJsonElement( blackboardValue.Value )
             };
 
             return true;
