@@ -192,8 +192,8 @@ namespace GarmeVan.Magnifier
                 Magnification.MagSetWindowSource(magBand, sourceRect);
             }
 
-            var point1 = CalculateBalancedPosition(new Point(x.Value, y.Value));
-            User32.MoveWindow(Handle, point1.X, point1.Y, windowSize, windowSize, false);
+            var position = CalculateBalancedPosition(new Point(x.Value, y.Value));
+            User32.MoveWindow(Handle, position.X, position.Y, windowSize, windowSize, false);
             User32.InvalidateRect(magBand, (PRECT) null, true);
         }
         
