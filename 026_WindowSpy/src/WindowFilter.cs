@@ -53,8 +53,8 @@ namespace WindowSpy
                         pass = regex.IsMatch(flags.ToString());
                         break;
                     case "windowstyleex":
-                        User32.WindowStylesEx flags2 = (User32.WindowStylesEx)User32.GetWindowLong(window.Hwnd, User32.WindowLongFlags.GWL_EXSTYLE);
-                        pass = regex.IsMatch(flags2.ToString());
+                        User32.WindowStylesEx exFlags = (User32.WindowStylesEx)User32.GetWindowLong(window.Hwnd, User32.WindowLongFlags.GWL_EXSTYLE);
+                        pass = regex.IsMatch(exFlags.ToString());
                         break;
                     case "visible":
                         pass = window.IsVisible;
