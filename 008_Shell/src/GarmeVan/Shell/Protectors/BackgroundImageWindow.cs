@@ -105,12 +105,9 @@ namespace GarmeVan.Shell.Protectors
 
         private bool IsDirectlyAboveMainWindow()
         {
-            var h1 = User32.GetWindow(Owner.Handle, User32.GetWindowCmd.GW_HWNDPREV);
-            var h2 = Handle;
+            var windowAboveOwner = User32.GetWindow(Owner.Handle, User32.GetWindowCmd.GW_HWNDPREV);
 
-            var isbottom = h1 == h2;
-
-            return isbottom;
+            return windowAboveOwner == Handle;
         }
 
         protected override void Dispose(bool disposing)
