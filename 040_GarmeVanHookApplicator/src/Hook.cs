@@ -184,8 +184,7 @@ namespace GarmeVan.HookApplicator
 		public IDisposable BeginEditConfiguration(out THookConfiguration configuration)
 		{
 			configuration = this.hookConfiguration;
-			THookConfiguration thookConfiguration = this.hookConfiguration;
-			return thookConfiguration.Lock();
+			return this.hookConfiguration.Lock();
 		}
 
 		public void Dispose()
