@@ -203,16 +203,15 @@ sealed class PendingUpdateMonitor : IServiceLifecycle, IDisposable
 		cancellationToken.ThrowIfCancellationRequested();
 	}
 
-	private static string ConvertToHashCodeAndReplaceReservedChars(string text)
+	private static string ConvertToBase64AndReplaceReservedChars(string text)
 	{
-		string text2 = Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).Replace('+', '_').Replace('/', '_').Replace('=', '_');
-		return text2;
+		return Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).Replace('+', '_').Replace('/', '_').Replace('=', '_');
 	}
 
-	private static EventWaitHandle CreateEventHandle(bool initialState, string randomString)
+	private static EventWaitHandle CreateEventHandle(bool initialState, string baseName)
 	{
-		string text = ConvertToHashCodeAndReplaceReservedChars(randomString);
-		string name = string.Format("Global\\GarmeVan.Service.{0}.{1}", (!initialState) ? "IsTurningOff" : "IsTurningOn", text);
+		string encodedBaseName = ConvertToBase64AndReplaceReservedChars(baseName);
+		string name = string.Format("Global\\GarmeVan.Service.{0}.{1}", (!initialState) ? "IsTurningOff" : "IsTurningOn", encodedBaseName);
 		EventWaitHandle eventWaitHandle = null;
 		while (eventWaitHandle == null)
 		{
@@ -245,10 +244,10 @@ sealed class PendingUpdateMonitor : IServiceLifecycle, IDisposable
 		}
 		IntPtr ppSessionInfo = IntPtr.Zero;
 		int pCount = 0;
-		bool flag = WTSEnumerateSessions(IntPtr.Zero, 0, 1, ref ppSessionInfo, ref pCount) != 0;
-		int num = Marshal.SizeOf(typeof(SessionInfo2));
+		bool sessionsEnumerated = WTSEnumerateSessions(IntPtr.Zero, 0, 1, ref ppSessionInfo, ref pCount) != 0;
+		int sessionInfoSize = Marshal.SizeOf(typeof(SessionInfo2));
 		IntPtr ptr = ppSessionInfo;
-		if (!flag)
+		if (!sessionsEnumerated)
 		{
 			return;
 		}
@@ -259,7 +258,7 @@ sealed class PendingUpdateMonitor : IServiceLifecycle, IDisposable
 			{
 				WTSLogoffSession(IntPtr.Zero, sessionInfo.SessionID, bWait: true);
 			}
-			ptr += num;
+			ptr += sessionInfoSize;
 		}
 		WTSFreeMemory(ppSessionInfo);
 	}
