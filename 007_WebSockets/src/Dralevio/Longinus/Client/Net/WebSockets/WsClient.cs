@@ -186,27 +186,27 @@ public class WsClient : IClient, IClientDefaultConnectionManager, IDisposable
     {
         add
         {
-            Action<IClient>? obj = this._onDisconnect;
-            Action<IClient> action;
+            Action<IClient>? current = this._onDisconnect;
+            Action<IClient> previous;
             do
             {
-                action = obj;
-                Action<IClient> action2 = (Action<IClient>)Delegate.Combine(action, value);
-                obj = Interlocked.CompareExchange(ref this._onDisconnect, action2, action);
+                previous = current;
+                Action<IClient> updated = (Action<IClient>)Delegate.Combine(previous, value);
+                current = Interlocked.CompareExchange(ref this._onDisconnect, updated, previous);
             }
-            while (obj != action);
+            while (current != previous);
         }
         remove
         {
-            Action<IClient>? obj = this._onDisconnect;
-            Action<IClient> action;
+            Action<IClient>? current = this._onDisconnect;
+            Action<IClient> previous;
             do
             {
-                action = obj;
-                Action<IClient> action2 = (Action<IClient>)Delegate.Remove(action, value);
-                obj = Interlocked.CompareExchange(ref this._onDisconnect, action2, action);
+                previous = current;
+                Action<IClient> updated = (Action<IClient>)Delegate.Remove(previous, value);
+                current = Interlocked.CompareExchange(ref this._onDisconnect, updated, previous);
             }
-            while (obj != action);
+            while (current != previous);
         }
     }
 
@@ -214,27 +214,27 @@ public class WsClient : IClient, IClientDefaultConnectionManager, IDisposable
     {
         add
         {
-            Action<IClient, IClientRegistration>? obj = this._onConnect;
-            Action<IClient, IClientRegistration> action;
+            Action<IClient, IClientRegistration>? current = this._onConnect;
+            Action<IClient, IClientRegistration> previous;
             do
             {
-                action = obj;
-                Action<IClient, IClientRegistration> action2 = (Action<IClient, IClientRegistration>)Delegate.Combine(action, value);
-                obj = Interlocked.CompareExchange(ref this._onConnect, action2, action);
+                previous = current;
+                Action<IClient, IClientRegistration> updated = (Action<IClient, IClientRegistration>)Delegate.Combine(previous, value);
+                current = Interlocked.CompareExchange(ref this._onConnect, updated, previous);
             }
-            while (obj != action);
+            while (current != previous);
         }
         remove
         {
-            Action<IClient, IClientRegistration>? obj = this._onConnect;
-            Action<IClient, IClientRegistration> action;
+            Action<IClient, IClientRegistration>? current = this._onConnect;
+            Action<IClient, IClientRegistration> previous;
             do
             {
-                action = obj;
-                Action<IClient, IClientRegistration> action2 = (Action<IClient, IClientRegistration>)Delegate.Remove(action, value);
-                obj = Interlocked.CompareExchange(ref this._onConnect, action2, action);
+                previous = current;
+                Action<IClient, IClientRegistration> updated = (Action<IClient, IClientRegistration>)Delegate.Remove(previous, value);
+                current = Interlocked.CompareExchange(ref this._onConnect, updated, previous);
             }
-            while (obj != action);
+            while (current != previous);
         }
     }
 
@@ -242,27 +242,27 @@ public class WsClient : IClient, IClientDefaultConnectionManager, IDisposable
     {
         add
         {
-            EventHandler<NewJobArgs>? obj = this._onNewJob;
-            EventHandler<NewJobArgs> eventHandler;
+            EventHandler<NewJobArgs>? current = this._onNewJob;
+            EventHandler<NewJobArgs> previous;
             do
             {
-                eventHandler = obj;
-                EventHandler<NewJobArgs> eventHandler2 = (EventHandler<NewJobArgs>)Delegate.Combine(eventHandler, value);
-                obj = Interlocked.CompareExchange(ref this._onNewJob, eventHandler2, eventHandler);
+                previous = current;
+                EventHandler<NewJobArgs> updated = (EventHandler<NewJobArgs>)Delegate.Combine(previous, value);
+                current = Interlocked.CompareExchange(ref this._onNewJob, updated, previous);
             }
-            while (obj != eventHandler);
+            while (current != previous);
         }
         remove
         {
-            EventHandler<NewJobArgs>? obj = this._onNewJob;
-            EventHandler<NewJobArgs> eventHandler;
+            EventHandler<NewJobArgs>? current = this._onNewJob;
+            EventHandler<NewJobArgs> previous;
             do
             {
-                eventHandler = obj;
-                EventHandler<NewJobArgs> eventHandler2 = (EventHandler<NewJobArgs>)Delegate.Remove(eventHandler, value);
-                obj = Interlocked.CompareExchange(ref this._onNewJob, eventHandler2, eventHandler);
+                previous = current;
+                EventHandler<NewJobArgs> updated = (EventHandler<NewJobArgs>)Delegate.Remove(previous, value);
+                current = Interlocked.CompareExchange(ref this._onNewJob, updated, previous);
             }
-            while (obj != eventHandler);
+            while (current != previous);
         }
     }
 
