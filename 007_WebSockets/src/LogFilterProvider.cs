@@ -26,12 +26,12 @@ internal sealed class LogFilterProvider : ILogFilter
     public Predicate<ILogMessage> GetFilter()
     {
         if (settingsCache == null)
-            return (Predicate<ILogMessage>) null;
-        IEnumerable<string> excludedFacilities = this.settingsCache.GetFacilities() ?? (IEnumerable<string>) Enumerable.Empty<string>();
+            return null;
+        IEnumerable<string> excludedFacilities = this.settingsCache.GetFacilities() ?? Enumerable.Empty<string>();
         IEnumerable<e_LogLevel> excludedLevels = this.settingsCache.GetLevels();
-        Predicate<ILogMessage> staticFilter = (Predicate<ILogMessage>) null;
+        Predicate<ILogMessage> staticFilter = null;
         if ((excludedFacilities != null && excludedFacilities.Any<string>() || excludedLevels != null && excludedLevels.Any<e_LogLevel>()))
-            staticFilter = (Predicate<ILogMessage>) (message => (excludedLevels == null || !excludedLevels.Contains<e_LogLevel>(message.Level)) && (excludedFacilities == null || !excludedFacilities.Contains<string>(message.Facility)));
+            staticFilter = message => (excludedLevels == null || !excludedLevels.Contains<e_LogLevel>(message.Level)) && (excludedFacilities == null || !excludedFacilities.Contains<string>(message.Facility));
         return staticFilter;
     }
 
@@ -43,7 +43,7 @@ internal sealed class LogFilterProvider : ILogFilter
         settings.SetMaxEntries(maxEntries);
         settings.SetMaxTotalSize(maxTotalSize);
         this.settingsCache = settings;
-        this.blackboardManager.CmpNSetValue(k_ClassPath<SettingsJSON>.FN, (object) this.serializer.Serialize((object) this.settingsCache));
+        this.blackboardManager.CmpNSetValue(k_ClassPath<SettingsJSON>.FN, this.serializer.Serialize(this.settingsCache));
     }
 
     public int GetMaxLevel()
@@ -62,7 +62,7 @@ internal sealed class LogFilterProvider : ILogFilter
 
     private bool TryGetSettings(out LogFilterProvider.SettingsData settings)
     {
-        settings = (LogFilterProvider.SettingsData) null;
+        settings = null;
         string settingsString;
         try
         {
@@ -71,7 +71,7 @@ internal sealed class LogFilterProvider : ILogFilter
         }
         catch (Exception)
         {
-            settings = (LogFilterProvider.SettingsData) null;
+            settings = null;
         }
         return settings != null;
     }

@@ -50,7 +50,7 @@ internal sealed class MachineInfoCommand : ClientCommandBase
   public override ClientCommandData GetData()
   {
     MachineInfo dataElement = new MachineInfo();
-    if (this.m_ApplicationConfigurations.FirstOrDefault<object>((Func<object, bool>) (a => a is GarmeVanApplicationConfiguration)) is GarmeVanApplicationConfiguration applicationConfiguration && applicationConfiguration.Executable != null)
+    if (this.m_ApplicationConfigurations.FirstOrDefault<object>(a => a is GarmeVanApplicationConfiguration) is GarmeVanApplicationConfiguration applicationConfiguration && applicationConfiguration.Executable != null)
     {
       dataElement.AppName = applicationConfiguration.UniqueName;
       dataElement.AppFileName = applicationConfiguration.Executable;
@@ -74,7 +74,7 @@ internal sealed class MachineInfoCommand : ClientCommandBase
       dataElement.OsProductType = operatingSystem.ProductType.ToString();
     return new ClientCommandData(this.Name, new object[1]
     {
-      (object) dataElement
+      dataElement
     });
   }
 
@@ -84,10 +84,10 @@ internal sealed class MachineInfoCommand : ClientCommandBase
   {
     if (!MachineInfoCommand.s_Logger.IsTraceEnabled)
       return;
-    MachineInfoCommand.s_Logger.Trace("Received command result: {0}", this.EncodeAsString((object) result));
+    MachineInfoCommand.s_Logger.Trace("Received command result: {0}", this.EncodeAsString(result));
   }
 
-  private static string PassIfValid(string value) => !string.IsNullOrWhiteSpace(value) ? value : (string) null;
+  private static string PassIfValid(string value) => !string.IsNullOrWhiteSpace(value) ? value : null;
 
   private void LoadOemInfo(out string model, out string manufacturer)
   {

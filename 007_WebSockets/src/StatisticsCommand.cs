@@ -43,39 +43,39 @@ internal sealed class StatisticsCommand : ClientCommandBase
       switch (definition.ValueType)
       {
         case e_StatisticsValueType.Boolean:
-          statisticSampleArray = streamData.GetData<bool>().Select<IStatisticsSample<bool>, StatisticSample>((Func<IStatisticsSample<bool>, StatisticSample>) (a => new StatisticSample()
+          statisticSampleArray = streamData.GetData<bool>().Select<IStatisticsSample<bool>, StatisticSample>(a => new StatisticSample()
           {
             TimeStamp = (DateTimeOffset) a.UtcTimeStamp,
-            Value = (object) a.Value
-          })).ToArray<StatisticSample>();
+            Value = a.Value
+          }).ToArray<StatisticSample>();
           break;
         case e_StatisticsValueType.Double:
-          statisticSampleArray = streamData.GetData<double>().Select<IStatisticsSample<double>, StatisticSample>((Func<IStatisticsSample<double>, StatisticSample>) (a => new StatisticSample()
+          statisticSampleArray = streamData.GetData<double>().Select<IStatisticsSample<double>, StatisticSample>(a => new StatisticSample()
           {
             TimeStamp = (DateTimeOffset) a.UtcTimeStamp,
-            Value = (object) a.Value
-          })).ToArray<StatisticSample>();
+            Value = a.Value
+          }).ToArray<StatisticSample>();
           break;
         case e_StatisticsValueType.Float:
-          statisticSampleArray = streamData.GetData<float>().Select<IStatisticsSample<float>, StatisticSample>((Func<IStatisticsSample<float>, StatisticSample>) (a => new StatisticSample()
+          statisticSampleArray = streamData.GetData<float>().Select<IStatisticsSample<float>, StatisticSample>(a => new StatisticSample()
           {
             TimeStamp = (DateTimeOffset) a.UtcTimeStamp,
-            Value = (object) a.Value
-          })).ToArray<StatisticSample>();
+            Value = a.Value
+          }).ToArray<StatisticSample>();
           break;
         case e_StatisticsValueType.Int32:
-          statisticSampleArray = streamData.GetData<int>().Select<IStatisticsSample<int>, StatisticSample>((Func<IStatisticsSample<int>, StatisticSample>) (a => new StatisticSample()
+          statisticSampleArray = streamData.GetData<int>().Select<IStatisticsSample<int>, StatisticSample>(a => new StatisticSample()
           {
             TimeStamp = (DateTimeOffset) a.UtcTimeStamp,
-            Value = (object) a.Value
-          })).ToArray<StatisticSample>();
+            Value = a.Value
+          }).ToArray<StatisticSample>();
           break;
         case e_StatisticsValueType.Int64:
-          statisticSampleArray = streamData.GetData<long>().Select<IStatisticsSample<long>, StatisticSample>((Func<IStatisticsSample<long>, StatisticSample>) (a => new StatisticSample()
+          statisticSampleArray = streamData.GetData<long>().Select<IStatisticsSample<long>, StatisticSample>(a => new StatisticSample()
           {
             TimeStamp = (DateTimeOffset) a.UtcTimeStamp,
-            Value = (object) a.Value
-          })).ToArray<StatisticSample>();
+            Value = a.Value
+          }).ToArray<StatisticSample>();
           break;
         default:
           throw new Exception("Unexpected value type.");
@@ -88,12 +88,12 @@ internal sealed class StatisticsCommand : ClientCommandBase
       if (!ArrayChecks.IsNotEmpty<StatisticSample>(stratisticStreamData.Data))
         continue;
       enumerable.Add(stratisticStreamData);
-      DateTime dateTime = ((IEnumerable<StatisticSample>) stratisticStreamData.Data).Last<StatisticSample>().TimeStamp.UtcDateTime;
+      DateTime dateTime = stratisticStreamData.Data.Last<StatisticSample>().TimeStamp.UtcDateTime;
       if (dateTime > this.TimeStampLastSentSample)
         this.TimeStampLastSentSample = dateTime;
     }
     ClientCommandData clientCommandData = new ClientCommandData(StatisticsCommand.CommandName, Array.Empty<object>());
-    clientCommandData.AddDataElement((object) enumerable);
+    clientCommandData.AddDataElement(enumerable);
     return clientCommandData;
   }
 
