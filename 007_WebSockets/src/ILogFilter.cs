@@ -11,7 +11,7 @@ internal interface ILogFilter
 
     void Configure(int maxEntries, int maxTotalSize, IEnumerable<string> facilities, IEnumerable<e_LogLevel> levels);
 
-    int GetMaxLevel();
+    int GetMaxEntries();
 
-    int GetMinLevel();
+    int GetMaxTotalSize();
 }

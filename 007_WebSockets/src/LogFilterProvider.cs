@@ -46,14 +46,14 @@ internal sealed class LogFilterProvider : ILogFilter
         this.blackboardManager.CmpNSetValue(k_ClassPath<SettingsJSON>.FN, this.serializer.Serialize(this.settingsCache));
     }
 
-    public int GetMaxLevel()
+    public int GetMaxEntries()
     {
         if (this.settingsCache == null)
             return 100;
         return Math.Max(100, this.settingsCache.GetMaxEntries());
     }
 
-    public int GetMinLevel()
+    public int GetMaxTotalSize()
     {
         if (this.settingsCache == null)
             return 10000;

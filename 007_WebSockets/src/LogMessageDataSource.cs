@@ -78,7 +78,7 @@ internal sealed class LogMessageDataSource : DelayedDataSource<ClientCommandData
 		UpdateHasData (false);
 
 		Predicate<ILogMessage>? filter = m_clientParameters.GetFilter ();
-		IEnumerable<ILogMessage> messages = m_logManager.GetMessages (m_clientParameters.GetMaxLevel (), null, true, out m_from, out m_to);
+		IEnumerable<ILogMessage> messages = m_logManager.GetMessages (m_clientParameters.GetMaxEntries (), null, true, out m_from, out m_to);
 		if (filter != null)
 		{
 			messages = messages.Where (x => filter (x)).ToArray ();
@@ -113,8 +113,8 @@ internal sealed class LogMessageDataSource : DelayedDataSource<ClientCommandData
 		UpdateClientConfiguration (messageResult);
 
 		m_logManager.LimitMessagesTo (
-			m_clientParameters.GetMinLevel (),
-			Math.Min (m_clientParameters.GetMinLevel () / 10 + 1, 1000/*messages count*/));
+			m_clientParameters.GetMaxTotalSize (),
+			Math.Min (m_clientParameters.GetMaxTotalSize () / 10 + 1, 1000/*messages count*/));
 
 		UpdateStatus ();
 	}

@@ -87,7 +87,7 @@ namespace Remote.Tests.WebSockets
 
             var restarted = new LogFilterProvider(board, NewtonsoftJsonTextSerializer.CreateDefault(false));
 
-            Assert.Equal((500, 5000), (restarted.GetMaxLevel(), restarted.GetMinLevel()));
+            Assert.Equal((500, 5000), (restarted.GetMaxEntries(), restarted.GetMaxTotalSize()));
             Assert.NotNull(restarted.GetFilter());
         }
 
