@@ -28,14 +28,14 @@ namespace Dralevio.Longinus.Common.JobSystem
 				throw new ArgumentNullException("ak_Blackboard");
 			}
 			this.mk_Blackboard = ak_Blackboard;
-			int num;
-			if(!this.mk_Blackboard.TryGetValue<int>("Version", out num) || num < 1)
+			int li_Version;
+			if(!this.mk_Blackboard.TryGetValue<int>("Version", out li_Version) || li_Version < mi_Version)
 			{
-				this.mk_Blackboard.SetValue("Version", 1);
+				this.mk_Blackboard.SetValue("Version", mi_Version);
 			}
-			else if(num > 1)
+			else if(li_Version > mi_Version)
 			{
-				throw new Exception("The Blackboard version is not supported (" + num.ToString() + "), expected: " + 1.ToString() + ".");
+				throw new Exception("The Blackboard version is not supported (" + li_Version.ToString() + "), expected: " + mi_Version.ToString() + ".");
 			}
 		}
 
@@ -354,18 +354,18 @@ namespace Dralevio.Longinus.Common.JobSystem
 			{
 				return null;
 			}
-			k_Response k_Response = new k_Response
+			k_Response lk_Response = new k_Response
 			{
 				Id = ak_JobInfo.Job.Id,
 				Error = new k_Error
 				{
 					Data = null,
-					Code = -31099,
+					Code = (int)e_ErrorCodes.Timeout,
 					Message = "Operation timed out by Blackboard implementation."
 				}
 			};
-			this.mk_Blackboard.Set(k_BlackboardPath.Combine("Response", ak_JobInfo.Job.Id), k_Response, ak_JobInfoExpirationDateUtc);
-			return k_Response;
+			this.mk_Blackboard.Set(k_BlackboardPath.Combine("Response", ak_JobInfo.Job.Id), lk_Response, ak_JobInfoExpirationDateUtc);
+			return lk_Response;
 		}
 	}
 }
