@@ -68,10 +68,10 @@ namespace Dralevio.Longinus.Common.Networking
 		{
 			try
 			{
-				string text = as_ApplicationName + "-Application";
+				string name = as_ApplicationName + "-Application";
 				foreach(INetFwAuthorizedApplication netFwAuthorizedApplication in this.GetCurrentFirewallProfile().AuthorizedApplications)
 				{
-					if(netFwAuthorizedApplication.Name == text)
+					if(netFwAuthorizedApplication.Name == name)
 					{
 						return true;
 					}

@@ -23,22 +23,21 @@ namespace Dralevio.Longinus.Common.Networking
 		private void AddApplicationExceptionInternal(string as_ApplicationName, string as_ProcessImageFileName, bool ab_IsEnabled, NET_FW_IP_PROTOCOL_ ae_Protocol, NET_FW_PROFILE_TYPE2_ ae_Profiles)
 		{
 			INetFwRule netFwRule = (INetFwRule)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FWRule"));
-			string str;
+			string ls_ProtocolTag;
 			switch(ae_Protocol)
 			{
 			case NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_UDP:
-				str = "[UDP]";
+				ls_ProtocolTag = "[UDP]";
 				break;
 			case NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_TCP:
-				str = "[TCP]";
+				ls_ProtocolTag = "[TCP]";
 				break;
 			default:
-				str = "";
+				ls_ProtocolTag = "";
 				break;
 			}
-			string text = str;
-			netFwRule.Name = as_ApplicationName + "-Application " + text + "-Inbound";
-			netFwRule.Description = "Incoming traffic for the \"" + as_ApplicationName + "\" (" + text + ") application";
+			netFwRule.Name = as_ApplicationName + "-Application " + ls_ProtocolTag + "-Inbound";
+			netFwRule.Description = "Incoming traffic for the \"" + as_ApplicationName + "\" (" + ls_ProtocolTag + ") application";
 			netFwRule.Grouping = "Longinus Firewall";
 			netFwRule.Direction = NET_FW_RULE_DIRECTION_.NET_FW_RULE_DIR_IN;
 			netFwRule.Action = NET_FW_ACTION_.NET_FW_ACTION_ALLOW;
@@ -59,41 +58,39 @@ namespace Dralevio.Longinus.Common.Networking
 
 		private void RemoveApplicationExceptionInternal(string as_ApplicationName, NET_FW_IP_PROTOCOL_ ae_Protocol)
 		{
-			string str;
+			string ls_ProtocolTag;
 			switch(ae_Protocol)
 			{
 			case NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_UDP:
-				str = "[UDP]";
+				ls_ProtocolTag = "[UDP]";
 				break;
 			case NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_TCP:
-				str = "[TCP]";
+				ls_ProtocolTag = "[TCP]";
 				break;
 			default:
-				str = "";
+				ls_ProtocolTag = "";
 				break;
 			}
-			string text = str;
-			string name = as_ApplicationName + "-Application " + text + "-Inbound";
+			string name = as_ApplicationName + "-Application " + ls_ProtocolTag + "-Inbound";
 			this.GetPolicy().Rules.Remove(name);
 		}
 
 		private bool HasApplicationExceptionInternal(string as_ApplicationName, NET_FW_IP_PROTOCOL_ ae_Protocol)
 		{
-			string str;
+			string ls_ProtocolTag;
 			switch(ae_Protocol)
 			{
 			case NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_UDP:
-				str = "[UDP]";
+				ls_ProtocolTag = "[UDP]";
 				break;
 			case NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_TCP:
-				str = "[TCP]";
+				ls_ProtocolTag = "[TCP]";
 				break;
 			default:
-				str = "";
+				ls_ProtocolTag = "";
 				break;
 			}
-			string text = str;
-			string name = as_ApplicationName + "-Application " + text + "-Inbound";
+			string name = as_ApplicationName + "-Application " + ls_ProtocolTag + "-Inbound";
 			return this.GetPolicy().Rules.Item(name) != null;
 		}
 
