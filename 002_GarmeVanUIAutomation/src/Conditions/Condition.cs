@@ -150,10 +150,10 @@ namespace GarmeVan.UIAutomation.Conditions {
                 
                 case ConditionType.All:
                 case ConditionType.Any:
-                    string array = string.Join(", ", SubConditions.Select(c => c.ToString()));
-                    if (array.Length > 128)
-                        array = array.Substring(0, 128) + "...";
-                    return $"{Type}({array})";
+                    string subConditions = string.Join(", ", SubConditions.Select(c => c.ToString()));
+                    if (subConditions.Length > 128)
+                        subConditions = subConditions.Substring(0, 128) + "...";
+                    return $"{Type}({subConditions})";
                 
                 case ConditionType.WindowTitle:
                     return $"WindowTitle({WindowTitle})";
