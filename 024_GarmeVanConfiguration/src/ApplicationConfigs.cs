@@ -134,10 +134,10 @@ namespace GarmeVan.Configuration
 			{
 				return -1;
 			}
-			int num = that.Filter.CompareTo(other.Filter);
-			if (num != 0)
+			int filterComparison = that.Filter.CompareTo(other.Filter);
+			if (filterComparison != 0)
 			{
-				return num;
+				return filterComparison;
 			}
 			if (that.UseOnlyOnce)
 			{
