@@ -25,7 +25,7 @@ namespace GarmeVan.Configuration
 			{
 				return false;
 			}
-			if ((object)other == (object)this)
+			if (other == this)
 			{
 				return true;
 			}

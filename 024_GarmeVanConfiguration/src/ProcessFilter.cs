@@ -95,7 +95,7 @@ namespace GarmeVan.Configuration
             if (other == null)
                 return false;
 
-            if ((object)other == this)
+            if (other == this)
                 return true;
 
             return this.Module == other.Module &&
