@@ -35,7 +35,7 @@ namespace GarmeVan.Service.Modules
 
 		public GarmeVanServiceApplicationEntry(JsonRPC.IMessageHandler messageHandler)
 		{
-		    var array = new[]
+		    var extensions = new[]
 		                {
                             NameLookup.ik(-1735654215),
                             NameLookup.ik(-1735654258),
@@ -46,8 +46,8 @@ namespace GarmeVan.Service.Modules
                             NameLookup.ik(-1735654159),
                             NameLookup.ik(-1735654202),
                         };
-		    this.extensions = array;
-            var array2 = new[]
+		    this.extensions = extensions;
+            var protocols = new[]
                          {
                              NameLookup.ik(-1735654181),
                              NameLookup.ik(-1735654191),
@@ -64,7 +64,7 @@ namespace GarmeVan.Service.Modules
                              NameLookup.ik(-1735654311),
                          };
 
-		    this.protocols = array2;
+		    this.protocols = protocols;
 			var fileInfo = new FileInfo(Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), NameLookup.ik(-1735653972)));
 			this.progid = NameLookup.ik(-1735654005);
 			this.name = NameLookup.ik(-1735653993);
@@ -73,7 +73,7 @@ namespace GarmeVan.Service.Modules
 			this.browseCommand = NameLookup.ik(-1735653913) + fileInfo.FullName + NameLookup.ik(-1735653939);
 			this.icon = fileInfo.FullName + NameLookup.ik(-1735653927);
 			this.associationsFilePath = Path.Combine(GetSystemDirectory(), NameLookup.ik(-1735653936));
-			this.associations = (from x in array.Concat(array2)
+			this.associations = (from x in extensions.Concat(protocols)
 				select CreateAssociation(x)).ToArray();
 			if (messageHandler != null)
 			    messageHandler.RegisterInstance(this);
@@ -131,22 +131,20 @@ namespace GarmeVan.Service.Modules
 		        }
 		        using (var key7 = key5.CreateSubKey(NameLookup.ik(-1735655246)))
 		        {
-		            string[] array = extensions;
 		            int i = 0;
-		            while (i < array.Length)
+		            while (i < extensions.Length)
 		            {
-		                string key = array[i];
+		                string key = extensions[i];
 		                key7.SetValue(key, Progid);
 		                i++;
 		            }
 		        }
 		        using (var key8 = key5.CreateSubKey(NameLookup.ik(-1735655269)))
 		        {
-		            string[] array2 = protocols;
-		            for (int j = 0; j < array2.Length; j++)
+		            for (int j = 0; j < protocols.Length; j++)
 		            {
-		                string key9 = array2[j];
-		                key8.SetValue(key9, Progid);
+		                string protocol = protocols[j];
+		                key8.SetValue(protocol, Progid);
 		            }
 		        }
 		    }
