@@ -35,7 +35,7 @@ internal class ClientSession : IDisposableAsync
     protected readonly ILogger Logger;
     protected static readonly string loggerName = "5aef88e8414f42c6bcce1a223cc2c1c3";
     protected readonly ILoggerFactory LoggerFactory;
-    private readonly bool webSocketFlag;
+    private readonly bool validateServerCertificate;
     protected IUnityContainer Container;
     protected List<IProcessor> Processors;
     protected readonly ICredentials Credentials;
@@ -53,7 +53,7 @@ internal class ClientSession : IDisposableAsync
 
     #region Constructors
 
-    public ClientSession(ILoggerFactory loggerFactory, Uri endpointUri, bool webSocketFlag, ICredentials credentials, ClientJobSecurityContext securityContext)
+    public ClientSession(ILoggerFactory loggerFactory, Uri endpointUri, bool validateServerCertificate, ICredentials credentials, ClientJobSecurityContext securityContext)
     {
         Requires.NotNull(endpointUri, "endpointUri");
         Requires.NotNull(credentials, "credentials");
@@ -63,7 +63,7 @@ internal class ClientSession : IDisposableAsync
         Logger = loggerFactory.Create(loggerName);
         LoggerFactory = loggerFactory;
         serverUri = endpointUri;
-        this.webSocketFlag = webSocketFlag;
+        this.validateServerCertificate = validateServerCertificate;
         Credentials = credentials;
         SecurityContext = securityContext;
     }
@@ -318,7 +318,7 @@ internal class ClientSession : IDisposableAsync
 
     protected WebSocketClient CreateWebSocketClient(IUnityContainer container)
     {
-        return new WebSocketClient(LoggerFactory, GetServerUri(), webSocketFlag, container.Resolve<IReconnectPolicy>(), Credentials);
+        return new WebSocketClient(LoggerFactory, GetServerUri(), validateServerCertificate, container.Resolve<IReconnectPolicy>(), Credentials);
     }
 
     protected static ISendingPolicy CreateSendingPolicy(IUnityContainer container)

@@ -38,7 +38,7 @@ internal sealed class ConnectionJobHost : ClientSession
         _taskScheduler.TaskCountChanged += count => _fastForward = count > 20;
     }
 
-    public ConnectionJobHost(ILoggerFactory loggerFactory, Uri uri, bool flag, ICredentials credentials, IMaintenanceScreenJobController maintenanceScreenJobController, Func<bool> pauseJobExecution, ClientJobSecurityContext securityContext) : base(loggerFactory, uri, flag, credentials, securityContext)
+    public ConnectionJobHost(ILoggerFactory loggerFactory, Uri uri, bool validateServerCertificate, ICredentials credentials, IMaintenanceScreenJobController maintenanceScreenJobController, Func<bool> pauseJobExecution, ClientJobSecurityContext securityContext) : base(loggerFactory, uri, validateServerCertificate, credentials, securityContext)
     {
         Microsoft.Requires.NotNull(maintenanceScreenJobController, ResourceStringDecoder.GetString(-1797224301));
         Microsoft.Requires.NotNull(pauseJobExecution, ResourceStringDecoder.GetString(-1797224271));
