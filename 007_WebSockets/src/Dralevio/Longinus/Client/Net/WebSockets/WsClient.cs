@@ -318,7 +318,7 @@ public class WsClient : IClient, IClientDefaultConnectionManager, IDisposable
         Requires.NotNull(credentials, "credentials");
         ILoggerFactory loggerFactory = _serviceLocator.FindThrow<ILoggerFactory>();
         var server = new Uri($"ws://{connectionData.HostOrIpAddress}:{connectionData.Port}/codeservices");
-        var data = new ConnectionJobHost(loggerFactory, server, ((IServerConnectionData)this._registration).ValidateServerCertificate, credentials, _maintenanceScreenController, new Func<bool>(this.IsControlCenterReadyForNotification), new ClientJobSecurityContext(loggerFactory, _clientJobCreator, this._clientJobManager));
+        var data = new ConnectionJobHost(loggerFactory, server, this._registration.ValidateServerCertificate, credentials, _maintenanceScreenController, this.IsControlCenterReadyForNotification, new ClientJobSecurityContext(loggerFactory, _clientJobCreator, this._clientJobManager));
         data.Initialize();
         return data;
     }
@@ -435,8 +435,8 @@ public class WsClient : IClient, IClientDefaultConnectionManager, IDisposable
     private async Task WorkingAction(CancellationToken token)
     {
         int delay = 100;
-        string text = (this._registration.IsRegistered ? $"{((IServerConnectionData)this._registration).HostOrIpAddress}:{((IServerConnectionData)this._registration).Port} ({this._registration.MachineGuid})" : "unregistered");
-        this._logger.Info("Connecting to ControlCenter at {server}", text);
+        string serverDescription = (this._registration.IsRegistered ? $"{this._registration.HostOrIpAddress}:{this._registration.Port} ({this._registration.MachineGuid})" : "unregistered");
+        this._logger.Info("Connecting to ControlCenter at {server}", serverDescription);
         while (!token.IsCancellationRequested)
         {
             try
