@@ -63,8 +63,8 @@ internal sealed class MachineInfoCommand : ClientCommandBase
     dataElement.ComputerName = this.m_EnvironmentDescription.ComputerName;
     dataElement.OsProductName = MachineInfoCommand.PassIfValid(operatingSystem.ProductName);
     dataElement.OsCsdVersion = MachineInfoCommand.PassIfValid(operatingSystem.ServicePack);
-    dataElement.OsRegisteredOrganisation = MachineInfoCommand.PassIfValid(this.GetRegisterOrganization(operatingSystem.Platform));
-    dataElement.OsRegistrationOwner = MachineInfoCommand.PassIfValid(this.GetRegistererdOwner(operatingSystem.Platform));
+    dataElement.OsRegisteredOrganisation = MachineInfoCommand.PassIfValid(this.GetRegisteredOrganization(operatingSystem.Platform));
+    dataElement.OsRegistrationOwner = MachineInfoCommand.PassIfValid(this.GetRegisteredOwner(operatingSystem.Platform));
     this.LoadOemInfo(out dataElement.OsOemModel, out dataElement.OsOemManufacturer);
     dataElement.OsPath = this.m_EnvironmentDescription.WindowsDirectory;
     dataElement.OsSystemPath = this.m_EnvironmentDescription.SystemDirectory;
@@ -118,12 +118,12 @@ internal sealed class MachineInfoCommand : ClientCommandBase
     manufacturer = MachineInfoCommand.PassIfValid(manufacturer);
   }
 
-  private string GetRegisterOrganization(PlatformID platform)
+  private string GetRegisteredOrganization(PlatformID platform)
   {
     try
     {
-      string str = platform == PlatformID.Win32NT ? "LocalMachine\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion" : "LocalMachine\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion";
-      return this.m_ILocalSettings.ReadString(str, "RegisteredOrganization") ?? string.Empty;
+      string keyPath = platform == PlatformID.Win32NT ? "LocalMachine\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion" : "LocalMachine\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion";
+      return this.m_ILocalSettings.ReadString(keyPath, "RegisteredOrganization") ?? string.Empty;
     }
     catch (Exception ex)
     {
@@ -131,12 +131,12 @@ internal sealed class MachineInfoCommand : ClientCommandBase
     }
   }
 
-  private string GetRegistererdOwner(PlatformID platform)
+  private string GetRegisteredOwner(PlatformID platform)
   {
     try
     {
-      string str = platform == PlatformID.Win32NT ? "LocalMachine\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion" : "LocalMachine\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion";
-      return this.m_ILocalSettings.ReadString(str, "RegisteredOwner") ?? string.Empty;
+      string keyPath = platform == PlatformID.Win32NT ? "LocalMachine\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion" : "LocalMachine\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion";
+      return this.m_ILocalSettings.ReadString(keyPath, "RegisteredOwner") ?? string.Empty;
     }
     catch (Exception ex)
     {
