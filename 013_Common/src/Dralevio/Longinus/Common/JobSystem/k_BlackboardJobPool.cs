@@ -344,7 +344,7 @@ namespace Dralevio.Longinus.Common.JobSystem
 			{
 				return;
 			}
-			((IDisposable)this.mk_Blackboard).Dispose();
+			this.mk_Blackboard.Dispose();
 			this.mk_Blackboard = null;
 		}
 
