@@ -29,8 +29,7 @@ sealed class KioskServiceProgram : ServiceProgramBase<Service>
 		{
 			NLogConfiguration.Initialize();
 			s_Logger.Info("(Process:{0}) GarmeVan.Service {1}", Process.GetCurrentProcess().Id, typeof(KioskServiceProgram).Assembly.GetName().Version);
-			Service service2 = new Service();
-			service = service2;
+			service = new Service();
 			try
 			{
 				s_Logger.Info("GarmeVan.Service.Program is executed as service...");
@@ -38,7 +37,7 @@ sealed class KioskServiceProgram : ServiceProgramBase<Service>
 			}
 			finally
 			{
-				((IDisposable)service)?.Dispose();
+				service?.Dispose();
 			}
 		}
 		catch (Exception ex)
