@@ -9,12 +9,12 @@ sealed class RegistryPortResolver : IRemoteClientPortResolver
 		{
 			using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\DRALEVIO\\GarmeVan"))
 			{
-				object obj = registryKey?.GetValue("RemoteClientContactPort", 5900);
-				if (!(obj is int))
+				object port = registryKey?.GetValue("RemoteClientContactPort", 5900);
+				if (!(port is int))
 				{
 					return 5900;
 				}
-				return (int)obj;
+				return (int)port;
 			}
 		}
 	}
