@@ -87,11 +87,7 @@ internal sealed class LogUploadQueue : IDisposable
 	    {
 	        this.entries.Add(entry);
 	        this.SaveEntries();
-	        ManualResetEvent obj = this.entriesAvailable;
-	        if (obj != null)
-	        {
-	            obj.Set();
-	        }
+	        this.entriesAvailable?.Set();
 	    }
 	}
 
