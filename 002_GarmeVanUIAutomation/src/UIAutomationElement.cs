@@ -693,7 +693,7 @@ namespace GarmeVan.UIAutomation
                 try
                 {
                     // UIA_RuntimeIdPropertyId, ignoring default values
-                    var value = ComObject.GetCurrentPropertyValueEx(30000, 1);
+                    var value = ComObject.GetCurrentPropertyValueEx(UIA_PropertyIds.UIA_RuntimeIdPropertyId, 1);
 
                     if (value == Automation.GetComObjectInternal().ReservedNotSupportedValue)
                     {
