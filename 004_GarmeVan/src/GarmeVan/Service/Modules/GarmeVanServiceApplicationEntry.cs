@@ -221,8 +221,7 @@ namespace GarmeVan.Service.Modules
 
 		private XmlAssociationManipulator.Association CreateAssociation(string extension)
 		{
-		    var association = new XmlAssociationManipulator.Association(extension, Progid, Name);
-			return association;
+		    return new XmlAssociationManipulator.Association(extension, Progid, Name);
 		}
 	}
 }

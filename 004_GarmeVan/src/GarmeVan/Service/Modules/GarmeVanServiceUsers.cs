@@ -296,8 +296,7 @@ namespace GarmeVan.Service.Modules
                     throw new InvalidOperationException(Strings.InvalidCredentials);
                 }
 
-                var displayName = domain.GetDisplayName(userCredentials.UserName);
-                return displayName;
+                return domain.GetDisplayName(userCredentials.UserName);
             });
 
             ProcessTask(task, logPrefix);
@@ -451,8 +450,7 @@ namespace GarmeVan.Service.Modules
                         throw new FileNotFoundException(Strings.NoSystemSecuritySettingsFoundForUser);
                     }
 
-                    var userPolicySettings = SystemSecuritySettings.LoadFromFile(settingsFilePath, _serializer);
-                    return userPolicySettings;
+                    return SystemSecuritySettings.LoadFromFile(settingsFilePath, _serializer);
                 });
 
             ProcessTask(task, logPrefix);
@@ -890,8 +888,7 @@ namespace GarmeVan.Service.Modules
         {
             return Task.Run(() =>
             {
-                var access = ProfileAccess.VerifyProfileAccess(userInfo);
-                return access;
+                return ProfileAccess.VerifyProfileAccess(userInfo);
             });
         }
 
@@ -899,8 +896,7 @@ namespace GarmeVan.Service.Modules
         {
             return Task.Run(() =>
             {
-                var access = ProfileAccess.AdaptProfileAccess(userInfo, AccessRight.FullControl);
-                return access;
+                return ProfileAccess.AdaptProfileAccess(userInfo, AccessRight.FullControl);
             });
         }
     }
