@@ -201,8 +201,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.JsonRpc
         {
             Requires.NotNull( propertyProvider, nameof( propertyProvider ) );
 
-            var result = FromFileInfo( CreateFileInfo( propertyProvider, file, filePropMask ) );
-            return result;
+            return FromFileInfo( CreateFileInfo( propertyProvider, file, filePropMask ) );
         }
 
         private static SerializableFileInfo WriteInformationElement(
