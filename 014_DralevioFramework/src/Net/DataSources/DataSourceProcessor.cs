@@ -29,7 +29,7 @@ namespace Dralevio.Framework.Net.DataSources
         private readonly ITextSerializer _dataSerializer;
         private static int PacketCounter = 0;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)] private Task _sourcesMonitor;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] private readonly TaskScheduler _schedular;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] private readonly TaskScheduler _scheduler;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)] private Func<DataSourceProcessedEventArgs, Task> _dataSourceProcessedAsyncObservers;
 
         /// <summary>
@@ -81,9 +81,9 @@ namespace Dralevio.Framework.Net.DataSources
         /// <param name="bus">The bus to send data from producer sources to a consumer target.</param>
         /// <param name="dataSerializer">The seraizlier for data sources.</param>
         /// <param name="sendingPolicy">The sending policy to calculate the delay before the next sending attempt.</param>
-        /// <param name="schedular">The schedular to run the message source controlling operation.</param>
-        protected DataSourceProcessor(string logFacility, ILoggerFactory loggerFactory, IDataSourceMessageBus bus, ITextSerializer dataSerializer, ISendingPolicy sendingPolicy, TaskScheduler schedular)
-            : this(loggerFactory.Create(logFacility), bus, dataSerializer, sendingPolicy, schedular)
+        /// <param name="scheduler">The scheduler to run the message source controlling operation.</param>
+        protected DataSourceProcessor(string logFacility, ILoggerFactory loggerFactory, IDataSourceMessageBus bus, ITextSerializer dataSerializer, ISendingPolicy sendingPolicy, TaskScheduler scheduler)
+            : this(loggerFactory.Create(logFacility), bus, dataSerializer, sendingPolicy, scheduler)
         {
         }
 
@@ -94,20 +94,20 @@ namespace Dralevio.Framework.Net.DataSources
         /// <param name="bus">The bus to send data from producer sources to a consumer target.</param>
         /// <param name="dataSerializer">The seraizlier for data sources.</param>
         /// <param name="sendingPolicy">The sending policy to calculate the delay before the next sending attempt.</param>
-        /// <param name="schedular">The schedular to run the message source controlling operation.</param>
-        protected DataSourceProcessor(ILogger logger, IDataSourceMessageBus bus, ITextSerializer dataSerializer, ISendingPolicy sendingPolicy, TaskScheduler schedular)
+        /// <param name="scheduler">The scheduler to run the message source controlling operation.</param>
+        protected DataSourceProcessor(ILogger logger, IDataSourceMessageBus bus, ITextSerializer dataSerializer, ISendingPolicy sendingPolicy, TaskScheduler scheduler)
             : base(logger)
         {
             Requires.NotNull(bus, nameof(bus));
             Requires.NotNull(dataSerializer, nameof(dataSerializer));
             Requires.NotNull(sendingPolicy, nameof(sendingPolicy));
             Requires.NotNull(logger, nameof(logger));
-            Requires.NotNull(schedular, nameof(schedular));
+            Requires.NotNull(scheduler, nameof(scheduler));
 
             _dataSerializer = dataSerializer;
             _bus = bus;
             _sendingPolicy = sendingPolicy;
-            _schedular = schedular;
+            _scheduler = scheduler;
         }
 
         /// <inheritdoc cref="IDataSourceRegistry{TData, TResult}"/>
@@ -123,7 +123,7 @@ namespace Dralevio.Framework.Net.DataSources
             _sourcesMonitor = await Task.Factory
                 .StartNew(MonitorAsync, StopCancellationToken,
                     TaskCreationOptions.DenyChildAttach,
-                    _schedular)
+                    _scheduler)
                 .ConfigureAwait(false);
 
             Log.Debug("Source monitor has been run");
@@ -277,17 +277,17 @@ namespace Dralevio.Framework.Net.DataSources
             {
                 if (ex.Status == MessageResponseStatus.Busy)
                 {
-                    var ex2 = new SendingFailedException(targetName, ex.Message, ex);
-                    source.DataSendingFailed(ex2);
+                    var sendingFailed = new SendingFailedException(targetName, ex.Message, ex);
+                    source.DataSendingFailed(sendingFailed);
                     await AsyncEventExtensions.SafeWhenInvokeAll(_dataSourceProcessedAsyncObservers,
-                        new DataSourceProcessedEventArgs(source, (object)ex2)).ConfigureAwait(false);
+                        new DataSourceProcessedEventArgs(source, (object)sendingFailed)).ConfigureAwait(false);
                 }
                 else
                 {
-                    var ex2 = new TargetException(target, ex.Message, (int)MessageResponseStatus.ProcessingError, ex);
-                    source.DataProcessingFailed(ex2);
+                    var processingFailed = new TargetException(target, ex.Message, (int)MessageResponseStatus.ProcessingError, ex);
+                    source.DataProcessingFailed(processingFailed);
                     await AsyncEventExtensions.SafeWhenInvokeAll(_dataSourceProcessedAsyncObservers,
-                        new DataSourceProcessedEventArgs(source, (object)ex2)).ConfigureAwait(false);
+                        new DataSourceProcessedEventArgs(source, (object)processingFailed)).ConfigureAwait(false);
                 }
 
                 var delay = _sendingPolicy.OnServerError(ex, message.Target);
@@ -304,23 +304,23 @@ namespace Dralevio.Framework.Net.DataSources
             }
             catch (MessageBusException ex)
             {
-                var ex2 = new SendingFailedException(targetName, ex.Message, ex);
-                source.DataSendingFailed(ex2);
+                var sendingFailed = new SendingFailedException(targetName, ex.Message, ex);
+                source.DataSendingFailed(sendingFailed);
                 await AsyncEventExtensions.SafeWhenInvokeAll(_dataSourceProcessedAsyncObservers,
-                    new DataSourceProcessedEventArgs(source, ex2)).ConfigureAwait(false);
+                    new DataSourceProcessedEventArgs(source, sendingFailed)).ConfigureAwait(false);
 
-                var delay = _sendingPolicy.SendingFailed(ex2);
+                var delay = _sendingPolicy.SendingFailed(sendingFailed);
                 Log.Info("Failed to send due to {Details}, data: {Source}, name: {Target} - next attempt in {Delay}", ex.Message, sourceName, targetName, delay);
                 await SafeDelayAsync(delay, token).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
-                var ex2 = new SendingFailedException(targetName, ex.Message, ex);
-                source.DataSendingFailed(ex2);
+                var sendingFailed = new SendingFailedException(targetName, ex.Message, ex);
+                source.DataSendingFailed(sendingFailed);
                 await AsyncEventExtensions.SafeWhenInvokeAll(_dataSourceProcessedAsyncObservers,
-                    new DataSourceProcessedEventArgs(source, ex2)).ConfigureAwait(false);
+                    new DataSourceProcessedEventArgs(source, sendingFailed)).ConfigureAwait(false);
 
-                var delay = _sendingPolicy.SendingFailed(ex2);
+                var delay = _sendingPolicy.SendingFailed(sendingFailed);
                 Log.Info(ex, "Failed to send or process due to {Details}, data: {Source}, name: {Target}, target: {Target} - next attempt in {Delay}", ex.Message, sourceName, targetName, message.Target, delay);
                 await SafeDelayAsync(delay, token).ConfigureAwait(false);
             }
