@@ -178,7 +178,7 @@ namespace GarmeVan.Service.Utils
             lsaServer.Length = 0;
             lsaServer.MaximumLength = 0;
 
-            var obj = new LsaObjectAttributes
+            var objectAttributes = new LsaObjectAttributes
             {
                 Length = 0,
                 RootDirectory = IntPtr.Zero,
@@ -187,7 +187,7 @@ namespace GarmeVan.Service.Utils
                 SecurityQualityOfService = IntPtr.Zero
             };
 
-            var ret = LsaNtStatusToWinError(LsaOpenPolicy(ref lsaServer, ref obj, (uint)access, out var handle));
+            var ret = LsaNtStatusToWinError(LsaOpenPolicy(ref lsaServer, ref objectAttributes, (uint)access, out var handle));
 
             if (ret != 0)
                 throw new Exception($"Open LSA Policy failed: {ret}");
