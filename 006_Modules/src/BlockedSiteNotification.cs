@@ -9,9 +9,9 @@ internal sealed class BlockedSiteNotification : NotificationBase
 
     private readonly Classification classification;
 
-    public BlockedSiteNotification(ISiteClassificator classificator, Classification classification, IBrowserHelper browserHelper, string url, bool trimScheme,
-        bool flag, ITab tab)
-        : base(browserHelper, url, trimScheme, flag, tab, StringResolver.GetString(-1889615380))
+    public BlockedSiteNotification(ISiteClassificator classificator, Classification classification, IBrowserHelper browserHelper, string url, bool isMainFrame,
+        bool forEdge, ITab tab)
+        : base(browserHelper, url, isMainFrame, forEdge, tab, StringResolver.GetString(-1889615380))
     {
         siteClassificator = classificator;
         this.classification = classification;
