@@ -91,18 +91,18 @@ namespace GarmeVan.Modules.Browsers
             add
             {
                 SingleSignOnCapabilitiesChangedEventHandler handler;
-                SingleSignOnCapabilitiesChangedEventHandler value2;
+                SingleSignOnCapabilitiesChangedEventHandler updated;
                 do
                 {
                     handler = this.capabilitiesChanged;
-                    value2 = (SingleSignOnCapabilitiesChangedEventHandler)Delegate.Combine(
+                    updated = (SingleSignOnCapabilitiesChangedEventHandler)Delegate.Combine(
                         handler,
                         value);
                 }
                 while (
                     System.Threading.Interlocked.CompareExchange(
                         ref this.capabilitiesChanged,
-                        value2,
+                        updated,
                         handler) != handler);
             }
 
@@ -110,18 +110,18 @@ namespace GarmeVan.Modules.Browsers
             remove
             {
                 SingleSignOnCapabilitiesChangedEventHandler handler;
-                SingleSignOnCapabilitiesChangedEventHandler value2;
+                SingleSignOnCapabilitiesChangedEventHandler updated;
                 do
                 {
                     handler = this.capabilitiesChanged;
-                    value2 = (SingleSignOnCapabilitiesChangedEventHandler)Delegate.Remove(
+                    updated = (SingleSignOnCapabilitiesChangedEventHandler)Delegate.Remove(
                         handler,
                         value);
                 }
                 while (
                     System.Threading.Interlocked.CompareExchange(
                         ref this.capabilitiesChanged,
-                        value2,
+                        updated,
                         handler) != handler);
             }
         }

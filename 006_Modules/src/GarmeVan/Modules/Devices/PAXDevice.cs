@@ -79,8 +79,8 @@ namespace GarmeVan.Modules.Devices
 				case CommDeviceType.CommDeviceSerial:
 				default:
 					{
-						byte num = DeviceHelper.GetComPorts(deviceConfig).First();
-						connectRequest.DeviceName = $"COM{num}";
+						byte comPort = DeviceHelper.GetComPorts(deviceConfig).First();
+						connectRequest.DeviceName = $"COM{comPort}";
 						break;
 					}
 				case CommDeviceType.CommDeviceUSB:

@@ -503,13 +503,13 @@ namespace GarmeVan.Modules.Windows
             _internalWindows.ZOrderHandler.NotifyPossibleWindowZOrderChanged(IntPtr.Zero);
         }
 
-        private void OnZOrderLogGenerated(Common.Contracts.Logger.LogEntry obj)
+        private void OnZOrderLogGenerated(Common.Contracts.Logger.LogEntry logEntry)
         {
             if (!LogZOrderChanges)
             {
                 return;
             }
-            _logger.WriteLog(obj);
+            _logger.WriteLog(logEntry);
         }
 
         private readonly object _syncLock = new object();
