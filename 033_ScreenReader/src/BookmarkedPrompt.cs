@@ -48,11 +48,11 @@ internal sealed class BookmarkedPrompt : IDisposable
     }
 
     int bookmarkId;
-    private string AddBookmark(object obj, PromptBuilder promptBuilder)
+    private string AddBookmark(object metaData, PromptBuilder promptBuilder)
     {
         var builder = promptBuilder ?? PromptBuilder;
         var key = (bookmarkId++).ToString();
-        MetaDataByBookmark.Add(key, obj);
+        MetaDataByBookmark.Add(key, metaData);
         builder.AppendBookmark(key);
         return key;
     }
