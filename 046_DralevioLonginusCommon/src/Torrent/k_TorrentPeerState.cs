@@ -244,10 +244,10 @@ namespace Dralevio.Longinus.Common.Torrent
 
         public override bool Equals(object obj)
         {
-            k_TorrentPeerState k = obj as k_TorrentPeerState;
-            if (null == k)
+            k_TorrentPeerState other = obj as k_TorrentPeerState;
+            if (null == other)
                 return false;
-            return Equals(k);
+            return Equals(other);
         }
 
         public override int GetHashCode()
