@@ -61,10 +61,10 @@ public abstract class ColorBase : IEquatable<ColorBase>
         }
         if (useHtmlColorName)
         {
-            string text = HtmlColors.ToHtmlColorName(ToHSL());
-            if (text != null)
+            string colorName = HtmlColors.ToHtmlColorName(ToHSL());
+            if (colorName != null)
             {
-                return text;
+                return colorName;
             }
         }
         return ToCssHex();
