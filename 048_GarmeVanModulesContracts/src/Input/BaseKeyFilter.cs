@@ -41,20 +41,20 @@ namespace GarmeVan.Modules.Contracts.Input
 
 		public override string ToString()
 		{
-			string text = string.Empty;
+			string modifiers = string.Empty;
 			if (Ctrl)
 			{
-				text += "CTRL+";
+				modifiers += "CTRL+";
 			}
 			if (Shift)
 			{
-				text += "SHIFT+";
+				modifiers += "SHIFT+";
 			}
 			if (Alt)
 			{
-				text += "ALT+";
+				modifiers += "ALT+";
 			}
-			return text + VirtualKey;
+			return modifiers + VirtualKey;
 		}
 	}
 }
