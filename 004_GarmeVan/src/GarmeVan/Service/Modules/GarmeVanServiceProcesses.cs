@@ -237,11 +237,11 @@ namespace GarmeVan.Service.Modules
         {
             using (var searcher = new System.Management.ManagementObjectSearcher($"SELECT * FROM Win32_Process WHERE ParentProcessId = {parentPid}"))
             {
-                return searcher.Get().Cast<System.Management.ManagementObject>().Select(obj =>
+                return searcher.Get().Cast<System.Management.ManagementObject>().Select(wmiProcess =>
                     {
                         try
                         {
-                            return Process.GetProcessById(Convert.ToInt32(obj.GetPropertyValue("ProcessId")));
+                            return Process.GetProcessById(Convert.ToInt32(wmiProcess.GetPropertyValue("ProcessId")));
                         }
                         catch
                         {
