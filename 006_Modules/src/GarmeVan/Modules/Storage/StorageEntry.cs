@@ -87,13 +87,13 @@ namespace GarmeVan.Modules.Storage
         {
             lock (_lock)
             {
-                var obj = new JObject
+                var entryData = new JObject
                 {
                     ["Name"] = Name,
                     ["Value"] = Value,
                     ["PermanentEvenAfterCleanup"] = _permanentEvenAfterCleanup
                 };
-                var json = obj.ToString(Newtonsoft.Json.Formatting.Indented);
+                var json = entryData.ToString(Newtonsoft.Json.Formatting.Indented);
 
                 var enc = StringCipher.Encrypt(json, "86368f57-663d-44a2-9234-14f7f2431cd9");
                 File.WriteAllText(_filePath, enc);
