@@ -194,8 +194,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Pages
 
             settings.Logger = Logger;
 
-            var result = await EntraIdTokenRequestor.RequestUserAsync(settings);
-            return result;
+            return await EntraIdTokenRequestor.RequestUserAsync(settings);
         }
 
         private async Task OnRegisterCommandExecuted(object obj)
