@@ -224,15 +224,13 @@ namespace GarmeVan.Modules.Debug
 		{
 			get
 			{
-				string folder = default(string);
 				List<AssetsHtmlPageEntry> list = new List<AssetsHtmlPageEntry>();
-				foreach (string item in Directory.EnumerateDirectories(environment.Expand(StringResolver.GetString(-1889612575))))
+				foreach (string folder in Directory.EnumerateDirectories(environment.Expand(StringResolver.GetString(-1889612575))))
 				{
-					folder = item;
-					string text = Directory.EnumerateFiles(folder, StringResolver.GetString(-1889612606)).FirstOrDefault();
-					if (!string.IsNullOrEmpty(text))
+					string indexFile = Directory.EnumerateFiles(folder, StringResolver.GetString(-1889612606)).FirstOrDefault();
+					if (!string.IsNullOrEmpty(indexFile))
 					{
-						list.Add(new AssetsHtmlPageEntry(container, folder, text, config.System.Browser.Engine));
+						list.Add(new AssetsHtmlPageEntry(container, folder, indexFile, config.System.Browser.Engine));
 					}
 				}
 				return list.ToArray();
@@ -373,20 +371,20 @@ namespace GarmeVan.Modules.Debug
 		{
 			Rectangle bounds = (areas.PrimaryMonitor ?? areas.WorkArea ?? areas.Main).Bounds;
 			base.DpiAwareLeft = bounds.Right - base.DpiAwareWidth - 100.0;
-			base.DpiAwareTop = (double)bounds.Height / 2.0;
+			base.DpiAwareTop = bounds.Height / 2.0;
 		}
 
 		private void InitializeLogViewer()
 		{
 			LogViewerViewModel = new LogViewerViewModel();
 			LogViewerViewModel.AllowUnknownFacilities = UnknownFacilitiesMenuItem.IsChecked;
-			foreach (MenuItem item in FacilitiesMenu.Items.OfType<MenuItem>().Where(IsNotAllowUnknownFacility))
+			foreach (MenuItem item in FacilitiesMenu.Items.OfType<MenuItem>().Where(IsNotUnknownFacilitiesMenuItem))
 			{
-				string text = (string)item.Header;
-				LogViewerViewModel.KnownFacilities.Add(text);
+				string facility = (string)item.Header;
+				LogViewerViewModel.KnownFacilities.Add(facility);
 				if (!item.IsChecked)
 				{
-					LogViewerViewModel.ForbiddenFacilities.Add(text);
+					LogViewerViewModel.ForbiddenFacilities.Add(facility);
 				}
 			}
 			foreach (MenuItem levelItem in LogLevelsMenu.Items.OfType<MenuItem>())
@@ -421,9 +419,9 @@ namespace GarmeVan.Modules.Debug
 					}
 				}.Concat(entries.Skip(skipped)).ToArray();
 			}
-			foreach (LogEntry a in entries)
+			foreach (LogEntry entry in entries)
 			{
-				LogViewerViewModel.AddLogEntry(a);
+				LogViewerViewModel.AddLogEntry(entry);
 			}
 			localLogger.CacheLogMessages = false;
 			logger.LogGenerated += OnServiceLog;
@@ -432,7 +430,7 @@ namespace GarmeVan.Modules.Debug
 		private void InitializeDevToolCapableUnits()
 		{
 			devTools.UnitRegistered += OnDevToolCapableUnitRegistered;
-			devTools.UnitUnregistered += OnDevToolCapableUnsetRegistered;
+			devTools.UnitUnregistered += OnDevToolCapableUnitUnregistered;
 			foreach (IDevToolCapableUnit unit in devTools.Units)
 			{
 				OnDevToolCapableUnitRegistered(unit);
@@ -443,7 +441,7 @@ namespace GarmeVan.Modules.Debug
 		{
 			virtualKeyboard = container.Resolve<IVirtualKeyboard>();
 			taskBar = container.Resolve<ITaskbar>();
-			virtualKeyboard.EnabledChanged += delegate(bool a)
+			virtualKeyboard.EnabledChanged += delegate(bool enabled)
 			{
 				OnPropertyChanged(StringResolver.GetString(-1889612617));
 			};
@@ -451,11 +449,11 @@ namespace GarmeVan.Modules.Debug
 			OnPropertyChanged(string.Empty);
 		}
 
-		private void OnDevToolCapableUnsetRegistered(string id)
+		private void OnDevToolCapableUnitUnregistered(string id)
 		{
 			base.Dispatcher.InvokeAsync(delegate
 			{
-				DevToolCapableUnitViewModel item = DevToolCapableUnits.FirstOrDefault((DevToolCapableUnitViewModel a) => a.Id == id);
+				DevToolCapableUnitViewModel item = DevToolCapableUnits.FirstOrDefault((DevToolCapableUnitViewModel unit) => unit.Id == id);
 				if (item != null)
 				{
 					DevToolCapableUnits.Remove(item);
@@ -465,10 +463,10 @@ namespace GarmeVan.Modules.Debug
 
 		private void OnDevToolCapableUnitRegistered(IDevToolCapableUnit unit)
 		{
-			DevToolCapableUnitViewModel unitEx = new DevToolCapableUnitViewModel(unit);
+			DevToolCapableUnitViewModel unitViewModel = new DevToolCapableUnitViewModel(unit);
 			base.Dispatcher.InvokeAsync(delegate
 			{
-				DevToolCapableUnits.Add(unitEx);
+				DevToolCapableUnits.Add(unitViewModel);
 			});
 		}
 
@@ -512,42 +510,42 @@ namespace GarmeVan.Modules.Debug
 		private void OnFacilityChecked(object sender, RoutedEventArgs e)
 		{
 			MenuItem menuItem = (MenuItem)sender;
-			string item = (string)menuItem.Header;
+			string facility = (string)menuItem.Header;
 			if (!menuItem.IsChecked)
 			{
-				LogViewerViewModel.ForbiddenFacilities.Add(item);
+				LogViewerViewModel.ForbiddenFacilities.Add(facility);
 			}
 			else
 			{
-				LogViewerViewModel.ForbiddenFacilities.Remove(item);
+				LogViewerViewModel.ForbiddenFacilities.Remove(facility);
 			}
 		}
 
 		private void OnLogLevelChecked(object sender, RoutedEventArgs e)
 		{
 			MenuItem menuItem = (MenuItem)sender;
-			LogLevel item = (LogLevel)Enum.Parse(typeof(LogLevel), (string)menuItem.Header);
+			LogLevel level = (LogLevel)Enum.Parse(typeof(LogLevel), (string)menuItem.Header);
 			if (!menuItem.IsChecked)
 			{
-				LogViewerViewModel.ForbiddenLogLevels.Add(item);
+				LogViewerViewModel.ForbiddenLogLevels.Add(level);
 			}
 			else
 			{
-				LogViewerViewModel.ForbiddenLogLevels.Remove(item);
+				LogViewerViewModel.ForbiddenLogLevels.Remove(level);
 			}
 		}
 
 		private void OnLogTypeChecked(object sender, RoutedEventArgs e)
 		{
 			MenuItem menuItem = (MenuItem)sender;
-			LogType item = (LogType)Enum.Parse(typeof(LogType), (string)menuItem.Header);
+			LogType type = (LogType)Enum.Parse(typeof(LogType), (string)menuItem.Header);
 			if (!menuItem.IsChecked)
 			{
-				LogViewerViewModel.ForbiddenLogTypes.Add(item);
+				LogViewerViewModel.ForbiddenLogTypes.Add(type);
 			}
 			else
 			{
-				LogViewerViewModel.ForbiddenLogTypes.Remove(item);
+				LogViewerViewModel.ForbiddenLogTypes.Remove(type);
 			}
 		}
 
@@ -585,14 +583,12 @@ namespace GarmeVan.Modules.Debug
 				{
 					objectModelAccess = container.Resolve<IObjectModelAccess>();
 				}
-				ObjectModelUrlFilter objectModelUrlFilter = new ObjectModelUrlFilter();
-				ObjectModelUrlFilter hasAccess = objectModelUrlFilter;
-				hasAccess.HasAccess = true;
-				objectModelUrlFilter.Filter = new UrlFilter
+				ObjectModelUrlFilter filter = new ObjectModelUrlFilter();
+				filter.HasAccess = true;
+				filter.Filter = new UrlFilter
 				{
 					Url = startPage
 				};
-				ObjectModelUrlFilter filter = objectModelUrlFilter;
 				objectModelAccess.RemoveFilter(filter);
 				objectModelAccess.AddFilter(filter);
 			}
@@ -632,7 +628,7 @@ namespace GarmeVan.Modules.Debug
 			accessibility.ScreenReader.EnabledChanged -= OnScreenReaderEnabledChanged;
 			logger.LogGenerated -= OnServiceLog;
 			devTools.UnitRegistered -= OnDevToolCapableUnitRegistered;
-			devTools.UnitUnregistered -= OnDevToolCapableUnsetRegistered;
+			devTools.UnitUnregistered -= OnDevToolCapableUnitUnregistered;
 			topMostDevTools.Dispose();
 			debug.IsDebugWindowVisible = false;
 		}
@@ -769,7 +765,7 @@ namespace GarmeVan.Modules.Debug
 			switch (connectionId)
 			{
 			case 2:
-				((Button)target).Click += delegate(object sender, RoutedEventArgs a)
+				((Button)target).Click += delegate(object sender, RoutedEventArgs args)
 				{
 					((DevToolCapableUnitViewModel)((Button)sender).DataContext).Toggle();
 				};
@@ -795,14 +791,14 @@ namespace GarmeVan.Modules.Debug
 			}
 		}
 
-		private bool IsNotAllowUnknownFacility(MenuItem a)
+		private bool IsNotUnknownFacilitiesMenuItem(MenuItem item)
 		{
-			return a != UnknownFacilitiesMenuItem;
+			return item != UnknownFacilitiesMenuItem;
 		}
 
-		private bool IsNotIgnoredFacility(LogEntry a)
+		private bool IsNotIgnoredFacility(LogEntry entry)
 		{
-			return !ignoredLogFacilities.Contains(a.Facility);
+			return !ignoredLogFacilities.Contains(entry.Facility);
 		}
 
 		private void OnTaskBarVisibilityChanged(bool isVisible)
