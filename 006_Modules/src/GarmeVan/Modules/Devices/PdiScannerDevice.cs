@@ -352,7 +352,7 @@ namespace GarmeVan.Modules.Devices
 				return;
 			}
 
-			PdiScanWrap.PdSetTagLong(this.scanningHandle, 33, 255);
+			PdiScanWrap.PdSetTagLong(this.scanningHandle, (int) pdiscan_tags.PDISCAN_TAG_JAMLENGTH, 255);
 		}
 
 		private bool SetupCallbacks()
@@ -501,7 +501,7 @@ namespace GarmeVan.Modules.Devices
 		{
 			if (!this.dispatcher.CheckAccess())
 			{
-				this.dispatcher.Invoke((Action) (() => { this.UpdateImprintContent(entry); }));
+				this.dispatcher.Invoke(() => { this.UpdateImprintContent(entry); });
 				return;
 			}
 			if (this.imprintImageHandle == IntPtr.Zero)
@@ -525,7 +525,7 @@ namespace GarmeVan.Modules.Devices
 		{
 			if (!this.dispatcher.CheckAccess())
 			{
-				this.dispatcher.Invoke((Action) (() => { this.UpdateImprintContentText(entry); }));
+				this.dispatcher.Invoke(() => { this.UpdateImprintContentText(entry); });
 				return;
 			}
 			var imprintSetup = new PD_IMPRINT_SETUP {
