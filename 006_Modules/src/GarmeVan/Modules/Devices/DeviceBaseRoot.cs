@@ -41,23 +41,13 @@ namespace GarmeVan.Modules.Devices
 				this.Logger.Debug("Device \"" + this.Name + "\" of type " + this.Type + " is stopped", null, LogType.Devices, null);
 			}
 			this.readyTaskHandler.IsReady = (state == StartStopStates.Started);
-			DeviceStateEventHandler deviceStateEventHandler = this.StateChanged;
-			if (deviceStateEventHandler == null)
-			{
-				return;
-			}
-			deviceStateEventHandler(this, DeviceBaseRoot.ToDeviceState(state));
+			this.StateChanged?.Invoke(this, DeviceBaseRoot.ToDeviceState(state));
 		}
 
 		private void OnEcssmErrorReceived(Exception error)
 		{
 			this.Logger.Error("Device \"" + this.Name + "\" of type " + this.Type + " reported error: " + error.Message, null, LogType.Devices, null);
-			DeviceErrorEventHandler errorReceived = this.Error;
-			if (errorReceived == null)
-			{
-				return;
-			}
-			errorReceived(this, error);
+			this.Error?.Invoke(this, error);
 		}
 
 		private void OnEcssmStarting(EventControlledAsyncStartAndStopStateMachine.AsyncEventArgs e)
@@ -127,12 +117,7 @@ namespace GarmeVan.Modules.Devices
 
 		public virtual void TriggerResetStoredDeviceData()
 		{
-			ResetStoredDeviceDataEventHandler resetStoredDeviceData = this.ResetStoredDeviceData;
-			if (resetStoredDeviceData == null)
-			{
-				return;
-			}
-			resetStoredDeviceData(this);
+			this.ResetStoredDeviceData?.Invoke(this);
 		}
 
 		public Task Ready()
