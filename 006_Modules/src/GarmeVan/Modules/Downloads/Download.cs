@@ -324,7 +324,7 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 			long elapsedTicks = ticks - LastModifiedDateTicks;
 			if (elapsedTicks > 0)
 			{
-				bytesPerSecond.Add((long)((double)bytesSinceUpdate / TimeSpan.FromTicks(elapsedTicks).TotalSeconds));
+				bytesPerSecond.Add((long)(bytesSinceUpdate / TimeSpan.FromTicks(elapsedTicks).TotalSeconds));
 				if (bytesPerSecond.Count > 20)
 				{
 					bytesPerSecond.RemoveAt(0);
@@ -372,7 +372,7 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 		{
 			long lower = sorted[count / 2 - 1];
 			long upper = sorted[count / 2];
-			BytesPerSecond = (long)((double)(lower + upper) / 2.0);
+			BytesPerSecond = (long)((lower + upper) / 2.0);
 		}
 		else
 		{
