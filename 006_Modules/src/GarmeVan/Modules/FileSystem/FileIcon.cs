@@ -128,14 +128,14 @@ namespace GarmeVan.Modules.FileSystem
 		private bool GetShellIcon(string name, string file, IconExtractionSettings settings, out DataUriSource? image)
 		{
 			image = null;
-			if (!ShellQueryString(ShlwApi.ASSOCSTR.ASSOCSTR_DEFAULTICON, name, out var settingsInstanceType))
+			if (!ShellQueryString(ShlwApi.ASSOCSTR.ASSOCSTR_DEFAULTICON, name, out var defaultIcon))
 				return false;
 
 			// Give specific icon path
 			if (FindIconForExtension(name, settings, out image))
 				return true;
 
-			if (ExtractFromExecutable(new IconSource(settingsInstanceType!, file), settings.PreferedSize, out image))
+			if (ExtractFromExecutable(new IconSource(defaultIcon!, file), settings.PreferedSize, out image))
 				return true;
 
 			return false;
@@ -249,7 +249,7 @@ namespace GarmeVan.Modules.FileSystem
 				Bitmap bitmap = Bitmap.FromHicon(handles[0]);
 
 				bitmap.MakeTransparent();
-				image = (DataUriSource)(Image)bitmap;
+				image = (DataUriSource)bitmap;
 
 				return true;
 			}
