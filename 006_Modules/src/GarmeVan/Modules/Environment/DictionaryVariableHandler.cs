@@ -32,8 +32,7 @@ namespace GarmeVan.Modules.Environment
 			this.supportsSubMacroExpansion = supportsSubMacroExpansion;
 			this.dictionary = dictionary.ToDictionary<KeyValuePair<string, JToken>, string, Func<string, JToken>>((KeyValuePair<string, JToken> kv) => kv.Key, delegate(KeyValuePair<string, JToken> kv)
 			{
-				KeyValuePair<string, JToken> keyValuePair = kv;
-				return (string parameters) => keyValuePair.Value;
+				return (string parameters) => kv.Value;
 			}, StringComparer.InvariantCultureIgnoreCase);
 		}
 

@@ -45,8 +45,7 @@ namespace GarmeVan.Modules.Environment
 			{
 				throw new ArgumentException("The variable '" + variable + "' could not be resolved.", nameof(variable));
 			}
-			JToken value;
-			if (result.SupportsSubMacroExpansion && (((value = result.Value) != null) ? value.Type : 0) == JTokenType.String)
+			if (result.SupportsSubMacroExpansion && result.Value?.Type == JTokenType.String)
 			{
 				return Expand(result.Value.ToString(), expandOptions);
 			}
@@ -68,13 +67,13 @@ namespace GarmeVan.Modules.Environment
 			{
 				foreach (string macro in variableMacros)
 				{
-					string[] array = macro.Split(new char[1] { ':' }, 2);
-					string name = array[0];
-					string parameters = ((array.Length == 2) ? array[1] : string.Empty);
+					string[] parts = macro.Split(new char[1] { ':' }, 2);
+					string name = parts[0];
+					string parameters = ((parts.Length == 2) ? parts[1] : string.Empty);
 					try
 					{
-						string arg = GetVariable(name, parameters, expandOptions)?.ToString() ?? string.Empty;
-						text = text.Replace("@{" + macro + "}", arg);
+						string value = GetVariable(name, parameters, expandOptions)?.ToString() ?? string.Empty;
+						text = text.Replace("@{" + macro + "}", value);
 					}
 					catch (ArgumentException)
 					{
@@ -99,9 +98,9 @@ namespace GarmeVan.Modules.Environment
 
 		private EnvironmentVariableHandlerResult findVariableHandlerAndResolveVariable(string variable, string parameters, ExpandOptions expandOptions)
 		{
-			foreach (IEnvironmentVariableHandler item in expandOptions.AdditionalVariableHandlers?.Concat(variableHandlers) ?? Enumerable.Empty<IEnvironmentVariableHandler>().Concat(variableHandlers))
+			foreach (IEnvironmentVariableHandler handler in expandOptions.AdditionalVariableHandlers?.Concat(variableHandlers) ?? Enumerable.Empty<IEnvironmentVariableHandler>().Concat(variableHandlers))
 			{
-				if (item.TryHandle(variable, parameters, expandOptions, out EnvironmentVariableHandlerResult result))
+				if (handler.TryHandle(variable, parameters, expandOptions, out EnvironmentVariableHandlerResult result))
 				{
 					return result;
 				}
@@ -112,12 +111,11 @@ namespace GarmeVan.Modules.Environment
 		private List<string> getVariableMacros(string text)
 		{
 			List<string> list = new List<string>();
-			foreach (Match item in variableRegex.Matches(text))
+			foreach (Match match in variableRegex.Matches(text))
 			{
-				list.Add(item.Groups[1].Value);
+				list.Add(match.Groups[1].Value);
 			}
-			list = list.Distinct().ToList();
-			return list;
+			return list.Distinct().ToList();
 		}
 	}
 }

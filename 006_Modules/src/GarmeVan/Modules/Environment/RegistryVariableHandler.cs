@@ -29,10 +29,10 @@ namespace GarmeVan.Modules.Environment
 
 		private JToken getRegistryKey(string param)
 		{
-			string[] array = param.Split(new char[1] { '\\' });
-			string keyPath = string.Join(@"\", array.Take(array.Length - 1).ToArray());
-			string last = array.Last();
-			return JToken.FromObject(Microsoft.Win32.Registry.GetValue(keyPath, last, null), serializer);
+			string[] parts = param.Split(new char[1] { '\\' });
+			string keyPath = string.Join(@"\", parts.Take(parts.Length - 1).ToArray());
+			string valueName = parts.Last();
+			return JToken.FromObject(Microsoft.Win32.Registry.GetValue(keyPath, valueName, null), serializer);
 		}
 	}
 }
