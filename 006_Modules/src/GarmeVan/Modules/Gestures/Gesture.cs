@@ -57,8 +57,7 @@ namespace GarmeVan.Modules.Gestures
 
 			nextElement = 0;
 
-			var triggered = Triggered;
-			triggered?.Invoke(this);
+			Triggered?.Invoke(this);
 		}
 
 		private bool IsInsideRadius(float x, float y, GestureElement element)

@@ -42,8 +42,7 @@ namespace GarmeVan.Modules.Hook
 
 		public IDisposable BeginEditConfiguration(out INativeInterProcessHookConfiguration configuration)
 		{
-			HookConfiguration currentConfiguration = default!;
-			var result = hook.BeginEditConfiguration(out currentConfiguration!);
+			var result = hook.BeginEditConfiguration(out HookConfiguration currentConfiguration);
 
 			configuration = currentConfiguration as INativeInterProcessHookConfiguration;
 			return result;
