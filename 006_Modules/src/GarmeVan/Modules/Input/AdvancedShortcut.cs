@@ -158,29 +158,29 @@ namespace GarmeVan.Modules.Input
             int destWidth = (int)(bitmap.Width * ratio);
             int destHeight = (int)(bitmap.Height * ratio);
 
-            Bitmap b = new Bitmap(newWidth, newHeight, bitmap.PixelFormat);
-            b.SetResolution(bitmap.HorizontalResolution, bitmap.VerticalResolution);
-            Graphics g = Graphics.FromImage(b);
+            Bitmap resized = new Bitmap(newWidth, newHeight, bitmap.PixelFormat);
+            resized.SetResolution(bitmap.HorizontalResolution, bitmap.VerticalResolution);
+            Graphics graphics = Graphics.FromImage(resized);
             try
             {
-                g.Clear(Color.Transparent);
-                g.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceCopy;
-                g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
-                g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
-                g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
-                g.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
+                graphics.Clear(Color.Transparent);
+                graphics.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceCopy;
+                graphics.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
+                graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
+                graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
+                graphics.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
 
-                g.DrawImage(bitmap,
+                graphics.DrawImage(bitmap,
                     new Rectangle(destX, destY, destWidth, destHeight),
                     new Rectangle(sourceX, sourceY, bitmap.Width, bitmap.Height),
                     GraphicsUnit.Pixel);
             }
             finally
             {
-                g?.Dispose();
+                graphics?.Dispose();
             }
 
-            return b;
+            return resized;
         }
 
         public static BitmapImage ToImageSource(this Bitmap bitmap)
@@ -196,9 +196,9 @@ namespace GarmeVan.Modules.Input
             return bitmapImage;
         }
 
-        internal static byte ScaleChannel(byte x, byte y)
+        internal static byte ScaleChannel(byte channel, byte factor)
         {
-            double value = (double)x / 255 * (double)y / 255 * 255;
+            double value = (double)channel / 255 * factor / 255 * 255;
             return (byte)(value > 255 ? 255 : value);
         }
 
