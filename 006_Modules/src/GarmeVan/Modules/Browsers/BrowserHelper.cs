@@ -235,8 +235,7 @@ public class BrowserHelper : IBrowserHelper
     var baseUrl = !string.IsNullOrEmpty(pageErrorData.BlockReason) ? (forEdge ? InternalGarmeVanEdgeErrors : PdfScheme + ":///garmevan-errors") :
                     this.config.System.Browser.GenericErrorUrl == null ? (forEdge ? InternalGarmeVanEdgeAssets + "views/generic/error.html" : InternalGarmeVanScheme + ".assets/views/generic/error.html") :
                       this.environment.Expand(this.config.System.Browser.GenericErrorUrl);
-    var uri = this.AddQueryStringToUrl(baseUrl, "pdfError={0}&originalUrl={1}", Uri.EscapeDataString(sw.ToString()), Uri.EscapeDataString(pageErrorData.Url));
-    return uri;
+    return this.AddQueryStringToUrl(baseUrl, "pdfError={0}&originalUrl={1}", Uri.EscapeDataString(sw.ToString()), Uri.EscapeDataString(pageErrorData.Url));
   }
 
   public string GetCertificateErrorPageDataUri(string url, string error, bool forEdge = false)
@@ -437,11 +436,11 @@ public class BrowserHelper : IBrowserHelper
     return false;
   }
 
-  public string AcceptLanguageHeaderValue => this.GetAcceptLanguageHeaderValue(allowPropabilities: true);
+  public string AcceptLanguageHeaderValue => this.GetAcceptLanguageHeaderValue(allowProbabilities: true);
 
-  public string AcceptLanguageHeaderValueWithNoPropabilities => this.GetAcceptLanguageHeaderValue(allowPropabilities: false);
+  public string AcceptLanguageHeaderValueWithNoPropabilities => this.GetAcceptLanguageHeaderValue(allowProbabilities: false);
 
-  private string GetAcceptLanguageHeaderValue(bool allowPropabilities)
+  private string GetAcceptLanguageHeaderValue(bool allowProbabilities)
   {
     var list = new List<string>();
     var currentLanguage = this.localization.CurrentLanguage;
@@ -466,16 +465,16 @@ public class BrowserHelper : IBrowserHelper
     var filteredLanguages = list.Where(culture => culture != "null").ToArray(); // ToArray will enumerate and keep the order we just determined
     return string.Join(",", filteredLanguages.Select((culture, index) => FormatLanguageTag(culture, index)));
 
-    string FormatLanguageTag(string l, int i) => AppendQualityValue(l, i, filteredLanguages.Length);
-    string AppendQualityValue(string l, int i, int m)
+    string FormatLanguageTag(string language, int index) => AppendQualityValue(language, index, filteredLanguages.Length);
+    string AppendQualityValue(string language, int index, int count)
     {
-      var p = allowPropabilities ? 1f - i / (float)m : 1f;
-      if (p >= 1f)
+      var quality = allowProbabilities ? 1f - index / (float)count : 1f;
+      if (quality >= 1f)
       {
-        return l;
+        return language;
       }
 
-      return l + ";q=" + p.ToString(CultureInfo.InvariantCulture);
+      return language + ";q=" + quality.ToString(CultureInfo.InvariantCulture);
     }
   }
 
