@@ -411,8 +411,7 @@ namespace GarmeVan.Modules.Audio
                     internalDevice.StateChanged += OnAudioDeviceStateChanged;
                     internalDevice.IsDefaultChanged += OnIsDefaultChanged;
                     internalDevices.Add(internalDevice);
-                    AudioDeviceEventHandler handler = DeviceAdded;
-                    handler?.Invoke(internalDevice);
+                    DeviceAdded?.Invoke(internalDevice);
                 }
                 else
                 {
@@ -428,8 +427,7 @@ namespace GarmeVan.Modules.Audio
                 return;
             if (audioDevice.IsPlaybackDevice)
             {
-                AudioDeviceEventHandler playbackEventHandler = DefaultPlaybackDeviceChanged;
-                playbackEventHandler?.Invoke(audioDevice);
+                DefaultPlaybackDeviceChanged?.Invoke(audioDevice);
             }
             else
                 DefaultRecordingDeviceChanged?.Invoke(audioDevice);
@@ -473,9 +471,7 @@ namespace GarmeVan.Modules.Audio
         {
             try
             {
-                DataFlow dataFlow = e.DataFlow;
-                string deviceId = e.DeviceId;
-                SetOrUpdateDefaultDevice(dataFlow, deviceId);
+                SetOrUpdateDefaultDevice(e.DataFlow, e.DeviceId);
             }
             catch
             {
@@ -497,12 +493,11 @@ namespace GarmeVan.Modules.Audio
             }
         }
 
-        private void OnVolumeChanged(IAudioDevice sender, float volume, bool ismute)
+        private void OnVolumeChanged(IAudioDevice sender, float volume, bool isMuted)
         {
             if (sender.IsPlaybackDevice)
             {
-                VolumeChangedEventHandler playbackEventHandler = PlaybackVolumeChanged;
-                playbackEventHandler?.Invoke(PlaybackVolume, IsPlaybackMuted);
+                PlaybackVolumeChanged?.Invoke(PlaybackVolume, IsPlaybackMuted);
             }
             else
                 RecordingVolumeChanged?.Invoke(RecordingVolume, IsRecordingMuted);
@@ -510,12 +505,12 @@ namespace GarmeVan.Modules.Audio
 
         public Task Initialize()
         {
-            return Task.Run(new Action(InitializeSync));
+            return Task.Run(InitializeSync);
         }
 
         public Task SpeakAsync(SpeakTextSettings settings, CancellationToken cancellationToken = default)
         {
-            TaskCompletionSource<object> CompletionSource = new TaskCompletionSource<object>();
+            TaskCompletionSource<object> completionSource = new TaskCompletionSource<object>();
             object soundSyncRoot = new object();
             SpeechSynthesizer speechSynthesizer = new SpeechSynthesizer();
             speechSynthesizer.SpeakCompleted += (o, args) => FinishSpeech(args.Error);
@@ -530,17 +525,17 @@ namespace GarmeVan.Modules.Audio
             speechSynthesizer.SpeakAsync(promptBuilder);
             cancellationToken.Register(() =>
             {
-                CompletionSource.TrySetCanceled();
+                completionSource.TrySetCanceled();
                 FinishSpeech();
             });
-            return CompletionSource.Task;
+            return completionSource.Task;
 
             void FinishSpeech(Exception ex = null)
             {
                 if (ex != null)
-                    CompletionSource.TrySetException(ex);
+                    completionSource.TrySetException(ex);
                 else
-                    CompletionSource.TrySetResult(null);
+                    completionSource.TrySetResult(null);
                 lock (soundSyncRoot)
                 {
                     SpeechSynthesizer synthesizer = speechSynthesizer;
@@ -577,14 +572,14 @@ namespace GarmeVan.Modules.Audio
             }
         }
 
-        internal static bool IsDeviceNamed(IAudioDevice a, string defaultPlaybackDeviceId)
+        internal static bool IsDeviceNamed(IAudioDevice device, string defaultPlaybackDeviceId)
         {
-            return a != null && !string.IsNullOrEmpty(a.Name) && a.Name == defaultPlaybackDeviceId;
+            return device != null && !string.IsNullOrEmpty(device.Name) && device.Name == defaultPlaybackDeviceId;
         }
 
-        internal static bool IsDeviceMatching(IAudioDevice a, Regex regexp)
+        internal static bool IsDeviceMatching(IAudioDevice device, Regex regexp)
         {
-            return a != null && !string.IsNullOrEmpty(a.Name) && regexp.IsMatch(a.Name);
+            return device != null && !string.IsNullOrEmpty(device.Name) && regexp.IsMatch(device.Name);
         }
     }
 }

@@ -126,11 +126,11 @@ namespace GarmeVan.Modules.Logger
                 FireLogGenerated(logEntry);
         }
 
-        private void Logger_LogGenerated(LogEntry a)
+        private void Logger_LogGenerated(LogEntry entry)
         {
             try
             {
-                logger?.Log(a.Level, a.Text, a.Facility, a.Type, a.Parameters, a.TimeUTC);
+                logger?.Log(entry.Level, entry.Text, entry.Facility, entry.Type, entry.Parameters, entry.TimeUTC);
             }
             catch
             {
