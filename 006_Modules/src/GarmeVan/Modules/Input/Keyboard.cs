@@ -183,7 +183,7 @@ namespace GarmeVan.Modules.Input
 
         private IntPtr? GlobalLowLevelHookProc(User32.SafeHHOOK hook, int code, IntPtr wParam, IntPtr lParam)
         {
-            User32.KBDLLHOOKSTRUCT kBDLLHOOKSTRUCT = Marshal.PtrToStructure<User32.KBDLLHOOKSTRUCT>(lParam);
+            User32.KBDLLHOOKSTRUCT hookStructure = Marshal.PtrToStructure<User32.KBDLLHOOKSTRUCT>(lParam);
             User32.WindowMessage windowMessage = (User32.WindowMessage)(int)wParam;
             switch (windowMessage)
             {
@@ -193,12 +193,12 @@ namespace GarmeVan.Modules.Input
                 case User32.WindowMessage.WM_SYSKEYUP:
                     {
                         bool isKeyDown = windowMessage == User32.WindowMessage.WM_KEYDOWN || windowMessage == User32.WindowMessage.WM_SYSKEYDOWN;
-                        User32.VK vKey = (User32.VK)kBDLLHOOKSTRUCT.vkCode;
-                        bool isAlt = (User32Compatibility.GetAsyncKeyState(18) & 0x8000) != 0;
-                        bool isShift = (User32Compatibility.GetAsyncKeyState(16) & 0x8000) != 0;
-                        bool isExtended = ((int)kBDLLHOOKSTRUCT.flags & 0x20) == 32;
+                        User32.VK vKey = (User32.VK)hookStructure.vkCode;
+                        bool isAlt = (User32Compatibility.GetAsyncKeyState((int)User32.VK.VK_MENU) & 0x8000) != 0;
+                        bool isShift = (User32Compatibility.GetAsyncKeyState((int)User32.VK.VK_SHIFT) & 0x8000) != 0;
+                        bool isExtended = ((int)hookStructure.flags & 0x20) == 32;
                         char keyChar = Convert.ToChar(User32.MapVirtualKey((uint)vKey, User32.MAPVK.MAPVK_VK_TO_CHAR) & 0x7FFFFFFFu);
-                        KeyInput key = new KeyInput((GarmeVan.Common.VirtualKey)vKey, kBDLLHOOKSTRUCT.scanCode, keyChar, isExtended, isAlt, isShift, isKeyDown);
+                        KeyInput key = new KeyInput((GarmeVan.Common.VirtualKey)vKey, hookStructure.scanCode, keyChar, isExtended, isAlt, isShift, isKeyDown);
                         if (IsBlockedKey(key))
                         {
                             HintUserActivity();
@@ -220,8 +220,8 @@ namespace GarmeVan.Modules.Input
 
         private IntPtr? GlobalLowLevelHookProcAdvanced(User32.SafeHHOOK hook, int code, IntPtr wParam, IntPtr lParam)
         {
-            User32.KBDLLHOOKSTRUCT kBDLLHOOKSTRUCT = Marshal.PtrToStructure<User32.KBDLLHOOKSTRUCT>(lParam);
-            uint inputDeviceId = (uint)kBDLLHOOKSTRUCT.dwExtraInfo.ToInt64();
+            User32.KBDLLHOOKSTRUCT hookStructure = Marshal.PtrToStructure<User32.KBDLLHOOKSTRUCT>(lParam);
+            uint inputDeviceId = (uint)hookStructure.dwExtraInfo.ToInt64();
             User32.WindowMessage windowMessage = (User32.WindowMessage)(int)wParam;
             switch (windowMessage)
             {
@@ -231,13 +231,12 @@ namespace GarmeVan.Modules.Input
                 case User32.WindowMessage.WM_SYSKEYUP:
                     {
                         bool eatKey = false;
-                        GarmeVan.Common.VirtualKey virtualKey = (GarmeVan.Common.VirtualKey)kBDLLHOOKSTRUCT.vkCode;
+                        GarmeVan.Common.VirtualKey virtualKey = (GarmeVan.Common.VirtualKey)hookStructure.vkCode;
                         bool isKeyDown = windowMessage == User32.WindowMessage.WM_KEYDOWN || windowMessage == User32.WindowMessage.WM_SYSKEYDOWN;
                         lock (lockObj)
                         {
-                            AdvancedShortcut[] array = shortcuts.Values.Where(a => a.IsAdvanced && a.MatchesDeviceId(inputDeviceId)).Select(a => (AdvancedShortcut)a).ToArray();
-                            eatKey = array.Any(a => a.HasPressedKeysEatingRemaining());
-                            AdvancedShortcut[] shortcutsToCheck = array;
+                            AdvancedShortcut[] shortcutsToCheck = shortcuts.Values.Where(a => a.IsAdvanced && a.MatchesDeviceId(inputDeviceId)).Select(a => (AdvancedShortcut)a).ToArray();
+                            eatKey = shortcutsToCheck.Any(a => a.HasPressedKeysEatingRemaining());
                             foreach (AdvancedShortcut advancedShortcut in shortcutsToCheck)
                             {
                                 if (isKeyDown)

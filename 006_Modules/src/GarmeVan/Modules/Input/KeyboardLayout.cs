@@ -41,17 +41,11 @@ public class KeyboardLayout : IKeyboardLayout, IRPCInstance
 
     private void OnDeactivated(GarmeVan.VirtualKeyboard.KeyboardLayout.KeyboardLayout layout)
     {
-        KeyboardLayoutChangedEventHandler handler = Deactivated;
-        if (handler == null)
-            return;
-        handler(this);
+        Deactivated?.Invoke(this);
     }
 
     private void OnActivated(GarmeVan.VirtualKeyboard.KeyboardLayout.KeyboardLayout layout)
     {
-        KeyboardLayoutChangedEventHandler handler = Activated;
-        if (handler == null)
-            return;
-        handler(this);
+        Activated?.Invoke(this);
     }
 }

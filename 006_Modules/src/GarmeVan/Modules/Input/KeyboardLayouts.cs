@@ -25,9 +25,7 @@ public class KeyboardLayouts : IKeyboardLayouts, IDisposable
 
     private void OnChanged(GarmeVan.VirtualKeyboard.KeyboardLayout.KeyboardLayout layout)
     {
-        KeyboardLayoutChangedEventHandler handler = Changed;
-        if (handler != null)
-            handler(Wrap(layout));
+        Changed?.Invoke(Wrap(layout));
     }
 
     public event KeyboardLayoutChangedEventHandler Changed;

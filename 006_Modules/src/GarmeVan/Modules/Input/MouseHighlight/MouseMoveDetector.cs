@@ -19,19 +19,15 @@ namespace GarmeVan.Modules.Input.MouseHighlight
 
         public void Start()
         {
-            this.m_MouseHook = new LowLevelHookWatchdog(User32.HookType.WH_MOUSE_LL, delegate(User32.SafeHHOOK res, int code, IntPtr wParam, IntPtr lParam)
+            this.m_MouseHook = new LowLevelHookWatchdog(User32.HookType.WH_MOUSE_LL, delegate(User32.SafeHHOOK hook, int code, IntPtr wParam, IntPtr lParam)
             {
                 if (new IntPtr(512) == wParam)
                 {
-                    User32.MSLLHOOKSTRUCT mSLLHOOKSTRUCT = Marshal.PtrToStructure<User32.MSLLHOOKSTRUCT>(lParam);
-                    bool wasRemoteMovement = (uint)mSLLHOOKSTRUCT.flags != 0u;
+                    User32.MSLLHOOKSTRUCT hookStructure = Marshal.PtrToStructure<User32.MSLLHOOKSTRUCT>(lParam);
+                    bool wasRemoteMovement = (uint)hookStructure.flags != 0u;
                     Task.Run(delegate
                     {
-                        MouseMovementDetectedEventHandler mouseMovementDetected = this.MouseMovementDetected;
-                        if (mouseMovementDetected != null)
-                        {
-                            mouseMovementDetected(wasRemoteMovement);
-                        }
+                        this.MouseMovementDetected?.Invoke(wasRemoteMovement);
                     });
                 }
                 return null;
