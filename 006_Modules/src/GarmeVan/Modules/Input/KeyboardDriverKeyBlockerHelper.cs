@@ -33,10 +33,10 @@ public class KeyboardDriverKeyBlockerHelper
     {
         if (!keyboardDriver.IsGarmeVanDriverActive)
             return;
-        Common.Contracts.Service.KeyCombo[] array = ForbiddenCombos.SelectMany(ToKeyCombos).ToArray();
-        if (array.Length > 64)
+        Common.Contracts.Service.KeyCombo[] keyCombos = ForbiddenCombos.SelectMany(ToKeyCombos).ToArray();
+        if (keyCombos.Length > 64)
             throw new InvalidOperationException(StringResolver.GetString(-1889620303));
-        keyboardDriver.SpecializedKeyBlockCombos = array;
+        keyboardDriver.SpecializedKeyBlockCombos = keyCombos;
     }
 
     private Common.Contracts.Service.KeyCombo[] ToKeyCombos(KeyboardDriverKeyBlockingCombination combination)

@@ -32,50 +32,47 @@ namespace GarmeVan.Modules.Input
                     mouseData = 2;
                     break;
             }
-            User32.INPUT[] array = new User32.INPUT[1];
-            array[0].type = User32.INPUTTYPE.INPUT_MOUSE;
-            array[0].mi = new User32.MOUSEINPUT
+            User32.INPUT[] inputs = new User32.INPUT[1];
+            inputs[0].type = User32.INPUTTYPE.INPUT_MOUSE;
+            inputs[0].mi = new User32.MOUSEINPUT
             {
                 dwFlags = dwFlags,
                 mouseData = mouseData
             };
-            User32.SendInput(1u, array, Marshal.SizeOf(typeof(User32.INPUT)));
+            User32.SendInput(1u, inputs, Marshal.SizeOf(typeof(User32.INPUT)));
         }
 
         public void Move(int dx, int dy)
         {
-            User32.INPUT[] array = new User32.INPUT[1];
-            array[0].type = User32.INPUTTYPE.INPUT_MOUSE;
-            User32.INPUT[] inputs = array;
-            ref User32.INPUT ptr = ref inputs[0];
+            User32.INPUT[] inputs = new User32.INPUT[1];
+            inputs[0].type = User32.INPUTTYPE.INPUT_MOUSE;
+            ref User32.INPUT input = ref inputs[0];
             User32.MOUSEINPUT mouseInput = default(User32.MOUSEINPUT);
             mouseInput.dx = dx;
             mouseInput.dy = dy;
             mouseInput.dwFlags = User32.MOUSEEVENTF.MOUSEEVENTF_MOVE;
-            ptr.mi = mouseInput;
-            User32.SendInput(1u, array, Marshal.SizeOf(typeof(User32.INPUT)));
+            input.mi = mouseInput;
+            User32.SendInput(1u, inputs, Marshal.SizeOf(typeof(User32.INPUT)));
         }
 
         public void SetPosition(int x, int y)
         {
-            User32.INPUT[] array = new User32.INPUT[1];
-            array[0].type = User32.INPUTTYPE.INPUT_MOUSE;
-            User32.INPUT[] inputs = array;
-            ref User32.INPUT ptr = ref inputs[0];
+            User32.INPUT[] inputs = new User32.INPUT[1];
+            inputs[0].type = User32.INPUTTYPE.INPUT_MOUSE;
+            ref User32.INPUT input = ref inputs[0];
             User32.MOUSEINPUT mouseInput = default(User32.MOUSEINPUT);
             mouseInput.dx = x;
             mouseInput.dy = y;
             mouseInput.dwFlags = (User32.MOUSEEVENTF.MOUSEEVENTF_VIRTUALDESK | User32.MOUSEEVENTF.MOUSEEVENTF_MOVE | User32.MOUSEEVENTF.MOUSEEVENTF_ABSOLUTE);
-            ptr.mi = mouseInput;
-            User32.SendInput(1u, array, Marshal.SizeOf(typeof(User32.INPUT)));
+            input.mi = mouseInput;
+            User32.SendInput(1u, inputs, Marshal.SizeOf(typeof(User32.INPUT)));
         }
 
         public void Wheel(bool horizontal, int amount)
         {
-            User32.INPUT[] array = new User32.INPUT[1];
-            array[0].type = User32.INPUTTYPE.INPUT_MOUSE;
-            User32.INPUT[] inputs = array;
-            ref User32.INPUT ptr = ref inputs[0];
+            User32.INPUT[] inputs = new User32.INPUT[1];
+            inputs[0].type = User32.INPUTTYPE.INPUT_MOUSE;
+            ref User32.INPUT input = ref inputs[0];
             User32.MOUSEINPUT mouseInput = default(User32.MOUSEINPUT);
             User32.MOUSEEVENTF dwFlags;
             if (horizontal)
@@ -88,8 +85,8 @@ namespace GarmeVan.Modules.Input
             }
             mouseInput.mouseData = amount;
             mouseInput.dwFlags = dwFlags;
-            ptr.mi = mouseInput;
-            User32.SendInput(1u, array, Marshal.SizeOf(typeof(User32.INPUT)));
+            input.mi = mouseInput;
+            User32.SendInput(1u, inputs, Marshal.SizeOf(typeof(User32.INPUT)));
         }
     }
 }

@@ -37,10 +37,10 @@ namespace GarmeVan.Modules.Input.MouseHighlight
         {
             lock (this.m_DataLock)
             {
-                MouseHighlight[] array = this.m_Highlights.ToArray();
-                for (int i = 0; i < array.Length; i++)
+                MouseHighlight[] highlights = this.m_Highlights.ToArray();
+                for (int i = 0; i < highlights.Length; i++)
                 {
-                    array[i].UpdatePosition();
+                    highlights[i].UpdatePosition();
                 }
             }
         }
@@ -50,10 +50,10 @@ namespace GarmeVan.Modules.Input.MouseHighlight
             this.m_Detector.Dispose();
             lock (this.m_DataLock)
             {
-                MouseHighlight[] array = this.m_Highlights.ToArray();
-                for (int i = 0; i < array.Length; i++)
+                MouseHighlight[] highlights = this.m_Highlights.ToArray();
+                for (int i = 0; i < highlights.Length; i++)
                 {
-                    array[i].Dispose();
+                    highlights[i].Dispose();
                 }
                 this.m_Highlights.Clear();
             }
