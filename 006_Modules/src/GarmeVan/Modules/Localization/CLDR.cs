@@ -71,16 +71,16 @@ namespace GarmeVan.Modules.Localization
             {
                 return language;
             }
-            string[] array = languageId.Split(new char[]
+            string[] parts = languageId.Split(new char[]
             {
                 '-'
             });
-            string text = array[0];
-            if (text == languageId)
+            string primaryLanguageId = parts[0];
+            if (primaryLanguageId == languageId)
             {
                 return null;
             }
-            language = this.FindLanguage(text);
+            language = this.FindLanguage(primaryLanguageId);
             if (language == null)
             {
                 return null;
