@@ -77,8 +77,7 @@ namespace GarmeVan.Modules.Cryptography
             }
 
             var testKey = DeriveKey(derivedKeyInfo.Algorithm, plainTextPassword, derivedKeyInfo.Salt, derivedKeyInfo.Iterations, derivedKeyInfo.Key.Length, derivedKeyInfo.Digest);
-            var success = CollectionChecks.ByteArraysEqual(derivedKeyInfo.Key, testKey);
-            return success;
+            return CollectionChecks.ByteArraysEqual(derivedKeyInfo.Key, testKey);
         }
 
         public DerivedKeyInfo GeneratePasswordHash(string plainTextPassword, string algorithm, int saltLength, int keyLength, int iterations, string digestFunction)
