@@ -36,7 +36,7 @@ namespace GarmeVan.Modules.Accessibility
         private IMouse mouseModule;
 
         private bool showWindow = true;
-        private float factor = (float)2;
+        private float factor = 2f;
         private int windowSize = 500;
 
         public MagnificationSystem(
@@ -207,15 +207,15 @@ namespace GarmeVan.Modules.Accessibility
                         messageClient = NetPipeClient.MessageClient(MessageServerNames.Magnifier, "GarmeVan.Magnification.Ping");
                         messageClient.Start(30000, false);
                         magnificationProxy = messageClient.GetProxy<IMagnification>();
-                        magnificationProxy.WindowHandleChanged += (long x) =>
+                        magnificationProxy.WindowHandleChanged += (long handle) =>
                         {
-                            if (x != 0)
+                            if (handle != 0)
                             {
-                                var window = windows.FindByHandle(x);
+                                var window = windows.FindByHandle(handle);
                                 window?.SetZOrderPreference(ZOrderPreference.Top, int.MaxValue - 1);
                             }
 
-                            WindowHandleChanged?.Invoke(x);
+                            WindowHandleChanged?.Invoke(handle);
                         };
 
                         magnificationProxy.ShowWindow = showWindow;

@@ -18,7 +18,7 @@ namespace GarmeVan.Modules.Accessibility
         private ScreenReaderType type = ScreenReaderType.GarmeVan;
         private ModuleBase dispatcher;
         private bool automaticallySelectPlaybackDeviceWhenActivated;
-        private string settingsFriendlyPlaybackDeviceName;
+        private string defaultPlaybackDeviceRegex;
 
         public event ScreenReaderValueChangedEventHandler<bool> EnabledChanged;
 
@@ -105,8 +105,8 @@ namespace GarmeVan.Modules.Accessibility
 
         public string DefaultPlaybackDeviceRegex
         {
-            get => settingsFriendlyPlaybackDeviceName;
-            set => settingsFriendlyPlaybackDeviceName = value;
+            get => defaultPlaybackDeviceRegex;
+            set => defaultPlaybackDeviceRegex = value;
         }
 
         public IScreenReader GarmeVan
