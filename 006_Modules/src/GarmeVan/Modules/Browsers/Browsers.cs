@@ -245,8 +245,7 @@ namespace GarmeVan.Modules.Browsers
                     i++;
                 }
 
-                tab = null;
-                return tab;
+                return null;
             }
         }
 
@@ -332,7 +331,7 @@ namespace GarmeVan.Modules.Browsers
                     _browsers.Remove(browser);
                 FullscreenModeChanged?.Invoke();
             };
-            result.IsFullscreenChanged += (a, b) => FullscreenModeChanged?.Invoke();
+            result.IsFullscreenChanged += (browser, isFullscreen) => FullscreenModeChanged?.Invoke();
             _browsers.Add(result);
             LoggerService.Verbose($@"Browser {result.Id} created.");
             Created?.Invoke(result, settings is UiBrowserSettings);

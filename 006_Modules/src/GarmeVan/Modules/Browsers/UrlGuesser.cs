@@ -240,8 +240,7 @@ namespace GarmeVan.Modules.Browsers
                     builder.Host = "www." + builder.Host;
                 }
 
-                var uri = builder.ToString();
-                url = uri;
+                url = builder.ToString();
             }
             catch
             {

@@ -53,7 +53,7 @@ namespace GarmeVan.Modules.Browsers.Edge.JavaScriptCOM
         public int registerCallback(string name, object callback, string stackTrace = null)
         {
             writeLogEvent(stackTrace, "registerCallback");
-            var result = _client.RegisterCallback(name, new JsonRPC.UntransformedEventCallbackEventHandler(args =>
+            return _client.RegisterCallback(name, new JsonRPC.UntransformedEventCallbackEventHandler(args =>
                  {
                      if (_disposed)
                          return;
@@ -80,7 +80,6 @@ namespace GarmeVan.Modules.Browsers.Edge.JavaScriptCOM
                  }),
                  false
             );
-            return result;
         }
 
         public void unregisterCallback(string name, int callbackId, string stackTrace = null)
