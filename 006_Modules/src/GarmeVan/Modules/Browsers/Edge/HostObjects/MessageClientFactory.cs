@@ -23,18 +23,18 @@ namespace GarmeVan.Modules.Browsers.Edge.HostObjects
             _owner = owner;
 
             if (_owner.HasFrame())
-                _owner.frame.ContentLoading += Dispose;
+                _owner.frame.ContentLoading += OnContentLoading;
             else
-                _owner.webView.ContentLoading += Dispose;
+                _owner.webView.ContentLoading += OnContentLoading;
         }
 
-        private void Dispose(object sender, Microsoft.Web.WebView2.Core.CoreWebView2ContentLoadingEventArgs e)
+        private void OnContentLoading(object sender, Microsoft.Web.WebView2.Core.CoreWebView2ContentLoadingEventArgs e)
         {
             // dispose all clients when a new web page is loading
             if (_owner.HasFrame())
-                _owner.frame.ContentLoading -= Dispose;
+                _owner.frame.ContentLoading -= OnContentLoading;
             else
-                _owner.webView.ContentLoading -= Dispose;
+                _owner.webView.ContentLoading -= OnContentLoading;
 
             lock (_createdClientsLock)
             {
