@@ -58,9 +58,9 @@ namespace GarmeVan.Modules.Areas
                 return;
             }
 
-            foreach (string str in config.Aliases)
+            foreach (string alias in config.Aliases)
             {
-                CreateAlias(str);
+                CreateAlias(alias);
             }
         }
 
@@ -86,20 +86,20 @@ namespace GarmeVan.Modules.Areas
                     return;
                 }
 
-                IArea root = Root;
-                Area area = this.parent;
+                IArea oldRoot = Root;
+                Area oldParent = this.parent;
                 this.parent = (Area)value;
-                if (area != null)
+                if (oldParent != null)
                 {
-                    area._children.Remove(this);
+                    oldParent._children.Remove(this);
                 }
 
                 this.parent?._children.Add(this);
 
                 Area newRoot = (Area)Root;
-                if (root != newRoot && root != this)
+                if (oldRoot != newRoot && oldRoot != this)
                 {
-                    ((Area)root).UpdateAreaInfo();
+                    ((Area)oldRoot).UpdateAreaInfo();
                 }
 
                 newRoot.UpdateAreaInfo();
@@ -229,20 +229,20 @@ namespace GarmeVan.Modules.Areas
 
         private void RegisterScreenBoundsChanged()
         {
-            bool value = false;
+            bool followsScreenBounds = false;
 
             if (this.DockType == AreaDockType.None)
             {
                 if (this.RawArea != null)
                 {
-                    value = this._rawArea.TopLeft.MonitorReference != 0 || this._rawArea.BottomRight.MonitorReference != 0;
+                    followsScreenBounds = this._rawArea.TopLeft.MonitorReference != 0 || this._rawArea.BottomRight.MonitorReference != 0;
                 }
             }
 
-            this.areas.ScreenBoundsChanged -= new ScreenBoundsChangedEventHandler(this.OnScreenBoundsChanged);
-            if (value)
+            this.areas.ScreenBoundsChanged -= this.OnScreenBoundsChanged;
+            if (followsScreenBounds)
             {
-                this.areas.ScreenBoundsChanged += new ScreenBoundsChangedEventHandler(this.OnScreenBoundsChanged);
+                this.areas.ScreenBoundsChanged += this.OnScreenBoundsChanged;
             }
         }
 
@@ -262,8 +262,8 @@ namespace GarmeVan.Modules.Areas
             lock (this._lock)
             {
                 Rectangle screenRect = this.Bounds;
-                Area[] areas = this._children.OrderBy(x => x.Priority).ToArray();
-                foreach (Area area in areas)
+                Area[] children = this._children.OrderBy(x => x.Priority).ToArray();
+                foreach (Area area in children)
                 {
                     switch (area.DockType)
                     {
@@ -316,12 +316,12 @@ namespace GarmeVan.Modules.Areas
 
                 this.disposed = true;
                 this._areaChanged = null;
-                this.areas.ScreenBoundsChanged -= new ScreenBoundsChangedEventHandler(this.OnScreenBoundsChanged);
+                this.areas.ScreenBoundsChanged -= this.OnScreenBoundsChanged;
                 this.Parent = null;
-                foreach (Area _child in this._children.ToArray())
+                foreach (Area child in this._children.ToArray())
                 {
-                    _child.Parent = null;
-                    this.areas.DeleteArea(_child);
+                    child.Parent = null;
+                    this.areas.DeleteArea(child);
                 }
             }
         }
