@@ -53,7 +53,7 @@ namespace GarmeVan.Modules.Areas
 
         public void HandleWindowMessage(int message, IntPtr wParam)
         {
-            if ((long)message != this.CallbackMessageUint || wParam != (IntPtr)1)
+            if (message != this.CallbackMessageUint || wParam != (IntPtr)(int)ABNotify.ABN_POSCHANGED)
             {
                 return;
             }
