@@ -97,8 +97,8 @@ namespace GarmeVan.Modules.Applications
 
             var application = applicationFactory.Create(applicationConfig, session);
             application.Exited += OnApplicationExited;
-            application.ShouldExit += (a) => ShouldExit?.Invoke(a);
-            application.Started += (a,b,c) => Started?.Invoke(a,b,c);
+            application.ShouldExit += (app) => ShouldExit?.Invoke(app);
+            application.Started += (app, isFirstStart, processId) => Started?.Invoke(app, isFirstStart, processId);
 
             lock (_thisLock)
                 _all.Add(application);
@@ -192,15 +192,15 @@ namespace GarmeVan.Modules.Applications
             return CreateApplication(startParameters, session, additionalApplicationConfig);
         }
 
-        private IApplication CreateApplication(ICreateProcessStartParameters cappps, string session, ApplicationConfig? additionalApplicationConfig)
+        private IApplication CreateApplication(ICreateProcessStartParameters startParameters, string session, ApplicationConfig? additionalApplicationConfig)
         {
-            var name = cappps.Name;
+            var name = startParameters.Name;
 
-            if (name == null && cappps is CreateElectronStartParameters createElectronStartParameters)
+            if (name == null && startParameters is CreateElectronStartParameters createElectronStartParameters)
             {
                 name = createElectronStartParameters.StartScript;
             }
-            if (name == null && cappps is CreateProcessStartParameters createProcessStartParameters)
+            if (name == null && startParameters is CreateProcessStartParameters createProcessStartParameters)
             {
                 name = createProcessStartParameters.FilePath;
             }
@@ -209,7 +209,7 @@ namespace GarmeVan.Modules.Applications
 
             lock (_createLock)
             {
-                if (!cappps.AllowNewInstance)
+                if (!startParameters.AllowNewInstance)
                 {
                     instance = GetApplicationByName(name);
                 }
@@ -221,9 +221,9 @@ namespace GarmeVan.Modules.Applications
                         Name = name,
                         StartParameters = new ApplicationStartParameters()
                         {
-                            Kind = cappps is CreateElectronStartParameters ? ApplicationKind.Electron : ApplicationKind.Executable,
-                            Electron = cappps is CreateElectronStartParameters ? (ElectronApplicationStartParameters) cappps : null,
-                            Executable = cappps is CreateProcessStartParameters ? (ExecutableApplicationStartParameters) cappps : null
+                            Kind = startParameters is CreateElectronStartParameters ? ApplicationKind.Electron : ApplicationKind.Executable,
+                            Electron = startParameters is CreateElectronStartParameters ? (ElectronApplicationStartParameters) startParameters : null,
+                            Executable = startParameters is CreateProcessStartParameters ? (ExecutableApplicationStartParameters) startParameters : null
                         },
                         AdditionalData = additionalApplicationConfig?.AdditionalData,
                         Authentication = additionalApplicationConfig?.Authentication,
@@ -235,7 +235,7 @@ namespace GarmeVan.Modules.Applications
             }
             
 
-            if (cappps.AutoStart)
+            if (startParameters.AutoStart)
             {
                 if (!instance.IsRunning)
                 {
@@ -329,17 +329,17 @@ namespace GarmeVan.Modules.Applications
                 var found = true;
                 var newAppName = counter == 1 ? appPrefix + "__" + baseName : $"{appPrefix}_{counter}_{baseName}";
 
-                foreach (var key in _all.OfType<Application>())
+                foreach (var existing in _all.OfType<Application>())
                 {
-                    var configWithoutName = JObject.FromObject(key.CreationConfig, JsonSerializerHelper.DefaultSerializer);
+                    var configWithoutName = JObject.FromObject(existing.CreationConfig, JsonSerializerHelper.DefaultSerializer);
                     configWithoutName.Remove(nameof(ApplicationConfig.Name));
-                    if (key.Name == newAppName)
+                    if (existing.Name == newAppName)
                     {
                         // Check if the io config without the name is identical
                         if (serializedCommonConfig == configWithoutName.ToString())
                         {
                             // We have something identical so we can return the name
-                            return key.Config.Name;
+                            return existing.Config.Name;
                         }
                         else
                         {
