@@ -22,7 +22,7 @@ namespace GarmeVan.Modules.Devices
         private static readonly TimeSpan DoubleClickTime = TimeSpan.FromMilliseconds(SystemInformation.DoubleClickTime);
         private readonly object startStopLock = new object();
 
-        private readonly DateTime[] lastButtonDownTicks = new DateTime[5];
+        private readonly DateTime[] lastButtonDownTimes = new DateTime[5];
 
         private SharedDispatcher sharedDispatcher;
         private SharedWindowDispatcher uiThreadDispatcher;
@@ -253,18 +253,18 @@ namespace GarmeVan.Modules.Devices
                     };
                     break;
                 case MouseInputType.Button:
-                    if (index < lastButtonDownTicks.Length && isButtonDown)
+                    if (index < lastButtonDownTimes.Length && isButtonDown)
                     {
                         var currentMouseButtonDownTimeStamp = DateTime.UtcNow;
-                        var lastMouseButtonDownTimeStamp = lastButtonDownTicks[index];
+                        var lastMouseButtonDownTimeStamp = lastButtonDownTimes[index];
                         isDoubleClick = currentMouseButtonDownTimeStamp - lastMouseButtonDownTimeStamp < DoubleClickTime;
                         if (isDoubleClick)
                         {
-                            lastButtonDownTicks[index] = DateTime.MinValue;
+                            lastButtonDownTimes[index] = DateTime.MinValue;
                         }
                         else
                         {
-                            lastButtonDownTicks[index] = currentMouseButtonDownTimeStamp;
+                            lastButtonDownTimes[index] = currentMouseButtonDownTimeStamp;
                         }
                     }
 
