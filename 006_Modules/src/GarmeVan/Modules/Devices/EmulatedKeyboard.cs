@@ -216,7 +216,7 @@ namespace GarmeVan.Modules.Devices
 
             if (addKey)
             {
-                if ((short)emulatedKey.KeyCode == 13)
+                if ((short)emulatedKey.KeyCode == (short)VirtualKey.Return)
                 {
                     emulatedKey.Text = emulatedKey.Text is null ? System.Environment.NewLine : emulatedKey.Text + System.Environment.NewLine;
                 }
