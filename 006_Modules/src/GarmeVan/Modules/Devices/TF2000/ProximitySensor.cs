@@ -16,9 +16,9 @@ namespace GarmeVan.Modules.Devices.TF2000
         {
             device = new TF2000Device();
             device.SensorDataChanged += info => StateChangedEventHandler?.Invoke(this, Range, IsInRange);
-            GetSonarParms(out var tf2000);
-            _minRange = tf2000.MinDist * 2.54f;
-            _maxRange = tf2000.MaxDist * 2.54f;
+            GetSonarParms(out var sonarParameters);
+            _minRange = sonarParameters.MinDist * 2.54f;
+            _maxRange = sonarParameters.MaxDist * 2.54f;
         }
 
         /// <summary>
@@ -91,12 +91,12 @@ namespace GarmeVan.Modules.Devices.TF2000
             var min = Math.Max(14f, Math.Min(59f, MinRangeInCentimeters * cm2In));
             var max = Math.Max(15f, Math.Min(60f, Math.Max(min, MaxRangeInCentimeters * cm2In)));
 
-            GetSonarParms(out var tf2000);
+            GetSonarParms(out var sonarParameters);
 
-            tf2000.MinDist = (short)min;
-            tf2000.MaxDist = (short)max;
+            sonarParameters.MinDist = (short)min;
+            sonarParameters.MaxDist = (short)max;
 
-            SetSonarParms(ref tf2000);
+            SetSonarParms(ref sonarParameters);
         }
 
         [PublicAPI]
