@@ -59,9 +59,7 @@ namespace GarmeVan.Modules.Displays
                 {
                     return 1;
                 }
-                var brightness = (float)(currentBrightness - minBrightness) / deltaBrightness;
-
-                return brightness;
+                return (float)(currentBrightness - minBrightness) / deltaBrightness;
             }
             set
             {

@@ -187,28 +187,28 @@ namespace GarmeVan.Modules.Displays
         /// </summary>
         public void Update()
         {
-            var mi = new MONITORINFOEX {cbSize = (uint) Marshal.SizeOf<MONITORINFOEX>()};
-            if (!GetMonitorInfo(Handle, ref mi))
+            var monitorInfo = new MONITORINFOEX {cbSize = (uint) Marshal.SizeOf<MONITORINFOEX>()};
+            if (!GetMonitorInfo(Handle, ref monitorInfo))
             {
                 return;
             }
 
-            IsPrimaryDisplay = ((int) mi.dwFlags & 1) == 1; // MONITORINFOF_PRIMARY
-            Bounds = new Rectangle(mi.rcMonitor.X, mi.rcMonitor.Y, mi.rcMonitor.Width, mi.rcMonitor.Height);
-            Name = mi.szDevice;
+            IsPrimaryDisplay = ((int) monitorInfo.dwFlags & 1) == 1; // MONITORINFOF_PRIMARY
+            Bounds = new Rectangle(monitorInfo.rcMonitor.X, monitorInfo.rcMonitor.Y, monitorInfo.rcMonitor.Width, monitorInfo.rcMonitor.Height);
+            Name = monitorInfo.szDevice;
         }
 
         public Rectangle WorkAreaBounds
         {
             get
             {
-                var mi = new MONITORINFOEX {cbSize = (uint) Marshal.SizeOf<MONITORINFOEX>()};
-                if (!GetMonitorInfo(Handle, ref mi))
+                var monitorInfo = new MONITORINFOEX {cbSize = (uint) Marshal.SizeOf<MONITORINFOEX>()};
+                if (!GetMonitorInfo(Handle, ref monitorInfo))
                 {
                     return new Rectangle();
                 }
 
-                return new Rectangle(mi.rcWork.X, mi.rcWork.Y, mi.rcWork.Width, mi.rcWork.Height);
+                return new Rectangle(monitorInfo.rcWork.X, monitorInfo.rcWork.Y, monitorInfo.rcWork.Width, monitorInfo.rcWork.Height);
             }
         }
     }

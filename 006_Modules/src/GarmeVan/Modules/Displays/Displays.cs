@@ -194,11 +194,11 @@ namespace GarmeVan.Modules.Displays
             bool foundDevice = false;
             EnumDisplayMonitors(HDC.NULL, null, (HMONITOR monitor, HDC deviceContext, PRECT rect, IntPtr data) =>
             {
-                MONITORINFOEX ie = new MONITORINFOEX();
-                ie.cbSize = (uint) Marshal.SizeOf(typeof(MONITORINFOEX));
-                if (GetMonitorInfo(monitor, ref ie))
+                MONITORINFOEX monitorInfo = new MONITORINFOEX();
+                monitorInfo.cbSize = (uint) Marshal.SizeOf(typeof(MONITORINFOEX));
+                if (GetMonitorInfo(monitor, ref monitorInfo))
                 {
-                    if (ie.szDevice == device.DeviceName)
+                    if (monitorInfo.szDevice == device.DeviceName)
                     {
                         foundDevice = true;
                         Display display = new Display(monitor, dc, areaManager, allDisplays.Count);
