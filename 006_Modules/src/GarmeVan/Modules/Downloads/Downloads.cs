@@ -165,7 +165,7 @@ namespace GarmeVan.Modules.Downloads
             url = fixUrl(url);
 
             return !IsDownloadingDisabled(url)
-                && !IsNoWriteAcces(url)
+                && !IsNoWriteAccess(url)
                 && !IsDownloadSizeTooBig(url, totalBytes)
                 && !IsUrlFilterTriggered(url);
         }
@@ -351,24 +351,12 @@ namespace GarmeVan.Modules.Downloads
 
         private void OnDownloadSeen(IDownload args)
         {
-            DownloadSeenEventHandler handler = onDownloadSeen;
-            if (handler == null)
-            {
-                return;
-            }
-
-            handler(args);
+            onDownloadSeen?.Invoke(args);
         }
 
         private void OnDownloadOnUpdated(IDownload args)
         {
-            DownloadUpdatedEventHandler handler = onDownloadUpdated;
-            if (handler == null)
-            {
-                return;
-            }
-
-            handler(args);
+            onDownloadUpdated?.Invoke(args);
         }
 
         private string CalculateTargetPath(string targetPath)
@@ -379,13 +367,13 @@ namespace GarmeVan.Modules.Downloads
 
             int counter = 1;
 
-            string tempFile = name;
-            while (FileExists(Path.Combine(downloadDirectory, tempFile)))
+            string candidate = name;
+            while (FileExists(Path.Combine(downloadDirectory, candidate)))
             {
-                tempFile = String.Format("{0}({1}){2}", filename, counter, extension);
+                candidate = String.Format("{0}({1}){2}", filename, counter, extension);
                 counter++;
             }
-            string fullPath = Path.GetFullPath(Path.Combine(downloadDirectory, tempFile));
+            string fullPath = Path.GetFullPath(Path.Combine(downloadDirectory, candidate));
             if (!IsInsideDownloadDirectory(fullPath))
             {
                 throw new ArgumentException("Invalid download file name: " + targetPath);
@@ -414,7 +402,7 @@ namespace GarmeVan.Modules.Downloads
             return true;
         }
 
-        private bool IsNoWriteAcces(string url)
+        private bool IsNoWriteAccess(string url)
         {
             try
             {
@@ -448,12 +436,12 @@ namespace GarmeVan.Modules.Downloads
                 return false;
             }
 
-            string humandReadableSize = GetHumanReadableFileDimension(targetFileSizeInBytes, 2);
+            string humanReadableSize = GetHumanReadableFileDimension(targetFileSizeInBytes, 2);
             string maxSize = GetHumanReadableFileDimension(config.MaxSizeInBytes, 2);
 
             string safeUrl = browserHelper.RemovePrivacyDataFromUrlWhenNeeded(url);
-            logger.Warn("Download " + safeUrl + " was blocked by Kiosk Browser, because it's too large (" + humandReadableSize + " > " + maxSize + ")", null, LogType.Downloads, null);
-            dialogs.ShowForbidden("Download too large", "Download from\n\n" + url + "\nwas blocked, because it's too large (" + humandReadableSize + " > " + maxSize + ")");
+            logger.Warn("Download " + safeUrl + " was blocked by Kiosk Browser, because it's too large (" + humanReadableSize + " > " + maxSize + ")", null, LogType.Downloads, null);
+            dialogs.ShowForbidden("Download too large", "Download from\n\n" + url + "\nwas blocked, because it's too large (" + humanReadableSize + " > " + maxSize + ")");
 
             return true;
         }
@@ -465,13 +453,11 @@ namespace GarmeVan.Modules.Downloads
                 return "0Byte";
             }
 
-            string[] suf = { "Byte", "KB", "MB", "GB", "TB", "PB", "EB", "ZB", "YB" };
+            string[] units = { "Byte", "KB", "MB", "GB", "TB", "PB", "EB", "ZB", "YB" };
 
-            var i = Math.Floor(Math.Log(value) / Math.Log(1024));
-            var p = Math.Pow(1024, i);
-            String result = (value / p).ToString("F" + decimalPlaces) + " " + suf[(int)i];
-
-            return result;
+            var exponent = Math.Floor(Math.Log(value) / Math.Log(1024));
+            var divisor = Math.Pow(1024, exponent);
+            return (value / divisor).ToString("F" + decimalPlaces) + " " + units[(int)exponent];
         }
 
         private bool IsUrlFilterTriggered(string url)
