@@ -93,48 +93,43 @@ namespace GarmeVan.Modules.AdBlock
         {
             lock (this.ruleSetsLock)
             {
-                RuleSetEntry item = this.FindItem(descriptor);
-                this.ruleSets.Remove(item);
+                RuleSetEntry ruleSet = this.FindItem(descriptor);
+                this.ruleSets.Remove(ruleSet);
             }
         }
 
         public BlockingRuleResult[] FindBlockRules(BlockRuleRequest request)
         {
-            List<BlockingRuleResult> list = new List<BlockingRuleResult>();
+            List<BlockingRuleResult> results = new List<BlockingRuleResult>();
             lock (this.ruleSetsLock)
             {
                 foreach (RuleSetEntry ruleSetEntry in this.ruleSets)
                 {
-                    list.AddRange(this.Blockers(ruleSetEntry.Rules.FindBlockRules(request)));
+                    results.AddRange(this.Blockers(ruleSetEntry.Rules.FindBlockRules(request)));
                 }
             }
-            return list.ToArray();
+            return results.ToArray();
         }
 
         private IEnumerable<BlockingRuleResult> Blockers(IEnumerable<BlockingRule> rules)
         {
-            using (IEnumerator<BlockingRule> enumerator = rules.GetEnumerator())
+            foreach (BlockingRule blockingRule in rules)
             {
-                while (enumerator.MoveNext())
+                if (blockingRule.Settings.Rewrite == null)
                 {
-                    BlockingRule blockingRule = enumerator.Current;
-                    if (blockingRule.Settings.Rewrite == null)
+                    yield return new BlockingRuleResult
                     {
-                        yield return new BlockingRuleResult
-                        {
-                            Block = true
-                        };
-                    }
-                    else if (this.RewriteDirective(blockingRule.Settings.Rewrite) != null)
+                        Block = true
+                    };
+                }
+                else if (this.RewriteDirective(blockingRule.Settings.Rewrite) != null)
+                {
+                    yield return new BlockingRuleResult
                     {
-                        yield return new BlockingRuleResult
-                        {
-                            RewriteUri = this.RewriteDirective(blockingRule.Settings.Rewrite)
-                        };
-                    }
+                        RewriteUri = this.RewriteDirective(blockingRule.Settings.Rewrite)
+                    };
                 }
             }
-            yield break;
         }
 
         private string RewriteDirective(string settings)
@@ -181,19 +176,14 @@ namespace GarmeVan.Modules.AdBlock
 
         private IEnumerable<ContentFilterRuleResult> Filters(IEnumerable<ContentFilterRule> rules)
         {
-            using (IEnumerator<ContentFilterRule> enumerator = rules.GetEnumerator())
+            foreach (ContentFilterRule rule in rules)
             {
-                while (enumerator.MoveNext())
+                yield return new ContentFilterRuleResult
                 {
-                    ContentFilterRule rule = enumerator.Current;
-                    yield return new ContentFilterRuleResult
-                    {
-                        Content = rule.Body,
-                        Type = rule.BodyType
-                    };
-                }
+                    Content = rule.Body,
+                    Type = rule.BodyType
+                };
             }
-            yield break;
         }
 
         public BlockingRuleResult FindBlockRule(BlockRuleRequest request)
@@ -203,15 +193,15 @@ namespace GarmeVan.Modules.AdBlock
 
         public ContentFilterRuleResult[] FindContentFilterRules(ContentFilterRuleRequest request)
         {
-            List<ContentFilterRuleResult> list = new List<ContentFilterRuleResult>();
+            List<ContentFilterRuleResult> results = new List<ContentFilterRuleResult>();
             lock (this.ruleSetsLock)
             {
                 foreach (RuleSetEntry ruleSetEntry in this.ruleSets)
                 {
-                    list.AddRange(this.Filters(ruleSetEntry.Rules.FindContentFilterRules(request)));
+                    results.AddRange(this.Filters(ruleSetEntry.Rules.FindContentFilterRules(request)));
                 }
             }
-            return list.ToArray();
+            return results.ToArray();
         }
 
         public IStreamableContentFilterRules FindStreamableContentFilterRules(ContentFilterRuleRequest request)
@@ -228,15 +218,15 @@ namespace GarmeVan.Modules.AdBlock
         {
             if (ruleSet.Descriptor.LocalFilePath == null)
             {
-                string text = Path.Combine(this.cacheDirectory, this.LocalFileName(ruleSet.Descriptor));
-                if (!File.Exists(text))
+                string localFilePath = Path.Combine(this.cacheDirectory, this.LocalFileName(ruleSet.Descriptor));
+                if (!File.Exists(localFilePath))
                 {
                     await this.DownloadRuleSetAsync(ruleSet);
                     return;
                 }
                 else
                 {
-                    ruleSet.Descriptor.LocalFilePath = text;
+                    ruleSet.Descriptor.LocalFilePath = localFilePath;
                     await this.LoadRuleSetAsync(ruleSet);
                 }
             }
@@ -271,8 +261,8 @@ namespace GarmeVan.Modules.AdBlock
                 {
                     using (StreamReader streamReader = new StreamReader(responseStream, Encoding.UTF8))
                     {
-                        string text = await streamReader.ReadToEndAsync();
-                        File.WriteAllText(filePath, text);
+                        string content = await streamReader.ReadToEndAsync();
+                        File.WriteAllText(filePath, content);
                         lock (this.ruleSetsLock)
                         {
                             ruleSet.Descriptor.LocalFilePath = filePath;
