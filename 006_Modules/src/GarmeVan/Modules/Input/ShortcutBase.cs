@@ -81,11 +81,7 @@ namespace GarmeVan.Modules.Input
 
         public virtual void FireActivated()
         {
-            ShortcutActivatedEventHandler activated = this.m_Activated;
-            if (activated != null)
-            {
-                activated(this);
-            }
+            this.m_Activated?.Invoke(this);
         }
 
         public override string ToString()
