@@ -22,7 +22,7 @@ namespace GarmeVan.Modules.ActivityTracker
         private readonly Timer _timer;
         private readonly object _lock = new object();
         private int _activityTimeoutInSeconds;
-        private int _activityImminentTimeoutInSeconds;
+        private int _idleImminentTimeoutInSeconds;
         private int _idleTimeoutInSeconds;
         private bool _isUserIdleImminent;
         private bool _isSourceActive;
@@ -247,12 +247,12 @@ namespace GarmeVan.Modules.ActivityTracker
 
         public int IdleImminentTimeoutInSeconds
         {
-            get => _activityImminentTimeoutInSeconds;
+            get => _idleImminentTimeoutInSeconds;
             set
             {
                 lock (_lock)
                 {
-                    _activityImminentTimeoutInSeconds = Math.Max(0, value);
+                    _idleImminentTimeoutInSeconds = Math.Max(0, value);
                     UpdateTimer();
                 }
             }
