@@ -228,8 +228,8 @@ namespace GarmeVan.Modules.Memory
       private static void AddUsage(MemoryWatcherValues values, Process process, long usage, string name)
       {
          // Memory usage.
-         values.GarmeVanMemoryUsageInBytesByProcess.TryGetValue(name, out var v);
-         values.GarmeVanMemoryUsageInBytesByProcess[name] = v + usage;
+         values.GarmeVanMemoryUsageInBytesByProcess.TryGetValue(name, out var processUsage);
+         values.GarmeVanMemoryUsageInBytesByProcess[name] = processUsage + usage;
          values.GarmeVanMemoryUsageInBytes += usage;
       }
 
@@ -534,24 +534,22 @@ namespace GarmeVan.Modules.Memory
          return commandLine.Substring(firstQuote, lastQuote - firstQuote);
       }
 
-      private string BigNumberDiffToString(long c, long cOld, bool b)
+      private string BigNumberDiffToString(long current, long old, bool inParentheses)
       {
-         long change = cOld;
-         if ((change == c) || (cOld == 0))
+         if ((old == current) || (old == 0))
             return string.Empty;
-         if(b) 
-            return " (change: " + BigNumberToString(c - cOld, true) + ")";
-         return ", change: " + BigNumberToString(c - cOld, true);
+         if(inParentheses) 
+            return " (change: " + BigNumberToString(current - old, true) + ")";
+         return ", change: " + BigNumberToString(current - old, true);
       }
 
-      private string BigNumberDiffToStringNoSuffix(long c, long cOld, bool b)
+      private string BigNumberDiffToStringNoSuffix(long current, long old, bool inParentheses)
       {
-         long change = cOld;
-         if ((change == c) || (cOld == 0))
+         if ((old == current) || (old == 0))
             return string.Empty;
-         if (b)
-            return " (change: " + BigNumberToStringNoSuffix(c - cOld, true) + ")";
-         return ", change: " + BigNumberToStringNoSuffix(c - cOld, true);
+         if (inParentheses)
+            return " (change: " + BigNumberToStringNoSuffix(current - old, true) + ")";
+         return ", change: " + BigNumberToStringNoSuffix(current - old, true);
       }
    }
 }
