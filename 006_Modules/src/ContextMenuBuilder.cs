@@ -32,7 +32,7 @@ internal sealed class ContextMenuBuilder : ContextMenuOptions
         ShowRedo = CallShow(contextMenu.ShowRedo, showAll, true);
     }
 
-    private bool CallShow(BrowserContextMenuState? state, bool value, bool value2)
+    private bool CallShow(BrowserContextMenuState? state, bool showAll, bool toolbarButtonShown)
     {
         if (state == BrowserContextMenuState.True)
         {
@@ -44,11 +44,11 @@ internal sealed class ContextMenuBuilder : ContextMenuOptions
             return false;
         }
 
-        if (!value)
+        if (!showAll)
         {
             return state == BrowserContextMenuState.UseToolbarButtonStateOrTrue;
         }
 
-        return value2;
+        return toolbarButtonShown;
     }
 }
