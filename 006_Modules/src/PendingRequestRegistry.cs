@@ -32,8 +32,7 @@ sealed class PendingRequestRegistry : IDisposable
     {
         lock (this._pendingLock)
         {
-            var r = GetPendingRequest(id);
-            r?.CompleteWithException(e);
+            GetPendingRequest(id)?.CompleteWithException(e);
 
             _pending.Remove(id);
         }
@@ -43,8 +42,7 @@ sealed class PendingRequestRegistry : IDisposable
     {
         lock (this._pendingLock)
         {
-            var r = GetPendingRequest(id);
-            r?.CompleteWithResult(result);
+            GetPendingRequest(id)?.CompleteWithResult(result);
 
             _pending.Remove(id);
         }

@@ -336,8 +336,7 @@ internal sealed class ScreenReaderBridge : WatchdogHostBase
 
     private void HandleTranslationRequest(IAsyncTranslationRequestEventArgs eventArgs)
     {
-        string str = this.localization.GetString(StringResolver.GetString(-1889601576) + eventArgs.StringId);
-        eventArgs.Respond(str);
+        eventArgs.Respond(this.localization.GetString(StringResolver.GetString(-1889601576) + eventArgs.StringId));
     }
 
     private TTo ConvertSpeechManipulatorEnum<TFrom, TTo>(TFrom source, bool useValue)
