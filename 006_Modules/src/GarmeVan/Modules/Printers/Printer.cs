@@ -400,8 +400,7 @@ public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
         {
             using System.Drawing.Printing.PrintDocument printDocument = new();
             printDocument.PrinterSettings.PrinterName = Name;
-            int x;
-            return x = printDocument.DefaultPageSettings.PrinterResolution.X;
+            return printDocument.DefaultPageSettings.PrinterResolution.X;
         }
     }
 
@@ -411,8 +410,7 @@ public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
         {
             using System.Drawing.Printing.PrintDocument printDocument = new();
             printDocument.PrinterSettings.PrinterName = Name;
-            int y;
-            return y = printDocument.DefaultPageSettings.PrinterResolution.Y;
+            return printDocument.DefaultPageSettings.PrinterResolution.Y;
         }
     }
 
