@@ -55,10 +55,10 @@ namespace GarmeVan.Modules.RemoteControl
 
         private void SessionCodeDisplay_OnLoaded(object sender, RoutedEventArgs e)
         {
-            var m = new WindowInteropHelper(this).Handle;
-            var o = windows.FindByHandle(m.ToInt64());
-            o.IsTaskbarWindow = false;
-            o.SetZOrderPreference(ZOrderPreference.AlignedToGarmeVanWindows);
+            var handle = new WindowInteropHelper(this).Handle;
+            var window = windows.FindByHandle(handle.ToInt64());
+            window.IsTaskbarWindow = false;
+            window.SetZOrderPreference(ZOrderPreference.AlignedToGarmeVanWindows);
 
             UpdateWindowPosition(GetIsLeft());
         }

@@ -90,8 +90,7 @@ namespace GarmeVan.Modules.SpeechRecognizer.Engines
                 var loadPatterns = SpeechRecognizer.LoadedPatterns;
                 for (var i = 0; i < loadPatterns.Length; i++)
                 {
-                    var i2 = i;
-                    var pattern = loadPatterns[i2];
+                    var pattern = loadPatterns[i];
                     for (var j = 0; j < pattern.Phrases.Length; j++)
                     {
                         var phrase = pattern.Phrases[j];
