@@ -726,7 +726,7 @@ namespace GarmeVan.Modules.VirtualKeyboard.Ui.ViewModels
             }
         }
 
-        private void OnKeyUp( object a )
+        private void OnKeyUp( object parameter )
         {
             HandleKey( false, false );
         }

@@ -64,7 +64,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
       }
     }
 
-    bool CanUseLoginCommand(object a) => this.CanUseLoginCommand();
+    bool CanUseLoginCommand(object parameter) => this.CanUseLoginCommand();
 
     protected virtual bool CanUseLoginCommand()
     {

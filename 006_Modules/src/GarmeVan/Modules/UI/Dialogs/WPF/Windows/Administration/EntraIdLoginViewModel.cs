@@ -26,10 +26,10 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
       CancellationToken cancellationToken)
     {
       RegistrationData registrationData = this.siteRemote.RegistrationData;
-      string str = await this.siteRemote.GetTeamNameAsync();
+      string teamName = await this.siteRemote.GetTeamNameAsync();
       EntraIdTokenRequestor.Result result = await EntraIdTokenRequestor.RequestUserAsync(new EntraIdTokenRequestor.Settings(registrationData.ServerName, registrationData.Port, !registrationData.ValidateServerCertificate, new Func<string, string>(this.AppTranslate), registrationData)
       {
-        TeamName = str,
+        TeamName = teamName,
         Logger = this.owner.Logger,
         WindowCreated = new Action<long>(this.owner.InvokeLockoutCallback),
         OnUserInteractionDetected = new Action(this.owner.InvokeInitializedCallback),
@@ -42,6 +42,6 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
 
     protected override bool CanUseLoginCommand() => true;
 
-    string AppTranslate(string v) => this.localization.GetString(v, this.stringOptions);
+    string AppTranslate(string id) => this.localization.GetString(id, this.stringOptions);
   }
 }
