@@ -773,22 +773,22 @@ namespace GarmeVan.Modules.Windows
             base.Dispose();
         }
 
-        private void ActivatedCallback(NativeWindow a)
+        private void ActivatedCallback(NativeWindow nativeWindow)
         {
             windowService.InvokeOnWindowDispatcher(this, RaiseActivated, nameof(Activated));
         }
 
-        private void DeactivatedCallback(NativeWindow a)
+        private void DeactivatedCallback(NativeWindow nativeWindow)
         {
             windowService.InvokeOnWindowDispatcher(this, RaiseDeactivated, nameof(Deactivated));
         }
 
-        private void HiddenCallback(NativeWindow a)
+        private void HiddenCallback(NativeWindow nativeWindow)
         {
             windowService.InvokeOnWindowDispatcher(this, RaiseHidden, nameof(Hidden));
         }
 
-        private void IsTaskbarWindowChangedCallback(NativeWindow a, bool isTaskbarWindow)
+        private void IsTaskbarWindowChangedCallback(NativeWindow nativeWindow, bool isTaskbarWindow)
         {
             windowService.InvokeOnWindowDispatcher(
                 this,
@@ -796,17 +796,17 @@ namespace GarmeVan.Modules.Windows
                 nameof(IsTaskbarWindowChanged));
         }
 
-        private void MovedOrResizedCallback(NativeWindow a)
+        private void MovedOrResizedCallback(NativeWindow nativeWindow)
         {
             windowService.InvokeOnWindowDispatcher(this, RaiseMovedOrResized, nameof(MovedOrResized));
         }
 
-        private void ShowedCallback(NativeWindow a)
+        private void ShowedCallback(NativeWindow nativeWindow)
         {
             windowService.InvokeOnWindowDispatcher(this, RaiseShowed, nameof(Showed));
         }
 
-        private void TitleChangedCallback(NativeWindow a)
+        private void TitleChangedCallback(NativeWindow nativeWindow)
         {
             windowService.InvokeOnWindowDispatcher(this, RaiseTitleChanged, nameof(TitleChanged));
         }
