@@ -125,15 +125,15 @@ namespace GarmeVan.Modules.Windows
 
         internal static bool GetWindowBounds(IWindow window, out RECT rect, bool preferWorkingArea)
         {
-            RECT cr = new RECT();
+            RECT clientRect = new RECT();
             if (preferWorkingArea)
             {
-                if (User32.GetClientRect(window.Hwnd, ref cr))
+                if (User32.GetClientRect(window.Hwnd, ref clientRect))
                 {
-                    POINT p = cr.Location;
-                    User32.ClientToScreen(window.Hwnd, ref p);
+                    POINT clientOrigin = clientRect.Location;
+                    User32.ClientToScreen(window.Hwnd, ref clientOrigin);
 
-                    rect = new RECT(p.X, p.Y, p.X + cr.right, p.Y + cr.bottom);
+                    rect = new RECT(clientOrigin.X, clientOrigin.Y, clientOrigin.X + clientRect.right, clientOrigin.Y + clientRect.bottom);
                     return true;
                 }
             }
@@ -153,21 +153,21 @@ namespace GarmeVan.Modules.Windows
         /// <summary>Modifies a Window's dimension using a new rectangle while ignoring the shadow border.</summary>
         public static void SetWindowRectWithoutShadowBorder(HWND hwnd, Rectangle finalWindowRect)
         {
-            RECT r;
-            User32.GetWindowRect(hwnd, out r);
+            RECT windowRect;
+            User32.GetWindowRect(hwnd, out windowRect);
 
-            RECT cr;
-            if (DwmApi.DwmGetWindowAttribute<RECT>(hwnd, DwmApi.DWMWINDOWATTRIBUTE.DWMWA_EXTENDED_FRAME_BOUNDS, out cr) != 0)
+            RECT frameRect;
+            if (DwmApi.DwmGetWindowAttribute<RECT>(hwnd, DwmApi.DWMWINDOWATTRIBUTE.DWMWA_EXTENDED_FRAME_BOUNDS, out frameRect) != 0)
             {
-                cr = r;
+                frameRect = windowRect;
             }
 
-            var x = cr.left - r.left;
-            var y = cr.top - r.top;
-            var w = r.right - cr.right;
-            var h = r.bottom - cr.bottom;
+            var leftBorder = frameRect.left - windowRect.left;
+            var topBorder = frameRect.top - windowRect.top;
+            var rightBorder = windowRect.right - frameRect.right;
+            var bottomBorder = windowRect.bottom - frameRect.bottom;
 
-            User32.SetWindowPos(hwnd, HWND.NULL, finalWindowRect.X - x, finalWindowRect.Y - y, finalWindowRect.Width + w + x, finalWindowRect.Height + h + y, User32.SetWindowPosFlags.SWP_NOZORDER | User32.SetWindowPosFlags.SWP_NOACTIVATE | User32.SetWindowPosFlags.SWP_NOSENDCHANGING | User32.SetWindowPosFlags.SWP_DEFERERASE | User32.SetWindowPosFlags.SWP_ASYNCWINDOWPOS);
+            User32.SetWindowPos(hwnd, HWND.NULL, finalWindowRect.X - leftBorder, finalWindowRect.Y - topBorder, finalWindowRect.Width + rightBorder + leftBorder, finalWindowRect.Height + bottomBorder + topBorder, User32.SetWindowPosFlags.SWP_NOZORDER | User32.SetWindowPosFlags.SWP_NOACTIVATE | User32.SetWindowPosFlags.SWP_NOSENDCHANGING | User32.SetWindowPosFlags.SWP_DEFERERASE | User32.SetWindowPosFlags.SWP_ASYNCWINDOWPOS);
         }
 
         private static WindowAreaRestrictionResult SetWindowSizeAndPos(IWindow window, in Rectangle originalWindowRect, in Rectangle newWindowRect)
