@@ -736,14 +736,14 @@ namespace GarmeVan.Modules.VirtualKeyboard.Ui.ViewModels
             return keyInfo.VirtualKey == vk;
         }
 
-        private bool MatchesScanCode( KeyInfo a )
+        private bool MatchesScanCode( KeyInfo keyInfo )
         {
-            return a.ScanCode == keyLayoutDefinition.ScanCode;
+            return keyInfo.ScanCode == keyLayoutDefinition.ScanCode;
         }
 
-        private bool MatchesVirtualKeyCode( KeyInfo a )
+        private bool MatchesVirtualKeyCode( KeyInfo keyInfo )
         {
-            return (int)a.VirtualKey == keyLayoutDefinition.VirtualKeyCode;
+            return (int)keyInfo.VirtualKey == keyLayoutDefinition.VirtualKeyCode;
         }
 
         internal static string ResolveIconPath( string keyName )

@@ -309,7 +309,7 @@ namespace GarmeVan.Modules.VirtualKeyboard.Ui.ViewModels
         });
         public SimpleCommand ToggleExpandStateCommand => toggleExpandStateCommand ??= new SimpleCommand(OnToggleExpandState);
 
-        private void KeyboardLayoutsOnChanged(KeyboardLayout a)
+        private void KeyboardLayoutsOnChanged(KeyboardLayout changedLayout)
         {
             var keyboardLayout = KeyInfo.GetKeyboardLayoutOfForegroundThread();
             foreach (var keyInfo in KeyMap)
