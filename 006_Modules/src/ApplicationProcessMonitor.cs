@@ -110,7 +110,7 @@ internal sealed class ApplicationProcessMonitor : AsyncStartAndStopStateMachine,
             tcs.TrySetException(e);
         }
 
-        void OnWatchdogOnMainProcessOnStarted(Process p, ProcessType type)
+        void OnWatchdogOnMainProcessOnStarted(Process process, ProcessType type)
         {
             if (type != ProcessType.Main) return;
             lock (monitor)
@@ -244,7 +244,7 @@ internal sealed class ApplicationProcessMonitor : AsyncStartAndStopStateMachine,
     }
 
     #region Event handlers
-    private void WatchdogOnMainProcessStarted(Process p, ProcessType type)
+    private void WatchdogOnMainProcessStarted(Process process, ProcessType type)
     {
         if (type != ProcessType.Main) return;
 
@@ -253,7 +253,7 @@ internal sealed class ApplicationProcessMonitor : AsyncStartAndStopStateMachine,
         lock (monitor)
         {
             isFirstStart = ProcessId == 0;
-            ProcessId = (uint)p.Id;
+            ProcessId = (uint)process.Id;
         }
 
         logger.Info(

@@ -156,16 +156,16 @@ internal abstract class PrintJobBase
 		nonWebdriverPrint(printDocument);
 	}
 
-	private void nonWebdriverPrint(PrintDocumentWrapper d)
+	private void nonWebdriverPrint(PrintDocumentWrapper printDocument)
 	{
 		try
 		{
-			d.Print();
+			printDocument.Print();
 			OnPrintSucceeded();
 		}
 		catch (Exception ex)
 		{
-			logger.Error("Error printing " + d.DocumentName + ": " + ex.Message);
+			logger.Error("Error printing " + printDocument.DocumentName + ": " + ex.Message);
 			OnPrintFailed();
 		}
 		finally

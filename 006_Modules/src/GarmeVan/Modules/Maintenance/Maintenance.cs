@@ -85,7 +85,7 @@ namespace GarmeVan.Modules.Maintenance
 			if (wakeUpInSeconds > 0)
 			{
 				using WakeFromStandby wakeFromStandby = new WakeFromStandby();
-				wakeFromStandby.WakeFailed += delegate(WakeFromStandby a, Exception e)
+				wakeFromStandby.WakeFailed += delegate(WakeFromStandby sender, Exception e)
 				{
 					_logger.Warn($"Failed to set wake-up timer: {e}");
 				};
