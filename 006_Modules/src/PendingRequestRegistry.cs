@@ -76,7 +76,7 @@ sealed class PendingRequestRegistry : IDisposable
     {
         static readonly IdIntValue s_idSeed = new IdIntValue(0);
 
-        private readonly object _aoLock = new object();
+        private readonly object _completionLock = new object();
         private readonly TaskCompletionSource<JToken> _tcs = new TaskCompletionSource<JToken>();
         private readonly int _id = s_idSeed.Next;
 
@@ -86,7 +86,7 @@ sealed class PendingRequestRegistry : IDisposable
 
         internal void CompleteWithException(Exception e)
         {
-            lock (this._aoLock)
+            lock (this._completionLock)
             {
                 _tcs.SetException(e);
             }
@@ -94,7 +94,7 @@ sealed class PendingRequestRegistry : IDisposable
 
         internal void CompleteWithResult(JToken result)
         {
-            lock (this._aoLock)
+            lock (this._completionLock)
             {
                 _tcs.SetResult(result);
             }
