@@ -146,16 +146,16 @@ public class ToastMessage : RPCLifeTimeAwareInstance, INotifyPropertyChanged, IT
       if (string.IsNullOrEmpty(this.Title) && string.IsNullOrEmpty(this.Description) && string.IsNullOrEmpty(this.SubText))
         throw new InvalidOperationException("Either Title, Description or SubText must be set");
       this.wasShown = true;
-      this.Shown?.Invoke((IToastMessage) this);
-      if ((double) this.DisplayDurationInSeconds == 0.0)
+      this.Shown?.Invoke(this);
+      if (this.DisplayDurationInSeconds == 0.0)
         return;
       DispatcherTimer closeTimer = new DispatcherTimer(DispatcherPriority.Normal, Application.Current.Dispatcher);
-      closeTimer.Interval = TimeSpan.FromSeconds((double) this.DisplayDurationInSeconds);
-      closeTimer.Tick += (EventHandler) ((_, __) =>
+      closeTimer.Interval = TimeSpan.FromSeconds(this.DisplayDurationInSeconds);
+      closeTimer.Tick += (_, __) =>
       {
         closeTimer.Stop();
         this.Close(true);
-      });
+      };
       closeTimer.IsEnabled = true;
     }
   }
@@ -188,7 +188,7 @@ public class ToastMessage : RPCLifeTimeAwareInstance, INotifyPropertyChanged, IT
     this.isRemoved = true;
     ToastMessageEventHandler closed = this.Closed;
     if (closed != null)
-      closed((IToastMessage) this);
+      closed(this);
     this.Dispose();
   }
 
@@ -223,6 +223,6 @@ public class ToastMessage : RPCLifeTimeAwareInstance, INotifyPropertyChanged, IT
       return;
     this.clickCommandExecuted = true;
     this.Close(false);
-    this.Clicked?.Invoke((IToastMessage) this);
+    this.Clicked?.Invoke(this);
   }
 }

@@ -31,7 +31,7 @@ public class ToastMessages : IToastMessages, IDisposable
   {
     ToastMessage toastMessage = this.container.New<ToastMessage>();
     toastMessage.AddShownHandler(new ToastMessageEventHandler(this.AddMessage));
-    return (IToastMessage) toastMessage;
+    return toastMessage;
   }
 
   private void AddMessage(IToastMessage message)
@@ -54,11 +54,11 @@ public class ToastMessages : IToastMessages, IDisposable
       if (this.mainWindow != null)
         return;
       this.mainWindow = this.container.New<ToastMessagesView>();
-      this.mainWindow.Closed += (EventHandler) ((_, __) =>
+      this.mainWindow.Closed += (_, __) =>
       {
         lock (this.syncRoot)
-          this.mainWindow = (ToastMessagesView) null;
-      });
+          this.mainWindow = null;
+      };
       this.mainWindow.Show();
     }
   }
