@@ -53,9 +53,9 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
       {
         if (this.siteRemote.IsMasterPassword(tryPassword))
           garmeVanLoginLevel = AdministrationRights.GarmeVanLoginLevel.Normal;
-        else if (GarmeVanLoginViewModel.GetValidatedDerivedKeyInfo((object) this.config.Security.Password?.Value, out DerivedKeyInfo primaryKeyInfo) && this.cryptography.VerifyPasswordHash(tryPassword, primaryKeyInfo))
+        else if (GarmeVanLoginViewModel.GetValidatedDerivedKeyInfo(this.config.Security.Password?.Value, out DerivedKeyInfo primaryKeyInfo) && this.cryptography.VerifyPasswordHash(tryPassword, primaryKeyInfo))
           garmeVanLoginLevel = AdministrationRights.GarmeVanLoginLevel.Normal;
-        else if (GarmeVanLoginViewModel.GetValidatedDerivedKeyInfo((object) this.config.Security.Password?.SecondaryPassword?.Value, out DerivedKeyInfo secondaryKeyInfo) && this.cryptography.VerifyPasswordHash(tryPassword, secondaryKeyInfo))
+        else if (GarmeVanLoginViewModel.GetValidatedDerivedKeyInfo(this.config.Security.Password?.SecondaryPassword?.Value, out DerivedKeyInfo secondaryKeyInfo) && this.cryptography.VerifyPasswordHash(tryPassword, secondaryKeyInfo))
           garmeVanLoginLevel = AdministrationRights.GarmeVanLoginLevel.Restricted;
       }
       return Task.FromResult<AdministrationRights>(new AdministrationRights(this.runtime, this.serviceRuntime, this.config, garmeVanLoginLevel, this.UserName, false));
