@@ -74,7 +74,7 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
     this.m_Settings = settings;
     this.m_SyncLock = GarmeVan.Modules.Browsers.Browsers.SyncRoot;
     if (settings.PrivateBrowsing.GetValueOrDefault())
-      this.SetPrivateLabel(string.Format("user-data_{0}", (object) KioskBrowser.m_PrivateLabelCounter.Next));
+      this.SetPrivateLabel(string.Format("user-data_{0}", KioskBrowser.m_PrivateLabelCounter.Next));
     this.ApplySettings();
     browsers.SessionService.GetSessionByName(settings.Session)?.AddResourcesToRemoveWhenEnding((IResource) this, -3);
     this.m_Areas.WorkAreaChanged += new WorkAreaChangedEventHandler(this.OnWorkAreaChanged);
@@ -1138,13 +1138,13 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
 
   internal void OpenPopupTab(BrowserTabPopupRequest request, bool useStartPage)
   {
-    string initialUrl = this.m_Settings.InitialUrl ?? (useStartPage ? this.m_Settings.StartPage : (string) null);
+    string initialUrl = this.m_Settings.InitialUrl ?? (useStartPage ? this.m_Settings.StartPage : null);
     BrowserTabCreateSettings settings = request == null ? new BrowserTabCreateSettings() : (BrowserTabCreateSettings) new PopupBrowserTabCreateSettings()
     {
       PopupFeatures = request.Features
     };
     settings.Engine = this.m_Settings.Engine;
-    settings.InitialUrl = initialUrl == null ? (string) null : this.m_Browsers.EnvironmentService.Expand(initialUrl, (ExpandOptions) null);
+    settings.InitialUrl = initialUrl == null ? null : this.m_Browsers.EnvironmentService.Expand(initialUrl, (ExpandOptions) null);
     settings.Activate = true;
     settings.Name = request?.Name;
     this.CreateTab(settings);
@@ -1425,10 +1425,10 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     if (this.m_Settings.StartPosition != null)
       return (int) this.m_Settings.StartPosition.ToPixels(false).X;
-    int count = this.m_Browsers.UiBrowsers.Count<IBrowser>((Func<IBrowser, bool>) (a => !a.IsEmbedded));
+    int count = this.m_Browsers.UiBrowsers.Count<IBrowser>(a => !a.IsEmbedded);
     Rectangle bounds = this.m_Browsers.AreaService.WorkArea.Bounds;
     Rectangle rectangle = this.m_Browsers.AreaService.PrimaryMonitor.Bounds;
-    float offset = (float) (count % 5 * rectangle.Height) * 0.03f;
+    float offset = count % 5 * rectangle.Height * 0.03f;
     return bounds.Left + bounds.Width / 2 - this.m_Settings.Width.Value / 2 + (int) offset;
   }
 
@@ -1436,10 +1436,10 @@ internal sealed partial class KioskBrowser : Resource, IBrowser, IResource, IRPC
   {
     if (this.m_Settings.StartPosition != null)
       return (int) this.m_Settings.StartPosition.ToPixels(false).Y;
-    int count = this.m_Browsers.UiBrowsers.Count<IBrowser>((Func<IBrowser, bool>) (a => !a.IsEmbedded));
+    int count = this.m_Browsers.UiBrowsers.Count<IBrowser>(a => !a.IsEmbedded);
     Rectangle bounds = this.m_Browsers.AreaService.WorkArea.Bounds;
     Rectangle rectangle = this.m_Browsers.AreaService.PrimaryMonitor.Bounds;
-    float offset = (float) (count % 5 * rectangle.Height) * 0.03f;
+    float offset = count % 5 * rectangle.Height * 0.03f;
     return bounds.Top + bounds.Height / 2 - this.m_Settings.Height.Value / 2 + (int) offset;
   }
 
