@@ -17,17 +17,17 @@ internal static class NotifyIconExtensions
             data.State
         };
         bool hasGuid = (data.Flags & NIF.NIF_GUID) == NIF.NIF_GUID;
-        object arg;
+        object identifier;
         if (!hasGuid)
         {
-            arg = data.ID.ToString();
+            identifier = data.ID.ToString();
         }
         else
         {
-            arg = data.GuidItem.ToString();
+            identifier = data.GuidItem.ToString();
         }
 
-        args[1] = arg;
+        args[1] = identifier;
         return string.Format(StringResolver.GetString(-1889650550), args);
     }
 
@@ -87,9 +87,9 @@ internal static class NotifyIconExtensions
         intPtr = Marshal.OffsetOf<T>(StringResolver.GetString(-1889650446));
         long value3 = intPtr.ToInt64();
         int structSize = Marshal.SizeOf<T>();
-        if ((long)size != value && (long)size != value2 && (long)size != value3)
+        if (size != value && size != value2 && size != value3)
         {
-            return (long)size >= structSize;
+            return size >= structSize;
         }
 
         return true;
