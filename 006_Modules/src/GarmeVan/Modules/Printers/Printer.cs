@@ -16,11 +16,10 @@ using Vanara.PInvoke;
 using Common_PrinterSettings = GarmeVan.Modules.Contracts.Printers.PrinterSettings;
 using LogType = GarmeVan.Common.Contracts.Logger.LogType;
 using PrinterConfig = GarmeVan.Configuration.PrinterConfig;
-using ReawPrinter = GarmeVan.Modules.Contracts.Printers.IPrinter;
 
 namespace GarmeVan.Modules.Printers;
 
-public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
+public class Printer : RPCLifeTimeAwareInstance, IPrinter
 {
     private static readonly System.Printing.LocalPrintServer localPrintServer = new();
 
@@ -512,7 +511,7 @@ public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
         base.Dispose();
     }
 
-    private void OnJobChanged(ReawPrinter printer, IPrintJob job)
+    private void OnJobChanged(IPrinter printer, IPrintJob job)
     {
         if (disablePrinterIfDemomodeIsDisabled(job))
         {
@@ -523,7 +522,7 @@ public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
         jobChangedHandler?.Invoke(printer, job);
     }
 
-    private void OnJobCompleted(ReawPrinter printer, IPrintJob job)
+    private void OnJobCompleted(IPrinter printer, IPrintJob job)
     {
         if (disablePrinterIfDemomodeIsDisabled(job))
         {
@@ -534,7 +533,7 @@ public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
         jobCompletedHandler?.Invoke(printer, job);
     }
 
-    private void OnJobCreated(ReawPrinter printer, IPrintJob job)
+    private void OnJobCreated(IPrinter printer, IPrintJob job)
     {
         if (disablePrinterIfDemomodeIsDisabled(job))
         {
@@ -545,7 +544,7 @@ public class Printer : RPCLifeTimeAwareInstance, ReawPrinter
         jobCreatedHandler?.Invoke(printer, job);
     }
 
-    private void OnJobDeleted(ReawPrinter printer, IPrintJob job)
+    private void OnJobDeleted(IPrinter printer, IPrintJob job)
     {
         if (disablePrinterIfDemomodeIsDisabled(job))
         {
