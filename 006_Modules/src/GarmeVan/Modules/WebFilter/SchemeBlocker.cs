@@ -77,8 +77,8 @@ namespace GarmeVan.Modules.WebFilter
         {
             if (filter == null || filter.Log)
             {
-                var minimzedUrl = _browserHelper.Value.RemovePrivacyDataFromUrlWhenNeeded(url);
-                _logger.Warn("User attempted to access the scheme '" + minimzedUrl + "', which is blocked by the scheme filter!");
+                var minimizedUrl = _browserHelper.Value.RemovePrivacyDataFromUrlWhenNeeded(url);
+                _logger.Warn("User attempted to access the scheme '" + minimizedUrl + "', which is blocked by the scheme filter!");
             }
             if (_filter.ShowBlockDialog && (filter == null || filter.ShowBlockDialog))
             {

@@ -58,8 +58,8 @@ namespace GarmeVan.Modules.SpeechRecognizer.Engines
                     var session = cortanaRecognizer.ContinuousRecognitionSession;
                     session.ResultGenerated += CortanaRecognizer_ResultGenerated;
 
-                    var topicContraint = new SpeechRecognitionTopicConstraint(SpeechRecognitionScenario.Dictation, "Picture");
-                    cortanaRecognizer.Constraints.Add(topicContraint);
+                    var topicConstraint = new SpeechRecognitionTopicConstraint(SpeechRecognitionScenario.Dictation, "Picture");
+                    cortanaRecognizer.Constraints.Add(topicConstraint);
 
                     SpeechRecognitionCompilationResult result = await cortanaRecognizer.CompileConstraintsAsync();
 

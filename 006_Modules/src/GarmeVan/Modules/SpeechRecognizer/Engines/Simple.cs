@@ -47,9 +47,9 @@ namespace GarmeVan.Modules.SpeechRecognizer.Engines
                     _engine = new SpeechRecognitionEngine(culture);
                     _engine.SpeechRecognized += _engine_SpeechRecognized;
 
-                    var dictationGrammer = new GrammarBuilder();
-                    dictationGrammer.AppendDictation();
-                    _engine.LoadGrammar(new Grammar(dictationGrammer));
+                    var dictationGrammar = new GrammarBuilder();
+                    dictationGrammar.AppendDictation();
+                    _engine.LoadGrammar(new Grammar(dictationGrammar));
                     _engine.SetInputToDefaultAudioDevice();
 
                     //start if previously listening
