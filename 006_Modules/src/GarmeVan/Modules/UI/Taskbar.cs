@@ -763,9 +763,8 @@ namespace GarmeVan.Modules.UI
         {
             lock (syncRoot)
             {
-                minimizedWindows = gbfWhereMinimizable().Union(minimizedWindows).ToArray();
-                IWindow[] array = minimizedWindows;
-                foreach (IWindow window in array)
+                minimizedWindows = GetMinimizableTaskbarWindows().Union(minimizedWindows).ToArray();
+                foreach (IWindow window in minimizedWindows)
                 {
                     try
                     {
@@ -785,8 +784,7 @@ namespace GarmeVan.Modules.UI
         {
             lock (syncRoot)
             {
-                IWindow[] array = minimizedWindows;
-                foreach (IWindow window in array)
+                foreach (IWindow window in minimizedWindows)
                 {
                     try
                     {
@@ -846,7 +844,7 @@ namespace GarmeVan.Modules.UI
             }
         }
 
-        private System.Collections.Generic.IEnumerable<IWindow> gbfWhereMinimizable()
+        private System.Collections.Generic.IEnumerable<IWindow> GetMinimizableTaskbarWindows()
         {
             return windows.AllTaskbarWindows.Where(a =>
             {
@@ -874,8 +872,7 @@ namespace GarmeVan.Modules.UI
                 return;
             }
 
-            IWindow[] array = windows.AllTaskbarWindows;
-            foreach (IWindow window in array)
+            foreach (IWindow window in windows.AllTaskbarWindows)
             {
                 RestoreWindow(window);
             }
