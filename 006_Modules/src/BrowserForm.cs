@@ -1033,34 +1033,34 @@ internal sealed class BrowserForm : Form
 		{
 			return unchecked((CoreWebView2PdfToolbarItems)(-1));
 		}
-		CoreWebView2PdfToolbarItems val = CoreWebView2PdfToolbarItems.None;
-		val |= CoreWebView2PdfToolbarItems.FullScreen;
-		val |= CoreWebView2PdfToolbarItems.MoreSettings;
+		CoreWebView2PdfToolbarItems hiddenItems = CoreWebView2PdfToolbarItems.None;
+		hiddenItems |= CoreWebView2PdfToolbarItems.FullScreen;
+		hiddenItems |= CoreWebView2PdfToolbarItems.MoreSettings;
 		if (!config.Printing.Enabled || !config.System.Browser.PdfViewer.Visibility.Print)
 		{
-			val |= CoreWebView2PdfToolbarItems.Print;
+			hiddenItems |= CoreWebView2PdfToolbarItems.Print;
 		}
 		if (!config.System.Browser.PdfViewer.Visibility.Find)
 		{
-			val |= CoreWebView2PdfToolbarItems.Search;
+			hiddenItems |= CoreWebView2PdfToolbarItems.Search;
 		}
 		if (!config.System.Browser.PdfViewer.Visibility.Zoom)
 		{
-			val |= CoreWebView2PdfToolbarItems.ZoomIn;
-			val |= CoreWebView2PdfToolbarItems.ZoomOut;
+			hiddenItems |= CoreWebView2PdfToolbarItems.ZoomIn;
+			hiddenItems |= CoreWebView2PdfToolbarItems.ZoomOut;
 		}
 		if (!config.System.Browser.PdfViewer.Visibility.Page)
 		{
-			val |= CoreWebView2PdfToolbarItems.FitPage;
-			val |= CoreWebView2PdfToolbarItems.PageLayout;
-			val |= CoreWebView2PdfToolbarItems.PageSelector;
+			hiddenItems |= CoreWebView2PdfToolbarItems.FitPage;
+			hiddenItems |= CoreWebView2PdfToolbarItems.PageLayout;
+			hiddenItems |= CoreWebView2PdfToolbarItems.PageSelector;
 		}
 		if (!config.System.Browser.PdfViewer.Visibility.Save)
 		{
-			val |= CoreWebView2PdfToolbarItems.Save;
-			val |= CoreWebView2PdfToolbarItems.SaveAs;
+			hiddenItems |= CoreWebView2PdfToolbarItems.Save;
+			hiddenItems |= CoreWebView2PdfToolbarItems.SaveAs;
 		}
-		return val;
+		return hiddenItems;
 	}
 
 	private void OnLaunchingExternalUriScheme(object sender, CoreWebView2LaunchingExternalUriSchemeEventArgs args)

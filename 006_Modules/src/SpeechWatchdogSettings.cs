@@ -127,18 +127,18 @@ internal sealed class SpeechWatchdogSettings : WatchdogModuleBase
         }
 
         string[] subKeyNames = voicesKey.GetSubKeyNames() ?? Array.Empty<string>();
-        var source = subKeyNames.Select(ParseVoiceKey).Where(entry => entry != null).ToArray();
+        var voiceEntries = subKeyNames.Select(ParseVoiceKey).Where(entry => entry != null).ToArray();
         var mainLanguage = language.Split(new char[1] { '-' }).First<string>();
         var subLanguage = language.Split(new char[1] { '-' }).LastOrDefault<string>();
 
         var voiceEntry = subLanguage != null
-            ? source.FirstOrDefault(entry =>
+            ? voiceEntries.FirstOrDefault(entry =>
                     entry.SubLanguage != null &&
                     entry.MainLanguage.Equals(mainLanguage, StringComparison.OrdinalIgnoreCase) &&
                     entry.SubLanguage.Equals(subLanguage, StringComparison.OrdinalIgnoreCase))
             : null;
 
-        voiceEntry ??= source.FirstOrDefault(entry => entry.MainLanguage.Equals(mainLanguage, StringComparison.OrdinalIgnoreCase));
+        voiceEntry ??= voiceEntries.FirstOrDefault(entry => entry.MainLanguage.Equals(mainLanguage, StringComparison.OrdinalIgnoreCase));
         if (voiceEntry == null)
             return null;
 
