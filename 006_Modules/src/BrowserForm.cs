@@ -301,12 +301,12 @@ internal sealed class BrowserForm : Form
 		if (menuSettings.ShowSearch)
 		{
 			string searchTerm = args.ContextMenuTarget.SelectionText;
-			string text = searchTerm.Split(Array.Empty<char>())[0];
-			if (text.Length > 20)
+			string displayedTerm = searchTerm.Split(Array.Empty<char>())[0];
+			if (displayedTerm.Length > 20)
 			{
-				text = text.Substring(0, 20) + "…";
+				displayedTerm = displayedTerm.Substring(0, 20) + "…";
 			}
-			AddCustomItem(() => browsers.OpenUrl(browserHelper.GetSearchQueryUrl(searchTerm), tab.Browser, null), "Tab", localization.GetString("System.BrowserTab.ContextMenu.Search").Replace("[Term]", text));
+			AddCustomItem(() => browsers.OpenUrl(browserHelper.GetSearchQueryUrl(searchTerm), tab.Browser, null), "Tab", localization.GetString("System.BrowserTab.ContextMenu.Search").Replace("[Term]", displayedTerm));
 		}
 		if (menuSettings.ShowPaste)
 		{
@@ -931,7 +931,7 @@ internal sealed class BrowserForm : Form
 		{
 			return false;
 		}
-		string text = browserHelper.CheckNavigationRestriction(new NavigationRestrictionCheckSettings
+		string targetUrl = browserHelper.CheckNavigationRestriction(new NavigationRestrictionCheckSettings
 		{
 			Url = url,
 			IsMainFrame = currentNavigation.IsMainFrame,
@@ -939,17 +939,17 @@ internal sealed class BrowserForm : Form
 			TopToTargetFrameUrls = (currentNavigation.IsMainFrame ? new string[0] : new string[1] { webView.CoreWebView2.Source }),
 			AllowBlockNotifications = true
 		}, true, tab);
-		if (text == null)
+		if (targetUrl == null)
 		{
 			return false;
 		}
 		if (currentNavigation.IsMainFrame)
 		{
-			webView.CoreWebView2.Navigate(text);
+			webView.CoreWebView2.Navigate(targetUrl);
 		}
 		else
 		{
-			currentNavigation.Frame.CoreWebView2Frame.ExecuteScriptAsync("window.location = " + JsonConvert.SerializeObject(text));
+			currentNavigation.Frame.CoreWebView2Frame.ExecuteScriptAsync("window.location = " + JsonConvert.SerializeObject(targetUrl));
 		}
 		return true;
 	}
@@ -1086,24 +1086,24 @@ internal sealed class BrowserForm : Form
 
 	private void OnProcessFailed(object sender, CoreWebView2ProcessFailedEventArgs args)
 	{
-		string arg = $"Process Kind: {args.ProcessFailedKind}; Reason: {args.Reason}; Exit Code: {args.ExitCode} ({(uint)args.ExitCode})\r\nFailure Report: {webViewEnvironment?.FailureReportFolderPath}.";
-		if (args.Reason == (CoreWebView2ProcessFailedReason)7)
+		string details = $"Process Kind: {args.ProcessFailedKind}; Reason: {args.Reason}; Exit Code: {args.ExitCode} ({(uint)args.ExitCode})\r\nFailure Report: {webViewEnvironment?.FailureReportFolderPath}.";
+		if (args.Reason == CoreWebView2ProcessFailedReason.NormalExit)
 		{
-			logger.Verbose(StringResolver.GetString(-1889609483) + tab.Id + " has been unexpectedly closed in terms of process exit.\r\nDetails: '" + arg + "'.");
+			logger.Verbose(StringResolver.GetString(-1889609483) + tab.Id + " has been unexpectedly closed in terms of process exit.\r\nDetails: '" + details + "'.");
 			return;
 		}
 		switch (args.ProcessFailedKind)
 		{
 		case CoreWebView2ProcessFailedKind.BrowserProcessExited:
 		case CoreWebView2ProcessFailedKind.RenderProcessExited:
-			logger.Error("Main process of tab #" + tab.Id + " has exited unexpectedly.\r\nDetails: '" + arg + "'.");
+			logger.Error("Main process of tab #" + tab.Id + " has exited unexpectedly.\r\nDetails: '" + details + "'.");
 			runtime.Terminate();
 			break;
 		case CoreWebView2ProcessFailedKind.RenderProcessUnresponsive:
-			logger.Warn("Renderer process of tab #" + tab.Id + " has exited unexpectedly.\r\nDetails: '" + arg + "'.");
+			logger.Warn("Renderer process of tab #" + tab.Id + " has exited unexpectedly.\r\nDetails: '" + details + "'.");
 			break;
 		default:
-			logger.Warn(StringResolver.GetString(-1889609483) + tab.Id + " has exited unexpectedly.\r\nDetails: '" + arg + "'.");
+			logger.Warn(StringResolver.GetString(-1889609483) + tab.Id + " has exited unexpectedly.\r\nDetails: '" + details + "'.");
 			break;
 		}
 	}
