@@ -149,7 +149,7 @@ internal abstract class WatchdogHostBase : ModuleBase
         }
         catch (Exception ex)
         {
-            ((GarmeVan.Common.Contracts.Logger.ILogger)logger).Error(ex.ToString(), StringResolver.GetString(-1889602804), (GarmeVan.Common.Contracts.Logger.LogType)1000, null);
+            ((GarmeVan.Common.Contracts.Logger.ILogger)logger).Error(ex.ToString(), StringResolver.GetString(-1889602804), GarmeVan.Common.Contracts.Logger.LogType.GarmeVanGeneric, null);
         }
     }
 
