@@ -54,10 +54,10 @@ internal sealed class ModulePathResolver
 			await fallbackLimiter.WaitAsync().ConfigureAwait(false);
 			try
 			{
-				string text = await Task.Run<string>(fallbackResolver).ConfigureAwait(false);
+				string resolvedPath = await Task.Run<string>(fallbackResolver).ConfigureAwait(false);
 				lock (syncRoot)
 				{
-					modulePath = (string.IsNullOrEmpty(text) ? null : text);
+					modulePath = (string.IsNullOrEmpty(resolvedPath) ? null : resolvedPath);
 					result = modulePath;
 				}
 			}

@@ -399,12 +399,12 @@ namespace GarmeVan.Modules.UI
                 _logger.Error("Theme color '" + path + "'. Only string-values are allowed. A black color is used as a fallback.");
                 return "#000000";
             }
-            string str = themeColors[key].Value<string>();
-            if (str.StartsWith("$"))
+            string color = themeColors[key].Value<string>();
+            if (color.StartsWith("$"))
             {
-                return ConvertToCssString(str.Substring(1), path, ref themeColors);
+                return ConvertToCssString(color.Substring(1), path, ref themeColors);
             }
-            return str;
+            return color;
         }
     }
 }

@@ -317,14 +317,14 @@ public class SiteClassificator : ISiteClassificator, IGarmeVanModule, IDisposabl
                 return;
             }
             _dbLoaded = true;
-            string text = System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "WebsiteClassification.db");
-            if (!System.IO.File.Exists(text))
+            string databasePath = System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "WebsiteClassification.db");
+            if (!System.IO.File.Exists(databasePath))
             {
-                _log.Error("The website classification database '" + text + "' doesn't exist.");
+                _log.Error("The website classification database '" + databasePath + "' doesn't exist.");
             }
             else
             {
-                _databaseFile = new EncryptedDatabaseFromFile(text, _digest);
+                _databaseFile = new EncryptedDatabaseFromFile(databasePath, _digest);
             }
             RefreshClassificator();
         }

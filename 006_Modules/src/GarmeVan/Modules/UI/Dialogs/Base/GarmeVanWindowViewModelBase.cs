@@ -30,16 +30,16 @@ namespace GarmeVan.Modules.UI.Dialogs.Base
             {
                 return null;
             }
-            string text;
+            string translated;
             if (IsInDesignMode)
             {
-                text = "Design [" + input + "]";
+                translated = "Design [" + input + "]";
             }
             else
             {
-                text = localization.GetString(input, stringOptions);
+                translated = localization.GetString(input, stringOptions);
             }
-            return ReplaceStrings(text, stringReplacement);
+            return ReplaceStrings(translated, stringReplacement);
         }
 
         protected string Expand(string input, Dictionary<string, string> stringReplacement = null)
@@ -48,19 +48,19 @@ namespace GarmeVan.Modules.UI.Dialogs.Base
             {
                 return null;
             }
-            string text;
+            string expanded;
             if (IsInDesignMode)
             {
-                text = "Expand [" + input + "]";
+                expanded = "Expand [" + input + "]";
             }
             else
             {
-                text = environment.Expand(input, new ExpandOptions
+                expanded = environment.Expand(input, new ExpandOptions
                 {
                     StringOptions = stringOptions
                 });
             }
-            return ReplaceStrings(text, stringReplacement);
+            return ReplaceStrings(expanded, stringReplacement);
         }
 
         protected string Translate(string input, Dictionary<string, string> stringReplacement = null)

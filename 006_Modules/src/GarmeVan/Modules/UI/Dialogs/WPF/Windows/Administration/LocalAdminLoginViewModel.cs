@@ -28,15 +28,15 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
 
     bool IsValidLocalAdminLogin()
     {
-      string str = this.Password?.ToInsecureString();
-      if (str == null)
+      string password = this.Password?.ToInsecureString();
+      if (password == null)
         return false;
       try
       {
         UserInfo userInfo = UserInfo.Parse(this.UserName, true);
         using (PrincipalContext principalContext = userInfo.GetPrincipalContext())
         {
-          if (!principalContext.ValidateCredentials(userInfo.UserName, str))
+          if (!principalContext.ValidateCredentials(userInfo.UserName, password))
             return false;
           using (PrincipalContext context = new PrincipalContext(ContextType.Machine))
           {
