@@ -304,7 +304,6 @@ namespace GarmeVan.Modules.VirtualKeyboard.Ui.ViewModels
             get
             {
                 string label = Text;
-                string str;
                 VirtualKey vk;
                 string act, vkNameString;
                 KeyTextVariant displayMode;
@@ -317,8 +316,7 @@ namespace GarmeVan.Modules.VirtualKeyboard.Ui.ViewModels
                         modeLabel = keyLayoutDefinition.JumpToMode.Value.ToString();
                     }
 
-                    str = modeLabel;
-                    label = Owner.localization.GetString( "Keyboard:JumpToMode" ).Replace( "[label]", str );
+                    label = Owner.localization.GetString( "Keyboard:JumpToMode" ).Replace( "[label]", modeLabel );
                 }
                 else if( string.IsNullOrEmpty( keyLayoutDefinition.JumpToView ) == false )
                 {

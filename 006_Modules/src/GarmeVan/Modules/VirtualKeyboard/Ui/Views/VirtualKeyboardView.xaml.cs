@@ -146,14 +146,14 @@ namespace GarmeVan.Modules.VirtualKeyboard.Ui.Views
 				if (popupHwnd == null)
 					return;
 
-				var w = this.windowsModule.FindByHandle( popupHwnd.Handle.ToInt64() );
-				if (w == null)
+				var popupWindow = this.windowsModule.FindByHandle( popupHwnd.Handle.ToInt64() );
+				if (popupWindow == null)
 					return;
 
 				try
 				{
 					var interop = new WindowInteropHelper( this );
-					w.SetZOrderRule( new GarmeVan.Windows.ZOrder.ZOrderRule { ParentWindowHwnd = interop.Handle } );
+					popupWindow.SetZOrderRule( new GarmeVan.Windows.ZOrder.ZOrderRule { ParentWindowHwnd = interop.Handle } );
 				} catch { }
 			}
 		}

@@ -577,7 +577,7 @@ public partial class AdministrationDialog : GarmeVanWindow, IComponentConnector
     {
         while (_prevFocusedElement != null)
         {
-            var r = _prevFocusedElement.Focus();
+            _prevFocusedElement.Focus();
 
             return;
         }
