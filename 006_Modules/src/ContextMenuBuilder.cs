@@ -8,7 +8,7 @@ internal sealed class ContextMenuBuilder : ContextMenuOptions
         BrowserConfig settings = (BrowserConfig)browser.Settings;
         bool allowNewTabs = browser.AllowNewTabs;
         bool allowNewWindows = browser.AllowNewWindows;
-        bool popupsAllowed = settings.PopupHandling != default(BrowserPopupHandling);
+        bool popupsAllowed = settings.PopupHandling != BrowserPopupHandling.Block;
         BrowserContextMenuConfig contextMenu = settings.ContextMenu;
         bool showAll = settings.Ui.ShowToolBar.GetValueOrDefault();
         BrowserUiConfig ui = settings.Ui;

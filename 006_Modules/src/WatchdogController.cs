@@ -131,7 +131,7 @@ internal sealed class WatchdogController : IDisposable
 			};
 			watchdog.ProcessStarted += delegate (Process process, ProcessType type)
 			{
-				if (type != default(ProcessType))
+				if (type != ProcessType.Main)
 				{
 					return;
 				}

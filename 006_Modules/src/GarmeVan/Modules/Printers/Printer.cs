@@ -495,7 +495,7 @@ public class Printer : RPCLifeTimeAwareInstance, IPrinter
     public bool ShowPrinterErrorStates()
     {
         PrintQueueStatus printQueueStatus = ErrorStatus;
-        if ((int)printQueueStatus == 0)
+        if (printQueueStatus == PrintQueueStatus.None)
         {
             return false;
         }

@@ -19,8 +19,8 @@ namespace GarmeVan.Modules.SiteRemote
     {
       this.container = container;
       Name = name;
-      Result = (int)0;
-      ErrorCode = (int)0;
+      Result = (int)JobErrors.NoError;
+      ErrorCode = 0;
       ResultMask = (int)ResultMaskFlags.ErrorNone;
       TimeOut = 0;
     }
