@@ -17,19 +17,19 @@ namespace GarmeVan.Modules.Processes
 
         private void ProcessCreated(object sender, EventArrivedEventArgs args)
         {
-            Process p = null;
+            Process process = null;
             uint newPID = (uint)((ManagementBaseObject)args.NewEvent.Properties["TargetInstance"].Value).Properties["ProcessId"].Value;
             try
             {
-                p = Process.GetProcessById((int)newPID);
+                process = Process.GetProcessById((int)newPID);
             }
             catch
             {
                 return;
             }
 
-            if (p != null)
-                this.NewProcess?.Invoke(p);
+            if (process != null)
+                this.NewProcess?.Invoke(process);
         }
 
         private void CreateSnapshot()

@@ -109,9 +109,7 @@ namespace GarmeVan.Modules.WebFilter
 
 		protected virtual TUrlFilter GenerateWillNotFilterResult(Uri uri)
 		{
-			TUrlFilter val;
-			val = default(TUrlFilter);
-			return val;
+			return default(TUrlFilter);
 		}
 
 		public virtual TUrlFilter GetFilterForUrl(Uri uri)

@@ -25,10 +25,10 @@ namespace GarmeVan.Modules.WebFilter
 		{
 			lock (syncRoot)
 			{
-				TUrlFilterSet val = OnCreateFilterSet();
-				filterSets.Add(val);
-				OnFilterSetAdded(val);
-				return val;
+				TUrlFilterSet filterSet = OnCreateFilterSet();
+				filterSets.Add(filterSet);
+				OnFilterSetAdded(filterSet);
+				return filterSet;
 			}
 		}
 
