@@ -163,8 +163,8 @@ public class SiteClassificator : ISiteClassificator, IGarmeVanModule, IDisposabl
         {
             if (_websiteClassificator == null)
             {
-                Match? match2 = null;
-                return new Classification(true, match2);
+                Match? match = null;
+                return new Classification(true, match);
             }
             Site domain = new Site(parentUrl, url, title, metaKeys, body);
             _websiteClassificator.AddNewSite(domain);
