@@ -27,7 +27,7 @@ internal sealed partial class BootstrapHost : IDisposable
     private readonly AutoResetEvent dataAvailable = new AutoResetEvent(false);
     private readonly CallbackEmitter eventProcessor;
     private readonly ManualResetEvent exitEvent = new ManualResetEvent(false);
-    private readonly ContentService2 UIDetector;
+    private readonly ContentServiceEndpoint UIDetector;
     private readonly JsonSerializer jsonSerializer;
     private readonly JsonSerializerSettings jsonSerializerSettings;
     private readonly ILogger logger;
@@ -47,7 +47,7 @@ internal sealed partial class BootstrapHost : IDisposable
         IJsonRpc<IBootstrapService> uiBackgroundCall, JsonSerializer jsonSerializer,
         JsonSerializerSettings jsonSerializerSettings, BootstrapService bootstrapService, 
         GarmeVanWatcher monitor, IConfigurationProvider configurationProvider,
-        ContentService2 uIDetector,
+        ContentServiceEndpoint uIDetector,
         CallbackEmitter eventProcessor, ContentService uIRenderState)
     {
         this.logger = logger;

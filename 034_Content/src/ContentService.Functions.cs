@@ -143,9 +143,9 @@ internal sealed class JsonRpcHandler<T> : IJsonRpc<T>
 
 sealed class ScreensaverService : IScreensaverService
 {
-    private ContentService2 _contentService;
+    private ContentServiceEndpoint _contentService;
 
-    public void InitContentService(ContentService2 contentService)
+    public void InitContentService(ContentServiceEndpoint contentService)
     {
         _contentService = contentService;
     }   

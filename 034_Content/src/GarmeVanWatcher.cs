@@ -8,13 +8,13 @@ using GarmeVan.Modules.Contracts.Logger;
 /// </summary>
 internal sealed class GarmeVanWatcher : IGarmeVanWatcher
 {
-	private readonly ContentService2 _contentService;
+	private readonly ContentServiceEndpoint _contentService;
 	private readonly ILogger _logger;
 	private bool _isGarmeVanRunning;
 	private EventHandler<EventArgs> _stateChanged;
 	private int _garmevanClientAmount;
 
-	public GarmeVanWatcher(ContentService2 contentService, ILogger logger)
+	public GarmeVanWatcher(ContentServiceEndpoint contentService, ILogger logger)
 	{
 		_contentService = contentService;
 		_logger = logger;

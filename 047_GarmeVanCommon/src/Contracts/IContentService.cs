@@ -7,7 +7,7 @@ namespace GarmeVan.Common.Contracts
 
     public delegate void ContentUpdatedEventHandler(ConfigurationResult[] updates, bool restartRequired);
 
-    /// <summary>The content service's contract (034 ContentService2; used by 039).</summary>
+    /// <summary>The content service's contract (034 ContentServiceEndpoint; used by 039).</summary>
     [RPC("garmeVan.contentService")]
     public interface IContentService
     {

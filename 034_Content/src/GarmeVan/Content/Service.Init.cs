@@ -37,7 +37,7 @@ namespace GarmeVan.Content {
             container.Register<CallbackEmitter, CallbackEmitter>(Reuse.Singleton);
             container.Register<ContentService, ContentService>(Reuse.Singleton);
             container.RegisterDelegate<IGarmeVanContentService>(r => r.Resolve<ContentService>(), Reuse.Singleton);
-            container.Register<ContentService2, ContentService2>(Reuse.Singleton);
+            container.Register<ContentServiceEndpoint, ContentServiceEndpoint>(Reuse.Singleton);
             container.Register<ScreensaverService, ScreensaverService>(Reuse.Singleton);
             container.RegisterDelegate<IScreensaverService>(r => r.Resolve<ScreensaverService>(), Reuse.Singleton);
             container.Register<BootstrapService, BootstrapService>(Reuse.Singleton);
@@ -47,13 +47,13 @@ namespace GarmeVan.Content {
             container.Register<BootstrapHost, BootstrapHost>(Reuse.Singleton);
             container.RegisterDelegate(r => {
                 var server = NetPipeServer.MessageServer(MessageServerNames.ContentService);
-                server.Handler.RegisterInstance(r.Resolve<ContentService2>());
+                server.Handler.RegisterInstance(r.Resolve<ContentServiceEndpoint>());
                 server.Handler.RegisterInstance(r.Resolve<GarmeVanWatcher>());
                 server.ClientNotAuthorized += Listener_ClientAuthorizing;
                 return server;
             }, Reuse.Singleton);
 
-            container.Resolve<ScreensaverService>().InitContentService(container.Resolve<ContentService2>());
+            container.Resolve<ScreensaverService>().InitContentService(container.Resolve<ContentServiceEndpoint>());
 
             Logger = InitLogger();
             _broker = InitBrokerProcessManager();

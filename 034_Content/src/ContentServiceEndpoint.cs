@@ -5,7 +5,7 @@ using System.Threading;
 using GarmeVan.Common.Contracts;
 using GarmeVan.Modules.Contracts.Logger;
 
-internal sealed class ContentService2 : IContentService
+internal sealed class ContentServiceEndpoint : IContentService
 {
 	private readonly BootstrapService _bootstrapService;
 	private readonly ILogger _logger;
@@ -18,7 +18,7 @@ internal sealed class ContentService2 : IContentService
 	private ContentUpdatedEventHandler _contentUpdated;
 	private EventHandler<EventArgs> _isUserActiveChanged;
 
-	public ContentService2(ILogger logger, BootstrapService bootstrapService, ContentService contentService)
+	public ContentServiceEndpoint(ILogger logger, BootstrapService bootstrapService, ContentService contentService)
 	{
 		_logger = logger;
 		_bootstrapService = bootstrapService;
