@@ -27,7 +27,7 @@ internal sealed partial class BootstrapHost : IDisposable
     private readonly AutoResetEvent dataAvailable = new AutoResetEvent(false);
     private readonly CallbackEmitter eventProcessor;
     private readonly ManualResetEvent exitEvent = new ManualResetEvent(false);
-    private readonly ContentServiceEndpoint UIDetector;
+    private readonly ContentServiceEndpoint contentServiceEndpoint;
     private readonly JsonSerializer jsonSerializer;
     private readonly JsonSerializerSettings jsonSerializerSettings;
     private readonly ILogger logger;
@@ -36,30 +36,30 @@ internal sealed partial class BootstrapHost : IDisposable
     private readonly ManualResetEvent resetEvent = new ManualResetEvent(true);
     private readonly AutoResetEvent pongMissed = new AutoResetEvent(false);
     private readonly Thread thread;
-    private readonly IJsonRpc<IBootstrapService> uiBackgroundCall;
-    private readonly ContentService uiRenderState;
+    private readonly IJsonRpc<IBootstrapService> bootstrapRpc;
+    private readonly ContentService contentService;
     private readonly GarmeVanWatcher monitor;
     private bool disposed;
     private volatile bool isConnected;
     private Process process;
 
     public BootstrapHost(ILogger logger,
-        IJsonRpc<IBootstrapService> uiBackgroundCall, JsonSerializer jsonSerializer,
+        IJsonRpc<IBootstrapService> bootstrapRpc, JsonSerializer jsonSerializer,
         JsonSerializerSettings jsonSerializerSettings, BootstrapService bootstrapService, 
         GarmeVanWatcher monitor, IConfigurationProvider configurationProvider,
-        ContentServiceEndpoint uIDetector,
-        CallbackEmitter eventProcessor, ContentService uIRenderState)
+        ContentServiceEndpoint contentServiceEndpoint,
+        CallbackEmitter eventProcessor, ContentService contentService)
     {
         this.logger = logger;
-        this.uiBackgroundCall = uiBackgroundCall;
+        this.bootstrapRpc = bootstrapRpc;
         this.jsonSerializer = jsonSerializer;
         this.jsonSerializerSettings = jsonSerializerSettings;
         this.bootstrapService = bootstrapService;
         this.eventProcessor = eventProcessor;
-        this.UIDetector = uIDetector;
+        this.contentServiceEndpoint = contentServiceEndpoint;
         this.configurationProvider = configurationProvider;
         this.monitor = monitor;
-        this.uiRenderState = uIRenderState;
+        this.contentService = contentService;
         this.pongTimer = new Timer(this.OnHeartBeatTimerTick, null, -1, -1);
 
 
@@ -74,10 +74,10 @@ internal sealed partial class BootstrapHost : IDisposable
 
         configurationProvider.ConfigurationChanged += OnConfigurationChanged;
         monitor.StateChanged += OnGarmeVanStateChanged;
-        uIDetector.ActiveStateChanged += OnGarmeVanStateChanged;
-        uIDetector.ActiveStateChanged += (s, e) =>
+        contentServiceEndpoint.ActiveStateChanged += OnGarmeVanStateChanged;
+        contentServiceEndpoint.ActiveStateChanged += (s, e) =>
         {
-            if (!UIDetector.IsUserActive) {
+            if (!contentServiceEndpoint.IsUserActive) {
                 // exit active edit mode, so that the user doesn't have to click back manually when activity is resumed
                 this.Write(this.process, $"{InputProcessService.InDataPrefix}e-off\r\n");
             }
@@ -236,16 +236,16 @@ internal sealed partial class BootstrapHost : IDisposable
     /// <param name="e">The <see cref="EventArgs" /> instance containing the event data.</param>
     private void OnGarmeVanStateChanged(object sender, EventArgs e)
     {
-        this.uiRenderState.SetRunning(this.monitor.IsGarmeVanRunning); // notify controls about current state
+        this.contentService.SetRunning(this.monitor.IsGarmeVanRunning); // notify controls about current state
 
         this.SignalTerminate();
     }
 
     private void SignalTerminate()
     {
-        if (this.bootstrapService.State.IsUpdatePending && (!this.monitor.IsGarmeVanRunning || !this.UIDetector.IsUserActive) && this.isConnected)
+        if (this.bootstrapService.State.IsUpdatePending && (!this.monitor.IsGarmeVanRunning || !this.contentServiceEndpoint.IsUserActive) && this.isConnected)
         {
-            this.logger.Debug("Received GarmeVan restart request - signal restart. IsUserActive=" + (!UIDetector.IsUserActive ? "false" : "true"));
+            this.logger.Debug("Received GarmeVan restart request - signal restart. IsUserActive=" + (!contentServiceEndpoint.IsUserActive ? "false" : "true"));
             this.dataAvailable.Set();
         }
     }
@@ -280,7 +280,7 @@ internal sealed partial class BootstrapHost : IDisposable
 
             try
             {
-                this.Write(process, JsonRpcPrefix + this.uiBackgroundCall.Invoke(e.Data.Substring(JsonRpcPrefix.Length)));
+                this.Write(process, JsonRpcPrefix + this.bootstrapRpc.Invoke(e.Data.Substring(JsonRpcPrefix.Length)));
             }
             catch (ObjectDisposedException)
             {
