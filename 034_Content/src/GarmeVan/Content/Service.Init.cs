@@ -57,7 +57,7 @@ namespace GarmeVan.Content {
 
             Logger = InitLogger();
             _broker = InitBrokerProcessManager();
-            _bootstrapService = InitBootstrapService();
+            _bootstrapHost = InitBootstrapHost();
             _listener = InitServer();
             _listenerClient = container.Resolve<MessageClient>();
             _listenerClient.Disconnected += ListenerClient_ConnectorError;

@@ -18,7 +18,7 @@ namespace GarmeVan.Content {
         private FileConfigurationProvider _broker;
         private readonly Container container;
         private bool _serviceInitialized;
-        private BootstrapHost _bootstrapService;
+        private BootstrapHost _bootstrapHost;
         private MessageServer _listener;
         private MessageClient _listenerClient;
         private ILogger _logger;
@@ -113,7 +113,7 @@ namespace GarmeVan.Content {
             return container.Resolve<ILogger>();
         }
 
-        private BootstrapHost InitBootstrapService() {
+        private BootstrapHost InitBootstrapHost() {
             return container.Resolve<BootstrapHost>();
         }
 
