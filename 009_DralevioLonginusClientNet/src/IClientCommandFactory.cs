@@ -32,7 +32,7 @@ namespace Dralevio.Longinus.Client.Net
         /// <returns>An informational command.</returns>
         IClientCommand DiskInfoClientCommand(bool removable);
 
-        IClientCommand FileDownloadClientCommandV1(long size, int v, string jobIdx, out FileDownloadV1CommandResponse result);
+        IClientCommand FileDownloadClientCommandV1(long size, int offset, string jobIdx, out FileDownloadV1CommandResponse result);
 
         IClientCommand JobResultClientCommand(IClientJob oldJob);
 
