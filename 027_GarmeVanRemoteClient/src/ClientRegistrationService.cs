@@ -80,7 +80,7 @@ public class ClientRegistrationService : ClientRegistration.ClientRegistrationBa
                                                                 HouseNumber = request.Address.HouseNumber,
                                                             } : null;
         e_AddMachineBehaviour existingNameBehaviour = request.ReplaceIfNameExists ? e_AddMachineBehaviour.ReplaceMachine : e_AddMachineBehaviour.ReturnError;
-        RegistrationData rkd = new RegistrationData
+        RegistrationData registrationData = new RegistrationData
                                {
                                    UserForRegistration = new UserLoginData
                                                          {
@@ -102,7 +102,7 @@ public class ClientRegistrationService : ClientRegistration.ClientRegistrationBa
                                };
         try
         {
-            await clientRegistrator.Register(rkd, false);
+            await clientRegistrator.Register(registrationData, false);
             return new RegisterResponse
                    {
                        Success = true,
@@ -123,7 +123,7 @@ public class ClientRegistrationService : ClientRegistration.ClientRegistrationBa
         }
     }
 
-    public override Task<RemoveRegistrationDataResponse> RemoveRegistrationData(RemoveRegistrationDataRequest requst, global::Grpc.Core.ServerCallContext context)
+    public override Task<RemoveRegistrationDataResponse> RemoveRegistrationData(RemoveRegistrationDataRequest request, global::Grpc.Core.ServerCallContext context)
     {
         client.Stop();
         try
