@@ -16,7 +16,7 @@ public class AppJobManagerService : AppJobManager.AppJobManagerBase
 
     public override Task<GetResponse> Get(GetRequest request, global::Grpc.Core.ServerCallContext context)
     {
-        var res = jobPool
+        var jobs = jobPool
                   .GetJobInfos(request.MethodPrefix, e_JobStateSelection.NotSent)
                   .Select(jobInfo =>
                           {
@@ -34,7 +34,7 @@ public class AppJobManagerService : AppJobManager.AppJobManagerBase
                           })
                   .ToList();
         var reply = new GetResponse();
-        reply.Jobs.AddRange(res);
+        reply.Jobs.AddRange(jobs);
         return Task.FromResult(reply);
     }
 
@@ -50,24 +50,24 @@ public class AppJobManagerService : AppJobManager.AppJobManagerBase
 
     public override Task<SetJobResponseResponse> SetJobResponse(SetJobResponseRequest request, global::Grpc.Core.ServerCallContext context)
     {
-        var r = request.Response;
+        var response = request.Response;
         k_Error? error = null;
-        if (r.Error != null)
+        if (response.Error != null)
         {
             error = new k_Error
                     {
-                        Code = r.Error.Code,
-                        Data = new Dictionary<string, string>(r.Error.Data), // convert google Protocol containers to .NET ones.
-                        Message = r.Error.Message,
+                        Code = response.Error.Code,
+                        Data = new Dictionary<string, string>(response.Error.Data), // convert google Protocol containers to .NET ones.
+                        Message = response.Error.Message,
                     };
         }
 
         var jobResponse = new k_Response
                           {
-                              Id = r.Id,
+                              Id = response.Id,
                               Error = error,
                               Result = error == null
-                                           ? new Dictionary<string, string>(r.Result)
+                                           ? new Dictionary<string, string>(response.Result)
                                            : null,
                           };
         Log.Info("Job response received. {0}.", jobResponse.ToJson());

@@ -15,13 +15,13 @@ public class ConfigurationsService : Configurations.ConfigurationsBase
         this.configFileManager = configFileManager;
     }
 
-    public override Task<GetDefaultResponse> GetDefault(GetDefaultRequest request, ServerCallContext t)
+    public override Task<GetDefaultResponse> GetDefault(GetDefaultRequest request, ServerCallContext context)
     {
         string dataAsBase64String = Convert.ToBase64String(configFileManager.GetConfigFile("Default").ReadFile());
         return Task.FromResult(new GetDefaultResponse { DataAsBase64String = dataAsBase64String });
     }
 
-    public override Task<SetDefaultResponse> SetDefault(SetDefaultRequest request, ServerCallContext t)
+    public override Task<SetDefaultResponse> SetDefault(SetDefaultRequest request, ServerCallContext context)
     {
         byte[] data = Convert.FromBase64String(request.DataAsBase64String);
         configFileManager.GetConfigFile("Default").WriteNewFile(data);
