@@ -15,13 +15,13 @@ public sealed class AppTrackerService : AppTracker.AppTrackerBase
 
     public AppTrackerService
     (
-        ISessionInformation sessionInformatin,
+        ISessionInformation sessionInformation,
         IAppTracker appTracker)
     {
-        Requires.NotNull(sessionInformatin, nameof(sessionInformatin));
+        Requires.NotNull(sessionInformation, nameof(sessionInformation));
         Requires.NotNull(appTracker, nameof(appTracker));
 
-        _sessionInformation = sessionInformatin;
+        _sessionInformation = sessionInformation;
         _appTracker = appTracker;
     }
 
@@ -111,8 +111,7 @@ public sealed class AppTrackerService : AppTracker.AppTrackerBase
         try
         {
             var stamp = _appTracker.GetRunningStateStamp(appName);
-            bool hasStamp = stamp.HasValue;
-            if (hasStamp)
+            if (stamp.HasValue)
                 result.TimeStamp = Google.Protobuf.WellKnownTypes.Timestamp.FromDateTimeOffset(stamp.Value);
             return Task.FromResult(result);
         }
