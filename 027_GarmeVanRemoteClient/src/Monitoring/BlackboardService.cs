@@ -191,7 +191,7 @@ public sealed class BlackboardService : Grpc.Blackboard.Blackboard.BlackboardBas
             uint uintValue => Value.ForNumber(uintValue),
             long longValue => Value.ForNumber(longValue),
             ulong ulongValue => Value.ForNumber(ulongValue),
-            char chatValue => Value.ForString(chatValue.ToString()),
+            char charValue => Value.ForString(charValue.ToString()),
             float floatValue => Value.ForNumber(floatValue),
             double doubleValue => Value.ForNumber(doubleValue),
             bool boolValue => Value.ForBool(boolValue),
