@@ -45,10 +45,10 @@ namespace Dralevio.Longinus.Common
     {
         public static k_StatisticsSample<T> ToStatisticsSample<T>(this IStatisticsSample<T> ak_Sample)
         {
-            k_StatisticsSample<T> k = ak_Sample as k_StatisticsSample<T>;
-            if (null == k)
-                k = new k_StatisticsSample<T>(ak_Sample);
-            return k;
+            k_StatisticsSample<T> sample = ak_Sample as k_StatisticsSample<T>;
+            if (null == sample)
+                sample = new k_StatisticsSample<T>(ak_Sample);
+            return sample;
         }
     }
 }
