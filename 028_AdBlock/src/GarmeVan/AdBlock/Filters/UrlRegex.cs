@@ -9,10 +9,10 @@ namespace GarmeVan.Adblock.Filters
         private readonly UrlTextScanner _scanner;
         private readonly string _pattern;
 
-        internal UrlFilter(string pattern, bool ignoreCase)
+        internal UrlFilter(string pattern, bool matchCase)
         {
             _pattern = pattern;
-            _scanner = new UrlTextScanner(pattern, !ignoreCase);
+            _scanner = new UrlTextScanner(pattern, !matchCase);
         }
 
         public string TextScannerPattern
@@ -35,11 +35,11 @@ namespace GarmeVan.Adblock.Filters
     {
         private readonly Regex _regex;
 
-        internal UrlRegexFilter(string pattern, bool ignoreCase)
+        internal UrlRegexFilter(string pattern, bool matchCase)
         {
             var options = RegexOptions.ECMAScript;
 
-            if (!ignoreCase)
+            if (!matchCase)
                 options |= RegexOptions.IgnoreCase;
 
             _regex = new Regex(pattern.Substring(1, pattern.Length - 2), options);
