@@ -7,11 +7,11 @@ namespace GarmeVan.Adblock.Rules
         private readonly Filter _filter;
         private readonly bool _isException;
 
-        internal BlockingRule(string s)
-            : base(s)
+        internal BlockingRule(string line)
+            : base(line)
         {
-            var value = s;
-            var beginsWithAtAt = s.StartsWith("@@");
+            var value = line;
+            var beginsWithAtAt = line.StartsWith("@@");
             _isException = beginsWithAtAt;
             if (beginsWithAtAt)
             {
@@ -31,9 +31,9 @@ namespace GarmeVan.Adblock.Rules
                 _filter = new UrlFilter(pattern, Settings.MatchCase);
         }
 
-        internal static bool IsUrlRule(string s)
+        internal static bool IsUrlRule(string line)
         {
-            return !ContentFilterRule.HasBodyMarker(s);
+            return !ContentFilterRule.HasBodyMarker(line);
         }
 
         public Filter Filter

@@ -245,19 +245,19 @@ namespace GarmeVan.Adblock.Rules
             }
         }
 
-        private Rule ParseRule(string r)
+        private Rule ParseRule(string line)
         {
-            if (r.StartsWith("!"))
+            if (line.StartsWith("!"))
             {
                 return null;
             }
-            else if (BlockingRule.IsUrlRule(r))
+            else if (BlockingRule.IsUrlRule(line))
             {
-                return new BlockingRule(r);
+                return new BlockingRule(line);
             }
-            else if (ContentFilterRule.HasBodyMarker(r))
+            else if (ContentFilterRule.HasBodyMarker(line))
             {
-                return new ContentFilterRule(r);
+                return new ContentFilterRule(line);
             }
             else
             {

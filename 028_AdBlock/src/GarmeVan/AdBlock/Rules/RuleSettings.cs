@@ -338,36 +338,36 @@ namespace GarmeVan.Adblock.Rules
 			return true;
 		}
 
-		private bool IsSiteKeyMatching(BlockRuleRequest r)
+		private bool IsSiteKeyMatching(BlockRuleRequest request)
 		{
-			if (string.IsNullOrEmpty(r.SiteKey))
+			if (string.IsNullOrEmpty(request.SiteKey))
 			{
 				return SiteKey.Length == 0;
 			}
-			return SiteKey.Any((string key) => key.Equals(r.SiteKey, StringComparison.InvariantCulture));
+			return SiteKey.Any((string key) => key.Equals(request.SiteKey, StringComparison.InvariantCulture));
 		}
 
-		private bool IsPageUriMatching(BlockRuleRequest r)
+		private bool IsPageUriMatching(BlockRuleRequest request)
 		{
-			return IsPageUriMatching(r.PageUri);
+			return IsPageUriMatching(request.PageUri);
 		}
 
-		private bool IsPageUriMatching(ContentFilterRuleRequest r)
+		private bool IsPageUriMatching(ContentFilterRuleRequest request)
 		{
-			return IsPageUriMatching(r.PageUri);
+			return IsPageUriMatching(request.PageUri);
 		}
 
-		private bool IsPageUriMatching(Uri r)
+		private bool IsPageUriMatching(Uri pageUri)
 		{
 			if (Domains.Length == 0 && DomainExceptions.Length == 0)
 			{
 				return true;
 			}
-			if (r == null)
+			if (pageUri == null)
 			{
 				return false;
 			}
-			string host = r.Host;
+			string host = pageUri.Host;
 			if (host.StartsWith("www.", StringComparison.InvariantCulture))
 			{
 				host = host.Substring(4);
