@@ -111,9 +111,9 @@ namespace ScreenShot.Screenshots
 			// The smaller ratio fits both limits; for example, 1920x1080 into 800x600 gives
 			// min(0.4167, 0.5556) and produces 800x450 after truncation. Larger limits enlarge the
 			// image.
-			double heightRatio = (double)maxWidth / (double)image.Width;
-			double widthRatio = (double)maxHeight / (double)image.Height;
-			double scale = Math.Min(heightRatio, widthRatio);
+			double widthRatio = (double)maxWidth / image.Width;
+			double heightRatio = (double)maxHeight / image.Height;
+			double scale = Math.Min(widthRatio, heightRatio);
 			var newWidth = (int)(image.Width * scale);
 			var newHeight = (int)(image.Height * scale);
 			var destRect = new System.Drawing.Rectangle(0, 0, newWidth, newHeight);
