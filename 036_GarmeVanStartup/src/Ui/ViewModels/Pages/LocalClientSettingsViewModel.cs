@@ -275,8 +275,8 @@ namespace GarmeVan.Startup.Ui.ViewModels.Pages
             }
             catch (Exception exc)
             {
-                MessageBoxViewModel dialog2 = new MessageBoxViewModel(exc.Message, MessageBoxButtons.Ok, MessageBoxButtons.Ok, this.environment, this.localization, this.Logger, this.stringOptions);
-                _ = await this.Application.DisplayDialog<MessageBoxResult>(dialog2);
+                MessageBoxViewModel errorDialog = new MessageBoxViewModel(exc.Message, MessageBoxButtons.Ok, MessageBoxButtons.Ok, this.environment, this.localization, this.Logger, this.stringOptions);
+                _ = await this.Application.DisplayDialog<MessageBoxResult>(errorDialog);
             }
         }));
 

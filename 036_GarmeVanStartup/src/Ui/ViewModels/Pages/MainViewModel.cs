@@ -43,11 +43,11 @@ namespace GarmeVan.Startup.Ui.ViewModels.Pages
       m_FileSystem = serviceFileSystem;
       m_Startup = serviceStartup;
       using (var messageClient = NetPipeClient.MessageClient(MessageServerNames.Service, "."))
-      using (var messageClient2 = NetPipeClient.MessageClient(MessageServerNames.ContentService, "."))
+      using (var contentServiceMessageClient = NetPipeClient.MessageClient(MessageServerNames.ContentService, "."))
       {
         messageClient.Start(1000, true);
-        messageClient2.Start(1000, true);
-        m_ConfigLoader = new SafeConfigLoader(messageClient, messageClient2);
+        contentServiceMessageClient.Start(1000, true);
+        m_ConfigLoader = new SafeConfigLoader(messageClient, contentServiceMessageClient);
         m_ConfigLoader.Load();
       }
     }
