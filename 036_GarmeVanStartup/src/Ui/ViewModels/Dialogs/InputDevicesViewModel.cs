@@ -178,7 +178,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
         /// </summary>
         public SimpleCommand SaveCommand
         {
-            get { return _saveCommand ?? (_saveCommand = new SimpleCommand(excludeUwpDevices => CompleteWith(Devices.Select(x => x.ToDeviceRegistrationConfig()).ToArray()), _ => _hasGarmeVanDriver)); }
+            get { return _saveCommand ?? (_saveCommand = new SimpleCommand(_ => CompleteWith(Devices.Select(x => x.ToDeviceRegistrationConfig()).ToArray()), _ => _hasGarmeVanDriver)); }
         }
 
         #endregion Public properties
