@@ -59,7 +59,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
             {
                 DeviceId = firstData.Value.DeviceId;
                 TerminationChar = (int)firstData.Value.KeyCode;
-                IsAlphaNumericTerminationChar = char.IsLetterOrDigit((char)firstData.Value.Character);
+                IsAlphaNumericTerminationChar = char.IsLetterOrDigit(firstData.Value.Character);
                 TerminationCharReadable = IsAlphaNumericTerminationChar
                     ? firstData.Value.Character.ToString().ToUpper(CultureInfo.InvariantCulture)
                     : string.Format(GetString("AdditionalInputInfoReadLayout"), (Keys)TerminationChar, TerminationChar);
@@ -78,17 +78,17 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
         {
             var isWaitingForMoreData = true;
             DeviceInputInfo? lastGeneratedData = null;
-            var firstInputTsc = new TaskCompletionSource<DeviceInputInfo>();
+            var firstInputTcs = new TaskCompletionSource<DeviceInputInfo>();
 
             using (this.cts = new CancellationTokenSource())
             {
                 var ct = this.cts.Token;
-                using (ct.Register(() => firstInputTsc.TrySetCanceled()))
+                using (ct.Register(() => firstInputTcs.TrySetCanceled()))
                 {
                     try
                     {
                         keyboardActivityMonitor.DataGenerated += HandleInput;
-                        await firstInputTsc.Task;
+                        await firstInputTcs.Task;
 
                         // We can never know if the device produces a new event for the same key so we should time out at some point
                         do
@@ -123,7 +123,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
                 isWaitingForMoreData = true;
                 if (isFirstInput)
                 {
-                    firstInputTsc.TrySetResult(info);
+                    firstInputTcs.TrySetResult(info);
                 };
             }
         }
