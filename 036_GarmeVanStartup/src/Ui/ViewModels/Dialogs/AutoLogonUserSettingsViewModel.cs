@@ -209,8 +209,8 @@ public sealed class AutoLogonUserSettingsViewModel : DialogBaseViewModel<UserCre
     {
         try
         {
-            var userNamesAsync = await _serviceUsers.GetLocalMachineUserNames(10);
-            UserNames = new[] { string.Empty }.Concat(userNamesAsync).ToArray();
+            var userNames = await _serviceUsers.GetLocalMachineUserNames(10);
+            UserNames = new[] { string.Empty }.Concat(userNames).ToArray();
         }
         catch
         {
@@ -219,10 +219,10 @@ public sealed class AutoLogonUserSettingsViewModel : DialogBaseViewModel<UserCre
 
         try
         {
-            var domainNamesAsync = await _serviceUsers.GetDomainNames(10);
+            var domainNames = await _serviceUsers.GetDomainNames(10);
             // AzureAD does not show up in domain names, but can be used:
             // https://learn.microsoft.com/de-de/entra/identity/devices/howto-vm-sign-in-azure-ad-windows
-            Domains = new[] { string.Empty, Environment.MachineName }.Concat(domainNamesAsync).ToArray();
+            Domains = new[] { string.Empty, Environment.MachineName }.Concat(domainNames).ToArray();
 
         }
         catch
