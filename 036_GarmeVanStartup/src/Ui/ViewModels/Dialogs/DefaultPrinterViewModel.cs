@@ -81,8 +81,8 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
             {
                 return saveCommand ?? (saveCommand = new SimpleCommand(p =>
                 {
-                    var guest = Printers.FirstOrDefault(g => g.IsDefault);
-                    CompleteWith(guest?.Name);
+                    var defaultPrinter = Printers.FirstOrDefault(printer => printer.IsDefault);
+                    CompleteWith(defaultPrinter?.Name);
                 }));
             }
         }
@@ -107,7 +107,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
                     {
                     var name = (string)printer["Name"];
 
-                    var isDefault = false;
+                    var mayAvailableForAutoStartUser = false;
 
                     // http://msdn.microsoft.com/en-us/library/windows/desktop/aa390815(v=vs.85).aspx
                     var securityInParameters = printer.GetMethodParameters("GetSecurityDescriptor");
@@ -122,7 +122,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
 
                     if ((uint)result["ReturnValue"] != 0)
                     {
-                        printerInfos.Add(new RawPrinterInformation(name, isDefault));
+                        printerInfos.Add(new RawPrinterInformation(name, mayAvailableForAutoStartUser));
                         continue;
                     }
 
@@ -135,7 +135,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
 
                     if (((uint)securityDescriptor["ControlFlags"] & 4) != 4)
                     {
-                        printerInfos.Add(new RawPrinterInformation(name, isDefault));
+                        printerInfos.Add(new RawPrinterInformation(name, mayAvailableForAutoStartUser));
                         continue;
                     }
 
@@ -162,17 +162,17 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
 
                         if (isAllow)
                         {
-                            isDefault = true;
+                            mayAvailableForAutoStartUser = true;
                             continue;
                         }
 
                         if (isDeny)
                         {
-                            isDefault = false;
+                            mayAvailableForAutoStartUser = false;
                         }
                     }
 
-                    printerInfos.Add(new RawPrinterInformation(name, isDefault));
+                    printerInfos.Add(new RawPrinterInformation(name, mayAvailableForAutoStartUser));
                     }
                 }
 

@@ -32,8 +32,7 @@ namespace GarmeVan.Startup.Ui.ViewModels.Dialogs
 
 				foreach (var printer in _owner.Printers)
 				{
-					var isDefault = printer == this;
-					printer._isDefault = isDefault;
+					printer._isDefault = printer == this;
 					printer.OnPropertyChanged("IsDefault");
 				}
 			}
