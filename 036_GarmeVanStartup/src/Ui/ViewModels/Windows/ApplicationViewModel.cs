@@ -125,8 +125,7 @@ public sealed class ApplicationViewModel : GarmeVanWindowViewModelBase
   {
     get
     {
-      WellKnownEnvironmentVariables version = WellKnownEnvironmentVariables.Version;
-      return this.Expand($"%{version}%", null);
+      return this.Expand($"%{WellKnownEnvironmentVariables.Version}%", null);
     }
   }
 
@@ -192,14 +191,14 @@ public sealed class ApplicationViewModel : GarmeVanWindowViewModelBase
     return (TViewModel)this.PageViewModels.First(ap => ap is TViewModel);
   }
 
-  private ApplicationPageViewModel CreatePage<TView>()
-    where TView : ApplicationPageViewModel
+  private ApplicationPageViewModel CreatePage<TViewModel>()
+    where TViewModel : ApplicationPageViewModel
   {
-    TView page = this.container != null
-        ? ContainerTools.New<TView>(this.container, Made.Of((FactoryMethodSelector)null, Parameters.Type<ApplicationViewModel>(Parameters.Of, _ => this), (PropertiesAndFieldsSelector)null, false), RegistrySharing.CloneButKeepCache)
-        : default(TView);
+    TViewModel page = this.container != null
+        ? ContainerTools.New<TViewModel>(this.container, Made.Of((FactoryMethodSelector)null, Parameters.Type<ApplicationViewModel>(Parameters.Of, _ => this), (PropertiesAndFieldsSelector)null, false), RegistrySharing.CloneButKeepCache)
+        : default(TViewModel);
     if (page == null)
-      page = (TView)Activator.CreateInstance(typeof(TView), new object[] { this });
+      page = (TViewModel)Activator.CreateInstance(typeof(TViewModel), new object[] { this });
     return page;
   }
 
