@@ -159,12 +159,12 @@ namespace GarmeVan.UIAutomation.Enums
 
         static PropertyInfos()
         {
-            var t = typeof(PropertyInfo);
-            foreach(var f in typeof(PropertyInfos).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+            var propertyInfoType = typeof(PropertyInfo);
+            foreach(var field in typeof(PropertyInfos).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
             {
-                if(t.IsAssignableFrom(f.FieldType))
+                if(propertyInfoType.IsAssignableFrom(field.FieldType))
                 {
-                    var propertyInfo = (PropertyInfo)f.GetValue(null);
+                    var propertyInfo = (PropertyInfo)field.GetValue(null);
                     cachedPropertyInfos.Add(propertyInfo.Id, propertyInfo);
                 }
             }
@@ -177,11 +177,11 @@ namespace GarmeVan.UIAutomation.Enums
                 if (cachedPropertyInfos.TryGetValue(propertyId, out var value))
                     return value;
                 
-                var v = new PropertyInfo<object>(propertyId);
+                var propertyInfo = new PropertyInfo<object>(propertyId);
 
-                cachedPropertyInfos.Add(propertyId, v);
+                cachedPropertyInfos.Add(propertyId, propertyInfo);
 
-                return v;
+                return propertyInfo;
             }
         }
     }
