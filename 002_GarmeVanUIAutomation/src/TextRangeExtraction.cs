@@ -140,13 +140,13 @@ public class TextRangeExtractionUnit : IDisposable
                 return RectangleF.Empty;
             }
 
-            var firstRectangle = rectangles.First();
-            foreach (var r in rectangles)
+            var union = rectangles.First();
+            foreach (var rectangle in rectangles)
             {
-                firstRectangle = RectangleF.Union(firstRectangle, r);
+                union = RectangleF.Union(union, rectangle);
             }
 
-            return firstRectangle;
+            return union;
         }
     }
 
