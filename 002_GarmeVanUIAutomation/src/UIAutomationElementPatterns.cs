@@ -168,10 +168,10 @@ namespace GarmeVan.UIAutomation
             var potentialPatterns = new List<KeyValuePair<PatternIds, string>>();
             try
             {
-                owner.Automation.PollForPotentialSupportedPatterns(owner, out var pids, out var pnames);
-                for (var i = 0; i < pids.Length; i++)
+                owner.Automation.PollForPotentialSupportedPatterns(owner, out var patternIds, out var patternNames);
+                for (var i = 0; i < patternIds.Length; i++)
                 {
-                    potentialPatterns.Add(new KeyValuePair<PatternIds, string>(pids[i], pnames[i]));
+                    potentialPatterns.Add(new KeyValuePair<PatternIds, string>(patternIds[i], patternNames[i]));
                 }
             }
             catch

@@ -285,11 +285,11 @@ namespace GarmeVan.UIAutomation.Conditions {
             User32.EnumWindows((hWnd, _) => {
                 User32.InternalGetWindowText(hWnd, sb, sb.Capacity);
                 string title = sb.ToString();
-                var ifMatch = windowTitles.FirstOrDefault(w => w.Check(title));
-                if (ifMatch != null) {
-                    if (!WindowTitleToHandles.TryGetValue(ifMatch.ToString(), out var handles)) {
+                var matchingTitle = windowTitles.FirstOrDefault(w => w.Check(title));
+                if (matchingTitle != null) {
+                    if (!WindowTitleToHandles.TryGetValue(matchingTitle.ToString(), out var handles)) {
                         handles = new System.Collections.Generic.List<IntPtr>();
-                        WindowTitleToHandles.Add(ifMatch.ToString(), handles);
+                        WindowTitleToHandles.Add(matchingTitle.ToString(), handles);
                     }
                     handles.Add(hWnd.DangerousGetHandle());
                 }
