@@ -23,11 +23,11 @@ namespace GarmeVan.UIAutomation
 
             return AttachedThreadInputAction(windowHandle, () =>
             {
-                var threadLocal = User32.GetKeyboardLayout(User32.GetWindowThreadProcessId(windowHandle, out _));
+                var keyboardLayout = User32.GetKeyboardLayout(User32.GetWindowThreadProcessId(windowHandle, out _));
 
                 try
                 {
-                    return CultureInfo.GetCultureInfo((int)((long)threadLocal & 0xFFFF));
+                    return CultureInfo.GetCultureInfo((int)((long)keyboardLayout & 0xFFFF));
                 }
                 catch
                 {
