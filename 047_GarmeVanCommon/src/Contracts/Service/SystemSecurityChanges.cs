@@ -29,20 +29,20 @@ namespace GarmeVan.Common.Contracts.Service
             CollectProgramsChanges(oldSettings.Programs, newSettings.Programs);
             CollectVisibleDrivesChanges(oldSettings.VisibleDrives, newSettings.VisibleDrives);
         }
-        private void CollectVisibleDrivesChanges(bool[] a, bool[] b)
+        private void CollectVisibleDrivesChanges(bool[] currentVisibleDrives, bool[] newVisibleDrives)
         {
             bool hasChanges = false;
-            for (int index = 0; index < a.Length && !hasChanges; hasChanges = a[index] != b[index], index++) ;
+            for (int index = 0; index < currentVisibleDrives.Length && !hasChanges; hasChanges = currentVisibleDrives[index] != newVisibleDrives[index], index++) ;
             if (hasChanges)
             {
-                VisibleDrives = new bool[b.Length];
-                System.Array.Copy(b, VisibleDrives, b.Length);
+                VisibleDrives = new bool[newVisibleDrives.Length];
+                System.Array.Copy(newVisibleDrives, VisibleDrives, newVisibleDrives.Length);
             }
         }
-        private void CollectProgramsChanges(List<ExecutableAccess> a, List<ExecutableAccess> b)
+        private void CollectProgramsChanges(List<ExecutableAccess> currentPrograms, List<ExecutableAccess> newPrograms)
         {
-            IEnumerable<ExecutableAccess> currentDeniedPrograms = a.Where(to => to.Denied);
-            IEnumerable<ExecutableAccess> newDeniedPrograms = b.Where(to => to.Denied);
+            IEnumerable<ExecutableAccess> currentDeniedPrograms = currentPrograms.Where(to => to.Denied);
+            IEnumerable<ExecutableAccess> newDeniedPrograms = newPrograms.Where(to => to.Denied);
 
             IEnumerable<ExecutableAccess> removedDeniedPrograms = currentDeniedPrograms.Except(newDeniedPrograms, new ExecutableAccessComparer());
             IEnumerable<ExecutableAccess> addedDeniedPrograms = newDeniedPrograms.Except(currentDeniedPrograms, new ExecutableAccessComparer());
@@ -56,16 +56,16 @@ namespace GarmeVan.Common.Contracts.Service
                 AddedPrograms.Add(to);
             }
         }       
-        private void CollectDirectoryAccessRightsChanges(List<DirectoryAccessRight> a, List<DirectoryAccessRight> b)
+        private void CollectDirectoryAccessRightsChanges(List<DirectoryAccessRight> currentDirectoryAccessRights, List<DirectoryAccessRight> newDirectoryAccessRights)
         {
-            IEnumerable<DirectoryAccessRight> removedDirectoryAccessRights = a.Except(b, new DirectoryAccessRightEqualityComparer());
-            IEnumerable<DirectoryAccessRight> addedDirectoryAccessRights = b.Except(a, new DirectoryAccessRightEqualityComparer());
+            IEnumerable<DirectoryAccessRight> removedDirectoryAccessRights = currentDirectoryAccessRights.Except(newDirectoryAccessRights, new DirectoryAccessRightEqualityComparer());
+            IEnumerable<DirectoryAccessRight> addedDirectoryAccessRights = newDirectoryAccessRights.Except(currentDirectoryAccessRights, new DirectoryAccessRightEqualityComparer());
             
             IEnumerable<DirectoryAccessRight> modifiedDirectoryAccessRights = 
-                a.Intersect(b, new DirectoryAccessRightEqualityComparer()).Where(accessRight =>
+                currentDirectoryAccessRights.Intersect(newDirectoryAccessRights, new DirectoryAccessRightEqualityComparer()).Where(accessRight =>
                   {
-                      var currentAccessRights = a.First(current => current.Path == accessRight.Path);
-                      var newAccessRights = b.First(next => next.Path == accessRight.Path);
+                      var currentAccessRights = currentDirectoryAccessRights.First(current => current.Path == accessRight.Path);
+                      var newAccessRights = newDirectoryAccessRights.First(next => next.Path == accessRight.Path);
                       return currentAccessRights.Read != newAccessRights.Read || currentAccessRights.Write != newAccessRights.Write || currentAccessRights.Execute != newAccessRights.Execute;
                   }
                 );
@@ -83,12 +83,12 @@ namespace GarmeVan.Common.Contracts.Service
                 ModifiedDirectoryAccessRights.Add(ar);
             }
         }        
-        private void CollectRegistryPolicyGroupsChanges(List<RegistryPolicyGroup> a, List<RegistryPolicyGroup> b)
+        private void CollectRegistryPolicyGroupsChanges(List<RegistryPolicyGroup> currentGroups, List<RegistryPolicyGroup> newGroups)
         {
-            IEnumerable<RegistryPolicy> enabledRegistryPolicies1 = a.SelectMany(to => to.Policies).Where(add => add.Enabled); ;
-            IEnumerable<RegistryPolicy> enabledRegistryPolicies2 = b.SelectMany(to => to.Policies).Where(to => to.Enabled);
-            IEnumerable<RegistryPolicy> removedEnabledRegistryPolicies = enabledRegistryPolicies1.Except(enabledRegistryPolicies2, new RegistryPolicyEqualityComparer());
-            IEnumerable<RegistryPolicy> addedEnabledRegistryPolicies = enabledRegistryPolicies2.Except(enabledRegistryPolicies1, new RegistryPolicyEqualityComparer());
+            IEnumerable<RegistryPolicy> currentEnabledRegistryPolicies = currentGroups.SelectMany(to => to.Policies).Where(to => to.Enabled); ;
+            IEnumerable<RegistryPolicy> newEnabledRegistryPolicies = newGroups.SelectMany(to => to.Policies).Where(to => to.Enabled);
+            IEnumerable<RegistryPolicy> removedEnabledRegistryPolicies = currentEnabledRegistryPolicies.Except(newEnabledRegistryPolicies, new RegistryPolicyEqualityComparer());
+            IEnumerable<RegistryPolicy> addedEnabledRegistryPolicies = newEnabledRegistryPolicies.Except(currentEnabledRegistryPolicies, new RegistryPolicyEqualityComparer());
 
             foreach (RegistryPolicy registryPolicy in removedEnabledRegistryPolicies)
             {
