@@ -11,8 +11,8 @@ public static class TranslationHelper
     {
         foreach (var child in LogicalTreeHelper.GetChildren(rootElement))
         {
-            if (child is IAddChild && child is FrameworkElement child2)
-                Translate(language, child2, options);
+            if (child is IAddChild && child is FrameworkElement childElement)
+                Translate(language, childElement, options);
 
             if (child is ContentControl contentControl)
             {
