@@ -59,8 +59,7 @@ namespace GarmeVan.Runtime
                     this.logger.Warn(string.Format("System security settings of user '{0}' invalid, setting to 'Default'", garmeVanUserCredentials));
                 }
 
-                var updateSecuritySettingsAsync = await this.ApplyPoliciesAsync(systemSecuritySettings).ConfigureAwait(false);
-                return updateSecuritySettingsAsync;
+                return await this.ApplyPoliciesAsync(systemSecuritySettings).ConfigureAwait(false);
             }
             catch (Exception e)
             {
@@ -81,23 +80,11 @@ namespace GarmeVan.Runtime
         {
             var contentService = this.GetContentService();
 
-            var settingsDirAccess = Task.Run(() =>
-            {
-                var configurationByName = contentService.GetConfigurationByName("settings.dir-access.V1");
-                return configurationByName;
-            });
+            var settingsDirAccess = Task.Run(() => contentService.GetConfigurationByName("settings.dir-access.V1"));
 
-            var settingsFileAccess = Task.Run(() =>
-            {
-                var configurationByName = contentService.GetConfigurationByName("settings.file-access.V1");
-                return configurationByName;
-            });
+            var settingsFileAccess = Task.Run(() => contentService.GetConfigurationByName("settings.file-access.V1"));
 
-            var getRegistryPolicyProfile = Task.Run(() =>
-            {
-                var configurationByName = contentService.GetConfigurationByName("registry-policy-profile.V1");
-                return configurationByName;
-            });
+            var getRegistryPolicyProfile = Task.Run(() => contentService.GetConfigurationByName("registry-policy-profile.V1"));
 
             await Task.WhenAll(settingsDirAccess, settingsFileAccess, getRegistryPolicyProfile).ConfigureAwait(false);
 
