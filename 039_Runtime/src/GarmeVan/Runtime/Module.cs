@@ -592,9 +592,8 @@ namespace GarmeVan.Runtime
         private Task<UpdateSecuritySettingsResult> UpdateSecuritySettings()
         {
             logger.Verbose($"Calling {nameof(UpdateSecuritySettings)}");
-            SecurityPatcherUpdater SPU = new SecurityPatcherUpdater(container, logger);
-            var task = SPU.UpdateSecuritySettingsAsync();
-            return task;
+            SecurityPatcherUpdater updater = new SecurityPatcherUpdater(container, logger);
+            return updater.UpdateSecuritySettingsAsync();
         }
 
         private Task CheckPrerequisites()
@@ -861,9 +860,7 @@ namespace GarmeVan.Runtime
         /// <returns>Instances implentation TImplementation as interface type TInterface</returns>
         private TInterface resolveAs<TInterface, TImplementation>() where TImplementation : TInterface
         {
-            var result = container.Resolve<TInterface>();
-
-            return result;
+            return container.Resolve<TInterface>();
         }
 
         private void StartEmergencyWindow()
