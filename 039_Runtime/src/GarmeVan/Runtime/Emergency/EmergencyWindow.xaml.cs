@@ -128,8 +128,7 @@ namespace GarmeVan.Runtime.Emergency
 
 		private void InitializeView()
 		{
-			var brush = rootGrid.Background;
-			_viewModel.BackgroundBrush = brush;
+			_viewModel.BackgroundBrush = rootGrid.Background;
 			_viewModel.Code = $@"#{(int)_runtime.CurrentEmergencyMode}";
 
 			switch (_runtime.CurrentEmergencyMode)
