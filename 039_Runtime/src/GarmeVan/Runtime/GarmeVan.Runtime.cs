@@ -802,13 +802,13 @@ namespace GarmeVan.Runtime
 
         internal void HandleForcedCacheClear()
         {
-            IGarmeVanServiceRuntime mServiceMessageClientRuntime;
+            IGarmeVanServiceRuntime serviceRuntime;
 
             try
             {
-                mServiceMessageClientRuntime = mContainer.Resolve<IGarmeVanServiceRuntime>();
+                serviceRuntime = mContainer.Resolve<IGarmeVanServiceRuntime>();
 
-                if(mServiceMessageClientRuntime.NeedForcedCacheClear)
+                if(serviceRuntime.NeedForcedCacheClear)
                 {
                     if (IsStarted)
                     {
@@ -816,7 +816,7 @@ namespace GarmeVan.Runtime
                     }
                     else
                     {
-                        CheckForCacheClearance(mServiceMessageClientRuntime);
+                        CheckForCacheClearance(serviceRuntime);
                     }
                 }
                 else
@@ -825,9 +825,9 @@ namespace GarmeVan.Runtime
                     // Register us for event to catch the change while GarmeVan already runs
                     if (!IsStarted)
                     {
-                        mServiceMessageClientRuntime.NeedForcedCacheClearStateChanged -=
+                        serviceRuntime.NeedForcedCacheClearStateChanged -=
                             ServiceMessageClientRuntimeNeedForcedCacheClearStateChanged;
-                        mServiceMessageClientRuntime.NeedForcedCacheClearStateChanged +=
+                        serviceRuntime.NeedForcedCacheClearStateChanged +=
                             ServiceMessageClientRuntimeNeedForcedCacheClearStateChanged;
                     }
                 }
@@ -838,7 +838,7 @@ namespace GarmeVan.Runtime
             }
         }
 
-        private void CheckForCacheClearance(IGarmeVanServiceRuntime mServiceMessageClientRuntime)
+        private void CheckForCacheClearance(IGarmeVanServiceRuntime serviceRuntime)
         {
             var wellknownCacheEnv = mEnvironment.GetWellKnownVariable(WellKnownEnvironmentVariables.GarmeVanCacheEmulated);
             var cacheFolderPath = wellknownCacheEnv.ToString();
@@ -904,7 +904,7 @@ namespace GarmeVan.Runtime
             }
             finally
             {
-                mServiceMessageClientRuntime.NeedForcedCacheClear = false;
+                serviceRuntime.NeedForcedCacheClear = false;
                 UnmanagedCacheClearFinishedEventHandler?.Invoke();
             }
         }
