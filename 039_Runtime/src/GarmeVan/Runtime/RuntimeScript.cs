@@ -85,7 +85,7 @@ namespace GarmeVan.Runtime
                 _waitDialog = WaitDialog.Create();
             }
 
-            _runtimeCleanup = _sessions.CreateCleanupHandler(name: "RuntimeScript", priority: -7);
+            _runtimeCleanup = _session.CreateCleanupHandler(name: "RuntimeScript", priority: -7);
 
             string baseDir = Path.GetDirectoryName(Assembly.GetEntryAssembly()!.Location)!;
             var processHelper = new ElectronProcessHelper(Path.Combine(baseDir, "Electron", "GarmeVanElectron.exe"))
@@ -169,7 +169,7 @@ namespace GarmeVan.Runtime
 
             _watchdog.LogGenerated += OnLogGenerated;
             _watchdog.PingTimeout += () => { _logger.ShouldNotHappen("RuntimeScript is not responding..."); CreateProcessDump("watchdog is sure");  };
-            _watchdog.AllProcessesExited += OnAllProcessExited;
+            _watchdog.AllProcessesExited += OnAllProcessesExited;
             if (RegistryAccess.IsBeta)
             {
                 _watchdog.MainProcessStandardError += OnMainProcessStandardError;
@@ -207,12 +207,12 @@ namespace GarmeVan.Runtime
             _logger.Error($"RuntimeScript std err: {arg}");
         }
 
-        private void OnAllProcessExited(WatchdogProcessExitedEventArgs args)
+        private void OnAllProcessesExited(WatchdogProcessExitedEventArgs args)
         {
             bool expectedExit;
             lock (_syncRoot)
             {
-                expectedExit = _sessions.IsEnding || !_sessions.IsActive || _exiting;
+                expectedExit = _session.IsEnding || !_session.IsActive || _exiting;
             }
 
             if (!expectedExit)
@@ -300,7 +300,7 @@ namespace GarmeVan.Runtime
         private readonly Watchdog.Watchdog _watchdog = new Watchdog.Watchdog();
         private readonly Container _container;
         private readonly ILogger _logger;
-        private readonly ISession _sessions;
+        private readonly ISession _session;
         private readonly IEnvironment _environment;
         private GarmeVanConfig? _config;
         private bool _exiting;
@@ -312,7 +312,7 @@ namespace GarmeVan.Runtime
             _container = container;
             _logger = logger;
             _environment = environment;
-            _sessions = sessions.System;
+            _session = sessions.System;
         }
     }
 }
