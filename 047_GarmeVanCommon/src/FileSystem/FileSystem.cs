@@ -82,7 +82,7 @@ namespace GarmeVan.Common.FileSystem
 
 		private void CreateDirectoryInternal(string path)
 		{
-			var di = Directory.CreateDirectory(path);
+			Directory.CreateDirectory(path);
 		}
 
 		public Task DeleteAsync(string path, bool recursive, IProgressHandler progressHandler = null)
@@ -188,8 +188,7 @@ namespace GarmeVan.Common.FileSystem
 				{
 					try
 					{
-						var fses = EnumerateInternal(dir, searchPattern, true, progressHandler);
-						res.AddRange(fses);
+						res.AddRange(EnumerateInternal(dir, searchPattern, true, progressHandler));
 					}
 					catch (OperationCanceledException)
 					{
@@ -234,9 +233,9 @@ namespace GarmeVan.Common.FileSystem
 					if (!IsDirectory(dpath))
 						throw new IOException("destination path is not a directory");
 
-					var sd = new DriveInfo(Path.GetPathRoot(spath));
-					var dd = new DriveInfo(Path.GetPathRoot(dpath));
-					if (sd.Equals(dd))
+					var sourceDrive = new DriveInfo(Path.GetPathRoot(spath));
+					var destinationDrive = new DriveInfo(Path.GetPathRoot(dpath));
+					if (sourceDrive.Equals(destinationDrive))
 					{
 						progressHandler?.ReportProgress(0, 1, new CopyMoveProgressInformation {From = spath, To = dpath});
 						Directory.Move(spath, dpath);
