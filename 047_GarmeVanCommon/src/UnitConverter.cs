@@ -39,22 +39,22 @@ namespace GarmeVan.Common
             return value;
         }
 
-        private double FromToTypeFactor(double a, TType a_t, TType b_t)
+        private double FromToTypeFactor(double value, TType fromType, TType toType)
         {
-            var a_u = GetUnitDescriptor(a_t);
-            var b_u = GetUnitDescriptor(b_t);
-            if (a_u == b_u) return a;
-            return a_u.ToOtherUnitTypeFactor*a;
+            var fromUnit = GetUnitDescriptor(fromType);
+            var toUnit = GetUnitDescriptor(toType);
+            if (fromUnit == toUnit) return value;
+            return fromUnit.ToOtherUnitTypeFactor*value;
         }
 
-        private double ToBase(double a, TType t)
+        private double ToBase(double value, TType type)
         {
-            return FindFactor(t).ToBaseFactor*a;
+            return FindFactor(type).ToBaseFactor*value;
         }
 
-        private double FromBase(double a, TType t)
+        private double FromBase(double value, TType type)
         {
-            return (1.0/FindFactor(t).ToBaseFactor)*a;
+            return (1.0/FindFactor(type).ToBaseFactor)*value;
         }
 
         private Factor FindFactor(TType type)
