@@ -71,14 +71,14 @@ namespace GarmeVan.Common.Module
                 return true;
             }
 
-            int k = text.IndexOf(term.Term, termsStart);
-            if (k > -1)
+            int termIndex = text.IndexOf(term.Term, termsStart);
+            if (termIndex > -1)
             {
                 // Without a preceding wildcard the term has to follow directly
-                if (!previousIsWildcard && k != termsStart)
+                if (!previousIsWildcard && termIndex != termsStart)
                     return false;
 
-                termsStart = k + term.Term.Length;
+                termsStart = termIndex + term.Term.Length;
                 return true;
             }
 
