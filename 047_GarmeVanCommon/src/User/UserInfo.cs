@@ -89,10 +89,10 @@ namespace GarmeVan.Common.User
         {
             if (other == null) return false;
 
-            var domain1 = Domain?.ToLowerInvariant() ?? Environment.MachineName.ToLowerInvariant();
-            var domain2 = other.Domain?.ToLowerInvariant() ?? Environment.MachineName.ToLowerInvariant();
+            var domain = Domain?.ToLowerInvariant() ?? Environment.MachineName.ToLowerInvariant();
+            var otherDomain = other.Domain?.ToLowerInvariant() ?? Environment.MachineName.ToLowerInvariant();
 
-            if (domain1 == domain2)
+            if (domain == otherDomain)
                 return string.Equals(other.UserName, UserName, StringComparison.InvariantCultureIgnoreCase);
 
             return false;
