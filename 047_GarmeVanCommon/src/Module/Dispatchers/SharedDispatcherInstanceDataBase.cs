@@ -99,23 +99,23 @@ namespace GarmeVan.Common.Module.Dispatchers {
 			currentActionDescription =
 				currentActionDescription ??
 				$"Queued On {sourceFilePath}:{sourceLineNumber} ({memberName})";
-			var tsc = new TaskCompletionSource<TResult>();
+			var tcs = new TaskCompletionSource<TResult>();
 
 			SynchronizationContext.Post(_ => {
 				string previousActionDescription = CurrentActionDescription;
 				CurrentActionDescription = currentActionDescription;
 				try {
-					tsc.TrySetResult(callback());
+					tcs.TrySetResult(callback());
 				}
 				catch (Exception x) {
-					tsc.TrySetException(new InvalidOperationException($"Exception in {currentActionDescription}, original task: {nameof(InvokeAsync)}, thread: {Thread}", x));
+					tcs.TrySetException(new InvalidOperationException($"Exception in {currentActionDescription}, original task: {nameof(InvokeAsync)}, thread: {Thread}", x));
 				}
 				finally {
 					CurrentActionDescription = previousActionDescription;
 				}
 			}, null);
 
-			return tsc.Task;
+			return tcs.Task;
 		}
 
 		public T Invoke<T>(
