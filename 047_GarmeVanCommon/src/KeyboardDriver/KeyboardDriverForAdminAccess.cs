@@ -85,14 +85,14 @@ namespace GarmeVan.Common.KeyboardDriver
                 using (var combosKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(keyboardDriverKeyName))
                 {
                     const string emergencyCombosKeyName = "EmergencyKeyCombos";
-                    var reg = (byte[])(combosKey.GetValue(emergencyCombosKeyName, new byte[8]));
+                    var registryValue = (byte[])(combosKey.GetValue(emergencyCombosKeyName, new byte[8]));
 
-                    result[0].Keys = reg
+                    result[0].Keys = registryValue
                         .Take(4)
                         .Select(a => (ScanCode)a)
                         .ToArray();
 
-                    result[1].Keys = reg
+                    result[1].Keys = registryValue
                         .Skip(4)
                         .Take(4)
                         .Select(a => (ScanCode)a)
