@@ -23,8 +23,7 @@ namespace GarmeVan.Common
         public static PowerManagementSettingGuidAttribute From(PowerManagementSetting setting)
         {
             var enumType = typeof(PowerManagementSetting);
-            var attribute = (PowerManagementSettingGuidAttribute)enumType.GetMember(setting.ToString()).FirstOrDefault(m => m.DeclaringType == enumType).GetCustomAttributes(typeof(PowerManagementSettingGuidAttribute), false)[0];
-            return attribute;
+            return (PowerManagementSettingGuidAttribute)enumType.GetMember(setting.ToString()).FirstOrDefault(m => m.DeclaringType == enumType).GetCustomAttributes(typeof(PowerManagementSettingGuidAttribute), false)[0];
         }
     }
 

@@ -15,8 +15,7 @@ namespace GarmeVan.Common.Security.Patcher
 
 			if (AllowRevoke)
 			{
-				var backupData = Move();
-				return backupData;
+				return Move();
 			}
 			if (isFile)
 			{
