@@ -17,7 +17,7 @@ namespace GarmeVan.Common.RawInput
         private readonly TimeSpan _watchDogTimeout;
         private Debouncer _debouncer;
         private SharedDispatcher _dispatcher;
-        private DateTime _lastEventFromWindowsLowleveHooksTimeUtc = DateTime.UtcNow;
+        private DateTime _lastEventFromWindowsLowLevelHooksTimeUtc = DateTime.UtcNow;
         private DateTime _lastHookRestartTimeUtc = DateTime.UtcNow;
 
         private User32.SafeHHOOK _hook;
@@ -40,9 +40,9 @@ namespace GarmeVan.Common.RawInput
             _debouncer = new Debouncer(CheckRestartHookVoid, checkTimeout);
 
             if (hookType == User32.HookType.WH_MOUSE_LL)
-                RawInputHandler.Instance.MouseDataReceived += UpdateLastEventFromWindowsLowleveHooks;
+                RawInputHandler.Instance.MouseDataReceived += UpdateLastEventFromWindowsLowLevelHooks;
             else
-                RawInputHandler.Instance.KeyboardDataReceived += UpdateLastEventFromWindowsLowleveHooks;
+                RawInputHandler.Instance.KeyboardDataReceived += UpdateLastEventFromWindowsLowLevelHooks;
 
             ActivateWatchDog(true, false);
         }
@@ -57,9 +57,9 @@ namespace GarmeVan.Common.RawInput
                 try
                 {
                     if(_hookType == User32.HookType.WH_MOUSE_LL)
-                        RawInputHandler.Instance.MouseDataReceived -= UpdateLastEventFromWindowsLowleveHooks;
+                        RawInputHandler.Instance.MouseDataReceived -= UpdateLastEventFromWindowsLowLevelHooks;
                     else
-                        RawInputHandler.Instance.KeyboardDataReceived -= UpdateLastEventFromWindowsLowleveHooks;
+                        RawInputHandler.Instance.KeyboardDataReceived -= UpdateLastEventFromWindowsLowLevelHooks;
                 }
                 catch {}
                 ActivateWatchDog(false, true);
@@ -79,33 +79,33 @@ namespace GarmeVan.Common.RawInput
                 if (_debouncer == null)
                     return; //Has been disposed
 
-                var span = TimeSpan.FromMilliseconds(Math.Abs((_lastEventFromWindowsLowleveHooksTimeUtc - _lastHookRestartTimeUtc).TotalMilliseconds));
+                var span = TimeSpan.FromMilliseconds(Math.Abs((_lastEventFromWindowsLowLevelHooksTimeUtc - _lastHookRestartTimeUtc).TotalMilliseconds));
 
                 if (span <= _watchDogTimeout)
                     return;
 
                 // Set the time now, so there could not be any side effects, when the rehook fires some events.
                 // This will prevent the watchdog reference update by these events.
-                _lastEventFromWindowsLowleveHooksTimeUtc = _lastHookRestartTimeUtc = DateTime.UtcNow;
+                _lastEventFromWindowsLowLevelHooksTimeUtc = _lastHookRestartTimeUtc = DateTime.UtcNow;
                 ActivateWatchDog(true, true);
             }
         }
 
-        private void UpdateLastEventFromWindowsLowleveHooks(InputKeyboardData _)
+        private void UpdateLastEventFromWindowsLowLevelHooks(InputKeyboardData _)
         {
-            UpdateLastEventFromWindowsLowleveHooksInternal();;
+            UpdateLastEventFromWindowsLowLevelHooksInternal();;
         }
 
-        private void UpdateLastEventFromWindowsLowleveHooks(InputMouseData _)
+        private void UpdateLastEventFromWindowsLowLevelHooks(InputMouseData _)
         {
-            UpdateLastEventFromWindowsLowleveHooksInternal();
+            UpdateLastEventFromWindowsLowLevelHooksInternal();
         }
 
-        private void UpdateLastEventFromWindowsLowleveHooksInternal()
+        private void UpdateLastEventFromWindowsLowLevelHooksInternal()
         {
             lock (_sync)
             {
-                _lastEventFromWindowsLowleveHooksTimeUtc = DateTime.UtcNow;
+                _lastEventFromWindowsLowLevelHooksTimeUtc = DateTime.UtcNow;
                 _debouncer?.Invoke();
             }
         }
