@@ -71,9 +71,9 @@ namespace GarmeVan.Runtime
         private MessageClient messageClientRuntimeService;
 
         /// <summary>
-        /// Message client for ServiceFascade
+        /// Message client for ServiceFacade
         /// </summary>
-        private MessageClient messageClientFascadeService;
+        private MessageClient messageClientFacadeService;
 
         /// <summary>
         /// Runtime Dispatcher, use on STA actions only
@@ -623,13 +623,13 @@ namespace GarmeVan.Runtime
                 container.RegisterInstance(messageClientRuntimeService, serviceKey: Constants.RuntimeClientAddress);
             }
 
-            //Setup MessageClient for Fascade Service
-            messageClientFascadeService = container.Resolve<MessageClient>(Constants.RuntimeClientAddressService, IfUnresolved.ReturnDefaultIfNotRegistered);
+            //Setup MessageClient for Facade Service
+            messageClientFacadeService = container.Resolve<MessageClient>(Constants.RuntimeClientAddressService, IfUnresolved.ReturnDefaultIfNotRegistered);
 
-            if (messageClientFascadeService == null)
+            if (messageClientFacadeService == null)
             {
-                messageClientFascadeService = new PingableMessageClient(Constants.RuntimeClientAddressService, Constants.RuntimeServiceAddress);
-                container.RegisterInstance(messageClientFascadeService, serviceKey: Constants.RuntimeClientAddressService);
+                messageClientFacadeService = new PingableMessageClient(Constants.RuntimeClientAddressService, Constants.RuntimeServiceAddress);
+                container.RegisterInstance(messageClientFacadeService, serviceKey: Constants.RuntimeClientAddressService);
             }
 
             messageClientRuntimeService.Start(10000, false);
@@ -637,7 +637,7 @@ namespace GarmeVan.Runtime
             if (!messageClientRuntimeService.IsStarted)
                 return;
 
-            messageClientFascadeService.Start(10000, false);
+            messageClientFacadeService.Start(10000, false);
         }
 
         private void SetupLogger()
@@ -721,7 +721,7 @@ namespace GarmeVan.Runtime
                 var runtimePath = environment.Expand(Constants.RuntimePath);
 
                 // Load configuration from service, or standalone
-                var configWithMetaData = ConfigLoader.LoadConfig(serviceRuntimePath, runtimePath, messageClientRuntimeService, messageClientFascadeService);
+                var configWithMetaData = ConfigLoader.LoadConfig(serviceRuntimePath, runtimePath, messageClientRuntimeService, messageClientFacadeService);
                 configWithMetaData.ReportLoadProblems(logger, nameof(Module));
                 if (configWithMetaData.LoadErrors.Length != 0)
                 {
