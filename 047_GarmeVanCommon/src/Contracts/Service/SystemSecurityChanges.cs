@@ -47,13 +47,13 @@ namespace GarmeVan.Common.Contracts.Service
             IEnumerable<ExecutableAccess> removedDeniedPrograms = currentDeniedPrograms.Except(newDeniedPrograms, new ExecutableAccessComparer());
             IEnumerable<ExecutableAccess> addedDeniedPrograms = newDeniedPrograms.Except(currentDeniedPrograms, new ExecutableAccessComparer());
 
-            foreach (ExecutableAccess to in removedDeniedPrograms)
+            foreach (ExecutableAccess program in removedDeniedPrograms)
             {
-                RemovedPrograms.Add(to);
+                RemovedPrograms.Add(program);
             }
-            foreach (ExecutableAccess to in addedDeniedPrograms)
+            foreach (ExecutableAccess program in addedDeniedPrograms)
             {
-                AddedPrograms.Add(to);
+                AddedPrograms.Add(program);
             }
         }       
         private void CollectDirectoryAccessRightsChanges(List<DirectoryAccessRight> currentDirectoryAccessRights, List<DirectoryAccessRight> newDirectoryAccessRights)
@@ -70,17 +70,17 @@ namespace GarmeVan.Common.Contracts.Service
                   }
                 );
 
-            foreach (DirectoryAccessRight ar in removedDirectoryAccessRights)
+            foreach (DirectoryAccessRight accessRight in removedDirectoryAccessRights)
             {
-                RemovedDirectoryAccessRights.Add(ar);
+                RemovedDirectoryAccessRights.Add(accessRight);
             }
-            foreach (DirectoryAccessRight ar in addedDirectoryAccessRights)
+            foreach (DirectoryAccessRight accessRight in addedDirectoryAccessRights)
             {
-                AddedDirectoryAccessRights.Add(ar);
+                AddedDirectoryAccessRights.Add(accessRight);
             }
-            foreach (DirectoryAccessRight ar in modifiedDirectoryAccessRights)
+            foreach (DirectoryAccessRight accessRight in modifiedDirectoryAccessRights)
             {
-                ModifiedDirectoryAccessRights.Add(ar);
+                ModifiedDirectoryAccessRights.Add(accessRight);
             }
         }        
         private void CollectRegistryPolicyGroupsChanges(List<RegistryPolicyGroup> currentGroups, List<RegistryPolicyGroup> newGroups)
