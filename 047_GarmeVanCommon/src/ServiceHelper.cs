@@ -37,20 +37,20 @@ namespace GarmeVan.Common
       ServiceControllerStatus? lastStatus = default;
       while (stop.Elapsed < actionDelay && !cancellationToken.IsCancellationRequested)
       {
-        var sc = statusGetter();
-        if (sc != lastStatus)
+        var currentStatus = statusGetter();
+        if (currentStatus != lastStatus)
         {
-          Report($"Earlier Service {serviceName} status = {sc} after {stop.Elapsed}.", $"Service {serviceName} {sc}");
-          lastStatus = sc;
+          Report($"Earlier Service {serviceName} status = {currentStatus} after {stop.Elapsed}.", $"Service {serviceName} {currentStatus}");
+          lastStatus = currentStatus;
         }
 
-        if (sc == ServiceControllerStatus.Running)
+        if (currentStatus == ServiceControllerStatus.Running)
         {
           return true;
         }
 
         // Manche Versionen melden Stopped fälschlich, aber öffnen dann trotzdem GarmeVan; Timeout hilft nicht, manuelles Starten wohl.
-        if(preTimeoutAction != null && sc == ServiceControllerStatus.Stopped && stop.Elapsed >= nextTimeoutAction && preTimeoutCount < 2)
+        if(preTimeoutAction != null && currentStatus == ServiceControllerStatus.Stopped && stop.Elapsed >= nextTimeoutAction && preTimeoutCount < 2)
         {
           preTimeoutCount++;
           Report($"Service {serviceName} is stopped, running {preTimeoutCount} (pre-)timeout action of two.", null);
