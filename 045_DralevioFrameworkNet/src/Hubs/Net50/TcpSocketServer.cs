@@ -129,21 +129,21 @@ public class TcpSocketServer<TConnection> : AsyncProcessorBase, IConnectionServe
 
     private async Task AcceptConnection(CancellationToken cancellationToken)
     {
-        Socket club = null;
+        Socket socket = null;
 
         try
         {
             Log.Debug("Waiting accept client...");
-            club = await listener.AcceptSocketAsync(cancellationToken).ConfigureAwait(false);
+            socket = await listener.AcceptSocketAsync(cancellationToken).ConfigureAwait(false);
             Log.Debug($"{nameof(TcpSocketServer<TConnection>)} Conneciton accepted.");
 
-            var accepted = club;
+            var accepted = socket;
             _ = Task.Run(async () =>
             {
             try
             {
                 var context = await securityPolicy.AuthenticateAsync(accepted, cancellationToken).ConfigureAwait(false);
-                await ProcessNewConnectionClub(accepted, context).ConfigureAwait(false);
+                await ProcessNewConnection(accepted, context).ConfigureAwait(false);
             }
             catch (AuthenticationException e)
             {
@@ -157,7 +157,7 @@ public class TcpSocketServer<TConnection> : AsyncProcessorBase, IConnectionServe
             }
             });
 
-            club = null;
+            socket = null;
         }
         catch (OperationCanceledException)
         {
@@ -171,11 +171,11 @@ public class TcpSocketServer<TConnection> : AsyncProcessorBase, IConnectionServe
 
     private Task SendConnectionInfo(ConnectionAcceptedEventArgs<TConnection> eventArgs) => connectionAccepted.SafeWhenInvokeAll(eventArgs);
 
-    private Task ProcessNewConnectionClub(Socket comingClub, ISecurityContext context)
+    private Task ProcessNewConnection(Socket acceptedSocket, ISecurityContext context)
     {
         Interlocked.Increment(ref connectionCount);
         Log.Debug($"ConnectionCount is {{0}} now.", connectionCount);
-        var newConnection = connectionFactory.Create(comingClub, context);
+        var newConnection = connectionFactory.Create(acceptedSocket, context);
         return SendConnectionInfo(new ConnectionAcceptedEventArgs<TConnection>(newConnection, context));
     }
 
