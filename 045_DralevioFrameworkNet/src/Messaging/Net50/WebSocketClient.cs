@@ -152,7 +152,7 @@ namespace Dralevio.Framework.Net.Messaging.Net50
 
         private async Task ProcessAsync(Uri uri, CancellationToken cancellation)
         {
-            var consecutiveFailedConnectionAttempts = TimeSpan.Zero;
+            var delay = TimeSpan.Zero;
             var attemptNumber = Interlocked.Increment(ref connectionAttempts);
 
             while (!cancellation.IsCancellationRequested)
@@ -178,7 +178,7 @@ namespace Dralevio.Framework.Net.Messaging.Net50
                     this.Log.Info("Connected to {0} (Attempt {1})", uri, attemptNumber);
                     this.Connected?.Invoke();
 
-                    consecutiveFailedConnectionAttempts = TimeSpan.Zero;
+                    delay = TimeSpan.Zero;
                     this.hasReconnectBeenRequested = false;
 
                     await ProcessReceiveAsync(this.webSocket, cancellation);
@@ -199,7 +199,7 @@ namespace Dralevio.Framework.Net.Messaging.Net50
 
                         this.Log.Info("WebSocket state: (Reason:{0},Message:{1})", reason, message);
 
-                        consecutiveFailedConnectionAttempts = this.reconnectPolicy.GetReconnectDelay(consecutiveFailedConnectionAttempts, reason);
+                        delay = this.reconnectPolicy.GetReconnectDelay(delay, reason);
 
                         if (this.ConnectingFailedAsync != null)
                         {
@@ -226,14 +226,14 @@ namespace Dralevio.Framework.Net.Messaging.Net50
                     continue;
                 }
 
-                if (consecutiveFailedConnectionAttempts == TimeSpan.Zero)
+                if (delay == TimeSpan.Zero)
                 {
-                    consecutiveFailedConnectionAttempts = this.reconnectPolicy.GetReconnectDelay(TimeSpan.Zero, ConnectingFailedReason.Unknown);
+                    delay = this.reconnectPolicy.GetReconnectDelay(TimeSpan.Zero, ConnectingFailedReason.Unknown);
                 }
 
-                this.Log.Info("Next connection attempt in {0} ...", consecutiveFailedConnectionAttempts);
+                this.Log.Info("Next connection attempt in {0} ...", delay);
 
-                await SafeDelayAsync(consecutiveFailedConnectionAttempts, cancellation);
+                await SafeDelayAsync(delay, cancellation);
             }
         }
 
