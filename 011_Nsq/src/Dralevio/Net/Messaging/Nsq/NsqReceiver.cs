@@ -46,27 +46,27 @@ namespace Dralevio.Net.Messaging.Nsq
             {
                 Func<ArraySegment<byte>, Task> oldHandler;
                 Func<ArraySegment<byte>, Task> combinedHandler;
-                Func<ArraySegment<byte>, Task> desiredValue=onReceivedAsync;
+                Func<ArraySegment<byte>, Task> currentHandler=onReceivedAsync;
 
                 do
                 {
-                    oldHandler        = desiredValue;
+                    oldHandler        = currentHandler;
                     combinedHandler   = (Func<ArraySegment<byte>, Task>) Delegate.Combine(oldHandler, value);
-                    desiredValue      = Interlocked.CompareExchange(ref onReceivedAsync!, combinedHandler, oldHandler);
-                } while (!ReferenceEquals(desiredValue,oldHandler));
+                    currentHandler    = Interlocked.CompareExchange(ref onReceivedAsync!, combinedHandler, oldHandler);
+                } while (!ReferenceEquals(currentHandler,oldHandler));
             }
             remove
             {
                 Func<ArraySegment<byte>, Task> oldHandler;
                 Func<ArraySegment<byte>, Task> combinedHandler;
-                Func<ArraySegment<byte>, Task> desiredValue=onReceivedAsync;
+                Func<ArraySegment<byte>, Task> currentHandler=onReceivedAsync;
 
                 do
                 {
-                    oldHandler        = desiredValue;
+                    oldHandler        = currentHandler;
                     combinedHandler   = (Func<ArraySegment<byte>, Task>) Delegate.Remove(oldHandler, value);
-                    desiredValue      = Interlocked.CompareExchange(ref onReceivedAsync!, combinedHandler, oldHandler);
-                } while (!ReferenceEquals(desiredValue,oldHandler));
+                    currentHandler    = Interlocked.CompareExchange(ref onReceivedAsync!, combinedHandler, oldHandler);
+                } while (!ReferenceEquals(currentHandler,oldHandler));
             }
         }
 
