@@ -113,12 +113,12 @@ namespace Dralevio.Longinus.Common.Applications
         }
         static XmlNode ReloadNode(XmlNode node, string xpath)
         {
-            var nB = node.OwnerDocument.CreateNode(node.NodeType, node.Name, node.NamespaceURI);
-            var nA = node.ParentNode;
-            if (nA == null)
+            var newNode = node.OwnerDocument.CreateNode(node.NodeType, node.Name, node.NamespaceURI);
+            var parentNode = node.ParentNode;
+            if (parentNode == null)
                 return node;
 
-            return nA.AppendChild(nB);
+            return parentNode.AppendChild(newNode);
         }
         static string FormatXPath(string xpath, string outputDocPrefix)
         {
