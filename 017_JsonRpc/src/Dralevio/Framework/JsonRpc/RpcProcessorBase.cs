@@ -90,8 +90,7 @@ namespace Dralevio.Framework.JsonRpc
 
         private static object ConvertParameter(ITextSerializer serializer, ParameterInfo parameter, object value)
         {
-            string text = serializer.Serialize(value);
-            return serializer.Deserialize(text, parameter.ParameterType);
+            return serializer.Deserialize(serializer.Serialize(value), parameter.ParameterType);
         }
     }
 }
