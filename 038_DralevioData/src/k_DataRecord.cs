@@ -460,7 +460,7 @@ namespace Dralevio.Data
 		{
 			StringBuilder sqlCommand = new StringBuilder(27 + columnsWithCommas.Length + mk_Schema.TableName.Length + ms_KeyColumn.Length);
 			sqlCommand.Append("SELECT ");
-			sqlCommand.Append(columnsWithCommas.ToString());
+			sqlCommand.Append(columnsWithCommas);
 			sqlCommand.Append(" FROM [");
 			sqlCommand.Append(mk_Schema.TableName);
 			sqlCommand.Append("] WHERE ");
