@@ -423,8 +423,7 @@ namespace Dralevio.Data
 
 		private SqlCommand CreateSelectSqlCommand(string columnsWithCommas, k_SqlCon Connection)
 		{
-			string sqlCommand = GetSelectSqlCommandString(columnsWithCommas);
-			SqlCommand command = Connection.CreateCommand(sqlCommand);
+			SqlCommand command = Connection.CreateCommand(GetSelectSqlCommandString(columnsWithCommas));
 			command.Parameters.AddWithValue("@KeyValue", _Key);
 			return command;
 		}
