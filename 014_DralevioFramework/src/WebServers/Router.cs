@@ -15,7 +15,7 @@ namespace Dralevio.Framework.WebServers
         #region Private Fields
 
         private static readonly ILogger _logger = LoggerFactory.Default.Create(nameof(Router));
-        private readonly List<MotherOfPossibleHandlers> _identifyAction = new List<MotherOfPossibleHandlers>();
+        private readonly List<RouteHandler> _routes = new List<RouteHandler>();
         private readonly string[] _prefixes;
         private static readonly Regex _rootPath = new Regex(@"^(?<prefix>\w*:\S*:\d*)?(?<path>\S*)", RegexOptions.Compiled);
 
@@ -36,21 +36,21 @@ namespace Dralevio.Framework.WebServers
         /// <summary>
         /// Связывает
         /// </summary>
-        private void makeMoth(string method, string path, Action<HttpListenerContext, IEnumerable<string>> httpHandler)
+        private void AddRoute(string method, string path, Action<HttpListenerContext, IEnumerable<string>> httpHandler)
         {
             Microsoft.Requires.NotNull(httpHandler, nameof(httpHandler));
-            makeMoth(method, path,
+            AddRoute(method, path,
                 (context, @params) => Task.Run(() => httpHandler(context, @params)));
         }
 
         /// <summary>
         /// Связывает
         /// </summary>
-        private void makeMoth(string method, string path, Func<HttpListenerContext, IEnumerable<string>, Task> httpHandler)
+        private void AddRoute(string method, string path, Func<HttpListenerContext, IEnumerable<string>, Task> httpHandler)
         {
             Microsoft.Requires.NotNull(httpHandler, nameof(httpHandler));
             foreach (var prefix in _prefixes)
-                _identifyAction.Add(new MotherOfPossibleHandlers(method, (prefix + path).TrimEnd('/').ToLower(), httpHandler));
+                _routes.Add(new RouteHandler(method, (prefix + path).TrimEnd('/').ToLower(), httpHandler));
         }
 
         #endregion
@@ -64,7 +64,7 @@ namespace Dralevio.Framework.WebServers
         public void AddHandler(string method, string path, Action<HttpListenerContext> httpHandler)
         {
             Microsoft.Requires.NotNull(httpHandler, nameof(httpHandler));
-            makeMoth(method, path,
+            AddRoute(method, path,
                 (context, _) =>
                 {
                     httpHandler(context);
@@ -74,7 +74,7 @@ namespace Dralevio.Framework.WebServers
         public void AddHandler(string method, string path, Action<HttpListenerContext, string> httpHandler)
         {
             Microsoft.Requires.NotNull(httpHandler, nameof(httpHandler));
-            makeMoth(method, path,
+            AddRoute(method, path,
                 (context, @params) =>
                 {
                     var values = @params.Take(1).ToArray();
@@ -85,7 +85,7 @@ namespace Dralevio.Framework.WebServers
         public void AddHandler(string method, string path, Action<HttpListenerContext, string, string> httpHandler)
         {
             Microsoft.Requires.NotNull(httpHandler, nameof(httpHandler));
-            makeMoth(method, path,
+            AddRoute(method, path,
                 (context, @params) =>
                 {
                     var values = @params.Take(2).ToArray();
@@ -96,7 +96,7 @@ namespace Dralevio.Framework.WebServers
         public void AddHandler(string method, string path, Action<HttpListenerContext, string, string, string> httpHandler)
         {
             Microsoft.Requires.NotNull(httpHandler, nameof(httpHandler));
-            makeMoth(method, path,
+            AddRoute(method, path,
                 (context, @params) =>
                 {
                     var values = @params.Take(3).ToArray();
@@ -107,7 +107,7 @@ namespace Dralevio.Framework.WebServers
         public void AddHandler(string method, string path, Action<HttpListenerContext, string, string, string, string> httpHandler)
         {
             Microsoft.Requires.NotNull(httpHandler, nameof(httpHandler));
-            makeMoth(method, path,
+            AddRoute(method, path,
                 (context, @params) =>
                 {
                     var values = @params.Take(4).ToArray();
@@ -121,7 +121,7 @@ namespace Dralevio.Framework.WebServers
 
         public void AddHandler(string method, string path, Func<HttpListenerContext, Task> httpHandler)
         {
-            makeMoth(method, path,
+            AddRoute(method, path,
                 async (context, @params) =>
                 {
                     await httpHandler(context).ConfigureAwait(false);
@@ -131,7 +131,7 @@ namespace Dralevio.Framework.WebServers
         public void AddHandler(string method, string path, Func<HttpListenerContext, string, Task> httpHandler)
         {
             Microsoft.Requires.NotNull(httpHandler, nameof(httpHandler));
-            makeMoth(method, path,
+            AddRoute(method, path,
                 async (context, @params) =>
                 {
                     var values = @params.Take(1).ToArray();
@@ -142,7 +142,7 @@ namespace Dralevio.Framework.WebServers
         public void AddHandler(string method, string path, Func<HttpListenerContext, string, string, Task> httpHandler)
         {
             Microsoft.Requires.NotNull(httpHandler, nameof(httpHandler));
-            makeMoth(method, path,
+            AddRoute(method, path,
                 async (context, @params) =>
                 {
                     var values = @params.Take(2).ToArray();
@@ -153,7 +153,7 @@ namespace Dralevio.Framework.WebServers
         public void AddHandler(string method, string path, Func<HttpListenerContext, string, string, string, Task> httpHandler)
         {
             Microsoft.Requires.NotNull(httpHandler, nameof(httpHandler));
-            makeMoth(method, path,
+            AddRoute(method, path,
                 async (context, @params) =>
                 {
                     var values = @params.Take(3).ToArray();
@@ -164,7 +164,7 @@ namespace Dralevio.Framework.WebServers
         public void AddHandler(string method, string path, Func<HttpListenerContext, string, string, string, string, Task> httpHandler)
         {
             Microsoft.Requires.NotNull(httpHandler, nameof(httpHandler));
-            makeMoth(method, path,
+            AddRoute(method, path,
                 async (context, @params) =>
                 {
                     var values = @params.Take(4).ToArray();
@@ -180,7 +180,7 @@ namespace Dralevio.Framework.WebServers
 
         public async Task<bool> HandleAsync(HttpListenerContext context)
         {
-            var potential = _identifyAction.Where(_ => _.IsPotential(context.Request.Url)).ToArray();
+            var potential = _routes.Where(_ => _.IsPotential(context.Request.Url)).ToArray();
             if (potential.Length == 0)
             {
                 _logger.Info("Не обрабатывает {url}", context.Request.Url);
