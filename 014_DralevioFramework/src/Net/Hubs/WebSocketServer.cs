@@ -185,9 +185,9 @@ namespace Dralevio.Framework.Net.Hubs
                 websocketContext.WebSocket.CloseAsync(WebSocketCloseStatus.PolicyViolation, "Authentication error", cancellationToken),
                 TimeSpan.FromSeconds(5)).ConfigureAwait(false);
             }
-            catch (Exception ex1)
+            catch (Exception closeException)
             {
-              Log.Debug(ex1, "Failed to close web socket with reason code `PolicyViolation`: {0}", ex1.Message);
+              Log.Debug(closeException, "Failed to close web socket with reason code `PolicyViolation`: {0}", closeException.Message);
             }
           }
         }

@@ -191,9 +191,9 @@ namespace Dralevio.Framework.Net.Messaging
 							await connectingFailedHandlers(reason, message);
 						}
 					}
-					catch (Exception exception2)
+					catch (Exception handlerException)
 					{
-						this.Log.Warn(exception2, $"Exception on connection failed event handling: {exception2.Message}");
+						this.Log.Warn(handlerException, $"Exception on connection failed event handling: {handlerException.Message}");
 					}
 				}
 				finally
@@ -358,9 +358,9 @@ namespace Dralevio.Framework.Net.Messaging
 
 						this.Log.Info("Connection closed normally");
 					}
-					catch (Exception exception2)
+					catch (Exception closeException)
 					{
-						this.Log.Info(exception2, $"Failed to gracefully close connection: {exception2.Message}");
+						this.Log.Info(closeException, $"Failed to gracefully close connection: {closeException.Message}");
 					}
 				}
 				else
