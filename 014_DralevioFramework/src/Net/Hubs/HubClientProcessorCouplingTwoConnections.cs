@@ -151,7 +151,7 @@ namespace Dralevio.Framework.Net.Hubs
 
 			Log.Trace("Redirecting message");
 
-			var s = Stopwatch.StartNew();
+			var stopwatch = Stopwatch.StartNew();
 
 			try
 			{
@@ -170,14 +170,14 @@ namespace Dralevio.Framework.Net.Hubs
 			}
 			catch (Exception ex)
 			{
-				s.Stop();
-				Log.Info(ex, "Error sending data {elapsed}", s.Elapsed);
+				stopwatch.Stop();
+				Log.Info(ex, "Error sending data {elapsed}", stopwatch.Elapsed);
 			}
 			finally
 			{
-				if (s.IsRunning)
+				if (stopwatch.IsRunning)
 				{
-					Log.Trace("Sent {elapsed}", s.Elapsed);
+					Log.Trace("Sent {elapsed}", stopwatch.Elapsed);
 				}
 			}
 		}
