@@ -10,13 +10,13 @@ namespace Dralevio.Framework.Net
 	public static class CredentialsHelper
 	{
 		/// <summary>
-		/// Creates a new <see cref="NetworkCredential"/> from the <paramref name="machineGuid"/> and <paramref name="registrationTocken"/> values.
+		/// Creates a new <see cref="NetworkCredential"/> from the <paramref name="machineGuid"/> and <paramref name="registrationToken"/> values.
 		/// </summary>
-		public static ICredentials CreateMachineNetworkCredentials(Guid machineGuid, byte[] registrationTocken)
+		public static ICredentials CreateMachineNetworkCredentials(Guid machineGuid, byte[] registrationToken)
 		{
-			Requires.NotNull(registrationTocken, nameof(registrationTocken));
+			Requires.NotNull(registrationToken, nameof(registrationToken));
 
-			return new NetworkCredential("machine:" + machineGuid.ToString(), Convert.ToBase64String(registrationTocken));
+			return new NetworkCredential("machine:" + machineGuid.ToString(), Convert.ToBase64String(registrationToken));
 		}
 
 		/// <summary>
@@ -120,8 +120,8 @@ namespace Dralevio.Framework.Net
 			if (identity.Name.StartsWith("machine:", StringComparison.OrdinalIgnoreCase))
 			{
 				string machineGuidText = identity.Name.Substring(8);
-				byte[] registrationTocken = Convert.FromBase64String(identity.Password);
-				return new MachineCredentials(Guid.Parse(machineGuidText), registrationTocken, remoteEndPoint);
+				byte[] registrationToken = Convert.FromBase64String(identity.Password);
+				return new MachineCredentials(Guid.Parse(machineGuidText), registrationToken, remoteEndPoint);
 			}
 
 			throw new ArgumentException("To create machine credentials name should starts with 'machine:'.");
