@@ -281,8 +281,8 @@ namespace Dralevio.Framework.Net.Hubs
                                     _bufferPool.Return(encodedMessage.Array, false);
                                 }
 
-                                var caughtException = new Action<Exception?>(ProcessAndReturn);
-                                await _executor.ExecuteAsync(cancellationToken, _scheduler, SendMessageAsync, caughtException).ConfigureAwait(false);
+                                var errorCallback = new Action<Exception?>(ProcessAndReturn);
+                                await _executor.ExecuteAsync(cancellationToken, _scheduler, SendMessageAsync, errorCallback).ConfigureAwait(false);
 
                                 break;
 
