@@ -86,10 +86,8 @@ namespace Dralevio.Framework.Net.Hubs.Net50
             this.receivingTokenSource = new CancellationTokenSource();
             var cancellationToken = this.receivingTokenSource.Token;
 
-            var task = await Task.Factory
+            this.receiveTask = await Task.Factory
                 .StartNew(() => this.ReceivingThreadAsync(cancellationToken), cancellationToken, TaskCreationOptions.DenyChildAttach, this.scheduler);
-            
-            this.receiveTask = task;
         }
 
         /// <inheritdoc/>
