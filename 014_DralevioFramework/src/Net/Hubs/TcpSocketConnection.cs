@@ -129,7 +129,7 @@ namespace Dralevio.Framework.Net.Hubs
             try
             {
                 var task = receivingTask;
-                TryStopStrategyStandardOperations();
+                CancelTokens();
 
                 if (task != null && !task.IsCompleted)
                 {
@@ -250,7 +250,7 @@ namespace Dralevio.Framework.Net.Hubs
                 throw new ObjectDisposedException(typeof(TcpSocketConnection).Name);
         }
 
-        private void TryStopStrategyStandardOperations()
+        private void CancelTokens()
         {
             var tokenSource = Interlocked.Exchange(ref receivingTokenSource, null);
 
@@ -288,7 +288,7 @@ namespace Dralevio.Framework.Net.Hubs
                         if (socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0)
                         {
                             Log.Info("Remote host has closed the connection.");
-                            TryStopStrategyStandardOperations();
+                            CancelTokens();
                             await InvokeClosedHandlers(new ClosedEventArgs(false, 0, "Closed by remote host."))
                                 .ConfigureAwait(false);
                             return;
@@ -328,7 +328,7 @@ namespace Dralevio.Framework.Net.Hubs
             {
                 Log.Info("Receiving operations have been cancelled.");
 
-                TryStopStrategyStandardOperations();
+                CancelTokens();
 
                 await InvokeClosedHandlers(new ClosedEventArgs(false, 0, "Closed by request."))
                     .ConfigureAwait(false);
@@ -337,7 +337,7 @@ namespace Dralevio.Framework.Net.Hubs
             {
                 Log.Info(e, "Listening was closed: {0}", e.Message);
 
-                TryStopStrategyStandardOperations();
+                CancelTokens();
 
                 await InvokeErrorHandlers(e).ConfigureAwait(false);
                 await InvokeClosedHandlers(new ClosedEventArgs(false, 0, "Closed due an error."))
@@ -345,7 +345,7 @@ namespace Dralevio.Framework.Net.Hubs
             }
             finally
             {
-                TryStopStrategyStandardOperations();
+                CancelTokens();
                 Log.Info("Stopped receiving operations.");
             }
         }
