@@ -132,18 +132,18 @@ namespace Dralevio.Framework.WebServers {
       log.Info(nameof(WorkerFunctionAsync) + " is done");
     }
 
-    private Task ProcessContextAsync(HttpListenerContext e, SemaphoreSlim concurrent, CancellationToken cancellationToken) {
+    private Task ProcessContextAsync(HttpListenerContext context, SemaphoreSlim concurrent, CancellationToken cancellationToken) {
       return Task.Run(() => {
-        return this.ProcessContextAsync(e).ContinueWith(task => {
+        return this.ProcessContextAsync(context).ContinueWith(task => {
           concurrent.Release();
           return 0;
         }, TaskScheduler.Default);
       }, cancellationToken);
     }
 
-    private async Task ProcessContextAsync(HttpListenerContext e) {
-      if (!await this.router.HandleAsync(e).ConfigureAwait(false)) {
-        await NetUtils.RespondAsync(e, HttpStatusCode.NotFound).ConfigureAwait(false);
+    private async Task ProcessContextAsync(HttpListenerContext context) {
+      if (!await this.router.HandleAsync(context).ConfigureAwait(false)) {
+        await NetUtils.RespondAsync(context, HttpStatusCode.NotFound).ConfigureAwait(false);
       }
     }
 
