@@ -35,24 +35,24 @@ public class ComposedConnectionServer<TConnection> : IConnectionServer<TConnecti
         {
             while (true)
             {
-                var tmp = connectionAcceptedAsync;
+                var current = connectionAcceptedAsync;
 
                 if (ReferenceEquals(Interlocked.CompareExchange(
                         ref connectionAcceptedAsync,
-                        tmp + value,
-                        tmp), tmp)) break;
+                        current + value,
+                        current), current)) break;
             }
         }
         remove
         {
             while (true)
             {
-                var tmp = connectionAcceptedAsync;
+                var current = connectionAcceptedAsync;
 
                 if (ReferenceEquals(Interlocked.CompareExchange(
                         ref connectionAcceptedAsync,
-                        tmp - value,
-                        tmp), tmp)) break;
+                        current - value,
+                        current), current)) break;
             }
         }
     }
