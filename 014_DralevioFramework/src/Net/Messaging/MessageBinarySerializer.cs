@@ -326,17 +326,17 @@ namespace Dralevio.Framework.Net.Messaging
 
             int count = 6 + headerByteCount + (messageLen - payloadPos);
 
-            var temp = new ArraySegment<byte>(new byte[count]);
+            var newMessage = new ArraySegment<byte>(new byte[count]);
 
-            int pos = SetupHeader(temp, IsResponse(messageBytes), headerByteCount, count);
+            int pos = SetupHeader(newMessage, IsResponse(messageBytes), headerByteCount, count);
 
-            GetEncoding().GetBytes(header, 0, header.Length, temp.Array, pos);
+            GetEncoding().GetBytes(header, 0, header.Length, newMessage.Array, pos);
 
             pos += headerByteCount;
 
-            Buffer.BlockCopy(messageBytes.Array, messageBytes.Offset + payloadPos, temp.Array, pos, messageLen - payloadPos);
+            Buffer.BlockCopy(messageBytes.Array, messageBytes.Offset + payloadPos, newMessage.Array, pos, messageLen - payloadPos);
 
-            return temp;
+            return newMessage;
         }
 
         public int GetId(ArraySegment<byte> messageBytes)
