@@ -36,9 +36,9 @@ namespace Dralevio.Framework.Storage
 
         public int Count => _queue.Count;
 
-        public IEnumerable<T> Peek(int recomendedCount, out int maxVersion)
+        public IEnumerable<T> Peek(int recommendedCount, out int maxVersion)
         {
-            Microsoft.Requires.Range(recomendedCount > 0, nameof(recomendedCount), "Can't be <= 0.");
+            Microsoft.Requires.Range(recommendedCount > 0, nameof(recommendedCount), "Can't be <= 0.");
 
             lock (_queue)
             {
@@ -48,7 +48,7 @@ namespace Dralevio.Framework.Storage
                     return Enumerable.Empty<T>();
                 }
 
-                var items = new T[recomendedCount < _queue.Count ? recomendedCount : _queue.Count];
+                var items = new T[recommendedCount < _queue.Count ? recommendedCount : _queue.Count];
 
                 var node = _queue.First;
 
