@@ -48,7 +48,7 @@ namespace Dralevio.Framework.Net.Hubs
 
       connectionServer.ConnectionAcceptedAsync += ConnectionAcceptedAsync;
 
-      await ((IAsyncProcessor)connectionServer).StartAsync(cancellationToken).ConfigureAwait(false);
+      await connectionServer.StartAsync(cancellationToken).ConfigureAwait(false);
 
       Log.Info($"Server Started.");
       }
@@ -75,7 +75,7 @@ namespace Dralevio.Framework.Net.Hubs
         }
       while (clients.Any());
 
-      await ((IAsyncProcessor)connectionServer).StopAsync(cancellationToken).ConfigureAwait(false);
+      await connectionServer.StopAsync(cancellationToken).ConfigureAwait(false);
 
       lock (connectedClients)
         connectedClients.Clear();
