@@ -45,8 +45,8 @@ namespace Dralevio.Framework.Diagnostic
                     NLogHelper.ConfigureConsoleLogging(_consoleLogLevel);
                 }
 
-                var _isWindows = RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
-                if (!string.IsNullOrEmpty(_applicationName) && _isWindows)
+                var isWindows = RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
+                if (!string.IsNullOrEmpty(_applicationName) && isWindows)
                 {
                     TryConfigureNLogEventLog();
                 }
