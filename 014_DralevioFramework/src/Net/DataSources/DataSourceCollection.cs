@@ -91,9 +91,9 @@ namespace Dralevio.Framework.Net.DataSources
 			Requires.Range(delay > TimeSpan.Zero, nameof(delay));
 
 			var infos = this.sources.Where(e => e.Source == source && e.CanBeBlocked);
-			var indefinitely = DateTime.UtcNow + delay;
+			var blockedUntil = DateTime.UtcNow + delay;
 			foreach (var info in infos)
-				info.Blocked = indefinitely;
+				info.Blocked = blockedUntil;
 		}
 
 		/// <summary>
