@@ -31,7 +31,7 @@ internal sealed class StatisticsCommand : ClientCommandBase
   public override ClientCommandData GetData()
   {
     this.TimeStampLastSentSample = DateTime.MinValue;
-    List<StratisticStreamData> enumerable = new List<StratisticStreamData>();
+    List<StratisticStreamData> streams = new List<StratisticStreamData>();
         foreach (Dralevio.Longinus.Client.StatisticsSystem.IStreamData streamData in this.m_StatisticsManager.GetData())
     {
       StatisticStreamDefinition definition = new StatisticStreamDefinition()
@@ -43,57 +43,57 @@ internal sealed class StatisticsCommand : ClientCommandBase
       switch (definition.ValueType)
       {
         case e_StatisticsValueType.Boolean:
-          statisticSampleArray = streamData.GetData<bool>().Select<IStatisticsSample<bool>, StatisticSample>(a => new StatisticSample()
+          statisticSampleArray = streamData.GetData<bool>().Select(sample => new StatisticSample()
           {
-            TimeStamp = (DateTimeOffset) a.UtcTimeStamp,
-            Value = a.Value
-          }).ToArray<StatisticSample>();
+            TimeStamp = sample.UtcTimeStamp,
+            Value = sample.Value
+          }).ToArray();
           break;
         case e_StatisticsValueType.Double:
-          statisticSampleArray = streamData.GetData<double>().Select<IStatisticsSample<double>, StatisticSample>(a => new StatisticSample()
+          statisticSampleArray = streamData.GetData<double>().Select(sample => new StatisticSample()
           {
-            TimeStamp = (DateTimeOffset) a.UtcTimeStamp,
-            Value = a.Value
-          }).ToArray<StatisticSample>();
+            TimeStamp = sample.UtcTimeStamp,
+            Value = sample.Value
+          }).ToArray();
           break;
         case e_StatisticsValueType.Float:
-          statisticSampleArray = streamData.GetData<float>().Select<IStatisticsSample<float>, StatisticSample>(a => new StatisticSample()
+          statisticSampleArray = streamData.GetData<float>().Select(sample => new StatisticSample()
           {
-            TimeStamp = (DateTimeOffset) a.UtcTimeStamp,
-            Value = a.Value
-          }).ToArray<StatisticSample>();
+            TimeStamp = sample.UtcTimeStamp,
+            Value = sample.Value
+          }).ToArray();
           break;
         case e_StatisticsValueType.Int32:
-          statisticSampleArray = streamData.GetData<int>().Select<IStatisticsSample<int>, StatisticSample>(a => new StatisticSample()
+          statisticSampleArray = streamData.GetData<int>().Select(sample => new StatisticSample()
           {
-            TimeStamp = (DateTimeOffset) a.UtcTimeStamp,
-            Value = a.Value
-          }).ToArray<StatisticSample>();
+            TimeStamp = sample.UtcTimeStamp,
+            Value = sample.Value
+          }).ToArray();
           break;
         case e_StatisticsValueType.Int64:
-          statisticSampleArray = streamData.GetData<long>().Select<IStatisticsSample<long>, StatisticSample>(a => new StatisticSample()
+          statisticSampleArray = streamData.GetData<long>().Select(sample => new StatisticSample()
           {
-            TimeStamp = (DateTimeOffset) a.UtcTimeStamp,
-            Value = a.Value
-          }).ToArray<StatisticSample>();
+            TimeStamp = sample.UtcTimeStamp,
+            Value = sample.Value
+          }).ToArray();
           break;
         default:
           throw new Exception("Unexpected value type.");
       }
-    StratisticStreamData stratisticStreamData = new StratisticStreamData()
+    StratisticStreamData statisticStreamData = new StratisticStreamData()
     {
         StreamDefinition = definition,
         Data = statisticSampleArray
     };
-      if (!ArrayChecks.IsNotEmpty<StatisticSample>(stratisticStreamData.Data))
+      if (!ArrayChecks.IsNotEmpty(statisticStreamData.Data))
         continue;
-      enumerable.Add(stratisticStreamData);
-      DateTime dateTime = stratisticStreamData.Data.Last<StatisticSample>().TimeStamp.UtcDateTime;
+      streams.Add(statisticStreamData);
+      DateTime dateTime = statisticStreamData.Data.Last().TimeStamp.UtcDateTime;
       if (dateTime > this.TimeStampLastSentSample)
         this.TimeStampLastSentSample = dateTime;
     }
     ClientCommandData clientCommandData = new ClientCommandData(StatisticsCommand.CommandName, Array.Empty<object>());
-    clientCommandData.AddDataElement(enumerable);
+    clientCommandData.AddDataElement(streams);
     return clientCommandData;
   }
 
