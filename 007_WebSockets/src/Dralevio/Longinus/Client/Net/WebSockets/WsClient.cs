@@ -312,15 +312,15 @@ public class WsClient : IClient, IClientDefaultConnectionManager, IDisposable
         }
     }
 
-    private ConnectionJobHost CreateConnectionData(IServerConnectionData connectionData, ICredentials credentials)
+    private ConnectionJobHost CreateConnectionJobHost(IServerConnectionData connectionData, ICredentials credentials)
     {
         Requires.NotNull(connectionData, "connectionData");
         Requires.NotNull(credentials, "credentials");
         ILoggerFactory loggerFactory = _serviceLocator.FindThrow<ILoggerFactory>();
         var server = new Uri($"ws://{connectionData.HostOrIpAddress}:{connectionData.Port}/codeservices");
-        var data = new ConnectionJobHost(loggerFactory, server, this._registration.ValidateServerCertificate, credentials, _maintenanceScreenController, this.IsControlCenterReadyForNotification, new ClientJobSecurityContext(loggerFactory, _clientJobCreator, this._clientJobManager));
-        data.Initialize();
-        return data;
+        var jobHost = new ConnectionJobHost(loggerFactory, server, this._registration.ValidateServerCertificate, credentials, _maintenanceScreenController, this.IsControlCenterReadyForNotification, new ClientJobSecurityContext(loggerFactory, _clientJobCreator, this._clientJobManager));
+        jobHost.Initialize();
+        return jobHost;
     }
 
     private ClientSession CreateSession(IServerConnectionData connectionData, ICredentials credentials)
@@ -403,7 +403,7 @@ public class WsClient : IClient, IClientDefaultConnectionManager, IDisposable
 
     private async Task<k_ClientConnection> CreateClientConnection(IServerConnectionData connectionData, ICredentials credentials)
     {
-        var jobHost = CreateConnectionData(connectionData, credentials);
+        var jobHost = CreateConnectionJobHost(connectionData, credentials);
         foreach (var handler in GetHandlers())
         {
             jobHost.GetJsonRpcTarget().Add(handler.Key, handler.Value);
@@ -448,7 +448,7 @@ public class WsClient : IClient, IClientDefaultConnectionManager, IDisposable
                     break;
                 }
 
-                if (this._clientConnection != null || !TryFindPerformanceMonitor())
+                if (this._clientConnection != null || !TryFindMonitoringServices())
                 {
                     delay = Math.Min(5000, delay * 2);
                     continue;
@@ -605,9 +605,9 @@ public class WsClient : IClient, IClientDefaultConnectionManager, IDisposable
         return new SessionEventDataSource(this._loggerFactory, this._sessionEventStorage);
     }
 
-    private bool TryFindPerformanceMonitor()
+    private bool TryFindMonitoringServices()
     {
-        return _serviceLocator.TryFind<IPerformanceMonitor>(out IPerformanceMonitor result) && _serviceLocator.TryFind<IStatisticsManager>(out IStatisticsManager result2) && _serviceLocator.TryFind<IAppTracker>(out IAppTracker result3);
+        return _serviceLocator.TryFind<IPerformanceMonitor>(out _) && _serviceLocator.TryFind<IStatisticsManager>(out _) && _serviceLocator.TryFind<IAppTracker>(out _);
     }
 
     private void SetExecutingState(e_SystemActivityEvent eventType)
