@@ -41,7 +41,7 @@ internal sealed class JobResultCommand : ClientCommandBase
 
 	public override ClientCommandData GetData ()
 	{
-		var d = new JobResult
+		var jobResult = new JobResult
 		{
 			JobId = m_jobId,
 			Progress = m_progress,
@@ -51,7 +51,7 @@ internal sealed class JobResultCommand : ClientCommandBase
 			ErrorMessage = m_errorMessage
 		};
 
-		return new ClientCommandData (Names.JobResultCommandName, d);
+		return new ClientCommandData (Names.JobResultCommandName, jobResult);
 	}
 
 	public override Type GetResultType ()
