@@ -137,7 +137,7 @@ internal sealed class ExecutablePathQuery : ClientCommandBase
 
 	private string ReadClassId()
 	{
-		var clsid = this.localSettings.ReadString(Registry.Local.Key + Registry.Root.Key + this.query + @"\CLSID", (string)null);
+		var clsid = this.localSettings.ReadString(Registry.Local.Key + Registry.Root.Key + this.query + @"\CLSID", null);
 		if (clsid == null)
 			return null;
 		return clsid.ToString();
@@ -158,7 +158,7 @@ internal sealed class ExecutablePathQuery : ClientCommandBase
 
 		for (var i = 0; i != paths.Length; i++)
 		{
-			var path = this.localSettings.ReadString(Registry.Local.Key + Registry.Root.Key + paths[i], (string)null);
+			var path = this.localSettings.ReadString(Registry.Local.Key + Registry.Root.Key + paths[i], null);
 			if (path != null)
 			{
 				is64BitView = false;
@@ -166,7 +166,7 @@ internal sealed class ExecutablePathQuery : ClientCommandBase
 			}
 			if (is64BitView)
 			{
-				path = this.localSettings.ReadString(Registry.Local.Key + Registry.Root.Key + @"Wow6432Node\" + paths[i], (string)null);
+				path = this.localSettings.ReadString(Registry.Local.Key + Registry.Root.Key + @"Wow6432Node\" + paths[i], null);
 				if (path != null)
 				{
 					is64BitView = true;
