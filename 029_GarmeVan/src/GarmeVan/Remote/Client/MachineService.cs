@@ -575,8 +575,8 @@ namespace GarmeVan.Remote.Client
                     foreach (NetworkInterface adapter in adapters)
                     {
                         IPAddress[] addresses = adapter.GetIPProperties().UnicastAddresses
-                            .Select(em => em.Address)
-                            .Where(en => !IPAddress.IsLoopback(en) && en.AddressFamily == AddressFamily.InterNetworkV6)
+                            .Select(unicastAddress => unicastAddress.Address)
+                            .Where(ipAddress => !IPAddress.IsLoopback(ipAddress) && ipAddress.AddressFamily == AddressFamily.InterNetworkV6)
                             .ToArray();
 
                         if (String.IsNullOrEmpty(teredoIpv6Address))
