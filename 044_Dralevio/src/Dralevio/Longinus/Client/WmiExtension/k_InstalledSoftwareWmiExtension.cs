@@ -25,7 +25,7 @@ namespace Dralevio.Longinus.Client.WmiExtension
             get
             {
                 if (_items.Count == 0)
-                    cg_InitializeRepository();
+                    InitializeRepository();
 
                 return _items.Count;
             }
@@ -37,7 +37,7 @@ namespace Dralevio.Longinus.Client.WmiExtension
             base.Clear();
         }
 
-        private void cg_InitializeRepository()
+        private void InitializeRepository()
         {
             _items.Clear();
             _items.AddRange(ReadUninstallEntries(ResourceCache.GetString(-1711584278), RegistryView.Registry32));
@@ -50,26 +50,26 @@ namespace Dralevio.Longinus.Client.WmiExtension
 
             try
             {
-                using var ek_Root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, ak_View);
-                using var ap_SubKey = ek_Root.OpenSubKey(ak_RegPath);
+                using var lk_Root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, ak_View);
+                using var lk_SubKey = lk_Root.OpenSubKey(ak_RegPath);
 
-                foreach (var ak_KeyName in ap_SubKey.GetSubKeyNames())
+                foreach (var ak_KeyName in lk_SubKey.GetSubKeyNames())
                 {
-                    List<object> avw_Item = new(PropertyNames.Count);
+                    List<object> lk_Item = new(PropertyNames.Count);
 
-                    using var ep_SubSubKey = ap_SubKey.OpenSubKey(ak_KeyName);
-                    var jy_ProductName = ToStringOrNull(ep_SubSubKey.GetValue(ResourceCache.GetString(-1711584336)));
-                    var jx_Version = ToStringOrNull(ep_SubSubKey.GetValue(ResourceCache.GetString(-1711586210)));
+                    using var lk_SubSubKey = lk_SubKey.OpenSubKey(ak_KeyName);
+                    var ls_ProductName = ToStringOrNull(lk_SubSubKey.GetValue(ResourceCache.GetString(-1711584336)));
+                    var ls_Version = ToStringOrNull(lk_SubSubKey.GetValue(ResourceCache.GetString(-1711586210)));
 
-                    if (string.IsNullOrEmpty(jy_ProductName) || string.IsNullOrEmpty(jx_Version))
+                    if (string.IsNullOrEmpty(ls_ProductName) || string.IsNullOrEmpty(ls_Version))
                         continue;
 
-                    var ak_Tuple = Tuple.Create(jy_ProductName, jx_Version);
+                    var ak_Tuple = Tuple.Create(ls_ProductName, ls_Version);
                     var valueCount = 0;
 
                     foreach (var ak_PropertyName in PropertyNames)
                     {
-                        var ak_Value = ak_PropertyName == ResourceCache.GetString(-1711584336) ? jy_ProductName : ep_SubSubKey.GetValue(ak_PropertyName);
+                        var ak_Value = ak_PropertyName == ResourceCache.GetString(-1711584336) ? ls_ProductName : lk_SubSubKey.GetValue(ak_PropertyName);
 
                         if (ak_PropertyName == ResourceCache.GetString(-1711586229))
                             ak_Value = (ak_View == RegistryView.Registry64 ? e_ProcessorArchitecture.AMD64 : e_ProcessorArchitecture.X86).ToString();
@@ -77,13 +77,13 @@ namespace Dralevio.Longinus.Client.WmiExtension
                         if (ak_Value != null)
                             valueCount++;
 
-                        avw_Item.Add(ak_Value);
+                        lk_Item.Add(ak_Value);
                     }
 
                     if (valueCount == 0)
                         continue;
 
-                    softwares[ak_Tuple] = softwares.TryGetValue(ak_Tuple, out var existing) ? MergeSameSoftware(existing, avw_Item) : avw_Item;
+                    softwares[ak_Tuple] = softwares.TryGetValue(ak_Tuple, out var existing) ? MergeSameSoftware(existing, lk_Item) : lk_Item;
                 }
             }
             catch (Exception ak_Exception)
@@ -94,25 +94,25 @@ namespace Dralevio.Longinus.Client.WmiExtension
             return softwares.Values;
         }
 
-        private static List<object> MergeSameSoftware(List<object> acm_NewItem, List<object> am_ExistingItem)
+        private static List<object> MergeSameSoftware(List<object> ak_NewItem, List<object> ak_ExistingItem)
         {
-            for (var kn_Index = 0; kn_Index < acm_NewItem.Count && kn_Index < am_ExistingItem.Count; kn_Index++)
+            for (var li_Index = 0; li_Index < ak_NewItem.Count && li_Index < ak_ExistingItem.Count; li_Index++)
             {
-                if (acm_NewItem[kn_Index] == null && am_ExistingItem[kn_Index] != null)
-                    acm_NewItem[kn_Index] = am_ExistingItem[kn_Index];
+                if (ak_NewItem[li_Index] == null && ak_ExistingItem[li_Index] != null)
+                    ak_NewItem[li_Index] = ak_ExistingItem[li_Index];
             }
-            return acm_NewItem;
+            return ak_NewItem;
         }
 
-        private static string ToStringOrNull(object x)
+        private static string ToStringOrNull(object ak_Value)
         {
-            return x?.ToString();
+            return ak_Value?.ToString();
         }
 
         protected override object GetValue(int instanceNr, string propName)
         {
             if (_items.Count == 0)
-                cg_InitializeRepository();
+                InitializeRepository();
             
             var index = PropertyNames.IndexOf(propName);
             if (index == -1)
