@@ -61,12 +61,12 @@ namespace Dralevio.Longinus.Client.WmiExtension
         {
             ak_InnerName = FormatClassId(ak_InnerName);
 
-            using (var ep_Key = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(ResourceCache.GetString(-1711584420) + ak_InnerName + ResourceCache.GetString(-1711584431)))
+            using (var lk_Key = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(ResourceCache.GetString(-1711584420) + ak_InnerName + ResourceCache.GetString(-1711584431)))
             {
-                if (ep_Key == null)
+                if (lk_Key == null)
                     return string.Empty;
 
-                if (ep_Key.GetValue(string.Empty) is not string value)
+                if (lk_Key.GetValue(string.Empty) is not string value)
                     return string.Empty;
 
                 return value;
@@ -92,96 +92,96 @@ namespace Dralevio.Longinus.Client.WmiExtension
             _components.AddRange(EnumerateRegisteredComponents());
             _components.AddRange(EnumerateCategoryComponents());
 
-            _components.RemoveAll(ek_FilterNoneStd => !ek_FilterNoneStd.GetTitle().Contains(ResourceCache.GetString(-1711584963), StringComparison.InvariantCultureIgnoreCase));
+            _components.RemoveAll(lk_Component => !lk_Component.GetTitle().Contains(ResourceCache.GetString(-1711584963), StringComparison.InvariantCultureIgnoreCase));
 
-            foreach (var am_Codec in _components)
+            foreach (var lk_Codec in _components)
             {
                 try
                 {
-                    var ak_FileInfo = new FileInfo(am_Codec.GetFilePath());
+                    var ak_FileInfo = new FileInfo(lk_Codec.GetFilePath());
 
                     if (ak_FileInfo.Exists)
                     {
                         var ak_Version = FileVersionInfo.GetVersionInfo(ak_FileInfo.FullName);
 
                         if (ak_Version.FileVersion != null)
-                            am_Codec.SetVersion(new Version(ak_Version.FileMajorPart, ak_Version.FileMinorPart, ak_Version.FileBuildPart, ak_Version.FilePrivatePart).ToString());
+                            lk_Codec.SetVersion(new Version(ak_Version.FileMajorPart, ak_Version.FileMinorPart, ak_Version.FileBuildPart, ak_Version.FilePrivatePart).ToString());
 
-                        am_Codec.SetCreatedUtc(ak_FileInfo.CreationTimeUtc);
+                        lk_Codec.SetCreatedUtc(ak_FileInfo.CreationTimeUtc);
                     }
                 }
                 catch (Exception ak_Exception)
                 {
-                    _logger.Debug(ak_Exception, ResourceCache.GetString(-1711584408), ak_Exception.Message, am_Codec.GetFilePath());
+                    _logger.Debug(ak_Exception, ResourceCache.GetString(-1711584408), ak_Exception.Message, lk_Codec.GetFilePath());
                 }
             }
 
-            _components.RemoveAll(ek_FilterIrrelevant => string.IsNullOrEmpty(ek_FilterIrrelevant.GetVersion()));
+            _components.RemoveAll(lk_Component => string.IsNullOrEmpty(lk_Component.GetVersion()));
         }
 
         private static IEnumerable<ComponentInfo> EnumerateCategoryComponents()
         {
             var ak_Categories = new[] { ResourceCache.GetString(-1711584977), ResourceCache.GetString(-1711584830) };
 
-            using var ek_Root = Registry.ClassesRoot.OpenSubKey(ResourceCache.GetString(-1711584871));
+            using var lk_Root = Registry.ClassesRoot.OpenSubKey(ResourceCache.GetString(-1711584871));
 
-            if (ek_Root == null)
+            if (lk_Root == null)
                 yield break;
 
             foreach (var ak_Category in ak_Categories)
             {
-                using var ek_CategoryKey = ek_Root.OpenSubKey(ResourceCache.GetString(-1711584837) + ak_Category);
+                using var lk_CategoryKey = lk_Root.OpenSubKey(ResourceCache.GetString(-1711584837) + ak_Category);
 
-                if (ek_CategoryKey == null)
+                if (lk_CategoryKey == null)
                     continue;
 
-                foreach (var ak_InnerName in ek_CategoryKey.GetSubKeyNames())
+                foreach (var ak_InnerName in lk_CategoryKey.GetSubKeyNames())
                 {
-                    using var ek_Key = ek_Root.OpenSubKey(ak_InnerName);
+                    using var lk_Key = lk_Root.OpenSubKey(ak_InnerName);
 
-                    if (ek_Key?.GetValue(string.Empty) is not string ak_Title)
+                    if (lk_Key?.GetValue(string.Empty) is not string ak_Title)
                         continue;
 
-                    var am_Codec = new ComponentInfo();
-                    am_Codec.SetProgId(FormatClassId(ak_InnerName));
-                    am_Codec.SetTitle(ak_Title);
-                    am_Codec.SetFilePath(GetInprocServerPath(ak_InnerName));
+                    var lk_Codec = new ComponentInfo();
+                    lk_Codec.SetProgId(FormatClassId(ak_InnerName));
+                    lk_Codec.SetTitle(ak_Title);
+                    lk_Codec.SetFilePath(GetInprocServerPath(ak_InnerName));
 
-                    yield return am_Codec;
+                    yield return lk_Codec;
                 }
             }
         }
 
         private static IEnumerable<ComponentInfo> EnumerateRegisteredComponents()
         {
-            using var ek_Root = Registry.ClassesRoot.OpenSubKey(ResourceCache.GetString(-1711584855));
+            using var lk_Root = Registry.ClassesRoot.OpenSubKey(ResourceCache.GetString(-1711584855));
 
-            if (ek_Root == null)
+            if (lk_Root == null)
                 yield break;
 
-            foreach (var ak_InnerName in ek_Root.GetSubKeyNames())
+            foreach (var ak_InnerName in lk_Root.GetSubKeyNames())
             {
-                using var ek_Key = ek_Root.OpenSubKey(ak_InnerName);
+                using var lk_Key = lk_Root.OpenSubKey(ak_InnerName);
 
-                if (ek_Key?.GetValue(ResourceCache.GetString(-1711584659)) is not string ak_FriendlyName)
+                if (lk_Key?.GetValue(ResourceCache.GetString(-1711584659)) is not string ak_FriendlyName)
                     continue;
 
-                var am_Codec = new ComponentInfo();
-                am_Codec.SetProgId(FormatClassId(ak_InnerName));
-                am_Codec.SetTitle(ak_FriendlyName);
-                am_Codec.SetFilePath(GetInprocServerPath(ak_InnerName));
+                var lk_Codec = new ComponentInfo();
+                lk_Codec.SetProgId(FormatClassId(ak_InnerName));
+                lk_Codec.SetTitle(ak_FriendlyName);
+                lk_Codec.SetFilePath(GetInprocServerPath(ak_InnerName));
 
-                yield return am_Codec;
+                yield return lk_Codec;
             }
         }
 
         private sealed class ComponentInfo
         {
-            private string am_InnerName;
-            private DateTime aw_LastWriteTimeUtc;
-            private string av_FriendlyName;
-            private string dm_ExecutablePath;
-            private string dn_Version;
+            private string ms_InnerName;
+            private DateTime mr_CreatedUtc;
+            private string ms_FriendlyName;
+            private string ms_ExecutablePath;
+            private string ms_Version;
 
             public ComponentInfo()
             {
@@ -189,52 +189,52 @@ namespace Dralevio.Longinus.Client.WmiExtension
 
             public string GetProgId()
             {
-                return am_InnerName;
+                return ms_InnerName;
             }
 
             public void SetProgId(string ak_InnerName)
             {
-                am_InnerName = ak_InnerName;
+                ms_InnerName = ak_InnerName;
             }
 
             public DateTime GetCreatedUtc()
             {
-                return aw_LastWriteTimeUtc;
+                return mr_CreatedUtc;
             }
 
-            public void SetCreatedUtc(DateTime ak_LastWriteTimeUtc)
+            public void SetCreatedUtc(DateTime ar_CreatedUtc)
             {
-                aw_LastWriteTimeUtc = ak_LastWriteTimeUtc;
+                mr_CreatedUtc = ar_CreatedUtc;
             }
 
             public string GetTitle()
             {
-                return av_FriendlyName;
+                return ms_FriendlyName;
             }
 
             public void SetTitle(string ak_FriendlyName)
             {
-                av_FriendlyName = ak_FriendlyName;
+                ms_FriendlyName = ak_FriendlyName;
             }
 
             public string GetFilePath()
             {
-                return dm_ExecutablePath;
+                return ms_ExecutablePath;
             }
 
             public void SetFilePath(string ak_ExecutablePath)
             {
-                dm_ExecutablePath = ak_ExecutablePath;
+                ms_ExecutablePath = ak_ExecutablePath;
             }
 
             public string GetVersion()
             {
-                return dn_Version;
+                return ms_Version;
             }
 
             public void SetVersion(string ak_Version)
             {
-                dn_Version = ak_Version;
+                ms_Version = ak_Version;
             }
         }
     }
