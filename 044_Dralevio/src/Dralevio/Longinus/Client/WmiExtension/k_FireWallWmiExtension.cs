@@ -22,8 +22,8 @@ namespace Dralevio.Longinus.Client.WmiExtension
         {
             if (_firewallManager == null)
             {
-                var cowt_FwMgr = Type.GetTypeFromProgID(ResourceCache.GetString(-1711584463));
-                _firewallManager = Activator.CreateInstance(cowt_FwMgr);
+                var lk_FwMgrType = Type.GetTypeFromProgID(ResourceCache.GetString(-1711584463));
+                _firewallManager = Activator.CreateInstance(lk_FwMgrType);
             }
             return _firewallManager;
         }
