@@ -20,7 +20,7 @@ internal sealed class BlackboardSyncCommand : ClientCommandBase
     private readonly ILogger m_Logger;
     private readonly string m_Target;
     private long? m_LocalVersion;
-    private long m_LocalVersion1;
+    private long m_LatestVersion;
     private long m_RemoteVersion;
 
     public BlackboardSyncCommand(
@@ -65,7 +65,7 @@ internal sealed class BlackboardSyncCommand : ClientCommandBase
 
     public long GetLatestVersion()
     {
-        return m_LocalVersion1;
+        return m_LatestVersion;
     }
 
     public override ClientCommandData GetData()
@@ -75,17 +75,17 @@ internal sealed class BlackboardSyncCommand : ClientCommandBase
 
         using (ITrackedBlackboard v_Tracked = m_Blackboard.GetTracked(m_Board))
         {
-            if (!v_Tracked.TryGetChanges(m_LocalVersion, out m_LocalVersion1, out changes))
+            if (!v_Tracked.TryGetChanges(m_LocalVersion, out m_LatestVersion, out changes))
             {
-                if (m_LocalVersion != null && m_LocalVersion1 != -1 && (m_LocalVersion1 + 1) < m_LocalVersion.Value)
+                if (m_LocalVersion != null && m_LatestVersion != -1 && (m_LatestVersion + 1) < m_LocalVersion.Value)
                 {
-                    v_Tracked.TryGetChanges(null, out m_LocalVersion1, out changes);
+                    v_Tracked.TryGetChanges(null, out m_LatestVersion, out changes);
                 }
             }
 
             sync_completely =
                 m_LocalVersion == null ||
-                (m_LocalVersion1 + 1) < m_LocalVersion.Value;
+                (m_LatestVersion + 1) < m_LocalVersion.Value;
 
             if (!sync_completely && new Random(Environment.TickCount).Next(10) == 0)
             {
@@ -108,7 +108,7 @@ internal sealed class BlackboardSyncCommand : ClientCommandBase
         return new ClientCommandData(
             Command.BoardSync,
             changes.Select(ToBlackboardValue).ToArray(),
-            m_LocalVersion1,
+            m_LatestVersion,
             m_LocalVersion ?? -1,
             m_RemoteVersion);
     }
@@ -221,7 +221,7 @@ internal sealed class BlackboardSyncCommand : ClientCommandBase
 
         return p_Value;
     }
-    private string ToJsonValueTypeFive(object p_Value)
+    private string ToJsonValueType(object p_Value)
     {
         if (p_Value == null)
             return null;
@@ -287,7 +287,7 @@ internal sealed class BlackboardSyncCommand : ClientCommandBase
         {
             ExpirationTime = p_Value.Value.ExpirationTime,
             Key = p_Value.Key,
-            Type = ToJsonValueTypeFive(p_Value.Value.Value),
+            Type = ToJsonValueType(p_Value.Value.Value),
             Value = JTokenToJsonValue(p_Value.Value.Value)
         };
     }
@@ -295,7 +295,7 @@ internal sealed class BlackboardSyncCommand : ClientCommandBase
     public override void ProcessResult(ClientCommandResult p_Result)
     {
         SetCompleted(true);
-        m_Blackboard.SetValue(GetLocalVersionKey(), m_LocalVersion1);
+        m_Blackboard.SetValue(GetLocalVersionKey(), m_LatestVersion);
 
         BlackboardResult p_Boards = (BlackboardResult) p_Result;
         long v_DiffStartVersion = p_Boards.StcVersion;
