@@ -130,12 +130,12 @@ internal sealed class WebSocketCommandDataSource : DelayedDataSource<ClientComma
 
     #region Helpers
 
-    private static bool HasPerformanceData(IPerformanceMonitor p)
+    private static bool HasPerformanceData(IPerformanceMonitor performanceMonitor)
     {
-        return p.GetCounterData().Any(d => d.Data.Any());
+        return performanceMonitor.GetCounterData().Any(d => d.Data.Any());
     }
 
-    private void OnPerformanceMonitorSampleAdded(ICounterDefinition arg1, ICounterSample arg2)
+    private void OnPerformanceMonitorSampleAdded(ICounterDefinition counterDefinition, ICounterSample sample)
     {
         UpdateHasData(true);
     }
