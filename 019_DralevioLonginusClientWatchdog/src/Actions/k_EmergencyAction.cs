@@ -86,26 +86,26 @@ namespace Dralevio.Longinus.Client.Watchdog.Actions
         {
             //
             // Get and check arguments
-            string ls_Arg;
-            if (!ak_Arguments.TryGetValue("MinErrorsInInterval", out ls_Arg))
+            string ls_MinErrorsInInterval;
+            if (!ak_Arguments.TryGetValue("MinErrorsInInterval", out ls_MinErrorsInInterval))
             {
                 throw new ArgumentException("Argument \"MinErrorsInInterval\" missing.");
             }
             int li_MinErrorsInInterval;
-            if (!int.TryParse(ls_Arg, out li_MinErrorsInInterval))
+            if (!int.TryParse(ls_MinErrorsInInterval, out li_MinErrorsInInterval))
             {
-                throw new ArgumentException("Could not parse argument \"MinErrorsInInterval\" as integer. Argument was: " + ls_Arg);
+                throw new ArgumentException("Could not parse argument \"MinErrorsInInterval\" as integer. Argument was: " + ls_MinErrorsInInterval);
             }
             
-            string ls_Arg2;
-            if (!ak_Arguments.TryGetValue("IntervalInSecs", out ls_Arg2))
+            string ls_IntervalInSecs;
+            if (!ak_Arguments.TryGetValue("IntervalInSecs", out ls_IntervalInSecs))
             {
                 throw new ArgumentException("Argument \"IntervalInSecs\" missing.");
             }
             int li_IntervalInSecs;
-            if (!int.TryParse(ls_Arg2, out li_IntervalInSecs))
+            if (!int.TryParse(ls_IntervalInSecs, out li_IntervalInSecs))
             {
-                throw new ArgumentException("Could not parse argument \"IntervalInSecs\" as integer. Argument was: " + ls_Arg2);
+                throw new ArgumentException("Could not parse argument \"IntervalInSecs\" as integer. Argument was: " + ls_IntervalInSecs);
             }
 
             //
