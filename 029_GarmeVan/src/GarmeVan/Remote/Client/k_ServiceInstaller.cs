@@ -101,16 +101,16 @@ namespace GarmeVan.Remote.Client
             dSecurity.SetAccessRuleProtection(isProtected: true, preserveInheritance: false);
 
             // adding full access to the admins
-            var sid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
+            var administratorsSid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
             dSecurity.AddAccessRule(new FileSystemAccessRule(
-                sid, FileSystemRights.FullControl,
+                administratorsSid, FileSystemRights.FullControl,
                 InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
                 PropagationFlags.None,
                 AccessControlType.Allow));
             // adding modify access to the users
-            var sid2 = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
+            var usersSid = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
             dSecurity.AddAccessRule(new FileSystemAccessRule(
-                sid2, FileSystemRights.Modify,
+                usersSid, FileSystemRights.Modify,
                 InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
                 PropagationFlags.None,
                 AccessControlType.Allow));
