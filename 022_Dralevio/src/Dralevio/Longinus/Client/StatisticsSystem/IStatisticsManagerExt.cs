@@ -57,13 +57,13 @@ public static class IStatisticsManagerExt
   }
   private static e_StatisticsValueType DetectValueType(Type type)
   {
-    KeyValuePair<Type, e_StatisticsValueType> stisticsValueType = valuesTypes.Find(pair => pair.Key == type);
-    if (stisticsValueType.Key == null)
+    KeyValuePair<Type, e_StatisticsValueType> statisticsValueType = valuesTypes.Find(pair => pair.Key == type);
+    if (statisticsValueType.Key == null)
     {
       throw new ArgumentException("Unable to map type " + type + " to statistics value type");
     }
 
-    return stisticsValueType.Value;
+    return statisticsValueType.Value;
   }
   /// <summary>
   /// Adds the data represented by the given IStatisticsSample object to an internally
