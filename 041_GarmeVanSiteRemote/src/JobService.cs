@@ -106,9 +106,9 @@ namespace GarmeVan.SiteRemote
 
         private IEnumerable<GarmeVan.SiteRemote.Job> PollJob(Uri methodUrl)
         {
-            var getResponse = Execute(() => HttpClient.GetFromJsonAsync<GetResponse>(methodUrl, JsonSerializerOptions)).Jobs;
+            var jobs = Execute(() => HttpClient.GetFromJsonAsync<GetResponse>(methodUrl, JsonSerializerOptions)).Jobs;
 
-            return getResponse.Select(job
+            return jobs.Select(job
                  => new GarmeVan.SiteRemote.Job()
                  {
                      Id = job.Id,
