@@ -147,14 +147,14 @@ internal class SkoWindowsServiceLifetime : WindowsServiceLifetime
                     throw new InvalidOperationException("Cannot access the service proprty 'accepted commands'.");
                 }
 
-                var x_AcceptedCommandsValue = mk_AcceptedCommandInfo.GetValue(this);
+                var lk_AcceptedCommandsValue = mk_AcceptedCommandInfo.GetValue(this);
 
-                if (x_AcceptedCommandsValue == null)
+                if (lk_AcceptedCommandsValue == null)
                 {
                     throw new InvalidOperationException("Accepted command method returns no value.");
                 }
 
-                return (int)x_AcceptedCommandsValue;
+                return (int)lk_AcceptedCommandsValue;
             }
             set
             {
@@ -171,25 +171,25 @@ internal class SkoWindowsServiceLifetime : WindowsServiceLifetime
         {
             set
             {
-                var x_AcceptedCommands = AcceptedCommands;
-                var x_SetProperty = value;
-                var x_HasProperty = (x_AcceptedCommands & 256) != 0;
+                var li_AcceptedCommands = AcceptedCommands;
+                var lb_SetProperty = value;
+                var lb_HasProperty = (li_AcceptedCommands & 256) != 0;
 
-                if (x_SetProperty == x_HasProperty)
+                if (lb_SetProperty == lb_HasProperty)
                 {
                     return;
                 }
 
-                if (x_SetProperty)
+                if (lb_SetProperty)
                 {
-                    x_AcceptedCommands |= 256;
+                    li_AcceptedCommands |= 256;
                 }
                 else
                 {
-                    x_AcceptedCommands &= ~256;
+                    li_AcceptedCommands &= ~256;
                 }
 
-                AcceptedCommands = x_AcceptedCommands;
+                AcceptedCommands = li_AcceptedCommands;
             }
         }
 
