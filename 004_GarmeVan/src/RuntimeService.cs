@@ -167,7 +167,7 @@ internal sealed partial class RuntimeService : IServiceLifecycle, IGarmeVanServi
 		}
 	}
 
-	private void StopFreezeRuntimeStart(bool disposeCompletly)
+	private void StopFreezeRuntimeStart(bool disposeCompletely)
 	{
 		lock (_lock)
 		{
@@ -176,7 +176,7 @@ internal sealed partial class RuntimeService : IServiceLifecycle, IGarmeVanServi
 				_runModeRepeatingIntroTimer.Dispose();
 				_runModeRepeatingIntroTimer = null;
 
-				if (disposeCompletly)
+				if (disposeCompletely)
 				{
 					_logger.Info("Timer was running and has been disposed.");
 				}
