@@ -286,7 +286,7 @@ namespace GarmeVan.Service
                     SearchOption.TopDirectoryOnly).ToArray();
 
             m_Container.RegisterInstance<IClientConnectionAuthorizator>(
-                new AllowedExecutablesClientConnectionAuthorizator(whitelistedDLLs), serviceKey: "ServiceClientAuthorizator");
+                new AllowedExecutablesClientConnectionAuthorizator(whitelistedDLLs), serviceKey: ClientAuthorizatorKey);
         }
 
         private void CreatePerformanceCounterAggregator()
