@@ -28,7 +28,7 @@ sealed class PendingUpdateMonitor : IServiceLifecycle, IDisposable
 		WTSInit
 	}
 
-	private struct SessionInfo2
+	private struct WtsSessionInfo
 	{
 		public int SessionID;
 
@@ -245,7 +245,7 @@ sealed class PendingUpdateMonitor : IServiceLifecycle, IDisposable
 		IntPtr ppSessionInfo = IntPtr.Zero;
 		int pCount = 0;
 		bool sessionsEnumerated = WTSEnumerateSessions(IntPtr.Zero, 0, 1, ref ppSessionInfo, ref pCount) != 0;
-		int sessionInfoSize = Marshal.SizeOf(typeof(SessionInfo2));
+		int sessionInfoSize = Marshal.SizeOf(typeof(WtsSessionInfo));
 		IntPtr ptr = ppSessionInfo;
 		if (!sessionsEnumerated)
 		{
@@ -253,7 +253,7 @@ sealed class PendingUpdateMonitor : IServiceLifecycle, IDisposable
 		}
 		for (int i = 0; i < pCount; i++)
 		{
-			SessionInfo2 sessionInfo = (SessionInfo2)Marshal.PtrToStructure(ptr, typeof(SessionInfo2));
+			WtsSessionInfo sessionInfo = (WtsSessionInfo)Marshal.PtrToStructure(ptr, typeof(WtsSessionInfo));
 			if (sessionInfo.State == SessionState.WTSActive)
 			{
 				WTSLogoffSession(IntPtr.Zero, sessionInfo.SessionID, bWait: true);
