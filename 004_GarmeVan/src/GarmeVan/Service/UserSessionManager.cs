@@ -59,16 +59,16 @@ namespace GarmeVan.Service
 
     public sealed class UserSessionManager
     {
-        private readonly IGarmeVanServiceLogger GarmeVanServiceLogger;
-        private readonly IGarmeVanServiceSystem GarmeVanServiceSystem;
+        private readonly IGarmeVanServiceLogger _logger;
+        private readonly IGarmeVanServiceSystem _system;
         private readonly Dictionary<uint, SessionInfo> _userInfosBySessionId = new Dictionary<uint, SessionInfo>();
 
         #region ctor and init
 
         public UserSessionManager(IGarmeVanServiceLogger logger, IGarmeVanServiceSystem system)
         {
-            GarmeVanServiceLogger = logger;
-            GarmeVanServiceSystem = system;
+            _logger = logger;
+            _system = system;
             
             Init();
         }
@@ -139,7 +139,7 @@ namespace GarmeVan.Service
         /// <returns>The SessionInfo of the first GarmeVan user found, or null in case no GarmeVan user is logged in.</returns>
         public SessionInfo GetGarmeVanUserSessionInfo()
         {
-            var garmeVanUserCredentials = GarmeVanServiceSystem.GarmeVanUserCredentials;
+            var garmeVanUserCredentials = _system.GarmeVanUserCredentials;
             if (garmeVanUserCredentials == null)
                 return null;
 
@@ -183,7 +183,7 @@ namespace GarmeVan.Service
                 }
             }
 
-            GarmeVanServiceLogger.Verbose(logEntry.ToString().TrimEnd(), EventLoggerNames.WtsApi,
+            _logger.Verbose(logEntry.ToString().TrimEnd(), EventLoggerNames.WtsApi,
                 LogType.FileAndUserLogFile | LogType.Database, null);
         }
 
