@@ -123,14 +123,14 @@ namespace GarmeVan.Service.Modules
             var startTime = DateTime.UtcNow;
             return Task.Run(() =>
             {
-                var userNames = new List<string>();
+                var domainNames = new List<string>();
                 try
                 {
                     using (var forest = System.DirectoryServices.ActiveDirectory.Forest.GetCurrentForest())
                     {
                         foreach (var domain in forest.Domains.Cast<System.DirectoryServices.ActiveDirectory.Domain>())
                         {
-                            userNames.Add(domain.Name);
+                            domainNames.Add(domain.Name);
                             domain.Dispose();
 
                             if (DateTime.UtcNow - startTime > TimeSpan.FromSeconds(timeoutInSeconds))
@@ -144,7 +144,7 @@ namespace GarmeVan.Service.Modules
                 {
                 }
 
-                return userNames.ToArray();
+                return domainNames.ToArray();
             });
         }
 
@@ -172,22 +172,22 @@ namespace GarmeVan.Service.Modules
                                 //get session user name
                                 if (Vanara.PInvoke.WTSApi32.WTSQuerySessionInformation(hServer, sessionInfo.SessionId, 
                                         WTS_INFO_CLASS.WTSUserName, out var userNameBuffer,
-                                        out var user))
+                                        out var userNameBytes))
                                 {
                                     string userName;
                                     using (var pwSessionUser = userNameBuffer)
                                     {
-                                        userName = pwSessionUser.ToString(user);
+                                        userName = pwSessionUser.ToString(userNameBytes);
                                     }
                                     
                                     //get session user domain
                                     if (Vanara.PInvoke.WTSApi32.WTSQuerySessionInformation(hServer, sessionInfo.SessionId, WTS_INFO_CLASS.WTSDomainName,
-                                            out var userDomainBuffer, out var userDomain))
+                                            out var userDomainBuffer, out var userDomainBytes))
                                     {
                                         string domainName;
                                         using(var pwSessionDomainName = userDomainBuffer)
                                         {
-                                            domainName = pwSessionDomainName.ToString(userDomain);
+                                            domainName = pwSessionDomainName.ToString(userDomainBytes);
                                         }
                                         
                                         //add user session to users list
@@ -835,10 +835,10 @@ namespace GarmeVan.Service.Modules
             return combinations.ToArray();
         }
 
-        private async Task<CredentialsVerificationResult> VerifyCredentialsInternal(UserCredentials userInfo)
+        private async Task<CredentialsVerificationResult> VerifyCredentialsInternal(UserCredentials userCredentials)
         {
             CredentialsVerificationResult result;
-            if (userInfo == null)
+            if (userCredentials == null)
             {
                 result = new CredentialsVerificationResult
                     {Valid = false, InvalidReason = "No user credentials provided"};
@@ -848,11 +848,11 @@ namespace GarmeVan.Service.Modules
 
             try
             {
-                if (userInfo.Domain == Strings.Local)
+                if (userCredentials.Domain == Strings.Local)
                 {
                     _logger.Info("Verifying credentials for local user. Using impersonation of GarmeVan Service Machine Context...",
                         nameof(GarmeVanServiceUsers), LogType.GarmeVanServicePath);
-                    result = await ImpersonationHelper.RunImpersonatedAsync(userInfo,
+                    result = await ImpersonationHelper.RunImpersonatedAsync(userCredentials,
                         impersonationContext =>
                         {
                             return new CredentialsVerificationResult() {Valid = true};
@@ -861,8 +861,8 @@ namespace GarmeVan.Service.Modules
                     return result;
                 }
 
-                result = await ImpersonationHelper.RunWithPrincipalContextAsync(userInfo,
-                    domain => VerifyCredentialsAllCombinations(domain, userInfo));
+                result = await ImpersonationHelper.RunWithPrincipalContextAsync(userCredentials,
+                    domain => VerifyCredentialsAllCombinations(domain, userCredentials));
 
                 return result;
             }
