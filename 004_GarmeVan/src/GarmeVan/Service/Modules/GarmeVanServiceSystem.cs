@@ -157,7 +157,7 @@ namespace GarmeVan.Service.Modules
         public PowerManagementSetting[] ApplyPowerManagementSettings(bool disableHibernateIdleTimeout, bool disableSleepIdleTimeout, bool disableDisplayIdleTimeout)
         {
             this.logger.Info("Applying power management settings...");
-            PowerManagementSetting[] errors = ImpersonationHelper.RunImpersonatedAsCallerAsync<PowerManagementSetting[]>(impersonatedUserAccess =>
+            return ImpersonationHelper.RunImpersonatedAsCallerAsync<PowerManagementSetting[]>(impersonatedUserAccess =>
             {
                 if(disableHibernateIdleTimeout)
                 {
@@ -181,8 +181,6 @@ namespace GarmeVan.Service.Modules
 
                 return errors;
             }).ConfigureAwait(false).GetAwaiter().GetResult();
-
-            return errors;
         }
 
         /// <inheritdoc/>
