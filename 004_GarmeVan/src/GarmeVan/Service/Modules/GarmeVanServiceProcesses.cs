@@ -33,21 +33,12 @@ namespace GarmeVan.Service.Modules
 
             var processInfo = new GarmeVan.Common.Contracts.ProcessInfo(processId, parentProcessId, name, executablePath);
 
-            NewProcessDetectedEventHandler handler = NewProcessDetected;
-
-            if (handler == null)
-            {
-                return;
-            }
-
-            handler(processInfo);
+            NewProcessDetected?.Invoke(processInfo);
         }
 
         public JsonRPC.Windows.NetPipes.Authorization.ProcessInfo GetProcessInfo(uint processId)
         {
-            JsonRPC.Windows.NetPipes.Authorization.ProcessInfo processInfoByWMI = ClientConnectionAuthorizator.GetProcessInfoByWMI(processId);
-
-            return processInfoByWMI;
+            return ClientConnectionAuthorizator.GetProcessInfoByWMI(processId);
         }
 
 
@@ -55,9 +46,7 @@ namespace GarmeVan.Service.Modules
         {
             var process = Process.GetProcessById((int)processId);
 
-            System.Threading.Tasks.Task exitTask = ProcessEx.WaitForExitAsync(process);
-
-            return exitTask;
+            return ProcessEx.WaitForExitAsync(process);
         }
 
         public uint StartElevatedProcess(StartElevatedProcessData data)
