@@ -78,9 +78,9 @@ namespace GarmeVan.Service.Modules
 
             foreach (var keyCombo in _keyboardDriverForAdminAccess.SpecializedKeyBlockCombos)
             {
-                string is_not_empty_combo = keyCombo.ToString();
-                if (String.IsNullOrEmpty(is_not_empty_combo) == false)
-                    enableSpecializedBlockingMsgBuilder.AppendLine(@"   * " + is_not_empty_combo);
+                string comboText = keyCombo.ToString();
+                if (String.IsNullOrEmpty(comboText) == false)
+                    enableSpecializedBlockingMsgBuilder.AppendLine(@"   * " + comboText);
             }
 
             _logger.Info(enableSpecializedBlockingMsgBuilder.ToString().TrimEnd(), nameof(GarmeVanServiceKeyboardDriver));
@@ -118,9 +118,9 @@ namespace GarmeVan.Service.Modules
 
                 foreach (var keyCombo in value)
                 {
-                    string is_not_empty_combo = keyCombo.ToString();
-                    if (String.IsNullOrEmpty(is_not_empty_combo) == false)
-                        updateBlockingSettingsMsgBuilder.AppendLine(@"   * " + is_not_empty_combo);
+                    string comboText = keyCombo.ToString();
+                    if (String.IsNullOrEmpty(comboText) == false)
+                        updateBlockingSettingsMsgBuilder.AppendLine(@"   * " + comboText);
                 }
 
                 _logger.Info(updateBlockingSettingsMsgBuilder.ToString().TrimEnd(), nameof(GarmeVanServiceKeyboardDriver));
@@ -149,9 +149,9 @@ namespace GarmeVan.Service.Modules
 
                 foreach (var keyCombo in value)
                 {
-                    var is_not_empty_combo = keyCombo.ToString();
-                    if (String.IsNullOrEmpty(is_not_empty_combo) == false)
-                        updateEmergencyKeyCombosMsgBuilder.AppendLine(@"   * " + is_not_empty_combo);
+                    var comboText = keyCombo.ToString();
+                    if (String.IsNullOrEmpty(comboText) == false)
+                        updateEmergencyKeyCombosMsgBuilder.AppendLine(@"   * " + comboText);
                 }
 
                 _logger.Info(updateEmergencyKeyCombosMsgBuilder.ToString().TrimEnd(), nameof(GarmeVanServiceKeyboardDriver));
