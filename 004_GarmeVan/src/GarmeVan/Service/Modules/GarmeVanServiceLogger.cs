@@ -55,15 +55,13 @@ public sealed class GarmeVanServiceLogger : LoggerBase, IGarmeVanServiceLogger
         var historyPath = Path.Combine( GetLogFilesDirectoryName(), NLogConfiguration.HISTORY_FOLDER_NAME );
         if( !Directory.Exists( historyPath ) )
             return;
-        string fileName;
         foreach( var filePath in Directory.EnumerateFiles( historyPath, "*" ) )
         {
-            fileName = filePath;
             try
             {
-                var lastWriteUtc = File.GetLastWriteTimeUtc( fileName );
+                var lastWriteUtc = File.GetLastWriteTimeUtc( filePath );
                 if( lastWriteUtc < DateTime.UtcNow - TimeSpan.FromDays( deleteArchivedLogFilesOlderThanDays ) )
-                    File.Delete( fileName );
+                    File.Delete( filePath );
             }
             catch
             {
