@@ -200,18 +200,12 @@ namespace GarmeVan.Service.Modules
 
 		public void RegisterOEMAssociations()
 		{
-			var fileName = this.associationsFilePath;
-			var entries = this.associations;
-		    var xmlAssociationManipulator = new XmlAssociationManipulator(fileName, entries);
-		    xmlAssociationManipulator.ApplyChanges();
+		    new XmlAssociationManipulator(this.associationsFilePath, this.associations).ApplyChanges();
 		}
 
 		public void UnregisterOEMAssociations()
 		{
-			var fileName = this.associationsFilePath;
-			var entries = this.associations;
-		    var xmlAssociationManipulator = new XmlAssociationManipulator(fileName, entries);
-		    xmlAssociationManipulator.RevertChanges();
+		    new XmlAssociationManipulator(this.associationsFilePath, this.associations).RevertChanges();
 		}
 
 		private string GetSystemDirectory()
