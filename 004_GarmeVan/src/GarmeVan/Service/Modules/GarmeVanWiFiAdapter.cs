@@ -51,12 +51,12 @@ namespace GarmeVan.Service.Modules
 				
 			lock (_availableNetworks)
 			{
-				var newNetworks = adapter.NetworkReport.AvailableNetworks.Where(network => !_availableNetworks.Any(network2 => network2.HasSameBssid(network))).ToArray();
+				var newNetworks = adapter.NetworkReport.AvailableNetworks.Where(network => !_availableNetworks.Any(knownNetwork => knownNetwork.HasSameBssid(network))).ToArray();
 
-				foreach (var srn in _availableNetworks.Where(srn => !adapter.NetworkReport.AvailableNetworks.Any(srn.HasSameBssid)).ToArray())
+				foreach (var goneNetwork in _availableNetworks.Where(knownNetwork => !adapter.NetworkReport.AvailableNetworks.Any(knownNetwork.HasSameBssid)).ToArray())
 				{
-					srn.Dispose();
-					_availableNetworks.Remove(srn);
+					goneNetwork.Dispose();
+					_availableNetworks.Remove(goneNetwork);
 				}
 				foreach (var network in _availableNetworks)
 				{
