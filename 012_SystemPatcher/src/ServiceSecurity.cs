@@ -29,14 +29,14 @@ internal sealed class ServiceSecurity
                      PropagationFlags.None);
 
         // finally update settings
-        var arr = new byte[da.BinaryLength];
-        da.GetBinaryForm(arr, 0);
-        sd.DiscretionaryAcl = new RawAcl(arr, 0);
+        var daclBytes = new byte[da.BinaryLength];
+        da.GetBinaryForm(daclBytes, 0);
+        sd.DiscretionaryAcl = new RawAcl(daclBytes, 0);
 
-        var sd2 = new byte[sd.BinaryLength];
-        sd.GetBinaryForm(sd2, 0);
+        var securityDescriptorBytes = new byte[sd.BinaryLength];
+        sd.GetBinaryForm(securityDescriptorBytes, 0);
 
-        DoSetServiceSecurity(this._serviceName, sd2);
+        DoSetServiceSecurity(this._serviceName, securityDescriptorBytes);
     }
 
     public string GetAccessString()
