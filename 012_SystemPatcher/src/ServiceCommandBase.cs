@@ -24,16 +24,16 @@ internal abstract class ServiceCommandBase<T> : ICommand<T>
         LoggerService = messageClient.GetProxy<IGarmeVanServiceLogger>();
     }
 
-    protected void LogInfo(string m)
+    protected void LogInfo(string message)
     {
-        LoggerService.Info(m, facility: LogConstants.COMPONENT_ID);
-        Console.WriteLine(m);
+        LoggerService.Info(message, facility: LogConstants.COMPONENT_ID);
+        Console.WriteLine(message);
     }
 
-    protected void LogError(string m)
+    protected void LogError(string message)
     {
-        LoggerService.Error(m, facility: LogConstants.COMPONENT_ID);
-        Console.WriteLine(m);
+        LoggerService.Error(message, facility: LogConstants.COMPONENT_ID);
+        Console.WriteLine(message);
     }
 
     protected void LogError(Exception ex)
@@ -43,13 +43,13 @@ internal abstract class ServiceCommandBase<T> : ICommand<T>
     }
 
     protected GetDefaultOrSpecifiedUserCredentialsResult ResolveUserCredentials(
-        UserCredentialsOptions opts, out UserCredentials userInfo)
+        UserCredentialsOptions opts, out UserCredentials userCredentials)
     {
-        userInfo = null;
+        userCredentials = null;
         if (string.IsNullOrEmpty(opts.UserName) && string.IsNullOrEmpty(opts.Password))
         {
-            userInfo = SystemService.GarmeVanUserCredentials;
-            if (userInfo == null)
+            userCredentials = SystemService.GarmeVanUserCredentials;
+            if (userCredentials == null)
                 return GetDefaultOrSpecifiedUserCredentialsResult.MissingGarmeVanUser;
         }
         else
@@ -64,7 +64,7 @@ internal abstract class ServiceCommandBase<T> : ICommand<T>
                 return GetDefaultOrSpecifiedUserCredentialsResult.MissingPassword;
             }
 
-            userInfo = new UserCredentials(opts.UserName, opts.Password, opts.Domain);
+            userCredentials = new UserCredentials(opts.UserName, opts.Password, opts.Domain);
         }
 
         return GetDefaultOrSpecifiedUserCredentialsResult.Ok;
