@@ -24,13 +24,13 @@ internal sealed class RepairProfileAccessHandler : ServiceCommandBase<RepairProf
             return CommandReturnCode.Ok;
         }
 
-        var firstSuccess = true;
+        var allSucceeded = true;
         foreach (var user in users)
         {
-            firstSuccess &= RepairProfileAccess(user);
+            allSucceeded &= RepairProfileAccess(user);
         }
 
-        if (!firstSuccess)
+        if (!allSucceeded)
             return CommandReturnCode.UnableToRepairProfileAccess;
 
         return CommandReturnCode.Ok;
@@ -117,7 +117,7 @@ internal sealed class RepairProfileAccessHandler : ServiceCommandBase<RepairProf
         RegistryView registryView,
         string keyName,
         string valueName,
-        string domainName,
+        string domainValueName,
         bool isSkUserList)
     {
         using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
@@ -134,7 +134,7 @@ internal sealed class RepairProfileAccessHandler : ServiceCommandBase<RepairProf
             if (string.IsNullOrWhiteSpace(userName))
                 return;
 
-            users.Add(new UserInfo(userName, subKey.GetValue(domainName) as string));
+            users.Add(new UserInfo(userName, subKey.GetValue(domainValueName) as string));
         }
     }
 
