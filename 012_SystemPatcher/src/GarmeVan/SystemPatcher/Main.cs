@@ -176,14 +176,14 @@ namespace GarmeVan.SystemPatcher
 
                     if (!profileAccessResult.Valid)
                     {
-                        using ProfileAccessResultForm dialog2 = new ProfileAccessResultForm(profileAccessResult, stringTable);
-                        _ = dialog2.ShowDialog(this);
+                        using ProfileAccessResultForm repairFailedDialog = new ProfileAccessResultForm(profileAccessResult, stringTable);
+                        _ = repairFailedDialog.ShowDialog(this);
                         Close();
                         return;
                     }
 
-                    using ProfileAccessResultForm dialog3 = new ProfileAccessResultForm(profileAccessResult, stringTable);
-                    _ = dialog3.ShowDialog(this);
+                    using ProfileAccessResultForm repairedDialog = new ProfileAccessResultForm(profileAccessResult, stringTable);
+                    _ = repairedDialog.ShowDialog(this);
                 }
             }
 
@@ -251,9 +251,7 @@ namespace GarmeVan.SystemPatcher
 
             try
             {
-                SystemSecuritySettings systemSecuritySettings = await garmeVanServiceUsers.GetSystemSecuritySettings(credentials).ConfigureAwait(continueOnCapturedContext: true);
-
-                return systemSecuritySettings;
+                return await garmeVanServiceUsers.GetSystemSecuritySettings(credentials).ConfigureAwait(continueOnCapturedContext: true);
             }
             catch (Exception ex)
             {
