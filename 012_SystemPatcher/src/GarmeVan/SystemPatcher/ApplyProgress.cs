@@ -168,8 +168,7 @@ public sealed class ApplyProgress : Form, IProgress<ProgressData>
  }
  private void AppendProtocol(string text)
  {
-  TextBox textBox = protocolTextBox;
-  textBox.Text = textBox.Text + text + "\r\n";
+  protocolTextBox.Text = protocolTextBox.Text + text + "\r\n";
   protocolTextBox.SelectionStart = protocolTextBox.TextLength;
   protocolTextBox.ScrollToCaret();
  }
