@@ -8,7 +8,7 @@ namespace GarmeVan.SystemPatcher
     {
         public static void Translate(Control control, StringTable stringTable)
         {
-            BaseControlTranslator.Translate(control, i => Translate(i, stringTable));
+            BaseControlTranslator.Translate(control, text => Translate(text, stringTable));
         }
 
         public static string Translate(string text, StringTable stringTable)
