@@ -147,9 +147,9 @@ namespace GarmeVan.SystemPatcher
             dgwCustomApplication.AutoGenerateColumns = false;
             activeTab = tabControl.SelectedTab;
 
-            ((DataGridViewCellStyle) dgvExecutable.DefaultCellStyle).SelectionBackColor =
+            dgvExecutable.DefaultCellStyle.SelectionBackColor =
                 dgvExecutable.DefaultCellStyle.BackColor;
-            ((DataGridViewCellStyle) dgvExecutable.DefaultCellStyle).SelectionForeColor =
+            dgvExecutable.DefaultCellStyle.SelectionForeColor =
                 dgvExecutable.DefaultCellStyle.ForeColor;
             dgvDirectoryRight.RowHeadersWidth = 4;
             dgvExecutable.RowHeadersWidth = 4;
