@@ -199,10 +199,10 @@ namespace GarmeVan.HookApplicator
 				{
 					dllHost.Dispose();
 				}
-				THookConfiguration thookConfiguration = this.hookConfiguration;
-				if (thookConfiguration != null)
+				THookConfiguration configuration = this.hookConfiguration;
+				if (configuration != null)
 				{
-					thookConfiguration.Dispose();
+					configuration.Dispose();
 				}
 			}
 			finally
