@@ -273,10 +273,10 @@ namespace GarmeVan.Uwp
             return GetLogoFileFromUapThreeElement(packageLocation, size, uapNamespace, appId, uap3LogoElement);
         }
 
-        private static string FindClosestLogoFile(string packageLocation, int size, bool preferDarkLogo, string namespaceName, XElement[] os)
+        private static string FindClosestLogoFile(string packageLocation, int size, bool preferDarkLogo, string namespaceName, XElement[] logoElements)
         {
             var list = new List<AssetEntry>();
-            foreach (var element in os)
+            foreach (var element in logoElements)
             {
                 if (element == null)
                     continue;
