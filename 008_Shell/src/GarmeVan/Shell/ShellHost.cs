@@ -116,7 +116,7 @@ namespace GarmeVan.Shell
                 SystemEventsWatcher.SessionEnding -= OnSessionEnding;
             }
 
-            LogToService(LogLevel.LOG_NOTICE, string.Format("WillExit {0}", (object)settings), "ShellController.cs", LogType.CLogMisc);
+            LogToService(LogLevel.LOG_NOTICE, string.Format("WillExit {0}", settings), "ShellController.cs", LogType.CLogMisc);
 
             watchdogSupervisor.ApplyExitSettings(settings);
         }
@@ -268,7 +268,7 @@ namespace GarmeVan.Shell
 
             LogToService(LogLevel.LOG_NOTICE, "VERSION: " + Version.Code, "ShellController.cs", LogType.CLogMisc);
 
-            LogToService(LogLevel.LOG_INFORMATION, string.Format("ShellStartMode: {0} processId={1}", (object)enumValue, (object)ProcessEx.CurrentProcessId), "ShellController.cs", LogType.CLogMisc);
+            LogToService(LogLevel.LOG_INFORMATION, string.Format("ShellStartMode: {0} processId={1}", enumValue, ProcessEx.CurrentProcessId), "ShellController.cs", LogType.CLogMisc);
         }
 
         private void RegisterShellController()
@@ -392,7 +392,7 @@ namespace GarmeVan.Shell
                     }
                     catch (Exception ex)
                     {
-                        LogToService(LogLevel.LOG_ERR, string.Format("Got exception while trying to run AutoRun: {0}", (object)ex), "ShellController.cs", LogType.CLogMisc);
+                        LogToService(LogLevel.LOG_ERR, string.Format("Got exception while trying to run AutoRun: {0}", ex), "ShellController.cs", LogType.CLogMisc);
                     }
 
                     break;
