@@ -153,10 +153,10 @@ namespace GarmeVan.Shell.Protectors
                 {
                     if (_safeConfigLoader.CouldLoadConfig)
                     {
-                        var cv = ((GarmeVanConfig)_safeConfigLoader.Config).Ui.Background;
+                        var backgroundConfig = ((GarmeVanConfig)_safeConfigLoader.Config).Ui.Background;
                        
-                        var image = cv.Image;
-                        backgroundColor = System.Drawing.ColorTranslator.FromHtml(cv.Color);
+                        var image = backgroundConfig.Image;
+                        backgroundColor = System.Drawing.ColorTranslator.FromHtml(backgroundConfig.Color);
                         enableBackgroundImage = image.Enabled;
 
                         imageFilePath = _environment.Expand(image.Path);
@@ -187,9 +187,9 @@ namespace GarmeVan.Shell.Protectors
                 var minTop = int.MaxValue;
                 var maxBottom = int.MinValue;
 
-                foreach (var i in Screen.AllScreens)
+                foreach (var screen in Screen.AllScreens)
                 {
-                    var bounds = i.Bounds;
+                    var bounds = screen.Bounds;
 
                     minLeft = Math.Min(minLeft, bounds.Left);
                     maxRight = Math.Max(maxRight, bounds.Right);
@@ -201,10 +201,10 @@ namespace GarmeVan.Shell.Protectors
                 _imageWindow.Location = new System.Drawing.Point(minLeft, minTop);
                 _imageWindow.Size = new System.Drawing.Size(maxRight - minLeft, maxBottom - minTop);
 
-                foreach (var i in Screen.AllScreens)
+                foreach (var screen in Screen.AllScreens)
                 {
                     var pictureBoxSizeMode = fitMode;
-                    var bounds = i.Bounds;
+                    var bounds = screen.Bounds;
 
                     // Update BackgroundImageWindow
                     _imageWindow.BackColor = backgroundColor;
