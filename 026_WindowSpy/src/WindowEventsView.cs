@@ -47,17 +47,17 @@ namespace WindowSpy
             eventsMenuItem.DropDown.AutoClose = false;
             eventsMenuItem.DropDownItems.Add(new ToolStripMenuItem(name, null, (s, e) =>
             {
-                ToolStripMenuItem i = (ToolStripMenuItem)s;
+                ToolStripMenuItem menuItem = (ToolStripMenuItem)s;
 
-                i.Checked = !i.Checked;
+                menuItem.Checked = !menuItem.Checked;
 
-                if (i.Checked)
+                if (menuItem.Checked)
                 {
-                    allowedEvents.Add(i.Text);
+                    allowedEvents.Add(menuItem.Text);
                 }
                 else
                 {
-                    allowedEvents.Remove(i.Text);
+                    allowedEvents.Remove(menuItem.Text);
                 }
             })
             {
