@@ -261,13 +261,13 @@ namespace WindowSpy
             var titleStr = "\"" + window.Title + "\"";
             var classStr = window.Class ?? "";
 
-            SizeF handleStrWidth = e.Graphics.MeasureString(handleStr + '_', nodeFont);
-            SizeF titleStrWidth = e.Graphics.MeasureString(titleStr + '_', nodeFont);
-            SizeF classStrWidth = e.Graphics.MeasureString(classStr + '_', nodeFont);
+            SizeF handleStrSize = e.Graphics.MeasureString(handleStr + '_', nodeFont);
+            SizeF titleStrSize = e.Graphics.MeasureString(titleStr + '_', nodeFont);
+            SizeF classStrSize = e.Graphics.MeasureString(classStr + '_', nodeFont);
 
-            var handleRect = new Rectangle(e.Bounds.Location.X, e.Bounds.Location.Y, (int)handleStrWidth.Width, (int)handleStrWidth.Height);
-            var titleRect = new Rectangle(handleRect.Right, e.Bounds.Location.Y, (int)titleStrWidth.Width, (int)titleStrWidth.Height);
-            var classRect = new Rectangle(titleRect.Right, e.Bounds.Location.Y, (int)classStrWidth.Width, (int)classStrWidth.Height);
+            var handleRect = new Rectangle(e.Bounds.Location.X, e.Bounds.Location.Y, (int)handleStrSize.Width, (int)handleStrSize.Height);
+            var titleRect = new Rectangle(handleRect.Right, e.Bounds.Location.Y, (int)titleStrSize.Width, (int)titleStrSize.Height);
+            var classRect = new Rectangle(titleRect.Right, e.Bounds.Location.Y, (int)classStrSize.Width, (int)classStrSize.Height);
 
             var backgroundRect = new Rectangle(e.Bounds.Location.X, e.Bounds.Location.Y, classRect.Right - e.Bounds.Location.X, e.Bounds.Height);
 
