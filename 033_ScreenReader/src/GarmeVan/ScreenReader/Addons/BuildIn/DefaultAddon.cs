@@ -111,12 +111,12 @@ namespace GarmeVan.ScreenReader.Addons.BuildIn
             addon.CanSpeakElementRequest += this.OnCanSpeakElementRequest;
         }
 
-        private void OnCanSpeakElementRequest(IAddon x, IAsyncElementCanSpeakEventRequestArgs y) => y.Use(this.OnCanSpeakElementRequest);
+        private void OnCanSpeakElementRequest(IAddon addon, IAsyncElementCanSpeakEventRequestArgs args) => args.Use(this.OnCanSpeakElementRequest);
 
-        private void OnFindElementRequest(IAsyncFindElementEventRequestArgs x) => x.Use(this.FindElementAsync);
+        private void OnFindElementRequest(IAsyncFindElementEventRequestArgs args) => args.Use(this.FindElementAsync);
 
-        private async Task<bool> OnCanSpeakElementRequest(IAsyncElementCanSpeakEventRequestArgs x) =>
-            await this.IsInteractiveControlType(x.Element, x.CancellationToken);
+        private async Task<bool> OnCanSpeakElementRequest(IAsyncElementCanSpeakEventRequestArgs args) =>
+            await this.IsInteractiveControlType(args.Element, args.CancellationToken);
 
         private async Task<bool> IsInteractiveControlType(UIAutomationElement elementProxy, CancellationToken cancellationToken)
         {
@@ -137,16 +137,16 @@ namespace GarmeVan.ScreenReader.Addons.BuildIn
             return CollectionChecks.HasElements(results.SelectMany(result => result.Commands).ToArray());
         }
 
-        private async Task<UIAutomationElement> FindElementAsync(IAsyncFindElementEventRequestArgs x)
+        private async Task<UIAutomationElement> FindElementAsync(IAsyncFindElementEventRequestArgs args)
         {
-            return await this.IsInteractiveControlType(x.Element, x.CancellationToken) ? x.Element : null;
+            return await this.IsInteractiveControlType(args.Element, args.CancellationToken) ? args.Element : null;
         }
 
-        private void OnSpeakElementRequest(IAsyncElementSpeakEventRequestArgs x) => x.Use(this.SpeakElementAsync);
+        private void OnSpeakElementRequest(IAsyncElementSpeakEventRequestArgs args) => args.Use(this.SpeakElementAsync);
 
-        private async Task<SpeakCommand[]> SpeakElementAsync(IAsyncElementSpeakEventRequestArgs x)
+        private async Task<SpeakCommand[]> SpeakElementAsync(IAsyncElementSpeakEventRequestArgs args)
         {
-            return await this.ToSpeakCommands(x.Element, x.SpeakMode, x.CancellationToken);
+            return await this.ToSpeakCommands(args.Element, args.SpeakMode, args.CancellationToken);
         }
 
         private async Task<SpeakCommand[]> ToSpeakCommands(UIAutomationElement element, SpeakMode speakMode, CancellationToken cancellationToken)
@@ -190,7 +190,7 @@ namespace GarmeVan.ScreenReader.Addons.BuildIn
             },
             cancellationToken);
 
-        private void OnFindElementRequest(IAddon x, IAsyncFindElementEventRequestArgs y) => this.OnFindElementRequest(y);
+        private void OnFindElementRequest(IAddon addon, IAsyncFindElementEventRequestArgs args) => this.OnFindElementRequest(args);
 
         private static UIAutomationElementSearchCallbackResult ClassifyElement(UIAutomationElement element)
         {
