@@ -688,40 +688,40 @@ internal sealed class WatchdogSupervisor : IDisposable
 	
 	private void Initialize_AccessibilityOptions()
 	{ 
-		if (SystemParametersInfo(SPI.SPI_GETSTICKYKEYS, out STICKYKEYS info1))
+		if (SystemParametersInfo(SPI.SPI_GETSTICKYKEYS, out STICKYKEYS stickyKeys))
 		{
-			mStartupStickyKeys = info1;
-			info1.dwFlags &= ~SKF.SKF_HOTKEYACTIVE;
-			SystemParametersInfo(SPI.SPI_SETSTICKYKEYS, ref info1, false, true);
+			mStartupStickyKeys = stickyKeys;
+			stickyKeys.dwFlags &= ~SKF.SKF_HOTKEYACTIVE;
+			SystemParametersInfo(SPI.SPI_SETSTICKYKEYS, ref stickyKeys, false, true);
 		}
 		
-		if (SystemParametersInfo(SPI.SPI_GETFILTERKEYS, out FILTERKEYS info2))
+		if (SystemParametersInfo(SPI.SPI_GETFILTERKEYS, out FILTERKEYS filterKeys))
 		{
-			mStartupFilterKeys = info2;
-			info2.dwFlags &= ~FKF.FKF_HOTKEYACTIVE;
-			SystemParametersInfo(SPI.SPI_SETFILTERKEYS, ref info2, false, true);
+			mStartupFilterKeys = filterKeys;
+			filterKeys.dwFlags &= ~FKF.FKF_HOTKEYACTIVE;
+			SystemParametersInfo(SPI.SPI_SETFILTERKEYS, ref filterKeys, false, true);
 		}
 
 		
-		if (SystemParametersInfo(SPI.SPI_GETTOGGLEKEYS, out TOGGLEKEYS info3))
+		if (SystemParametersInfo(SPI.SPI_GETTOGGLEKEYS, out TOGGLEKEYS toggleKeys))
 		{
-			mStartupToggleKeys = info3;
-			info3.dwFlags &= ~TKF.TKF_HOTKEYACTIVE;
-			SystemParametersInfo(SPI.SPI_SETTOGGLEKEYS, ref info3, false, true);
+			mStartupToggleKeys = toggleKeys;
+			toggleKeys.dwFlags &= ~TKF.TKF_HOTKEYACTIVE;
+			SystemParametersInfo(SPI.SPI_SETTOGGLEKEYS, ref toggleKeys, false, true);
 		}
 		
-		if (SystemParametersInfo(SPI.SPI_GETMOUSEKEYS, out MOUSEKEYS info4))
+		if (SystemParametersInfo(SPI.SPI_GETMOUSEKEYS, out MOUSEKEYS mouseKeys))
 		{
-			mStartupMouseKeys = info4;
-			info4.dwFlags &= ~MKF.MKF_HOTKEYACTIVE;
-			SystemParametersInfo(SPI.SPI_SETMOUSEKEYS, ref info4, false, true);
+			mStartupMouseKeys = mouseKeys;
+			mouseKeys.dwFlags &= ~MKF.MKF_HOTKEYACTIVE;
+			SystemParametersInfo(SPI.SPI_SETMOUSEKEYS, ref mouseKeys, false, true);
 		}
 		
-		if (SystemParametersInfo(SPI.SPI_GETHIGHCONTRAST, out HIGHCONTRAST info5))
+		if (SystemParametersInfo(SPI.SPI_GETHIGHCONTRAST, out HIGHCONTRAST highContrast))
 		{
-			mStartupHighContrast = info5;
-			info5.dwFlags &= ~HCF.HCF_HOTKEYACTIVE;
-			SystemParametersInfo(SPI.SPI_SETHIGHCONTRAST, ref info5, false, true);
+			mStartupHighContrast = highContrast;
+			highContrast.dwFlags &= ~HCF.HCF_HOTKEYACTIVE;
+			SystemParametersInfo(SPI.SPI_SETHIGHCONTRAST, ref highContrast, false, true);
 		}
 	}
 
