@@ -227,16 +227,16 @@ namespace GarmeVan.ScreenReader.Highlight
         private async Task WaitUntilFadedInAndAccelerated( CancellationToken ct )
         {
             var elapsed = TimeSpan.Zero;
-            IBoundsProvider tmpElement = null;
+            IBoundsProvider boundsProvider = null;
 
 
-            lock ( _propertyLock ) tmpElement = BoundsProvider;
+            lock ( _propertyLock ) boundsProvider = BoundsProvider;
 
 
             elapsed = GetElapsedAndResetStopwatch();
 
-            if ( tmpElement != null && ShouldApplyBoundaries( elapsed ) )
-                await tmpElement.UpdatePropertiesAsync( ct );
+            if ( boundsProvider != null && ShouldApplyBoundaries( elapsed ) )
+                await boundsProvider.UpdatePropertiesAsync( ct );
 
 
             // ReSharper disable once PossiblyMistakenUseOfCancellationToken
@@ -251,12 +251,12 @@ namespace GarmeVan.ScreenReader.Highlight
                 {
                     if ( ct.IsCancellationRequested ) return;
 
-                    if ( tmpElement != null && !ReferenceEquals( tmpElement, BoundsProvider ) ) return;
+                    if ( boundsProvider != null && !ReferenceEquals( boundsProvider, BoundsProvider ) ) return;
 
 
                     // an element can have a *locatable* location (and size) while its size is empty!
                     // also, non-empty elements can have empty location (if at least one dimension if empty)
-                    if ( tmpElement != null ) UpdateBoundaries( tmpElement.BoundingRectangle, tmpElement.IsOffscreen );
+                    if ( boundsProvider != null ) UpdateBoundaries( boundsProvider.BoundingRectangle, boundsProvider.IsOffscreen );
                     UpdateAlpha( elapsed );
                 }
 
@@ -271,10 +271,10 @@ namespace GarmeVan.ScreenReader.Highlight
             lock ( _propertyLock )
             {
                 var now = DateTime.UtcNow;
-                var res = now - _lastUpdate;
+                var elapsed = now - _lastUpdate;
                 _lastUpdate = now;
 
-                return res;
+                return elapsed;
             }
         }
 
