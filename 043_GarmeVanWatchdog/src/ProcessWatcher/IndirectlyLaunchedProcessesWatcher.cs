@@ -21,7 +21,7 @@ namespace GarmeVan.Watchdog.ProcessWatcher
             if (indirectlyLaunchedProgramsConfig.SelfWillRelaunch) AddSelfToWatch(selfProcess);
         }
 
-        private void AddSelfToWatch(Process e)
+        private void AddSelfToWatch(Process selfProcess)
         {
             try
             {
@@ -33,7 +33,7 @@ namespace GarmeVan.Watchdog.ProcessWatcher
             {
                 try
                 {
-                    var mainModule = e.MainModule.FileName;
+                    var mainModule = selfProcess.MainModule.FileName;
                     var indirectProcessStarterConfig = new IndirectlyLaunchedProgramConfig {Module = mainModule};
                     _indirectlyLaunchedProgramsConfigs.Add(indirectProcessStarterConfig);
                 }
@@ -44,17 +44,17 @@ namespace GarmeVan.Watchdog.ProcessWatcher
             }
         }
 
-        private bool IsRelevantProcess(Process e)
+        private bool IsRelevantProcess(Process process)
         {
             string processName;
             string processModule;
 
             try
             {
-                if (e.Id == _selfProcessId) return false;
+                if (process.Id == _selfProcessId) return false;
 
-                processName = e.ProcessName;
-                processModule = NativeMethods.GetProcessPathFromProcessId((uint) e.Id);
+                processName = process.ProcessName;
+                processModule = NativeMethods.GetProcessPathFromProcessId((uint) process.Id);
             }
             catch
             {
