@@ -1391,7 +1391,7 @@ namespace GarmeVan.Watchdog
             }
         }
 
-        private void Watchdog_PingReceived(int e)
+        private void Watchdog_PingReceived(int timeout)
         {
             lock (syncRoot)
             {
@@ -1475,7 +1475,7 @@ namespace GarmeVan.Watchdog
             }
         }
 
-        private void OnLogEntryGenerated(string e, LogLevel level)
+        private void OnLogEntryGenerated(string text, LogLevel level)
         {
             LogGeneratedEventHandler handler = LogGenerated;
             if (handler == null)
@@ -1487,7 +1487,7 @@ namespace GarmeVan.Watchdog
             entry.TimeUTC = DateTime.UtcNow;
             entry.Level = level;
             entry.Facility = "GarmeVan.Watchdog " + GetAppName();
-            entry.Text = e;
+            entry.Text = text;
             entry.Type = LogType.Service;
             handler(entry);
         }
