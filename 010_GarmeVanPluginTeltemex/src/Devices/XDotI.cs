@@ -79,13 +79,12 @@ namespace GarmeVan.Plugin.Teltemex.Devices
 		[RPC(null, CacheType.Disabled, false, false)]
 		public void ControlButtonLed(byte mode, float brightnessStartValue, float brightnessEndValue, float duration)
 		{
-			byte b = mode;
-			if (b == 1)
+			if (mode == 1)
 			{
 				this.ButtonLedOn();
 				return;
 			}
-			if (b == 2)
+			if (mode == 2)
 			{
 				this.ButtonLedOff();
 				return;
