@@ -895,7 +895,7 @@ namespace GarmeVan.Windows
                     return WindowPingResult.WindowDestroyed;
 
                 var result = IntPtr.Zero;
-                if (Vanara.PInvoke.User32.SendMessageTimeout(Hwnd, 0, IntPtr.Zero, IntPtr.Zero, Vanara.PInvoke.User32.SMTO.SMTO_NOTIMEOUTIFNOTHUNG | Vanara.PInvoke.User32.SMTO.SMTO_ERRORONEXIT, (uint)timeoutInMilliseconds, ref result) == IntPtr.Zero)
+                if (Vanara.PInvoke.User32.SendMessageTimeout(Hwnd, (uint)Vanara.PInvoke.User32.WindowMessage.WM_NULL, IntPtr.Zero, IntPtr.Zero, Vanara.PInvoke.User32.SMTO.SMTO_NOTIMEOUTIFNOTHUNG | Vanara.PInvoke.User32.SMTO.SMTO_ERRORONEXIT, (uint)timeoutInMilliseconds, ref result) == IntPtr.Zero)
                 {
                     if (Vanara.PInvoke.Kernel32.GetLastError() == Win32Error.ERROR_TIMEOUT)
                     {
