@@ -170,11 +170,10 @@ namespace GarmeVan.Windows
 
         internal void RefreshTitleCache()
         {
-            var tempData = _titleStringBuilder;
-            lock (tempData)
+            lock (_titleStringBuilder)
             {
-                User32.InternalGetWindowText(Hwnd, tempData, 256);
-                _cacheTitle = tempData.ToString();
+                User32.InternalGetWindowText(Hwnd, _titleStringBuilder, 256);
+                _cacheTitle = _titleStringBuilder.ToString();
             }
         }
 
@@ -182,13 +181,12 @@ namespace GarmeVan.Windows
         {
             get
             {
-                var tempData = _titleStringBuilder;
-                lock (tempData)
+                lock (_titleStringBuilder)
                 {
                     if (_cacheTitle == null)
                     {
-                        User32.InternalGetWindowText(Hwnd, tempData, 256);
-                        return tempData.ToString();
+                        User32.InternalGetWindowText(Hwnd, _titleStringBuilder, 256);
+                        return _titleStringBuilder.ToString();
                     }
 
                     return _cacheTitle;
