@@ -183,7 +183,6 @@ namespace GarmeVan.Watchdog
         /// <param name="startTimeout">Maximale Wartezeit auf den Start</param>
         public void StartAndWait(WatchdogConfig config, TimeSpan? startTimeout = null)
         {
-            // SK-15215
             object subSyncRoot = new object();
             Exception startException = null;
 
@@ -650,7 +649,7 @@ namespace GarmeVan.Watchdog
                             break;
                     }
 
-                    /* Responding Watchdog aktivieren, wenn kein Ponger gefunden wird. (SK-18899) */
+                    /* Responding Watchdog aktivieren, wenn kein Ponger gefunden wird. */
                     if (!usesPongerModule)
                     {
                         processRespondingWatcher = new ProcessRespondingWatcher(kioskProcess, 2000);
