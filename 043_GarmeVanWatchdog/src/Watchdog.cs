@@ -620,8 +620,7 @@ namespace GarmeVan.Watchdog
                     {
                         try
                         {
-                            WatchdogProcessEventHandler e = ProcessStarted;
-                            e?.Invoke(process, ProcessType.Indirect);
+                            ProcessStarted?.Invoke(process, ProcessType.Indirect);
                         }
                         catch
                         {
@@ -1364,8 +1363,7 @@ namespace GarmeVan.Watchdog
             lock (syncRoot)
             {
                 this.OnLogEntryGenerated("Reached process memory limit. Restarting watchdog.", LogLevel.Error);
-                WatchdogMemoryLimitReachedEventHandler handler = MemoryLimitReached;
-                handler?.Invoke(processMemoryLimitMiB);
+                MemoryLimitReached?.Invoke(processMemoryLimitMiB);
             }
 
             // Neustart ausführen
@@ -1421,8 +1419,7 @@ namespace GarmeVan.Watchdog
             {
                 this.OnLogEntryGenerated("Watchdog got timeout. Timestamps got outdated.", LogLevel.Warning);
 
-                WatchdogPingTimeoutEventHandler timeout = PingTimeout;
-                timeout?.Invoke();
+                PingTimeout?.Invoke();
 
                 if (!Config.PingBehavior.TerminateOnTimeout)
                 {
