@@ -141,18 +141,18 @@ namespace GarmeVan.Plugin.Teltemex
 		{
 			this.TeltemexSerialPort = await new FunctionalSerialPortFinder<TeltemexSerialPort>(async delegate(SerialPort serialPortToCheck, byte comPort)
 			{
-				TeltemexSerialPort source = new TeltemexSerialPort(serialPortToCheck, this, this.logger);
+				TeltemexSerialPort candidatePort = new TeltemexSerialPort(serialPortToCheck, this, this.logger);
 				try
 				{
-					if (await source.IsSerialPortCompatibleAsync().ConfigureAwait(false))
+					if (await candidatePort.IsSerialPortCompatibleAsync().ConfigureAwait(false))
 					{
-						return source;
+						return candidatePort;
 					}
 				}
 				catch
 				{
 				}
-				source.Dispose();
+				candidatePort.Dispose();
 				return null;
 			}).FindAsync(this.SerialPortConfig).ConfigureAwait(false);
 			if (this.TeltemexSerialPort == null)
@@ -287,7 +287,7 @@ namespace GarmeVan.Plugin.Teltemex
 				{
 					return null;
 				}
-				string productCode = t.GetAwaiter().GetResult().ToString().TrimEnd(Array.Empty<char>());
+				string productCode = t.GetAwaiter().GetResult().TrimEnd();
 				string result;
 				if (!this.TryGetDeviceTypeFromProductCode(productCode, out result))
 				{
