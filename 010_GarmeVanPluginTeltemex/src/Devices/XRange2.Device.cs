@@ -463,9 +463,9 @@ namespace GarmeVan.Plugin.Teltemex.Devices
                     throw new ArgumentOutOfRangeException();
             }
 
-            foreach (var t in detectedCustomTriggerOutputFormats)
+            foreach (var outputFormat in detectedCustomTriggerOutputFormats)
             {
-                switch (t)
+                switch (outputFormat)
                 {
                     case CustomTriggerOutputFormat.None:
                         continue;
@@ -489,9 +489,9 @@ namespace GarmeVan.Plugin.Teltemex.Devices
                 }
             }
 
-            foreach (var t in removedCustomTriggerOutputFormats)
+            foreach (var outputFormat in removedCustomTriggerOutputFormats)
             {
-                switch (t)
+                switch (outputFormat)
                 {
                     case CustomTriggerOutputFormat.None:
                         continue;
