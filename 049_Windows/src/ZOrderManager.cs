@@ -260,7 +260,7 @@ sealed class ZOrderManager : ZOrderWorker
 
         int i;
         var didChange = false;
-        HWND hwnd, hwnda;
+        HWND previousHwnd, nextHwnd;
 
         if (iterate.ForceTopHandle.HasValue)
         {
@@ -283,15 +283,15 @@ sealed class ZOrderManager : ZOrderWorker
         {
             if (IsChangeNeededAt(iterate, i - 1))
             {
-                hwnd = iterate.Handles[i - 1];
-                hwnda = iterate.Handles[i];
-                LogDebug($"Element window \"{WindowZOrder.GetWindowTitle(hwnda, false)}\" is not above window \"{WindowZOrder.GetWindowTitle(hwnd, false)}\".");
-                ZOrderNode? item = iterate.Chain.Find(hwnda);
+                previousHwnd = iterate.Handles[i - 1];
+                nextHwnd = iterate.Handles[i];
+                LogDebug($"Element window \"{WindowZOrder.GetWindowTitle(nextHwnd, false)}\" is not above window \"{WindowZOrder.GetWindowTitle(previousHwnd, false)}\".");
+                ZOrderNode? item = iterate.Chain.Find(nextHwnd);
                 if (item != null)
                 {
                     item.HasChangedByHandler = true;
                 }
-                WindowZOrder.ChangeZOrder(hwnda, hwnd);
+                WindowZOrder.ChangeZOrder(nextHwnd, previousHwnd);
                 didChange = true;
             }
         }
@@ -347,9 +347,9 @@ sealed class ZOrderManager : ZOrderWorker
             return true;
         }
 
-        var hwnd = iterate.Handles[index];
-        var hwnda = iterate.Handles[index + 1];
-        return IsChangeNeededAt(iterate, hwnda, hwnd);
+        var previousHwnd = iterate.Handles[index];
+        var nextHwnd = iterate.Handles[index + 1];
+        return IsChangeNeededAt(iterate, nextHwnd, previousHwnd);
     }
 
     private bool IsChangeNeededAt(ZOrderState iterate, HWND last, HWND check)
