@@ -36,7 +36,7 @@ internal static class WindowZOrder
     User32.SetWindowPos( child, parent, 0, 0, 0, 0, PositionFlags );
   }
 
-  public static HWND FindWindowAbove( EnumerationResult enumeratedWindows, GarmeVan.Windows.Windows that, HWND hwnd, IEnumerable<HWND> windowsToSkip = null )
+  public static HWND FindWindowAbove( EnumerationResult enumeratedWindows, GarmeVan.Windows.Windows windows, HWND hwnd, IEnumerable<HWND> windowsToSkip = null )
   {
     var isTopMost = WindowZOrder.IsTopMost( hwnd );
 
@@ -85,8 +85,8 @@ internal static class WindowZOrder
     };
 
     var enumResult = enumeratedWindows == null
-      ? that.EnumerateWindows( options )
-      : that.EnumerateWindows( enumeratedWindows.Windows, options );
+      ? windows.EnumerateWindows( options )
+      : windows.EnumerateWindows( enumeratedWindows.Windows, options );
 
     if( enumResult.Windows.Count > 0 )
       return enumResult.Windows.Last().Hwnd;
