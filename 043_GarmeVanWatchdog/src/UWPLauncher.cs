@@ -45,8 +45,8 @@ namespace GarmeVan.Watchdog
 
             return ActivateApplication(
                 () => {
-                    IntPtr pid = activation.ActivateApplication(appUserModelId, arguments ?? string.Empty, NativeUWPMethods.ActivateOptions.NoErrorUI, out uint processId);
-                    int hr = pid.ToInt32();
+                    IntPtr activationResult = activation.ActivateApplication(appUserModelId, arguments ?? string.Empty, NativeUWPMethods.ActivateOptions.NoErrorUI, out uint processId);
+                    int hr = activationResult.ToInt32();
                     if( hr < 0 )
                     {
                         Marshal.ThrowExceptionForHR( hr );
