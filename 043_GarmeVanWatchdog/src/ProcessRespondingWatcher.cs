@@ -56,8 +56,7 @@ namespace GarmeVan.Watchdog
                             _pingTcs.TrySetResult(false);
                             return;
                         }
-                        var result = _process.Responding;
-                        if (result)
+                        if (_process.Responding)
                         {
                             _pingTcs.TrySetResult(true);
                             return;
