@@ -97,7 +97,7 @@ namespace GarmeVan.Watchdog
 		}
 
 		/// <summary>
-		/// kternel function to measure the memory used by the processes
+		/// kernel function to measure the memory used by the processes
 		/// </summary>
 		/// <param name="processes"></param>
 		/// <returns></returns>
