@@ -180,7 +180,7 @@ namespace GarmeVan.Plugin.Teltemex
 
 		protected IDisposable Listen<TResult>(Command<TResult> eventCommand, TeltemexDataGeneratedEventHandler<TResult> eventHandler)
 		{
-			void HandleEventDataGenerated(TResult r)
+			void HandleEventDataGenerated(TResult data)
 			{
 				if (owner.Configuration.LogCommunication)
 				{
@@ -190,7 +190,7 @@ namespace GarmeVan.Plugin.Teltemex
 					}
 				}
 
-				eventHandler(r);
+				eventHandler(data);
 			}
 
 			if (Address == 0)
