@@ -311,7 +311,7 @@ internal sealed class ApplicationProcessMonitor : AsyncStartAndStopStateMachine,
             return;
 
         // please note, this function deliberately remove and then add the "rule"
-        // A process might restart itself sometimes, like Node.js (see SITE-1139)
+        // A process might restart itself sometimes, like Node.js
         // "restarting" and "setting visibility/position" doesn't necessarilly 
         // preserve the previously set state (restored once automatically to previous state).
         // because of that we remove the rule and re-add it.
