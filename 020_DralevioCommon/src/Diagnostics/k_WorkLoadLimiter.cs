@@ -132,7 +132,7 @@ namespace Dralevio.Common.Diagnostics
     {
       UpdateTime(ar_Time);
       // Overload means strictly above the limit, so a balance equal to MaxLoad still passes.
-      return md_LoadBalance > (int)MaxLoad;
+      return md_LoadBalance > MaxLoad;
     }
 
 
