@@ -149,12 +149,12 @@ namespace Dralevio.Common.Text {
     private ITimeFormatter TimeFormatter {
       get {
         if (mk_TimeFormatter == null && mk_Settings?.TimeFormatter != null) {
-          var k = mk_Settings.TimeFormatter;
+          var lk_FormatterSettings = mk_Settings.TimeFormatter;
 
-          mk_TimeFormatter = new k_TimeFormatter((IStringTable) mk_StringDictionary, k.NegativeId, k.F1DaysId, k.F1HoursId, k.F1MinutesId, k.F1SecondsId, k.F1DaysShortId, 
-            k.F1HrsShortId,  k.F1MinShortId,  k.F1SecShortId,  k.F2DHId,  k.F2HMId,  k.F2MId,  k.F2SId,  k.F2DaysHrsShortId,  k.F2HrsMinShortId,  k.F2MinShortId,  
-            k.F2SecShortId,  k.F2DaysHoursId,  k.F2HoursMinutesId,  k.F2MinutesId,  k.F2SecondsId,  k.DhmDHMId,  k.DhmHMId,  k.DhmMId,  k.DhmsDHMSId,  
-            k.DhmsHMSId,  k.DhmsMSId,  k.DhmsSId,  k.DaysHoursMinId,  k.HoursMinId,  k.MinSecId,  k.SecId);
+          mk_TimeFormatter = new k_TimeFormatter((IStringTable) mk_StringDictionary, lk_FormatterSettings.NegativeId, lk_FormatterSettings.F1DaysId, lk_FormatterSettings.F1HoursId, lk_FormatterSettings.F1MinutesId, lk_FormatterSettings.F1SecondsId, lk_FormatterSettings.F1DaysShortId, 
+            lk_FormatterSettings.F1HrsShortId,  lk_FormatterSettings.F1MinShortId,  lk_FormatterSettings.F1SecShortId,  lk_FormatterSettings.F2DHId,  lk_FormatterSettings.F2HMId,  lk_FormatterSettings.F2MId,  lk_FormatterSettings.F2SId,  lk_FormatterSettings.F2DaysHrsShortId,  lk_FormatterSettings.F2HrsMinShortId,  lk_FormatterSettings.F2MinShortId,  
+            lk_FormatterSettings.F2SecShortId,  lk_FormatterSettings.F2DaysHoursId,  lk_FormatterSettings.F2HoursMinutesId,  lk_FormatterSettings.F2MinutesId,  lk_FormatterSettings.F2SecondsId,  lk_FormatterSettings.DhmDHMId,  lk_FormatterSettings.DhmHMId,  lk_FormatterSettings.DhmMId,  lk_FormatterSettings.DhmsDHMSId,  
+            lk_FormatterSettings.DhmsHMSId,  lk_FormatterSettings.DhmsMSId,  lk_FormatterSettings.DhmsSId,  lk_FormatterSettings.DaysHoursMinId,  lk_FormatterSettings.HoursMinId,  lk_FormatterSettings.MinSecId,  lk_FormatterSettings.SecId);
         }
 
         return mk_TimeFormatter;
