@@ -292,30 +292,30 @@ namespace Dralevio.Common.Tools
             return configSet;
         }
 
-        private static SecurityIdentifier GetSecurityIdentifier(string dddl)
+        private static SecurityIdentifier GetSecurityIdentifier(string sddl)
         {
-            if (string.IsNullOrWhiteSpace(dddl))
+            if (string.IsNullOrWhiteSpace(sddl))
             {
                 return null;
             }
 
-            var start = dddl.IndexOf(SecurityDescriptorPref);
+            var start = sddl.IndexOf(SecurityDescriptorPref);
             if (start == -1)
             {
                 return null;
             }
             start += SecurityDescriptorPref.Length;
 
-            var finish = dddl.IndexOf(')', start);
+            var finish = sddl.IndexOf(')', start);
             if (finish == -1)
             {
                 return null;
             }
 
-            var builder = dddl.Substring(start, finish - start);
+            var sid = sddl.Substring(start, finish - start);
             try
             {
-                return new SecurityIdentifier(builder);
+                return new SecurityIdentifier(sid);
             }
             catch (Exception e)
             {
