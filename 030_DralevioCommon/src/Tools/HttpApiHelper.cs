@@ -13,7 +13,7 @@ namespace Dralevio.Common.Tools
 {
     public static class HttpApiHelper
     {
-        private static readonly string SecurityDescriptorPref = SecurityDescriptorFormat.Substring(0, SecurityDescriptorFormat.Length - 4);
+        private static readonly string SecurityDescriptorPrefix = SecurityDescriptorFormat.Substring(0, SecurityDescriptorFormat.Length - 4);
         private const string SecurityDescriptorFormat = "D:(A;;GX;;;{0})";
 
         private static IDisposable StartSession(HTTPAPI_VERSION version, InitFlag initFlag = InitFlag.HTTP_INITIALIZE_CONFIG)
@@ -299,12 +299,12 @@ namespace Dralevio.Common.Tools
                 return null;
             }
 
-            var start = sddl.IndexOf(SecurityDescriptorPref);
+            var start = sddl.IndexOf(SecurityDescriptorPrefix);
             if (start == -1)
             {
                 return null;
             }
-            start += SecurityDescriptorPref.Length;
+            start += SecurityDescriptorPrefix.Length;
 
             var finish = sddl.IndexOf(')', start);
             if (finish == -1)
