@@ -328,8 +328,8 @@ namespace Dralevio.Common.Tools
         {
             var urlPrefix = configSet.KeyDesc.UrlPrefix;
 
-            var securityDescriptor = GetSecurityIdentifier(configSet.ParamDesc.StringSecurityDescriptor);
-            return new UrlReservationInfo(urlPrefix, securityDescriptor);
+            var accountSid = GetSecurityIdentifier(configSet.ParamDesc.StringSecurityDescriptor);
+            return new UrlReservationInfo(urlPrefix, accountSid);
         }
 
         public static void SetUrlReservation(string urlPrefix, string accountName)
