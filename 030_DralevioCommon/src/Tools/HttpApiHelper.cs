@@ -284,12 +284,11 @@ namespace Dralevio.Common.Tools
         private static HTTP_SERVICE_CONFIG_URLACL_SET CreateUrlReservationSet(string urlPrefix, SecurityIdentifier accountSid)
         {
             var urlAclSddl = accountSid == null ? null : string.Format(SecurityDescriptorFormat, accountSid);
-            var configSet = new HTTP_SERVICE_CONFIG_URLACL_SET
+            return new HTTP_SERVICE_CONFIG_URLACL_SET
             {
                 KeyDesc = { UrlPrefix = urlPrefix },
                 ParamDesc = { StringSecurityDescriptor = urlAclSddl, },
             };
-            return configSet;
         }
 
         private static SecurityIdentifier GetSecurityIdentifier(string sddl)
