@@ -25,8 +25,8 @@ namespace Dralevio.Common.Tools
             stream.Write(bytes, bytes.Length, IntPtr.Zero);
             stream.Seek(0, 0, IntPtr.Zero);
 
-            var iidToke = typeof(T).GUID;
-            return (T)OleLoadFromStream(stream, ref iidToke);
+            var interfaceIid = typeof(T).GUID;
+            return (T)OleLoadFromStream(stream, ref interfaceIid);
         }
 
         /// <summary>
