@@ -67,14 +67,14 @@ namespace Dralevio.Common.Security
             try
             {
                 List<string> userNameList = new List<string>(entriesRead);
-                IntPtr p = buffer;
+                IntPtr userInfoPtr = buffer;
                 for (int i = 0; i < entriesRead; i++)
                 {
                     NetApi32Lib.USER_INFO_0 userInfo = (NetApi32Lib.USER_INFO_0)
-                        Marshal.PtrToStructure(p, typeof(NetApi32Lib.USER_INFO_0));
+                        Marshal.PtrToStructure(userInfoPtr, typeof(NetApi32Lib.USER_INFO_0));
 
                     userNameList.Add(userInfo.UserName);
-                    p += Marshal.SizeOf(typeof(NetApi32Lib.USER_INFO_0));
+                    userInfoPtr += Marshal.SizeOf(typeof(NetApi32Lib.USER_INFO_0));
                 }
 
 
