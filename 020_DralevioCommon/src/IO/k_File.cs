@@ -26,19 +26,19 @@ namespace Dralevio.Common.IO
 
 		public static long CalcDirectorySize(DirectoryInfo ak_SrcPhysDirInfo, bool ab_Recursive, Func<FileInfo, bool> fileFilter = null, Func<DirectoryInfo, bool> directoryFilter = null)
 		{
-			long li_Size = 0;
+			long ll_Size = 0;
 
 			try {
 				foreach (var fileInfo in ak_SrcPhysDirInfo.GetFiles()) {
 					if (fileFilter == null || fileFilter(fileInfo)) {
-						li_Size += fileInfo.Length;
+						ll_Size += fileInfo.Length;
 					}
 				}
 
 				if (ab_Recursive) {
 					foreach (var subDir in ak_SrcPhysDirInfo.GetDirectories()) {
 						if (directoryFilter == null || directoryFilter(subDir)) {
-							li_Size += k_File.CalcDirectorySize(subDir, true, fileFilter, directoryFilter);
+							ll_Size += k_File.CalcDirectorySize(subDir, true, fileFilter, directoryFilter);
 						}
 					}
 				}
@@ -47,7 +47,7 @@ namespace Dralevio.Common.IO
 				Trace.TraceError("{0}", lk_Exc.ToString());
 			}
 
-			return li_Size;
+			return ll_Size;
 		}
 
 		public static long GetFileSize(string as_PhysPath)
