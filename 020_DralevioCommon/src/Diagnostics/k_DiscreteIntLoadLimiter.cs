@@ -1,6 +1,6 @@
 /*
  * Keeps the timestamps of the latest MaxLoad+1 events in a list used as a ring buffer. The list
- * grows until it reaches capacity. After that, mi_NIndex points at the oldest entry, and each new
+ * grows until it reaches capacity. After that, mi_NextIndex points at the oldest entry, and each new
  * event overwrites it. The limiter is overloaded when the buffer is full and the oldest stored
  * event is no older than Span, which means more than MaxLoad events fell inside the window.
  */
@@ -21,7 +21,7 @@ namespace Dralevio.Common.Diagnostics
     /// Once the list is full, this is both the index of the oldest timestamp and the next slot to
     /// overwrite. Before then it stays 0.
     /// </summary>
-    private Int32 mi_NIndex;
+    private Int32 mi_NextIndex;
 
     /// <summary>
     /// Constructor to set up work load meter
@@ -34,7 +34,7 @@ namespace Dralevio.Common.Diagnostics
       // One slot beyond the limit holds the event that breaks it; for example, a MaxLoad of 3
       // gives 4 slots. The capacity is the only record of the limit, as MaxLoad reads it back.
       mk_EventTimes = new List<DateTime>(ai_MaxLoad + 1);
-      mi_NIndex = 0;
+      mi_NextIndex = 0;
     }
 
     /// <summary>
@@ -77,8 +77,8 @@ namespace Dralevio.Common.Diagnostics
           return mk_EventTimes[mk_EventTimes.Count - 1];
         }
         // Once full, the newest entry sits just before the oldest one, wrapping to the end of the
-        // list when mi_NIndex is 0.
-        return mk_EventTimes[mi_NIndex > 0 ? mi_NIndex - 1 : mk_EventTimes.Count - 1];
+        // list when mi_NextIndex is 0.
+        return mk_EventTimes[mi_NextIndex > 0 ? mi_NextIndex - 1 : mk_EventTimes.Count - 1];
       }
     }
 
@@ -89,7 +89,7 @@ namespace Dralevio.Common.Diagnostics
     public void Reset()
     {
       mk_EventTimes.Clear();
-      mi_NIndex = 0;
+      mi_NextIndex = 0;
     }
     
     
@@ -126,9 +126,9 @@ namespace Dralevio.Common.Diagnostics
         // 0.5.
         return (Single)mk_EventTimes.Count / MaxLoad;
       }
-      // Once the buffer is full, mi_NIndex points at the oldest event. A query at exactly
+      // Once the buffer is full, mi_NextIndex points at the oldest event. A query at exactly
       // that entry's time returns infinity, and this check runs after the fill test.
-      var lr_Diff = ar_Time - mk_EventTimes[mi_NIndex];
+      var lr_Diff = ar_Time - mk_EventTimes[mi_NextIndex];
       if (lr_Diff.Ticks == 0L)
       {
         return Single.PositiveInfinity;
@@ -145,7 +145,7 @@ namespace Dralevio.Common.Diagnostics
     {
       // For example, with MaxLoad 3 and Span 10 s, four events within the last 10 s mean overload,
       // and the fifth event pushes out the oldest.
-      return mk_EventTimes.Count == mk_EventTimes.Capacity && ar_Time - mk_EventTimes[mi_NIndex] <= mr_Span;
+      return mk_EventTimes.Count == mk_EventTimes.Capacity && ar_Time - mk_EventTimes[mi_NextIndex] <= mr_Span;
     }
 
 
@@ -181,10 +181,10 @@ namespace Dralevio.Common.Diagnostics
         }
         else
         {
-          mk_EventTimes[mi_NIndex++] = ar_Time;
-          if (mi_NIndex >= mk_EventTimes.Capacity)
+          mk_EventTimes[mi_NextIndex++] = ar_Time;
+          if (mi_NextIndex >= mk_EventTimes.Capacity)
           {
-            mi_NIndex = 0;
+            mi_NextIndex = 0;
           }
         }
       }
