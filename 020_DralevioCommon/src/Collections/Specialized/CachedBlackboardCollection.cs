@@ -104,7 +104,7 @@ namespace Dralevio.Common.Collections.Specialized {
       if (ids == null)
         throw new ArgumentNullException("id");
       var numRemoved = 0;
-      using (var readerLock = new r_WriterLock(infoLock)) {
+      using (var writerLock = new r_WriterLock(infoLock)) {
         foreach (var id in ids) {
           using (var blackboard = blackboardManager.Get(id)) {
             blackboard.Remove(blackboardKey);
