@@ -28,21 +28,21 @@ namespace Dralevio.Common.Configuration
       }
 
       Assembly lk_Assembly = null;
-      string as_AssemblyFileName = ak_Settings.FilePath;
+      string ls_AssemblyFileName = ak_Settings.FilePath;
       Assembly lk_CurrentAssembly = typeof(k_ResolverSettings).Assembly;
-      if (String.IsNullOrEmpty(as_AssemblyFileName))
+      if (String.IsNullOrEmpty(ls_AssemblyFileName))
       {
         lk_Assembly = lk_CurrentAssembly;
       }
       else
       {
-        if (!Path.IsPathRooted(as_AssemblyFileName))
+        if (!Path.IsPathRooted(ls_AssemblyFileName))
         {
           var baseUri = new Uri(lk_CurrentAssembly.CodeBase);
-          as_AssemblyFileName = Path.GetFullPath(
-            Path.Combine(Path.GetDirectoryName(baseUri.LocalPath), as_AssemblyFileName));
+          ls_AssemblyFileName = Path.GetFullPath(
+            Path.Combine(Path.GetDirectoryName(baseUri.LocalPath), ls_AssemblyFileName));
         }
-        lk_Assembly = Assembly.LoadFrom(as_AssemblyFileName);
+        lk_Assembly = Assembly.LoadFrom(ls_AssemblyFileName);
       }
 
       if (!String.IsNullOrEmpty(typeName))
