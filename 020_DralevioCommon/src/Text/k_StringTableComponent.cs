@@ -102,15 +102,15 @@ namespace Dralevio.Common.Text {
       if (mk_Settings.Writer != null) {
         var lk_WriterType = Type.GetType(mk_Settings.Writer.Type, true);
 
-        IStringTableWriter ak_Writer;
+        IStringTableWriter lk_Writer;
 
         if (mk_Settings.Writer.Parameter == null) {
-          ak_Writer = (IStringTableWriter) Activator.CreateInstance(lk_WriterType);
+          lk_Writer = (IStringTableWriter) Activator.CreateInstance(lk_WriterType);
         } else {
-          ak_Writer = (IStringTableWriter) Activator.CreateInstance(lk_WriterType, mk_Settings.Writer.Parameter);
+          lk_Writer = (IStringTableWriter) Activator.CreateInstance(lk_WriterType, mk_Settings.Writer.Parameter);
         }
 
-        TryRegister<IStringTableWriter>(ak_Writer);
+        TryRegister<IStringTableWriter>(lk_Writer);
       }
 
       // Instantiate all loaders and add them to the table.
@@ -119,22 +119,22 @@ namespace Dralevio.Common.Text {
         var lk_LoaderType = Type.GetType(lk_LoaderArgs.Type, true);
 
 
-        IStringLoader ak_Loader;
+        IStringLoader lk_Loader;
 
         if (lk_LoaderArgs.Parameter == null) {
-          ak_Loader = (IStringLoader) Activator.CreateInstance(lk_LoaderType);
+          lk_Loader = (IStringLoader) Activator.CreateInstance(lk_LoaderType);
         } else {
-          ak_Loader = (IStringLoader) Activator.CreateInstance(lk_LoaderType, lk_LoaderArgs.Parameter);
+          lk_Loader = (IStringLoader) Activator.CreateInstance(lk_LoaderType, lk_LoaderArgs.Parameter);
         }
 
-        mk_StringDictionary.AddLoader(ak_Loader);
+        mk_StringDictionary.AddLoader(lk_Loader);
       }
 
       // If a macro map has been registered, initialize the dynamic macros.
 
-      if (ak_SvLocator.TryFind(out IStringMacroMap ak_MacroMap)) {
-        mk_StringDictionary.MacroMap = ak_MacroMap;
-        ak_MacroMap.AddDynamicMapping("String", new k_StringTableMacroResolver(mk_StringDictionary));
+      if (ak_SvLocator.TryFind(out IStringMacroMap lk_MacroMap)) {
+        mk_StringDictionary.MacroMap = lk_MacroMap;
+        lk_MacroMap.AddDynamicMapping("String", new k_StringTableMacroResolver(mk_StringDictionary));
       }
     }
 
