@@ -17,20 +17,20 @@ namespace Dralevio.Common.Text {
     /// as described in <see cref="IStringTableFactory"/>.
     /// </summary>
     public IStringTable Create(string as_InputUri) {
-      var ak_StringTable = new k_StringTable();
-      IStringLoader ak_StringLoader = null;
+      var lk_StringTable = new k_StringTable();
+      IStringLoader lk_StringLoader = null;
 
       if (as_InputUri.StartsWith("file://")) {
-        ak_StringLoader = new k_XmlStringLoader(as_InputUri.Substring(7, as_InputUri.Length - 7));
+        lk_StringLoader = new k_XmlStringLoader(as_InputUri.Substring(7, as_InputUri.Length - 7));
       }
 
-      if (ak_StringLoader == null) {
+      if (lk_StringLoader == null) {
         return null;
       }
 
-      ak_StringTable.AddLoader(ak_StringLoader);
+      lk_StringTable.AddLoader(lk_StringLoader);
 
-      return ak_StringTable;
+      return lk_StringTable;
     }
   }
 }
