@@ -279,9 +279,9 @@ namespace Dralevio.Common
 		/// <include file='Commentary.xml' path='doc/for_scheduler[@name="CreateDailyEvent(TimerCallback,object,TimeSpan,bool,int)"]/*'/>
 		public ICallbackSchedulerEvent CreateDailyEvent(TimerCallback ak_Handler, object ak_State, TimeSpan ar_TimeOfDayUtc, bool ab_Asynchronous, int ai_MaxParallelCalls)
 		{
-			var se = new k_SchedulerEvent(ak_Handler, ak_State, TimeSpan.FromDays(1), _dateTimeProvider.UtcNow.Date.Add(ar_TimeOfDayUtc), ab_Asynchronous, ai_MaxParallelCalls);
-			se.EventException += OnEventException;
-			return se;
+			var schedulerEvent = new k_SchedulerEvent(ak_Handler, ak_State, TimeSpan.FromDays(1), _dateTimeProvider.UtcNow.Date.Add(ar_TimeOfDayUtc), ab_Asynchronous, ai_MaxParallelCalls);
+			schedulerEvent.EventException += OnEventException;
+			return schedulerEvent;
 		}
 
 
@@ -294,9 +294,9 @@ namespace Dralevio.Common
 		/// <include file='Commentary.xml' path='doc/for_scheduler[@name="CreateOneTimeEvent(TimerCallback,object,DateTime,bool,int)"]/*'/>
 		public ICallbackSchedulerEvent CreateOneTimeEvent(TimerCallback ak_Handler, object ak_State, DateTime ar_TimeUtc, bool ab_Asynchronous, int ai_MaxParallelCalls)
 		{
-			var se = new k_SchedulerEvent(ak_Handler, ak_State, TimeSpan.FromTicks(-10000), ar_TimeUtc, ab_Asynchronous, ai_MaxParallelCalls);
-			se.EventException += OnEventException;
-			return se;
+			var schedulerEvent = new k_SchedulerEvent(ak_Handler, ak_State, TimeSpan.FromTicks(-10000), ar_TimeUtc, ab_Asynchronous, ai_MaxParallelCalls);
+			schedulerEvent.EventException += OnEventException;
+			return schedulerEvent;
 		}
 
 
@@ -309,9 +309,9 @@ namespace Dralevio.Common
 		/// <include file='Commentary.xml' path='doc/for_scheduler[@name="CreatePeriodicEvent(TimerCallback,object,DateTime,TimeSpan,bool,int)"]/*'/>
 		public ICallbackSchedulerEvent CreatePeriodicEvent(TimerCallback ak_Handler, object ak_State, DateTime ar_StartTimeUtc, TimeSpan ar_Period, bool ab_Asynchronous, int ai_MaxParallelCalls)
 		{
-			var se = new k_SchedulerEvent(ak_Handler, ak_State, ar_Period, ar_StartTimeUtc, ab_Asynchronous, ai_MaxParallelCalls);
-			se.EventException += OnEventException;
-			return se;
+			var schedulerEvent = new k_SchedulerEvent(ak_Handler, ak_State, ar_Period, ar_StartTimeUtc, ab_Asynchronous, ai_MaxParallelCalls);
+			schedulerEvent.EventException += OnEventException;
+			return schedulerEvent;
 		}
 
 
