@@ -241,7 +241,7 @@ namespace Dralevio.Common
 		/// <param name="handler">Event handler</param>
 		public void RemoveHandlerT<T>(string eventName, Action<T> handler)
 		{
-			RemoveHandler(eventName, (Delegate)handler);
+			RemoveHandler(eventName, handler);
 		}
 
 		/// <summary>
@@ -251,7 +251,7 @@ namespace Dralevio.Common
 		/// <param name="handler">Event handler</param>
 		public void RemoveHandlerT<T1, T2>(string eventName, Action<T1, T2> handler)
 		{
-			RemoveHandler(eventName, (Delegate)handler);
+			RemoveHandler(eventName, handler);
 		}
 
 		/// <summary>
@@ -261,7 +261,7 @@ namespace Dralevio.Common
 		/// <param name="handler">Event handler</param>
 		public void RemoveHandlerT<T1, T2, T3>(string eventName, Action<T1, T2, T3> handler)
 		{
-			RemoveHandler(eventName, (Delegate)handler);
+			RemoveHandler(eventName, handler);
 		}
 
 		/// <summary>
@@ -271,7 +271,7 @@ namespace Dralevio.Common
 		/// <param name="handler">Event handler</param>
 		public void RemoveHandlerT<T1, T2, T3, T4>(string eventName, Action<T1, T2, T3, T4> handler)
 		{
-			RemoveHandler(eventName, (Delegate)handler);
+			RemoveHandler(eventName, handler);
 		}
 
 		/// <summary>
@@ -281,7 +281,7 @@ namespace Dralevio.Common
 		/// <param name="handler">Event handler</param>
 		public void RemoveHandlerT<T1, T2, T3, T4, T5>(string eventName, Action<T1, T2, T3, T4, T5> handler)
 		{
-			RemoveHandler(eventName, (Delegate)handler);
+			RemoveHandler(eventName, handler);
 		}
 
 		/// <summary>
@@ -291,7 +291,7 @@ namespace Dralevio.Common
 		/// <param name="handler">Event handler</param>
 		public void RemoveHandlerT<T1, T2, T3, T4, T5, T6>(string eventName, Action<T1, T2, T3, T4, T5, T6> handler)
 		{
-			RemoveHandler(eventName, (Delegate)handler);
+			RemoveHandler(eventName, handler);
 		}
 
 		/// <summary>
@@ -301,7 +301,7 @@ namespace Dralevio.Common
 		/// <param name="handler">Event handler</param>
 		public void RemoveHandlerT<T1, T2, T3, T4, T5, T6, T7>(string eventName, Action<T1, T2, T3, T4, T5, T6, T7> handler)
 		{
-			RemoveHandler(eventName, (Delegate)handler);
+			RemoveHandler(eventName, handler);
 		}
 
 		/// <summary>
