@@ -53,10 +53,10 @@ namespace Dralevio.Common
 				var lk_Config = new k_Configuration();
 
 				// Create an instance of a default IConfigurationSource
-				var lk_ConfiguratioSource = new k_ConfigurationSource();
+				var lk_ConfigurationSource = new k_ConfigurationSource();
 
-				// Set lk_Config's Source to lk_ConfiguratioSource
-				lk_Config.Source = lk_ConfiguratioSource;
+				// Set lk_Config's Source to lk_ConfigurationSource
+				lk_Config.Source = lk_ConfigurationSource;
 
 				// create all config element's declarations
 				if ( configurationSetting.mk_Elements != null )
@@ -75,7 +75,7 @@ namespace Dralevio.Common
 					var ao_Args = new Object[]{ ls_Parameters };
 					var lk_Inst = Activator.CreateInstance( lk_Type, ao_Args );
 
-					lk_ConfiguratioSource.AddReader( (IConfigurationElementReader)lk_Inst, lk_Reader.mb_Required, lk_Reader.mi_Priority );
+					lk_ConfigurationSource.AddReader( (IConfigurationElementReader)lk_Inst, lk_Reader.mb_Required, lk_Reader.mi_Priority );
 				}
 
 				// Read all configuraiton items from its IConfigurationSource
@@ -92,7 +92,7 @@ namespace Dralevio.Common
 					var ao_Args = new Object[]{ ls_Parameters };
 					var lk_Inst = Activator.CreateInstance( lk_Type, ao_Args );
 
-					lk_ConfiguratioSource.SetWriter( (IConfigurationElementWriter)lk_Inst );
+					lk_ConfigurationSource.SetWriter( (IConfigurationElementWriter)lk_Inst );
 					( lk_ConfigFileMgr as k_ConfigFileManager )?.AddConfigFile( configurationSetting.Name, new k_ConfigFileSource( ls_Parameters, FileSystem.k_FileBackup.DefaultCapacity ) );
 				}
 
