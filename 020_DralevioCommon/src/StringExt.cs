@@ -27,18 +27,18 @@ namespace Dralevio.Common
 		/// </summary>
 		/// <param name="str">Long string</param>
 		/// <param name="maxLength">Maximum length to cut the string at</param>
-		/// <param name="trancateToLength">Length to truncate the string till it is appended with an add-on</param>
+		/// <param name="truncateToLength">Length to truncate the string till it is appended with an add-on</param>
 		/// <param name="addnumToTrancatedString">Addition to a string</param>
 		/// <returns>Truncated string</returns>
-		public static string TruncateLongString(this string str, int maxLength, int trancateToLength, string addnumToTrancatedString = null)
+		public static string TruncateLongString(this string str, int maxLength, int truncateToLength, string addnumToTrancatedString = null)
 		{
-			if (maxLength < trancateToLength) throw new ArgumentOutOfRangeException("maxLength");
+			if (maxLength < truncateToLength) throw new ArgumentOutOfRangeException("maxLength");
 			if (str == null) return null;
 			return str.Length <= maxLength
 				? str
 				: addnumToTrancatedString != null
-					? str.Substring(0, trancateToLength) + addnumToTrancatedString
-					: str.Substring(0, trancateToLength);
+					? str.Substring(0, truncateToLength) + addnumToTrancatedString
+					: str.Substring(0, truncateToLength);
 		}
 
 		/// <summary>
@@ -228,10 +228,10 @@ namespace Dralevio.Common
 			while ((foundAt = str.IndexOf(oldValue, startSearchFromIndex, comparisonType)) != valueNotFound)
 			{
 
-				int charsUntilReplacment = foundAt - startSearchFromIndex;
-				bool isNothingToAppend = charsUntilReplacment == 0;
+				int charsUntilReplacement = foundAt - startSearchFromIndex;
+				bool isNothingToAppend = charsUntilReplacement == 0;
 				if (!isNothingToAppend)
-					resultStringBuilder.Append(str, startSearchFromIndex, charsUntilReplacment);
+					resultStringBuilder.Append(str, startSearchFromIndex, charsUntilReplacement);
 
 
 				if (!isReplacementNullOrEmpty)
