@@ -74,14 +74,14 @@ namespace Dralevio.Common.Collections.Generic
 
     public int IndexOf(T item)
     {
-      Node p = this.head.Next;
+      Node node = this.head.Next;
       int index = 0;
-      while (p != null && !object.Equals(p.Item, item))
+      while (node != null && !object.Equals(node.Item, item))
       {
-        p = p.Next;
+        node = node.Next;
         ++index;
       }
-      if (p == null)
+      if (node == null)
         return -1;
 
       return index;
@@ -89,26 +89,26 @@ namespace Dralevio.Common.Collections.Generic
 
     public void Insert(int index, T item)
     {
-      Node nn = new Node(item);
-      Node p;
-      Node n;
+      Node newNode = new Node(item);
+      Node previous;
+      Node node;
       do
       {
         int i = index;
-        p = this.head;
-        n = this.head.Next;
-        while (i != 0 && n != null)
+        previous = this.head;
+        node = this.head.Next;
+        while (i != 0 && node != null)
         {
-          p = n;
-          n = n.Next;
+          previous = node;
+          node = node.Next;
           --i;
         }
-        if (n == null && i != 0)
+        if (node == null && i != 0)
           throw new IndexOutOfRangeException();
 
-        nn.Next = n;
+        newNode.Next = node;
       }
-      while (!CAS(ref p.Next, n, nn));
+      while (!CAS(ref previous.Next, node, newNode));
     }
 
     public void RemoveAt(int index)
@@ -119,52 +119,52 @@ namespace Dralevio.Common.Collections.Generic
         return;
       }
 
-      Node p;
-      Node n;
+      Node previous;
+      Node node;
       do
       {
         int i = index;
-        p = this.head;
-        n = this.head.Next;
-        while (i != 0 && n != null)
+        previous = this.head;
+        node = this.head.Next;
+        while (i != 0 && node != null)
         {
-          p = n;
-          n = n.Next;
+          previous = node;
+          node = node.Next;
           --i;
         }
-        if (n == null)
+        if (node == null)
           throw new IndexOutOfRangeException();
       }
-      while (!CAS(ref p.Next, n, n.Next));
+      while (!CAS(ref previous.Next, node, node.Next));
     }
 
     public T this[int index]
     {
       get 
       {
-        Node n = this.head.Next;
-        while (index != 0 && n != null)
+        Node node = this.head.Next;
+        while (index != 0 && node != null)
         {
-          n = n.Next;
+          node = node.Next;
           --index;
         }
-        if (n == null)
+        if (node == null)
           throw new IndexOutOfRangeException();
 
-        return n.Item; 
+        return node.Item; 
       }
       set
       {
-        Node n = this.head.Next;
-        while (index != 0 && n != null)
+        Node node = this.head.Next;
+        while (index != 0 && node != null)
         {
-          n = n.Next;
+          node = node.Next;
           --index;
         }
-        if (n == null)
+        if (node == null)
           throw new IndexOutOfRangeException();
 
-        n.Item = value;
+        node.Item = value;
       }
     }
 
@@ -211,22 +211,22 @@ namespace Dralevio.Common.Collections.Generic
 
     public bool Remove(T item)
     {
-      Node p;
-      Node n;
+      Node previous;
+      Node node;
       do
       {
-        p = this.head;
-        n = this.head.Next;
-        while (n != null && !object.Equals(n.Item, item))
+        previous = this.head;
+        node = this.head.Next;
+        while (node != null && !object.Equals(node.Item, item))
         {
-          p = n;
-          n = n.Next;
+          previous = node;
+          node = node.Next;
         }
 
-        if (n == null)
+        if (node == null)
           return false;
       }
-      while (!CAS(ref p.Next, n, n.Next));
+      while (!CAS(ref previous.Next, node, node.Next));
       return true;
     }
 
