@@ -599,19 +599,19 @@ namespace Dralevio.Common.Serialization
                     if (li_Index != -1)
                     {
                         String ls_AssemblyNameOnly = as_AssemblyName.Substring(0, li_Index);
-                        Type lk_TypeTmp = Type.GetType(as_TypeName + ", " + ls_AssemblyNameOnly, false);
-                        if (lk_TypeTmp != null)
+                        Type lk_Type = Type.GetType(as_TypeName + ", " + ls_AssemblyNameOnly, false);
+                        if (lk_Type != null)
                         {
-                            return lk_TypeTmp;
+                            return lk_Type;
                         }
                         if (IsOwnName(as_TypeName))
                         {
-                            foreach (System.Reflection.Assembly lk_AssemblyTmp in AppDomain.CurrentDomain.GetAssemblies().Where(assembly => IsOwnName(assembly.FullName)))
+                            foreach (System.Reflection.Assembly lk_Assembly in AppDomain.CurrentDomain.GetAssemblies().Where(assembly => IsOwnName(assembly.FullName)))
                             {
-                                lk_TypeTmp = lk_AssemblyTmp.GetType(as_TypeName);
-                                if (lk_TypeTmp != null)
+                                lk_Type = lk_Assembly.GetType(as_TypeName);
+                                if (lk_Type != null)
                                 {
-                                    return lk_TypeTmp;
+                                    return lk_Type;
                                 }
                             }
                         }
