@@ -134,17 +134,17 @@ namespace Dralevio.Common.Text
 
 		private string ReadMeta(XmlTextReader ak_Reader)
 		{
-			string  lcid = string.Empty;
+			string  metaSource = string.Empty;
 
 			while (ak_Reader.MoveToNextAttribute())
 			{
 				if (ak_Reader.Name == "Src")
 				{
-					lcid = ak_Reader.Value;
+					metaSource = ak_Reader.Value;
 				}
 			}
 
-			return lcid;
+			return metaSource;
 		}
 
 		private void ReadMetaInfo(XmlTextReader ak_Reader)
@@ -262,9 +262,9 @@ namespace Dralevio.Common.Text
 		{
 			string stringsFolder = Path.GetDirectoryName(as_File);
 
-			foreach (string lcid in LoadStringFile(as_File))
+			foreach (string metaSource in LoadStringFile(as_File))
 			{
-				var metaFileName = Path.Combine(stringsFolder, lcid);
+				var metaFileName = Path.Combine(stringsFolder, metaSource);
 				LoadStringFile(metaFileName);
 			}
 
