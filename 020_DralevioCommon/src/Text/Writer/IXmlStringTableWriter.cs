@@ -244,11 +244,11 @@ namespace Dralevio.Common.Text.Writer
 		{
 			var document = Open();
 
-			var _attributes = new List<XmlAttribute>(document.DocumentElement.SelectNodes(".//string/@idx").Cast<XmlAttribute>());
-			if (_attributes.Count == 0)
+			var attributes = new List<XmlAttribute>(document.DocumentElement.SelectNodes(".//string/@idx").Cast<XmlAttribute>());
+			if (attributes.Count == 0)
 				return 1;
 
-			return _attributes.Select(attr => int.Parse(attr.Value)).Max();
+			return attributes.Select(attr => int.Parse(attr.Value)).Max();
 		}
 
 		/// <summary>
