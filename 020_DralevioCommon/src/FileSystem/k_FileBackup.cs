@@ -108,10 +108,10 @@ namespace Dralevio.Common.FileSystem {
 
 			// Use backup naming scheme
 			string schemeName = as_BackupSchemeName.Replace(ms_NumberSchemeVar, ai_Id.ToString());
-			int ridx = schemeName.IndexOf(ms_FileNameSchemeVar);
-			if (ridx != -1) {
+			int fileNameIndex = schemeName.IndexOf(ms_FileNameSchemeVar);
+			if (fileNameIndex != -1) {
 				// Drop everything before {FileName} and insert the full file name
-				schemeName = schemeName.Remove(0, ridx);
+				schemeName = schemeName.Remove(0, fileNameIndex);
 
 				schemeName = schemeName.Replace(ms_FileNameSchemeVar, this.ms_FullFileName);
 			}
@@ -206,15 +206,15 @@ namespace Dralevio.Common.FileSystem {
 		{
 			using (var source = OpenRead(ai_Id)) {
 				byte[] buffer = new byte[source.Length];
-				int len = buffer.Length, offset = 0, lenread;
+				int len = buffer.Length, offset = 0, bytesRead;
 
 				while (len > 0) {
-					lenread = source.Read(buffer, offset, len);
-					if (lenread == 0)
+					bytesRead = source.Read(buffer, offset, len);
+					if (bytesRead == 0)
 						throw new EndOfStreamException();
 
-					offset += lenread;
-					len -= lenread;
+					offset += bytesRead;
+					len -= bytesRead;
 				}
 
 				return buffer;
