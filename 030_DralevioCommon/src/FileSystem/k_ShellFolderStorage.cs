@@ -84,12 +84,12 @@ namespace Dralevio.Common.FileSystem {
             Shell32Lib.SHGetDesktopFolder(out this.mk_DesktopShellFolder);
             
             var lk_SFGAO = (SFGAO)0;
-            UInt32 r_Eaten = 0;
-            this.mk_DesktopShellFolder.ParseDisplayName(IntPtr.Zero, IntPtr.Zero, ls_DirectoryPath, ref r_Eaten, out this.mr_ItemListPtr, ref lk_SFGAO);
+            UInt32 lui_Eaten = 0;
+            this.mk_DesktopShellFolder.ParseDisplayName(IntPtr.Zero, IntPtr.Zero, ls_DirectoryPath, ref lui_Eaten, out this.mr_ItemListPtr, ref lk_SFGAO);
 
             Guid lr_ShellFolderIID = typeof(IShellFolder2).GUID;
             this.mk_ShellFolder2 = this.mk_DesktopShellFolder.BindToObject(this.mr_ItemListPtr, IntPtr.Zero, ref lr_ShellFolderIID) as IShellFolder2;
-            this.mk_ShellFolder2.ParseDisplayName(IntPtr.Zero, IntPtr.Zero, ls_FileName, ref r_Eaten, out this.mr_FileItemPtr, ref lk_SFGAO);
+            this.mk_ShellFolder2.ParseDisplayName(IntPtr.Zero, IntPtr.Zero, ls_FileName, ref lui_Eaten, out this.mr_FileItemPtr, ref lk_SFGAO);
 
             this.GenerateColumnMapping();
         }
