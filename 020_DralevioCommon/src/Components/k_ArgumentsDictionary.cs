@@ -43,14 +43,14 @@ namespace Dralevio.Common.Components
         if (ak_Reader.NodeType == XmlNodeType.Element &&
           ak_Reader.Name == "Argument")
         {
-          string s_ArgumentName = ak_Reader.GetAttribute("Name");
-          string s_ArgumentValue = ak_Reader.GetAttribute("Value");
+          string ls_ArgumentName = ak_Reader.GetAttribute("Name");
+          string ls_ArgumentValue = ak_Reader.GetAttribute("Value");
           bool lb_ContentRead = false;
           if (!ak_Reader.IsEmptyElement)
           {
-            if (s_ArgumentValue == null)
+            if (ls_ArgumentValue == null)
             {
-              s_ArgumentValue = ak_Reader.ReadElementContentAsString();
+              ls_ArgumentValue = ak_Reader.ReadElementContentAsString();
             }
             else
             {
@@ -58,9 +58,9 @@ namespace Dralevio.Common.Components
             }
             lb_ContentRead = true;
           }
-          if (s_ArgumentName != null)
+          if (ls_ArgumentName != null)
           {
-            mk_Arguments.Add(s_ArgumentName, s_ArgumentValue);
+            mk_Arguments.Add(ls_ArgumentName, ls_ArgumentValue);
           }
           if (lb_ContentRead)
           {
