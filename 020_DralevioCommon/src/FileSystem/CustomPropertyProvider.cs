@@ -42,10 +42,10 @@ namespace Dralevio.Common.FileSystem
 				return;
 			}
 
-			string lk_StoredProperty;
+			string ls_StoredProperty;
 			foreach (var lk_Property in lk_Supported) {
-				if (lk_StoredProperties.TryGetValue((ushort) lk_Property, out lk_StoredProperty))
-					ak_FileInfo.Set(lk_Property, lk_StoredProperty);
+				if (lk_StoredProperties.TryGetValue((ushort) lk_Property, out ls_StoredProperty))
+					ak_FileInfo.Set(lk_Property, ls_StoredProperty);
 			}
 		}
 
