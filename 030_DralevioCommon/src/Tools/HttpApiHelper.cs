@@ -170,7 +170,7 @@ namespace Dralevio.Common.Tools
         {
             var configSet = new HTTP_SERVICE_CONFIG_SSL_SET
             {
-                KeyDesc = {pIpPort = BuildSockaddr((short)(address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? (int)System.Net.Sockets.AddressFamily.InterNetworkV6 : AF_INET), port, address)},
+                KeyDesc = {pIpPort = BuildSockaddr((short)address.AddressFamily, port, address)},
             };
 
             if (certificateHash != null)
