@@ -87,7 +87,10 @@ internal sealed partial class ContentService : GarmeVan.Content.IGarmeVanContent
 	{
 		if (id != null)
 		{
-			this._runningStateObservers.Add(id.Value);
+			lock (this._runningStateObservers)
+			{
+				this._runningStateObservers.Add(id.Value);
+			}
 		}
 	}
 
@@ -168,7 +171,12 @@ internal sealed partial class ContentService : GarmeVan.Content.IGarmeVanContent
 		if (this._running != running)
 		{
 			this._running = running;
-			foreach (int callbackId in this._runningStateObservers)
+			int[] observers;
+			lock (this._runningStateObservers)
+			{
+				observers = this._runningStateObservers.ToArray();
+			}
+			foreach (int callbackId in observers)
 			{
 				this._rpc.EmitCallback(callbackId, new object[]
 				{
