@@ -138,7 +138,7 @@ namespace Dralevio.Common
       if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
         return;
 
-      foreach (EventEntry eventEntry in eventEntries)
+      foreach (EventEntry eventEntry in eventEntries.ToArray())
         if (!eventEntry.Asynchronous)
           ((EventHandler)eventEntry.Handler)(sender, eventArgs);
 
@@ -151,7 +151,7 @@ namespace Dralevio.Common
       if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
         return;
 
-      foreach (EventEntry eventEntry in eventEntries)
+      foreach (EventEntry eventEntry in eventEntries.ToArray())
         if (!eventEntry.Asynchronous)
           ((Action<T>)eventEntry.Handler)(value);
 
@@ -164,7 +164,7 @@ namespace Dralevio.Common
       if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
         return;
 
-      foreach (EventEntry eventEntry in eventEntries)
+      foreach (EventEntry eventEntry in eventEntries.ToArray())
         if (!eventEntry.Asynchronous)
           ((Action<T1, T2>)eventEntry.Handler)(value1, value2);
 
@@ -177,7 +177,7 @@ namespace Dralevio.Common
       if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
         return;
 
-      foreach (EventEntry eventEntry in eventEntries)
+      foreach (EventEntry eventEntry in eventEntries.ToArray())
         if (!eventEntry.Asynchronous)
           ((Action<T1, T2, T3>)eventEntry.Handler)(value1, value2, value3);
 
@@ -190,7 +190,7 @@ namespace Dralevio.Common
       if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
         return;
 
-      foreach (EventEntry eventEntry in eventEntries)
+      foreach (EventEntry eventEntry in eventEntries.ToArray())
         if (!eventEntry.Asynchronous)
           ((Action<T1, T2, T3, T4>)eventEntry.Handler)(value1, value2, value3, value4);
 
@@ -203,7 +203,7 @@ namespace Dralevio.Common
       if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
         return;
 
-      foreach (EventEntry eventEntry in eventEntries)
+      foreach (EventEntry eventEntry in eventEntries.ToArray())
         if (!eventEntry.Asynchronous)
           ((Action<T1, T2, T3, T4, T5>)eventEntry.Handler)(value1, value2, value3, value4, value5);
 
@@ -216,7 +216,7 @@ namespace Dralevio.Common
       if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
         return;
 
-      foreach (EventEntry eventEntry in eventEntries)
+      foreach (EventEntry eventEntry in eventEntries.ToArray())
         if (!eventEntry.Asynchronous)
           ((Action<T1, T2, T3, T4, T5, T6>)eventEntry.Handler)(value1, value2, value3, value4, value5, value6);
         else
@@ -228,7 +228,7 @@ namespace Dralevio.Common
       if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
         return;
 
-      foreach (EventEntry eventEntry in eventEntries)
+      foreach (EventEntry eventEntry in eventEntries.ToArray())
         if (!eventEntry.Asynchronous)
           ((Action<T1, T2, T3, T4, T5, T6, T7>)eventEntry.Handler)(value1, value2, value3, value4, value5, value6, value7);
         else

@@ -76,6 +76,20 @@ namespace DralevioCommon
             Assert.Equal(new[] { "high1", "low1" }, calls);
         }
 
+        [Fact] // a handler that removes itself while its event fires; the later handlers still run
+        public void BrokerFiresRemainingHandlersWhenAHandlerRemovesItself()
+        {
+            var broker = new k_EventBroker();
+            var calls = new List<string>();
+            Action<int> once = null;
+            once = v => { calls.Add("once" + v); broker.RemoveHandlerT("E", once); };
+            broker.AddHandlerT<int>("E", once, e_EventHandlerPriority.Highest, false);
+            broker.AddHandlerT<int>("E", v => calls.Add("low" + v), e_EventHandlerPriority.Low, false);
+            broker.FireEventT("E", 1);
+            broker.FireEventT("E", 2);
+            Assert.Equal(new[] { "once1", "low1", "low2" }, calls);
+        }
+
         [Fact] // events run at their time; a callback fault is reported through EventException
         public void SchedulerRunsEventsAndReportsFaults()
         {
