@@ -317,7 +317,7 @@ public class WsClient : IClient, IClientDefaultConnectionManager, IDisposable
         Requires.NotNull(connectionData, "connectionData");
         Requires.NotNull(credentials, "credentials");
         ILoggerFactory loggerFactory = _serviceLocator.FindThrow<ILoggerFactory>();
-        var server = new Uri($"ws://{connectionData.HostOrIpAddress}:{connectionData.Port}/codeservices");
+        var server = new Uri($"wss://{connectionData.HostOrIpAddress}:{connectionData.Port}/codeservices");
         var jobHost = new ConnectionJobHost(loggerFactory, server, this._registration.ValidateServerCertificate, credentials, _maintenanceScreenController, this.IsControlCenterReadyForNotification, new ClientJobSecurityContext(loggerFactory, _clientJobCreator, this._clientJobManager));
         jobHost.Initialize();
         return jobHost;
@@ -327,7 +327,7 @@ public class WsClient : IClient, IClientDefaultConnectionManager, IDisposable
     {
         Requires.NotNull(connectionData, "connectionData");
         Requires.NotNull(credentials, "credentials");
-        var server = new Uri($"ws://{connectionData.HostOrIpAddress}:{connectionData.Port}/codeservices");
+        var server = new Uri($"wss://{connectionData.HostOrIpAddress}:{connectionData.Port}/codeservices");
         ILoggerFactory loggerFactory = this._serviceLocator.FindThrow<ILoggerFactory>();
 
         var clientSession = new ClientSession(loggerFactory, server, connectionData.ValidateServerCertificate, credentials, new ClientJobSecurityContext(loggerFactory, _clientJobCreator, this._clientJobManager));
