@@ -1,5 +1,8 @@
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using DryIoc;
+using GarmeVan.Common;
 using GarmeVan.Common.Contracts;
 using GarmeVan.Common.Contracts.Service;
 using GarmeVan.Configuration;
@@ -37,6 +40,31 @@ namespace GarmeVan.Tests.Modules.Audio
             Assert.Equal("Speakers", audio.DefaultPlaybackDevice.Name);
             Assert.Equal("Microphone", Assert.Single(audio.RecordingDevices).Name);
             Assert.Equal("Headset USB", audio.FindInitialPlaybackDevice().Name);
+        }
+
+        [Fact]
+        public void ScreenReaderSystem_TypeChangedWhileEnabled_StartsTheReaderOfTheNewType()
+        {
+            using var host = new ModulesHost();
+            HostFake<ILocalization>.New(out var localization);
+            host.Container.RegisterInstance(localization);
+            HostFake<IGarmeVanServiceProcesses>.New(out var serviceProcesses);
+            host.Container.RegisterInstance(serviceProcesses);
+            HostFake<IAudio>.New(out var audio);
+            var screenReader = new GarmeVan.Modules.Accessibility.ScreenReaderSystem(host.Container, audio);
+            var state = (EventControlledAsyncStartAndStopStateMachine)typeof(GarmeVan.Modules.Accessibility.ScreenReaderSystem)
+                .GetField("state", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screenReader);
+            int StartedReaders() => host.Logger.CachedLogEntries.Count(e => e.Text?.StartsWith("Starting screen reader service") == true);
+
+            screenReader.Type = ScreenReaderType.Jaws;
+            screenReader.Enabled = true;
+            Assert.True(SpinWait.SpinUntil(() => state.State == StartStopStates.Started, 5000));
+            Assert.Equal(1, StartedReaders());
+
+            // Jaws and Jupiter share one reader class; the switch must still drop the old reader and start a new one.
+            screenReader.Type = ScreenReaderType.Jupiter;
+
+            Assert.True(SpinWait.SpinUntil(() => state.State == StartStopStates.Started && StartedReaders() == 2, 5000));
         }
     }
 }

@@ -54,6 +54,7 @@ namespace GarmeVan.Modules.Accessibility
 
                     bool enabled = Enabled;
 
+                    Enabled = false;
                     type = value;
                     dispatcher?.Dispose();
                     dispatcher = null;
