@@ -644,23 +644,23 @@ namespace GarmeVan.Modules.VirtualKeyboard.Ui.Views
 			var tabletDevices = Tablet.TabletDevices;
 			if ( tabletDevices.Count > 0 )
 			{
-				var inputManager = typeof( InputManager ).InvokeMember(
-					"PrivateCurrentInputManager",
+				var stylusLogic = typeof( InputManager ).InvokeMember(
+					"StylusLogic",
 					System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic,
 					binder: null,
 					InputManager.Current,
 					args: null
 				);
-				if ( inputManager != null )
+				if ( stylusLogic != null )
 				{
-					var inputManagerType = inputManager.GetType();
+					var stylusLogicType = stylusLogic.GetType();
 					while ( tabletDevices.Count > 0 )
 					{
-						inputManagerType.InvokeMember(
-							"MarkAsStale",
+						stylusLogicType.InvokeMember(
+							"OnTabletRemoved",
 							System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic,
 							binder: null,
-							inputManager,
+							stylusLogic,
 							args: new object[] { 0U }
 						);
 					}
