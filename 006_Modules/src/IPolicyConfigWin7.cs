@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using GarmeVan.Modules.Audio.PolicyConfig;
 
-[Guid("00000000-0000-0000-C000-000000000046")]
+[Guid("f8679f50-850a-41cf-9c72-430f290290c8")]
 [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 internal interface IPolicyConfigWin7
 {
