@@ -153,5 +153,25 @@ namespace Remote.Tests.WebSockets
             Assert.Equal(((SendingPolicy)policy).OnServerError(new ServerException(MessageResponseStatus.Busy, "soon"), "SessionEvents"),
                 policy.OnServerError(new ServerException(MessageResponseStatus.Busy, "soon"), "SessionEvents"));
         }
+
+        [Fact] // a listing of the child items names the subdirectories without walking into them
+        public void ChildItemsListingStopsAtTheFirstLevel()
+        {
+            var root = System.IO.Directory.CreateTempSubdirectory().FullName;
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, "a", "b"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(root, "a", "b", "c.txt"), "c");
+            try
+            {
+                var listing = SerializableFileInfo.GetFileInfo(root, e_DirectoryInfoDetails.ChildItems, null, 0, 100, System.Threading.CancellationToken.None);
+
+                Assert.Null(listing.Error);
+                Assert.Equal("a", Assert.Single(listing.Children).Name);
+                Assert.Null(listing.Children.Single().Children);
+            }
+            finally
+            {
+                System.IO.Directory.Delete(root, true);
+            }
+        }
     }
 }

@@ -249,7 +249,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.JsonRpc
                 rootFileInfo.Parent = FromFileInfo( parentFileInfo );
             }
 
-            if ( depthDetails != e_DirectoryInfoDetails.ChildItems )
+            if ( depthDetails == e_DirectoryInfoDetails.ChildItems )
             {
                 // single level of recursion or none 
                 depthDetails = e_DirectoryInfoDetails.Single;
