@@ -154,6 +154,23 @@ namespace Remote.Tests.WebSockets
                 policy.OnServerError(new ServerException(MessageResponseStatus.Busy, "soon"), "SessionEvents"));
         }
 
+        [Fact] // the answer to a command that timed out after it was sent does not complete the next command
+        public async Task LateAnswerDoesNotCompleteTheNextCommand()
+        {
+            var source = new Dralevio.Longinus.Client.Net.WebSockets.DataSource.OneCommandSyncDataSource(LoggerFactory.Default, TimeSpan.FromMilliseconds(300), System.Threading.CancellationToken.None);
+            var first = source.AddCommandAsync(new PerformanceCountersCommand(new Monitor(), new k_AppTracker()), null);
+            source.TryGetData(out _);
+            await Assert.ThrowsAsync<TimeoutException>(() => first);
+            var nextMonitor = new Monitor();
+            var next = source.AddCommandAsync(new PerformanceCountersCommand(nextMonitor, new k_AppTracker()), null);
+
+            source.DataProcessed(Answer(source.GetResultType(), "{\"definitions\":[{\"categoryName\":\"Processor\",\"counterName\":\"% Processor Time\",\"instanceName\":\"_Total\"}]}"));
+
+            Assert.True(source.HasData);
+            Assert.Null(nextMonitor.Counters);
+            await Assert.ThrowsAsync<TimeoutException>(() => next);
+        }
+
         [Fact] // a listing of the child items names the subdirectories without walking into them
         public void ChildItemsListingStopsAtTheFirstLevel()
         {

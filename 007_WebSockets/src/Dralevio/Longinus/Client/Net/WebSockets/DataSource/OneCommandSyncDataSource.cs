@@ -5,8 +5,9 @@
  * the event and raises HasData. The transport then reads Target, Address, TryGetData and
  * GetResultType, and reports back through DataProcessed, DataProcessingFailed or
  * DataSendingFailed. Each of those ends in completeCommand, which empties the slot and sets the
- * event; the caller then frees the semaphore for the next caller. Failures are kept in c_exception and rethrown on
- * the caller's side after the wait.
+ * event; the caller then frees the semaphore for the next caller. A report for a command that is no
+ * longer in the slot (its caller timed out or was cancelled) is dropped. Failures are kept in
+ * c_exception and rethrown on the caller's side after the wait.
  */
 using System;
 using System.Dynamic;
@@ -39,6 +40,10 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.DataSource
     private readonly TimeSpan c_executionTimeout;
     private k_CommandException? c_exception;
     private IWebSocketClientCommand? c_singleCommand;
+    /// <summary>
+    /// The command the transport last took; its answer may come after the caller gave up on it.
+    /// </summary>
+    private IWebSocketClientCommand? c_sentCommand;
     private readonly CancellationToken c_cancellationToken;
     private string       c_address;
 
@@ -119,6 +124,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.DataSource
     public override bool TryGetData( out ClientCommandData data )
     {
       Microsoft.Assumes.True( HasData, "TryGetData requires data" );
+      c_sentCommand = c_singleCommand;
       data = c_singleCommand.GetData();
       return true;
     }
@@ -130,6 +136,8 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.DataSource
     /// </summary>
     public override void DataProcessed( ClientCommandResult resultData )
     {
+      // An answer that comes after its command timed out or was cancelled belongs to no command in the slot.
+      if( c_sentCommand != c_singleCommand ) return;
       try
       {
         c_singleCommand.ProcessResult( resultData );
@@ -145,6 +153,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.DataSource
     public override void DataProcessingFailed( Framework.Net.DataSources.TargetException ex )
     {
       Microsoft.Requires.NotNull( ex, nameof( ex ) );
+      if( c_sentCommand != c_singleCommand ) return;
       // JSON-RPC errors report their JSON-RPC error code; other target errors report their own
       // Code.
       var errorCode = ex is Framework.JsonRpc.JsonRpcTargetException jex ? (int)jex.JsonRpcErrorCode : ex.Code;
@@ -155,14 +164,15 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.DataSource
     public override void DataSendingFailed(Framework.Net.DataSources.SendingFailedException ex)
     {
       Microsoft.Requires.NotNull(ex, nameof(ex));
+      if( c_sentCommand != c_singleCommand ) return;
       c_exception = new k_CommandException( ex.TargetName, 1, ex.Message, false, ex );
       completeCommand();
     }
 
     public override Type GetResultType()
     {
-      Microsoft.Assumes.NotNull( c_singleCommand );
-      return c_singleCommand.GetResultType();
+      Microsoft.Assumes.NotNull( c_sentCommand );
+      return c_sentCommand.GetResultType();
     }
 
     public override void Close()
