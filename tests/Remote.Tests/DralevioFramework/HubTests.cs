@@ -55,6 +55,29 @@ namespace Remote.Tests.DralevioFramework
             Assert.Equal(Messages.Error_NotASecurityPacket, await response.Content.ReadAsStringAsync());
         }
 
+        [Fact] // a client whose connection is still being handled does not keep the next client from connecting
+        public async Task SlowConnectionHandlerDoesNotHoldBackTheNextClient()
+        {
+            var port = StandInServer.FreePort();
+            var uri = new Uri($"ws://127.0.0.1:{port}/codeservices");
+            var server = new WebSocketServer(LoggerFactory.Default, new WebSocketConnectionFactory(TaskScheduler.Default, Dralevio.Framework.Buffers.UnbufferedArrayPool<byte>.Default),
+                new AllowingAllSecurityPolicy<System.Net.HttpListenerContext>(), System.Net.AuthenticationSchemes.Anonymous, $"http://127.0.0.1:{port}/codeservices/");
+            var release = new TaskCompletionSource();
+            var accepted = 0;
+            server.ConnectionAcceptedAsync += async e => { if (Interlocked.Increment(ref accepted) == 1) await release.Task; };
+            await server.StartAsync(CancellationToken.None);
+            using var first = new System.Net.WebSockets.ClientWebSocket();
+            await first.ConnectAsync(uri, CancellationToken.None);
+            await BusTests.WaitUntilAsync(() => accepted == 1);
+
+            using var second = new System.Net.WebSockets.ClientWebSocket();
+            await second.ConnectAsync(uri, CancellationToken.None).WaitAsync(TimeSpan.FromSeconds(10));
+
+            await BusTests.WaitUntilAsync(() => accepted == 2);
+            release.SetResult();
+            await server.StopAsync(CancellationToken.None);
+        }
+
         [Fact]
         public async Task SecondConnectionOfAKnownClientFailsTheOldOneAndIsClosed()
         {

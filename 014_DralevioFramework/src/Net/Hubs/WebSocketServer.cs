@@ -146,55 +146,62 @@ namespace Dralevio.Framework.Net.Hubs
       {
         Log.Debug("Awaiting http request...");
         var context = await listener.GetContextAsync().ConfigureAwait(false);
-        HttpListenerWebSocketContext websocketContext = null;
         Log.Debug("New http request is accepted");
-        try
+        _ = Task.Run(async () =>
         {
-          if (context.Request.IsWebSocketRequest)
+          HttpListenerWebSocketContext websocketContext = null;
+          try
           {
-            ISecurityContext securityContext = null;
-            if (httpSecurityPolicy != null)
+            if (context.Request.IsWebSocketRequest)
             {
-              securityContext = await httpSecurityPolicy.AuthenticateAsync(context, cancellationToken).ConfigureAwait(false);
+              ISecurityContext securityContext = null;
+              if (httpSecurityPolicy != null)
+              {
+                securityContext = await httpSecurityPolicy.AuthenticateAsync(context, cancellationToken).ConfigureAwait(false);
+              }
+              websocketContext = await context.AcceptWebSocketAsync(null);
+              if (wsSecurityPolicy != null)
+              {
+                securityContext = await wsSecurityPolicy.AuthenticateAsync(securityContext, websocketContext, cancellationToken).ConfigureAwait(false);
+              }
+              await AcceptWebSocketAsync(websocketContext, securityContext).ConfigureAwait(false);
             }
-            websocketContext = await context.AcceptWebSocketAsync(null);
-            if (wsSecurityPolicy != null)
+            else
             {
-              securityContext = await wsSecurityPolicy.AuthenticateAsync(securityContext, websocketContext, cancellationToken).ConfigureAwait(false);
-            }
-            await AcceptWebSocketAsync(websocketContext, securityContext).ConfigureAwait(false);
-          }
-          else
-          {
-            await NetUtils.RespondAsync(context, HttpStatusCode.NotFound, AppCodes.ERR_CLIENT_SCHEMA,
-              Messages.Error_NotASecurityPacket).ConfigureAwait(false);
-          }
-        }
-        catch (AuthenticationException ex)
-        {
-          Log.Debug(ex, "Could not proceed with client's request due to security validation error: {0}", ex.Message);
-          if (websocketContext == null)
-          {
-            await NetUtils.RespondAsync(context, ex.StatusCode, ex.Message, ex.Message).ConfigureAwait(false);
-          }
-          else
-          {
-            try
-            {
-              await Microsoft.VisualStudio.Threading.TplExtensions.WithTimeout(
-                websocketContext.WebSocket.CloseAsync(WebSocketCloseStatus.PolicyViolation, "Authentication error", cancellationToken),
-                TimeSpan.FromSeconds(5)).ConfigureAwait(false);
-            }
-            catch (Exception closeException)
-            {
-              Log.Debug(closeException, "Failed to close web socket with reason code `PolicyViolation`: {0}", closeException.Message);
+              await NetUtils.RespondAsync(context, HttpStatusCode.NotFound, AppCodes.ERR_CLIENT_SCHEMA,
+                Messages.Error_NotASecurityPacket).ConfigureAwait(false);
             }
           }
-        }
-        catch (WebSocketException ex)
-        {
-          await NetUtils.RespondAsync(context, HttpStatusCode.BadRequest, null, ex.Message);
-        }
+          catch (AuthenticationException ex)
+          {
+            Log.Debug(ex, "Could not proceed with client's request due to security validation error: {0}", ex.Message);
+            if (websocketContext == null)
+            {
+              await NetUtils.RespondAsync(context, ex.StatusCode, ex.Message, ex.Message).ConfigureAwait(false);
+            }
+            else
+            {
+              try
+              {
+                await Microsoft.VisualStudio.Threading.TplExtensions.WithTimeout(
+                  websocketContext.WebSocket.CloseAsync(WebSocketCloseStatus.PolicyViolation, "Authentication error", cancellationToken),
+                  TimeSpan.FromSeconds(5)).ConfigureAwait(false);
+              }
+              catch (Exception closeException)
+              {
+                Log.Debug(closeException, "Failed to close web socket with reason code `PolicyViolation`: {0}", closeException.Message);
+              }
+            }
+          }
+          catch (WebSocketException ex)
+          {
+            await NetUtils.RespondAsync(context, HttpStatusCode.BadRequest, null, ex.Message);
+          }
+          catch (Exception ex)
+          {
+            Log.Warn(ex, "Http listener exited with error: {0}", ex.Message);
+          }
+        });
       }
       catch (HttpListenerException ex)
       {
