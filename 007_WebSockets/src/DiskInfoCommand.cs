@@ -25,7 +25,7 @@ internal sealed class DiskInfoCommand : ClientCommandBase
 
 		if (RuntimeInformation.IsOSPlatform (OSPlatform.Linux))
 		{
-			drives = drives.Where (x => x.RootDirectory.FullName == "/var/lib/docker/overlay2").ToArray ();
+			drives = drives.Where (x => x.RootDirectory.FullName != "/var/lib/docker/overlay2").ToArray ();
 		}
 
 		DiskInfo[] diskInfo = drives.Select (x => GetDriveInfo (x)).ToArray ();
