@@ -243,7 +243,10 @@ namespace GarmeVan.Remote.Client
 
             this._checkMachineInfoEvent = this._scheduler.AddPeriodicEvent(PrepareMachineInfo, null, DateTime.UtcNow.AddMinutes(1), TimeSpan.FromMinutes(2));
 
-            this._activeSessionUsers.Clear();
+            lock (this._activeSessionUsers)
+            {
+                this._activeSessionUsers.Clear();
+            }
             this._detectUserLoginEvent = this._scheduler.AddPeriodicEvent(DetectUserLogin, DateTime.UtcNow, DateTime.UtcNow.AddSeconds(3), TimeSpan.FromSeconds(5));
 
             this._sessionMonitor = CreateAndStartSessionMonitor(Machine.BuildVncSettingsArgumentString());
@@ -318,9 +321,12 @@ namespace GarmeVan.Remote.Client
                 return;
             }
 
-            foreach (Int32 sessionId in this._activeSessionUsers.Keys.ToArray())
+            lock (this._activeSessionUsers)
             {
-                OnSessionChange(sessionId, SessionChangeReason.SessionLogoff, false);
+                foreach (Int32 sessionId in this._activeSessionUsers.Keys.ToArray())
+                {
+                    OnSessionChange(sessionId, SessionChangeReason.SessionLogoff, false);
+                }
             }
 
             WindowsIsShuttingDown = true;
@@ -342,7 +348,13 @@ namespace GarmeVan.Remote.Client
             this.machines.ForEach(it => it.SendSystemEvent(String.Empty, powerEvent));
         }
 
-        public void OnSessionChange(SessionChangeDescription changeDescription) => OnSessionChange(changeDescription.SessionId, changeDescription.Reason, true);
+        public void OnSessionChange(SessionChangeDescription changeDescription)
+        {
+            lock (this._activeSessionUsers)
+            {
+                OnSessionChange(changeDescription.SessionId, changeDescription.Reason, true);
+            }
+        }
 
         private void OnSessionChange(Int32 ai_SessionId, SessionChangeReason ae_Reason, Boolean ab_Received)
         {
@@ -478,8 +490,11 @@ namespace GarmeVan.Remote.Client
             try
             {
                 Log.Debug("OnMachineRegistered - update user terminal session information after a registration");
-                this._activeSessionUsers.Clear();
-                SendCurrentSessionInfo();
+                lock (this._activeSessionUsers)
+                {
+                    this._activeSessionUsers.Clear();
+                    SendCurrentSessionInfo();
+                }
             }
             catch (Exception eX)
             {
@@ -650,18 +665,21 @@ namespace GarmeVan.Remote.Client
 
             if (DateTime.UtcNow <= ldt_Start.AddSeconds(120))
             {
-                try
+                lock (this._activeSessionUsers)
                 {
-                    SendCurrentSessionInfo();
-                }
-                catch (Exception eX)
-                {
-                    Log.Warn(eX, "Failed to send current session information: {0}", eX.Message);
-                }
+                    try
+                    {
+                        SendCurrentSessionInfo();
+                    }
+                    catch (Exception eX)
+                    {
+                        Log.Warn(eX, "Failed to send current session information: {0}", eX.Message);
+                    }
 
-                if (this._activeSessionUsers.Count == 0)
-                {
-                    return;
+                    if (this._activeSessionUsers.Count == 0)
+                    {
+                        return;
+                    }
                 }
             }
 
