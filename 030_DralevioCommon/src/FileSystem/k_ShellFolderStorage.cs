@@ -181,9 +181,6 @@ namespace Dralevio.Common.FileSystem {
                         StringBuilder lk_SB = new StringBuilder(260);
                         Shell32Lib.StrRetToBuf(ref lr_ShellDetails.str, this.mr_FileItemPtr, lk_SB, 260);
                         lr_Value = lk_SB.ToString();
-                        if (lr_ShellDetails.str.uType == 0) {
-                            Marshal.FreeCoTaskMem(lr_ShellDetails.str.data.pOleStr);
-                        }
                     }
                     this.mk_LoadedProperties.Add(lr_PropKey, lr_Value);
                 }
