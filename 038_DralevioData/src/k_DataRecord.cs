@@ -341,7 +341,7 @@ namespace Dralevio.Data
 
 		/// <summary>
 		/// Reads only the specified fields from a SqlDataReader. It is the caller's responsibility to make sure the reader object contains exactly the specified fields.
-		/// CleanUp the dirty fields list if overwriting.
+		/// Marks the fields read as clean if overwriting; other fields keep their dirty flags.
 		/// </summary>
 		/// <param name="ak_Reader">SqlDataReader initialized with a result set containing the needed fields and rows</param>
 		/// <param name="ab_Overwrite">if ds data should overwrite existing value, false only fills empty fileds</param>
@@ -364,6 +364,7 @@ namespace Dralevio.Data
 						if (ab_Overwrite || !mk_DirtyFields[idx])
 						{
 							mk_Data[idx] = ak_Reader[i];
+							mk_DirtyFields[idx] = false;
 						}
 					}
 					catch (IndexOutOfRangeException)
@@ -385,8 +386,6 @@ namespace Dralevio.Data
 				}
 			}
 			mr_LastSelect = DateTime.UtcNow;
-			// nothing changed, update data from db
-			if (ab_Overwrite) CleanUp();
 			return true;
 		}
 
