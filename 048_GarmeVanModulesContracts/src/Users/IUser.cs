@@ -23,7 +23,6 @@ namespace GarmeVan.Modules.Contracts.Users
         /// </summary>
         /// <value>The password.</value>
         /// <remarks>Read-only. Use <see cref="TryLogin"/> to authenticate the user.</remarks>
-        [RPC(CacheType = CacheType.Constant)]
         string Password { get; }
 
         /// <summary>
@@ -31,7 +30,6 @@ namespace GarmeVan.Modules.Contracts.Users
         /// </summary>
         /// <value>The encrypted password.</value>
         /// <remarks>Read-only. Use <see cref="TryLoginEncrypted"/> to authenticate the user.</remarks>
-        [RPC(CacheType = CacheType.Constant)]
         DerivedKeyInfo EncryptedPassword { get; }
 
         /// <summary>

@@ -42,6 +42,17 @@ namespace GarmeVan.Tests.GarmeVanModulesContracts
             }
         }
 
+        // The data a remote caller fetches for a user holds its name, but neither its password nor its password key.
+        [Fact]
+        public void UserDataSentToCallersHoldsNoPassword()
+        {
+            var user = new GarmeVan.Modules.Users.User(new MessageHandler(), "anna", "pw", null);
+            var names = RPCTypeInfoDatabase.Get(user.GetType()).FetchCachableData(user, false).Select(d => d.Name).ToArray();
+            Assert.Contains("name", names);
+            Assert.DoesNotContain("password", names);
+            Assert.DoesNotContain("encryptedPassword", names);
+        }
+
         // A key input matches the filter with the same key, modifiers and direction.
         [Fact]
         public void KeyFilterMatchesSameKeyModifiersAndDirection()
