@@ -96,13 +96,13 @@ namespace GarmeVan.ScreenReader.Addons.BuildIn
                         factory.Property(PropertyIds.HeadingLevel, HeadingLevel.None),
                         factory.Property(PropertyIds.Level, 0))));
             addon.AddFindElementCondition(
-                "ObjectModel.MoveForward",
+                "ObjectModel.Landmarks",
                 factory.AllOf(
                     this.defaultSearchCondition,
                     factory.Not(
                         factory.Property(PropertyIds.LandmarkType, LandmarkType.None))));
             addon.AddFindElementCondition(
-                "ObjectModel.Landmarks",
+                "ObjectModel.MoveForward",
                 factory.AllOf(
                     this.defaultSearchCondition,
                     factory.Property(PropertyIds.IsKeyboardFocusable, true)));
