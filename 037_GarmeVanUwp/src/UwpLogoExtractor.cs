@@ -333,6 +333,10 @@ namespace GarmeVan.Uwp
                 filename = appId;
             }
 
+            // neither an override nor a given filename: there is no logo file to look for
+            if (string.IsNullOrEmpty(filename))
+                return null;
+
             // store filename with different scale elements
             var logoFileName = Path.GetFileNameWithoutExtension(filename);
             var logoFolder = Path.Combine(packageLocation, Path.GetDirectoryName(filename));

@@ -54,6 +54,15 @@ namespace GarmeVan.Tests.GarmeVanUwp
             Assert.Equal(Path.Combine(dir, "Assets", "Logo48.altform-unplated_targetsize-48.png"), UwpLogoExtractor.GetLogoFilePathFromPackageLocation(dir, 32, false));
         }
 
+        [Fact] // without an override logo the unplated logo of the uap5 VisualElements is taken
+        public void TakesTheUnplatedLogoWhenNoOverrideIsGiven()
+        {
+            var dir = Folder("uap5-plain", "<Package xmlns=\"urn:m\" xmlns:uap5=\"http://schemas.microsoft.com/appx/manifest/uap/windows10/5\"><Applications><Application Id=\"App\">"
+                + "<Square44x44Logo /><uap5:VisualElements unplated48x48Application=\"Assets\\Logo48.png\" /></Application></Applications></Package>",
+                "Logo48.altform-unplated_targetsize-48.png");
+            Assert.Equal(Path.Combine(dir, "Assets", "Logo48.altform-unplated_targetsize-48.png"), UwpLogoExtractor.GetLogoFilePathFromPackageLocation(dir, 32, false));
+        }
+
         [Fact]
         public void FindsTheLogoOfAnInstalledPackage()
         {
