@@ -208,7 +208,7 @@ namespace GarmeVan.Uwp
             var manifestNamespace = manifest.Root.Attribute("xmlns").Value;
 
             // appx app element
-            string appId = manifest.Root.Element(XName.Get("Applications", manifestNamespace)).Element(XName.Get("Application", manifestNamespace)).Value;
+            string appId = manifest.Root.Element(XName.Get("Applications", manifestNamespace))?.Element(XName.Get("Application", manifestNamespace))?.Value;
 
             var applicationElement = manifest.Root.Element(XName.Get("Applications", manifestNamespace))?.Element(XName.Get("Application", manifestNamespace));
             var visualElementsElement = applicationElement?.Element(XName.Get("VisualElements", uap5Namespace))
@@ -235,7 +235,7 @@ namespace GarmeVan.Uwp
             var manifestNamespace = manifest.Root.Attribute("xmlns").Value;
 
             // appx app element
-            string appId = manifest.Root.Element(XName.Get("Applications", manifestNamespace)).Element(XName.Get("Application", manifestNamespace)).Value;
+            string appId = manifest.Root.Element(XName.Get("Applications", manifestNamespace))?.Element(XName.Get("Application", manifestNamespace))?.Value;
 
             var applicationElement = manifest.Root.Element(XName.Get("Applications", manifestNamespace))?.Element(XName.Get("Application", manifestNamespace));
 

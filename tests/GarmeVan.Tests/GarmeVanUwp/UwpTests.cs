@@ -63,6 +63,14 @@ namespace GarmeVan.Tests.GarmeVanUwp
             Assert.Equal(Path.Combine(dir, "Assets", "Logo48.altform-unplated_targetsize-48.png"), UwpLogoExtractor.GetLogoFilePathFromPackageLocation(dir, 32, false));
         }
 
+        [Fact] // a package that declares no applications has no logo and no background
+        public void APackageWithoutApplicationsHasNoLogo()
+        {
+            var dir = Folder("noapps", $"<Package {Uap}><Properties><DisplayName>Pack</DisplayName></Properties></Package>", null);
+            Assert.Null(UwpLogoExtractor.GetLogoFromPackageLocation(dir, 32, false));
+            Assert.Null(UwpLogoExtractor.GetLogoBackgroundFromPackageLocation(dir));
+        }
+
         [Fact]
         public void FindsTheLogoOfAnInstalledPackage()
         {
