@@ -1679,7 +1679,7 @@ namespace GarmeVan.SystemPatcher
             // 
             // btSaveSettings
             // 
-            btSaveSettings.DialogResult = DialogResult.Cancel;
+            btSaveSettings.DialogResult = DialogResult.None;
             btSaveSettings.Location = new Point(112, 11);
             btSaveSettings.Name = ResourceStringLoader.GetString(-281654807);
             btSaveSettings.Size = new Size(75, 23);
