@@ -48,6 +48,20 @@ namespace GarmeVan.Tests.Service
             Directory.Delete(dir, true);
         }
 
+        [Fact] // removing the startup settings puts the standard shell back also when autologon is off
+        public void RemovingStartupSettingsRevertsShellWithoutAutologon()
+        {
+            using (var winlogon = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon"))
+                winlogon.SetValue("AutoAdminLogon", "0");
+            using (var service = new ServiceFixture())
+            {
+                var system = service.Proxy<IGarmeVanServiceSystem>();
+                system.SetShellReplacementForMachine(ShellType.GarmeVanShell);
+                Assert.True(service.Proxy<IGarmeVanServiceStartup>().RemoveStartupSettingsAsync().Wait(10000));
+                Assert.Equal(ShellType.WindowsExplorerShell, system.GetShellReplacementForMachine());
+            }
+        }
+
         [Fact] // a client's log entry reaches the service's log sink; the minimum level filters
         public void LogSinkTakesEntriesAndFiltersByLevel()
         {

@@ -115,15 +115,12 @@ namespace GarmeVan.Service.Modules
 
         public async Task RemoveStartupSettingsAsync()
         {
-            if (system.IsAutoLogonActive)
-            {
-                if (keyboardDriver.IsGarmeVanDriverActive) keyboardDriver.DisableFullKeyboardBlockOnStartup();
+            if (keyboardDriver.IsGarmeVanDriverActive) keyboardDriver.DisableFullKeyboardBlockOnStartup();
 
-                var userCredentials = system.GarmeVanUserCredentials;
-                if(userCredentials != null) await system.SetShellReplacement(userCredentials, ShellType.WindowsExplorerShell).ConfigureAwait(false);
-                system.SetShellReplacementForMachine(ShellType.WindowsExplorerShell);
-                system.DisableAutoLogon();
-            }
+            var userCredentials = system.GarmeVanUserCredentials;
+            if(userCredentials != null) await system.SetShellReplacement(userCredentials, ShellType.WindowsExplorerShell).ConfigureAwait(false);
+            system.SetShellReplacementForMachine(ShellType.WindowsExplorerShell);
+            if (system.IsAutoLogonActive) system.DisableAutoLogon();
         }
     }
 }
