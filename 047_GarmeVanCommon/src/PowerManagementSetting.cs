@@ -9,6 +9,9 @@ namespace GarmeVan.Common
         [PowerManagementSettingGuid("238C9FA8-0AAD-41ED-83F4-97BE242C8F20", "9D7815A6-7EE4-497E-8888-515A05F02364")]
         Timeout_BatteryHibernate,
 
+        [PowerManagementSettingGuid("238C9FA8-0AAD-41ED-83F4-97BE242C8F20", "29F6C1DB-86DA-48C5-9FDB-F2B67B1F44DA")]
+        Timeout_AcSleep,
+
         [PowerManagementSettingGuid("7516B95F-F776-4464-8C53-06167F40CC99", "3C0BC021-C8A8-4E07-A973-6B14CBCB2B7E")]
         Timeout_BatteryDisplay,
 

@@ -166,7 +166,7 @@ namespace GarmeVan.Service.Modules
 
                 if(disableSleepIdleTimeout)
                 {
-                    this.powerManagement.Set(PowerManagementSetting.Timeout_BatteryHibernate, 0);
+                    this.powerManagement.Set(PowerManagementSetting.Timeout_AcSleep, 0);
                 }
                 if(disableDisplayIdleTimeout)
                 {
