@@ -530,7 +530,7 @@ namespace GarmeVan.SystemPatcher
             for (var index = 0; index < currentSystemSecuritySettings.VisibleDrives.Length; index++)
             {
                 currentSystemSecuritySettings.VisibleDrives[index] = true;
-                clbDrives.SetItemChecked(index, true);
+                clbDrives.SetItemChecked(index, false);
                 ((VisibleDriveInfo) clbDrives.Items[index]).Visible = true;
             }
         }
