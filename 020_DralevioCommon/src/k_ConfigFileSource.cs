@@ -153,6 +153,9 @@ namespace Dralevio.Common
 		public void RenameFile( string as_NewFullFileName )
 		{
 			mk_BackupSource.RenameFile( as_NewFullFileName );
+
+			RecreateReader();
+			RecreateWriter();
 		}
 
 	//------------------------------------------------------------------

@@ -161,6 +161,19 @@ namespace DralevioCommon
             Assert.Equal(new byte[] { 7 }, File.ReadAllBytes(path));
         }
 
+        [Fact] // after RenameFile the reader and writer used to keep the old path, so reading and writing failed
+        public void ConfigFileSourceReadsAndWritesRenamedFile()
+        {
+            var dir = TempDir();
+            File.WriteAllText(Path.Combine(dir, "c.xml"), "<Configuration><App name='a'/></Configuration>");
+            var source = new k_ConfigFileSource(Path.Combine(dir, "c.xml"), 5);
+            source.RenameFile(Path.Combine(dir, "d.xml"));
+            var config = new k_Configuration { Source = source };
+            Assert.Equal("a", config.GetElement<App>("App").Name);
+            config.Write();
+            Assert.Contains("name=\"a\"", File.ReadAllText(Path.Combine(dir, "d.xml")));
+        }
+
         [Fact] // Restore of the oldest backup used to delete it before copying it back
         public void FileBackupRestoresItsOldestBackup()
         {
