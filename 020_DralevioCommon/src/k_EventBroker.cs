@@ -17,48 +17,62 @@ namespace Dralevio.Common
     {
       short entryPriority = (short)(isAsynchronous ? priority + 50 : priority);
 
-      if (_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
-      {
-        int index = eventEntries.FindIndex((eventEntry) => eventEntry.Priority < entryPriority);
+      lock (_events)
+        if (_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
+        {
+          int index = eventEntries.FindIndex((eventEntry) => eventEntry.Priority < entryPriority);
 
-        if (index == -1)
-          index = eventEntries.Count;
+          if (index == -1)
+            index = eventEntries.Count;
 
-        if (index == 0 || eventEntries[index - 1].Priority != entryPriority)
-          eventEntries.Insert(index, new(handler, entryPriority, isAsynchronous));
+          if (index == 0 || eventEntries[index - 1].Priority != entryPriority)
+            eventEntries.Insert(index, new(handler, entryPriority, isAsynchronous));
+
+          else
+            eventEntries[index - 1].Handler = Delegate.Combine(eventEntries[index - 1].Handler, handler);
+        }
 
         else
-          eventEntries[index - 1].Handler = Delegate.Combine(eventEntries[index - 1].Handler, handler);
-      }
+        {
+          eventEntries = new()
+            {
+              new(handler, entryPriority, isAsynchronous),
+            };
 
-      else
-      {
-        eventEntries = new()
-          {
-            new(handler, entryPriority, isAsynchronous),
-          };
-
-        _events.Add(eventName, eventEntries);
-      }
+          _events.Add(eventName, eventEntries);
+        }
     }
 
     private void RemoveDelegate(string eventName, Delegate handler)
     {
-      if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
-        return;
-
-      for (int i = 0; i < eventEntries.Count; i++)
+      lock (_events)
       {
-        EventEntry eventEntry = eventEntries[i];
+        if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
+          return;
 
-        eventEntry.Handler = Delegate.Remove(eventEntry.Handler, handler);
+        for (int i = 0; i < eventEntries.Count; i++)
+        {
+          EventEntry eventEntry = eventEntries[i];
 
-        if (eventEntry.Handler == null)
-          eventEntries.RemoveAt(i--);
+          eventEntry.Handler = Delegate.Remove(eventEntry.Handler, handler);
+
+          if (eventEntry.Handler == null)
+            eventEntries.RemoveAt(i--);
+        }
+
+        if (eventEntries.Count == 0)
+          _events.Remove(eventName);
       }
+    }
 
-      if (eventEntries.Count == 0)
-        _events.Remove(eventName);
+    private bool TryGetEventEntries(string eventName, out EventEntry[] eventEntries)
+    {
+      lock (_events)
+      {
+        eventEntries = _events.TryGetValue(eventName, out List<EventEntry> entryList) ? entryList.ToArray() : null;
+
+        return eventEntries != null;
+      }
     }
 
     public void AddHandler(string eventName, EventHandler handler)
@@ -135,10 +149,10 @@ namespace Dralevio.Common
 
     public void FireEvent(string eventName, object sender, EventArgs eventArgs)
     {
-      if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
+      if (!TryGetEventEntries(eventName, out EventEntry[] eventEntries))
         return;
 
-      foreach (EventEntry eventEntry in eventEntries.ToArray())
+      foreach (EventEntry eventEntry in eventEntries)
         if (!eventEntry.Asynchronous)
           ((EventHandler)eventEntry.Handler)(sender, eventArgs);
 
@@ -148,10 +162,10 @@ namespace Dralevio.Common
 
     public void FireEventT<T>(string eventName, T value)
     {
-      if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
+      if (!TryGetEventEntries(eventName, out EventEntry[] eventEntries))
         return;
 
-      foreach (EventEntry eventEntry in eventEntries.ToArray())
+      foreach (EventEntry eventEntry in eventEntries)
         if (!eventEntry.Asynchronous)
           ((Action<T>)eventEntry.Handler)(value);
 
@@ -161,10 +175,10 @@ namespace Dralevio.Common
 
     public void FireEventT<T1, T2>(string eventName, T1 value1, T2 value2)
     {
-      if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
+      if (!TryGetEventEntries(eventName, out EventEntry[] eventEntries))
         return;
 
-      foreach (EventEntry eventEntry in eventEntries.ToArray())
+      foreach (EventEntry eventEntry in eventEntries)
         if (!eventEntry.Asynchronous)
           ((Action<T1, T2>)eventEntry.Handler)(value1, value2);
 
@@ -174,10 +188,10 @@ namespace Dralevio.Common
 
     public void FireEventT<T1, T2, T3>(string eventName, T1 value1, T2 value2, T3 value3)
     {
-      if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
+      if (!TryGetEventEntries(eventName, out EventEntry[] eventEntries))
         return;
 
-      foreach (EventEntry eventEntry in eventEntries.ToArray())
+      foreach (EventEntry eventEntry in eventEntries)
         if (!eventEntry.Asynchronous)
           ((Action<T1, T2, T3>)eventEntry.Handler)(value1, value2, value3);
 
@@ -187,10 +201,10 @@ namespace Dralevio.Common
 
     public void FireEventT<T1, T2, T3, T4>(string eventName, T1 value1, T2 value2, T3 value3, T4 value4)
     {
-      if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
+      if (!TryGetEventEntries(eventName, out EventEntry[] eventEntries))
         return;
 
-      foreach (EventEntry eventEntry in eventEntries.ToArray())
+      foreach (EventEntry eventEntry in eventEntries)
         if (!eventEntry.Asynchronous)
           ((Action<T1, T2, T3, T4>)eventEntry.Handler)(value1, value2, value3, value4);
 
@@ -200,10 +214,10 @@ namespace Dralevio.Common
 
     public void FireEventT<T1, T2, T3, T4, T5>(string eventName, T1 value1, T2 value2, T3 value3, T4 value4, T5 value5)
     {
-      if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
+      if (!TryGetEventEntries(eventName, out EventEntry[] eventEntries))
         return;
 
-      foreach (EventEntry eventEntry in eventEntries.ToArray())
+      foreach (EventEntry eventEntry in eventEntries)
         if (!eventEntry.Asynchronous)
           ((Action<T1, T2, T3, T4, T5>)eventEntry.Handler)(value1, value2, value3, value4, value5);
 
@@ -213,10 +227,10 @@ namespace Dralevio.Common
 
     public void FireEventT<T1, T2, T3, T4, T5, T6>(string eventName, T1 value1, T2 value2, T3 value3, T4 value4, T5 value5, T6 value6)
     {
-      if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
+      if (!TryGetEventEntries(eventName, out EventEntry[] eventEntries))
         return;
 
-      foreach (EventEntry eventEntry in eventEntries.ToArray())
+      foreach (EventEntry eventEntry in eventEntries)
         if (!eventEntry.Asynchronous)
           ((Action<T1, T2, T3, T4, T5, T6>)eventEntry.Handler)(value1, value2, value3, value4, value5, value6);
         else
@@ -225,10 +239,10 @@ namespace Dralevio.Common
 
     public void FireEventT<T1, T2, T3, T4, T5, T6, T7>(string eventName, T1 value1, T2 value2, T3 value3, T4 value4, T5 value5, T6 value6, T7 value7)
     {
-      if (!_events.TryGetValue(eventName, out List<EventEntry> eventEntries))
+      if (!TryGetEventEntries(eventName, out EventEntry[] eventEntries))
         return;
 
-      foreach (EventEntry eventEntry in eventEntries.ToArray())
+      foreach (EventEntry eventEntry in eventEntries)
         if (!eventEntry.Asynchronous)
           ((Action<T1, T2, T3, T4, T5, T6, T7>)eventEntry.Handler)(value1, value2, value3, value4, value5, value6, value7);
         else

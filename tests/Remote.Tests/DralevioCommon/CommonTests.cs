@@ -90,6 +90,27 @@ namespace DralevioCommon
             Assert.Equal(new[] { "once1", "low1", "low2" }, calls);
         }
 
+        [Fact] // handlers added and removed from several threads while events fire; the broker changed its lists unguarded
+        public void BrokerKeepsHandlersChangedFromSeveralThreads()
+        {
+            var broker = new k_EventBroker();
+            var calls = 0;
+            Action<int> count = v => Interlocked.Add(ref calls, v);
+            System.Threading.Tasks.Parallel.For(0, 8, t =>
+            {
+                for (int i = 0; i < 4000; i++)
+                {
+                    broker.AddHandlerT("E" + i % 16, count);
+                    broker.FireEventT("E" + (i + 1) % 16, 0);
+                }
+                for (int i = 0; i < 4000; i += 2)
+                    broker.RemoveHandlerT("E" + i % 16, count);
+            });
+            for (int i = 0; i < 16; i++)
+                broker.FireEventT("E" + i, 1);
+            Assert.Equal(8 * 2000, calls);
+        }
+
         [Fact] // events run at their time; a callback fault is reported through EventException
         public void SchedulerRunsEventsAndReportsFaults()
         {
