@@ -71,6 +71,14 @@ namespace GarmeVan.Tests.AdBlock
             Assert.Empty(hide("http://plain.example/"));
         }
 
+        [Fact] // an exception for an id selector (#@##ad) was read as a hiding rule: the ## inside it was the marker found
+        public void HidingExceptionForIdSelectorApplies()
+        {
+            var list = Load("news.example###ad\nnews.example#@##ad\n");
+
+            Assert.Empty(list.FindContentFilterRules(new ContentFilterRuleRequest(new Uri("http://news.example/"))));
+        }
+
         [Fact]
         public void ScannerMatchesWildcardPattern()
         {

@@ -12,7 +12,7 @@ namespace GarmeVan.Adblock.Rules
             : base(line)
         {
             string rule = line;
-            this.bodyType = (ContentFilterBodyType)System.Array.FindIndex<string>(ContentFilterRule.BodyParts, new System.Predicate<string>(rule.Contains));
+            this.bodyType = (ContentFilterBodyType)System.Array.IndexOf<string>(ContentFilterRule.BodyParts, ContentFilterRule.BodyParts.Where(rule.Contains).OrderBy(part => rule.IndexOf(part, System.StringComparison.InvariantCulture)).First());
             string marker = ContentFilterRule.BodyParts[(int)this.BodyType];
             string prefix = rule.Substring(0, rule.IndexOf(marker, System.StringComparison.InvariantCulture));
             this.Settings = new RuleSettings();
