@@ -50,6 +50,15 @@ namespace GarmeVan.Tests.Modules.Browsers
             Assert.Equal(string.Empty, helper.GetErrorPageDataUri(new PageErrorData { Url = "https://a.test/" }, true));
         }
 
+        [Fact] // the error pages carry the original URL escaped once; it comes back with its own escapes
+        public void ErrorPagesGiveBackTheOriginalUrlAsItWas()
+        {
+            var helper = CreateHelper();
+            const string url = "https://a.test/search?q=50%25%20off";
+            Assert.Equal(url, helper.GetOriginalUrlFromInternalUrl(helper.GetErrorPageDataUri(new PageErrorData { Url = url, BlockReason = "1", ResourceType = ErrorPageUriType.MainFrame }, true)));
+            Assert.Equal(url, helper.GetOriginalUrlFromInternalUrl(helper.GetCertificateErrorPageDataUri(url, "ERR_CERT_DATE_INVALID", true)));
+        }
+
         [Fact]
         public async Task CertificateErrorAsksOncePerHost()
         {

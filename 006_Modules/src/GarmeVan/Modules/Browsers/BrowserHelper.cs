@@ -489,7 +489,7 @@ public class BrowserHelper : IBrowserHelper
     {
       const string originalUrlParameter = "originalUrl";
       var originalSiteUrl = System.Web.HttpUtility.ParseQueryString(uri.Query)[originalUrlParameter];
-      return !string.IsNullOrEmpty(originalSiteUrl) ? Uri.UnescapeDataString(originalSiteUrl) : null;
+      return !string.IsNullOrEmpty(originalSiteUrl) ? originalSiteUrl : null;
     }
     catch
     {
