@@ -194,11 +194,11 @@ namespace GarmeVan.Modules.Input
                     {
                         bool isKeyDown = windowMessage == User32.WindowMessage.WM_KEYDOWN || windowMessage == User32.WindowMessage.WM_SYSKEYDOWN;
                         User32.VK vKey = (User32.VK)hookStructure.vkCode;
-                        bool isAlt = (User32Compatibility.GetAsyncKeyState((int)User32.VK.VK_MENU) & 0x8000) != 0;
+                        bool isCtrl = (User32Compatibility.GetAsyncKeyState((int)User32.VK.VK_CONTROL) & 0x8000) != 0;
                         bool isShift = (User32Compatibility.GetAsyncKeyState((int)User32.VK.VK_SHIFT) & 0x8000) != 0;
-                        bool isExtended = ((int)hookStructure.flags & 0x20) == 32;
+                        bool isAlt = ((int)hookStructure.flags & 0x20) == 32;
                         char keyChar = Convert.ToChar(User32.MapVirtualKey((uint)vKey, User32.MAPVK.MAPVK_VK_TO_CHAR) & 0x7FFFFFFFu);
-                        KeyInput key = new KeyInput((GarmeVan.Common.VirtualKey)vKey, hookStructure.scanCode, keyChar, isExtended, isAlt, isShift, isKeyDown);
+                        KeyInput key = new KeyInput((GarmeVan.Common.VirtualKey)vKey, hookStructure.scanCode, keyChar, isAlt, isCtrl, isShift, isKeyDown);
                         if (IsBlockedKey(key))
                         {
                             HintUserActivity();
