@@ -1,6 +1,9 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Dralevio.Framework.Net;
@@ -60,6 +63,35 @@ namespace Remote.Tests.DralevioFramework
             var failed = await http.GetAsync(root + "fail");
             Assert.Equal(HttpStatusCode.InternalServerError, failed.StatusCode);
             Assert.Equal("handler broke", await failed.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task RestCallAnsweredWithCreatedReleasesItsConnection()
+        {
+            Assert.True(await ConnectionClosedAfterCreated(url => Task.Run(() => RestApiUtils.Call(url, "GET"))), "the connection is still held");
+        }
+
+        // A raw HTTP server answering 201 Created: true when the client lets go of the connection after the call fails.
+        private static async Task<bool> ConnectionClosedAfterCreated(Func<string, Task> call)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var calling = call($"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/");
+                using var client = await listener.AcceptTcpClientAsync();
+                var stream = client.GetStream();
+                var request = new StreamReader(stream, Encoding.ASCII);
+                while (!string.IsNullOrEmpty(await request.ReadLineAsync())) { }
+                await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 201 Created\r\nContent-Type: application/json\r\nContent-Length: 2\r\n\r\n{}"));
+                Assert.Contains("status code [Created]", (await Assert.ThrowsAsync<Exception>(() => calling)).Message);
+                var read = stream.ReadAsync(new byte[1]).AsTask();
+                return await Task.WhenAny(read, Task.Delay(5000)) == read && read.Result == 0;
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         public void Dispose() => server.StopAsync().GetAwaiter().GetResult();
