@@ -159,7 +159,9 @@ namespace Dralevio.Framework.Net
             if (response.StatusCode != HttpStatusCode.OK)
             {
                 Logger.Info("Status code [{0}] when calling [{1}].", response.StatusCode, uri);
-                throw new Exception(string.Format("Error when calling [{0}] with status code [{1}]", uri, response.StatusCode.ToString()));
+                var exception = new Exception(string.Format("Error when calling [{0}] with status code [{1}]", uri, response.StatusCode.ToString()));
+                response.Dispose();
+                throw exception;
             }
 
             return response;

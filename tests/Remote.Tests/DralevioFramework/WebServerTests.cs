@@ -71,6 +71,12 @@ namespace Remote.Tests.DralevioFramework
             Assert.True(await ConnectionClosedAfterCreated(url => Task.Run(() => RestApiUtils.Call(url, "GET"))), "the connection is still held");
         }
 
+        [Fact]
+        public async Task AsyncRestCallAnsweredWithCreatedReleasesItsConnection()
+        {
+            Assert.True(await ConnectionClosedAfterCreated(url => RestApiUtils.CallAsync<string, string>(url, "GET", null, json, null, null)), "the connection is still held");
+        }
+
         // A raw HTTP server answering 201 Created: true when the client lets go of the connection after the call fails.
         private static async Task<bool> ConnectionClosedAfterCreated(Func<string, Task> call)
         {
