@@ -135,6 +135,8 @@ namespace Dralevio.Framework.WebServers {
     private Task ProcessContextAsync(HttpListenerContext context, SemaphoreSlim concurrent, CancellationToken cancellationToken) {
       return Task.Run(() => {
         return this.ProcessContextAsync(context).ContinueWith(task => {
+          if (task.IsFaulted)
+            log.Warn(task.Exception.InnerException, "Exception: {Message}", task.Exception.InnerException.Message);
           concurrent.Release();
           return 0;
         }, TaskScheduler.Default);

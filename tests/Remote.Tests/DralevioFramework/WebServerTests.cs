@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Dralevio.Framework.Net;
 using Dralevio.Framework.Serialization;
 using Dralevio.Framework.WebServers;
+using NLog.Targets;
 using Xunit;
 
 namespace Remote.Tests.DralevioFramework
@@ -43,6 +44,11 @@ namespace Remote.Tests.DralevioFramework
                 await context.RespondJsonAsync(HttpStatusCode.OK, null, json.Serialize(new Part { Item = item, Part2 = part, Size = body.Size * 2 }));
             });
             router.AddHandler("GET", "/fail", context => throw new InvalidOperationException("handler broke"));
+            router.AddHandler("GET", "/answered-then-fail", async context =>
+            {
+                await context.RespondJsonAsync(HttpStatusCode.OK, null, "{}");
+                throw new InvalidOperationException("handler broke after answering");
+            });
         }
 
         [Fact]
@@ -63,6 +69,18 @@ namespace Remote.Tests.DralevioFramework
             var failed = await http.GetAsync(root + "fail");
             Assert.Equal(HttpStatusCode.InternalServerError, failed.StatusCode);
             Assert.Equal("handler broke", await failed.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task FaultLeftAfterTheHandlerAnsweredIsLogged()
+        {
+            var memory = new MemoryTarget("mem") { Layout = "${logger}|${level}|${exception:format=type}" };
+            NLog.Config.SimpleConfigurator.ConfigureForTargetLogging(memory, NLog.LogLevel.Warn);
+            using var http = new HttpClient();
+            http.DefaultRequestHeaders.ConnectionClose = true;
+            Assert.Equal(HttpStatusCode.OK, (await http.GetAsync(root + "answered-then-fail")).StatusCode);
+            await server.StopAsync();
+            Assert.Contains("WebServer|Warn|System.ObjectDisposedException", memory.Logs);
         }
 
         [Fact]
