@@ -104,6 +104,7 @@ namespace Dralevio.Framework.WebServers {
               log.Trace("Taking {ConcurrentCounter} cunnrent request to process", currentPending);
             } else {
               log.Warn("Dropping {ConcurrentCounter} cunnrent request due to limitations", currentPending); 
+              _ = NetUtils.RespondAsync(context, HttpStatusCode.ServiceUnavailable);
             }
           } catch (HttpListenerException lex) {
             log.Trace(lex, "Listener exception: {Message}", lex.Message);

@@ -27,6 +27,8 @@ namespace Remote.Tests.DralevioFramework
         private readonly string root;
         private readonly WebServer server;
         private readonly ITextSerializer json = NewtonsoftJsonTextSerializer.CreateCamelCase();
+        private readonly SemaphoreSlim slowEntered = new SemaphoreSlim(0);
+        private readonly TaskCompletionSource slowGate = new TaskCompletionSource();
 
         public WebServerTests()
         {
@@ -49,6 +51,12 @@ namespace Remote.Tests.DralevioFramework
                 await context.RespondJsonAsync(HttpStatusCode.OK, null, "{}");
                 throw new InvalidOperationException("handler broke after answering");
             });
+            router.AddHandler("GET", "/slow", async context =>
+            {
+                slowEntered.Release();
+                await slowGate.Task;
+                await context.RespondAsync(HttpStatusCode.OK);
+            });
         }
 
         [Fact]
@@ -69,6 +77,18 @@ namespace Remote.Tests.DralevioFramework
             var failed = await http.GetAsync(root + "fail");
             Assert.Equal(HttpStatusCode.InternalServerError, failed.StatusCode);
             Assert.Equal("handler broke", await failed.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task RequestOverTheConcurrencyLimitIsRefusedNotLeftOpen()
+        {
+            using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+            http.DefaultRequestHeaders.ConnectionClose = true;
+            for (var i = 0; i < 4; i++) // the server takes 4 at once and waits 1 s for a free slot
+                _ = http.GetAsync(root + "slow");
+            for (var i = 0; i < 4; i++)
+                await slowEntered.WaitAsync();
+            Assert.Equal(HttpStatusCode.ServiceUnavailable, (await http.GetAsync(root + "slow")).StatusCode);
         }
 
         [Fact]
@@ -118,6 +138,10 @@ namespace Remote.Tests.DralevioFramework
             }
         }
 
-        public void Dispose() => server.StopAsync().GetAwaiter().GetResult();
+        public void Dispose()
+        {
+            slowGate.TrySetResult();
+            server.StopAsync().GetAwaiter().GetResult();
+        }
     }
 }
