@@ -629,6 +629,9 @@ namespace Dralevio.Data
 						if (lk_Param.DbType == System.Data.DbType.AnsiString) lk_Param.DbType = System.Data.DbType.String;
 					}
 
+					if (columns.Length == 0)
+						return true;
+
 					StringBuilder lk_SqlCommand = new StringBuilder(26 + columns.Length + ms_KeyColumn.Length + mk_Schema.TableName.Length);
 					lk_SqlCommand.Append("UPDATE [");
 					lk_SqlCommand.Append(mk_Schema.TableName);
