@@ -61,7 +61,7 @@ namespace Dralevio.Common.FileSystem {
 
         static k_ShellFolderStorage() {
             AddMapping(e_FileProperty.AudioChannelCount, 3, ref FMTID_AudioSummaryInformation);
-            AddMapping(e_FileProperty.AudioSampleRate, 3, ref FMTID_AudioSummaryInformation);
+            AddMapping(e_FileProperty.AudioSampleRate, 5, ref FMTID_AudioSummaryInformation);
             AddMapping(e_FileProperty.AudioSampleSize, 4, ref FMTID_AudioSummaryInformation);
             AddMapping(e_FileProperty.VideoCompression, 8, ref FMTID_VideoSummaryInformation);
             AddMapping(e_FileProperty.MediaDuration, 10, ref FMTID_AudioSummaryInformation);
