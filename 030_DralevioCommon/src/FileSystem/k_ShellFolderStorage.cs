@@ -60,7 +60,7 @@ namespace Dralevio.Common.FileSystem {
         }
 
         static k_ShellFolderStorage() {
-            AddMapping(e_FileProperty.AudioChannelCount, 3, ref FMTID_AudioSummaryInformation);
+            AddMapping(e_FileProperty.AudioChannelCount, 7, ref FMTID_AudioSummaryInformation);
             AddMapping(e_FileProperty.AudioSampleRate, 5, ref FMTID_AudioSummaryInformation);
             AddMapping(e_FileProperty.AudioSampleSize, 4, ref FMTID_AudioSummaryInformation);
             AddMapping(e_FileProperty.VideoCompression, 8, ref FMTID_VideoSummaryInformation);

@@ -19,7 +19,7 @@ namespace Dralevio.Common.FileSystem
 
         private static readonly Dictionary<e_FileProperty, KeyValuePair<Guid, uint>> mk_PropertyMap = new Dictionary<e_FileProperty, KeyValuePair<Guid, uint>>
         {
-            { e_FileProperty.AudioChannelCount, new KeyValuePair<Guid, uint>(k_FormatId.FMTID_AudioSummaryInformation, 3) },
+            { e_FileProperty.AudioChannelCount, new KeyValuePair<Guid, uint>(k_FormatId.FMTID_AudioSummaryInformation, 7) },
             { e_FileProperty.AudioSampleRate, new KeyValuePair<Guid, uint>(k_FormatId.FMTID_AudioSummaryInformation, 5) },
             { e_FileProperty.AudioSampleSize, new KeyValuePair<Guid, uint>(k_FormatId.FMTID_AudioSummaryInformation, 4) },
             { e_FileProperty.MediaDuration, new KeyValuePair<Guid, uint>(k_FormatId.FMTID_AudioSummaryInformation, 10) },
