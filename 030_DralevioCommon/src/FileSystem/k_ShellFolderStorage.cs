@@ -62,10 +62,10 @@ namespace Dralevio.Common.FileSystem {
         static k_ShellFolderStorage() {
             AddMapping(e_FileProperty.AudioChannelCount, 7, ref FMTID_AudioSummaryInformation);
             AddMapping(e_FileProperty.AudioSampleRate, 5, ref FMTID_AudioSummaryInformation);
-            AddMapping(e_FileProperty.AudioSampleSize, 4, ref FMTID_AudioSummaryInformation);
-            AddMapping(e_FileProperty.VideoCompression, 8, ref FMTID_VideoSummaryInformation);
-            AddMapping(e_FileProperty.MediaDuration, 10, ref FMTID_AudioSummaryInformation);
-            AddMapping(e_FileProperty.VideoTotalBitrate, 10, ref FMTID_VideoSummaryInformation);
+            AddMapping(e_FileProperty.AudioSampleSize, 6, ref FMTID_AudioSummaryInformation);
+            AddMapping(e_FileProperty.VideoCompression, 10, ref FMTID_VideoSummaryInformation);
+            AddMapping(e_FileProperty.MediaDuration, 3, ref FMTID_AudioSummaryInformation);
+            AddMapping(e_FileProperty.VideoTotalBitrate, 43, ref FMTID_VideoSummaryInformation);
             AddMapping(e_FileProperty.VideoFrameWidth, 3, ref FMTID_VideoSummaryInformation);
             AddMapping(e_FileProperty.VideoFrameHeight, 4, ref FMTID_VideoSummaryInformation);
             AddMapping(e_FileProperty.ImageWidth, 13, ref FMTID_ImageSummaryInformation);
