@@ -46,7 +46,7 @@ namespace GarmeVan.Common.MiniDump
 
             string dumpFilePath = GetExceptionDumpFilePath(dumpDirectory, fileName);
 
-            CreateDumpDirectory(dumpDirectory);
+            Directory.CreateDirectory(dumpDirectory);
 
             using (FileStream fs = new FileStream(dumpFilePath, FileMode.Create))
             {

@@ -374,6 +374,23 @@ namespace GarmeVan.Tests.Common
             Assert.Throws<ArgumentException>(() => MiniDumpHelper.MiniDumpException(logging, Path.Combine("..", "a.dmp"), 1, IntPtr.Zero, 1, IntPtr.Zero));
         }
 
+        [Fact] // 047: an exception dump goes beside what the logging folder holds, instead of deleting it first (dbghelp is Windows: the write itself stops there)
+        public void MiniDumpKeepsTheLoggingFolder()
+        {
+            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "GarmeVan", "Logging", "Tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "service.log"), "kiosk");
+            try
+            {
+                Record.Exception(() => MiniDumpHelper.MiniDumpException(folder, "a.dmp", 1, IntPtr.Zero, (uint)System.Diagnostics.Process.GetCurrentProcess().Id, IntPtr.Zero));
+                Assert.True(File.Exists(Path.Combine(folder, "service.log")));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
         [Fact] // 047: a remote path the server answers with 404 raises, as a missing local file does, instead of giving the error page as content
         public void VirtualFileSystemRaisesOnAnErrorStatus()
         {
