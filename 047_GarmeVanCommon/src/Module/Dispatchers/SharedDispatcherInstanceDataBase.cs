@@ -148,13 +148,14 @@ namespace GarmeVan.Common.Module.Dispatchers {
 
 		#endregion
 
-		protected void AddRef(object usageHint) {
+		protected bool AddRef(object usageHint) {
 			lock (SyncRoot) {
 				if (IsDisposed) {
-					return;
+					return false;
 				}
 
 				_refs.Add(usageHint);
+				return true;
 			}
 		}
 
@@ -172,8 +173,8 @@ namespace GarmeVan.Common.Module.Dispatchers {
 				}
 
 				SetDisposed(true);
-				OnDispose();
 			}
+			OnDispose();
 		}
 
 		protected abstract void OnDispose();
@@ -229,7 +230,7 @@ namespace GarmeVan.Common.Module.Dispatchers {
 			bool created;
 			TInstanceData instanceData;
 			lock (s_instances) {
-				instanceData = s_instances.FirstOrDefault(searchFunc);
+				instanceData = s_instances.Where(searchFunc).FirstOrDefault(data => data.AddRef(usageHint));
 				if (instanceData is null) {
 					instanceData = creator();
 					instanceData.Disposed += CreateHandler;
@@ -239,12 +240,12 @@ namespace GarmeVan.Common.Module.Dispatchers {
 						}
 					}
 					s_instances.Add(instanceData);
+					instanceData.AddRef(usageHint);
 					created = true;
 				}
 				else {
 					created = false;
 				}
-				instanceData.AddRef(usageHint);
 				if (created) {
 					s_created?.Invoke(instanceData);
 				}
