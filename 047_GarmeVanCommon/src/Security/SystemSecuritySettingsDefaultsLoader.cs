@@ -76,6 +76,11 @@ namespace GarmeVan.Common.Security
                         // do not modify x86 entries
                         if (!entry.x64.Value)
                         {
+                            modifyx64 = false;
+                        }
+                        // nor x64 entries where the system is 64-bit
+                        else if (Environment.Is64BitOperatingSystem)
+                        {
                             modifyx86 = false;
                         }
 
@@ -151,6 +156,11 @@ namespace GarmeVan.Common.Security
                     {
                         // do not modify x86 entries
                         if (!entry.x64.Value)
+                        {
+                            modifyx64 = false;
+                        }
+                        // nor x64 entries where the system is 64-bit
+                        else if (Environment.Is64BitOperatingSystem)
                         {
                             modifyx86 = false;
                         }
