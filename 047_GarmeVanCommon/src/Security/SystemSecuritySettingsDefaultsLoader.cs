@@ -134,7 +134,7 @@ namespace GarmeVan.Common.Security
                     var copy = new DirectoryAccessRight(entry);
 
                     // this path is resolved in the system security utils
-                    copy.Path = entry.Path.Replace("%Drive%", drive.Name).Replace($@"{Path.VolumeSeparatorChar}{Path.DirectorySeparatorChar}{Path.DirectorySeparatorChar}", $@"{Path.DirectorySeparatorChar}");
+                    copy.Path = entry.Path.Replace("%Drive%", drive.Name).Replace($@"{Path.VolumeSeparatorChar}{Path.DirectorySeparatorChar}{Path.DirectorySeparatorChar}", $@"{Path.VolumeSeparatorChar}{Path.DirectorySeparatorChar}");
                     yield return copy;
                 }
             }
