@@ -6,9 +6,6 @@ namespace GarmeVan.Common
         [PowerManagementSettingGuid("238C9FA8-0AAD-41ED-83F4-97BE242C8F20", "9D7815A6-7EE4-497E-8888-515A05F02364")]
         Timeout_AcHibernate,
 
-        [PowerManagementSettingGuid("238C9FA8-0AAD-41ED-83F4-97BE242C8F20", "9D7815A6-7EE4-497E-8888-515A05F02364")]
-        Timeout_BatteryHibernate,
-
         [PowerManagementSettingGuid("238C9FA8-0AAD-41ED-83F4-97BE242C8F20", "29F6C1DB-86DA-48C5-9FDB-F2B67B1F44DA")]
         Timeout_AcSleep,
 
