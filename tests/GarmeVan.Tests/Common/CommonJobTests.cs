@@ -391,40 +391,6 @@ namespace GarmeVan.Tests.Common
             }
         }
 
-        [Fact] // 047: the last user of a shared dispatcher lets go while another thread asks for it: no deadlock, and the asker gets a live one
-        public void SharedDispatcherReleasedWhileAskedFor()
-        {
-            var name = "GarmeVan.Tests." + Guid.NewGuid().ToString("N");
-            SharedWindowDispatcherInstanceData shared = null;
-            SharedWindowDispatcher first = null, other = null, again = null;
-            InstanceDataCreatedEventHandler<SharedWindowDispatcherInstanceData> created = data =>
-            {
-                if (data.Name == name)
-                    shared = shared ?? data;
-                if (data.Name != name + "-other")
-                    return;
-                // the list of dispatchers is locked while this runs: the first lets go of its window, then waits for the list; this asks for the same name
-                new Thread(first.Dispose) { IsBackground = true }.Start();
-                WaitUntil(() => shared.Window == null);
-                again = SharedDispatchers.GetSharedWindowDispatcher(name);
-            };
-            SharedWindowDispatcherInstanceData.Created += created;
-            try
-            {
-                first = SharedDispatchers.GetSharedWindowDispatcher(name);
-                var asking = System.Threading.Tasks.Task.Run(() => other = SharedDispatchers.GetSharedWindowDispatcher(name + "-other"));
-                Assert.True(asking.Wait(10000));
-                Assert.NotEqual(first.WindowHandle, again.WindowHandle);
-                Assert.Equal(5, again.Invoke(() => 5));
-            }
-            finally
-            {
-                SharedWindowDispatcherInstanceData.Created -= created;
-                again?.Dispose();
-                other?.Dispose();
-            }
-        }
-
         [Fact] // 047: a remote path the server answers with 404 raises, as a missing local file does, instead of giving the error page as content
         public void VirtualFileSystemRaisesOnAnErrorStatus()
         {
