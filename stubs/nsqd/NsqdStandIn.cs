@@ -128,8 +128,9 @@ namespace Nsqd
                             else await SendAsync(1, Encoding.ASCII.GetBytes("E_FIN_FAILED " + parts[1]));
                             break;
                         case "CLS":
+                            closed.Cancel();
                             await SendAsync(0, Encoding.ASCII.GetBytes("CLOSE_WAIT"));
-                            return;
+                            break;
                         case "NOP":
                             break;
                         default:
