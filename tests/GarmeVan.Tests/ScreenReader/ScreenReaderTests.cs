@@ -74,6 +74,17 @@ namespace GarmeVan.Tests.ScreenReader
         }
 
         [Fact]
+        public void ABusyContainerHandsBackTheRunningTask()
+        {
+            var container = new SingleTaskContainer();
+            var release = new TaskCompletionSource<bool>();
+            var running = container.Run(_ => release.Task);
+
+            Assert.Same(running, container.Run(_ => Task.CompletedTask, new SingleTaskContainerRunOptions { ReturnRunningTaskIfNotFree = true }));
+            release.SetResult(true);
+        }
+
+        [Fact]
         public async Task AFailedTranslationIsRequestedAgain()
         {
             var translations = new TranslationCache();

@@ -52,7 +52,7 @@ namespace GarmeVan.ScreenReader.Utility
         /// The method to invoke once the container is invoked. A cancellation token will be passed to your creator method.
         /// </param>
         /// <param name="options">Options pertaining to the call. May be <see langword="null"/>.</param>
-        /// <returns>The newly started task, or <see langword="null"/> if no task was started.</returns>
+        /// <returns>The newly started task, or the running task if no task was started.</returns>
         public Task Run(SingleTaskCreator creator, SingleTaskContainerRunOptions options = null)
         {
             return this.RunInternal(creator, options);
@@ -65,14 +65,14 @@ namespace GarmeVan.ScreenReader.Utility
         /// The method to invoke once the container is invoked.
         /// </param>
         /// <param name="options">Options pertaining to the call. May be <see langword="null"/>.</param>
-        /// <returns>The newly started task, or <see langword="null"/> if no task was started.</returns>
+        /// <returns>The newly started task, or the running task if no task was started.</returns>
         private Task RunInternal(SingleTaskCreator creator, SingleTaskContainerRunOptions options)
         {
             lock (this.sync) // sync access to the queue
             {
                 if (!this.TryGetCancellationToken(options, out var cancellationToken))
                 {
-                    return null;
+                    return this.runningTask;
                 }
 
                 // Replace currently running task with a task that starts after the running task has finished
