@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using GarmeVan.Adblock.Common;
 using GarmeVan.Adblock.Rules;
 using Xunit;
@@ -46,6 +47,15 @@ namespace GarmeVan.Tests.AdBlock
         public void RuleOptionsDecideBlocking(string rule, string page, string request, bool thirdParty, bool blocked)
         {
             Assert.Equal(blocked, Blocked(Load(rule), page, request, thirdParty).Length == 1);
+        }
+
+        [Fact] // '=' after a flag option was never stepped past, so reading the options spun forever
+        public void FlagOptionFollowedByEqualsSignDoesNotHang()
+        {
+            var load = Task.Run(() => Load("x.js$script=1\n"));
+
+            Assert.True(load.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Single(Blocked(load.Result, "http://news.example/", "http://cdn.example/x.js"));
         }
 
         [Theory]

@@ -277,7 +277,7 @@ namespace GarmeVan.Adblock.Rules
 					{
 						ParseRuleSetting(stringBuilder.ToString(), ref i, ruleSettings);
 					}
-					if (c == ',')
+					if (i < ruleSettings.Length && ruleSettings[i] == c)
 					{
 						i++;
 					}
