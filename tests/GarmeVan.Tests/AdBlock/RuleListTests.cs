@@ -58,6 +58,14 @@ namespace GarmeVan.Tests.AdBlock
             Assert.Single(Blocked(load.Result, "http://news.example/", "http://cdn.example/x.js"));
         }
 
+        [Fact] // a rule without $sitekey= matched no request that carried a sitekey
+        public void RuleWithoutSiteKeyBlocksRequestWithSiteKey()
+        {
+            var request = new BlockRuleRequest(new Uri("http://news.example/"), new Uri("http://cdn.example/x.js"), ResourceType.Script) { SiteKey = "key1" };
+
+            Assert.Single(Load("x.js\n").FindBlockRules(request));
+        }
+
         [Theory]
         [InlineData("ads^", "http://cdn.example/adsx/", false)]
         [InlineData("ads^", "http://adserver.test/ads/", true)]

@@ -344,7 +344,7 @@ namespace GarmeVan.Adblock.Rules
 			{
 				return SiteKey.Length == 0;
 			}
-			return SiteKey.Any((string key) => key.Equals(request.SiteKey, StringComparison.InvariantCulture));
+			return SiteKey.Length == 0 || SiteKey.Any((string key) => key.Equals(request.SiteKey, StringComparison.InvariantCulture));
 		}
 
 		private bool IsPageUriMatching(BlockRuleRequest request)
