@@ -28,32 +28,34 @@ namespace GarmeVan.Adblock.Rules
             {
                 return true;
             }
+            // a rule that only excludes types matches every type it does not exclude
+            ExcludeIncludeOption matching = (this.Script == ExcludeIncludeOption.Include || this.Image == ExcludeIncludeOption.Include || this.StyleSheet == ExcludeIncludeOption.Include || this.Object == ExcludeIncludeOption.Include || this.XmlHttpRequest == ExcludeIncludeOption.Include || this.SubDocument == ExcludeIncludeOption.Include || this.Ping == ExcludeIncludeOption.Include || this.Websocket == ExcludeIncludeOption.Include || this.WebRTC == ExcludeIncludeOption.Include || this.Font == ExcludeIncludeOption.Include || this.Media == ExcludeIncludeOption.Include || this.Other == ExcludeIncludeOption.Include) ? ExcludeIncludeOption.Include : ExcludeIncludeOption.Unset;
             switch (resourceType)
             {
                 case ResourceType.Script:
-                    return this.Script == ExcludeIncludeOption.Include;
+                    return this.Script == matching;
                 case ResourceType.Image:
-                    return this.Image == ExcludeIncludeOption.Include;
+                    return this.Image == matching;
                 case ResourceType.StyleSheet:
-                    return this.StyleSheet == ExcludeIncludeOption.Include;
+                    return this.StyleSheet == matching;
                 case ResourceType.Object:
-                    return this.Object == ExcludeIncludeOption.Include;
+                    return this.Object == matching;
                 case ResourceType.XmlHttpRequest:
-                    return this.XmlHttpRequest == ExcludeIncludeOption.Include;
+                    return this.XmlHttpRequest == matching;
                 case ResourceType.SubDocument:
-                    return this.SubDocument == ExcludeIncludeOption.Include;
+                    return this.SubDocument == matching;
                 case ResourceType.Ping:
-                    return this.Ping == ExcludeIncludeOption.Include;
+                    return this.Ping == matching;
                 case ResourceType.Websocket:
-                    return this.Websocket == ExcludeIncludeOption.Include;
+                    return this.Websocket == matching;
                 case ResourceType.WebRTC:
-                    return this.WebRTC == ExcludeIncludeOption.Include;
+                    return this.WebRTC == matching;
                 case ResourceType.Font:
-                    return this.Font == ExcludeIncludeOption.Include;
+                    return this.Font == matching;
                 case ResourceType.Media:
-                    return this.Media == ExcludeIncludeOption.Include;
+                    return this.Media == matching;
                 case ResourceType.Other:
-                    return this.Other == ExcludeIncludeOption.Include;
+                    return this.Other == matching;
                 default:
                     return false;
             }
