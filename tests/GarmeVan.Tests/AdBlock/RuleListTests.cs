@@ -45,6 +45,7 @@ namespace GarmeVan.Tests.AdBlock
         [InlineData("x.js$third-party", "http://news.example/", "http://news.example/x.js", false, false)]
         [InlineData("x.js$third-party", "http://news.example/", "http://cdn.example/x.js", true, true)]
         [InlineData("x.js$~xmlhttprequest", "http://news.example/", "http://cdn.example/x.js", false, true)]
+        [InlineData("x.js$~script", "http://news.example/", "http://cdn.example/x.js", false, false)]
         public void RuleOptionsDecideBlocking(string rule, string page, string request, bool thirdParty, bool blocked)
         {
             Assert.Equal(blocked, Blocked(Load(rule), page, request, thirdParty).Length == 1);

@@ -297,7 +297,7 @@ namespace GarmeVan.Adblock.Rules
 
 		private void ParseRuleSetting([NotNull] string key, ref int index, [NotNull] string ruleSettings)
 		{
-			if (!_valueParsers.TryGetValue(key, out ValueParser value))
+			if (!_valueParsers.TryGetValue(key, out ValueParser value) && !(key.StartsWith("~") && _valueParsers.TryGetValue(key.Substring(1), out value)))
 			{
 				value = _unknownValueParser;
 			}
