@@ -25,13 +25,14 @@ namespace GarmeVan.Common.MiniDump
         {
             return System.Threading.Tasks.Task.Run(() =>
             {
-                using (Process process = Process.Start(@"C:\Program Files\GarmeVan\GarmeVanProcessDump.exe", @"-p 5614"))
+                int processId = Process.GetProcessesByName("GarmeVan").First().Id;
+                using (Process process = Process.Start(@"C:\Program Files\GarmeVan\GarmeVanProcessDump.exe", $"-p {processId}"))
                 {
                     process.WaitForExit();
                 }
 
-                // %ALLUSERSPROFILE%\GarmeVan\Tools\procdump64.exe -accepteula -ma 5224
-                using (Process process = Process.Start(@"C:\ProgramData\GarmeVan\Tools\procdump64.exe", @"-accepteula -ma 5224"))
+                // %ALLUSERSPROFILE%\GarmeVan\Tools\procdump64.exe -accepteula -ma <GarmeVan's process id>
+                using (Process process = Process.Start(@"C:\ProgramData\GarmeVan\Tools\procdump64.exe", $"-accepteula -ma {processId}"))
                 {
                     process.WaitForExit();
                 }
