@@ -187,7 +187,7 @@ internal sealed class ProcessLocator : IProcessHelper
     /// <param name="fileName">Name of the file.</param>
     private static string FormatQuery(int? sessionId, string fileName)
     {
-        fileName = KmanagementquerystringsEscape(fileName).Replace("'", @"\'");
+        fileName = KmanagementquerystringsEscape(fileName).Replace(@"\", @"\\").Replace("'", @"\'");
 
         var query = SELECT_STMT + " And " + EXECUTABLE_PATH + " Like '" + fileName + '\'';
         return sessionId is null ? query : $"{query} And SessionId = '{sessionId}'";

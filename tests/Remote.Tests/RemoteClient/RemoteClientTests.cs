@@ -346,6 +346,14 @@ namespace Remote.Tests.RemoteClient
             Assert.True(((Watchdog)service.Locator.FindThrow<IWatchdog>()).IsRunning());
         }
 
+        [Fact] // 044 ProcessLocator, the Windows component's IProcessHelper: WQL reads a backslash as an escape, so a path's backslashes are doubled in the query (WMI itself: host's edge)
+        public void ProcessLocator_DoublesThePathsBackslashesInItsWqlQuery()
+        {
+            using var service = new RemoteClientService();
+            var formatQuery = service.Locator.FindThrow<IProcessHelper>().GetType().GetMethod("FormatQuery", BindingFlags.NonPublic | BindingFlags.Static, new[] { typeof(int?), typeof(string) })!;
+            Assert.EndsWith(@" And ExecutablePath Like 'C:\\Kiosk\\%.exe'", (string)formatQuery.Invoke(null, new object?[] { null, @"C:\Kiosk\*.exe" })!);
+        }
+
         [Fact] // 029 Machine: the kiosk job pool's keys lie under Local.RemoteClient.IncomingJobs.
         public void KioskJobPool_KeepsItsJobsUnderItsBlackboardPath()
         {
