@@ -80,6 +80,8 @@ internal sealed class ProcessLocator : IProcessHelper
                         if (lastSpacePos == -1)
                             continue;
                     }
+                    else if (lastSpacePos == -1)
+                        continue;
 
                     processName = processName.Substring(lastSpacePos).Trim();
                     if (processName != commandLine)
