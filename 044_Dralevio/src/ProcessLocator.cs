@@ -172,7 +172,7 @@ internal sealed class ProcessLocator : IProcessHelper
 
         string query;
         if (!String.IsNullOrEmpty(commandLine))
-            query = String.Concat(" And " + COMMAND_LINE + " Like '%", fileName, "'");
+            query = String.Concat(" And " + COMMAND_LINE + " Like '%", fileName, "%'");
         else
             query = String.Concat(" And " + COMMAND_LINE + " Like '", fileName, "'");
 

@@ -354,6 +354,14 @@ namespace Remote.Tests.RemoteClient
             Assert.EndsWith(@" And ExecutablePath Like 'C:\\Kiosk\\%.exe'", (string)formatQuery.Invoke(null, new object?[] { null, @"C:\Kiosk\*.exe" })!);
         }
 
+        [Fact] // 044 ProcessLocator: a search by path and arguments looks for the path inside the command line, as the arguments follow it there
+        public void ProcessLocator_LooksForThePathFollowedByTheArguments()
+        {
+            using var service = new RemoteClientService();
+            var formatQuery = service.Locator.FindThrow<IProcessHelper>().GetType().GetMethod("FormatQuery", BindingFlags.NonPublic | BindingFlags.Static, new[] { typeof(int?), typeof(string), typeof(string) })!;
+            Assert.Equal(@" And CommandLine Like '%C:\\Kiosk\\app.exe%'", (string)formatQuery.Invoke(null, new object?[] { null, @"C:\Kiosk\app.exe", "-kiosk" })!);
+        }
+
         [Fact] // 029 Machine: the kiosk job pool's keys lie under Local.RemoteClient.IncomingJobs.
         public void KioskJobPool_KeepsItsJobsUnderItsBlackboardPath()
         {
