@@ -128,12 +128,12 @@ namespace GarmeVan.Modules.WebFilter.WebsiteClassification
 					_connection, transaction);
 				command.Parameters.Add(new SQLiteParameter("param", _parameterIndex--));
 				command.Parameters.Add(new SQLiteParameter("param", keyword));
+				command.Parameters.Add(new SQLiteParameter("param", (object) 0));
+				command.Parameters.Add(new SQLiteParameter("param", block ? 2 : 1));
 				command.Parameters.Add(new SQLiteParameter("param", parseUrl ? 1 : 0));
 				command.Parameters.Add(new SQLiteParameter("param", parseTitle ? 1 : 0));
 				command.Parameters.Add(new SQLiteParameter("param", parseMetaTag ? 1 : 0));
 				command.Parameters.Add(new SQLiteParameter("param", parseBody ? 1 : 0));
-				command.Parameters.Add(new SQLiteParameter("param", block ? 2 : 1));
-				command.Parameters.Add(new SQLiteParameter("param", (object) 0));
 				command.Parameters.Add(new SQLiteParameter("param", parsedKeyword));
 				command.Parameters.Add(new SQLiteParameter("param", parsedKey));
 				command.ExecuteNonQuery();
