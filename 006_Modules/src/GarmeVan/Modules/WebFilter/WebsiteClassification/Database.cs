@@ -185,7 +185,7 @@ namespace GarmeVan.Modules.WebFilter.WebsiteClassification
 			var result = SuffixMatches(domain);
 			foreach (var match in RegExMatches())
 			{
-				if (!Regex.IsMatch(domain, match.Keyword.Replace(".", @"\."), RegexOptions.IgnoreCase))
+				if (!Regex.IsMatch(domain, Regex.Escape(match.Keyword).Replace(@"\*", ".*"), RegexOptions.IgnoreCase))
 				{
 					continue;
 				}
