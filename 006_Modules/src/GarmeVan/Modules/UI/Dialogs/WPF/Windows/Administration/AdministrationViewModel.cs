@@ -552,7 +552,7 @@ namespace GarmeVan.Modules.UI.Dialogs.WPF.Windows.Administration
             const string WindowsLoginEvent = "WindowsLogin";
             const string AuditPrefix = "Administration login: ";
             string auditMessage;
-            if(string.IsNullOrEmpty(userName))
+            if(string.IsNullOrEmpty(userName) || !IsLoggedIn)
             {
                 auditMessage = $"{AuditPrefix}{text}.";
             }else{
