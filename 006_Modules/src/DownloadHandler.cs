@@ -63,7 +63,7 @@ internal sealed class DownloadHandler
 
     private void OnBytesReceivedChanged(object sender, object e)
     {
-        download.ReportProgress((int)downloadOperation.BytesReceived);
+        download.ReportProgress(downloadOperation.BytesReceived);
     }
 
     private void OnStateChanged(object sender, object e)

@@ -114,7 +114,7 @@ namespace GarmeVan.Modules.Contracts.Downloads
         /// <param name="totalDownloadedBytes">The total number of bytes
         /// that have been downloaded</param>
         [RPC]
-        void ReportProgress(int totalDownloadedBytes);
+        void ReportProgress(long totalDownloadedBytes);
 
         /// <summary>
         /// Report download completed (internal)

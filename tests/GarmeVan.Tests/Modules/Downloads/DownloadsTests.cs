@@ -70,5 +70,16 @@ namespace GarmeVan.Tests.Modules.Downloads
 
             Assert.False(downloads.CheckCanDownload("https://files.example/a.txt", 10));
         }
+
+        [Fact] // the browser reports the bytes received of a download above 2 GB
+        public void ProgressAbove2GB_IsKeptInFull()
+        {
+            var downloads = CreateDownloads(Config());
+            var download = downloads.CreateDownload("https://files.example/big.iso", "big.iso", 3_000_000_000L);
+
+            download.ReportProgress(2_500_000_000L);
+
+            Assert.Equal(2_500_000_000L, download.DownloadedBytes);
+        }
     }
 }

@@ -311,7 +311,7 @@ public class Download : RPCLifeTimeAwareInstance, IDownload, IRPCLifeTimeAwareIn
 		}
 	}
 
-	public void ReportProgress(int totalDownloadedBytes)
+	public void ReportProgress(long totalDownloadedBytes)
 	{
 		lock (statusLock)
 		{
